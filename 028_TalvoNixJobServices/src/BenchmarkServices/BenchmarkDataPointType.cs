@@ -1,0 +1,13 @@
+namespace TalvoNix.JobServices.BenchmarkServices
+{
+	public enum BenchmarkDataPointType
+	{
+		/// <summary>
+		/// The role of a point in a benchmark chart.
+		/// </summary>
+		AsBuilt,
+		AsEstimated,
+		Average,
+		Current,
+	}
+}

@@ -1,0 +1,11 @@
+namespace TalvoNix.JobServices.BenchmarkServices
+{
+	public enum BenchmarkObjectType
+	{
+		/// <summary>
+		/// The kind of object being benchmarked.
+		/// </summary>
+		CostItem,
+		Account,
+	}
+}

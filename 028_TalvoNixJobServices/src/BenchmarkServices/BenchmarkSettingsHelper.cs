@@ -1,0 +1,23 @@
+using TalvoNix.DataAccess;
+
+namespace TalvoNix.JobServices.BenchmarkServices {
+    /// <summary>
+    /// Field names offered for the chart axes. Each call returns a new array, so callers may change
+    /// it without affecting others.
+    /// </summary>
+    public class BenchmarkSettingsHelper {
+        public static string[] GetXAxisFields() {
+            return new[] {
+                "Date",
+                "PrimaryQuantity",
+                "SecondaryQuantity",
+                "PrimaryQuantityRatio",
+                "SecondaryQuantityRatio"
+            };
+        }
+
+        public static string[] GetYAxisFields() {
+            return new[] { "UnitCost", "ManHoursPerUnit", "UnitsPerManHour", "SecondaryUnitCost", "ManHoursPerSecondaryUnit", "SecondaryUnitsPerManHour" };
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace TalvoNix.JobServices
+{
+	/// <summary>
+	/// Identifies which billing field drives the others.
+	/// </summary>
+	public enum BillingInfoDrivers
+	{
+		None,
+		Rate,
+		MarkupAmount,
+		MarkupPercent,
+	}
+}

@@ -1,0 +1,12 @@
+namespace TalvoNix.JobServices
+{
+	/// <summary>
+	/// Selects which date variant cash flow uses.
+	/// </summary>
+	public enum CashFlowDateType
+	{
+		Early,
+		Regular,
+		Late
+	}
+}

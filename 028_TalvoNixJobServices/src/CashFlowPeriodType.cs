@@ -1,0 +1,14 @@
+namespace TalvoNix.JobServices
+{
+	/// <summary>
+	/// Period length for cash flow buckets.
+	/// </summary>
+	public enum CashFlowPeriodType
+	{
+		Day,
+		Week,
+		Month,
+		Quarter,
+		Year,
+	}
+}

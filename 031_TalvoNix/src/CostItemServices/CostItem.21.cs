@@ -1,0 +1,125 @@
+namespace TalvoNix.CostItemServices
+{
+    using TalvoNix.DataFoundationServices;
+    using TalvoNix.JobServices;
+    using TalvoNix.JobServices.BenchmarkServices;
+    using TalvoNix.JobServices.GUI;
+    using TalvoNix.PayItemServices.Alternates;
+    using TalvoNix.CostItemServices.Parametric;
+    using System;
+
+    public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackable, IComparable, ICollapsibleItem, IBenchmarkedObject, IBenchmarkObjectSettings, IAlternateItem, IAccountUtilizationCostItem, ICostItemAssemblyComponent, ICostItemAssemblyEmploymentComponent, IQuantityRollUpItem
+    {
+        /// <summary>
+        /// Values are given explicitly so that reordering the members does not change their
+        /// numbers.
+        /// </summary>
+        public enum AllocationTypes
+        {
+            Quantity = 0,
+            Percentage = 1,
+            Proportionately = 2,
+            UnitCost = 3
+        }
+
+        public enum AllowAsBuiltChoices
+        {
+            None,
+            Quantities,
+            Costs,
+            All
+        }
+
+        public enum CostItemTypes
+        {
+            /// <summary>
+            /// Numbering starts at 1, so a default or zero-initialized value matches no named
+            /// member and must be checked before use.
+            /// </summary>
+            CostItem = 1,
+            Dependent,
+            Markup,
+            BusinessTax,
+            Bond,
+            Finance,
+            DependentDirectCost,
+            DependentIndirectCost,
+            DependentManHours,
+            DependentEquipHours,
+            DependentResourceUtilization,
+            DependentAssemblyUtilization
+        }
+
+        /// <summary>
+        /// The handler returns the award result and reports separately, through the out parameter,
+        /// whether special conditions apply.
+        /// </summary>
+        public delegate bool IsAwardedToPackagePriceQuoteEventHandler(CostItem costItem, out bool hasSpecialConditions);
+
+        /// <summary>
+        /// Members after None take implicit sequential values, so inserting or reordering entries
+        /// shifts every later number; add new entries only at the end.
+        /// </summary>
+        public enum PredefinedItemIds
+        {
+            None = 0,
+            Job,
+            DirectCostAddOn,
+            IndirectCostAddOn,
+            DirectCostEscalation,
+            IndirectCostEscalation,
+            GeneralExpense,
+            JobManagement,
+            Markup,
+            DirectCostMarkup,
+            IndirectCostMarkup,
+            BusinessTax,
+            Bond,
+            Finance,
+            DependentDirectCost,
+            DependentIndirectCost,
+            DependentManHours,
+            DependentEquipHours,
+            DependentResourceUtilization,
+            DependentAssemblyUtilization,
+            Disconnected,
+            ForecastDetail,
+            AssemblyComponent,
+            AssemblyEmploymentPreview,
+            MergePreview
+        }
+
+        /// <summary>
+        /// Hours is fixed at 0 and the rest follow implicitly; a new driver belongs at the end so
+        /// that existing numbers stay unchanged.
+        /// </summary>
+        public enum ProductionDrivers
+        {
+            Hours = 0,
+            DaysPerUM,
+            UMPerEquipHour,
+            EquipHours,
+            EquipHoursPerUM,
+            Days,
+            HoursPerUM,
+            ManHours,
+            ManHoursPerUM,
+            Shifts,
+            ShiftsPerUM,
+            UMPerDay,
+            UMPerHour,
+            UMPerManHour,
+            UMPerShift
+        }
+
+        /// <summary>
+        /// NotSpecified is 0 and so is the default value.
+        /// </summary>
+        public enum SubjectCostTypes
+        {
+            NotSpecified = 0,
+            ChargeRate,
+            BillingRate
+        }
+    }
+}
