@@ -7,6 +7,7 @@ namespace TalvoNix.UtilityServices.Configuration
     {
         Client = 0,
         Server = 1,
-        None = 2
+        None = 2,
+        Multiuser = 3
     }
 }

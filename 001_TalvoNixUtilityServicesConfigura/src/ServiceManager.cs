@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.ServiceProcess;
 using System.Threading;
-using TalvoNix.UtilityServices.Logging;
 
 namespace TalvoNix.UtilityServices.Configuration
 {

@@ -1130,7 +1130,7 @@ namespace TalvoNix.DataAccess
                     try
                     {
                         DatabaseServer.Instance.OpenConnection(connection);
-                        LogManager.LogImportant(Level.Info, string.Format("DataAccessManager.GetDatabaseConnection() successfully connected to '{0}' using connection string: {1}", databaseName, builder));
+                        LogManager.LogImportant(Level.Information, string.Format("DataAccessManager.GetDatabaseConnection() successfully connected to '{0}' using connection string: {1}", databaseName, builder));
                     }
                     catch (Exception Exception)
                     {
@@ -1138,12 +1138,12 @@ namespace TalvoNix.DataAccess
                         // returned.
                         if (connection.State == ConnectionState.Open)
                         {
-                            LogManager.LogImportant(Level.Info, string.Format("DataAccessManager.GetDatabaseConnection() threw an exception but the connection to '{0}' was successful: {1}", databaseName, Exception));
+                            LogManager.LogImportant(Level.Information, string.Format("DataAccessManager.GetDatabaseConnection() threw an exception but the connection to '{0}' was successful: {1}", databaseName, Exception));
                         }
                         else
                         {
-                            LogManager.LogImportant(Level.Info, string.Format("DataAccessManager.GetDatabaseConnection() failed initial connection attempt to '{0}': {1}", databaseName, Exception));
-                            LogManager.LogImportant(Level.Info, string.Format("DataAccessManager.GetDatabaseConnection() calling AttachDatabase('{0}', {1}) before retrying.", databaseName, isTempDatabase));
+                            LogManager.LogImportant(Level.Information, string.Format("DataAccessManager.GetDatabaseConnection() failed initial connection attempt to '{0}': {1}", databaseName, Exception));
+                            LogManager.LogImportant(Level.Information, string.Format("DataAccessManager.GetDatabaseConnection() calling AttachDatabase('{0}', {1}) before retrying.", databaseName, isTempDatabase));
 
                             // When the first open fails, the database is attached and opened once
                             // more. An exception from that second open reaches the outer catch and
@@ -1151,12 +1151,12 @@ namespace TalvoNix.DataAccess
                             if (!AttachDatabase(databaseName, isTempDatabase))
                             {
                                 connection = null; // go ahead and throw away this connection, it failed
-                                LogManager.LogImportant(Level.Info, "DataAccessManager.GetDatabaseConnection() failed to attach '" + databaseName + "'.");
+                                LogManager.LogImportant(Level.Information, "DataAccessManager.GetDatabaseConnection() failed to attach '" + databaseName + "'.");
                             }
                             else
                             {
                                 DatabaseServer.Instance.OpenConnection(connection);
-                                LogManager.LogImportant(Level.Info, "DataAccessManager.GetDatabaseConnection() succeeded after attaching '" + databaseName + "'.");
+                                LogManager.LogImportant(Level.Information, "DataAccessManager.GetDatabaseConnection() succeeded after attaching '" + databaseName + "'.");
                             }
                         }
                     }
@@ -1164,8 +1164,8 @@ namespace TalvoNix.DataAccess
                 }
                 catch (Exception exception)
                 {
-                    LogManager.LogImportant(logErrors ? Level.Error : Level.Info, exception);
-                    LogManager.LogImportant(Level.Info, string.Format("DataAccessManager.GetDatabaseConnection() was called by: {0}", new System.Diagnostics.StackTrace(true)));
+                    LogManager.LogImportant(logErrors ? Level.Error : Level.Information, exception);
+                    LogManager.LogImportant(Level.Information, string.Format("DataAccessManager.GetDatabaseConnection() was called by: {0}", new System.Diagnostics.StackTrace(true)));
 
 
                     connection = null;

@@ -8,7 +8,6 @@ using TalvoNix.CommonStrings;
 using TalvoNix.UtilityServices.Configuration;
 using System.Data;
 using TalvoNix.UtilityServices;
-using TalvoNix.UtilityServices.SystemDescription;
 using System.Linq;
 
 namespace TalvoNix.DataAccess

@@ -67,7 +67,7 @@ namespace TalvoNix.DataAccess
 			catch (System.Exception e)
 			{
 				LogManager.Log(e);
-				LogManager.Log(Level.Warn, "Error copying Job '{0}' to '{1}'", JobCode, dest.JobCode);
+				LogManager.Log(Level.Warning, "Error copying Job '{0}' to '{1}'", JobCode, dest.JobCode);
 				throw;
 			}
 		}

@@ -116,7 +116,7 @@ namespace TalvoNix.DataAccess
 					jobFileRef = new FileReferenceLocalPath(matchingJobFile);
 			}
 			
-			LogManager.LogImportant(Level.Info, "GetJobFileReferenceByExtension: '" + jobFileRef.FileName + "' " + (jobFileRef.Exists ? "exists" : "does not exist") + " for JobCode '" + this.JobCode + "'");
+			LogManager.LogImportant(Level.Information, "GetJobFileReferenceByExtension: '" + jobFileRef.FileName + "' " + (jobFileRef.Exists ? "exists" : "does not exist") + " for JobCode '" + this.JobCode + "'");
 			return jobFileRef;
 		}
 

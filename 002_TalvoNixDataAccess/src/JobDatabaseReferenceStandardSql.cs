@@ -1,6 +1,6 @@
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.CommonStrings.Tokens;
+using static TalvoNix.CommonStrings.Tokens;
 using System;
 using System.Data;
 using System.Collections;

@@ -118,7 +118,7 @@ namespace ElraLia.Estimate.Launcher
 
         /// <summary>
         /// Copies one settings entry onto its button. It sets the caption and tab stop, enables the
-        /// button only when its target can be used right now, and hides it when the type is None.
+        /// button only when its target can be used right now, and hides it when the type is Unknown.
         /// The check runs once at startup, so a target created later stays disabled until the next
         /// start.
         /// </summary>
@@ -160,7 +160,7 @@ namespace ElraLia.Estimate.Launcher
                 case LauncherButtonType.Function:
 
                     // A function button stays disabled when it names no function.
-                    control.Enabled = button.Function != LauncherFunction.None;
+                    control.Enabled = button.Function != LauncherFunctionType.Unknown;
                     break;
                 // Any other type keeps the enabled state set in the designer.
                 default:
@@ -169,7 +169,7 @@ namespace ElraLia.Estimate.Launcher
 
             // Visibility depends only on the type. A button whose target is missing stays visible
             // but disabled, so the user can still see the entry.
-            control.Visible = button.Type != LauncherButtonType.None;            
+            control.Visible = button.Type != LauncherButtonType.Unknown;            
         }
 
         /// <summary>

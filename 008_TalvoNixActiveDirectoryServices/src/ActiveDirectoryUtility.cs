@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.CommonStrings;
 using TS = TalvoNix.CommonStrings.Tokens.Components;
-using TalvoNix.NetworkServices;
 
 namespace TalvoNix.ActiveDirectoryServices
 {
@@ -278,7 +277,7 @@ namespace TalvoNix.ActiveDirectoryServices
 					throw;
 				}
 
-				LogManager.Log(Level.Info, ex);
+				LogManager.Log(Level.Information, ex);
 			}
 
 			return false;
@@ -551,7 +550,7 @@ namespace TalvoNix.ActiveDirectoryServices
 			}
 			catch (Exception ex)
 			{
-				LogManager.Log(Level.Info, ex);
+				LogManager.Log(Level.Information, ex);
 				throw;
 			}
 
@@ -964,7 +963,7 @@ namespace TalvoNix.ActiveDirectoryServices
 			}
 			catch (Exception ex)
 			{
-				LogManager.Log(Level.Info, ex);
+				LogManager.Log(Level.Information, ex);
 			}
 		}
 
@@ -1037,13 +1036,13 @@ namespace TalvoNix.ActiveDirectoryServices
 					}
 					catch (Exception ex)
 					{
-						LogManager.Log(Level.Info, ex);
+						LogManager.Log(Level.Information, ex);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				LogManager.Log(Level.Info, ex);
+				LogManager.Log(Level.Information, ex);
 			}
 		}
 

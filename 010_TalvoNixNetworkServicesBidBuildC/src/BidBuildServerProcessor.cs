@@ -172,7 +172,7 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 				// JobsRequired[0] is the job loaded. PreprocessLoadJobRequest treats the first
 				// required job as the only one.
 				jobOperationRequest.Data = new JobOperationStatus(dependency.Request.JobsRequired[0], JobOperationStatus.OperationFlags.ReadData,
-					JobOperationStatus.OperationStage.Complete);
+					JobOperationStatus.OperationStage.Finish);
 
 				EnqueueToConsumers(jobOperationRequest);
 			}

@@ -138,7 +138,7 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 		/// Initializes a new instance of the <see cref="BidBuildServerProxyUtility"/> class.
 		/// </summary>
 		BidBuildServerProxyUtility()
-			: base(ThreadingModel.Concurrent)
+			: base(ThreadingModel.MultipleThreads)
 		{
 		}
 

@@ -65,6 +65,34 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 			/// Represents upgrade operation saving upgraded data.
 			/// </summary>
 			UpgradeSave = 0x400,
+			/// <summary>
+			/// Represents connecting to the server for a job load.
+			/// </summary>
+			ConnectingToServer = 0x800,
+			/// <summary>
+			/// Represents loading the data related to the configuration.
+			/// </summary>
+			LoadingConfigurationRelatedData = 0x1000,
+			/// <summary>
+			/// Represents loading the user's access to the job's activities.
+			/// </summary>
+			LoadingAccessToActivity = 0x2000,
+			/// <summary>
+			/// Represents creating the backup that goes with a save.
+			/// </summary>
+			CreatingBackup = 0x4000,
+			/// <summary>
+			/// Represents the end of a job load on the client.
+			/// </summary>
+			IsLoadFinished = 0x8000,
+			/// <summary>
+			/// Represents the saved job state being stored.
+			/// </summary>
+			JobStateSaved = 0x10000,
+			/// <summary>
+			/// Represents reading the stored job state for a quick open.
+			/// </summary>
+			QuickOpen = 0x20000,
 		}
 
 		/// <summary>

@@ -96,7 +96,12 @@ public class x86ServerSession
 							if ( serializedResult != null ) {
 								writer.Write (serializedResult);
 							}
-							clientStream.WaitForPipeDrain ();
+							// Pipes on Unix (Mono) cannot wait for the reader to drain them; what was written
+							// is already delivered there, so the session goes on with the next call.
+							try {
+								clientStream.WaitForPipeDrain ();
+							} catch ( PlatformNotSupportedException ) {
+							}
 						}
 					}
 				}

@@ -743,7 +743,7 @@ namespace TalvoNix.TimesheetServices
 			}
 		}
 
-		[DatabaseColumn("ChargeRate1", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.MoneyRate,
+		[DatabaseColumn("ChargeRate1", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency),
 		ViewDependentColumn("ChargeRate1", ViewDependency.OnUtility)]
 		public double ChargeRate1
@@ -761,7 +761,7 @@ namespace TalvoNix.TimesheetServices
 			}
 		}
 
-		[DatabaseColumn("ChargeRate2", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.MoneyRate,
+		[DatabaseColumn("ChargeRate2", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency),
 		ViewDependentColumn("ChargeRate2", ViewDependency.OnUtility)]
 		public double ChargeRate2
@@ -779,7 +779,7 @@ namespace TalvoNix.TimesheetServices
 			}
 		}
 
-		[DatabaseColumn("ChargeRate3", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.MoneyRate,
+		[DatabaseColumn("ChargeRate3", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency),
 		ViewDependentColumn("ChargeRate3", ViewDependency.OnUtility)]
 		public double ChargeRate3
@@ -797,7 +797,7 @@ namespace TalvoNix.TimesheetServices
 			}
 		}
 
-		[DatabaseColumn("ResourceTotal", SqlDbType.Float, 8, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Money,
+		[DatabaseColumn("ResourceTotal", SqlDbType.Float, 8, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary,
 			FieldFormat = FieldFormat.Currency),
 		ViewDependentColumn("ResourceTotal", ViewDependency.OnUtility)]
 		public double ResourceTotal
@@ -816,7 +816,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("AddOnTotal", SqlDbType.Float, 8, HumanReadableIndex = 17, IsReadOnly = true,
-			DecimalPrecision = DecimalPrecision.Money, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}"),
+			DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}"),
 		ViewDependentColumn("AddOnTotal", ViewDependency.OnUtility)]
 		public double AddOnTotal
 		{
@@ -960,7 +960,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
         [DatabaseColumn("DetailTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false,
-            IsReadOnly = true, DecimalPrecision = DecimalPrecision.Money, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}"),
+            IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}"),
             ViewDependentColumn("DetailTotalCost", ViewDependency.OnUtility)]
         public double DetailTotalCost
         {

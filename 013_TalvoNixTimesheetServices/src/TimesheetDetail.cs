@@ -775,7 +775,7 @@ namespace TalvoNix.TimesheetServices
         }
 
         [ViewDependentColumn("TotalCost", ViewDependency.StandardAndAlternate)]
-        [DatabaseColumn("TotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+        [DatabaseColumn("TotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         public double TotalCost
         {
             get
@@ -1019,7 +1019,7 @@ namespace TalvoNix.TimesheetServices
             }
         }
 
-        [DatabaseColumn("AddOnTotal", SqlDbType.Float, 8, HumanReadableIndex = 17f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+        [DatabaseColumn("AddOnTotal", SqlDbType.Float, 8, HumanReadableIndex = 17f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         [ViewDependentColumn("AddOnTotal", ViewDependency.StandardAndAlternate)]
         public double AddOnTotal
         {

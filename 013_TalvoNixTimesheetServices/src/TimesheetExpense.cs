@@ -197,7 +197,7 @@ namespace TalvoNix.TimesheetServices
 			}
 		}
 
-		[DatabaseColumn("TotalQuantity", SqlDbType.Float, 8, HumanReadableIndex = 25, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousandths)]
+		[DatabaseColumn("TotalQuantity", SqlDbType.Float, 8, HumanReadableIndex = 25, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		[ViewDependentColumn("TotalQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity TotalQuantity
 		{
@@ -266,7 +266,7 @@ namespace TalvoNix.TimesheetServices
 			}
 		}
 
-		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 50, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Money, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 50, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{

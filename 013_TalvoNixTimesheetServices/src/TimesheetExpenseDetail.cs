@@ -296,7 +296,7 @@ namespace TalvoNix.TimesheetServices
     /// The quantity for this TimesheetExpenseDetail in the primary unit of measure.
     /// </summary>
     [DatabaseColumn("Quantity", SqlDbType.Float, 8, HumanReadableIndex = 7,
-      DecimalPrecision = DecimalPrecision.Level2)]
+      DecimalPrecision = DecimalPrecision.Two)]
     [ViewDependentColumn("Quantity", ViewDependency.PrimaryValue)]
     public Quantity Quantity
     {
@@ -411,7 +411,7 @@ namespace TalvoNix.TimesheetServices
     /// Unit Cost.
     /// </summary>
     [DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 9, IsReadOnly = true,
-      DecimalPrecision = DecimalPrecision.Level1, FieldFormat = FieldFormat.Currency)]
+      DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("UnitCost", ViewDependency.SecondaryValue, IsUnitValue = true)]
     public UnitQuantity UnitCost
     {
@@ -423,7 +423,7 @@ namespace TalvoNix.TimesheetServices
     /// Total Cost.
     /// </summary>
     [DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10, IsReadOnly = true,
-      DecimalPrecision = DecimalPrecision.Level0, FieldFormat = FieldFormat.Currency)]
+      DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("TotalCost", ViewDependency.TotalValue)]
     public double TotalCost
     {

@@ -1873,7 +1873,7 @@ namespace TalvoNix.TimesheetServices
                             }
                             else
                             {
-                                Configuration.LogManager.Log(Configuration.Level.Informational,
+                                Configuration.LogManager.Log(Configuration.Level.Information,
                                     UIContent.TimesheetFactoryErrorEditingDeletedTimesheet);
                             }
                         }

@@ -149,7 +149,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("ConversionRate", SqlDbType.Float, 8,
-			DecimalPrecision = DecimalPrecision.Conversion)]
+			DecimalPrecision = DecimalPrecision.Quantity)]
 		public double ConversionRate
 		{
 			get

@@ -10,7 +10,7 @@ namespace TalvoNix.PluginServices
 {
 	public class PluginManager
 	{
-		private const string PluginFilter = "*.DLL";
+		private const string PluginFilter = "*.dll";
 		private static string mPluginFolder = "Plugins";
 
 		public static event EventHandler PostLoadPlugins;

@@ -54,7 +54,7 @@ namespace TalvoNix.LormeZa.Service
                     // Save runs before the log call. If saving throws, the exception leaves the
                     // getter and no INFO entry is written for the added default.
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - MiteTecURL was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - MiteTecURL was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[DATA_PROVIDER_URL_KEY].Value;
@@ -72,7 +72,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "https://login.microsoftonline.com/";
                     appSettings.Add(AUTH_CONTEXT_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:AuthContext was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:AuthContext was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[AUTH_CONTEXT_KEY].Value;
@@ -93,7 +93,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "PROJECT_SUITE_REDIRECT_URI_GOES_HERE";
                     appSettings.Add(REDIRECT_URI_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:RedirectUri was not found in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:RedirectUri was not found in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[REDIRECT_URI_KEY].Value;
@@ -111,7 +111,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "https://graph.windows.net/";
                     appSettings.Add(RESOURCE_ID_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:ResourceId was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:ResourceId was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[RESOURCE_ID_KEY].Value;
@@ -129,7 +129,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "PROJECT_SUITE_CLIENT_ID_GOES_HERE";
                     appSettings.Add(CLIENT_ID_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO,
+                    LogManager.Log(Level.Information,
                         @Tokens.Components.ProductNameCloudIntegration + " - hds:ClientId was not present in the .config file. Added default value: " +
                         defaultValue);
                 }
@@ -149,7 +149,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "PROJECT_SUITE_TENANT_ID_GOES_HERE";
                     appSettings.Add(TENANT_ID_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:TenantId was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:TenantId was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[TENANT_ID_KEY].Value;
@@ -167,7 +167,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://UPLOAD_ESTIMATE_TO_CORE_URL_GOES_HERE";
                     appSettings.Add(UPLOAD_TO_CORE_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:UploadToCoreApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:UploadToCoreApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[UPLOAD_TO_CORE_URL_KEY].Value;
@@ -185,7 +185,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://CALLBACK_PLANS_URL_GOES_HERE";
                     appSettings.Add(CALLBACK_PLANS_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:CallbackPlansApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:CallbackPlansApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[CALLBACK_PLANS_URL_KEY].Value;
@@ -203,7 +203,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://DOWNLOAD_PLANS_URL_GOES_HERE";
                     appSettings.Add(DOWNLOAD_PLANS_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:DownloadPlansApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:DownloadPlansApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[DOWNLOAD_PLANS_URL_KEY].Value;
@@ -221,7 +221,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://DOWNLOAD_CLAIMED_QUANTITIES_URL_GOES_HERE";
                     appSettings.Add(DOWNLOAD_CLAIMED_QUANTITIES_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:DownloadClaimedQuantitiesApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:DownloadClaimedQuantitiesApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
                 return appSettings[DOWNLOAD_CLAIMED_QUANTITIES_URL_KEY].Value;
             }
@@ -238,7 +238,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://CALLBACK_INVOICES_URL_GOES_HERE";
                     appSettings.Add(CALLBACK_INVOICES_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:CallbackInvoiceApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:CallbackInvoiceApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[CALLBACK_INVOICES_URL_KEY].Value;
@@ -256,7 +256,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://DOWNLOAD_INVOICES_URL_GOES_HERE";
                     appSettings.Add(DOWNLOAD_INVOICES_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:DownloadInvoiceApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:DownloadInvoiceApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[DOWNLOAD_INVOICES_URL_KEY].Value;
@@ -274,7 +274,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://PROJECTS_API_URL_GOES_HERE";
                     appSettings.Add(GET_PROJECTS_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:GetProjectsUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:GetProjectsUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[GET_PROJECTS_URL_KEY].Value;
@@ -298,7 +298,7 @@ namespace TalvoNix.LormeZa.Service
                 {
                     appSettings.Add(ACTIVE_PROJECT_STATUS_ID_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:ActiveProjectStatusId was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:ActiveProjectStatusId was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 // Convert.ToInt64 on a string throws FormatException for text such as "" or "abc".
@@ -310,7 +310,7 @@ namespace TalvoNix.LormeZa.Service
                 }
                 catch(Exception ex)
                 {
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:ActiveProjectStatusId could not be load value: " + appSettings[ACTIVE_PROJECT_STATUS_ID_KEY].Value + ". using default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:ActiveProjectStatusId could not be load value: " + appSettings[ACTIVE_PROJECT_STATUS_ID_KEY].Value + ". using default value: " + defaultValue);
                     LogManager.Log(ex);
                     appSettings[ACTIVE_PROJECT_STATUS_ID_KEY].Value = defaultValue;
                     configData.Save();
@@ -333,7 +333,7 @@ namespace TalvoNix.LormeZa.Service
                 {
                     appSettings.Add(CLOSED_PROJECT_STATUS_ID_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:ClosedProjectStatusId was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:ClosedProjectStatusId was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 // Any parse failure, whether bad format or overflow, lands in the handler below.
@@ -343,7 +343,7 @@ namespace TalvoNix.LormeZa.Service
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:ClosedProjectStatusId could not be load value: " + appSettings[CLOSED_PROJECT_STATUS_ID_KEY].Value + ". using default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:ClosedProjectStatusId could not be load value: " + appSettings[CLOSED_PROJECT_STATUS_ID_KEY].Value + ". using default value: " + defaultValue);
                     LogManager.Log(ex);
                     appSettings[CLOSED_PROJECT_STATUS_ID_KEY].Value = defaultValue;
                     configData.Save();
@@ -363,7 +363,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "http://UPLOAD_ESTIMATE_TO_CONTROL_URL_GOES_HERE";
                     appSettings.Add(UPLOAD_TO_CONTROL_URL_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:UploadToControlApiUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:UploadToControlApiUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[UPLOAD_TO_CONTROL_URL_KEY].Value;
@@ -383,7 +383,7 @@ namespace TalvoNix.LormeZa.Service
                     configData.Save();
                     // This message omits the leading @ on the token that the other messages use.
                     // On a plain identifier the @ has no effect, so the text logged is the same.
-                    LogManager.Log(Level.INFO, Tokens.Components.ProductNameCloudIntegration + " - hds:ControlBenchmarkUrl was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, Tokens.Components.ProductNameCloudIntegration + " - hds:ControlBenchmarkUrl was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 return appSettings[DOWNLOAD_ACTUALS_CONTROL_URL_KEY].Value;
@@ -409,7 +409,7 @@ namespace TalvoNix.LormeZa.Service
                     const string defaultValue = "20";
                     appSettings.Add(MAX_ITERATION_PLANS_KEY, defaultValue);
                     configData.Save();
-                    LogManager.Log(Level.INFO, @Tokens.Components.ProductNameCloudIntegration + " - hds:MaxIterationsPlans was not present in the .config file. Added default value: " + defaultValue);
+                    LogManager.Log(Level.Information, @Tokens.Components.ProductNameCloudIntegration + " - hds:MaxIterationsPlans was not present in the .config file. Added default value: " + defaultValue);
                 }
 
                 try
@@ -420,7 +420,7 @@ namespace TalvoNix.LormeZa.Service
                 {
                     // The log names the key and reports the fallback of 20. The stored text itself
                     // is not included in the message.
-                    LogManager.Log(Level.INFO, string.Format("{0} - {1} does not contain an integer value. set default value: {2}", Tokens.Components.ProductNameCloudIntegration, MAX_ITERATION_PLANS_KEY, 20));
+                    LogManager.Log(Level.Information, string.Format("{0} - {1} does not contain an integer value. set default value: {2}", Tokens.Components.ProductNameCloudIntegration, MAX_ITERATION_PLANS_KEY, 20));
                     return 20;
                 }
             }

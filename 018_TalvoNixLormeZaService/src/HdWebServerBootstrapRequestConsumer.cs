@@ -26,7 +26,7 @@ namespace TalvoNix.LormeZa.Service
         /// Instantiates a new instance of this <see cref="HdWebServerBootstrapRequestConsumer"/> class.
         /// </summary>
         public HdWebServerBootstrapRequestConsumer()
-            : base(ThreadingModel.Multi)
+            : base(ThreadingModel.MultipleThreads)
         {
             mTenantId = ConfigurationUtility.TenantId;
             mClientId = ConfigurationUtility.ClientId;

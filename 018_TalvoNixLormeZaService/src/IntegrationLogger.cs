@@ -34,7 +34,7 @@ namespace TalvoNix.LormeZa.Service
 
         public static void LogInfoMessage(string message, string bearerToken, string area = null)
         {
-            LogManager.Log(Level.Info, $"{Tokens.Components.ProductNameCloudIntegration} - {message}");
+            LogManager.Log(Level.Information, $"{Tokens.Components.ProductNameCloudIntegration} - {message}");
 
             LogToHDSuiteLogger(SuiteLogLevel.Info, message, bearerToken);
         }
@@ -43,7 +43,7 @@ namespace TalvoNix.LormeZa.Service
         {
             foreach (var message in messages)
             {
-                LogManager.Log(Level.Info, $"{Tokens.Components.ProductNameCloudIntegration} - {message}");
+                LogManager.Log(Level.Information, $"{Tokens.Components.ProductNameCloudIntegration} - {message}");
             }
 
             // Unlike the single-message methods, all messages go to the cloud endpoint as one
@@ -88,7 +88,7 @@ namespace TalvoNix.LormeZa.Service
 
         public static void LogWarningMessage(string jobCode, string message, string bearerToken, string area = null)
         {
-            LogManager.Log(Level.Warn, $"{Tokens.Components.ProductNameCloudIntegration} - {message}");
+            LogManager.Log(Level.Warning, $"{Tokens.Components.ProductNameCloudIntegration} - {message}");
 
             LogToHDSuiteLogger(SuiteLogLevel.Warn, message, bearerToken);
         }

@@ -61,7 +61,7 @@ namespace TalvoNix.LormeZa.Service
                     // below logs it and rethrows it.
                     int fileSuccessCount = response.FileSuccessCount;
                     LogManager.Log(
-                        Level.Info,
+                        Level.Information,
                         string.Format("{0} - Job: {1} successfully uploaded to {2}. CorrelationId: {3}",
                             Components.ProductNameCloudIntegration,
                             jobCode,
@@ -129,7 +129,7 @@ namespace TalvoNix.LormeZa.Service
 
                     int fileSuccessCount = response.FileSuccessCount;
                     LogManager.Log(
-                       Level.Info,
+                       Level.Information,
                         string.Format("{0} - Job: {1} successfully uploaded to {2} (Control) for Project: {3}. CorrelationId: {4}",
                             Components.ProductNameCloudIntegration,
                             jobCode,
@@ -198,7 +198,7 @@ namespace TalvoNix.LormeZa.Service
 
                     // Log results
                     TalvoNix.UtilityServices.Configuration.LogManager.Log(
-                        TalvoNix.UtilityServices.Configuration.Level.Info,
+                        TalvoNix.UtilityServices.Configuration.Level.Information,
                             "Claimed Quantities JSON from endpoint" + Environment.NewLine + result + Environment.NewLine
                     );
                 }
@@ -272,7 +272,7 @@ namespace TalvoNix.LormeZa.Service
                     result = webClient.DownloadString(suiteQueryPlansUrl);
 
                     // Log results
-                    LogManager.Log(Level.Info, "Plans JSON from endpoint:" + Environment.NewLine + result + Environment.NewLine);
+                    LogManager.Log(Level.Information, "Plans JSON from endpoint:" + Environment.NewLine + result + Environment.NewLine);
                 }
                 catch (WebException webEx)
                 {
@@ -342,7 +342,7 @@ namespace TalvoNix.LormeZa.Service
                  "SuiteApiMethods.PostCallbackToService"
              );
 
-            LogManager.Log(Level.Info, Components.ProductNameCloudIntegration + " - JSON Payload POSTed to Plan's callback endpoint:" + Environment.NewLine + json + Environment.NewLine);
+            LogManager.Log(Level.Information, Components.ProductNameCloudIntegration + " - JSON Payload POSTed to Plan's callback endpoint:" + Environment.NewLine + json + Environment.NewLine);
 
             using (WebClient webClient = new WebClient())
             {
@@ -414,7 +414,7 @@ namespace TalvoNix.LormeZa.Service
                  "SuiteApiMethods.PostCallbackToService"
              );
 
-            LogManager.Log(Level.Info, Components.ProductNameCloudIntegration + " - JSON Payload POSTed to EBill's callback endpoint:" + Environment.NewLine + json + Environment.NewLine);
+            LogManager.Log(Level.Information, Components.ProductNameCloudIntegration + " - JSON Payload POSTed to EBill's callback endpoint:" + Environment.NewLine + json + Environment.NewLine);
 
             using (WebClient webClient = new WebClient())
             {
@@ -485,7 +485,7 @@ namespace TalvoNix.LormeZa.Service
 
                     // Log results
                     TalvoNix.UtilityServices.Configuration.LogManager.Log(
-                        TalvoNix.UtilityServices.Configuration.Level.Info,
+                        TalvoNix.UtilityServices.Configuration.Level.Information,
                         "Invoices JSON from endpoint" + Environment.NewLine + result + Environment.NewLine
                     );
                 }
@@ -548,7 +548,7 @@ namespace TalvoNix.LormeZa.Service
 
                     // Log results
                     TalvoNix.UtilityServices.Configuration.LogManager.Log(
-                        TalvoNix.UtilityServices.Configuration.Level.Info,
+                        TalvoNix.UtilityServices.Configuration.Level.Information,
                         "Actuals JSON from Control endpoint" + Environment.NewLine + result + Environment.NewLine
                     );
                     // JavaScriptSerializer rejects JSON longer than its default MaxJsonLength of
@@ -621,7 +621,7 @@ namespace TalvoNix.LormeZa.Service
 
                     // Log results
                     TalvoNix.UtilityServices.Configuration.LogManager.Log(
-                        TalvoNix.UtilityServices.Configuration.Level.Info,
+                        TalvoNix.UtilityServices.Configuration.Level.Information,
                         "Projects JSON from endpoint" + Environment.NewLine + result + Environment.NewLine
                     );
                 }

@@ -262,7 +262,7 @@ namespace TalvoNix.MsProjectIntegration
 							// we shouldn't expect to catch this exception, but if we do then we should try again
 							if (ex.Message == "Server execution failed")
 							{
-								LogManager.Log(Level.Info, ex.Message + " (MSProject trying again)");
+								LogManager.Log(Level.Information, ex.Message + " (MSProject trying again)");
 								continue;
 							}
 

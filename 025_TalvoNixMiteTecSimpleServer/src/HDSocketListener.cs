@@ -56,7 +56,7 @@ namespace TalvoNix.MiteTec.SimpleServer
         {
             if (mListener == null)
             {
-                IPEndPoint localEP = new IPEndPoint(Dns.GetHostEntry(Dns.GetHostName()).AddressList[0], mPort);
+                IPEndPoint localEP = new IPEndPoint(IPAddress.Any, mPort);
 
                 mListener = new Socket(localEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 mListener.Bind(localEP);

@@ -61,11 +61,16 @@ namespace TalvoNix.MiteTec.SimpleServer
         protected void ConfigureListeners()
         {
             // http and https
-            SetListener(new HDHttpListener(new string[] { "http", "https" }
+            string[] prefixes = new string[] { "http", "https" }
                 .Select(protocol => new { Protocol = protocol, Port = GetPort(protocol) })
                 .Where(x => x.Port > 0)
                 .Select(x => string.Format("{0}://+:{1}/", x.Protocol, x.Port))
-                .ToArray()));
+                .ToArray();
+
+            if (prefixes.Length > 0)
+            {
+                SetListener(new HDHttpListener(prefixes));
+            }
 
             int port = GetPort("tcpip");
 

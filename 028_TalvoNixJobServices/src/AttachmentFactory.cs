@@ -159,12 +159,12 @@ namespace TalvoNix.JobServices
             AttachmentsRootFolder attachmentsRootFolder = GetAttachmentsPath();
             if( attachmentsRootFolder == null )
             {
-				LogManager.Log(Level.ERROR, "GetAttachmentsPath: returned null");
+				LogManager.Log(Level.Error, "GetAttachmentsPath: returned null");
 				return null;
             }
             if( !attachmentsRootFolder.Exists )
             {
-                LogManager.Log(Level.ERROR, "GetAttachmentsPath: Directory.Exists returned false for " + attachmentsRootFolder);
+                LogManager.Log(Level.Error, "GetAttachmentsPath: Directory.Exists returned false for " + attachmentsRootFolder);
                 return null;
             }
             JobAttachmentsFolder jobAttachmentsFolder = attachmentsRootFolder.GetJobAttachmentsFolder(job.Code, job.IsTempJob);

@@ -76,7 +76,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		public void CleanUp(bool forceDeleteAll)
 		{
-			Log(Level.Info, true, "{0}.CleanUp({1})", GetType().Name, forceDeleteAll);
+			Log(Level.Information, true, "{0}.CleanUp({1})", GetType().Name, forceDeleteAll);
 
 			try
 			{
@@ -123,7 +123,7 @@ namespace TalvoNix.JobServices
 
 		public void Delete(object jobDescriptor)
 		{
-			Log(Level.Info, true, "{0}.Delete({1})", GetType().Name, jobDescriptor);
+			Log(Level.Information, true, "{0}.Delete({1})", GetType().Name, jobDescriptor);
 
 			bool mutexAcquired = false;
 			string jobFolderName = GetJobFolderName(jobDescriptor);
@@ -175,7 +175,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		protected Mutex AcquireJobCacheMutex(string jobFolderName, int timeOut, out bool acquired)
 		{
-			Log(Level.Info, true, "AcquireJobCacheMutex('{0}', {1}, ...)", jobFolderName, timeOut);
+			Log(Level.Information, true, "AcquireJobCacheMutex('{0}', {1}, ...)", jobFolderName, timeOut);
 			acquired = false;
 
 			// The key is the upper-cased root path with '\' mapped to '|', plus the folder name.
@@ -202,7 +202,7 @@ namespace TalvoNix.JobServices
 			}
 			catch (System.Exception e)
 			{
-				LogManager.LogThread(Level.Info, e);
+				LogManager.LogThread(Level.Information, e);
 				security = null;
 			}
 
@@ -230,7 +230,7 @@ namespace TalvoNix.JobServices
 				LogManager.LogThread(ex);
 			}
 
-			Log(Level.Info, true, "AcquireJobCacheMutex('{0}', {1}, ...) - done", jobFolderName, timeOut);
+			Log(Level.Information, true, "AcquireJobCacheMutex('{0}', {1}, ...) - done", jobFolderName, timeOut);
 
 			return jobCacheMutex;
 		}
@@ -240,7 +240,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		protected void CloseJobCacheMutex(Mutex jobCacheMutex, bool release)
 		{
-			Log(Level.Info, true, "CloseJobCacheMutex({0}, {1})", jobCacheMutex != null ? jobCacheMutex.ToString() : "null", release);
+			Log(Level.Information, true, "CloseJobCacheMutex({0}, {1})", jobCacheMutex != null ? jobCacheMutex.ToString() : "null", release);
 
 			if (jobCacheMutex != null)
 			{
@@ -250,7 +250,7 @@ namespace TalvoNix.JobServices
 				jobCacheMutex.Close();
 			}
 
-			Log(Level.Info, true, "CloseJobCacheMutex({0}, {1}) - done", jobCacheMutex != null ? jobCacheMutex.ToString() : "null", release);
+			Log(Level.Information, true, "CloseJobCacheMutex({0}, {1}) - done", jobCacheMutex != null ? jobCacheMutex.ToString() : "null", release);
 		}
 
 		#endregion Public Members
@@ -340,7 +340,7 @@ namespace TalvoNix.JobServices
 			}
 			catch (Exception ex)
 			{
-				LogManager.Log(Level.Info, ex);
+				LogManager.Log(Level.Information, ex);
 			}
 
 			return false;
@@ -372,7 +372,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		protected BaseJobState GetCachedJobState(Guid jobUniqueIdentifier, object jobDescriptor, bool readValues, bool verifyChecksums)
 		{
-			Log(Level.Info, true, "{0}.GetCachedJobState({1}, {2}, {3}, {4})", GetType().Name, jobUniqueIdentifier, jobDescriptor, readValues, verifyChecksums);
+			Log(Level.Information, true, "{0}.GetCachedJobState({1}, {2}, {3}, {4})", GetType().Name, jobUniqueIdentifier, jobDescriptor, readValues, verifyChecksums);
 
 			bool mutexAcquired = false;
 			Mutex jobCacheMutex = null;
@@ -536,7 +536,7 @@ namespace TalvoNix.JobServices
 		{
 			if (IsBidMaster(state)) return;
 
-			Log(Level.Info, true, "{0}.UpdateCachedJobState({1}, {2}: {3} (SaveID: {4}), [{5}])", GetType().Name, jobUniqueIdentifier, state.GetType().Name, state.JobDescriptor, state.SaveID, dirtyTableNames == null ? "null" : String.Join(", ", (string[])dirtyTableNames.ToArray(typeof(string))));
+			Log(Level.Information, true, "{0}.UpdateCachedJobState({1}, {2}: {3} (SaveID: {4}), [{5}])", GetType().Name, jobUniqueIdentifier, state.GetType().Name, state.JobDescriptor, state.SaveID, dirtyTableNames == null ? "null" : String.Join(", ", (string[])dirtyTableNames.ToArray(typeof(string))));
 
 			bool mutexAcquired = false;
 			string jobFolderName = GetJobFolderName(state.JobDescriptor);

@@ -711,7 +711,7 @@ namespace TalvoNix.JobServices
 		private bool IsViewModeAcceptable(Control controlForBubbleHelp)
 		{
 			// do not update tables until user selects inches, excel tables are not in inches
-			if (BusinessObjectFactory.CurrentViewMode != UnitOfMeasureViewMode.Inches)
+			if (BusinessObjectFactory.CurrentViewMode != UnitOfMeasureViewMode.Normal)
 			{
 				BubbleHelp.Show("NeverDisplayBubbleHelpForExcelWorkbookBlocked",
 					UIContent.UnitOfMeasureWorkbook, controlForBubbleHelp);

@@ -627,7 +627,7 @@ namespace TalvoNix.JobServices
             // In Custom view mode, if the factory gives no filter, the unit of measure choices are
             // limited to units of the same measurement type as the current unit.
             if (filter == null && columnInfo == mFactory.mUnitOfMeasureColumnInfo &&
-                BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Custom)
+                BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Alternate)
             {
                 UnitOfMeasure um = UnitOfMeasure;
                 
@@ -636,7 +636,7 @@ namespace TalvoNix.JobServices
                     filter = new Filter();
 
                     Condition c1 = new Condition(
-                        filter, "MeasurementTypeUID", Condition.OperatorType.EqualTo, um.MeasurementTypeUID);
+                        filter, "MeasurementTypeUID", Condition.OperatorType.EQUAL, um.MeasurementTypeUID);
                     c1.IsLiteral = true;
                     filter.AddCondition(c1);
                 }
@@ -1974,8 +1974,8 @@ namespace TalvoNix.JobServices
 				columnName == mFactory.UnitOfMeasureColumnName)
 			{
 				// In the as-entered view modes, the unit of measure column cannot be edited.
-				if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.AsEnteredWithDeltas ||
-					BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.AsEntered)
+				if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.English ||
+					BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Metric)
 				{
 					return false;
 				}
@@ -1986,7 +1986,7 @@ namespace TalvoNix.JobServices
                     return false;
                 }
 
-				if(BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Custom && proposedValue is Guid)
+				if(BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Alternate && proposedValue is Guid)
 				{
                     Guid umUID = GetColumnGuid(columnName);
                     UnitOfMeasure um = UnitOfMeasureFactory.GetFactory().GetUnitOfMeasure(mJob, umUID);
@@ -2101,8 +2101,8 @@ namespace TalvoNix.JobServices
                         else if (info.IsUnitOfMeasureColumn)
                         {
                             UnitOfMeasureViewMode viewMode = BusinessObjectFactory.CurrentViewMode;
-                            if (viewMode == UnitOfMeasureViewMode.NormalizedWithDeltas ||
-                                viewMode == UnitOfMeasureViewMode.Custom)
+                            if (viewMode == UnitOfMeasureViewMode.Normal ||
+                                viewMode == UnitOfMeasureViewMode.Alternate)
                             {
                                 //Track our responses, so the user isn't asked over and over again the same questions
                                 // (like when transfering to another package)
@@ -2131,7 +2131,7 @@ namespace TalvoNix.JobServices
                                 // a guid to a UM column, but not always.
                                 UnitOfMeasure displayedUmThen = this.DisplayedUnitOfMeasure;
                                 bool sufficientResponses;
-                                if (viewMode == UnitOfMeasureViewMode.NormalizedWithDeltas)
+                                if (viewMode == UnitOfMeasureViewMode.Normal)
                                 {
                                     // In the normalized mode the primary unit changes and the
                                     // alternate follows the new primary's default. In Custom mode
@@ -2538,8 +2538,8 @@ namespace TalvoNix.JobServices
             {
                 UnitOfMeasureViewMode viewMode = BusinessObjectFactory.CurrentViewMode;
 
-                return (viewMode == UnitOfMeasureViewMode.NormalizedWithDeltas
-                        || viewMode == UnitOfMeasureViewMode.Custom);
+                return (viewMode == UnitOfMeasureViewMode.Normal
+                        || viewMode == UnitOfMeasureViewMode.Alternate);
             }
         }
 
@@ -2803,7 +2803,7 @@ namespace TalvoNix.JobServices
 
                         if (!useCurrencyFormat && formatNumbers && fieldFormat == FieldFormat.Currency)
                         {
-                            fieldFormat = FieldFormat.Decimal;
+                            fieldFormat = FieldFormat.Number;
                             displayedCurrency = null;
                         }
 
@@ -3332,16 +3332,16 @@ namespace TalvoNix.JobServices
                     {
                         UnitOfMeasureViewMode viewMode = BusinessObjectFactory.CurrentViewMode;
 
-                        if (viewMode == UnitOfMeasureViewMode.NormalizedWithDeltas)
+                        if (viewMode == UnitOfMeasureViewMode.Normal)
                         {
                             umUid = this.UnitOfMeasureUID;
                         }
-                        else if (viewMode == UnitOfMeasureViewMode.Custom)
+                        else if (viewMode == UnitOfMeasureViewMode.Alternate)
                         {
                             umUid = this.AlternateUnitOfMeasureUID;
                         }
-                        else if (viewMode == UnitOfMeasureViewMode.AsEnteredWithDeltas && um.MeasurementSystem.IsEnglish ||
-                                 viewMode == UnitOfMeasureViewMode.AsEntered && um.MeasurementSystem.IsMetric)
+                        else if (viewMode == UnitOfMeasureViewMode.English && um.MeasurementSystem.IsEnglish ||
+                                 viewMode == UnitOfMeasureViewMode.Metric && um.MeasurementSystem.IsMetric)
                         {
                             umUid = this.UnitOfMeasureUID;
                         }

@@ -1058,7 +1058,7 @@ namespace TalvoNix.JobServices
 			}
 
 			Condition condition = filter.Conditions[0] as Condition;
-			if (condition == null || condition.OpType != Condition.OperatorType.Equal)
+			if (condition == null || condition.OpType != Condition.OperatorType.EQUAL)
 			{
 				return null;
 			}
@@ -1131,14 +1131,14 @@ namespace TalvoNix.JobServices
 				Filter filterForRegisterUID = new Filter();
 				// This builds the group "RegisterUID is not null AND RegisterUID equals this
 				// factory's register UID".
-				Condition condition = new Condition(filterForRegisterUID, "RegisterUID", Condition.OperatorType.NotEqual, null);
-				condition.BooleanOp = Condition.BooleanType.BeginConditionGroup;
+				Condition condition = new Condition(filterForRegisterUID, "RegisterUID", Condition.OperatorType.NOT_EQUAL, null);
+				condition.BooleanOp = Condition.BooleanType.AND;
 				condition.IsLiteral = true;
 				filterForRegisterUID.AddCondition(condition);
 
 				Factory registerFactory = FactoryFactory.GetFactory().GetFactory(job, FactoryForUserTags.TableName);	//UserTag factory
-				condition = new Condition(filterForRegisterUID, "RegisterUID", Condition.OperatorType.Equal, registerFactory.UID);
-				condition.BooleanOp = Condition.BooleanType.And;
+				condition = new Condition(filterForRegisterUID, "RegisterUID", Condition.OperatorType.EQUAL, registerFactory.UID);
+				condition.BooleanOp = Condition.BooleanType.AND;
 				condition.IsLiteral = true;
 				filterForRegisterUID.AddCondition(condition);
 
@@ -1149,13 +1149,13 @@ namespace TalvoNix.JobServices
 				Field field = FieldFactory.GetFactory().GetField(job, registerFactory.UID, columnInfo.mColumnName);	//UserTag.FieldUID
 				// The second group restricts the list to tags for this column's field, using the
 				// same not-null-and-equal pattern.
-				condition = new Condition(filter, "FieldUID", Condition.OperatorType.NotEqual, null);
-				condition.BooleanOp = Condition.BooleanType.BeginConditionGroup;
+				condition = new Condition(filter, "FieldUID", Condition.OperatorType.NOT_EQUAL, null);
+				condition.BooleanOp = Condition.BooleanType.AND;
 				condition.IsLiteral = true;
 				filter.AddCondition(condition);
 
-				condition = new Condition(filter, "FieldUID", Condition.OperatorType.Equal, field.UID);
-				condition.BooleanOp = Condition.BooleanType.And;
+				condition = new Condition(filter, "FieldUID", Condition.OperatorType.EQUAL, field.UID);
+				condition.BooleanOp = Condition.BooleanType.AND;
 				condition.IsLiteral = true;
 				filter.AddCondition(condition);
 			}

@@ -632,7 +632,7 @@ namespace TalvoNix.JobServices
                                 {
                                     StackTrace trace = new StackTrace();
                                     string exceptionText = string.Format(UIContent.BusinessObjectFactoryCallClientServices, AppConfiguration.SupportPhoneNumber) + match.GetUniqueConstraintViolatedText(columnName, columnValue);
-                                    LogManager.Log(Level.Warn, exceptionText + "\n\n" + trace.ToString());
+                                    LogManager.Log(Level.Warning, exceptionText + "\n\n" + trace.ToString());
                                     if (UIHelper.IsUserInteractionAllowed)
                                     {
                                         ErrorHandler.Instance.ShowError(exceptionText, trace.ToString());

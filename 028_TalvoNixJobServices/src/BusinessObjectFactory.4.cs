@@ -219,11 +219,11 @@ namespace TalvoNix.JobServices
 
                 // In AlternateOnly mode, the alternate unit is used only when the table has an
                 // alternate column. Otherwise the base unit found above is returned.
-                if ((viewMode == UnitOfMeasureViewMode.AlternateOnly) && table.Columns.Contains(AlternateUnitOfMeasureColumnName))
+                if ((viewMode == UnitOfMeasureViewMode.Alternate) && table.Columns.Contains(AlternateUnitOfMeasureColumnName))
                 {
                     foundRow = uomTable.Rows.Find(row[AlternateUnitOfMeasureColumnName]);
                 }
-                else if ((viewMode == UnitOfMeasureViewMode.EnglishAlternateOnly) || (viewMode == UnitOfMeasureViewMode.MetricAlternateOnly))
+                else if ((viewMode == UnitOfMeasureViewMode.English) || (viewMode == UnitOfMeasureViewMode.Metric))
                 {
                     // Find the measurement system associated with the unit of measure
                     DataRow measurementSystemRow = measurementSystemTable.Rows.Find(foundRow["MeasurementSystemUID"]);
@@ -232,8 +232,8 @@ namespace TalvoNix.JobServices
                     if (measurementSystemRow != null)
                     {
                         string measurementSystemName = DataAccessManager.GetSafeDbString(measurementSystemRow["Name"]);
-                        if (((viewMode == UnitOfMeasureViewMode.EnglishAlternateOnly) && (measurementSystemName != "English")) ||
-                            ((viewMode == UnitOfMeasureViewMode.MetricAlternateOnly) && (measurementSystemName != "Metric")))
+                        if (((viewMode == UnitOfMeasureViewMode.English) && (measurementSystemName != "English")) ||
+                            ((viewMode == UnitOfMeasureViewMode.Metric) && (measurementSystemName != "Metric")))
                         {
                             // When the unit is not in the requested system, its default alternate
                             // is returned instead. A unit already in that system is kept.

@@ -688,7 +688,7 @@ namespace TalvoNix.JobServices
 
                                     if (validChoicesFilter != null)
                                     {
-                                        validChoicesFilter.AddCondition(columnInfo.LookupDisplayMember, Condition.OperatorType.Equal, Condition.BooleanType.Nothing, columnValue[j]);
+                                        validChoicesFilter.AddCondition(columnInfo.LookupDisplayMember, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, columnValue[j]);
                                         ArrayList rows = columnInfo.Factory.GetBusinessObjects(searchJob, validChoicesFilter);
                                         if (rows.Count > 0)
                                         {

@@ -15,7 +15,7 @@ using TalvoNix.UtilityServices.Configuration;
 using DevExpress.Data.Filtering;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
-using TalvoNix.DataAccess.Condition;
+using static TalvoNix.DataAccess.Condition;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface.Exporting;
 
@@ -1344,14 +1344,14 @@ namespace TalvoNix.JobServices
 
 			switch (operatorType)
 			{
-				case OperatorType.Equal:
-				case OperatorType.NotEqual:
-				case OperatorType.Like:
+				case OperatorType.EQUAL:
+				case OperatorType.NOT_EQUAL:
+				case OperatorType.LIKE:
 				case OperatorType.Between:
-				case OperatorType.LessThan:
-				case OperatorType.LessOrEqualThan:
-				case OperatorType.GreaterThan:
-				case OperatorType.GreaterOrEqualThan:
+				case OperatorType.LESS_THAN:
+				case OperatorType.LESS_THAN_EQUAL:
+				case OperatorType.GREATER_THAN:
+				case OperatorType.GREATER_THAN_EQUAL:
 
 					ColumnInfo columnInfo = GetColumnInfo(columnName);
 					if (columnInfo != null)
@@ -1368,7 +1368,7 @@ namespace TalvoNix.JobServices
 			}
 
 			// not supported at this time.
-			if (operatorType == OperatorType.IsNull)
+			if (operatorType == OperatorType.BLANK)
 				isValidOperator = false;
 
 			return isValidOperator;

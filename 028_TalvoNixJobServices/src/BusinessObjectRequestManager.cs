@@ -224,7 +224,7 @@ namespace TalvoNix.JobServices
             if (!job.IsBidMaster)
             {
                 JobOperationStatus.OperationFlags flags =
-                    JobOperationStatus.OperationFlags.LoadingData |
+                    JobOperationStatus.OperationFlags.Load |
                     JobOperationStatus.OperationFlags.LoadingConfigurationRelatedData |
                     JobOperationStatus.OperationFlags.LoadingAccessToActivity;
 
@@ -311,13 +311,13 @@ namespace TalvoNix.JobServices
             if (isBlocking)
             {
                 JobOperationStatus.OperationFlags flags =
-                    JobOperationStatus.OperationFlags.SavingData |
+                    JobOperationStatus.OperationFlags.SaveDatabase |
                     JobOperationStatus.OperationFlags.CreatingBackup;
 
                 // Only send the dispatch when user has a live job
                 if (!AppConfiguration.Instance.IsStandaloneDeployment)
                 {
-                    flags |= JobOperationStatus.OperationFlags.DispatchingRequestToServer;
+                    flags |= JobOperationStatus.OperationFlags.Upload;
                 }
 
                 SendLocalJobOperationStatusNotification(true, job.UID, flags, false);
@@ -380,13 +380,13 @@ namespace TalvoNix.JobServices
             if (!job.IsBidMaster)
             {
                 JobOperationStatus.OperationFlags flags =
-                    JobOperationStatus.OperationFlags.LoadingLatestSchema |
-                    JobOperationStatus.OperationFlags.UpgradingData |
-                    JobOperationStatus.OperationFlags.SavingUpgradedData;
+                    JobOperationStatus.OperationFlags.UpgradeSchemaAndLoad |
+                    JobOperationStatus.OperationFlags.UpgradeData |
+                    JobOperationStatus.OperationFlags.UpgradeSave;
 
                 if (job.IsUpgradeBackupNeeded)
                 {
-                    flags |= JobOperationStatus.OperationFlags.CreatingUpgradeBackup;
+                    flags |= JobOperationStatus.OperationFlags.UpgradeBackup;
                 }
 
                 SendLocalJobOperationStatusNotification(true, job.UID, flags, false);
@@ -412,7 +412,7 @@ namespace TalvoNix.JobServices
                 {
                     // let the client know that the job operation is complete
                     SendLocalJobOperationStatusNotification(true, job.UID,
-                        JobOperationStatus.OperationFlags.SavingUpgradedData, true);
+                        JobOperationStatus.OperationFlags.UpgradeSave, true);
                 }
             }
         }
@@ -473,7 +473,7 @@ namespace TalvoNix.JobServices
                 return;
 
             JobOperationStatus.OperationStage stage = isComplete ?
-                JobOperationStatus.OperationStage.Ended : JobOperationStatus.OperationStage.Starting;
+                JobOperationStatus.OperationStage.Finish : JobOperationStatus.OperationStage.Start;
 
             IRequest request = CreateRequest("JobOperationStatusNotification", true, null,
                 null, false);
@@ -506,7 +506,7 @@ namespace TalvoNix.JobServices
             Request request = new Request(BusinessObjectFactory.ServerProxy.ClientUID,
                 "JobOperationStatusNotification", true, recipientUids, null, null, null);
             request.IsInstantResponse = true;
-            request.Data = new JobOperationStatus(jobUid, operation, JobOperationStatus.OperationStage.Ended);
+            request.Data = new JobOperationStatus(jobUid, operation, JobOperationStatus.OperationStage.Finish);
 
             BusinessObjectFactory.ServerProxy.Post(request, false);
         }

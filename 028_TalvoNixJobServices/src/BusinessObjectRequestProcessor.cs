@@ -238,7 +238,7 @@ namespace TalvoNix.JobServices
 					if (IsCurrentRequestUsingDisplaySettings)
 						return CurrentRequestData.UMViewMode;
 					else
-						return UnitOfMeasureViewMode.Default;
+						return UnitOfMeasureViewMode.Normal;
 				else
 					return AppConfiguration.Instance.UMViewMode;
 			}
@@ -433,7 +433,7 @@ namespace TalvoNix.JobServices
 					// To make the standalone process appear more natural, we post a response to the
 					// local job operation finish.
 					if (!AppConfiguration.Instance.IsStandaloneDeployment)
-						BusinessObjectRequestManager.PostLocalJobOperationFinishNotification(jobUid, JobOperationStatus.OperationFlags.Loaded);
+						BusinessObjectRequestManager.PostLocalJobOperationFinishNotification(jobUid, JobOperationStatus.OperationFlags.Load);
 
                     StoredJobState storedJobState = request.GetDataValue("GetStoredJobStateResponse") as StoredJobState;
 

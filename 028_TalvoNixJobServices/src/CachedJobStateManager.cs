@@ -30,7 +30,7 @@ namespace TalvoNix.JobServices
 
 		public override BaseJobState Update(Guid jobUniqueIdentifier, BaseJobState deltaState)
 		{
-			Log(Level.Info, true, "{0}.Update({1}, {2} (SaveID: {3}))", GetType().Name, jobUniqueIdentifier, deltaState, deltaState.SaveID);
+			Log(Level.Information, true, "{0}.Update({1}, {2} (SaveID: {3}))", GetType().Name, jobUniqueIdentifier, deltaState, deltaState.SaveID);
 
 			StoredJobState fullState = null;
 			Mutex jobCacheMutex = null;

@@ -219,7 +219,7 @@ namespace TalvoNix.JobServices
 
 			if (mChildFactory.mUnitOfMeasureColumnInfo != null && mChildFactory.mUnitOfMeasureColumnInfo.mColumnName == mColumnName)
 			{
-				if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.StandardOnly || BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.MetricOnly)
+				if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.English || BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Metric)
 				{
 					return true;
 				}

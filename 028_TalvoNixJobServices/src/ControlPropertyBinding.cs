@@ -172,12 +172,12 @@ namespace TalvoNix.JobServices
                 // then raises TargetException for an instance property, which is logged and
                 // rethrown.
                 if( bo == null ){
-                    LogManager.Log( Level.INFO, "**Attempt to get property from null instance at :\n" +
+                    LogManager.Log( Level.Information, "**Attempt to get property from null instance at :\n" +
                                     new  StackTrace().ToString() );
                 }
                 return mPropertyInfo.GetValue( bo, mEmptyIndex );
             }catch( System.Reflection.TargetException e ){
-                LogManager.Log( Level.INFO, "Error reading from property " + mPropertyInfo.Name + " on instance: " + bo );
+                LogManager.Log( Level.Information, "Error reading from property " + mPropertyInfo.Name + " on instance: " + bo );
                 LogManager.Log( e.InnerException );
                 LogManager.Log( e );
                 throw;

@@ -324,31 +324,31 @@ namespace TalvoNix.JobServices
 				if (this.mCostTable == null)
 				{
 					this.CreateCostTable();
-					AddColumn(CostCategoryColumnName, null, FieldFormat.String, true);
+					AddColumn(CostCategoryColumnName, null, FieldFormat.Text, true);
 
 					if (ShowUnitCosts)
 					{
 						if (ShowScales)
 						{
-							AddColumn(UnitCostScale1ColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Dollars, mIsReadOnly);
-							AddColumn(UnitCostScale2ColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Dollars, mIsReadOnly);
-							AddColumn(UnitCostScale3ColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Dollars, mIsReadOnly);
+							AddColumn(UnitCostScale1ColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Currency, mIsReadOnly);
+							AddColumn(UnitCostScale2ColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Currency, mIsReadOnly);
+							AddColumn(UnitCostScale3ColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Currency, mIsReadOnly);
 						}
 						else
 						{
-							AddColumn(UnitCostColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Dollars, mIsReadOnly);
+							AddColumn(UnitCostColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Currency, mIsReadOnly);
 						}
 					}
 
 					if (ShowSubjectCosts)
 					{
-						AddColumn(SubjectCostColumnName, mTreeControl.repositoryItemReadOnly, FieldFormat.Dollars, true);
+						AddColumn(SubjectCostColumnName, mTreeControl.repositoryItemReadOnly, FieldFormat.Currency, true);
 					}
 
 					if (ShowRates)
 					{
 						AddColumn(RateColumnName, mTreeControl.repositoryItemPercents, FieldFormat.Percent, mIsReadOnly);
-						AddColumn(IsPercentColumnName, mTreeControl.repositoryItemIsPercent, FieldFormat.String, true);
+						AddColumn(IsPercentColumnName, mTreeControl.repositoryItemIsPercent, FieldFormat.Text, true);
 						TreeListControl.Columns[IsPercentColumnName].ColumnEdit = repositoryItemIndicator;
 						TreeListControl.Columns[IsPercentColumnName].ImageOptions.Image = (Image)ImageUtility.GetImage("DriverLeftRight.svg", new Size(24, 24), true);
 						TreeListControl.Columns[IsPercentColumnName].ImageOptions.Alignment = StringAlignment.Center;
@@ -356,7 +356,7 @@ namespace TalvoNix.JobServices
 
 					if (ShowTotalCosts)
 					{
-						AddColumn(TotalCostColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Dollars, mIsReadOnly);
+						AddColumn(TotalCostColumnName, mTreeControl.repositoryItemAmounts, FieldFormat.Currency, mIsReadOnly);
 					}
 
 					if (ShowBillingRates)
@@ -702,29 +702,29 @@ namespace TalvoNix.JobServices
 					if (ShowScales)
 					{
 						mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(UnitCostScale1ColumnName),
-							DecimalPrecision.Amounts, FieldFormat.Dollars, currency);
+							DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
 						mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(UnitCostScale2ColumnName),
-							DecimalPrecision.Amounts, FieldFormat.Dollars, currency);
+							DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
 						mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(UnitCostScale3ColumnName),
-							DecimalPrecision.Amounts, FieldFormat.Dollars, currency);
+							DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
 					}
 					else
 					{
 						mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(UnitCostColumnName),
-							DecimalPrecision.Amounts, FieldFormat.Dollars, currency);
+							DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
 					}
 				}
 
 				if (ShowSubjectCosts)
 				{
 					mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(SubjectCostColumnName),
-						DecimalPrecision.Hours, FieldFormat.Dollars, currency);
+						DecimalPrecision.Quantity, FieldFormat.Currency, currency);
 				}
 
 				if (ShowTotalCosts)
 				{
 					mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(TotalCostColumnName),
-						DecimalPrecision.Hours, FieldFormat.Dollars, currency);
+						DecimalPrecision.Quantity, FieldFormat.Currency, currency);
 				}
 
 				// load data
@@ -1174,15 +1174,15 @@ namespace TalvoNix.JobServices
 			// with the resolved currency.
 			if (fieldName == TotalCostColumnName || fieldName == SubjectCostColumnName)
 			{
-				mDpController.AddTreeListColumn(tlc, DecimalPrecision.Hours, fType);
+				mDpController.AddTreeListColumn(tlc, DecimalPrecision.Quantity, fType);
 			}
 			else if (fieldName == RateColumnName)
 			{
-				mDpController.AddTreeListColumn(tlc, DecimalPrecision.Ratios, fType);
+				mDpController.AddTreeListColumn(tlc, DecimalPrecision.ShortPercent, fType);
 			}
 			else
 			{
-				mDpController.AddTreeListColumn(tlc, DecimalPrecision.Amounts, fType);
+				mDpController.AddTreeListColumn(tlc, DecimalPrecision.CostSummary, fType);
 			}
 
 			tlc.OptionsColumn.AllowMove = false;
@@ -1459,7 +1459,7 @@ namespace TalvoNix.JobServices
 						// format for percentage-based markups in billing rates
 						else if (ShowBillingRates && (int)e.Node["CostCategoryUID"] == 352)
 						{
-							e.Value = DecimalPrecisionController.FormatValue(DecimalPrecision.Ratios, FieldFormat.Percent, (ICurrency)null, val);
+							e.Value = DecimalPrecisionController.FormatValue(DecimalPrecision.ShortPercent, FieldFormat.Percent, (ICurrency)null, val);
 						}
 					}
 					break;

@@ -59,7 +59,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Decimal columns use DollarCents precision unless the attribute says otherwise.
 		/// </summary>
-		private DecimalPrecision mDecimalPrecision = DecimalPrecision.DollarCents;
+		private DecimalPrecision mDecimalPrecision = DecimalPrecision.Two;
 		private FieldFormat mFieldFormat;
 		private string mEnablingProperty;
 		private bool mUseMemoEditor = DEFAULT_USE_MEMO_EDITOR;

@@ -67,7 +67,7 @@ namespace TalvoNix.JobServices {
                         mIsExcelInstalled = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("Excel.Application") != null;
                     } catch (Exception ex) {
                         // Assume true
-                        LogManager.Log(Level.Warn, ex);
+                        LogManager.Log(Level.Warning, ex);
                         // If the registry cannot be read, Excel is assumed present so that startup
                         // is not blocked.
                         mIsExcelInstalled = true;
@@ -548,7 +548,7 @@ namespace TalvoNix.JobServices {
                 }
             } catch (Exception ex) {
                 // do not want to degrade the use of Bid Build
-                LogManager.Log(Level.Warn, ex);
+                LogManager.Log(Level.Warning, ex);
             }
         }
 

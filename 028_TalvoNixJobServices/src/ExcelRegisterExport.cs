@@ -833,7 +833,7 @@ namespace TalvoNix.JobServices
                 // Common-format columns get a currency symbol unless the form gives its own Excel
                 // format. The currency comes from the form, then the business object, then a
                 // DataRowView's CurrencyString column, and last the job display currency.
-                if (gridFieldFormat == FieldFormat.Common) //перекрывающие настройки надо обрабатывать иначе
+                if (gridFieldFormat == FieldFormat.Number) //перекрывающие настройки надо обрабатывать иначе
                 {
                     if (mFormatProvider?.GetExcelFormat(mView, rowObj, gridColumn.FieldName) == null)
                     {

@@ -17,7 +17,7 @@ using DevExpress.XtraEditors.Controls;
 using TalvoNix;
 using TalvoNix.JobServices;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Condition;
+using static TalvoNix.DataAccess.Condition;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
@@ -583,8 +583,8 @@ namespace TalvoNix.JobServices
 		{
 			BusinessObjectView view = new BusinessObjectView(BidMaster.Instance, JobFactory.GetFactory(), true);
 			Filter f = new Filter();
-			f.AddCondition("Code", OperatorType.NotEqual, "HDLibrary");
-			f.AddCondition("Code", OperatorType.NotEqual, mJob.Code);
+			f.AddCondition("Code", OperatorType.NOT_EQUAL, "HDLibrary");
+			f.AddCondition("Code", OperatorType.NOT_EQUAL, mJob.Code);
 			view.SetRawFilter(f);
 			view.Sort = "Code ASC";
 			view.ResetItems();

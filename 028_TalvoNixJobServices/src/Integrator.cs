@@ -4,7 +4,6 @@ using ExcelApp = Microsoft.Office.Interop.Excel.ApplicationClass;
 
 using TalvoNix;
 using TalvoNix.Estimating.ExcelIntegrator;
-using TalvoNix.CommonStrings.Resources;
 using TalvoNix.SecurityServices;
 using TalvoNix.SecurityServices.Authentication;
 using TalvoNix.UserInterface;

@@ -14,7 +14,6 @@ using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.JobServices.SchedulePerformanceServices;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.ArchiveServices;
-using CommonStrings;
 
 namespace TalvoNix.JobServices
 {

@@ -98,7 +98,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the latitude of where the job is located
 		/// </summary>
-		[DatabaseColumn("Latitude", SqlDbType.Float, 8, HumanReadableIndex = 8.01F, DecimalPrecision = DecimalPrecision.Ultimate)]
+		[DatabaseColumn("Latitude", SqlDbType.Float, 8, HumanReadableIndex = 8.01F, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double Latitude
 		{
 			get { return GetColumnDouble("Latitude"); }
@@ -108,7 +108,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the longitude of where the job is located
 		/// </summary>
-		[DatabaseColumn("Longitude", SqlDbType.Float, 8, HumanReadableIndex = 8.02F, DecimalPrecision = DecimalPrecision.Ultimate)]
+		[DatabaseColumn("Longitude", SqlDbType.Float, 8, HumanReadableIndex = 8.02F, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double Longitude
 		{
 			get { return GetColumnDouble("Longitude"); }
@@ -118,7 +118,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the contract length time for the Job
 		/// </summary>
-		[DatabaseColumn("ContractDuration", SqlDbType.Float, 8, HumanReadableIndex = 13, DecimalPrecision = DecimalPrecision.Decimal)]
+		[DatabaseColumn("ContractDuration", SqlDbType.Float, 8, HumanReadableIndex = 13, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double ContractDuration
 		{
 			get { return GetColumnDouble("ContractDuration"); }
@@ -195,7 +195,7 @@ namespace TalvoNix.JobServices
 		/// Gets or sets the forecast duration for the Job.
 		/// </summary>
 		/// DEFECTS FIXED: 516730
-		[DatabaseColumn("Duration", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.Decimal)]
+		[DatabaseColumn("Duration", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double Duration
 		{
 			get { return GetColumnDouble("Duration"); }
@@ -279,7 +279,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the number of plan holders for the Job.
 		/// </summary>
-		[DatabaseColumn("PlanHolders", SqlDbType.Float, 8, HumanReadableIndex = 25, DecimalPrecision = DecimalPrecision.Decimal, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("PlanHolders", SqlDbType.Float, 8, HumanReadableIndex = 25, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false)]
 		public double PlanHolders
 		{
 			get { return GetColumnDouble("PlanHolders"); }
@@ -312,7 +312,7 @@ namespace TalvoNix.JobServices
 		/// Unemployment/Government charges for the Job.
 		/// DEFECTS FIXED: #335258
 		/// </summary>
-		[DatabaseColumn("StandardTax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ExtendedDecimal)]
+		[DatabaseColumn("StandardTax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double StandardTax
 		{
 			get { return GetColumnDouble("StandardTax"); }
@@ -322,7 +322,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Work hours per labor burden shift for the Job.
 		/// </summary>
-		[DatabaseColumn("WorkHoursPerShift", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Standard)]
+		[DatabaseColumn("WorkHoursPerShift", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two)]
 		public double WorkHoursPerShift
 		{
 			get { return GetColumnDouble("WorkHoursPerShift"); }
@@ -340,7 +340,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Pay hours per labor burden shift for the Job.
 		/// </summary>
-		[DatabaseColumn("PayHoursPerShift", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Standard)]
+		[DatabaseColumn("PayHoursPerShift", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two)]
 		public double PayHoursPerShift
 		{
 			get { return GetColumnDouble("PayHoursPerShift"); }
@@ -357,7 +357,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Number of shifts per day for the Job.
 		/// </summary>
-		[DatabaseColumn("ShiftsPerDay", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Standard)]
+		[DatabaseColumn("ShiftsPerDay", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two)]
 		public double ShiftsPerDay
 		{
 			get { return GetColumnDouble("ShiftsPerDay"); }
@@ -367,7 +367,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Number of work days per week for the Job.
 		/// </summary>
-		[DatabaseColumn("DaysPerWeek", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Standard)]
+		[DatabaseColumn("DaysPerWeek", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two)]
 		public double DaysPerWeek
 		{
 			get { return GetColumnDouble("DaysPerWeek"); }
@@ -453,7 +453,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the wage scale #1 for the Job.
 		/// </summary>
-		[DatabaseColumn("WageScale1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Financial)]
+		[DatabaseColumn("WageScale1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
 		public double WageScale1
 		{
 			get { return GetColumnDouble("WageScale1"); }
@@ -463,7 +463,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the wage scale #2 for the Job.
 		/// </summary>
-		[DatabaseColumn("WageScale2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Financial)]
+		[DatabaseColumn("WageScale2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
 		public double WageScale2
 		{
 			get { return GetColumnDouble("WageScale2"); }
@@ -473,7 +473,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the wage scale #3 for the Job.
 		/// </summary>
-		[DatabaseColumn("WageScale3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Financial)]
+		[DatabaseColumn("WageScale3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
 		public double WageScale3
 		{
 			get { return GetColumnDouble("WageScale3"); }
@@ -525,7 +525,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating MBE.
 		/// </summary>
-		[DatabaseColumn("MBE", SqlDbType.Float, 8, HumanReadableIndex = 31, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("MBE", SqlDbType.Float, 8, HumanReadableIndex = 31, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double MBE
 		{
 			get { return GetColumnDouble("MBE"); }
@@ -535,7 +535,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating WBE.
 		/// </summary>
-		[DatabaseColumn("WBE", SqlDbType.Float, 8, HumanReadableIndex = 32, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("WBE", SqlDbType.Float, 8, HumanReadableIndex = 32, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double WBE
 		{
 			get { return GetColumnDouble("WBE"); }
@@ -545,7 +545,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating DBE.
 		/// </summary>
-		[DatabaseColumn("DBE", SqlDbType.Float, 8, HumanReadableIndex = 33, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("DBE", SqlDbType.Float, 8, HumanReadableIndex = 33, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double DBE
 		{
 			get { return GetColumnDouble("DBE"); }
@@ -555,7 +555,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE1.
 		/// </summary>
-		[DatabaseColumn("OBE1", SqlDbType.Float, 8, HumanReadableIndex = 34.01f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE1", SqlDbType.Float, 8, HumanReadableIndex = 34.01f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE1
 		{
 			get { return GetColumnDouble("OBE1"); }
@@ -565,7 +565,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE2.
 		/// </summary>
-		[DatabaseColumn("OBE2", SqlDbType.Float, 8, HumanReadableIndex = 34.02f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE2", SqlDbType.Float, 8, HumanReadableIndex = 34.02f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE2
 		{
 			get { return GetColumnDouble("OBE2"); }
@@ -575,7 +575,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE3.
 		/// </summary>
-		[DatabaseColumn("OBE3", SqlDbType.Float, 8, HumanReadableIndex = 34.03f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE3", SqlDbType.Float, 8, HumanReadableIndex = 34.03f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE3
 		{
 			get { return GetColumnDouble("OBE3"); }
@@ -585,7 +585,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE4.
 		/// </summary>
-		[DatabaseColumn("OBE4", SqlDbType.Float, 8, HumanReadableIndex = 34.04f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE4", SqlDbType.Float, 8, HumanReadableIndex = 34.04f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE4
 		{
 			get { return GetColumnDouble("OBE4"); }
@@ -595,7 +595,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE5.
 		/// </summary>
-		[DatabaseColumn("OBE5", SqlDbType.Float, 8, HumanReadableIndex =  34.05f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE5", SqlDbType.Float, 8, HumanReadableIndex =  34.05f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE5
 		{
 			get { return GetColumnDouble("OBE5"); }
@@ -605,7 +605,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE6.
 		/// </summary>
-		[DatabaseColumn("OBE6", SqlDbType.Float, 8, HumanReadableIndex = 34.06f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE6", SqlDbType.Float, 8, HumanReadableIndex = 34.06f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE6
 		{
 			get { return GetColumnDouble("OBE6"); }
@@ -615,7 +615,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the task of overhead application for calculating OBE7.
 		/// </summary>
-		[DatabaseColumn("OBE7", SqlDbType.Float, 8, HumanReadableIndex = 34.07f, DecimalPrecision = DecimalPrecision.ExtendedDecimal, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("OBE7", SqlDbType.Float, 8, HumanReadableIndex = 34.07f, DecimalPrecision = DecimalPrecision.Calculated, IsDisplayedInLookUpEdit = false, IsCaptionDynamic = true)]
 		public double OBE7
 		{
 			get { return GetColumnDouble("OBE7"); }

@@ -571,7 +571,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for labor.
         /// </summary>
         /// <value>The actual billing markup for labor.</value>
-        [DatabaseColumn("BillingMarkupLabor", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupLabor", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupLabor
         {
             get
@@ -587,7 +587,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Owned Equip.
         /// </summary>
         /// <value>The actual billing markup for Owned Equip.</value>
-        [DatabaseColumn("BillingMarkupOwnedEquip", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupOwnedEquip", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupOwnedEquip
         {
             get
@@ -604,7 +604,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Rented Equip.
         /// </summary>
         /// <value>The actual billing markup for Rented Equip.</value>
-        [DatabaseColumn("BillingMarkupRentedEquip", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupRentedEquip", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupRentedEquip
         {
             get
@@ -620,7 +620,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Material.
         /// </summary>
         /// <value>The actual billing markup for Material.</value>
-        [DatabaseColumn("BillingMarkupMaterial", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupMaterial", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupMaterial
         {
             get
@@ -637,7 +637,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Installed Equipment.
         /// </summary>
         /// <value>The actual billing markup for Installed Equipment.</value>
-        [DatabaseColumn("BillingMarkupInstalledEquip", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupInstalledEquip", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupInstalledEquip
         {
             get
@@ -653,7 +653,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Supply.
         /// </summary>
         /// <value>The actual billing markup for Supply.</value>
-        [DatabaseColumn("BillingMarkupSupply", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupSupply", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupSupply
         {
             get
@@ -669,7 +669,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Unique.
         /// </summary>
         /// <value>The actual billing markup for Unique.</value>
-        [DatabaseColumn("BillingMarkupUnique", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupUnique", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupUnique
         {
             get
@@ -686,7 +686,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Subcontract.
         /// </summary>
         /// <value>The actual billing markup for Subcontract.</value>
-        [DatabaseColumn("BillingMarkupSubcontract", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupSubcontract", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupSubcontract
         {
             get
@@ -702,7 +702,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the actual billing markup for Ad Hoc.
         /// </summary>
         /// <value>The actual billing markup for Ad Hoc.</value>
-        [DatabaseColumn("BillingMarkupAdHoc", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Billing)]
+        [DatabaseColumn("BillingMarkupAdHoc", System.Data.SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary)]
         public double BillingMarkupAdHoc
         {
             get
@@ -920,7 +920,7 @@ namespace TalvoNix.JobServices
         /// Gets or sets the phase code starting number.
         /// </summary>
         /// <value>The phase code starting number.</value>
-        [DatabaseColumn("PhaseCodeStartingNumber", System.Data.SqlDbType.Int, 4, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, FieldFormat = FieldFormat.Integer)]
+        [DatabaseColumn("PhaseCodeStartingNumber", System.Data.SqlDbType.Int, 4, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, FieldFormat = FieldFormat.Number)]
         public int PhaseCodeStartingNumber
         {
             get

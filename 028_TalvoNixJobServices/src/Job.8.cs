@@ -626,7 +626,7 @@ namespace TalvoNix.JobServices
 					= JobArchiveReference.FromPsuedoPath(AutoArchiveFilename);
 
 				//Archive the file locally, including attachments and timesheets.
-				if (Archive(path, JobArchiveType.FullArchive,
+				if (Archive(path, JobArchiveType.MDF,
 					/* on server */ false, /* include attachments */ true, /* include timesheets */ true,
 					/* remove access restriction */ false))
 				{

@@ -774,11 +774,11 @@ namespace TalvoNix.JobServices
 				}
 				else if (errorMessage.IndexOf("currently in use") >= 0)
 				{
-					LogManager.Log(Level.Warn, "Operation aborted.  Failed to detach database {0} because it is currently in use by other users or other programs.\n\n{1}", Code, errorMessage);
+					LogManager.Log(Level.Warning, "Operation aborted.  Failed to detach database {0} because it is currently in use by other users or other programs.\n\n{1}", Code, errorMessage);
 				}
 				else
 				{
-					LogManager.Log(Level.Warn, "Operation aborted.  Failed to detach database {0}.\n\n{1}", Code, errorMessage);
+					LogManager.Log(Level.Warning, "Operation aborted.  Failed to detach database {0}.\n\n{1}", Code, errorMessage);
 				}
 			}
 
@@ -1012,7 +1012,7 @@ namespace TalvoNix.JobServices
 			}
 		}
 
-		[DatabaseColumn("MaintenanceWageScale1", SqlDbType.Float, 8, EnablingProperty = "IsMaintenanceShiftArrangementsCustom", DecimalPrecision = DecimalPrecision.ThreeDecimals)]
+		[DatabaseColumn("MaintenanceWageScale1", SqlDbType.Float, 8, EnablingProperty = "IsMaintenanceShiftArrangementsCustom", DecimalPrecision = DecimalPrecision.Three)]
 		public double MaintenanceWageScale1
 		{
 			get
@@ -1026,7 +1026,7 @@ namespace TalvoNix.JobServices
 				UpdateWageScales("MaintenanceWageScale", 0, value);
 			}
 		}
-		[DatabaseColumn("MaintenanceWageScale2", SqlDbType.Float, 8, EnablingProperty = "IsMaintenanceShiftArrangementsCustom", DecimalPrecision = DecimalPrecision.ThreeDecimals)]
+		[DatabaseColumn("MaintenanceWageScale2", SqlDbType.Float, 8, EnablingProperty = "IsMaintenanceShiftArrangementsCustom", DecimalPrecision = DecimalPrecision.Three)]
 		public double MaintenanceWageScale2
 		{
 			get

@@ -118,7 +118,7 @@ namespace TalvoNix.JobServices
 				filter = new Filter();
 				// Limits the default maintenance labor choices to assemblies with a crew, matching
 				// the ManCount check used when resolving by code.
-				filter.AddCondition("ManCount", Condition.OperatorType.GreaterThan, 0);
+				filter.AddCondition("ManCount", Condition.OperatorType.GREATER_THAN, 0);
 			}
 			else
 			{

@@ -414,7 +414,7 @@ namespace TalvoNix.JobServices
 
 											jobLoadTimer.Stop();
 
-											LogManager.LogImportant(Level.Info, "Job: '{0}' ({1}) - Load took {2} ms.",
+											LogManager.LogImportant(Level.Information, "Job: '{0}' ({1}) - Load took {2} ms.",
 												Code, UID, jobLoadTimer.ElapsedMilliseconds);
 
 										}

@@ -11,7 +11,7 @@ using System.Windows.Forms;
 
 using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.CommonStrings;
-using TalvoNix.CommonStrings.Tokens;
+using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.DataAccess;
 using TalvoNix.DataAccess.DataNetwork;
 using TalvoNix.JobServices.BenchmarkServices;
@@ -4061,7 +4061,7 @@ namespace TalvoNix.JobServices
 		{
 			get
 			{
-				if (AppConfiguration.Instance.SpreadsheetApplication != SpreadsheetApplication.Excel)
+				if (AppConfiguration.Instance.SpreadsheetApplication != SpreadsheetApplication.MSExcel)
 				{
 					return SpreadsheetManager.Instance;
 				}

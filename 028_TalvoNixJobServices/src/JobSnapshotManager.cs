@@ -7,8 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using TalvoNix.ActiveDirectoryServices;
-using TalvoNix.CommonStrings.Tokens.FoldersAndFiles;
-using TalvoNix.CommonStrings.Tokens.ReportValidation;
+using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.DataAccess;
 using TalvoNix.DataAccess.Exceptions;
 using TalvoNix.Hosting;
@@ -765,7 +764,7 @@ namespace TalvoNix.JobServices
                 archiveStream.CopyTo(backupStream);
             }
 
-            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Gzip : JobArchiveType.Legacy;
+            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Bacpac : JobArchiveType.MDF;
             bool archived = job.Archive(archiveReference, type, true, true, true, true);
 
             writeLock.Stop();
@@ -920,7 +919,7 @@ namespace TalvoNix.JobServices
             writeLock.Start();
 
             bool rowAdded = false;
-            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Gzip : JobArchiveType.Legacy;
+            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Bacpac : JobArchiveType.MDF;
             bool archived = job.Archive(archiveReference, type, true, includeAttachments, true, true);
             if (archived)
             {

@@ -14,7 +14,7 @@ namespace TalvoNix.JobServices
 	public class MaxTimesheetNumberTracker : BaseRequestConsumer
 	{
 		public MaxTimesheetNumberTracker()
-			: base(ThreadingModel.Blocking)
+			: base(ThreadingModel.DedicatedThread)
 		{
 			mUpdateCommand = new SqlCommand();
 			// The WHERE clause makes the update only ever raise the stored value, so a smaller

@@ -62,7 +62,7 @@ namespace TalvoNix.JobServices
 							// present means the block already ran. The check keeps a second pass
 							// from failing on CREATE TABLE.
 							if (!DataAccessManager.IsTablePresent (DatabaseServer.BidMasterDatabaseName, "CustomColors", bmContext.Connection, bmContext.Transaction)) {
-								LogManager.Log (Level.Info, "Upgrading GridLayouts to use new Filter column");
+								LogManager.Log (Level.Information, "Upgrading GridLayouts to use new Filter column");
 
 								// Update GridLayout Filter column to hold row filter
 								UpgradeColumn (job.Code, "GridLayouts", "Filter", SqlDbType.Image, true, 0, jobContext.Connection, jobContext.Transaction);
@@ -92,7 +92,7 @@ namespace TalvoNix.JobServices
 							// non-BidMaster job that gets here while there are no cost categories.
 							// Later jobs find the table and skip the copy.
 							if( !DataAccessManager.IsTablePresent( DatabaseServer.BidMasterDatabaseName, "PBSDescriptions", bmContext.Connection, bmContext.Transaction ) ) {
-								LogManager.Log( Level.Info, "Upgrading PBSDescriptions, moving into BidMaster" );
+								LogManager.Log( Level.Information, "Upgrading PBSDescriptions, moving into BidMaster" );
 
 								// Copy data into table in BidMaster
 								jobCommand.CommandText = "SELECT UID,ParentUID,SortOrder,-1 AS PredefinedID,Description AS DefaultDescription,Description FROM " + jobContext.TablePrefix + "PBSItems";
@@ -111,7 +111,7 @@ namespace TalvoNix.JobServices
 								ExecuteNonQuery( bmCommand, "UPDATE " + bmContext.TablePrefix + "PBSDescriptions SET DefaultDescription='Total Cost',Description='Total Cost' WHERE DefaultDescription='Cost'" );
 							}
 
-							LogManager.Log( Level.Info, "Upgrading CostCategories, moving into BidMaster" );
+							LogManager.Log( Level.Information, "Upgrading CostCategories, moving into BidMaster" );
 
 							// This runs even when PBSDescriptions already existed, but only while
 							// CostCategories is empty, so the move happens at most once.
@@ -924,7 +924,7 @@ namespace TalvoNix.JobServices
 
 					if( job.IsBidMaster && BidBuildVersion.IsVersionOlder( originalVersion, "13.1.0.3" ) && !DataAccessManager.IsTablePresent( DatabaseServer.BidMasterDatabaseName, "JobSnapshots", bmContext.Connection, bmContext.Transaction ) )
 					{
-						LogManager.Log( Level.Info, "Upgrading BidMaster to allow funtionality for Job Snapshots" );
+						LogManager.Log( Level.Information, "Upgrading BidMaster to allow funtionality for Job Snapshots" );
 						ExecuteNonQuery(bmCommand, "CREATE TABLE " + bmContext.TablePrefix + "JobSnapshots (UID uniqueidentifier NOT NULL PRIMARY KEY,ID nvarchar(200) NOT NULL,Comment nvarchar(300) NULL,JobCode nvarchar(200) NOT NULL,CreateDate DATETIME NOT NULL)");
 					}
 

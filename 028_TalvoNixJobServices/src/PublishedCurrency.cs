@@ -49,7 +49,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Stored as a float but shown with cost precision.
 		/// </summary>
-		[DatabaseColumn("ConversionRate", SqlDbType.Float, 8, DecimalPrecision = UserInterface.DecimalPrecision.Cost)]
+		[DatabaseColumn("ConversionRate", SqlDbType.Float, 8, DecimalPrecision = UserInterface.DecimalPrecision.CostSummary)]
 		public double ConversionRate
 		{
 			get { return GetColumnDouble("ConversionRate"); }

@@ -273,7 +273,7 @@ namespace TalvoNix.JobServices
         /// <summary>
         /// The condition amount.
         /// </summary>
-        [DatabaseColumn("ConditionAmount", SqlDbType.Float, 8, HumanReadableIndex = 3.0f, DecimalPrecision=UserInterface.DecimalPrecision.PennyAbs, FieldFormat = UserInterface.FieldFormat.Money)]
+        [DatabaseColumn("ConditionAmount", SqlDbType.Float, 8, HumanReadableIndex = 3.0f, DecimalPrecision=UserInterface.DecimalPrecision.Two, FieldFormat = UserInterface.FieldFormat.Currency)]
         [ViewDependentColumn("ConditionAmount", ViewDependency.Currency)]
         public double ConditionAmount
         {
@@ -301,7 +301,7 @@ namespace TalvoNix.JobServices
         /// <summary>
         /// The condition percent.
         /// </summary>
-        [DatabaseColumn("ConditionPercent", SqlDbType.Float, 8, HumanReadableIndex = 4.0f, DecimalPrecision = UserInterface.DecimalPrecision.TenThousandth, FieldFormat = UserInterface.FieldFormat.AlwaysSignedPercent)]
+        [DatabaseColumn("ConditionPercent", SqlDbType.Float, 8, HumanReadableIndex = 4.0f, DecimalPrecision = UserInterface.DecimalPrecision.Four, FieldFormat = UserInterface.FieldFormat.Percent)]
         public double ConditionPercent
         {
             get { return this.GetColumnDouble("ConditionPercent"); }

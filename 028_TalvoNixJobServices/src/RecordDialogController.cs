@@ -3958,7 +3958,7 @@ namespace TalvoNix.JobServices
             }
 
             // Unit factor changes matter only while a unit view mode converts displayed values.
-            if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.None)
+            if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Normal)
             {
                 return;
             }

@@ -404,7 +404,7 @@ namespace TalvoNix.JobServices {
             } catch (Exception e) {
                 // One failure stops the loop. The Clear calls below still drop every remaining
                 // entry.
-                LogManager.Log(Level.ERROR, e);
+                LogManager.Log(Level.Error, e);
             }
 
             mVisibleWorkbooksByJob.Clear();

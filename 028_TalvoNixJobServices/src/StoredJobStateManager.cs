@@ -25,7 +25,7 @@ namespace TalvoNix.JobServices
 		private static Hashtable mCostCategoryLoadCommands;
 		private Guid mJobUid;
 
-		public StoredJobStateManager(Guid jobUid) : base(ThreadingModel.Serial)
+		public StoredJobStateManager(Guid jobUid) : base(ThreadingModel.DedicatedThread)
 		{
 			this.mJobUid = jobUid;
 		}
@@ -73,7 +73,7 @@ namespace TalvoNix.JobServices
 				{
 					// The Save finish notification is posted before the save runs, so recipients
 					// are told the operation finished whatever its outcome.
-					this.PostJobOperationFinishNotification(OperationFlags.Save, requestorUids);
+					this.PostJobOperationFinishNotification(OperationFlags.SaveDatabase, requestorUids);
 				}
 				ModifiedJobState modifiedState = (ModifiedJobState) request.GetDataValue("GetModifiedJobStateResponse");
 				response = request.CreateResponse("SaveJobResponse");
@@ -248,7 +248,7 @@ namespace TalvoNix.JobServices
 								{
 									state.SetBusinessObjectValues(factory.TableName, values);
 
-									LogManager.LogImportant(Level.DEBUG, string.Format("Database: '{0}' - reading {1} rows from {2} took {3} ms.",
+									LogManager.LogImportant(Level.Debug, string.Format("Database: '{0}' - reading {1} rows from {2} took {3} ms.",
 										job.Code, values.Count, factory.TableName, factoryStopwatch.ElapsedMilliseconds));
 								}
 							}
@@ -281,7 +281,7 @@ namespace TalvoNix.JobServices
 					if (stopwatch != null)
 					{
 						stopwatch.Stop();
-						LogManager.LogImportant(Level.DEBUG, string.Format("Database: '{0}' ({1}) - reading job state since SaveID {2} took {3} ms.",
+						LogManager.LogImportant(Level.Debug, string.Format("Database: '{0}' ({1}) - reading job state since SaveID {2} took {3} ms.",
 							job.Code, job.UID, saveId, stopwatch.ElapsedMilliseconds));
 					}
 				}
@@ -342,7 +342,7 @@ namespace TalvoNix.JobServices
 					}
 					catch (Exception ex)
 					{
-						LogManager.Log(Level.ERROR, "Error reading values from table '{0}':",
+						LogManager.Log(Level.Error, "Error reading values from table '{0}':",
 							factory.TablePrefix + factory.TableName);
 						LogManager.Log(ex);
 						// The error is rethrown, so one failing table aborts the whole load.
@@ -467,7 +467,7 @@ namespace TalvoNix.JobServices
 				if (connection == null)
 				{
 					LogManager.Log(
-						Level.FATAL,
+						Level.FatalError,
 						"An unexpected error occurred while attempting to save '{0}':  Could not connect to database.",
 						connectionJobCode);
 				}
@@ -502,7 +502,7 @@ namespace TalvoNix.JobServices
 					catch (Exception ex)
 					{
 						LogManager.Log(
-							Level.FATAL,
+							Level.FatalError,
 							"An unexpected error occurred while attempting to save '{0}':  {1}",
 							state.JobCode,
 							ex);
@@ -527,7 +527,7 @@ namespace TalvoNix.JobServices
 						DataAccessManager.CloseDatabaseConnection(connection);
 
 						stopwatch.Stop();
-						LogManager.LogImportant(Level.DEBUG, string.Format("Database: {0} - saving modified job state took {1} ms. Success={2}",
+						LogManager.LogImportant(Level.Debug, string.Format("Database: {0} - saving modified job state took {1} ms. Success={2}",
 							state.JobCode, stopwatch.ElapsedMilliseconds, isSaved));
 					}
 				}

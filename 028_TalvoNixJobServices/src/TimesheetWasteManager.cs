@@ -32,7 +32,7 @@ namespace TalvoNix.JobServices
         // Constructors
         //
         public TimesheetWasteManager()
-            : base(ThreadingModel.SingleThreaded)
+            : base(ThreadingModel.DedicatedThread)
         {
             mCommand = new SqlCommand();
             mCommand.Parameters.Add("@TransactionUID", SqlDbType.UniqueIdentifier, 16);

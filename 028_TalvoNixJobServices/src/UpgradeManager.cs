@@ -15,7 +15,7 @@ namespace TalvoNix.JobServices
         // Constructors
         //
         public UpgradeManager()
-            : base(ThreadingModel.SingleThreaded)
+            : base(ThreadingModel.DedicatedThread)
         {
         }
 

@@ -236,7 +236,7 @@ namespace TalvoNix.JobServices
 				// The Condition is literal and uses NotEqual on FactoryUID. It is the first
 				// condition, and the field-name conditions below are added after it as a child
 				// filter.
-				Condition condition = new Condition(filter, "FactoryUID", Condition.OperatorType.NotEqual, RegisterUID);
+				Condition condition = new Condition(filter, "FactoryUID", Condition.OperatorType.NOT_EQUAL, RegisterUID);
 				condition.IsLiteral = true;
 				filter.AddCondition(condition);
 
@@ -253,24 +253,24 @@ namespace TalvoNix.JobServices
 				if (factory != null && factory.TableName == JobFactory.GetFactory().TableName)
 				{
 					// Only add a choice if the Factory the field points to is the JobFactory
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.Like, "Opt.*TagUID");
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.LIKE, "Opt.*TagUID");
 					orChildFilter.AddCondition(condition);
 				}
 				else
 				{
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.Like, "UserTag");
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.LIKE, "UserTag");
 					orChildFilter.AddCondition(condition);
 					// Each pattern after the first is joined with And. The NotEqual entries
 					// exclude those UID fields even when they match the like patterns.
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.Like, "Tag[1-5]UID"); condition.BooleanOp = Condition.BooleanType.And;
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.LIKE, "Tag[1-5]UID"); condition.BooleanOp = Condition.BooleanType.AND;
 					orChildFilter.AddCondition(condition);
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NotEqual, "ChangeAssignmentUID"); condition.BooleanOp = Condition.BooleanType.And;
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NOT_EQUAL, "ChangeAssignmentUID"); condition.BooleanOp = Condition.BooleanType.AND;
 					orChildFilter.AddCondition(condition);
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NotEqual, "ChangeStatusUID"); condition.BooleanOp = Condition.BooleanType.And;
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NOT_EQUAL, "ChangeStatusUID"); condition.BooleanOp = Condition.BooleanType.AND;
 					orChildFilter.AddCondition(condition);
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NotEqual, "PipeTypeUID"); condition.BooleanOp = Condition.BooleanType.And;
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NOT_EQUAL, "PipeTypeUID"); condition.BooleanOp = Condition.BooleanType.AND;
 					orChildFilter.AddCondition(condition);
-					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NotEqual, "PipeClassUID"); condition.BooleanOp = Condition.BooleanType.And;
+					condition = new Condition(orChildFilter, "FieldName", Condition.OperatorType.NOT_EQUAL, "PipeClassUID"); condition.BooleanOp = Condition.BooleanType.AND;
 					orChildFilter.AddCondition(condition);
 				}
 				
@@ -462,12 +462,12 @@ namespace TalvoNix.JobServices
 				// The factory-level filter for fields requires the key to equal Guid.Empty. For
 				// registers, it keeps only factories whose HasTags is not true. Any other column
 				// gets no filter, which is null.
-				filter.AddCondition(KeyColumnName, Condition.OperatorType.Equal, Guid.Empty);
+				filter.AddCondition(KeyColumnName, Condition.OperatorType.EQUAL, Guid.Empty);
 			}
 			else if (columnInfo.Factory is FactoryFactory)
 			{
 				filter = new Filter();
-				filter.AddCondition("HasTags", Condition.OperatorType.NotEqual, true);
+				filter.AddCondition("HasTags", Condition.OperatorType.NOT_EQUAL, true);
 			}
 
 			return filter;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Configuration;
 
-using TalvoNix.CommonStrings.Tokens;
+using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.DataAccess;
 using TalvoNix.DataAccessStandardSql;
 using TalvoNix.Hosting;

@@ -500,7 +500,7 @@ namespace TalvoNix.ResourceServices
 			{
 				if (!libraryJob.IsLoaded)
 				{
-					LogManager.LogImportant(Level.WARNING, "RequestUpdateAddressBookItems: Library is not loaded.");
+					LogManager.LogImportant(Level.Warning, "RequestUpdateAddressBookItems: Library is not loaded.");
 					return;
 				}
 

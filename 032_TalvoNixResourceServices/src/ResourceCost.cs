@@ -324,7 +324,7 @@ namespace TalvoNix.ResourceServices
 			}
 		}
 
-		[DatabaseColumn("ChargeRate", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, IsDisplayedInLookUpEdit = false, FieldFormat = FieldFormat.FinancialValue)]
+		[DatabaseColumn("ChargeRate", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, IsDisplayedInLookUpEdit = false, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("ChargeRate", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity ChargeRate
 		{
@@ -341,7 +341,7 @@ namespace TalvoNix.ResourceServices
 			}
 		}
 
-		[DatabaseColumn("BillingRate", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.FinancialValue, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BillingRate", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BillingRate", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BillingRate
 		{
@@ -355,7 +355,7 @@ namespace TalvoNix.ResourceServices
 			}
 		}
 
-		[DatabaseColumn("BillingRateMarkup", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.FinancialValue, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BillingRateMarkup", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BillingRateMarkup", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BillingRateMarkup
 		{
@@ -369,7 +369,7 @@ namespace TalvoNix.ResourceServices
 			}
 		}
 
-		[DatabaseColumn("BillingRateMarkupPercent", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.FinancialValue, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Three)]
+		[DatabaseColumn("BillingRateMarkupPercent", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Three)]
 		public double BillingRateMarkupPercent
 		{
 			get
@@ -1020,7 +1020,7 @@ namespace TalvoNix.ResourceServices
 			}
 		}
 
-		[DatabaseColumn("_UnitCost@", SqlDbType.Float, 8, NumberOfIndices = 103, HumanReadableIndex = 1, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.FinancialValue)]
+		[DatabaseColumn("_UnitCost@", SqlDbType.Float, 8, NumberOfIndices = 103, HumanReadableIndex = 1, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("_UnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, NumberOfIndices = 103, IsUnitValue = true)]
 		public DoubleIndexer UnitCost
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using System.Windows.Forms;
-using TalvoNix.UtilityServices.Extensions;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.SecurityServices
@@ -153,7 +152,7 @@ namespace TalvoNix.SecurityServices
             if (result == string.Empty)
             {
                 LogManager.Log(
-                    Level.Warn,
+                    Level.Warning,
                     "ActionDestinationRepository could not find a description for '{0}'.\n{1}",
                     destinationInstance,
                     new StackTrace().ToString());
@@ -211,7 +210,7 @@ namespace TalvoNix.SecurityServices
             if (result == string.Empty)
             {
                 LogManager.Log(
-                    Level.Warn,
+                    Level.Warning,
                     "ActionDestinationRepository could not find a description for '{0}'.\n{1}",
                     destinationInstance,
                     new StackTrace().ToString());

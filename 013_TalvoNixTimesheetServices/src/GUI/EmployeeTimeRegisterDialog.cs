@@ -75,7 +75,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
             TimesheetFactory.IncrementOpenFormsCount();
 
-            if (AppConfiguration.Instance.UMViewMode != UnitOfMeasureViewMode.None)
+            if (AppConfiguration.Instance.UMViewMode != UnitOfMeasureViewMode.Normal)
             {
                 BubbleHelp.Show("TimesheetUnitOfMeasure", 
                     UIContent.TimesheetFormUnitOfMeasureIgnore, this);

@@ -68,7 +68,7 @@ namespace TalvoNix.TimesheetServices.GUI
 			
 			foreach (TextBox intbox in ltbIntegerTextBoxes)
 			{
-				DecimalPrecisionController.AddControl(intbox, DecimalPrecision.Integer, FieldFormat.IntegerCommaSeperated);	
+				DecimalPrecisionController.AddControl(intbox, DecimalPrecision.Integer, FieldFormat.Number);	
 			}
 			// load settings
 			txtLastDays.Text = filterInfo.NumOfDays.ToString();

@@ -193,7 +193,7 @@ namespace TalvoNix.TimesheetServices.GUI
 			TimesheetFactory.IncrementOpenFormsCount();
 
 			// Shows a hint when a non-default unit of measure view is configured.
-			if (AppConfiguration.Instance.UMViewMode != UnitOfMeasureViewMode.Default)
+			if (AppConfiguration.Instance.UMViewMode != UnitOfMeasureViewMode.Normal)
 				BubbleHelp.Show("TimesheetUnitOfMeasure", UIContent.TimesheetFormUnitOfMeasureIgnore, this);
 		}
 
@@ -403,7 +403,7 @@ namespace TalvoNix.TimesheetServices.GUI
 				if (mIsDisplayTotalCosts)
 				{
 					IFormatProvider fmtP;
-					var fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.Cost, FieldFormat.Regular, subCurrency, out fmtP);
+					var fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Number, subCurrency, out fmtP);
 					mCostItemTotalsTable.Rows[6][0] = canShowTotalCosts ? string.Format(fmtP, fmt, subAccountPlannedToDateTotalCost) : emptyText;
 					mCostItemTotalsTable.Rows[7][0] = canShowTotalCosts ? string.Format(fmtP, fmt, subAccountActualTotalCost) : emptyText;
 				}

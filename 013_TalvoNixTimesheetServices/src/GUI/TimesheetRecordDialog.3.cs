@@ -163,13 +163,13 @@ namespace TalvoNix.TimesheetServices.GUI
                     this.mCostItemsTable.Rows[5][columnName] = progress.PeriodQuantity.ToString(this.mQuantityFormatString);
 
                     ICurrency displayedCurrency = progress.DisplayedCurrency;
-                    // The total-cost mode uses DecimalPrecision.Default, and the unit-cost mode
-                    // uses DecimalPrecision.Currency. Both format through the item's own displayed
+                    // The total-cost mode uses DecimalPrecision.Two, and the unit-cost mode
+                    // uses DecimalPrecision.CostSummary. Both format through the item's own displayed
                     // currency.
                     if (this.mIsDisplayTotalCosts)
                     {
                         IFormatProvider formatProvider;
-                        string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Default, FieldFormat.Currency, displayedCurrency, out formatProvider);
+                        string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Two, FieldFormat.Currency, displayedCurrency, out formatProvider);
 
                         this.mCostItemsTable.Rows[6][columnName] = String.Format(formatProvider, formatString,
                             CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, displayedCurrency));
@@ -179,7 +179,7 @@ namespace TalvoNix.TimesheetServices.GUI
                     else
                     {
                         IFormatProvider formatProvider;
-						string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Currency, FieldFormat.Currency, displayedCurrency, out formatProvider);
+						string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Currency, displayedCurrency, out formatProvider);
 
 						this.mCostItemsTable.Rows[6][columnName] = String.Format(formatProvider, formatString,
                             CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, displayedCurrency));
@@ -659,9 +659,9 @@ namespace TalvoNix.TimesheetServices.GUI
                     this.mExpenseDetailsTable = this.BuildDetailGrid(builder, this.gridExpenseDetails, this.gridExpenses
                         , this.mExpenseDetailsTable, this.mExpensesByDetailRow, "TimesheetExpenseUID",
                         new GridColumnInfo[] {
-						 	new GridColumnInfo(QuantityColumnPrefix, UIContent.TimesheetRecordColumnQuantity, typeof(double), DecimalPrecision.Quantity, FieldFormat.Integer),
-                            new GridColumnInfo(UnitCostColumnPrefix, UIContent.TimesheetRecordColumnUnitCost, typeof(double), DecimalPrecision.Currency, FieldFormat.Currency)
-							, new GridColumnInfo(TotalExpenseColumnPrefix, UIContent.TimesheetRecordColumnTotalExpense, typeof(double), DecimalPrecision.Default, FieldFormat.Currency, "{0:C}", true, false)
+						 	new GridColumnInfo(QuantityColumnPrefix, UIContent.TimesheetRecordColumnQuantity, typeof(double), DecimalPrecision.Quantity, FieldFormat.Number),
+                            new GridColumnInfo(UnitCostColumnPrefix, UIContent.TimesheetRecordColumnUnitCost, typeof(double), DecimalPrecision.CostSummary, FieldFormat.Currency)
+							, new GridColumnInfo(TotalExpenseColumnPrefix, UIContent.TimesheetRecordColumnTotalExpense, typeof(double), DecimalPrecision.Two, FieldFormat.Currency, "{0:C}", true, false)
 							, new GridColumnInfo(BillableColumnPrefix, UIContent.TimesheetRecordColumnIsBillable, typeof(bool))
 						}, forceUpdate);
                 }

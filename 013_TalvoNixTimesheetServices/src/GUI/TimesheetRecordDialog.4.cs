@@ -586,14 +586,14 @@ namespace TalvoNix.TimesheetServices.GUI
                     if (mIsDisplayTotalCosts)
                     {
                         IFormatProvider provider;
-                        string fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.Dollar, FieldFormat.Currency, currency, out provider);
+                        string fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Currency, currency, out provider);
                         mCostItemsTable.Rows[6][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, currency));
                         mCostItemsTable.Rows[7][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.ActualTotalCost, currency));
                     }
                     else
                     {
                         IFormatProvider provider;
-                        string fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.Cost, FieldFormat.Currency, currency, out provider);
+                        string fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Currency, currency, out provider);
                         mCostItemsTable.Rows[6][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, currency));
                         mCostItemsTable.Rows[7][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.ActualUnitCost, currency));
                     }

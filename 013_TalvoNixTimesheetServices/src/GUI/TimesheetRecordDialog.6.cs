@@ -507,20 +507,20 @@ namespace TalvoNix.TimesheetServices.GUI
                     // precision.
                     if (mIsDisplayTotalCosts)
                     {
-                        string format = DecimalPrecisionController.GetFormatString(DecimalPrecision.Money, FieldFormat.NoCurrency, currency, out IFormatProvider provider);
+                        string format = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Number, currency, out IFormatProvider provider);
                         mCostItemsTable.Rows[6][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, currency));
                         mCostItemsTable.Rows[7][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.ActualTotalCost, currency));
                     }
                     else
                     {
-                        string format = DecimalPrecisionController.GetFormatString(DecimalPrecision.Cost, FieldFormat.NoCurrency, currency, out IFormatProvider provider);
+                        string format = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Number, currency, out IFormatProvider provider);
                         mCostItemsTable.Rows[6][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, currency));
                         mCostItemsTable.Rows[7][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.ActualUnitCost, currency));
                     }
                 }
                 else
                 {
-                    string costFormat = DecimalPrecisionController.GetFormatString(mIsDisplayTotalCosts ? DecimalPrecision.Money : DecimalPrecision.Cost, FieldFormat.NoCurrency);
+                    string costFormat = DecimalPrecisionController.GetFormatString(mIsDisplayTotalCosts ? DecimalPrecision.CostSummary : DecimalPrecision.CostSummary, FieldFormat.Number);
                     try
                     {
                         double plannedCost = double.Parse((string)mCostItemsTable.Rows[6][fieldName]);

@@ -343,7 +343,7 @@ namespace TalvoNix.TimesheetServices.GUI
 			// recognised. The flag is cleared again after ForceTabPage.
 			mHandlingColumnWidth = true;
 
-			mQuantityFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Quantities, FieldFormat.Full);
+			mQuantityFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Quantity, FieldFormat.Number);
 
 			// Bindings, formats, grid loading and event hookups are done only for the first
 			// controller. Later Init calls reuse them.

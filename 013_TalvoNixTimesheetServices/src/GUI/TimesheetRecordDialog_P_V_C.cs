@@ -244,7 +244,7 @@ namespace TalvoNix.TimesheetServices.GUI
                         new GridColumnInfo("OTHours", UIContent.TimesheetRecordColumnOTHours, typeof(double), "{0:n}"),
                         new GridColumnInfo("DTHours", UIContent.TimesheetRecordColumnDTHours, typeof(double), "{0:n}"),
                         new GridColumnInfo("Hours", UIContent.TimesheetRecordColumnHours, typeof(double), "{0:n}"),
-                        new GridColumnInfo("AddOnTotal", UIContent.TimesheetRecordColumnAddOnTotal, typeof(double), DecimalPrecision.Currency, FieldFormat.Currency, "{0:C}", false, true) });
+                        new GridColumnInfo("AddOnTotal", UIContent.TimesheetRecordColumnAddOnTotal, typeof(double), DecimalPrecision.CostSummary, FieldFormat.Currency, "{0:C}", false, true) });
 
                 using (EmployeeTimeDetailGridBuilder detailGridBuilder = new EmployeeTimeDetailGridBuilder(this, mShowOvertimeColumn, mShowDoubleTimeColumn, mShowBillableColumn))
                 {
@@ -266,8 +266,8 @@ namespace TalvoNix.TimesheetServices.GUI
                     mExpenseTotalsTable,
                     "TimesheetExpenseUID",
                     new GridColumnInfo[] {
-                        new GridColumnInfo("Quantity", UIContent.TimesheetRecordColumnQuantity, typeof(double), DecimalPrecision.Quantity, FieldFormat.DefaultDecimal),
-                        new GridColumnInfo("TotalExpense", UIContent.TimesheetRecordColumnTotalExpense, typeof(double), DecimalPrecision.Currency, FieldFormat.Currency, "{0:C}", true, false) });
+                        new GridColumnInfo("Quantity", UIContent.TimesheetRecordColumnQuantity, typeof(double), DecimalPrecision.Quantity, FieldFormat.Number),
+                        new GridColumnInfo("TotalExpense", UIContent.TimesheetRecordColumnTotalExpense, typeof(double), DecimalPrecision.CostSummary, FieldFormat.Currency, "{0:C}", true, false) });
 
                 using (ExpenseDetailGridBuilder detailGridBuilder = new ExpenseDetailGridBuilder(this))
                 {

@@ -401,7 +401,7 @@ namespace TalvoNix.TimesheetServices.GUI
 		{
 			base.OnLoad(e);
 			TimesheetFactory.IncrementOpenFormsCount();
-			if (AppConfiguration.Instance.UMViewMode != TalvoNix.UtilityServices.Configuration.UnitOfMeasureViewMode.Visible)
+			if (AppConfiguration.Instance.UMViewMode != TalvoNix.UtilityServices.Configuration.UnitOfMeasureViewMode.Normal)
 			{
 				BubbleHelp.Show("TimesheetUnitOfMeasure", UIContent.TimesheetFormUnitOfMeasureIgnore, this);
 			}

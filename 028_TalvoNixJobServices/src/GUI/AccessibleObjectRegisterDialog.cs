@@ -95,14 +95,14 @@ namespace TalvoNix.JobServices.GUI
 			{
                 // Ribbon mode shows only objects that have a ribbon name which is not the
                 // not-applicable marker.
-                filter.AddCondition("RibbonName", Condition.OperatorType.NotEqual, UIContent.NotApplicableAbbreviated);
-                filter.AddCondition("RibbonName", Condition.OperatorType.NotNull, null);
+                filter.AddCondition("RibbonName", Condition.OperatorType.NOT_EQUAL, UIContent.NotApplicableAbbreviated);
+                filter.AddCondition("RibbonName", Condition.OperatorType.NOT_BLANK, null);
             }
             else
             {
                 // Classic mode shows objects that have either name, joined with OR.
-                filter.AddCondition("Name", Condition.OperatorType.NotNull, Condition.BooleanType.Or, null);
-                filter.AddCondition("RibbonName", Condition.OperatorType.NotNull, Condition.BooleanType.Or, null);
+                filter.AddCondition("Name", Condition.OperatorType.NOT_BLANK, Condition.BooleanType.OR, null);
+                filter.AddCondition("RibbonName", Condition.OperatorType.NOT_BLANK, Condition.BooleanType.OR, null);
             }
 
 			mRegisterController.View.SetRawFilter(filter);

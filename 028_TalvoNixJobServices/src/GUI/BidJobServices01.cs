@@ -15,7 +15,6 @@ using TalvoNix.ReportingServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;
-using TalvoNix.UtilityServices.CommonStrings;
 using TalvoNix.UtilityServices.Configuration;
 using DevExpress.XtraRichEdit.API.Native;
 using DevExpress.XtraSpreadsheet;

@@ -369,7 +369,7 @@ namespace TalvoNix.JobServices.GUI
                 {
                     // Cutting in block-select mode is only logged, since records cannot be cut
                     // from a block.
-                    LogManager.Log(Level.Info, "The '{0}' command is invalid while in Block Select mode.", e.Action.CleanCaption);
+                    LogManager.Log(Level.Information, "The '{0}' command is invalid while in Block Select mode.", e.Action.CleanCaption);
                 }
                 else
                 {

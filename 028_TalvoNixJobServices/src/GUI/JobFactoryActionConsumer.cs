@@ -287,7 +287,7 @@ namespace TalvoNix.JobServices.GUI
 					Filter selectionFilter = new Filter();
 					// The selection list offers only jobs whose AppVersion is older than the
 					// running version.
-					selectionFilter.AddCondition( "AppVersion", Condition.OperatorType.Smaller, AppConfiguration.CurrentVersion );
+					selectionFilter.AddCondition( "AppVersion", Condition.OperatorType.LESS_THAN, AppConfiguration.CurrentVersion );
 					JobRegisterDialog.SummaryOfPurpose = UIContent.PromptUpgradeJobs;
 					JobRegisterDialog.IsJobUpgradeSelectionDialog = true;
 					SelectionRegister sr = DialogManager.Instance.ShowSelectionRegisterDialog( BidMaster.Instance, JobFactory.GetFactory(), true, e.ParentForm, selectionFilter );

@@ -178,11 +178,11 @@ namespace TalvoNix.JobServices.GUI
                 var titleBarVerb = UIContent.JobOperationStatusHandlerLoading;
                 // Export takes precedence over DataUpgrade for the title; with neither set the
                 // title says loading.
-                if ((operations & JobOperationStatus.OperationFlags.Export) > 0)
+                if ((operations & JobOperationStatus.OperationFlags.SaveDatabase) > 0)
                 {
                     titleBarVerb = UIContent.JobOperationStatusHandlerSaving;
                 }
-                else if ((operations & JobOperationStatus.OperationFlags.DataUpgrade) > 0)
+                else if ((operations & JobOperationStatus.OperationFlags.UpgradeData) > 0)
                 {
                     titleBarVerb = UIContent.JobOperationStatusHandlerUpgrading;
                 }

@@ -112,23 +112,23 @@ namespace TalvoNix.JobServices.GUI
         private void SetJobsFilter()
         {
             var jobFilter = new Filter();
-            jobFilter.AddCondition("IsTempJob", Condition.OperatorType.Equal, false);
+            jobFilter.AddCondition("IsTempJob", Condition.OperatorType.EQUAL, false);
             if (!ShowTemplateJobs)
             {
                 // Without ShowTemplateJobs, a template dialog lists only templates and a job
                 // dialog lists only non-templates.
-                jobFilter.AddCondition("IsTemplate", IsTemplate ? Condition.OperatorType.Equal : Condition.OperatorType.NotEqual, true);
+                jobFilter.AddCondition("IsTemplate", IsTemplate ? Condition.OperatorType.EQUAL : Condition.OperatorType.NOT_EQUAL, true);
             }
 
             if (!ShowLibraryJob)
             {
-                jobFilter.AddCondition("Code", Condition.OperatorType.NotEqual, "HDLibrary");
+                jobFilter.AddCondition("Code", Condition.OperatorType.NOT_EQUAL, "HDLibrary");
             }
             if (OtherJobsToHide != null)
             {
                 foreach (var hideThisJob in OtherJobsToHide)
                 {
-                    jobFilter.AddCondition("Code", Condition.OperatorType.NotEqual, hideThisJob);
+                    jobFilter.AddCondition("Code", Condition.OperatorType.NOT_EQUAL, hideThisJob);
                 }
             }
 

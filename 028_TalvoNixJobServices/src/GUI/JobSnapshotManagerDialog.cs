@@ -307,7 +307,7 @@ namespace TalvoNix.JobServices.GUI
                     mainJobSubFilter = new Filter();
                     mainJobSubFilter.AddCondition(
                         "UID",
-                        Condition.OperatorType.Equals,
+                        Condition.OperatorType.EQUAL,
                         job.UID);
                 }
 
@@ -992,7 +992,7 @@ namespace TalvoNix.JobServices.GUI
         {
             const string columnName = "HasSnapshots";
             var filter = new Filter();
-            filter.AddCondition(columnName, Condition.OperatorType.Equals, true);
+            filter.AddCondition(columnName, Condition.OperatorType.EQUAL, true);
             ApplyFilter(GridControl.PrimaryView, columnName, filter);
         }
 

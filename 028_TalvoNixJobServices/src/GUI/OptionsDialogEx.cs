@@ -1766,7 +1766,7 @@ namespace TalvoNix.JobServices.GUI
 				}
 				else
 				{
-					this.DeploymentMode = AppConfiguration.DeploymentMode.Server;
+					this.DeploymentMode = AppConfiguration.DeploymentMode.LocalAreaNetwork;
 					this.DbHost = this.GetDbHost(this.mNetworkSettingsDeploymentModeControl.txtAddress);
 				}
 			}

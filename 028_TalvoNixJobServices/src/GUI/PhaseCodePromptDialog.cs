@@ -11,8 +11,8 @@ namespace TalvoNix.JobServices.GUI
 		public PhaseCodePromptDialog(int lastNumber, int defaultStartingNumber)
 			: base(lastNumber, defaultStartingNumber)
 		{
-			base.DecimalPrecisionController.AddControl(txtLastPhaseCode, DecimalPrecision.Ignore);
-			base.DecimalPrecisionController.AddControl(txtStartingPhaseCode, DecimalPrecision.Ignore);
+			base.DecimalPrecisionController.AddControl(txtLastPhaseCode, DecimalPrecision.None);
+			base.DecimalPrecisionController.AddControl(txtStartingPhaseCode, DecimalPrecision.None);
 
 			base.SetControlEnabled(txtLastPhaseCode, false);
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Condition;
+using static TalvoNix.DataAccess.Condition;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 
@@ -106,12 +106,12 @@ namespace TalvoNix.JobServices.GUI
 				// One set of published rows feeds both grids. IsCostItem splits them: false goes
 				// to accounts, true to cost items.
 				var accountFilter = new Filter();
-				accountFilter.AddCondition("IsCostItem", OperatorType.Equals, false);
+				accountFilter.AddCondition("IsCostItem", OperatorType.EQUAL, false);
 				mRegisterControllerAccounts.View.SetDefaultFilter("PublishedJobCode", selectedJobCode);
 				mRegisterControllerAccounts.GridControl.PrimaryView.HiddenFilter = accountFilter;
 
 				var costItemFilter = new Filter();
-				costItemFilter.AddCondition("IsCostItem", OperatorType.Equals, true);
+				costItemFilter.AddCondition("IsCostItem", OperatorType.EQUAL, true);
 				mRegisterControllerCostItems.View.SetDefaultFilter("PublishedJobCode", selectedJobCode);
 				mRegisterControllerCostItems.GridControl.PrimaryView.HiddenFilter = costItemFilter;
 			}

@@ -26,7 +26,7 @@ namespace TalvoNix.JobServices.JobStates
 
 		#region Constructors
 		internal AutoSaveManager()
-			: base(ThreadingModel.Isolated)
+			: base(ThreadingModel.DedicatedThread)
 		{
 			Initialize();
 		}

@@ -223,7 +223,7 @@ namespace TalvoNix.CostItemServices
         [DatabaseColumn("AccountTotalCost", System.Data.SqlDbType.Float, 8,
             HumanReadableIndex = 6.0001f,
             IsReadOnly = true, IsDatabaseColumn = false,
-            DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.Money,
+            DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.CostSummary,
             FieldFormat = TalvoNix.UserInterface.FieldFormat.Currency)]
         [ViewDependentColumn("AccountTotalCost", TalvoNix.JobServices.ViewDependency.HonorsCurrentLocationAttributes)]
         public double AccountTotalCost
@@ -236,7 +236,7 @@ namespace TalvoNix.CostItemServices
             HumanReadableIndex = 6.0005f,
             IsReadOnly = true, IsDatabaseColumn = false, 
             DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.Quantity,
-            FieldFormat = TalvoNix.UserInterface.FieldFormat.Default)]
+            FieldFormat = TalvoNix.UserInterface.FieldFormat.Number)]
         public double AccountTotalManHours
         {
             get { return GetColumnDouble("AccountTotalManHours"); }
@@ -247,7 +247,7 @@ namespace TalvoNix.CostItemServices
             HumanReadableIndex = 6.0006f,
             IsReadOnly = true, IsDatabaseColumn = false,
             DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.Quantity,
-            FieldFormat = TalvoNix.UserInterface.FieldFormat.Default)]
+            FieldFormat = TalvoNix.UserInterface.FieldFormat.Number)]
         public double AccountTotalManHoursMaintenance
         {
             get { return GetColumnDouble("AccountTotalManHoursMaintenance"); }
@@ -258,7 +258,7 @@ namespace TalvoNix.CostItemServices
             HumanReadableIndex = 6.0007f,
             IsReadOnly = true, IsDatabaseColumn = false, 
             DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.Quantity,
-            FieldFormat = TalvoNix.UserInterface.FieldFormat.Default)]
+            FieldFormat = TalvoNix.UserInterface.FieldFormat.Number)]
         public double AccountTotalManHoursWithMaintenance
         {
             get { return GetColumnDouble("AccountTotalManHoursWithMaintenance"); }

@@ -265,7 +265,7 @@ namespace TalvoNix.CostItemServices
         HumanReadableIndex = 8.3f,
         IsReadOnly = true,
         IsDatabaseColumn = false,
-        DecimalPrecision = DecimalPrecision.Currency,
+        DecimalPrecision = DecimalPrecision.CostSummary,
         FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("AccountTotalCost", ViewDependency.UtilizationsUpdate)]
         public double AccountTotalCost
@@ -278,8 +278,8 @@ namespace TalvoNix.CostItemServices
         HumanReadableIndex = 8.5f,
         IsReadOnly = true,
         IsDatabaseColumn = false,
-        DecimalPrecision = DecimalPrecision.Thousandth,
-        FieldFormat = FieldFormat.Numeric)]
+        DecimalPrecision = DecimalPrecision.Three,
+        FieldFormat = FieldFormat.Number)]
         public double AccountTotalManHours
         {
             get { return GetColumnDouble("AccountTotalManHours"); }
@@ -290,8 +290,8 @@ namespace TalvoNix.CostItemServices
         HumanReadableIndex = 8.6f,
         IsReadOnly = true,
         IsDatabaseColumn = false,
-        DecimalPrecision = DecimalPrecision.Thousandth,
-        FieldFormat = FieldFormat.Numeric)]
+        DecimalPrecision = DecimalPrecision.Three,
+        FieldFormat = FieldFormat.Number)]
         public double AccountTotalManHoursMaintenance
         {
             get { return GetColumnDouble("AccountTotalManHoursMaintenance"); }
@@ -302,8 +302,8 @@ namespace TalvoNix.CostItemServices
         HumanReadableIndex = 8.7f,
         IsReadOnly = true,
         IsDatabaseColumn = false,
-        DecimalPrecision = DecimalPrecision.Thousandth,
-        FieldFormat = FieldFormat.Numeric)]
+        DecimalPrecision = DecimalPrecision.Three,
+        FieldFormat = FieldFormat.Number)]
         public double AccountTotalManHoursWithMaintenance
         {
             get { return GetColumnDouble("AccountTotalManHoursWithMaintenance"); }

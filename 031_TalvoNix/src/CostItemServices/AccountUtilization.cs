@@ -1630,28 +1630,28 @@ namespace TalvoNix.CostItemServices
 			get { return Account == null ? mJob.DefaultCurrencyUID : Account.CurrencyUID; }
 		}
 
-		[DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 7.0f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.UnitCost, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 7.0f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity UnitCost
 		{
 			get { return GetColumnUnitQuantity("UnitCost"); }
 			set { SetColumnValueDirect("UnitCost", value); }
 		}
 
-		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 8.0f, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("TotalCost", ViewDependency.Currency)]
+		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 8.0f, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{
 			get { return GetColumnDouble("TotalCost"); }
 			set { SetColumnValueDirect("TotalCost", value); }
 		}
 
-		[DatabaseColumn("PayCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("PayCost", ViewDependency.Currency)]
+		[DatabaseColumn("PayCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("PayCost", ViewDependency.Currency)]
 		public double PayCost
 		{
 			get { return GetColumnDouble("PayCost"); }
 			set { SetColumnValueDirect("PayCost", value); }
 		}
 
-		[DatabaseColumn("_TopLevelCategoryUnitCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 90.0f, FieldFormat = FieldFormat.UnitCost, IsReadOnly = true), ViewDependentColumnAttribute("_TopLevelCategoryUnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 10)]
+		[DatabaseColumn("_TopLevelCategoryUnitCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 90.0f, FieldFormat = FieldFormat.Currency, IsReadOnly = true), ViewDependentColumnAttribute("_TopLevelCategoryUnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 10)]
 		public UnitQuantity GetTopLevelCategoryUnitCost(int index)
 		{
 			return GetColumnUnitQuantity(mTopLevelUnitCostIndexes[index]);
@@ -1662,7 +1662,7 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mTopLevelUnitCostNames[index], value);
 		}
 
-		[DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 91.0f, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = 10)]
+		[DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 91.0f, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = 10)]
 		public double GetTopLevelCategoryTotalCost(int index)
 		{
 			return GetColumnDouble(mTopLevelTotalCostIndexes[index]);
@@ -1673,7 +1673,7 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mTopLevelTotalCostNames[index], value);
 		}
 
-		[DatabaseColumn("_CategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_CategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_CategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_CategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetCategoryTotalCost(int index)
 		{
 			return GetColumnDouble(mTotalCostIndexes[index]);
@@ -1684,7 +1684,7 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mTotalCostNames[index], value);
 		}
 
-		[DatabaseColumn("_CategoryPayCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_CategoryPayCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_CategoryPayCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_CategoryPayCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetCategoryPayCost(int index)
 		{
 			return GetColumnDouble(mPayCostIndexes[index]);
@@ -1695,75 +1695,75 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mPayCostNames[index], value);
 		}
 
-		[DatabaseColumn("ManHours", SqlDbType.Float, 8, HumanReadableIndex = 10.0f, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("ManHours", SqlDbType.Float, 8, HumanReadableIndex = 10.0f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double ManHours
 		{
 			get { return GetColumnDouble("ManHours"); }
 			set { SetColumnValueDirect("ManHours", value); }
 		}
 
-		[DatabaseColumn("NodeManHours", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("NodeManHours", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double NodeManHours
 		{
 			get { return GetColumnDouble("NodeManHours"); }
 			set { SetColumnValueDirect("NodeManHours", value); }
 		}
 
-		[DatabaseColumn("ManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.001f, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("ManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.001f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double ManHoursMaintenance
 		{
 			get { return GetColumnDouble("ManHoursMaintenance"); }
 			set { SetColumnValueDirect("ManHoursMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("NodeManHoursMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("NodeManHoursMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double NodeManHoursMaintenance
 		{
 			get { return GetColumnDouble("NodeManHoursMaintenance"); }
 			set { SetColumnValueDirect("NodeManHoursMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("ManHoursWithMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.021f, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("ManHoursWithMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.021f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double ManHoursWithMaintenance
 		{
 			get { return GetColumnDouble("ManHoursWithMaintenance"); }
 			set { SetColumnValueDirect("ManHoursWithMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("NodeManHoursWithMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("NodeManHoursWithMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double NodeManHoursWithMaintenance
 		{
 			get { return GetColumnDouble("NodeManHoursWithMaintenance"); }
 			set { SetColumnValueDirect("NodeManHoursWithMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20.0f, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity ManHoursPerUM
 		{
 			// A zero quantity has its quotient passed through GetGoodValue.
 			get { return GetGoodValue(ManHours / Quantity); }
 		}
 
-		[DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15.0f, DecimalPrecision = DecimalPrecision.UnitsPerManHour, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("UMPerManHour", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("UMPerManHour", ViewDependency.UnitOfMeasure)]
 		public Quantity UMPerManHour
 		{
 			get { return GetGoodValue(Quantity / ManHours); }
 		}
 
-		[DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.1f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.UnitCost, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("TotalCostPerManHour", ViewDependency.Currency)]
+		[DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.1f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("TotalCostPerManHour", ViewDependency.Currency)]
 		public double TotalCostPerManHour
 		{
 			get { return GetGoodValue(TotalCost / ManHours); }
 		}
 
-		[DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.2f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.UnitCost, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("LaborCostPerManHour", ViewDependency.Currency)]
+		[DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.2f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("LaborCostPerManHour", ViewDependency.Currency)]
 		public double LaborCostPerManHour
 		{
 			// Category 0 of the top-level totals is divided by man hours.
 			get { return GetGoodValue(GetTopLevelCategoryTotalCost(0) / ManHours); }
 		}
 
-		[DatabaseColumn("PrimaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.0f, DecimalPrecision = DecimalPrecision.UnitsPerManHour, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("PrimaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double PrimaryQuantityRatio
 		{
 			get
@@ -1774,7 +1774,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("SecondaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.1f, DecimalPrecision = DecimalPrecision.UnitsPerManHour, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("SecondaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.1f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double SecondaryQuantityRatio
 		{
 			get
@@ -2168,25 +2168,25 @@ namespace TalvoNix.CostItemServices
 			return result == null ? defaultValue : result;
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, HumanReadableIndex = 80.0f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.0f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitLow
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitLow : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, HumanReadableIndex = 80.01f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.01f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitHigh
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitHigh : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, HumanReadableIndex = 80.02f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.02f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitAverage
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitAverage : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Variance, HumanReadableIndex = 80.03f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.03f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkManHoursPerUnitVariance
 		{
 			get
@@ -2195,7 +2195,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.StdDev, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkManHoursPerUnitStdDev
 		{
 			get
@@ -2204,25 +2204,25 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.UnitsPerManHour, HumanReadableIndex = 80.04f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.04f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourLow : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.UnitsPerManHour, HumanReadableIndex = 80.05f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.05f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourHigh : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.UnitsPerManHour, HumanReadableIndex = 80.06f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.06f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourAverage : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Variance, HumanReadableIndex = 80.07f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.07f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitsPerManHourVariance
 		{
 			get
@@ -2231,7 +2231,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.StdDev, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitsPerManHourStdDev
 		{
 			get
@@ -2240,25 +2240,25 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.UnitCost, HumanReadableIndex = 80.08f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostLow", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.08f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostLow", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostLow : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.UnitCost, HumanReadableIndex = 80.09f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostHigh", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.09f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostHigh", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostHigh : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.UnitCost, HumanReadableIndex = 80.1f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostAverage", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.1f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostAverage", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostAverage : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Variance, HumanReadableIndex = 80.11f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.11f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitCostVariance
 		{
 			get
@@ -2267,7 +2267,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.StdDev, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitCostStdDev
 		{
 			get
@@ -2517,25 +2517,25 @@ namespace TalvoNix.CostItemServices
 			get { return UnitOfMeasureUID; }
 		}
 
-		[DatabaseColumn("CurrentBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.08f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+		[DatabaseColumn("CurrentBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.08f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true)]
 		public double CurrentBudgetManHours
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.CurrentManHours; }
 		}
 
-		[DatabaseColumn("CurrentBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.09f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.UnitCost), ViewDependentColumnAttribute("CurrentBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("CurrentBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.09f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("CurrentBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity CurrentBudgetUnitCost
 		{
 			get { return BudgetItem == null ? ZeroUnitQuantityObject : BudgetItem.CurrentUnitCost; }
 		}
 
-		[DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.1f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumnAttribute("CurrentBudgetTotalCost", ViewDependency.Currency)]
+		[DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.1f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumnAttribute("CurrentBudgetTotalCost", ViewDependency.Currency)]
 		public double CurrentBudgetTotalCost
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.CurrentTotalCost; }
 		}
 
-		[DatabaseColumn("_CurrentBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.TotalCost), ViewDependentColumnAttribute("_CurrentBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_CurrentBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("_CurrentBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetCurrentBudgetTotalCost(int categoryIndex)
 		{
 			return BudgetItem == null ? 0 : BudgetItem.GetCurrentTotalCostValue(categoryIndex);
@@ -2559,25 +2559,25 @@ namespace TalvoNix.CostItemServices
 			get { return BudgetItem == null ? UnitOfMeasureUID : BudgetItem.UnitOfMeasureUID; }
 		}
 
-		[DatabaseColumn("OriginalBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.02f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+		[DatabaseColumn("OriginalBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.02f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true)]
 		public double OriginalBudgetManHours
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.OriginalManHours; }
 		}
 
-		[DatabaseColumn("OriginalBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.03f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.UnitCost), ViewDependentColumnAttribute("OriginalBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("OriginalBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.03f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("OriginalBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity OriginalBudgetUnitCost
 		{
 			get { return BudgetItem == null ? ZeroUnitQuantityObject : BudgetItem.OriginalUnitCost; }
 		}
 
-		[DatabaseColumn("OriginalBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.04f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumnAttribute("OriginalBudgetTotalCost", ViewDependency.Currency)]
+		[DatabaseColumn("OriginalBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.04f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumnAttribute("OriginalBudgetTotalCost", ViewDependency.Currency)]
 		public double OriginalBudgetTotalCost
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.OriginalTotalCost; }
 		}
 
-		[DatabaseColumn("_OriginalBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.TotalCost), ViewDependentColumnAttribute("_OriginalBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_OriginalBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("_OriginalBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetOriginalBudgetTotalCost(int categoryIndex)
 		{
 			return BudgetItem == null ? 0 : BudgetItem.GetOriginalTotalCostValue(categoryIndex);
@@ -2643,7 +2643,7 @@ namespace TalvoNix.CostItemServices
 		/// This account's own share of a category: its rolled-up value minus each child's. For
 		/// example, 500 minus 300 and 150 gives 50.
 		/// </summary>
-		[DatabaseColumn("_NodeCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.TotalCost, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_NodeCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_NodeCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_NodeCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetNodeCategoryTotalCost(int index)
 		{
 			double totalCosts = GetCategoryTotalCost(index);

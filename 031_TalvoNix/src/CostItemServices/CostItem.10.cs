@@ -119,7 +119,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Gets the revenue total as a dollar amount
         /// </summary>
-        [DatabaseColumn("RevenueTotal", SqlDbType.Float, 8, HumanReadableIndex = 202, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.NoDecimals, FieldFormat = FieldFormat.Currency, IsCustomSummary = true, SummaryFormat = "{0:C}")]
+        [DatabaseColumn("RevenueTotal", SqlDbType.Float, 8, HumanReadableIndex = 202, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, IsCustomSummary = true, SummaryFormat = "{0:C}")]
         [ViewDependentColumn(nameof(RevenueTotal), ViewDependency.BudgetView)]
         public double RevenueTotal
         {
@@ -161,14 +161,14 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Gets the total cost per summarized Man Hour (this category only, lump-sum categories do not apply)
         /// </summary>
-        [DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 21.1f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.OneDecimal, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 21.1f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn(nameof(TotalCostPerManHour), ViewDependency.BudgetView)]
         public double TotalCostPerManHour => GetGoodValue((IsJobItem ? GetJobItemTotalWithoutMarkup(nameof(TotalCost)) : TotalCost) / ManHoursSummary);
 
         /// <summary>
         /// Gets the Labor category cost per summarized Man Hour (this category only, lump-sum categories do not apply)
         /// </summary>
-        [DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 21.2f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.OneDecimal, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 21.2f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn(nameof(LaborCostPerManHour), ViewDependency.BudgetView)]
         public double LaborCostPerManHour => GetGoodValue((IsJobItem ? GetJobItemTotalWithoutMarkup("_TopLevelCategoryTotalCost@0") : GetTopLevelCategoryTotalCost(0)) / ManHoursSummary);
 
@@ -209,7 +209,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Applies a bond adjustment to the total bond cost.
         /// </summary>
-        [DatabaseColumn(nameof(BondAdjustmentAmount), SqlDbType.Float, 8, EnablingProperty = nameof(IsBondCostItem), DecimalPrecision = DecimalPrecision.NoDecimals, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+        [DatabaseColumn(nameof(BondAdjustmentAmount), SqlDbType.Float, 8, EnablingProperty = nameof(IsBondCostItem), DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         [ViewDependentColumn(nameof(BondAdjustmentAmount), ViewDependency.BudgetView)]
         public virtual double BondAdjustmentAmount { get; set; }
         #endregion
@@ -217,7 +217,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Gets the bond cost without the bond adjustment amount applied
         /// </summary>
-        [DatabaseColumn(nameof(BondCostWithoutAdjustment), SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, EnablingProperty = nameof(IsBondCostItem), DecimalPrecision = DecimalPrecision.NoDecimals, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+        [DatabaseColumn(nameof(BondCostWithoutAdjustment), SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, EnablingProperty = nameof(IsBondCostItem), DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         [ViewDependentColumn(nameof(BondCostWithoutAdjustment), ViewDependency.BudgetView)]
         public virtual double BondCostWithoutAdjustment => 0;
 

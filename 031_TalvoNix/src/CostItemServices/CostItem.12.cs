@@ -718,7 +718,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours.</value>
         [DatabaseColumn(mHoursPropertyName, System.Data.SqlDbType.Float, 8, HumanReadableIndex = 7.0f,
-        DecimalPrecision = DecimalPrecision.Hours, SummaryFormat = "{0:n}", IsCustomSummary = true,
+        DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true,
         EnablingProperty = mCanHaveHoursPropertyName, IsDisplayedInLookUpEdit = false)]
         public double Hours
         {
@@ -840,7 +840,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours quantity.</value>
         [DatabaseColumn(mHoursQuantityPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 7.01f, DecimalPrecision = DecimalPrecision.Hours, SummaryFormat = "{0:n}",
+        HumanReadableIndex = 7.01f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
         IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double HoursQuantity
         {
@@ -859,7 +859,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours summary.</value>
         [DatabaseColumn(mHoursSummaryPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 7.02f, DecimalPrecision = DecimalPrecision.Hours, SummaryFormat = "{0:n}",
+        HumanReadableIndex = 7.02f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
         IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double HoursSummary
         {
@@ -878,7 +878,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours factored.</value>
         [DatabaseColumn(mHoursFactoredPropertyName, System.Data.SqlDbType.Float, 8,
-        DecimalPrecision = DecimalPrecision.Hours, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double HoursFactored
         {
             get
@@ -896,7 +896,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default work hours.</value>
         [DatabaseColumn(mDefaultWorkHoursPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 29.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Hours)]
+        HumanReadableIndex = 29.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity)]
         public double DefaultWorkHours
         {
             get
@@ -946,7 +946,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default pay hours.</value>
         [DatabaseColumn(mDefaultPayHoursPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 30.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Hours)]
+        HumanReadableIndex = 30.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity)]
         public double DefaultPayHours
         {
             get
@@ -1004,7 +1004,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default scale1 composite.</value>
         [DatabaseColumn(mDefaultScale1CompositePropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 26.0F, DecimalPrecision = DecimalPrecision.WageRate,
+        HumanReadableIndex = 26.0F, DecimalPrecision = DecimalPrecision.UnitCost,
         FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public double DefaultScale1Composite
         {
@@ -1025,7 +1025,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default scale2 composite.</value>
         [DatabaseColumn(mDefaultScale2CompositePropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 27.0F, DecimalPrecision = DecimalPrecision.WageRate,
+        HumanReadableIndex = 27.0F, DecimalPrecision = DecimalPrecision.UnitCost,
         FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public double DefaultScale2Composite
         {
@@ -1045,7 +1045,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default scale3 composite.</value>
         [DatabaseColumn(mDefaultScale3CompositePropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 28.0F, DecimalPrecision = DecimalPrecision.WageRate,
+        HumanReadableIndex = 28.0F, DecimalPrecision = DecimalPrecision.UnitCost,
         FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public double DefaultScale3Composite
         {

@@ -307,7 +307,7 @@ namespace TalvoNix.CostItemServices {
 		[DatabaseColumn("MinorityGoalAllowance", SqlDbType.Float, 8,
 			HumanReadableIndex = 40,
 			DecimalPrecision = DecimalPrecision.Three,
-			FieldFormat = FieldFormat.RatePercent,
+			FieldFormat = FieldFormat.Percent,
 			IsDisplayedInLookUpEdit = false)]
 		public double MinorityGoalAllowance {
 			get { return GetColumnDouble("MinorityGoalAllowance"); }

@@ -395,11 +395,11 @@ namespace TalvoNix.CostItemServices
                 // category adjustment is a percent.
                 if (!GetAdjustmentIsPercent(columnInfo.mIndex))
                 {
-                    return DecimalPrecision.Currency;
+                    return DecimalPrecision.CostSummary;
                 }
                 else
                 {
-                    return DecimalPrecision.Percent;
+                    return DecimalPrecision.ShortPercent;
                 }
             }
             return columnInfo.DecimalPrecision;
@@ -667,7 +667,7 @@ namespace TalvoNix.CostItemServices
             else if (columnName == "SecondaryUnitOfMeasureUID")
             {
                 // Secondary UOM available only in Non-Converted ViewMode
-                if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Dual || BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Converted)
+                if (BusinessObjectFactory.CurrentViewMode != UnitOfMeasureViewMode.Normal)
                 {
                     return true;
                 }       

@@ -271,7 +271,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("OriginalBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.4f, IsDisplayedInLookUpEdit = false,
-        IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.NoFraction, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
+        IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
         [ViewDependentColumn("OriginalBudgetTotalCost", ViewDependency.Cost)]
         public double OriginalBudgetTotalCost
         {
@@ -458,7 +458,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.1f, IsDisplayedInLookUpEdit = false,
-        IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.NoFraction, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
+        IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
         [ViewDependentColumn("CurrentBudgetTotalCost", ViewDependency.Cost)]
         public double CurrentBudgetTotalCost
         {
@@ -596,7 +596,7 @@ namespace TalvoNix.CostItemServices
             }
             else
             {
-                LogManager.Log(TalvoNix.UtilityServices.Configuration.Level.Warn, "** MISSING BUDGET ITEM ** no corresponding BudgetItem for CostItem: " + WbsCode);
+                LogManager.Log(TalvoNix.UtilityServices.Configuration.Level.Warning, "** MISSING BUDGET ITEM ** no corresponding BudgetItem for CostItem: " + WbsCode);
                 // Without a budget item the caller's reference is replaced by a shared dummy
                 // array, so the caller must not write into it.
                 costs = mDummyCostArray;

@@ -433,19 +433,19 @@ namespace TalvoNix.CostItemServices
 			return returnValue ?? defaultValue;
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Standard, HumanReadableIndex = 80.000f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.000f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkManHoursPerUnitLow", ViewDependency.Unit, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitLow
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitLow : ZeroUnitQuantityObject; }
 		}
-		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Standard, HumanReadableIndex = 80.010f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.010f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkManHoursPerUnitHigh", ViewDependency.Unit, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitHigh
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitHigh : ZeroUnitQuantityObject; }
 		}
-		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Standard, HumanReadableIndex = 80.020f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.020f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkManHoursPerUnitAverage", ViewDependency.Unit, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitAverage
 		{
@@ -458,24 +458,24 @@ namespace TalvoNix.CostItemServices
 			// benchmark the average is the zero quantity, so the variance is 0.
 			get { return GetBenchmarkVariance(ManHoursPerUM.Value, BenchmarkManHoursPerUnitAverage.Value); }
 		}
-		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Factor, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkManHoursPerUnitStdDev
 		{
 			get { return GetBenchmarkStdDev(ManHoursPerUM.Value, BenchmarkManHoursPerUnitAverage.Value, ShowBenchmark ? Benchmark.ManHoursPerUnitStdDev.Value : 0.0); }
 		}
-		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Standard, HumanReadableIndex = 80.040f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.040f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkUnitsPerManHourLow", ViewDependency.Unit)]
 		public Quantity BenchmarkUnitsPerManHourLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourLow : ZeroQuantityObject; }
 		}
-		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Standard, HumanReadableIndex = 80.050f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.050f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkUnitsPerManHourHigh", ViewDependency.Unit)]
 		public Quantity BenchmarkUnitsPerManHourHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourHigh : ZeroQuantityObject; }
 		}
-		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Standard, HumanReadableIndex = 80.060f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.060f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkUnitsPerManHourAverage", ViewDependency.Unit)]
 		public Quantity BenchmarkUnitsPerManHourAverage
 		{
@@ -486,24 +486,24 @@ namespace TalvoNix.CostItemServices
 		{
 			get { return GetBenchmarkVariance(UMPerManHour.Value, BenchmarkUnitsPerManHourAverage.Value); }
 		}
-		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Factor, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitsPerManHourStdDev
 		{
 			get { return GetBenchmarkStdDev(UMPerManHour.Value, BenchmarkUnitsPerManHourAverage.Value, ShowBenchmark ? Benchmark.UnitsPerManHourStdDev.Value : 0.0); }
 		}
-		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.C, HumanReadableIndex = 80.080f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.080f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkUnitCostLow", ViewDependency.UnitToIncludeCurrency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostLow : ZeroUnitQuantityObject; }
 		}
-		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.C, HumanReadableIndex = 80.090f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.090f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkUnitCostHigh", ViewDependency.UnitToIncludeCurrency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostHigh : ZeroUnitQuantityObject; }
 		}
-		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.C, HumanReadableIndex = 80.100f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.100f, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("BenchmarkUnitCostAverage", ViewDependency.UnitToIncludeCurrency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostAverage
 		{
@@ -514,7 +514,7 @@ namespace TalvoNix.CostItemServices
 		{
 			get { return GetBenchmarkVariance(UnitCost.Value, BenchmarkUnitCostAverage.Value); }
 		}
-		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Factor, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitCostStdDev
 		{
 			get { return GetBenchmarkStdDev(UnitCost.Value, BenchmarkUnitCostAverage.Value, ShowBenchmark ? Benchmark.UnitCostStdDev.Value : 0.0); }

@@ -602,7 +602,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("AllocationQuantity", SqlDbType.Float, 8, IsDatabaseColumn = false,
-                DecimalPrecision = DecimalPrecision.WholeNumbers, IsCaptionDynamic = true,
+                DecimalPrecision = DecimalPrecision.Zero, IsCaptionDynamic = true,
                 IsViewContextRequired = true)]
         [ViewDependentColumn("AllocationQuantity", ViewDependency.NonStandardQuantity)]
         public double AllocationQuantity
@@ -618,7 +618,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("PercentOfQuantity", SqlDbType.Float, 8, IsDatabaseColumn = false,
-                DecimalPrecision = DecimalPrecision.Percentage, IsViewContextRequired = true)]
+                DecimalPrecision = DecimalPrecision.ShortPercent, IsViewContextRequired = true)]
         public double PercentOfQuantity
         {
             get
@@ -632,7 +632,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("PercentOfTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false,
-                DecimalPrecision = DecimalPrecision.Percentage, IsViewContextRequired = true)]
+                DecimalPrecision = DecimalPrecision.ShortPercent, IsViewContextRequired = true)]
         public double PercentOfTotalCost
         {
             get
@@ -646,7 +646,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("AllocationTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false,
-                DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.CurrencyValue,
+                DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency,
                 IsViewContextRequired = true)]
         [ViewDependentColumn("AllocationTotalCost", ViewDependency.TargetCost)]
         public double AllocationTotalCost

@@ -39,7 +39,6 @@ namespace TalvoNix.CostItemServices
     using System.Linq;
     using System.Linq.Expressions;
     using System.Runtime.CompilerServices;
-    using global::CommonStrings.Properties;
     using TalvoNix.JobServices.BenchmarkServices;
     using TalvoNix.CostItemServices.GUI;
     using TalvoNix.ActiveDirectoryServices;

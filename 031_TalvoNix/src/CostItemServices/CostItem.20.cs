@@ -332,7 +332,7 @@ namespace TalvoNix.CostItemServices
 		/// OVERRIDE
 		/// </summary>
 		/// <value>0.0</value>
-        [DatabaseColumn("DependentSubjectCostRate", SqlDbType.Float, 8, HumanReadableIndex = 6.2f, IsVisibleByDefault=false, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Rate, IsReadOnly=true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("DependentSubjectCostRate", SqlDbType.Float, 8, HumanReadableIndex = 6.2f, IsVisibleByDefault=false, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.UnitCost, IsReadOnly=true, IsDisplayedInLookUpEdit = false)]
 		public virtual double DependentSubjectCostRate {
 			get {
 				return 0.0;
@@ -355,7 +355,7 @@ namespace TalvoNix.CostItemServices
 		/// OVERRIDE
 		/// </summary>
 		/// <value>0.0</value>
-        [DatabaseColumn("DependentSubjectBillingAmountRate", SqlDbType.Float, 8, HumanReadableIndex = 90.2f, IsVisibleByDefault=false, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Rate, IsReadOnly=true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("DependentSubjectBillingAmountRate", SqlDbType.Float, 8, HumanReadableIndex = 90.2f, IsVisibleByDefault=false, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.UnitCost, IsReadOnly=true, IsDisplayedInLookUpEdit = false)]
 		public virtual double DependentSubjectBillingAmountRate {
 			get {
 				return 0.0;

@@ -1,7 +1,6 @@
 using DorraLix.DataAccessTools;
 using DorraLix.UtilityLibrary;
 using ClosedXML.Excel;
-using CommonStrings;
 using DevExpress.Utils;
 using TalvoNix.BookServices;
 using TalvoNix.CostItemServices.Parametric;

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using LanteRo.CommonStrings;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;

@@ -521,7 +521,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("PlugDays", SqlDbType.Float, 8, HumanReadableIndex = 44.1f,
-			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Duration)]
+			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity)]
 		public double PlugDays
 		{
 			get
@@ -552,7 +552,7 @@ namespace TalvoNix.CostItemServices
 		#region Days
 
 		[DatabaseColumn("Days", SqlDbType.Float, 8, HumanReadableIndex = 8, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, EnablingProperty = "CanHaveHours")]
 		public double Days
 		{
@@ -575,7 +575,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("DaysQuantity", SqlDbType.Float, 8, HumanReadableIndex = 8.01f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double DaysQuantity
 		{
@@ -590,7 +590,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("DaysSummary", SqlDbType.Float, 8, HumanReadableIndex = 8.02f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double DaysSummary
 		{
@@ -604,7 +604,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("DaysFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Duration,
+		[DatabaseColumn("DaysFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double DaysFactored
 		{
@@ -623,7 +623,7 @@ namespace TalvoNix.CostItemServices
 		#region Shifts
 
 		[DatabaseColumn("Shifts", SqlDbType.Float, 8, HumanReadableIndex = 9, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, EnablingProperty = "CanHaveHours")]
 		public double Shifts
 		{
@@ -645,7 +645,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("ShiftsQuantity", SqlDbType.Float, 8, HumanReadableIndex = 9.01f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double ShiftsQuantity
 		{
@@ -660,7 +660,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("ShiftsSummary", SqlDbType.Float, 8, HumanReadableIndex = 9.02f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double ShiftsSummary
 		{
@@ -674,7 +674,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("ShiftsFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Duration,
+		[DatabaseColumn("ShiftsFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double ShiftsFactored
 		{
@@ -762,8 +762,8 @@ namespace TalvoNix.CostItemServices
 			return Contact.GetContactDescriptor(seller, firstName, lastName, true);
 		}
 
-		[DatabaseColumn("QuotedPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitPrice,
-			FieldFormat = FieldFormat.Unit, IsCloneable = false)]
+		[DatabaseColumn("QuotedPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
+			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
 		[ViewDependentColumn("QuotedPrice", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedPrice
 		{
@@ -777,8 +777,8 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("QuotedBond", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitPrice,
-			FieldFormat = FieldFormat.Unit, IsCloneable = false)]
+		[DatabaseColumn("QuotedBond", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
+			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
 		[ViewDependentColumn("QuotedBond", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedBond
 		{
@@ -792,8 +792,8 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("QuotedTaxes", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitPrice,
-			FieldFormat = FieldFormat.Unit, IsCloneable = false)]
+		[DatabaseColumn("QuotedTaxes", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
+			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
 		[ViewDependentColumn("QuotedTaxes", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedTaxes
 		{
@@ -807,8 +807,8 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("QuotedConditions", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitPrice,
-			FieldFormat = FieldFormat.Unit, IsCloneable = false)]
+		[DatabaseColumn("QuotedConditions", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
+			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
 		[ViewDependentColumn("QuotedConditions", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedConditions
 		{
@@ -822,8 +822,8 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("QuotedTotal", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitPrice,
-			FieldFormat = FieldFormat.Unit, IsCloneable = false)]
+		[DatabaseColumn("QuotedTotal", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
+			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
 		[ViewDependentColumn("QuotedTotal", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedTotal
 		{
@@ -883,7 +883,7 @@ namespace TalvoNix.CostItemServices
 		#region DaysPerUM
 
 		[DatabaseColumn("DaysPerUM", SqlDbType.Float, 8, HumanReadableIndex = 17, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, EnablingProperty = "CanHaveHours")]
+			DecimalPrecision = DecimalPrecision.Quantity, EnablingProperty = "CanHaveHours")]
 		[ViewDependentColumn("DaysPerUM", ViewDependency.Unit, IsUnitValue = true)]
 		public UnitQuantity DaysPerUM
 		{
@@ -933,7 +933,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("DaysPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Duration,
+		[DatabaseColumn("DaysPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("DaysPerUMFactored", ViewDependency.Unit, IsUnitValue = true)]
 		public UnitQuantity DaysPerUMFactored
@@ -968,7 +968,7 @@ namespace TalvoNix.CostItemServices
 		#region EquipHours and EquipCount
 
 		[DatabaseColumn("EquipHours", SqlDbType.Float, 8, HumanReadableIndex = 11, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}", IsCustomSummary = true,
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true,
 			EnablingProperty = "CanHaveHours")]
 		public double EquipHours
 		{
@@ -1000,7 +1000,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("EquipCountQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10.9f, IsDatabaseColumn = false,
-			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double EquipCountQuantity
 		{
@@ -1015,7 +1015,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("EquipHoursQuantity", SqlDbType.Float, 8, HumanReadableIndex = 11.01f,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double EquipHoursQuantity
 		{
@@ -1030,7 +1030,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("EquipHoursSummary", SqlDbType.Float, 8, HumanReadableIndex = 11.02f,
-			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double EquipHoursSummary
 		{

@@ -30,7 +30,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Equipment hours factored.
         /// </summary>
-        [DatabaseColumn("EquipHoursFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("EquipHoursFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double EquipHoursFactored
         {
             get { return GetColumnDouble("EquipHoursFactored"); }
@@ -43,7 +43,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Equipment hours per cost item quantity (Driver).
         /// </summary>
-        [DatabaseColumn("EquipHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 21, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("EquipHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 21, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("EquipHoursPerUM", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity EquipHoursPerUM
         {
@@ -86,7 +86,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Equipment hours per UM for factored.
         /// </summary>
-        [DatabaseColumn("EquipHoursPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("EquipHoursPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("EquipHoursPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity EquipHoursPerUMFactored
         {
@@ -100,7 +100,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Hours per cost item quantity (Driver).
         /// </summary>
-        [DatabaseColumn("HoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 19, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("HoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 19, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("HoursPerUM", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity HoursPerUM
         {
@@ -145,7 +145,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Hours per UM for factored.
         /// </summary>
-        [DatabaseColumn("HoursPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("HoursPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("HoursPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity HoursPerUMFactored
         {
@@ -156,7 +156,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Working hours per day.
         /// </summary>
-        [DatabaseColumn("WorkHoursPerDay", SqlDbType.Float, 8, HumanReadableIndex = 19.1f, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly=true)]
+        [DatabaseColumn("WorkHoursPerDay", SqlDbType.Float, 8, HumanReadableIndex = 19.1f, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, IsReadOnly=true)]
         public Double WorkHoursPerDay
         {
             // Marked read-only, so the value is written by code, not typed in;
@@ -169,7 +169,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Working hours per day.
         /// </summary>
-        [DatabaseColumn("WorkHoursPerDaySchedule", SqlDbType.Float, 8, HumanReadableIndex = 19.2f, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal)]
+        [DatabaseColumn("WorkHoursPerDaySchedule", SqlDbType.Float, 8, HumanReadableIndex = 19.2f, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two)]
         public Double WorkHoursPerDaySchedule
         {
             get { return GetColumnDouble("WorkHoursPerDaySchedule"); }
@@ -312,7 +312,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Man count quantity.
         /// </summary>
-        [DatabaseColumn("ManCountQuantity", SqlDbType.Float, 8, HumanReadableIndex = 9.9f, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true)]
+        [DatabaseColumn("ManCountQuantity", SqlDbType.Float, 8, HumanReadableIndex = 9.9f, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true)]
         public double ManCountQuantity
         {
             // Uses the same filter as ManCount, so dependent maintenance employments never
@@ -331,7 +331,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours quantity.
         /// </summary>
-        [DatabaseColumn("ManHours", SqlDbType.Float, 8, HumanReadableIndex = 10, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, SummaryFormat = "{0:n}", IsCustomSummary = true, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("ManHours", SqlDbType.Float, 8, HumanReadableIndex = 10, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, SummaryFormat = "{0:n}", IsCustomSummary = true, EnablingProperty = "CanHaveHours")]
         public double ManHours
         {
             get
@@ -367,7 +367,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours of dependent maintenance employments.
         /// </summary>
-        [DatabaseColumn("ManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.001f, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+        [DatabaseColumn("ManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.001f, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:n}", IsCustomSummary = true)]
         public double ManHoursMaintenance
         {
             get { return GetColumnDouble("ManHoursMaintenance"); }
@@ -377,7 +377,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours quantity for quantity.
         /// </summary>
-        [DatabaseColumn("ManHoursQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10.01f, DecimalPrecision = DecimalPrecision.Normal, SummaryFormat="{0:n}", IsCustomSummary=true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("ManHoursQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10.01f, DecimalPrecision = DecimalPrecision.Two, SummaryFormat="{0:n}", IsCustomSummary=true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double ManHoursQuantity
         {
             get { return GetColumnDouble("ManHoursQuantity"); }
@@ -387,7 +387,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours quantity for summary.
         /// </summary>
-        [DatabaseColumn("ManHoursSummary", SqlDbType.Float, 8, HumanReadableIndex = 10.02f, DecimalPrecision = DecimalPrecision.Normal, SummaryFormat = "{0:n}", IsCustomSummary=true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("ManHoursSummary", SqlDbType.Float, 8, HumanReadableIndex = 10.02f, DecimalPrecision = DecimalPrecision.Two, SummaryFormat = "{0:n}", IsCustomSummary=true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double ManHoursSummary
         {
             get { return GetColumnDouble("ManHoursSummary"); }
@@ -398,7 +398,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours quantity for summary + dependent maintenance.
         /// </summary>
-        [DatabaseColumn("ManHoursSummaryWithMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.021f, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+        [DatabaseColumn("ManHoursSummaryWithMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.021f, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:n}", IsCustomSummary = true)]
         public double ManHoursSummaryWithMaintenance
         {
             get { return GetColumnDouble("ManHoursSummaryWithMaintenance"); }
@@ -409,7 +409,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours quantity for factored.
         /// </summary>
-        [DatabaseColumn("ManHoursFactored", SqlDbType.Float, 8, HumanReadableIndex = 10.04f, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:n}", IsCustomSummary=true)]
+        [DatabaseColumn("ManHoursFactored", SqlDbType.Float, 8, HumanReadableIndex = 10.04f, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:n}", IsCustomSummary=true)]
         public double ManHoursFactored
         {
             get { return GetColumnDouble("ManHoursFactored"); }
@@ -420,7 +420,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours per cost item quantity (Driver).
         /// </summary>
-        [DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("ManHoursPerUM", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity ManHoursPerUM
         {
@@ -466,7 +466,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Manhours per UM for factored.
         /// </summary>
-        [DatabaseColumn("ManHoursPerUMFactored", SqlDbType.Float, 8, HumanReadableIndex = 10.041f, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("ManHoursPerUMFactored", SqlDbType.Float, 8, HumanReadableIndex = 10.041f, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("ManHoursPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity ManHoursPerUMFactored
         {
@@ -481,7 +481,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Shifts per cost item quantity (Driver).
         /// </summary>
-        [DatabaseColumn("ShiftsPerUM", SqlDbType.Float, 8, HumanReadableIndex = 18, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("ShiftsPerUM", SqlDbType.Float, 8, HumanReadableIndex = 18, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("ShiftsPerUM", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity ShiftsPerUM
         {
@@ -529,7 +529,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Shifts per UM for factored.
         /// </summary>
-        [DatabaseColumn("ShiftsPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("ShiftsPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("ShiftsPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
         public UnitQuantity ShiftsPerUMFactored
         {
@@ -544,7 +544,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per day (Driver).
         /// </summary>
-        [DatabaseColumn("UMPerDay", SqlDbType.Float, 8, HumanReadableIndex = 12, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("UMPerDay", SqlDbType.Float, 8, HumanReadableIndex = 12, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("UMPerDay", ViewDependency.Coupled)]
         public Quantity UMPerDay
         {
@@ -589,7 +589,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per day for factored.
         /// </summary>
-        [DatabaseColumn("UMPerDayFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("UMPerDayFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UMPerDayFactored", ViewDependency.Coupled)]
         public Quantity UMPerDayFactored
         {
@@ -604,7 +604,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per equipment hour (Driver).
         /// </summary>
-        [DatabaseColumn("UMPerEquipHour", SqlDbType.Float, 8, HumanReadableIndex = 16, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("UMPerEquipHour", SqlDbType.Float, 8, HumanReadableIndex = 16, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("UMPerEquipHour", ViewDependency.Coupled)]
         public Quantity UMPerEquipHour
         {
@@ -647,7 +647,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per equipment hour for factored.
         /// </summary>
-        [DatabaseColumn("UMPerEquipHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("UMPerEquipHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UMPerEquipHourFactored", ViewDependency.Coupled)]
         public Quantity UMPerEquipHourFactored
         {
@@ -662,7 +662,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per hour (Driver).
         /// </summary>
-        [DatabaseColumn("UMPerHour", SqlDbType.Float, 8, HumanReadableIndex = 14, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("UMPerHour", SqlDbType.Float, 8, HumanReadableIndex = 14, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("UMPerHour", ViewDependency.Coupled)]
         public Quantity UMPerHour
         {
@@ -708,7 +708,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per hour for factored.
         /// </summary>
-        [DatabaseColumn("UMPerHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("UMPerHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UMPerHourFactored", ViewDependency.Coupled)]
         public Quantity UMPerHourFactored
         {
@@ -723,7 +723,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per man hour (Driver).
         /// </summary>
-        [DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Normal, EnablingProperty = "CanHaveHours")]
+        [DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
         [ViewDependentColumn("UMPerManHour", ViewDependency.Coupled)]
         public Quantity UMPerManHour
         {
@@ -767,7 +767,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// UM per man hour for factored.
         /// </summary>
-        [DatabaseColumn("UMPerManHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Normal, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("UMPerManHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UMPerManHourFactored", ViewDependency.Coupled)]
         public Quantity UMPerManHourFactored
         {

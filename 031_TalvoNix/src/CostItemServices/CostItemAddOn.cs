@@ -245,7 +245,7 @@ namespace TalvoNix.CostItemServices
 			string message = "Attempted to access AddOnCost before init";
 			if (BusinessObjectFactory.IsBusinessObjectThread)
 			{
-				LogManager.Log(Level.ERROR, message);
+				LogManager.Log(Level.Error, message);
 				CreateChildren();
 			}
 			else
@@ -615,7 +615,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("TotalManHours", SqlDbType.Float, 8, HumanReadableIndex = 2, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousandths)]
+		[DatabaseColumn("TotalManHours", SqlDbType.Float, 8, HumanReadableIndex = 2, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double TotalManHours
 		{
 			get
@@ -628,7 +628,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
         
-		[DatabaseColumn("CostPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 3, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Monetary)]
+		[DatabaseColumn("CostPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 3, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("CostPerManHour", ViewDependency.Autocalc)]
 		public double CostPerManHour
 		{
@@ -642,7 +642,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
         
-		[DatabaseColumn("TotalEquipHours", SqlDbType.Float, 8, HumanReadableIndex = 4, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousandths)]
+		[DatabaseColumn("TotalEquipHours", SqlDbType.Float, 8, HumanReadableIndex = 4, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double TotalEquipHours
 		{
 			get
@@ -655,7 +655,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
         
-		[DatabaseColumn("CostPerEquipHour", SqlDbType.Float, 8, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Monetary)]
+		[DatabaseColumn("CostPerEquipHour", SqlDbType.Float, 8, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("CostPerEquipHour", ViewDependency.Autocalc)]
 		public double CostPerEquipHour
 		{
@@ -669,7 +669,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 		
-		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 7, IsReadOnly = true, DecimalPrecision = DecimalPrecision.WholeDollars, FieldFormat = FieldFormat.Monetary)]
+		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 7, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("TotalCost", ViewDependency.Autocalc)]
 		public double TotalCost
 		{
@@ -683,7 +683,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BillingPerManHour", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Monetary, HumanReadableIndex = 20.01f)]
+		[DatabaseColumn("BillingPerManHour", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 20.01f)]
 		[ViewDependentColumn("BillingPerManHour", ViewDependency.Autocalc)]
 		public double BillingPerManHour
 		{
@@ -697,7 +697,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BillingPerEquipHour", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Monetary, HumanReadableIndex = 20.02f)]
+		[DatabaseColumn("BillingPerEquipHour", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 20.02f)]
 		[ViewDependentColumn("BillingPerEquipHour", ViewDependency.Autocalc)]
 		public double BillingPerEquipHour
 		{
@@ -711,7 +711,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 		      
-		[DatabaseColumn("TotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.WholeDollars, FieldFormat = FieldFormat.Monetary, HumanReadableIndex = 20.03f)]
+		[DatabaseColumn("TotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 20.03f)]
 		[ViewDependentColumn("TotalCostBilling", ViewDependency.Autocalc)]
 		public double TotalCostBilling
 		{

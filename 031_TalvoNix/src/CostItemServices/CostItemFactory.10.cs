@@ -45,7 +45,7 @@ namespace TalvoNix.CostItemServices
 			{
 				name = sub.Awardee != null ? sub.Awardee : UIContent.MissingCostItemAwardee;
 				notes.AppendLine(UIContent.QuoteAwardee + ": " + name);
-				string amountStr = DecimalPrecisionController.FormatValue(DecimalPrecision.Cost, FieldFormat.CurrencyNoSymbol,
+				string amountStr = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Number,
 					costItem.Currency, sub.GetImmediateCost(0));
 				notes.AppendLine(UIContent.QuoteAmount + ": " + amountStr);
 			}

@@ -282,8 +282,8 @@ namespace TalvoNix.CostItemServices
                         var curr = ldci.GetDisplayedCurrency(nameof(CostItem.TotalCost));
                         // Totals are compared after display formatting so that differences too
                         // small to show are not reported as changes.
-                        var oldFormattedTotalCost = DecimalPrecisionController.FormatValue(DecimalPrecision.Costs, FieldFormat.Display, curr, oldTotalCost);
-                        var newFormattedTotalCost = DecimalPrecisionController.FormatValue(DecimalPrecision.Costs, FieldFormat.Display, curr, newTotalCost);
+                        var oldFormattedTotalCost = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Number, curr, oldTotalCost);
+                        var newFormattedTotalCost = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Number, curr, newTotalCost);
 
                         if (oldFormattedTotalCost != newFormattedTotalCost || removedCis.Count > 0 || addedCis.Count > 0)
                         {

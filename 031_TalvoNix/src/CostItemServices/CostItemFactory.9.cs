@@ -48,7 +48,6 @@ using TalvoNix.UserInterface.ChangeLogs;
 using TalvoNix.UserInterface.Wizards.TakeoffWizards;
 using TalvoNix.UserInterface.Job;
 
-using CommonStrings;
 using CommonLogging = CommonLogging.CommonLogging;
 using TalvoNix.UnitOfMeasureServices.MainConvUnitOfMeasures;
 

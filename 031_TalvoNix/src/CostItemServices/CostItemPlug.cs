@@ -378,7 +378,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BillingRateMarkupPercent", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, DecimalPrecision = DecimalPrecision.GrossMargin, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BillingRateMarkupPercent", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, DecimalPrecision = DecimalPrecision.CostSummary, IsDisplayedInLookUpEdit = false)]
 		public double BillingRateMarkupPercent
 		{
 			get

@@ -271,7 +271,7 @@ namespace TalvoNix.CostItemServices
 		#region TotalCost
 
 		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 6,
-			DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.Dollar,
+			DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.CostSummary,
 			FieldFormat = TalvoNix.UserInterface.FieldFormat.Currency,
 			SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("TotalCost", ViewDependency.Dollar)]

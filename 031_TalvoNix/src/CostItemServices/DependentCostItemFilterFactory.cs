@@ -257,7 +257,7 @@ namespace TalvoNix.CostItemServices
                                     {
                                         string wbscode = DataAccessManager.GetSafeDbString(dependenCostItem["WbsCode"]);
                                         string description = DataAccessManager.GetSafeDbString(dependenCostItem["Description"]);
-                                        LogManager.Log(Level.Info, "DependentCostItemFilterFactory.UpgradeData() converted a DateTime filter to UTC for Cost Item " + wbscode + " '" + description + "'.");
+                                        LogManager.Log(Level.Information, "DependentCostItemFilterFactory.UpgradeData() converted a DateTime filter to UTC for Cost Item " + wbscode + " '" + description + "'.");
                                     }
                                 }
                                 catch (Exception e)

@@ -1713,7 +1713,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("Scale1Composite", SqlDbType.Float, 8, HumanReadableIndex = 16.0f,
-			DecimalPrecision = DecimalPrecision.Three, FieldFormat = FieldFormat.Percentage, EnablingProperty = "IsScale1CompositeEnabled")]
+			DecimalPrecision = DecimalPrecision.Three, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale1CompositeEnabled")]
 		public virtual double Scale1Composite
 		{
 			// The base always reports 100 for scale 1 and 0 for scales 2 and 3, and the setters
@@ -1730,7 +1730,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("Scale2Composite", SqlDbType.Float, 8, HumanReadableIndex = 17.0f,
-			DecimalPrecision = DecimalPrecision.Three, FieldFormat = FieldFormat.Percentage, EnablingProperty = "IsScale2CompositeEnabled")]
+			DecimalPrecision = DecimalPrecision.Three, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale2CompositeEnabled")]
 		public virtual double Scale2Composite
 		{
 			get
@@ -1745,7 +1745,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("Scale3Composite", SqlDbType.Float, 8, HumanReadableIndex = 18.0f,
-			DecimalPrecision = DecimalPrecision.Three, FieldFormat = FieldFormat.Percentage, EnablingProperty = "IsScale3CompositeEnabled")]
+			DecimalPrecision = DecimalPrecision.Three, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale3CompositeEnabled")]
 		public virtual double Scale3Composite
 		{
 			get

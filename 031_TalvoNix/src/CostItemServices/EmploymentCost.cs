@@ -195,7 +195,7 @@ namespace TalvoNix.CostItemServices
 		}
 		#endregion
 
-		[DatabaseColumn(_BillingRate, SqlDbType.Float, 8, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn(_BillingRate, SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn(_BillingRate, ViewDependency.LinkedToJobUnits | ViewDependency.LinkedToJobCurrency, IsUnitValue = true)]
 		public UnitQuantity BillingRate
 		{
@@ -203,7 +203,7 @@ namespace TalvoNix.CostItemServices
 			set { SetColumnValueDirect(_BillingRate, value); }
 		}
 
-		[DatabaseColumn(_BillingRateMarkup, SqlDbType.Float, 8, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn(_BillingRateMarkup, SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn(_BillingRateMarkup, ViewDependency.LinkedToJobUnits | ViewDependency.LinkedToJobCurrency, IsUnitValue = true)]
 		public UnitQuantity BillingRateMarkup
 		{
@@ -211,7 +211,7 @@ namespace TalvoNix.CostItemServices
 			set { SetColumnValueDirect(_BillingRateMarkup, value); }
 		}
 
-		[DatabaseColumn(_BillingRateMarkupPercent, SqlDbType.Float, 8, FieldFormat = FieldFormat.Money, DecimalPrecision = DecimalPrecision.Five, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn(_BillingRateMarkupPercent, SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, DecimalPrecision = DecimalPrecision.Five, IsDisplayedInLookUpEdit = false)]
 		public Double BillingRateMarkupPercent
 		{
 			get { return GetColumnDouble(_BillingRateMarkupPercent); }

@@ -172,7 +172,7 @@ namespace TalvoNix.CostItemServices
                 return;
             }
 
-            UtilityServices.Configuration.LogManager.Log(UtilityServices.Configuration.Level.WARN, error);
+            UtilityServices.Configuration.LogManager.Log(UtilityServices.Configuration.Level.Warning, error);
         }
 
         /// <summary>

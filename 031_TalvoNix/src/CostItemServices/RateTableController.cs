@@ -256,8 +256,8 @@ namespace TalvoNix.CostItemServices
 				IFormatProvider format;
 				string formatString =
 					DecimalPrecisionController.GetFormatString(
-					  DecimalPrecision.Extended,
-					  FieldFormat.UnitRate,
+					  DecimalPrecision.Calculated,
+					  FieldFormat.Currency,
 					  currency,
 					  out format);
 

@@ -2825,7 +2825,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		//-------------------------------------------------------------------
-		[DatabaseColumn("Scale2Composite", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.MED, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale2CompositeEnabled")]
+		[DatabaseColumn("Scale2Composite", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.ShortPercent, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale2CompositeEnabled")]
 		public override double Scale2Composite
 		{
 			get
@@ -2851,7 +2851,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		//-------------------------------------------------------------------
-		[DatabaseColumn("Scale3Composite", SqlDbType.Float, 8, HumanReadableIndex = 18, DecimalPrecision = DecimalPrecision.MED, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale3CompositeEnabled")]
+		[DatabaseColumn("Scale3Composite", SqlDbType.Float, 8, HumanReadableIndex = 18, DecimalPrecision = DecimalPrecision.ShortPercent, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale3CompositeEnabled")]
 		public override double Scale3Composite
 		{
 			get
@@ -3502,7 +3502,7 @@ namespace TalvoNix.CostItemServices
 			set { SetColumnValueDirect("FuelAccountDescription", value); }
 		}
 
-		[DatabaseColumn("FuelTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 14.4f, DecimalPrecision = DecimalPrecision.NONE, FieldFormat = FieldFormat.CURRENCY)]
+		[DatabaseColumn("FuelTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 14.4f, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("FuelTotalCost", ViewDependency.Currency)]
 		public override double FuelTotalCost
 		{

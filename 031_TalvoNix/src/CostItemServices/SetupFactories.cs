@@ -713,8 +713,8 @@ namespace TalvoNix.CostItemServices
 		[DatabaseColumn("BeginRange", SqlDbType.Float, 8,
 			HumanReadableIndex = 0,
 			IsReadOnly = true,
-			DecimalPrecision = DecimalPrecision.Nanoscale,
-			FieldFormat = FieldFormat.Accounting)]
+			DecimalPrecision = DecimalPrecision.Calculated,
+			FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("BeginRange", ViewDependency.Range)]
 		public double BeginRange
 		{
@@ -730,8 +730,8 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("EndRange", SqlDbType.Float, 8,
 			HumanReadableIndex = 1,
-			DecimalPrecision = DecimalPrecision.Nanoscale,
-			FieldFormat = FieldFormat.Accounting)]
+			DecimalPrecision = DecimalPrecision.Calculated,
+			FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("EndRange", ViewDependency.Range)]
 		public double EndRange
 		{
@@ -771,8 +771,8 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("Rate", SqlDbType.Float, 8,
 			HumanReadableIndex = 2,
-			DecimalPrecision = DecimalPrecision.Exact,
-			FieldFormat = FieldFormat.Standard)]
+			DecimalPrecision = DecimalPrecision.Calculated,
+			FieldFormat = FieldFormat.Number)]
 		public double Rate
 		{
 			get
@@ -961,8 +961,8 @@ namespace TalvoNix.CostItemServices
 		{
 			UtilityServices.Configuration.ICurrency currency = DisplayedCurrency;
 			IFormatProvider formatProvider;
-			string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Nanoscale,
-				FieldFormat.Accounting, currency, out formatProvider);
+			string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Calculated,
+				FieldFormat.Currency, currency, out formatProvider);
 			return string.Format("{0} [{1} - {2}]", RateMaster.TableName, string.Format(formatProvider,formatString, BeginRange), string.Format(formatProvider,formatString, EndRange));
 		}
 
@@ -976,7 +976,7 @@ namespace TalvoNix.CostItemServices
 			RateMasterFactory.GetFactory().SetBondCostItemsDirty(mJob, RateMaster);
 		}
 
-		private static readonly string mFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Nanoscale, FieldFormat.Accounting);
+		private static readonly string mFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Calculated, FieldFormat.Currency);
 		#endregion
 	}
 

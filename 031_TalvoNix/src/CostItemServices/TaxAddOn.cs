@@ -282,8 +282,8 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("Rate", System.Data.SqlDbType.Float, BytesCount.DoubleByteSize,
-			HumanReadableIndex = 2.0f, DecimalPrecision = DecimalPrecision.OptionalDecimalDigits3,
-			FieldFormat = FieldFormat.Percentage
+			HumanReadableIndex = 2.0f, DecimalPrecision = DecimalPrecision.Three,
+			FieldFormat = FieldFormat.Percent
 			 )]
 		public double Rate
 		{

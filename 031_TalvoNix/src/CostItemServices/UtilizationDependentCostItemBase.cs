@@ -8,7 +8,6 @@ using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.UserInterface;
 
-using CommonStrings;
 
 namespace TalvoNix.CostItemServices
 {

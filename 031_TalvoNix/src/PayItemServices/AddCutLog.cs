@@ -259,7 +259,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldTargetPrice", SqlDbType.Float, 8, HumanReadableIndex = 19.0F, IsReadOnly = true, IsCaptionDynamic = true,DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldTargetPrice", SqlDbType.Float, 8, HumanReadableIndex = 19.0F, IsReadOnly = true, IsCaptionDynamic = true,DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldTargetPrice", ViewDependency.Currency)]
 		public double OldTargetPrice {
 			get {
@@ -271,7 +271,7 @@ namespace TalvoNix.PayItemServices
 		}
 
 
-		[DatabaseColumn("NewTargetPrice", SqlDbType.Float, 8, HumanReadableIndex = 19.01F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewTargetPrice", SqlDbType.Float, 8, HumanReadableIndex = 19.01F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewTargetPrice", ViewDependency.Currency)]
 		public double NewTargetPrice {
 			get {
@@ -281,7 +281,7 @@ namespace TalvoNix.PayItemServices
 				SetColumnValueDirect("NewTargetPrice", value);
 			}
 		}
-		[DatabaseColumn("DiffTargetPrice", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.02F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffTargetPrice", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.02F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffTargetPrice", ViewDependency.Currency)]
 		public double DiffTargetPrice {
 			get {
@@ -300,7 +300,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.1F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.1F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldTotalCost", ViewDependency.Currency)]
 		public double OldTotalCost {
 			get {
@@ -309,7 +309,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.2F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.2F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewTotalCost", ViewDependency.Currency)]
 		public double NewTotalCost {
 			get {
@@ -317,7 +317,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.21F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.21F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffTotalCost", ViewDependency.Currency)]
 		public double DiffTotalCost {
 			get {
@@ -326,7 +326,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldDirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.3F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldDirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.3F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldDirectCost", ViewDependency.Currency)]
 		public double OldDirectCost {
 			get {
@@ -334,7 +334,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewDirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.4F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewDirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.4F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewDirectCost", ViewDependency.Currency)]
 		public double NewDirectCost {
 			get {
@@ -342,7 +342,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffDirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.41F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffDirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.41F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffDirectCost", ViewDependency.Currency)]
 		public double DiffDirectCost {
 			get {
@@ -351,7 +351,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldIndirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.5F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldIndirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.5F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldIndirectCost", ViewDependency.Currency)]
 		public double OldIndirectCost {
 			get {
@@ -359,7 +359,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewIndirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.6F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewIndirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.6F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewIndirectCost", ViewDependency.Currency)]
 		public double NewIndirectCost {
 			get {
@@ -367,7 +367,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffIndirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.61F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffIndirectCost", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.61F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffIndirectCost", ViewDependency.Currency)]
 		public double DiffIndirectCost {
 			get {
@@ -376,7 +376,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldProfit", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.7F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldProfit", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.7F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldProfit", ViewDependency.Currency)]
 		public double OldProfit {
 			get {
@@ -384,7 +384,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewProfit", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.8F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewProfit", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.8F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewProfit", ViewDependency.Currency)]
 		public double NewProfit {
 			get {
@@ -392,7 +392,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffProfit", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.81F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffProfit", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 19.81F, IsReadOnly = true, IsCaptionDynamic = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffProfit", ViewDependency.Currency)]
 		public double DiffProfit {
 			get {
@@ -401,7 +401,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldTargetPriceBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldTargetPriceBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldTargetPriceBilling", ViewDependency.Currency)]
 		public double OldTargetPriceBilling {
 			get {
@@ -412,7 +412,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewTargetPriceBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewTargetPriceBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewTargetPriceBilling", ViewDependency.Currency)]
 		public double NewTargetPriceBilling {
 			get {
@@ -422,7 +422,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffTargetPriceBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffTargetPriceBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffTargetPriceBilling", ViewDependency.Currency)]
 		public double DiffTargetPriceBilling {
 			get {
@@ -431,7 +431,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldTotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.1F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldTotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.1F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldTotalCostBilling", ViewDependency.Currency)]
 		public double OldTotalCostBilling {
 			get {
@@ -441,7 +441,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewTotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.2F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewTotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.2F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewTotalCostBilling", ViewDependency.Currency)]
 		public double NewTotalCostBilling {
 			get {
@@ -449,7 +449,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffTotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.21F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffTotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.21F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffTotalCostBilling", ViewDependency.Currency)]
 		public double DiffTotalCostBilling {
 			get {
@@ -458,7 +458,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldDirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.3F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldDirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.3F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldDirectCostBilling", ViewDependency.Currency)]
 		public double OldDirectCostBilling {
 			get {
@@ -466,7 +466,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewDirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.4F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewDirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.4F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewDirectCostBilling", ViewDependency.Currency)]
 		public double NewDirectCostBilling {
 			get {
@@ -474,7 +474,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffDirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.41F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffDirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.41F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffDirectCostBilling", ViewDependency.Currency)]
 		public double DiffDirectCostBilling {
 			get {
@@ -483,7 +483,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldIndirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.5F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldIndirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.5F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldIndirectCostBilling", ViewDependency.Currency)]
 		public double OldIndirectCostBilling {
 			get {
@@ -491,7 +491,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewIndirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.6F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewIndirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.6F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewIndirectCostBilling", ViewDependency.Currency)]
 		public double NewIndirectCostBilling {
 			get {
@@ -499,7 +499,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffIndirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.61F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffIndirectCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.61F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffIndirectCostBilling", ViewDependency.Currency)]
 		public double DiffIndirectCostBilling {
 			get {
@@ -508,7 +508,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldProfitBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.7F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OldProfitBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.7F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OldProfitBilling", ViewDependency.Currency)]
 		public double OldProfitBilling {
 			get {
@@ -516,7 +516,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewProfitBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.8F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("NewProfitBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.8F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NewProfitBilling", ViewDependency.Currency)]
 		public double NewProfitBilling {
 			get {
@@ -524,7 +524,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffProfitBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.81F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("DiffProfitBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 20.81F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("DiffProfitBilling", ViewDependency.Currency)]
 		public double DiffProfitBilling {
 			get {
@@ -537,38 +537,38 @@ namespace TalvoNix.PayItemServices
 		/// Per-index job total cost. The attribute declares 11 indices. The index is passed
 		/// straight to the cost record, and this class does not check it.
 		/// </summary>
-		[DatabaseColumn("_JobOldTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 23.0F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_JobOldTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 23.0F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_JobOldTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetJobOldTotalCost(int index) {
 			return this.Cost.GetJobOldTotalCost(index);
 		}
 
-		[DatabaseColumn("_JobNewTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.0F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_JobNewTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.0F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_JobNewTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetJobNewTotalCost(int index) {
 			return this.Cost.GetJobNewTotalCost(index);
 		}
 
-		[DatabaseColumn("_JobDiffTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.5F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("_JobDiffTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.5F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("_JobDiffTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetJobDiffTotalCost(int index) {
 			// Difference for the same index, new minus old.
 			return GetJobNewTotalCost(index) - GetJobOldTotalCost(index);
 		}
 
-		[DatabaseColumn("_JobOldTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.6F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_JobOldTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.6F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_JobOldTotalCostBilling@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetJobOldTotalCostBilling(int index) {
 			return this.Cost.GetJobOldTotalCostBilling(index);
 		}
 
-		[DatabaseColumn("_JobNewTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.7F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_JobNewTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.7F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_JobNewTotalCostBilling@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetJobNewTotalCostBilling(int index) {
 			return this.Cost.GetJobNewTotalCostBilling(index);
 		}
 
-		[DatabaseColumn("_JobDiffTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.8F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("_JobDiffTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 24.8F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("_JobDiffTotalCostBilling@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetJobDiffTotalCostBilling(int index) {
 			// Difference in billing total cost for the same index, new minus old.
@@ -589,45 +589,45 @@ namespace TalvoNix.PayItemServices
 		/// Per-index charge-rate total cost for cost items. The attribute declares 11 indices, and
 		/// the index is passed to the cost record unchecked.
 		/// </summary>
-		[DatabaseColumn("_CostItemOldChargeRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 25.0F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_CostItemOldChargeRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 25.0F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_CostItemOldChargeRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetCostItemOldChargeRateTotalCost(int index) {
 			return this.Cost.GetCostItemOldChargeRateTotalCost(index);
 		}
 
-		[DatabaseColumn("_CostItemNewChargeRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 26.0F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_CostItemNewChargeRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 26.0F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_CostItemNewChargeRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetCostItemNewChargeRateTotalCost(int index) {
 			return this.Cost.GetCostItemNewChargeRateTotalCost(index);
 		}
 
-		[DatabaseColumn("_CostItemDiffChargeRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 26.5F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("_CostItemDiffChargeRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 26.5F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("_CostItemDiffChargeRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetCostItemDiffChargeRateTotalCost(int index) {
 			// New minus old charge-rate total for the given index.
 			return GetCostItemNewChargeRateTotalCost(index) - GetCostItemOldChargeRateTotalCost(index);
 		}
 
-		[DatabaseColumn("_CostItemOldBillingRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 27.0F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_CostItemOldBillingRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 27.0F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_CostItemOldBillingRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetCostItemOldBillingRateTotalCost(int index) {
 			return this.Cost.GetCostItemOldBillingRateTotalCost(index);
 		}
 
-		[DatabaseColumn("_CostItemNewBillingRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 28.0F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("_CostItemNewBillingRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 28.0F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("_CostItemNewBillingRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetCostItemNewBillingRateTotalCost(int index) {
 			return this.Cost.GetCostItemNewBillingRateTotalCost(index);
 		}
 
-		[DatabaseColumn("_CostItemDiffBillingRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 28.5F, DecimalPrecision = DecimalPrecision.Dollar, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("_CostItemDiffBillingRateTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 11, HumanReadableIndex = 28.5F, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("_CostItemDiffBillingRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
 		public double GetCostItemDiffBillingRateTotalCost(int index) {
 			// New minus old billing-rate total for the given index.
 			return GetCostItemNewBillingRateTotalCost(index) - GetCostItemOldBillingRateTotalCost(index);
 		}
 
-		[DatabaseColumn("OldManHours", SqlDbType.Float, 8, HumanReadableIndex = 50.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("OldManHours", SqlDbType.Float, 8, HumanReadableIndex = 50.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double OldManHours {
 			get {
 				return GetColumnDouble("OldManHours");
@@ -637,7 +637,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewManHours", SqlDbType.Float, 8, HumanReadableIndex = 50.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("NewManHours", SqlDbType.Float, 8, HumanReadableIndex = 50.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double NewManHours {
 			get {
 				return GetColumnDouble("NewManHours");
@@ -647,7 +647,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 50.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand, SummaryFormat = "{0:n}")]
+		[DatabaseColumn("DiffManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 50.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three, SummaryFormat = "{0:n}")]
 		public double DiffManHours {
 			get {
 				// New minus old man hours.
@@ -655,7 +655,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 51.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("OldManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 51.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double OldManHoursMaintenance {
 			get {
 				return GetColumnDouble("OldManHoursMaintenance");
@@ -665,7 +665,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 51.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("NewManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 51.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double NewManHoursMaintenance {
 			get {
 				return GetColumnDouble("NewManHoursMaintenance");
@@ -675,7 +675,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffManHoursMaintenance", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 51.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand, SummaryFormat = "{0:n}")]
+		[DatabaseColumn("DiffManHoursMaintenance", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 51.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three, SummaryFormat = "{0:n}")]
 		public double DiffManHoursMaintenance {
 			get {
 				// New minus old maintenance man hours.
@@ -683,7 +683,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldTotalManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 52.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("OldTotalManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 52.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double OldTotalManHours {
 			get {
 				// Total man hours are the regular hours plus the maintenance hours. For example,
@@ -692,14 +692,14 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewTotalManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 52.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("NewTotalManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 52.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double NewTotalManHours {
 			get {
 				return NewManHours + NewManHoursMaintenance;
 			}
 		}
 
-		[DatabaseColumn("DiffTotalManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 52.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand, SummaryFormat = "{0:n}")]
+		[DatabaseColumn("DiffTotalManHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 52.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three, SummaryFormat = "{0:n}")]
 		public double DiffTotalManHours {
 			get {
 				// Positive when the change added hours.
@@ -707,7 +707,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("OldEquipHours", SqlDbType.Float, 8, HumanReadableIndex = 53.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("OldEquipHours", SqlDbType.Float, 8, HumanReadableIndex = 53.0F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double OldEquipHours {
 			get {
 				return GetColumnDouble("OldEquipHours");
@@ -717,7 +717,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("NewEquipHours", SqlDbType.Float, 8, HumanReadableIndex = 53.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand)]
+		[DatabaseColumn("NewEquipHours", SqlDbType.Float, 8, HumanReadableIndex = 53.01F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three)]
 		public double NewEquipHours {
 			get {
 				return GetColumnDouble("NewEquipHours");
@@ -727,7 +727,7 @@ namespace TalvoNix.PayItemServices
 			}
 		}
 
-		[DatabaseColumn("DiffEquipHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 53.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Thousand, SummaryFormat = "{0:n}")]
+		[DatabaseColumn("DiffEquipHours", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 53.02F, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Three, SummaryFormat = "{0:n}")]
 		public double DiffEquipHours {
 			get {
 				// New minus old equipment hours.
@@ -834,7 +834,7 @@ namespace TalvoNix.PayItemServices
 		/// Unlike the computed price columns, the approved amount is stored and can be edited. It
 		/// is kept to cents.
 		/// </summary>
-		[DatabaseColumn("ApprovedAmount", SqlDbType.Float, 8, HumanReadableIndex = 13.0F, DecimalPrecision = DecimalPrecision.Cent, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
+		[DatabaseColumn("ApprovedAmount", SqlDbType.Float, 8, HumanReadableIndex = 13.0F, DecimalPrecision = DecimalPrecision.Two, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
 		[ViewDependentColumn("ApprovedAmount", ViewDependency.Currency)]
 		public double ApprovedAmount {
 			get {

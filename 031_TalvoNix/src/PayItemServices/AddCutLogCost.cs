@@ -195,7 +195,7 @@ namespace TalvoNix.PayItemServices
 
     // global cost info
     [DatabaseColumn("OldDirectCost", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("OldCost", ViewDependency.Summary)]
     public double OldDirectCost
     {
@@ -210,7 +210,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("NewDirectCost", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("NewDirectCost", ViewDependency.Summary)]
     public double NewDirectCost
     {
@@ -225,7 +225,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("OldIndirectCost", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("OldIndirectCost", ViewDependency.Summary)]
     public double OldIndirectCost
     {
@@ -240,7 +240,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("NewIndirectCost", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("NewIndirectCost", ViewDependency.Summary)]
     public double NewIndirectCost
     {
@@ -255,7 +255,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("OldProfit", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("OldProfit", ViewDependency.Summary)]
     public double OldProfit
     {
@@ -270,7 +270,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("NewProfit", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("NewProfit", ViewDependency.Summary)]
     public double NewProfit
     {
@@ -285,7 +285,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("OldDirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("OldCostBilling", ViewDependency.Summary)]
     public double OldDirectCostBilling
     {
@@ -300,7 +300,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("NewDirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("NewDirectCostBilling", ViewDependency.Summary)]
     public double NewDirectCostBilling
     {
@@ -315,7 +315,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("OldIndirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("OldIndirectCostBilling", ViewDependency.Summary)]
     public double OldIndirectCostBilling
     {
@@ -330,7 +330,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("NewIndirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("NewIndirectCostBilling", ViewDependency.Summary)]
     public double NewIndirectCostBilling
     {
@@ -345,7 +345,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("OldProfitBilling", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("OldProfitBilling", ViewDependency.Summary)]
     public double OldProfitBilling
     {
@@ -360,7 +360,7 @@ namespace TalvoNix.PayItemServices
     }
 
     [DatabaseColumn("NewProfitBilling", SqlDbType.Float, 8, IsReadOnly = true,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
     [ViewDependentColumn("NewProfitBilling", ViewDependency.Summary)]
     public double NewProfitBilling
     {
@@ -378,7 +378,7 @@ namespace TalvoNix.PayItemServices
 
     // indexed cost info
     [DatabaseColumn("_JobOldTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat="{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat="{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_JobOldTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetJobOldTotalCost(int index)
     {
@@ -396,7 +396,7 @@ namespace TalvoNix.PayItemServices
 
     // JobNewTotalCost@
     [DatabaseColumn("_JobNewTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_JobNewTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetJobNewTotalCost(int index)
     {
@@ -411,7 +411,7 @@ namespace TalvoNix.PayItemServices
 
     // JobOldTotalCostBilling@
     [DatabaseColumn("_JobOldTotalCostBilling@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_JobOldTotalCostBilling@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetJobOldTotalCostBilling(int index)
     {
@@ -426,7 +426,7 @@ namespace TalvoNix.PayItemServices
 
     // JobNewTotalCostBilling@
     [DatabaseColumn("_JobNewTotalCostBilling@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_JobNewTotalCostBilling@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetJobNewTotalCostBilling(int index)
     {
@@ -441,7 +441,7 @@ namespace TalvoNix.PayItemServices
 
     // CostItemOldChargeRateTotalCost@
     [DatabaseColumn("_CostItemOldChargeRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_CostItemOldChargeRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetCostItemOldChargeRateTotalCost(int index)
     {
@@ -456,7 +456,7 @@ namespace TalvoNix.PayItemServices
 
     // CostItemNewChargeRateTotalCost@
     [DatabaseColumn("_CostItemNewChargeRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_CostItemNewChargeRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetCostItemNewChargeRateTotalCost(int index)
     {
@@ -471,7 +471,7 @@ namespace TalvoNix.PayItemServices
 
     // CostItemOldBillingRateTotalCost@
     [DatabaseColumn("_CostItemOldBillingRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_CostItemOldBillingRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetCostItemOldBillingRateTotalCost(int index)
     {
@@ -486,7 +486,7 @@ namespace TalvoNix.PayItemServices
 
     // CostItemNewBillingRateTotalCost@
     [DatabaseColumn("_CostItemNewBillingRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
-       DecimalPrecision = DecimalPrecision.CostValue, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+       DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
     [ViewDependentColumn("_CostItemNewBillingRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
     public double GetCostItemNewBillingRateTotalCost(int index)
     {

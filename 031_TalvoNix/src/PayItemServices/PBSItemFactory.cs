@@ -363,9 +363,9 @@ namespace TalvoNix.PayItemServices
 			try
 			{
 				// Show the List of Cost Items having percent based and Zero rates that were converted.
-				string oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+				string oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 					job.DefaultCurrencyInfo, mOldTargetPriceBeforeUpgrade);
-				string newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+				string newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 					job.DefaultCurrencyInfo, targetPrice.TotalCost);
 
 				string costItems = string.Join(
@@ -394,8 +394,8 @@ namespace TalvoNix.PayItemServices
 				// and otherwise it is shown.
 				if (!UIHelper.IsUserInteractionAllowed)
 				{
-					Configuration.LogManager.Log(Level.WARN2021, UIContent.WarningUpgradedQuotedItemsWithScopeItems);
-					Configuration.LogManager.Log(Level.WARN2021, warningMessage);
+					Configuration.LogManager.Log(Level.Warning, UIContent.WarningUpgradedQuotedItemsWithScopeItems);
+					Configuration.LogManager.Log(Level.Warning, warningMessage);
 				}
 				else if (JobFactory.GetFactory().SuppressJobUpgradeConfirmation)
 				{
@@ -408,7 +408,7 @@ namespace TalvoNix.PayItemServices
 			}
 			catch (Exception e)
 			{
-				Configuration.LogManager.Log(Level.WARN2021, "Error displaying upgraded cost items / resources for job '{0}':{1}{2}", job.Code, Environment.NewLine, e);
+				Configuration.LogManager.Log(Level.Warning, "Error displaying upgraded cost items / resources for job '{0}':{1}{2}", job.Code, Environment.NewLine, e);
 			}
 		}
 
@@ -441,9 +441,9 @@ namespace TalvoNix.PayItemServices
 			{
 				try
 				{
-					string oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+					string oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 						job.DefaultCurrencyInfo, mOldTargetPriceBeforeUpgrade);
-					string newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+					string newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 						job.DefaultCurrencyInfo, targetPriceItem.TotalCost);
 
 					string message = string.Join(Environment.NewLine, zeroCostUpgradedResources.Select(x => $"  {x.Code}").ToArray());
@@ -451,8 +451,8 @@ namespace TalvoNix.PayItemServices
 
 					if (!UIHelper.IsUserInteractionAllowed)
 					{
-						Configuration.LogManager.Log(Level.WARN2021, UIContent.WarningUpgradedZeroCostResources);
-						Configuration.LogManager.Log(Level.WARN2021, warningMessage);
+						Configuration.LogManager.Log(Level.Warning, UIContent.WarningUpgradedZeroCostResources);
+						Configuration.LogManager.Log(Level.Warning, warningMessage);
 					}
 					else if (JobFactory.GetFactory().SuppressJobUpgradeConfirmation)
 					{
@@ -465,7 +465,7 @@ namespace TalvoNix.PayItemServices
 				}
 				catch (Exception e)
 				{
-					Configuration.LogManager.Log(Level.WARN2021, "Error displaying upgraded zero cost resources for job '{0}':{1}{2}", job.Code, Environment.NewLine, e);
+					Configuration.LogManager.Log(Level.Warning, "Error displaying upgraded zero cost resources for job '{0}':{1}{2}", job.Code, Environment.NewLine, e);
 				}
 			}
 		}
@@ -478,9 +478,9 @@ namespace TalvoNix.PayItemServices
 				return;
 			}
 
-			var oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+			var oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 				job.DefaultCurrencyInfo, mOldTargetPriceBeforeUpgrade);
-			var newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+			var newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 				job.DefaultCurrencyInfo, targetPriceItem.TotalCost);
 
 			// deflated targetPrice doesn't represent user-affecting change
@@ -509,8 +509,8 @@ namespace TalvoNix.PayItemServices
 
 					if (!UIHelper.IsUserInteractionAllowed)
 					{
-						Configuration.LogManager.Log(Level.WARN2021, UIContent.WarningUpgradedResourceUtilization);
-						Configuration.LogManager.Log(Level.WARN2021, warningMessage);
+						Configuration.LogManager.Log(Level.Warning, UIContent.WarningUpgradedResourceUtilization);
+						Configuration.LogManager.Log(Level.Warning, warningMessage);
 					}
 					else if (JobFactory.GetFactory().SuppressJobUpgradeConfirmation)
 					{
@@ -523,7 +523,7 @@ namespace TalvoNix.PayItemServices
 				}
 				catch (Exception e)
 				{
-					Configuration.LogManager.Log(Level.WARN2021, "Error displaying upgraded resource utilization for job '{0}':{1}{2}", job.Code, Environment.NewLine, e);
+					Configuration.LogManager.Log(Level.Warning, "Error displaying upgraded resource utilization for job '{0}':{1}{2}", job.Code, Environment.NewLine, e);
 				}
 			}
 		}
@@ -544,9 +544,9 @@ namespace TalvoNix.PayItemServices
 
 			try
 			{
-				string oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+				string oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 					job.DefaultCurrencyInfo, mOldTargetPriceBeforeUpgrade);
-				string newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat,
+				string newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency,
 					job.DefaultCurrencyInfo, targetPriceItem.TotalCost);
 
 				string message = string.Join(Environment.NewLine, allocationAssignmentsWithAwardedChildren.Select(wbsCode => $"  {wbsCode}").ToArray());
@@ -556,11 +556,11 @@ namespace TalvoNix.PayItemServices
 				if (!UIHelper.IsUserInteractionAllowed)
 				{
 					Configuration.LogManager.Log(
-						Level.WARN2021,
+						Level.Warning,
 						UIContent.WarningUpgradedAwardedChildDistributions);
 
 					Configuration.LogManager.Log(
-						Level.WARN2021,
+						Level.Warning,
 						warningMessage);
 				}
 				else if (JobFactory.GetFactory().SuppressJobUpgradeConfirmation)
@@ -580,7 +580,7 @@ namespace TalvoNix.PayItemServices
 			catch (Exception e)
 			{
 				Configuration.LogManager.Log(
-					Level.WARN2021,
+					Level.Warning,
 					"Error displaying upgraded awarded child allocation distributions for job '{0}':{1}{2}",
 					job.Code, Environment.NewLine, e);
 			}
@@ -596,8 +596,8 @@ namespace TalvoNix.PayItemServices
 			try
 			{
 				var message = new StringBuilder();
-				var oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat, job.DefaultCurrencyInfo, mOldTargetPriceBeforeUpgrade);
-				var newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat, job.DefaultCurrencyInfo, targetPriceItem.TotalCost);
+				var oldPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency, job.DefaultCurrencyInfo, mOldTargetPriceBeforeUpgrade);
+				var newPriceString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency, job.DefaultCurrencyInfo, targetPriceItem.TotalCost);
 				// Here the formatted strings decide whether the target price changed, not IsZero.
 				var totalTargetPriceChanged = oldPriceString != newPriceString;
 				if (totalTargetPriceChanged)
@@ -624,8 +624,8 @@ namespace TalvoNix.PayItemServices
 					else
 					{
 						var targetCurrency = dependentCostItem.GetDisplayedCurrency("TotalCost");
-						var oldCostString = DecimalPrecisionController.FormatValue( DecimalPrecision.Dollar, FieldFormat.CurrencyFormat, targetCurrency, oldCost);
-						var newCostString = DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.CurrencyFormat, targetCurrency, newCost);
+						var oldCostString = DecimalPrecisionController.FormatValue( DecimalPrecision.CostSummary, FieldFormat.Currency, targetCurrency, oldCost);
+						var newCostString = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency, targetCurrency, newCost);
 						costString = string.Format(UIContent.WarningUpgradeAllocationDependenciesChangedDetailCostChange, dependentCostItem, columnName, oldCostString, newCostString);
 					}
 					message.AppendLine(costString);
@@ -653,11 +653,11 @@ namespace TalvoNix.PayItemServices
 				if (!UIHelper.IsUserInteractionAllowed)
 				{
 					Configuration.LogManager.Log(
-						Level.WARN2021,
+						Level.Warning,
 						warningMessage);
 
 					Configuration.LogManager.Log(
-						Level.WARN2021,
+						Level.Warning,
 						message.ToString());
 				}
 				else if (JobFactory.GetFactory().SuppressJobUpgradeConfirmation)
@@ -677,7 +677,7 @@ namespace TalvoNix.PayItemServices
 			catch (Exception e)
 			{
 				Configuration.LogManager.Log(
-					Level.WARN2021,
+					Level.Warning,
 					"Error displaying upgraded allocation dependency changes for job '{0}':{1}{2}",
 					job.Code, Environment.NewLine, e);
 			}

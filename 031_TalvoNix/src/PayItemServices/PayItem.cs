@@ -947,7 +947,7 @@ namespace TalvoNix.PayItemServices
         /// Gets or sets the Item's Unit Price.
         /// </summary>
         /// <value>The unit price.</value>
-        [DatabaseColumn("UnitPrice", SqlDbType.Float, 8, HumanReadableIndex = 8, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money)]
+        [DatabaseColumn("UnitPrice", SqlDbType.Float, 8, HumanReadableIndex = 8, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("UnitPrice", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitPrice
         {
@@ -979,7 +979,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The Total Price.</value>
         [DatabaseColumn("TotalPrice", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.1f, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}")]
+                        HumanReadableIndex = 8.1f, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         [ViewDependentColumn("TotalPrice", ViewDependency.Currency)]
         public double TotalPrice
         {
@@ -1083,7 +1083,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The alert min.</value>
         [DatabaseColumn("AlertPriceMin", SqlDbType.Float, 8, HumanReadableIndex = 13,
                         IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One,
-                        FieldFormat = FieldFormat.Money)]
+                        FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("AlertPriceMin", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AlertPriceMin
         {
@@ -1097,7 +1097,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The alert max.</value>
         [DatabaseColumn("AlertPriceMax", SqlDbType.Float, 8, HumanReadableIndex = 14,
                         IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One,
-                        FieldFormat = FieldFormat.Money)]
+                        FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("AlertPriceMax", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AlertPriceMax
         {
@@ -1312,7 +1312,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("SubtotalAmount", SqlDbType.Float, 8, HumanReadableIndex = 20.10f, IsDisplayedInLookUpEdit = false, OverrideFixed = false, IsReadOnly = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("SubtotalAmount", ViewDependency.Currency)]
         public double SubtotalAmount
         {
@@ -1321,7 +1321,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("RunningSubtotalAmount", SqlDbType.Float, 8, HumanReadableIndex = 20.20f, IsDisplayedInLookUpEdit = false, OverrideFixed = false, IsReadOnly = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("RunningSubtotalAmount", ViewDependency.Currency)]
         public double RunningSubtotalAmount
         {
@@ -1416,7 +1416,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the balanced unit markup.
         /// </summary>
         /// <value>The balanced unit markup.</value>
-        [DatabaseColumn("BalancedUnitMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.2f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("BalancedUnitMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.2f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("BalancedUnitMarkup", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity BalancedUnitMarkup
         {
@@ -1436,7 +1436,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The balanced markup.</value>
         [DatabaseColumn("BalancedMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.21f, IsReadOnly = true, IsDatabaseColumn = false,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("BalancedMarkup", ViewDependency.Currency)]
         public double BalancedMarkup
         {
@@ -1467,7 +1467,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The direct unit cost.</value>
         [DatabaseColumn("DirectUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.5f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.5f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("DirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity DirectUnitCost
@@ -1487,7 +1487,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The direct cost.</value>
         [DatabaseColumn("DirectCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.51f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero,
-                        FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
+                        FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("DirectCost", ViewDependency.Currency)]
         public double DirectCost
         {
@@ -1499,7 +1499,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The assigned direct unit cost.</value>
         [DatabaseColumn("AssignedDirectUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.52f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.52f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedDirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedDirectUnitCost
@@ -1518,7 +1518,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The assigned direct cost.</value>
         [DatabaseColumn("AssignedDirectCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.53f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 8.53f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedDirectCost", ViewDependency.Currency)]
         public double AssignedDirectCost
@@ -1536,7 +1536,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned direct unit cost.</value>
         [DatabaseColumn("UnassignedDirectUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.54f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.54f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedDirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedDirectUnitCost
@@ -1555,7 +1555,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned direct  cost.</value>
         [DatabaseColumn("UnassignedDirectCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.55f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 8.55f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedDirectCost", ViewDependency.Currency)]
         public double UnassignedDirectCost
@@ -1572,7 +1572,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the assigned job overhead unit cost.
         /// </summary>
         /// <value>The assigned job overhead unit cost.</value>
-        [DatabaseColumn("AssignedJobOverheadUnitCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+        [DatabaseColumn("AssignedJobOverheadUnitCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedJobOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedJobOverheadUnitCost
@@ -1590,7 +1590,7 @@ namespace TalvoNix.PayItemServices
         /// Gets or sets the assigned job overhead.
         /// </summary>
         /// <value>The assigned job overhead.</value>
-        [DatabaseColumn("AssignedJobOverhead", SqlDbType.Float, 8, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+        [DatabaseColumn("AssignedJobOverhead", SqlDbType.Float, 8, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedJobOverhead", ViewDependency.Currency)]
         public double AssignedJobOverhead
@@ -1608,7 +1608,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned job overhead unit cost.</value>
         [DatabaseColumn("UnassignedJobOverheadUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.62f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.62f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedJobOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedJobOverheadUnitCost
@@ -1627,7 +1627,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned job overhead.</value>
         [DatabaseColumn("UnassignedJobOverhead", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.621f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 8.621f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedJobOverhead", ViewDependency.Currency)]
         public double UnassignedJobOverhead
@@ -1645,7 +1645,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The assigned business overhead unit cost.</value>
         [DatabaseColumn("AssignedBusinessOverheadUnitCost", SqlDbType.Float, 8,
-                        IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedBusinessOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedBusinessOverheadUnitCost
@@ -1664,7 +1664,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The assigned business overhead.</value>
         [DatabaseColumn("AssignedBusinessOverhead", SqlDbType.Float, 8,
-                        IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedBusinessOverhead", ViewDependency.Currency)]
         public double AssignedBusinessOverhead
@@ -1682,7 +1682,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned business overhead unit cost.</value>
         [DatabaseColumn("UnassignedBusinessOverheadUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.64f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.64f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedBusinessOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedBusinessOverheadUnitCost
@@ -1701,7 +1701,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned business overhead.</value>
         [DatabaseColumn("UnassignedBusinessOverhead", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.641f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 8.641f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedBusinessOverhead", ViewDependency.Currency)]
         public double UnassignedBusinessOverhead
@@ -1719,7 +1719,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The indirect unit cost.</value>
         [DatabaseColumn("IndirectUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.65f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.65f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("IndirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity IndirectUnitCost
@@ -1738,7 +1738,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The indirect cost.</value>
         [DatabaseColumn("IndirectCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.651f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.651f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency,
                         SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("IndirectCost", ViewDependency.Currency)]
         public double IndirectCost
@@ -1752,7 +1752,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the assigned unit cost.
         /// </summary>
         /// <value>The assigned unit cost.</value>
-        [DatabaseColumn("AssignedUnitCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+        [DatabaseColumn("AssignedUnitCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedUnitCost
@@ -1770,7 +1770,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the assigned cost.
         /// </summary>
         /// <value>The assigned cost.</value>
-        [DatabaseColumn("AssignedCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+        [DatabaseColumn("AssignedCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("AssignedCost", ViewDependency.Currency)]
         public double AssignedCost
@@ -1783,7 +1783,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned unit cost.</value>
         [DatabaseColumn("UnassignedUnitCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.67f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.67f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedUnitCost
@@ -1802,7 +1802,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unassigned cost.</value>
         [DatabaseColumn("UnassignedCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.671f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money,
+                        HumanReadableIndex = 8.671f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency,
                         SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnassignedCost", ViewDependency.Currency)]
         public double UnassignedCost
@@ -1814,7 +1814,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the unit distribution.
         /// </summary>
         /// <value>The unit distribution.</value>
-        [DatabaseColumn("UnitDistribution", SqlDbType.Float, 8, HumanReadableIndex = 8.31f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+        [DatabaseColumn("UnitDistribution", SqlDbType.Float, 8, HumanReadableIndex = 8.31f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnitDistribution", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitDistribution
@@ -1832,7 +1832,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the distribution.
         /// </summary>
         /// <value>The distribution.</value>
-        [DatabaseColumn("TotalDistribution", SqlDbType.Float, 8, HumanReadableIndex = 8.32f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+        [DatabaseColumn("TotalDistribution", SqlDbType.Float, 8, HumanReadableIndex = 8.32f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("TotalDistribution", ViewDependency.Currency)]
         public double TotalDistribution
@@ -1846,7 +1846,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the total unit cost.
         /// </summary>
         /// <value>The total unit cost.</value>
-        [DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 8.7f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 8.7f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitCost
         {
@@ -1864,7 +1864,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The total cost.</value>
         [DatabaseColumn("TotalCost", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.71f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 8.71f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("TotalCost", ViewDependency.Currency)]
         public double TotalCost
@@ -1876,7 +1876,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the price variance per unit.
         /// </summary>
         /// <value>The price variance per unit.</value>
-        [DatabaseColumn("UnitPriceVariance", SqlDbType.Float, 8, HumanReadableIndex = 8.8f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+        [DatabaseColumn("UnitPriceVariance", SqlDbType.Float, 8, HumanReadableIndex = 8.8f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("UnitPriceVariance", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitPriceVariance
@@ -1889,7 +1889,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The total price variance.</value>
         [DatabaseColumn("TotalPriceVariance", SqlDbType.Float, 8,
-                        HumanReadableIndex = 8.81f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 8.81f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("TotalPriceVariance", ViewDependency.Currency)]
         public double TotalPriceVariance
@@ -1913,7 +1913,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The balanced unit price.</value>
         [DatabaseColumn("BalancedUnitPrice", SqlDbType.Float, 8,
-                        HumanReadableIndex = 7.5f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+                        HumanReadableIndex = 7.5f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("BalancedUnitPrice", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity BalancedUnitPrice
         {
@@ -1934,7 +1934,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The balanced total price.</value>
         [DatabaseColumn("BalancedTotalPrice", SqlDbType.Float, 8,
-                        HumanReadableIndex = 7.6f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        HumanReadableIndex = 7.6f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("BalancedTotalPrice", ViewDependency.Currency)]
         public double BalancedTotalPrice
@@ -1955,7 +1955,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The Top Level Category Current for the requested index.</value>
         [DatabaseColumn("_TopLevelCategoryCurrent@", SqlDbType.Float, 8, HumanReadableIndex = 4005f,
                         IsVisibleByDefault = false, IsDatabaseColumn = false, NumberOfIndices = 10, IsCaptionDynamic = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false, IsReadOnly = true)]
         [ViewDependentColumn("_TopLevelCategoryCurrent@", ViewDependency.Currency, NumberOfIndices = 10)]
         public double GetTopLevelCategoryCurrent(int index)
@@ -1969,7 +1969,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The Top Level Category Assigned for the requested index.</value>
         [DatabaseColumn("_TopLevelCategoryAssigned@", SqlDbType.Float, 8, HumanReadableIndex = 4000f,
                         IsVisibleByDefault = false, IsDatabaseColumn = false, NumberOfIndices = 10, IsCaptionDynamic = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false, IsReadOnly = true)]
         [ViewDependentColumn("_TopLevelCategoryAssigned@", ViewDependency.Currency, NumberOfIndices = 10)]
         public double GetTopLevelCategoryAssigned(int index)
@@ -1983,7 +1983,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The Top Level Category Distributed for the requested index.</value>
         [DatabaseColumn("_TopLevelCategoryDistributed@", SqlDbType.Float, 8, HumanReadableIndex = 4001f,
                         IsVisibleByDefault = false, IsDatabaseColumn = false, NumberOfIndices = 10, IsCaptionDynamic = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false, IsReadOnly = true)]
         [ViewDependentColumn("_TopLevelCategoryDistributed@", ViewDependency.Currency, NumberOfIndices = 10)]
         public double GetTopLevelCategoryDistributed(int index)
@@ -1997,7 +1997,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The Top Level Category Markup for the requested index.</value>
         [DatabaseColumn("_TopLevelCategoryMarkup@", SqlDbType.Float, 8, HumanReadableIndex = 4002f,
                         IsVisibleByDefault = false, IsDatabaseColumn = false, NumberOfIndices = 10, IsCaptionDynamic = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false, IsReadOnly = true)]
         [ViewDependentColumn("_TopLevelCategoryMarkup@", ViewDependency.Currency, NumberOfIndices = 10)]
         public double GetTopLevelCategoryMarkup(int index)
@@ -2025,7 +2025,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The Top Level Category Balanced Total Price for the requested index.</value>
         [DatabaseColumn("_TopLevelCategoryBalancedTotalPrice@", SqlDbType.Float, 8, HumanReadableIndex = 4004f,
                         IsVisibleByDefault = false, IsDatabaseColumn = false, NumberOfIndices = 10, IsCaptionDynamic = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false, IsReadOnly = true)]
         [ViewDependentColumn("_TopLevelCategoryBalancedTotalPrice@", ViewDependency.Currency, NumberOfIndices = 10)]
         public double GetTopLevelCategoryBalancedTotalPrice(int index)
@@ -2085,7 +2085,7 @@ namespace TalvoNix.PayItemServices
         /// Gets the Projected Unit Markup.
         /// </summary>
         /// <value>The Projected Unit Markup.</value>
-        [DatabaseColumn("CurrentUnitMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.4f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Money,
+        [DatabaseColumn("CurrentUnitMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.4f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("CurrentUnitMarkup", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity CurrentUnitMarkup
@@ -2101,7 +2101,7 @@ namespace TalvoNix.PayItemServices
 
         [DatabaseColumn("CurrentMarkup", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.41f, IsReadOnly = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}",
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}",
                         IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("CurrentMarkup", ViewDependency.Currency)]
         public double CurrentMarkup
@@ -2254,7 +2254,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("AssignedEarningsAmount", SqlDbType.Float, 8,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("AssignedEarningsAmount", ViewDependency.Currency)]
         public double AssignedEarningsAmount
         {
@@ -2272,7 +2272,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("UnassignedEarningsAmount", SqlDbType.Float, 8, IsDatabaseColumn = false,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
         [ViewDependentColumn("UnassignedEarningsAmount", ViewDependency.Currency)]
         public double UnassignedEarningsAmount
         {
@@ -3301,7 +3301,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("OriginalBudgetTotalPrice", SqlDbType.Float, 8, HumanReadableIndex = 2000.4f, IsDatabaseColumn = false, IsReadOnly = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("OriginalBudgetTotalPrice", ViewDependency.Currency)]
         public double OriginalBudgetTotalPrice
         {
@@ -3331,7 +3331,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("CurrentBudgetTotalPrice", SqlDbType.Float, 8, HumanReadableIndex = 2000.10f, IsDatabaseColumn = false, IsReadOnly = true,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("CurrentBudgetTotalPrice", ViewDependency.Currency)]
         public double CurrentBudgetTotalPrice
         {
@@ -3464,7 +3464,7 @@ namespace TalvoNix.PayItemServices
 
         [DatabaseColumn("_AlternateScenarioTotalPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 1000, IsReadOnly = true,
                         HumanReadableIndex = 8.102f, IsDisplayedInLookUpEdit = false,
-                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}")]
+                        DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         [ViewDependentColumn("_AlternateScenarioTotalPrice@", ViewDependency.Currency, NumberOfIndices = 1000)]
         public double GetAlternateScenarioTotalPrice(int index)
         {
@@ -3477,7 +3477,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("_AlternateScenarioUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 1000, IsReadOnly = true,
-                        HumanReadableIndex = 8.101f, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+                        HumanReadableIndex = 8.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("_AlternateScenarioUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = 1000)]
         public UnitQuantity GetAlternateScenarioUnitPrice(int index)
         {
@@ -3579,7 +3579,7 @@ namespace TalvoNix.PayItemServices
             return null;
         }
 
-        [DatabaseColumn("_CompetitorPayItemUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 50, HumanReadableIndex = 9.101f, FieldFormat = FieldFormat.Money, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("_CompetitorPayItemUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 50, HumanReadableIndex = 9.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("_CompetitorPayItemUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = 50)]
         public UnitQuantity GetCompetitorPayItemUnitPrice(int index)
         {
@@ -3606,7 +3606,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("_CompetitorPayItemTotalPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 50, HumanReadableIndex = 9.102f,
-                        IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Money, SummaryFormat = "{0:C}")]
+                        IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         [ViewDependentColumn("_CompetitorPayItemTotalPrice@", ViewDependency.Currency, NumberOfIndices = 50)]
         public double GetCompetitorPayItemTotalPrice(int index)
         {

@@ -424,7 +424,7 @@ namespace TalvoNix.DataAccessStandardSql
                 // through WMI.
                 if ((info.Attributes & FileAttributes.Compressed) == 0)
                     return;
-                LogManager.Log(Level.Info, "Folder '{0}' is compressed.  This version of SQL Server does not support compressed folders.  Attempting to decompress.", directoryPath);
+                LogManager.Log(Level.Information, "Folder '{0}' is compressed.  This version of SQL Server does not support compressed folders.  Attempting to decompress.", directoryPath);
 
                 string serviceTerm = directoryPath;
                 // A trailing backslash is removed and backslashes are doubled, as WMI object path
@@ -442,7 +442,7 @@ namespace TalvoNix.DataAccessStandardSql
                         // path.
                         uint ret = (uint)outParams.Properties["ReturnValue"].Value;
                         if (ret == 0)
-                            LogManager.Log(Level.Info, "Folder successfully decompressed.");
+                            LogManager.Log(Level.Information, "Folder successfully decompressed.");
                         else
                             throw new ApplicationException(String.Format("Decompression failed with error code '{0}'.", ret));
                     }
@@ -760,7 +760,7 @@ namespace TalvoNix.DataAccessStandardSql
                             if (fileInUseAttemptNumber < MaxAttachAttemptsIfFileInUse)
                             {
                                 ++fileInUseAttemptNumber;
-                                LogManager.Log(Level.Info, "Retrying AttachDatabaseWork() in {0} seconds ({1} of {2}) for error: {3}", AttachSleepIfInUse, fileInUseAttemptNumber, MaxAttachAttemptsIfFileInUse, sqlex.Message);
+                                LogManager.Log(Level.Information, "Retrying AttachDatabaseWork() in {0} seconds ({1} of {2}) for error: {3}", AttachSleepIfInUse, fileInUseAttemptNumber, MaxAttachAttemptsIfFileInUse, sqlex.Message);
                                 Thread.Sleep(AttachSleepIfInUse * 1000);
                                 // The recursive call passes the raised attempt number, so with the
                                 // current constants at most 3 extra tries happen, waiting 5
@@ -782,7 +782,7 @@ namespace TalvoNix.DataAccessStandardSql
                             // to.
                             string actualVersion = GetSqlServerProduct(GetDbDataFileVersion(dbReference));
                             string err = String.Format("{0} was created using {1}.  The database server {2} must be upgraded from {3} before this database can be used.", isTempDatabase ? "This database" : String.Format("The database '{0}'", databaseName), actualVersion, DatabaseServer.DatabaseHost, productName);
-                            LogManager.Log(Level.Info, err);
+                            LogManager.Log(Level.Information, err);
                             err = String.Format(CommonStrings.CoreContent.DatabaseServerRequiresUpgrade, isTempDatabase ? CommonStrings.CoreContent.DatabaseServerTempDatabase : String.Format(CommonStrings.CoreContent.DatabaseServerNamedDatabase, databaseName), actualVersion, DatabaseServer.DatabaseHost, productName);
                             throw new ApplicationException(err);
                         }
@@ -795,7 +795,7 @@ namespace TalvoNix.DataAccessStandardSql
                             {
                                 if (IsDatabaseAttached(snapshotParentJobDatabaseName))
                                 {
-                                    LogManager.Log(Level.Info, $"Snapshot's Parent Job database '{snapshotParentJobDatabaseName}' already attached, correctLdfErrors={correctLdfErrors}");
+                                    LogManager.Log(Level.Information, $"Snapshot's Parent Job database '{snapshotParentJobDatabaseName}' already attached, correctLdfErrors={correctLdfErrors}");
                                     LogManager.Log(Level.Error, sqlex);
                                     throw new ApplicationException(CommonStrings.CoreContent.DatabaseServerErrorAttemptedToAttachParentJobWhenAlreadyAttached);
                                 }
@@ -803,13 +803,13 @@ namespace TalvoNix.DataAccessStandardSql
                                 {
                                     try
                                     {
-                                        LogManager.Log(Level.Info, sqlex.Message);
-                                        LogManager.Log(Level.Info, $"Attempting to attach Parent Job database '{snapshotParentJobDatabaseName}' because snapshot db '{databaseName}' failed to attach");
+                                        LogManager.Log(Level.Information, sqlex.Message);
+                                        LogManager.Log(Level.Information, $"Attempting to attach Parent Job database '{snapshotParentJobDatabaseName}' because snapshot db '{databaseName}' failed to attach");
                                         // The parent is attached with LDF correction on and no
                                         // parent of its own, so this recursion cannot loop back
                                         // into this branch for the parent.
                                         bool parentJobAttached = AttachDatabaseWork(snapshotParentJobDatabaseName, false, true);
-                                        LogManager.Log(Level.Info, $"Parent Job database '{snapshotParentJobDatabaseName}' attach returned {parentJobAttached}");
+                                        LogManager.Log(Level.Information, $"Parent Job database '{snapshotParentJobDatabaseName}' attach returned {parentJobAttached}");
                                         if (parentJobAttached)
                                         {
                                             // The snapshot is retried with the same attempt count
@@ -833,7 +833,7 @@ namespace TalvoNix.DataAccessStandardSql
                             }
                             else
                             {
-                                LogManager.Log(Level.Info, "This error occoured on attaching database '" + databaseName + "' which is not a snapshot. No further processing.");
+                                LogManager.Log(Level.Information, "This error occoured on attaching database '" + databaseName + "' which is not a snapshot. No further processing.");
                                 LogManager.Log(Level.Error, sqlex);
                                 throw new ApplicationException(CommonStrings.CoreContent.DatabaseServerLofNumberExceptionThrownWhenNotASnapshot);
                             }
@@ -1027,7 +1027,7 @@ namespace TalvoNix.DataAccessStandardSql
             // When the data and log folders are the same, an LDF in the wrong place is expected
             // and is logged at Info. When they differ, it is logged as a Warning.
             Level errLevel = (String.Compare(AppConfiguration.Instance.DatabaseServerDatabasesPath, AppConfiguration.Instance.DatabaseServerDatabaseLogsPath, true) == 0)
-                ? Level.Info : Level.Warning;
+                ? Level.Information : Level.Warning;
 
             // First case: the database did attach, but its log is not where the job reference
             // expects it. It is detached, the LDF is moved to the expected path, and it is
@@ -1057,7 +1057,7 @@ namespace TalvoNix.DataAccessStandardSql
                             // still runs.
                             if (ex.InnerException is UnauthorizedAccessException)
                             {
-                                LogManager.Log(Level.Info, "Access to the path '{0}' is denied. Trying Delete() instead of Move().", localLdfPath);
+                                LogManager.Log(Level.Information, "Access to the path '{0}' is denied. Trying Delete() instead of Move().", localLdfPath);
                                 File.Delete(actualLocalLdfPath);
                             }
                         }
@@ -1067,7 +1067,7 @@ namespace TalvoNix.DataAccessStandardSql
             }
             else if (attachError != null && attachError.IndexOf("does not match the primary file") > -1)
             {
-                LogManager.Log(Level.Info, attachError);
+                LogManager.Log(Level.Information, attachError);
                 int neededLogIndex = attachError.IndexOf("Log file '");
                 if (neededLogIndex > -1)
                 {

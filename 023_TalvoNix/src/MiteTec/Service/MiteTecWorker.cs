@@ -9,7 +9,7 @@ using HD.MessageQueue.Common.Serialization.WorkOrder;
 using HD.MessageQueue.DataProviders.Adapter;
 using HD.MessageQueue.DataProviders.Adapter.XmlSerialization;
 using HD.MessageQueue.DataProviders.Adapter.XmlSerialization.ProjectList;
-using TalvoNix.CommonStrings.Tokens;
+using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.DataAccess;
 using TalvoNix.DataProvider;
 using TalvoNix.DataProvider.Entities;

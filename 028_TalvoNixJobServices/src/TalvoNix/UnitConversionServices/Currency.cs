@@ -245,7 +245,7 @@ namespace TalvoNix.UnitConversionServices
             }
         }
 
-        [DatabaseColumn("ConversionRate", SqlDbType.Float, 8, HumanReadableIndex = 1.0f, DecimalPrecision = DecimalPrecision.HighPrecision)]
+        [DatabaseColumn("ConversionRate", SqlDbType.Float, 8, HumanReadableIndex = 1.0f, DecimalPrecision = DecimalPrecision.Calculated)]
         public double ConversionRate
         {
             get

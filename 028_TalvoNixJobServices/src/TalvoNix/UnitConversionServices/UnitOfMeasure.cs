@@ -392,7 +392,7 @@ namespace TalvoNix.UnitConversionServices
             {
                 filter = new Filter();
                 // Only units of this unit's measurement type are offered as the default alternate.
-                Condition condition = new Condition(filter, "MeasurementTypeUID", Condition.OperatorType.Equal, MeasurementTypeUID);
+                Condition condition = new Condition(filter, "MeasurementTypeUID", Condition.OperatorType.EQUAL, MeasurementTypeUID);
 
                 condition.IsLiteral = true;
                 filter.AddCondition(condition);

@@ -11,7 +11,7 @@ using TalvoNix.DataAccess;
 using TalvoNix.UserInterface;
 
 using TalvoNix.JobServices;
-using TalvoNix.CommonStrings.Tokens;
+using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.UnitConversionServices

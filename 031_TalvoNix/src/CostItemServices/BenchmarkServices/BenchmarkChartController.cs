@@ -963,7 +963,7 @@ namespace TalvoNix.CostItemServices.BenchmarkServices
             }
             catch (Exception ex)
             {
-                LogManager.Log(Level.Info, ex);
+                LogManager.Log(Level.Information, ex);
             }
 
             return true;

@@ -128,7 +128,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             var currency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
 
-            lblTargetPriceDependence.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.CostItems, FieldFormat.Currency, currency, mPBSItemTargetPrice.GetDisplayedTotalCostValue(mPBSItemTargetPrice.TotalCost));
+            lblTargetPriceDependence.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency, currency, mPBSItemTargetPrice.GetDisplayedTotalCostValue(mPBSItemTargetPrice.TotalCost));
         }
 
         private void HandleCurrentDisplayCurrencyChanged(object sender, CurrentDisplayCurrencyChangedEventArgs e)

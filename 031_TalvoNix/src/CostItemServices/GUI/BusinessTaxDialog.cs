@@ -296,7 +296,7 @@ namespace TalvoNix.CostItemServices.GUI
         {
             // The price is formatted in the job's display currency at base precision.
             Currency displayCurrency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
-            lblTargetPriceDependence.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.Base, FieldFormat.Dollar, displayCurrency,
+            lblTargetPriceDependence.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.Two, FieldFormat.Currency, displayCurrency,
                 mPBSItemTargetPrice.GetDisplayedTotalCostValue(mPBSItemTargetPrice.TotalCost));
         }
         private ArrayList CostItems

@@ -290,7 +290,7 @@ namespace TalvoNix.CostItemServices.GUI
             column.OptionsFilter.AllowFilter = true;
             column.OptionsColumn.AllowSort = DefaultBoolean.True;
 
-            mParentForm.DecimalPrecisionController.AddGridColumn(column, DecimalPrecision.Percent, FieldFormat.Percent);
+            mParentForm.DecimalPrecisionController.AddGridColumn(column, DecimalPrecision.ShortPercent, FieldFormat.Percent);
             mAllocationColumnHandlePercentOfQuantity = column.ColumnHandle;
 
             gridView.GroupSummary.Add(DevExpress.Data.SummaryItemType.Sum, "PercentOfQuantity", column, "{0:n}");
@@ -305,7 +305,7 @@ namespace TalvoNix.CostItemServices.GUI
             column.OptionsFilter.AllowFilter = true;
             column.OptionsColumn.AllowSort = DefaultBoolean.True;
 
-            mParentForm.DecimalPrecisionController.AddGridColumn(column, DecimalPrecision.Percent, FieldFormat.Percent);
+            mParentForm.DecimalPrecisionController.AddGridColumn(column, DecimalPrecision.ShortPercent, FieldFormat.Percent);
             mAllocationColumnHandlePercentOfCost = column.ColumnHandle;
 
             gridView.GroupSummary.Add(DevExpress.Data.SummaryItemType.Sum, "PercentOfTotalCost", column, "{0:n}");
@@ -320,7 +320,7 @@ namespace TalvoNix.CostItemServices.GUI
             column.OptionsFilter.AllowFilter = true;
             column.OptionsColumn.AllowSort = DefaultBoolean.True;
 
-            mParentForm.DecimalPrecisionController.AddGridColumn(column, DecimalPrecision.Dollar, FieldFormat.Currency);
+            mParentForm.DecimalPrecisionController.AddGridColumn(column, DecimalPrecision.CostSummary, FieldFormat.Currency);
             mAllocationColumnHandleTotalCost = column.ColumnHandle;
 
             gridView.GroupSummary.Add(DevExpress.Data.SummaryItemType.Sum, "AllocationTotalCost", column, "{0:C}");
@@ -727,10 +727,10 @@ namespace TalvoNix.CostItemServices.GUI
 
             mAllocationControl.lblToBeAllocated.Text = String.Format(
                 format,
-                DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.Currency, costItem.DisplayedCurrency, costItem.GetDisplayColumnValue(CostItem.ColumnNames.TotalCost)),
+                DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency, costItem.DisplayedCurrency, costItem.GetDisplayColumnValue(CostItem.ColumnNames.TotalCost)),
                 DecimalPrecisionController.FormatValue(DecimalPrecision.Quantity, FieldFormat.Number, null, costItem.TakeOffQuantity.DisplayValue),
                 unitOfMeasure,
-                DecimalPrecisionController.FormatValue(DecimalPrecision.DollarPerUnit, FieldFormat.Currency, costItem.DisplayedCurrency, costItem.GetDisplayColumnValue(CostItem.ColumnNames.UnitCost)));
+                DecimalPrecisionController.FormatValue(DecimalPrecision.UnitCost, FieldFormat.Currency, costItem.DisplayedCurrency, costItem.GetDisplayColumnValue(CostItem.ColumnNames.UnitCost)));
 
             // Cost counts as allocated only once the source is marked IsAllocated; before that the
             // current-allocation label shows zero cost.
@@ -740,11 +740,11 @@ namespace TalvoNix.CostItemServices.GUI
 
             mAllocationControl.lblCurrentAllocation.Text = String.Format(
                 format,
-                DecimalPrecisionController.FormatValue(DecimalPrecision.Dollar, FieldFormat.Currency, costItem.DisplayedCurrency, costBeingAllocated),
+                DecimalPrecisionController.FormatValue(DecimalPrecision.CostSummary, FieldFormat.Currency, costItem.DisplayedCurrency, costBeingAllocated),
                 DecimalPrecisionController.FormatValue(DecimalPrecision.Quantity, FieldFormat.Number, null, quantityBeingAllocated),
                 unitOfMeasure,
                 BusinessObject.IsZero(quantityBeingAllocated) ? UIContent.NotApplicableAbbreviated :
-                    DecimalPrecisionController.FormatValue(DecimalPrecision.DollarPerUnit, FieldFormat.Currency, costItem.DisplayedCurrency, costBeingAllocated / quantityBeingAllocated));
+                    DecimalPrecisionController.FormatValue(DecimalPrecision.UnitCost, FieldFormat.Currency, costItem.DisplayedCurrency, costBeingAllocated / quantityBeingAllocated));
 
             // Positive means under-allocated and negative means over-allocated. For example, a
             // takeoff of 100 with 80 allocated gives 20 (under), while 110 allocated gives -10,

@@ -195,7 +195,7 @@ namespace TalvoNix.CostItemServices.GUI
             return;
          }
 
-         string currentCostString = DecimalPrecisionController.FormatValue( DecimalPrecision.Currency, FieldFormat.Currency,
+         string currentCostString = DecimalPrecisionController.FormatValue( DecimalPrecision.CostSummary, FieldFormat.Currency,
             MergeSourceCostItem.DisplayedCurrency, MergeSourceCostItem.GetDisplayedTotalCostValue( MergeSourceCostItem.TotalCost ) );
          mPreviewItemControl.lblOriginalTotalCost.Text = currentCostString;
          RefreshDifference();
@@ -216,7 +216,7 @@ namespace TalvoNix.CostItemServices.GUI
             return;
          }
 
-         string mergedCostString = DecimalPrecisionController.FormatValue( DecimalPrecision.Currency, FieldFormat.Currency,
+         string mergedCostString = DecimalPrecisionController.FormatValue( DecimalPrecision.CostSummary, FieldFormat.Currency,
             CostItem.DisplayedCurrency, CostItem.GetDisplayedTotalCostValue( CostItem.TotalCost ) );
          mPreviewItemControl.lblMergedCostValue.Text = mergedCostString;
          RefreshDifference();
@@ -240,7 +240,7 @@ namespace TalvoNix.CostItemServices.GUI
          // Merged total minus source total; for example 1200 against 1000 shows 200, and 900
          // against 1000 shows -100 in the "Lesser" style.
          double cost = CostItem.TotalCost - MergeSourceCostItem.TotalCost;
-         string costString = DecimalPrecisionController.FormatValue( DecimalPrecision.Currency, FieldFormat.Currency,
+         string costString = DecimalPrecisionController.FormatValue( DecimalPrecision.CostSummary, FieldFormat.Currency,
             CostItem.DisplayedCurrency, CostItem.GetDisplayedTotalCostValue( cost ) );
          DisplayStyle ds = ( cost < 0 ) ? DisplayStyle.Lesser : DisplayStyle.None;
          Variation.SetControlStyle( mPreviewItemControl.lblDifferenceCost, false, ds );
@@ -511,7 +511,7 @@ namespace TalvoNix.CostItemServices.GUI
                      // response is used without prompting.
                      if ( values == null || values.Length == 0 )
                      {
-                        string msg = string.Format( UIContent.PeriodResourceQuantitySetPlugDays, DecimalPrecisionController.FormatValue( DecimalPrecision.Hours, FieldFormat.BalancedValue, null, calculatedPlugDays ) );
+                        string msg = string.Format( UIContent.PeriodResourceQuantitySetPlugDays, DecimalPrecisionController.FormatValue( DecimalPrecision.Quantity, FieldFormat.Currency, null, calculatedPlugDays ) );
 
                         using ( HDYesNoForm yesNoDlg = new HDYesNoForm( ConfirmationOptions.RememberChoice | ConfirmationOptions.AsDefault,
                            ConfirmationCode.Yes, msg, UIContent.Attention ) )

@@ -427,7 +427,7 @@ namespace TalvoNix.CostItemServices.GUI
                     else
                     {
                         IFormatProvider mFormatProvider;
-                        string mFormat = DecimalPrecisionController.GetFormatString(DecimalPrecision.Server, FieldFormat.Decimal, e.DisplayedCurrency, out mFormatProvider);
+                        string mFormat = DecimalPrecisionController.GetFormatString(DecimalPrecision.Calculated, FieldFormat.Number, e.DisplayedCurrency, out mFormatProvider);
                         sb.AppendFormat("{0}    Old Value {1}\r\r", e, string.Format(mFormatProvider, mFormat, oldValue));
                     }
                 }

@@ -37,17 +37,17 @@ namespace TalvoNix.CostItemServices.GUI
             // once.
             this.tlCostSummary.BeginUpdate();
             this.tlCostSummary.Columns.Clear();
-            TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Cost Category", TreeListColumnCaptionCostCategory, null, FieldFormat.Default), true);
-            TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Unit Cost", TreeListColumnCaptionUnitCost, null, FieldFormat.Unit), true);
-            TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Total Cost", TreeListColumnCaptionTotalCost, null, FieldFormat.Unit), true);
+            TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Cost Category", TreeListColumnCaptionCostCategory, null, FieldFormat.Number), true);
+            TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Unit Cost", TreeListColumnCaptionUnitCost, null, FieldFormat.Currency), true);
+            TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Total Cost", TreeListColumnCaptionTotalCost, null, FieldFormat.Currency), true);
             // Superior items show only the category, unit and total columns. The detail total,
             // adjustment and indicator columns are added only for standard items.
             if (!mIsSuperior)
             {
-                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Detail Cost Total", TreeListColumnCaptionUnadjustedCostTotal, null, FieldFormat.Unit), true);
+                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Detail Cost Total", TreeListColumnCaptionUnadjustedCostTotal, null, FieldFormat.Currency), true);
                 AddTreeListColumn(tlCostSummary, "Adjustment Rate", TreeListColumnCaptionAdjustmentRate, this.repositoryItemPercents, FieldFormat.Percent);
-                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Is Percent", string.Empty, this.repositoryItemIsPercent, FieldFormat.Default, 0x24), true);
-                AddTreeListColumn(tlCostSummary, "Adjustment Amount", TreeListColumnCaptionAdjustmentAmount, this.repositoryItemAmounts, FieldFormat.Unit);
+                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Is Percent", string.Empty, this.repositoryItemIsPercent, FieldFormat.Number, 0x24), true);
+                AddTreeListColumn(tlCostSummary, "Adjustment Amount", TreeListColumnCaptionAdjustmentAmount, this.repositoryItemAmounts, FieldFormat.Currency);
                 // The editor set when the column was created is replaced by the indicator editor,
                 // while the column keeps its read-only flag.
                 tlCostSummary.Columns["Is Percent"].ColumnEdit = this.repositoryItemIndicator;
@@ -58,18 +58,18 @@ namespace TalvoNix.CostItemServices.GUI
             // standard items get the billing adjustment and markup columns.
             if (GetIsBillingViewEnabled())
             {
-                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Unit Cost Billing", TreeListColumnCaptionUnitCostBilling, null, FieldFormat.Unit), true);
-                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Total Cost Billing", TreeListColumnCaptionTotalCostBilling, null, FieldFormat.Unit), true);
+                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Unit Cost Billing", TreeListColumnCaptionUnitCostBilling, null, FieldFormat.Currency), true);
+                TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Total Cost Billing", TreeListColumnCaptionTotalCostBilling, null, FieldFormat.Currency), true);
                 if (!mIsSuperior)
                 {
-                    TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Detail Cost Total Billing", TreeListColumnCaptionUnadjustedTotalBilling, null, FieldFormat.Unit), true);
+                    TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Detail Cost Total Billing", TreeListColumnCaptionUnadjustedTotalBilling, null, FieldFormat.Currency), true);
                     AddTreeListColumn(tlCostSummary, "Adjustment Rate Billing", TreeListColumnCaptionAdjustmentRateBilling, this.repositoryItemPercents, FieldFormat.Percent);
-                    TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Is Percent Billing", string.Empty, this.repositoryItemIsPercent, FieldFormat.Default, 0x24), true);
-                    AddTreeListColumn(tlCostSummary, "Adjustment Amount Billing", TreeListColumnCaptionAdjustmentAmountBilling, this.repositoryItemAmounts, FieldFormat.Unit);
+                    TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Is Percent Billing", string.Empty, this.repositoryItemIsPercent, FieldFormat.Number, 0x24), true);
+                    AddTreeListColumn(tlCostSummary, "Adjustment Amount Billing", TreeListColumnCaptionAdjustmentAmountBilling, this.repositoryItemAmounts, FieldFormat.Currency);
                     tlCostSummary.Columns["Is Percent Billing"].ColumnEdit = this.repositoryItemIndicator;
                     tlCostSummary.Columns["Is Percent Billing"].ImageOptions.Image = ImageUtility.GetImage("DriverLeftRight.svg", new Size(24, 24), true);
                     tlCostSummary.Columns["Is Percent Billing"].ImageOptions.Alignment = StringAlignment.Center;
-                    TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Billing Markup", TreeListColumnCaptionBillingMarkup, null, FieldFormat.Unit), true);
+                    TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Billing Markup", TreeListColumnCaptionBillingMarkup, null, FieldFormat.Currency), true);
                     TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Billing Markup Percent", TreeListColumnCaptionBillingMarkupPercent, this.repositoryItemPercents, FieldFormat.Percent), true);
                 }
             }
@@ -259,7 +259,7 @@ namespace TalvoNix.CostItemServices.GUI
                     }
                     else
                     {
-                        string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Low, FieldFormat.Unit, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
+                        string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
                         sb.AppendFormat("{0}    Old Value {1}\r\n", costItem, string.Format(lowFormatProvider, lowFormatString, oldValue));
                     }
                 }
@@ -373,7 +373,7 @@ namespace TalvoNix.CostItemServices.GUI
                 foreach (CostItem costItem in CostItems)
                 {
                     oldValue = GetOldPlugValue(fieldName, costItem, categoryIndex);
-                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Low, FieldFormat.Unit, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
+                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
                     sb.AppendFormat("{0}    Old Value {1}\r\n", costItem, string.Format(lowFormatProvider, lowFormatString, oldValue));
                 }
                 GenerateTaskName = GenerateFormattedTaskNameForManyCostItems(tabName, fieldName, categoryIndex, value, sb.ToString(), formatProvider, formatString);
@@ -511,7 +511,7 @@ namespace TalvoNix.CostItemServices.GUI
                 foreach (CostItem costItem in costItems)
                 {
                     double oldValue = GetOldPlugBillingRateValue(fieldName, costItem, driver);
-                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Low, FieldFormat.Unit, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
+                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
                     sb.AppendFormat("{0}    Old Value {1}\r\n", costItem, string.Format(lowFormatProvider, lowFormatString, oldValue));
                 }
                 GenerateTaskName = GenerateFormattedTaskNameForManyCostItems(tabName, fieldName, driverDescription, value, sb.ToString(), formatProvider, formatString);
@@ -606,7 +606,7 @@ namespace TalvoNix.CostItemServices.GUI
             formatProvider = null;
             if (isRate)
             {
-                return DecimalPrecisionController.GetFormatString(DecimalPrecision.High, FieldFormat.Rate);
+                return DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Number);
             }
 
             ICurrency currency = null;
@@ -632,7 +632,7 @@ namespace TalvoNix.CostItemServices.GUI
             }
 
             return DecimalPrecisionController.GetFormatString
-                (DecimalPrecision.Low, FieldFormat.Unit, currency, out formatProvider);
+                (DecimalPrecision.ShortPercent, FieldFormat.Currency, currency, out formatProvider);
         }
 
         /// <summary>

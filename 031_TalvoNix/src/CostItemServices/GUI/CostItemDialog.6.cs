@@ -53,12 +53,12 @@ namespace TalvoNix.CostItemServices.GUI {
 				treeListColumn.ColumnEdit = editor;
 			}
 			treeListColumn.VisibleIndex = treeListEx.Columns.Count;
-			DecimalPrecision decPrecision = DecimalPrecision.Money;
+			DecimalPrecision decPrecision = DecimalPrecision.CostSummary;
 			if( TreeColumnNames.IsTotalField( fieldName ) ) {
-				decPrecision = DecimalPrecision.Default;
+				decPrecision = DecimalPrecision.Two;
 			}
 			else if( TreeColumnNames.IsPercentField( fieldName ) ) {
-				decPrecision = DecimalPrecision.Percent;
+				decPrecision = DecimalPrecision.ShortPercent;
 			}
 			// Only currency columns are given the displayed currency.
 			if( fType == FieldFormat.Currency ) {
@@ -121,7 +121,7 @@ namespace TalvoNix.CostItemServices.GUI {
 					e.Value = Variation.VariationText;
 				}
 				else if( e.Value is double && (CostCategoryUIDs)e.Node["CostCategoryUID"] == CostCategoryUIDs.Tax ) {
-					e.Value = DecimalPrecisionController.FormatValue( DecimalPrecision.Percent, FieldFormat.Number, null, (double)e.Value );
+					e.Value = DecimalPrecisionController.FormatValue( DecimalPrecision.ShortPercent, FieldFormat.Number, null, (double)e.Value );
 				}
 			}
 		}

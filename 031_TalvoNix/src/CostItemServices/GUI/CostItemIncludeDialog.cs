@@ -90,7 +90,7 @@ namespace TalvoNix.CostItemServices.GUI
 					{
 						// Unit cost is shown to three decimals; total cost uses the default
 						// precision.
-						DecimalPrecision precision = e.Column.FieldName == "UnitCost" ? DecimalPrecision.Three : DecimalPrecision.Default;
+						DecimalPrecision precision = e.Column.FieldName == "UnitCost" ? DecimalPrecision.Three : DecimalPrecision.Two;
 						e.DisplayText = DecimalPrecisionController.FormatValue(precision, FieldFormat.Currency, cur, e.Value);
 					}
 				}
@@ -274,7 +274,7 @@ namespace TalvoNix.CostItemServices.GUI
 			col.Fixed = wbsCol.Fixed = descCol.Fixed = FixedStyle.Left;
 			AddColumn("Code");
 			GridColumn qtyCol = AddColumn("TakeOffQuantity");
-			mDpController.AddGridColumn(qtyCol, DecimalPrecision.Quantity, FieldFormat.Default);
+			mDpController.AddGridColumn(qtyCol, DecimalPrecision.Quantity, FieldFormat.Number);
 			AddColumn("UnitOfMeasureUID-D");
 			AddColumn("UnitCost");
 			AddColumn("TotalCost");

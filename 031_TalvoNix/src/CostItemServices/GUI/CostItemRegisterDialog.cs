@@ -398,7 +398,7 @@ namespace TalvoNix.CostItemServices.GUI
             string toolTip = UIContent.CostItemQuantityFlagToolTip + " " +
                              DecimalPrecisionController.FormatValue(
                                  DecimalPrecision.Quantity,
-                                 FieldFormat.Standard,
+                                 FieldFormat.Number,
                                  null,
                                  actualQty.DisplayValue ) + " " +
                              hoveredCostItem.GetColumnValueText( "UnitOfMeasureUID" );
@@ -408,7 +408,7 @@ namespace TalvoNix.CostItemServices.GUI
                 toolTip = toolTip + ", " +
                           DecimalPrecisionController.FormatValue(
                               DecimalPrecision.Quantity,
-                              FieldFormat.Standard,
+                              FieldFormat.Number,
                               null,
                               actualQty2.DisplayValue ) + " " +
                           hoveredCostItem.GetColumnValueText( "SecondaryUnitOfMeasureUID" );

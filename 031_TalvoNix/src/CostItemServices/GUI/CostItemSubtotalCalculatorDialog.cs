@@ -31,7 +31,7 @@ namespace TalvoNix.CostItemServices.GUI
 			mQuantity = 1.0;
 
 			if (this.DecimalPrecisionController != null)
-				this.DecimalPrecisionController.AddControl(txtQuantity, DecimalPrecision.Quantity, FieldFormat.Default);
+				this.DecimalPrecisionController.AddControl(txtQuantity, DecimalPrecision.Quantity, FieldFormat.Number);
 
 			mFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Quantity, FieldFormat.Number);
 
@@ -83,8 +83,8 @@ namespace TalvoNix.CostItemServices.GUI
 			{
 				mUnitsPerManHour = InvalidResult;
 			}
-			lblColumnTotal.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.Default, FieldFormat.Currency, mCurrency, CurrencyValue.GetDisplayValue(mTotalCostSubTotal, mCurrency));
-			lblUCSubtotal.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.Default, FieldFormat.Currency, mCurrency, CurrencyValue.GetDisplayValue(mUnitCostSubTotal, mCurrency));
+			lblColumnTotal.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.Two, FieldFormat.Currency, mCurrency, CurrencyValue.GetDisplayValue(mTotalCostSubTotal, mCurrency));
+			lblUCSubtotal.Text = DecimalPrecisionController.FormatValue(DecimalPrecision.Two, FieldFormat.Currency, mCurrency, CurrencyValue.GetDisplayValue(mUnitCostSubTotal, mCurrency));
 			lblManHoursTotal.Text = mManHoursSubTotal.ToString(mFormatString);
 			lblMHdivUCSubtotal.Text = mManHoursPerUnit.ToString(mFormatString);
 			lblUCdivMHSubtotal.Text = mUnitsPerManHour.ToString(mFormatString);

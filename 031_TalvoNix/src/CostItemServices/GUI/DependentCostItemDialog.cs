@@ -1215,14 +1215,14 @@ namespace TalvoNix.CostItemServices.GUI
 					{
 						// Rates are logged as percentages with three decimals, for example 12.5%
 						// as 12.500%.
-						string category = string.Format ("{0} - Rate", args.CostCategory.Caption); string format = DecimalPrecisionController.GetFormatString (DecimalPrecision.Precision3, FieldFormat.Percent);
+						string category = string.Format ("{0} - Rate", args.CostCategory.Caption); string format = DecimalPrecisionController.GetFormatString (DecimalPrecision.Three, FieldFormat.Percent);
 						double oldRate = addOnCost.GetPercent (index);
 						oldNewLog = BusinessObjectFactory.ConstructFormattedLogEntry ("CostItem", detail, category, oldRate, args.NewCost, null, null, format);
 						doArgs = new object [] { this.mJob, addOnCost, true, args.Scale, index, args.NewCost };
 					}
 					else
 					{
-						string category = string.Format ("{0} - Amount", args.CostCategory.Caption); ICurrency currency = this.CostItem.Currency; IFormatProvider formatProvider; string format = DecimalPrecisionController.GetFormatString (DecimalPrecision.Precision0, FieldFormat.Currency, currency, out formatProvider);
+						string category = string.Format ("{0} - Amount", args.CostCategory.Caption); ICurrency currency = this.CostItem.Currency; IFormatProvider formatProvider; string format = DecimalPrecisionController.GetFormatString (DecimalPrecision.Zero, FieldFormat.Currency, currency, out formatProvider);
 						double unpaid = addOnCost.GetTotalCost (args.Scale, index);
 						// The log shows old and new amounts in normalized currency, so both sides
 						// of the entry can be compared directly.

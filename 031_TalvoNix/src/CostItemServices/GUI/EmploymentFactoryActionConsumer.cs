@@ -304,7 +304,7 @@ namespace TalvoNix.CostItemServices.GUI
                 return requests;
             }
             // Haul results are in primary units, so other unit view modes are refused.
-            if (AppConfiguration.Instance.UMViewMode != UnitOfMeasureViewMode.Primary)
+            if (AppConfiguration.Instance.UMViewMode != UnitOfMeasureViewMode.Normal)
             {
                 Utility.MessageBoxShow(e.ParentForm, UIContent.UnitOfMeasureHaulCalculator, UIContent.Attention, MessageBoxButtons.OK);
                 return requests;

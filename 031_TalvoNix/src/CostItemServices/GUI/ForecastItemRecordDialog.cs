@@ -839,7 +839,7 @@ namespace TalvoNix.CostItemServices.GUI {
 				// rolled-up costs.
 				if (!mIsSuperior) {
 					TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Detail Cost Total", TreeListColumnCaptionUnadjustedCostTotal, null, FieldFormat.Currency), true);
-					AddTreeListColumn(tlCostSummary, "Adjustment Rate", TreeListColumnCaptionAdjustmentRate, repositoryItemPercents, FieldFormat.Integer);
+					AddTreeListColumn(tlCostSummary, "Adjustment Rate", TreeListColumnCaptionAdjustmentRate, repositoryItemPercents, FieldFormat.Number);
 					TreeListEx.SetColumnReadOnly(AddTreeListColumn(tlCostSummary, "Is Percent", string.Empty, repositoryItemIsPercent, FieldFormat.Text, 36), true);
 					AddTreeListColumn(tlCostSummary, "Adjustment Amount", TreeListColumnCaptionAdjustmentAmount, repositoryItemAmounts, FieldFormat.Currency);
 				}

@@ -99,13 +99,13 @@ namespace TalvoNix.CostItemServices.GUI
             gridPoints.AddColumn(gridPoints.PrimaryView, COL_SCHEDULE, UIContent.PeriodQuantityDialogSchedule, edit, true);
             GridColumn column = gridPoints.AddColumn(gridPoints.PrimaryView, COL_QTY, UIContent.PeriodQuantityDialogQuantity, edit, false);
             column.DisplayFormat.FormatType = FormatType.Numeric;
-            column.DisplayFormat.FormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostItemQuantityPercent, FieldFormat.DotNet);
+            column.DisplayFormat.FormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Number);
 
             AddSummary(gridPoints.PrimaryView, column);
 
             GridColumn column2 = gridPoints.AddColumn(gridPoints.PrimaryView, COL_VALUE_PCT, UIContent.PeriodQuantityDialogValuePercent, edit, false);
             column2.DisplayFormat.FormatType = FormatType.Numeric;
-            column2.DisplayFormat.FormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Statistics, FieldFormat.Percent);
+            column2.DisplayFormat.FormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Percent);
 
             AddSummary(gridPoints.PrimaryView, column2);
         }

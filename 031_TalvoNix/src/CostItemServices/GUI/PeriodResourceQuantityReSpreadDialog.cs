@@ -24,7 +24,7 @@ namespace TalvoNix.CostItemServices.GUI
         public void Init(double initialQuantity)
         {
             // Decimal precision.
-            mDpController.AddControl(txtQuantity, DecimalPrecision.UnitCostAndQuantity);
+            mDpController.AddControl(txtQuantity, DecimalPrecision.Quantity);
 
             // Show the initial quantity.
             if (!double.IsNaN(initialQuantity))

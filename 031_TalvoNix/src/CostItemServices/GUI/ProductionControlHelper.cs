@@ -151,7 +151,7 @@ namespace TalvoNix.CostItemServices.GUI
 				// decimal formatting.
 				if (col.AbsoluteIndex > 0)
 				{
-					mDpController.AddGridColumn(col, DecimalPrecision.Global, FieldFormat.None);
+					mDpController.AddGridColumn(col, DecimalPrecision.Two, FieldFormat.None);
 					col.ColumnEdit = mRepositoryItemNumeric;
 				}
 			}

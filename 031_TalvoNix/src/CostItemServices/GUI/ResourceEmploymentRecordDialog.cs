@@ -708,7 +708,7 @@ namespace TalvoNix.CostItemServices.GUI
             // case.
             if (isRate)
             {
-                return DecimalPrecisionController.GetFormatString(DecimalPrecision.Six, FieldFormat.NumberOrWholePercent);
+                return DecimalPrecisionController.GetFormatString(DecimalPrecision.Six, FieldFormat.Percent);
             }
 
             ICurrency currency = null;

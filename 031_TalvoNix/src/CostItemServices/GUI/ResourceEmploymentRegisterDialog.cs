@@ -285,8 +285,8 @@ namespace TalvoNix.CostItemServices.GUI
     {
       bool result = false;
       currency = null;
-      precision = DecimalPrecision.Cost;
-      format = UserInterface.FieldFormat.Default;
+      precision = DecimalPrecision.CostSummary;
+      format = UserInterface.FieldFormat.Number;
       BusinessObjectFactory costItemFactory = null;
       BusinessObject costItem = null;
       costItemFactory = CostItemFactory.GetFactory();

@@ -373,41 +373,41 @@ namespace TalvoNix.CostItemServices.GUI
             SetupResourceColumn(mResourceCostFactory, "Tag3String");
             SetupResourceColumn(mResourceCostFactory, "UnitOfMeasureString");
 
-            SetupResourceColumn(mResourceCostFactory, "DefaultQuantity", DecimalPrecision.CostTotal, FieldFormat.None);
+            SetupResourceColumn(mResourceCostFactory, "DefaultQuantity", DecimalPrecision.CostSummary, FieldFormat.None);
 
             // resource fields
-            SetupResourceColumn(mResourceFactory, "WastePercent", DecimalPrecision.Percent, FieldFormat.Percent);
-            SetupResourceColumn(mResourceFactory, "ProductivityFactor", DecimalPrecision.CostTotal, FieldFormat.None);
+            SetupResourceColumn(mResourceFactory, "WastePercent", DecimalPrecision.ShortPercent, FieldFormat.Percent);
+            SetupResourceColumn(mResourceFactory, "ProductivityFactor", DecimalPrecision.CostSummary, FieldFormat.None);
 
             SetupResourceColumn(mResourceCostFactory, "CurrencyString");
 
-            SetupResourceColumn(mResourceFactory, "MinorityGoalAllowance", DecimalPrecision.CostControl, FieldFormat.None);
+            SetupResourceColumn(mResourceFactory, "MinorityGoalAllowance", DecimalPrecision.CostSummary, FieldFormat.None);
 
             SetupCheckResourceColumn(mResourceFactory, "IsTaxStandard");
 
-            SetupResourceColumn(mResourceFactory, "SalesTaxRate", DecimalPrecision.CostControl, FieldFormat.None);
+            SetupResourceColumn(mResourceFactory, "SalesTaxRate", DecimalPrecision.CostSummary, FieldFormat.None);
 
             SetupResourceColumn(mResourceCostFactory, "FuelType");
-            SetupResourceColumn(mResourceFactory, "FuelConsumption", DecimalPrecision.CostTotal, FieldFormat.None);
+            SetupResourceColumn(mResourceFactory, "FuelConsumption", DecimalPrecision.CostSummary, FieldFormat.None);
             SetupResourceColumn(mResourceFactory, "FuelTypeUnitOfMeasureName");
             SetupResourceColumn(mResourceCostFactory, "FuelAccountCodeString");
 
-            SetupResourceColumn(mResourceFactory, "UnitCost", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit);
-            SetupResourceColumn(mResourceFactory, "UnitCostScale2", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit);
-            SetupResourceColumn(mResourceFactory, "UnitCostScale3", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit);
-            SetupResourceColumn(mResourceFactory, "BillingRate1", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit);
-            SetupResourceColumn(mResourceFactory, "BillingRate2", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit);
-            SetupResourceColumn(mResourceFactory, "BillingRate3", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit);
+            SetupResourceColumn(mResourceFactory, "UnitCost", DecimalPrecision.CostSummary, FieldFormat.Currency);
+            SetupResourceColumn(mResourceFactory, "UnitCostScale2", DecimalPrecision.CostSummary, FieldFormat.Currency);
+            SetupResourceColumn(mResourceFactory, "UnitCostScale3", DecimalPrecision.CostSummary, FieldFormat.Currency);
+            SetupResourceColumn(mResourceFactory, "BillingRate1", DecimalPrecision.CostSummary, FieldFormat.Currency);
+            SetupResourceColumn(mResourceFactory, "BillingRate2", DecimalPrecision.CostSummary, FieldFormat.Currency);
+            SetupResourceColumn(mResourceFactory, "BillingRate3", DecimalPrecision.CostSummary, FieldFormat.Currency);
 
             // utilization fields
-            SetupResourceColumnWithSummary(mResourceFactory, "UtilizationCount", DecimalPrecision.CostTotal, FieldFormat.None, SummaryItemType.Sum, "{0:n}");
+            SetupResourceColumnWithSummary(mResourceFactory, "UtilizationCount", DecimalPrecision.CostSummary, FieldFormat.None, SummaryItemType.Sum, "{0:n}");
             SetupResourceColumn(mResourceFactory, "PeriodType");
-            SetupResourceColumnWithSummary(mResourceFactory, "AmountPerPeriod", DecimalPrecision.CostControl, FieldFormat.CurrencyPerUnit, SummaryItemType.Sum, "{0:c}");
+            SetupResourceColumnWithSummary(mResourceFactory, "AmountPerPeriod", DecimalPrecision.CostSummary, FieldFormat.Currency, SummaryItemType.Sum, "{0:c}");
             string[] additionalColumns = new string[] { "HoursPerPeriod", "UtilizedDays", "UtilizedWeeks", "UtilizedMonths", "UtilizedYears" };
             for (int i = 0; i < additionalColumns.Length; i++)
             {
                 string column = additionalColumns[i];
-                SetupResourceColumnWithSummary(mResourceFactory, column, DecimalPrecision.CostTotal, FieldFormat.None, SummaryItemType.Sum, "{0:n}");
+                SetupResourceColumnWithSummary(mResourceFactory, column, DecimalPrecision.CostSummary, FieldFormat.None, SummaryItemType.Sum, "{0:n}");
             }
 
             // Only the first cost-category column (index 0) uses the total caption format. The

@@ -527,7 +527,7 @@ namespace TalvoNix.CostItemServices.GUI
                     this.mCategorizationControl.tlCosts.Columns.Clear();
 
 					TreeListEx.SetColumnReadOnly(AddTreeListColumn(null, this.mCategorizationControl.tlCosts, "Cost Category", UIContent.CostItemDialogTreeColumnCostCategory, null, FieldFormat.None, DecimalPrecision.None), true);
-					TreeListEx.SetColumnReadOnly(AddTreeListColumn(this.mDpController, this.mCategorizationControl.tlCosts, "Total Cost", UIContent.CostItemDialogTreeColumnTotalCost, this.mCategorizationControl.repositoryItemTextEdit, FieldFormat.Dollar, DecimalPrecision.None), true);
+					TreeListEx.SetColumnReadOnly(AddTreeListColumn(this.mDpController, this.mCategorizationControl.tlCosts, "Total Cost", UIContent.CostItemDialogTreeColumnTotalCost, this.mCategorizationControl.repositoryItemTextEdit, FieldFormat.Currency, DecimalPrecision.None), true);
 					AddTreeListColumn(null, this.mCategorizationControl.tlCosts, "Use", String.Empty, this.mCategorizationControl.repositoryItemCheckEdit, FieldFormat.None, DecimalPrecision.None);
 
 					this.mCategorizationControl.tlCosts.InitCustomCaptions(mTreeLayoutKeyCostCategorization, Array.Empty<string>());
@@ -674,7 +674,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             if (dpController != null)
             {
-                if (fType == FieldFormat.Dollar)
+                if (fType == FieldFormat.Currency)
                 {
                     dpController.AddTreeListColumn(col, dp, fType, mDialogController.DisplayedCurrency);
                 }

@@ -590,7 +590,7 @@ namespace TalvoNix.CostItemServices.GUI
             currency = null;
             // These defaults are returned when the column is not currency dependent. The return
             // value of false tells the caller to ignore them.
-            precision = DecimalPrecision.Price;
+            precision = DecimalPrecision.UnitCost;
             format = FieldFormat.Currency;
 
             ColumnInfo sourceColumnInfo = CostItemFactory.GetFactory().GetColumnInfo(columnName);

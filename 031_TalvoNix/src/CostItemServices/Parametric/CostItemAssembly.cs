@@ -645,13 +645,13 @@ namespace TalvoNix.CostItemServices.Parametric {
         }
 
         [ViewDependentColumn("DefaultUnitCost", ViewDependency.CostGroups | ViewDependency.CurrencyViews, IsUnitValue = true)]
-        [DatabaseColumn("DefaultUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 2.3f, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.CurrencyColumn, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("DefaultUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 2.3f, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public UnitQuantity DefaultUnitCost {
             get { return GetRootCostItem()?.UnitCost ?? UnitQuantity.Zero; }
         }
 
         [ViewDependentColumn("DefaultTotalCost", ViewDependency.CurrencyViews)]
-        [DatabaseColumn("DefaultTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 2.4f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.CurrencyColumn, IsDisplayedInLookUpEdit = false)]
+        [DatabaseColumn("DefaultTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 2.4f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public double DefaultTotalCost {
             get { return GetRootCostItem()?.TotalCost ?? 0d; }
         }

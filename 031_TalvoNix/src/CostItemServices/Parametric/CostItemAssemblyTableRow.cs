@@ -202,7 +202,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		/// as 0.
 		/// </summary>
 		[DatabaseColumn(ColumnPrefixNumeric, SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 1000, HumanReadableIndex = 1, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Maximum, FieldFormat = FieldFormat.None)]
+			DecimalPrecision = DecimalPrecision.Calculated, FieldFormat = FieldFormat.None)]
 		public double GetNumericValue(int index)
 		{
 			var cell = this.GetCell(index);

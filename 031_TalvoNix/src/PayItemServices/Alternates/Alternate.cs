@@ -215,7 +215,7 @@ namespace TalvoNix.PayItemServices.Alternates
 			}
 		}
 
-		[DatabaseColumn("AlternateTotalCost", SqlDbType.Float, 8, IsReadOnly = true, HumanReadableIndex = 4, DecimalPrecision = DecimalPrecision.Cost, FieldFormat = FieldFormat.FormatNumeric_2, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("AlternateTotalCost", SqlDbType.Float, 8, IsReadOnly = true, HumanReadableIndex = 4, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Number, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("AlternateTotalCost", ViewDependency.UpdatedOnHardSave)]
 		public double AlternateTotalCost
 		{
@@ -229,7 +229,7 @@ namespace TalvoNix.PayItemServices.Alternates
 			}
 		}
 
-		[DatabaseColumn("OverrideTotalCost", SqlDbType.Float, 8, IsReadOnly = true, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.Cost, FieldFormat = FieldFormat.FormatNumeric_2, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("OverrideTotalCost", SqlDbType.Float, 8, IsReadOnly = true, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Number, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("OverrideTotalCost", ViewDependency.UpdatedOnHardSave)]
 		public double OverrideTotalCost
 		{
@@ -243,7 +243,7 @@ namespace TalvoNix.PayItemServices.Alternates
 			}
 		}
 
-		[DatabaseColumn("NetChangeTotalCost", SqlDbType.Float, 8, IsDatabaseColumn=false, IsReadOnly = true, HumanReadableIndex = 6, DecimalPrecision = DecimalPrecision.Cost, FieldFormat = FieldFormat.FormatNumeric_2, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("NetChangeTotalCost", SqlDbType.Float, 8, IsDatabaseColumn=false, IsReadOnly = true, HumanReadableIndex = 6, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Number, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("NetChangeTotalCost", ViewDependency.UpdatedOnHardSave)]
 		public double NetChangeTotalCost
 		{

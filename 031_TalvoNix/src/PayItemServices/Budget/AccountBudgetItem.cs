@@ -89,7 +89,7 @@ namespace TalvoNix.PayItemServices.Budget
 			set { SetColumnValueDirect("OriginalUnitCost", value); }
 		}
 
-		[DatabaseColumn("OriginalTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("OriginalTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OriginalTotalCost", ViewDependency.OnCurrency)]
 		public double OriginalTotalCost
 		{
@@ -247,7 +247,7 @@ namespace TalvoNix.PayItemServices.Budget
 			set { SetColumnValueDirect("CurrentUnitCost", value); }
 		}
 
-		[DatabaseColumn("CurrentTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Currency)]
+		[DatabaseColumn("CurrentTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("CurrentTotalCost", ViewDependency.OnCurrency)]
 		public double CurrentTotalCost
 		{
@@ -273,7 +273,7 @@ namespace TalvoNix.PayItemServices.Budget
 		static string[] mCurrentTopLevelTotalCostColumnNames;
 		const string CurrentTopLevelCostValueNamePrefix = "_CurrentTopLevelCategoryTotalCost@";
 		[DatabaseColumn("_CurrentTopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false,
-			NumberOfIndices = NumberOfTopLevelCostCategories, DecimalPrecision = DecimalPrecision.Currency, FieldFormat = FieldFormat.Currency)]
+			NumberOfIndices = NumberOfTopLevelCostCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.OnCurrency,
 			NumberOfIndices = NumberOfTopLevelCostCategories)]
 		public double GetCurrentTopLevelCategoryTotalCost(int index)
@@ -713,7 +713,7 @@ namespace TalvoNix.PayItemServices.Budget
 				// Values too small to show at the column's precision are printed exactly, so a
 				// tiny nonzero value is not displayed as zero.
 				if (Math.Abs(value) < Math.Pow(10, -precision))
-					return DecimalPrecisionController.FormatValue(DecimalPrecision.Exact, info.FieldFormat, account.DisplayedCurrency, value);
+					return DecimalPrecisionController.FormatValue(DecimalPrecision.Calculated, info.FieldFormat, account.DisplayedCurrency, value);
 				else
 					return DecimalPrecisionController.FormatValue(info.DecimalPrecision, info.FieldFormat, account.DisplayedCurrency, value);
 			}

@@ -355,7 +355,7 @@ namespace TalvoNix.PayItemServices.Budget
 		// UI readonly
 
 		[DatabaseColumn("NetBudgetChange", System.Data.SqlDbType.Float, 8, 
-			DecimalPrecision = DecimalPrecision.AccessCurrencyInfo, 
+			DecimalPrecision = DecimalPrecision.CurrencyRate, 
 			FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NetBudgetChange")]
 		public double NetBudgetChange
@@ -371,7 +371,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("NetContractChange", System.Data.SqlDbType.Float, 8, 
-			DecimalPrecision = DecimalPrecision.AccessCurrencyInfo, 
+			DecimalPrecision = DecimalPrecision.CurrencyRate, 
 			FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("NetContractChange")]
 		public double NetContractChange
@@ -388,7 +388,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 
 		[DatabaseColumn("NetManHourChange", System.Data.SqlDbType.Float, 8,
-			DecimalPrecision = DecimalPrecision.ExplicitValue2)]
+			DecimalPrecision = DecimalPrecision.Two)]
 		public double NetManHourChange
 		{
 			get

@@ -293,7 +293,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets or sets original unit cost.
 		/// </summary>
-		[DatabaseColumn("OriginalUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("OriginalUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OriginalUnitCost", ViewDependency.QuantityAndCost, IsUnitValue = true)]
 		public UnitQuantity OriginalUnitCost {
 			get { return GetColumnUnitQuantity("OriginalUnitCost"); }
@@ -303,7 +303,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets or sets original total cost.
 		/// </summary>
-		[DatabaseColumn("OriginalTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Cost, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("OriginalTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("OriginalTotalCost", ViewDependency.Cost)]
 		public double OriginalTotalCost {
 			get { return GetColumnDouble("OriginalTotalCost"); }
@@ -313,7 +313,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets value of the original cost value specified by an index.
 		/// </summary>
-		[DatabaseColumn("_OriginalCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("_OriginalCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("_OriginalCostValue@", ViewDependency.Cost, NumberOfIndices = NumberOfCategories)]
 		public double GetOriginalTotalCostValue(int index) {
 			return GetColumnDouble(mOriginalCostColumnNames[index]);
@@ -409,7 +409,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets or sets current unit cost.
 		/// </summary>
-		[DatabaseColumn("CurrentUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("CurrentUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("CurrentUnitCost", ViewDependency.QuantityAndCost, IsUnitValue = true)]
 		public UnitQuantity CurrentUnitCost {
 			get { return GetColumnUnitQuantity("CurrentUnitCost"); }
@@ -419,7 +419,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets or sets current total cost.
 		/// </summary>
-		[DatabaseColumn("CurrentTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Cost, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("CurrentTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("CurrentTotalCost", ViewDependency.Cost)]
 		public double CurrentTotalCost {
 			get { return GetColumnDouble("CurrentTotalCost"); }
@@ -429,7 +429,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets value of the current cost value specified by an index.
 		/// </summary>
-		[DatabaseColumn("_CurrentCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("_CurrentCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("_CurrentCostValue@", ViewDependency.Cost, NumberOfIndices = NumberOfCategories)]
 		public double GetCurrentTotalCostValue(int index) {
 			return GetColumnDouble(mCurrentCostColumnNames[index]);
@@ -445,7 +445,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// <summary>
 		/// Gets current top level category total cost value specified by an index.
 		/// </summary>
-		[DatabaseColumn("_CurrentTopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = NumberOfTopLevelCostCategories, DecimalPrecision = DecimalPrecision.Cost, FieldFormat = FieldFormat.Cost)]
+		[DatabaseColumn("_CurrentTopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = NumberOfTopLevelCostCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
 		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.Cost, NumberOfIndices = NumberOfTopLevelCostCategories)]
 		public double GetCurrentTopLevelCategoryTotalCost(int index) {
 			return GetColumnDouble(mCurrentTopLevelTotalCostColumnNames[index]);
@@ -1066,7 +1066,7 @@ namespace TalvoNix.PayItemServices.Budget {
 				// A value too small to show at the column's precision would display as zero, so it
 				// is formatted at maximum precision. Example: at 2 decimals, 0.004 is below 0.01.
 				if(Math.Abs(value) < Math.Pow(10, -precision)) {
-					return DecimalPrecisionController.FormatValue(DecimalPrecision.Maximum, info.FieldFormat, costItem.DisplayedCurrency, value);
+					return DecimalPrecisionController.FormatValue(DecimalPrecision.Calculated, info.FieldFormat, costItem.DisplayedCurrency, value);
 				}
 				else {
 					return DecimalPrecisionController.FormatValue(info.DecimalPrecision, info.FieldFormat, costItem.DisplayedCurrency, value);

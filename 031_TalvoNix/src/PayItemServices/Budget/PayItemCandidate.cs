@@ -1352,7 +1352,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// <note> see also PaymentMethod and UnitPrice </note>
 		/// </summary>
 		//*******************************************************************************
-		[DatabaseColumn("TotalPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Decimal,
+		[DatabaseColumn("TotalPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
 		[ViewDependentColumn("TotalPrice", ViewDependency.Price)]
 		public double TotalPrice
@@ -1381,7 +1381,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// <note>the service code will force a recalculation of this field based on rules</note>
 		/// </summary>
 		//*******************************************************************************
-		[DatabaseColumn("UnitPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Decimal)]
+		[DatabaseColumn("UnitPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Number)]
 		[ViewDependentColumn("UnitPrice", ViewDependency.UnitPrice, IsUnitValue = true)]
 		public UnitQuantity UnitPrice
 		{
@@ -1496,7 +1496,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// Expanded due to IPayItem interface requirements
 		/// </summary>
 		//*******************************************************************************
-		[DatabaseColumn("AlertJobMin", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Four, FieldFormat = FieldFormat.Interval,
+		[DatabaseColumn("AlertJobMin", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Four, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
 		public double AlertJobMin
 		{
@@ -1514,7 +1514,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// Expanded due to IPayItem interface requirements
 		/// </summary>
 		//*******************************************************************************
-		[DatabaseColumn("AlertJobMax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Four, FieldFormat = FieldFormat.Interval,
+		[DatabaseColumn("AlertJobMax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Four, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
 		public double AlertJobMax
 		{
@@ -1532,7 +1532,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// Expanded due to IPayItem interface requirements
 		/// </summary>
 		//*******************************************************************************
-		[DatabaseColumn("AlertPriceMin", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Decimal,
+		[DatabaseColumn("AlertPriceMin", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
 		[ViewDependentColumn("AlertPriceMin", ViewDependency.UnitPrice, IsUnitValue = true)]
 		public UnitQuantity AlertPriceMin
@@ -1551,7 +1551,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// Expanded due to IPayItem interface requirements
 		/// </summary>
 		//*******************************************************************************
-		[DatabaseColumn("AlertPriceMax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Decimal,
+		[DatabaseColumn("AlertPriceMax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
 		[ViewDependentColumn("AlertPriceMax", ViewDependency.UnitPrice, IsUnitValue = true)]
 		public UnitQuantity AlertPriceMax

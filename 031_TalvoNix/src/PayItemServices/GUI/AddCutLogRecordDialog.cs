@@ -518,7 +518,7 @@ namespace TalvoNix.PayItemServices.GUI
 			ICurrency displayCurrency = this.DisplayCurrency;
 			// Currency trees use currency precision and the hours tree uses hours precision. Both
 			// are non-null, so AddTreeColumn always applies a format to the value columns.
-			DecimalPrecision? dp = isCurrency ? DecimalPrecision.Currency : DecimalPrecision.Hours;
+			DecimalPrecision? dp = isCurrency ? DecimalPrecision.CostSummary : DecimalPrecision.Quantity;
 
 			this.AddTreeColumn(tree, descriptionColumnName, descriptionColumnCaption, null, null);
 			this.AddTreeColumn(tree, TreeColumnNames.Before, isCurrency ? UIContent.AddCutLogTreeColumnBefore : UIContent.AddCutLogColumnPrefixBefore, dp, displayCurrency);
@@ -548,13 +548,13 @@ namespace TalvoNix.PayItemServices.GUI
 
 			// A column added with no precision, such as the description column, gets no number
 			// formatting at all.
-			if(dp == DecimalPrecision.Currency)
+			if(dp == DecimalPrecision.CostSummary)
 			{
-				this.mDpController.AddTreeListColumn(column, dp.Value, FieldFormat.CurrencyFormat, currency);
+				this.mDpController.AddTreeListColumn(column, dp.Value, FieldFormat.Currency, currency);
 			}
-			else if(dp == DecimalPrecision.Hours)
+			else if(dp == DecimalPrecision.Quantity)
 			{
-				this.mDpController.AddTreeListColumn(column, dp.Value, FieldFormat.NumericFormat);
+				this.mDpController.AddTreeListColumn(column, dp.Value, FieldFormat.Number);
 			}
 
 			return column;

@@ -207,7 +207,7 @@ namespace TalvoNix.PayItemServices.GUI
 
             Currency currency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
 
-            FormatInfo fi = new FormatInfo(DecimalPrecision.Money, FieldFormat.Currency, currency);
+            FormatInfo fi = new FormatInfo(DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
 
             lblCurrentPriceData.Text =
                 fi.FormatValue(CurrencyValue.GetDisplayValue(currentPrice, currency));
@@ -243,9 +243,9 @@ namespace TalvoNix.PayItemServices.GUI
 
             Currency displayCurrency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
 
-            mDpController.AddControl(lblAutoPriceTargetData, DecimalPrecision.Money, FieldFormat.Currency, displayCurrency);
-            mDpController.AddControl(lblDifferenceData, DecimalPrecision.Money, FieldFormat.Currency, displayCurrency);
-            mDpController.AddControl(lblCurrentPriceData, DecimalPrecision.Money, FieldFormat.Currency, displayCurrency);
+            mDpController.AddControl(lblAutoPriceTargetData, DecimalPrecision.CostSummary, FieldFormat.Currency, displayCurrency);
+            mDpController.AddControl(lblDifferenceData, DecimalPrecision.CostSummary, FieldFormat.Currency, displayCurrency);
+            mDpController.AddControl(lblCurrentPriceData, DecimalPrecision.CostSummary, FieldFormat.Currency, displayCurrency);
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace TalvoNix.PayItemServices.GUI
 
                 Currency currency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
 
-                mDpController.AddTreeListColumn(column, DecimalPrecision.Money, fType, currency);
+                mDpController.AddTreeListColumn(column, DecimalPrecision.CostSummary, fType, currency);
             }
 
             column.OptionsColumn.AllowMove = false;
@@ -594,7 +594,7 @@ namespace TalvoNix.PayItemServices.GUI
                         // values not working as the Cost property type is a Struct and DecimalPrecisionController
                         // doesn't format Struct values
                         e.CellText = DecimalPrecisionController.FormatValue(
-                            DecimalPrecision.Money, FieldFormat.Currency, pbsItem.DisplayedCurrency, e.CellValue);
+                            DecimalPrecision.CostSummary, FieldFormat.Currency, pbsItem.DisplayedCurrency, e.CellValue);
                 }
             }
             catch (Exception ex) {

@@ -59,7 +59,7 @@ namespace TalvoNix.PayItemServices.GUI
 		  AddTreeColumn(TreeColumns.BalancedUnit, DefaultColumnCaptions.PayItems_BalancedUnitPrice, FieldFormat.Currency);
 		  AddTreeColumn(TreeColumns.BalancedTotal, DefaultColumnCaptions.PayItems_BalancedTotalPrice, FieldFormat.Currency);
 		  AddTreeColumn(TreeColumns.CurrentUnit, DefaultColumnCaptions.PayItems_UnitPrice, FieldFormat.Currency);
-		  AddTreeColumn(TreeColumns.CurrentTotal, DefaultColumnCaptions.PayItems_TotalPrice, FieldFormat.CurrencyPlus);
+		  AddTreeColumn(TreeColumns.CurrentTotal, DefaultColumnCaptions.PayItems_TotalPrice, FieldFormat.Currency);
 
       mTreeList.KeyFieldName = TreeColumns.Key;
       mTreeList.ParentFieldName = TreeColumns.ParentID;
@@ -248,10 +248,10 @@ namespace TalvoNix.PayItemServices.GUI
       if (payItem != null)
       {
         var currency = payItem.DisplayedCurrency;
-        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.BalancedUnit), DecimalPrecision.CustomUnitPrice, FieldFormat.Currency, currency);
-        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.BalancedTotal), DecimalPrecision.CustomTotalPrice, FieldFormat.Currency, currency);
-        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.CurrentUnit), DecimalPrecision.CustomUnitPrice, FieldFormat.Currency, currency);
-        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.CurrentTotal), DecimalPrecision.CustomTotalPrice, FieldFormat.Currency, currency);
+        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.BalancedUnit), DecimalPrecision.UnitCost, FieldFormat.Currency, currency);
+        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.BalancedTotal), DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
+        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.CurrentUnit), DecimalPrecision.UnitCost, FieldFormat.Currency, currency);
+        mDpController.AddTreeListColumn(mTreeList.Columns.ColumnByFieldName(TreeColumns.CurrentTotal), DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
       }
       RefreshData(payItem);
       mTreeList.EndUpdate();
@@ -423,9 +423,9 @@ namespace TalvoNix.PayItemServices.GUI
       column.OptionsColumn.AllowSort = false;
 		  DecimalPrecision? precision = null;
 		  if (fType == FieldFormat.Currency)
-        precision = DecimalPrecision.Dollars;
-      else if (fType == FieldFormat.CurrencyPlus)
-        precision = DecimalPrecision.FourDecimals;
+        precision = DecimalPrecision.CostSummary;
+      else if (fType == FieldFormat.Currency)
+        precision = DecimalPrecision.Four;
       if (precision != null)
         mDpController.AddTreeListColumn(column, precision.Value, fType);
       TreeListEx.SetColumnReadOnly(column, true);

@@ -509,13 +509,13 @@ namespace TalvoNix.PayItemServices.GUI
 
         private void HandleDecimalPrecisionUpdated(object sender, DecimalPrecisionUpdatedEventArgs e)
         {
-            if (e.IsSet(DecimalPrecisionSettings.CostSummaryPrecision))
+            if (e.IsSet(DecimalPrecisionSettings.CostSummary))
             {
                 SetTotalCostColumnWidth();
                 UpdateProposalPrices();
             }
 
-            if (e.IsSet(DecimalPrecisionSettings.UnitPageDecimalPrecisions))
+            if (e.IsSet(DecimalPrecisionSettings.UnitCost | DecimalPrecisionSettings.ShortPercent))
             {
                 RefreshPayItemRecapControl();
             }
@@ -1056,20 +1056,20 @@ namespace TalvoNix.PayItemServices.GUI
 
             Currency displayCurrency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
 
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblCurrentPrice, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblTargetPrice, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblForecastPrice, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblCurrentMarkup, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblTargetMarkup, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblForecastMarkup, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblCurrentMargin, DecimalPrecision.UnitPageMargin, FieldFormat.Percent);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblTargetMargin, DecimalPrecision.UnitPageMargin, FieldFormat.Percent);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblForecastMargin, DecimalPrecision.UnitPageMargin, FieldFormat.Percent);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblVariancePrice, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblVarianceMarkup, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblCurrentPrice, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblTargetPrice, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblForecastPrice, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblCurrentMarkup, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblTargetMarkup, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblForecastMarkup, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblCurrentMargin, DecimalPrecision.ShortPercent, FieldFormat.Percent);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblTargetMargin, DecimalPrecision.ShortPercent, FieldFormat.Percent);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblForecastMargin, DecimalPrecision.ShortPercent, FieldFormat.Percent);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblVariancePrice, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblVarianceMarkup, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
             // The margin variance is a currency amount, so it uses currency format unlike the
             // percent margin labels.
-            DecimalPrecisionController.AddControl(proposalRecapControl.lblVarianceMargin, DecimalPrecision.UnitPage, FieldFormat.Currency, displayCurrency);
+            DecimalPrecisionController.AddControl(proposalRecapControl.lblVarianceMargin, DecimalPrecision.UnitCost, FieldFormat.Currency, displayCurrency);
         }
 
         private void UpdateProposalPrices()
@@ -1102,7 +1102,7 @@ namespace TalvoNix.PayItemServices.GUI
                         // this refresh queues another pass instead of being lost.
                         mIsUpdateProposalPricesInvoked = false;
                         Currency currency = CurrencyFactory.GetFactory().GetDisplayCurrency(mJob, true);
-                        DecimalPrecisionController.FormatInfo format = new DecimalPrecisionController.FormatInfo(DecimalPrecision.UnitPage, FieldFormat.Currency, currency);
+                        DecimalPrecisionController.FormatInfo format = new DecimalPrecisionController.FormatInfo(DecimalPrecision.UnitCost, FieldFormat.Currency, currency);
 
                         // get some prices
                         double currentPrice = PayItemFactory.GetFactory().GetCurrentPrice(mJob, false);

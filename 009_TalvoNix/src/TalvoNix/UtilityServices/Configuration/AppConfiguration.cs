@@ -45,6 +45,8 @@ namespace TalvoNix.UtilityServices.Configuration
 
         public static readonly string DisplayVersion = "21.10.1";
 
+        public static readonly string DisplayVersionExtended = DisplayVersion + " (" + CurrentVersion + ")";
+
         private static readonly string DefaultSupportPhoneNumber = "+1-555-555-0100";
 
         public const string ConfigurationNetworkFileName = "Configuration.xml";
@@ -528,6 +530,28 @@ namespace TalvoNix.UtilityServices.Configuration
         public bool IsNetworkDeployment
         {
             get { return CurrentDeploymentMode != DeploymentMode.Standalone; }
+        }
+
+        public bool IsCloudDeployment
+        {
+            get { return CurrentDeploymentMode == DeploymentMode.Internet; }
+        }
+
+        /// <summary>
+        /// True when the path is a blob storage URL (http or https) rather than a file system path.
+        /// </summary>
+        public static bool IsAzureBlobStorage(string path)
+        {
+            Uri uri;
+            return Uri.TryCreate(path, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
+        }
+
+        /// <summary>
+        /// The BidBuild server address as connection-string parts; "Endpoint" is its URI.
+        /// </summary>
+        public IDictionary<string, string> BidServerConnectionString
+        {
+            get { return new Dictionary<string, string> { { "Endpoint", string.Format("tcp://{0}:{1}/", BidServerHost, BidServerPort) } }; }
         }
 
         public string Language

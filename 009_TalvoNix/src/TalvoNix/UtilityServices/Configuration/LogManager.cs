@@ -8,7 +8,6 @@ using TalvoNix.CommonStrings;
 using Microsoft.Win32;
 using NSpring.Logging;
 using NSpring.Logging.Loggers;
-using NSpring.Logging.Layouts;
 using Level = TalvoNix.UtilityServices.Configuration.Level;
 
 
@@ -415,5 +414,57 @@ namespace TalvoNix.UtilityServices.Configuration
         /// thread and by the watcher thread.
         /// </summary>
         private static System.Collections.Hashtable mIsLoggingByKey = new System.Collections.Hashtable();
+
+        /// <summary>
+        /// Levels named after the part of the program that logs.
+        /// </summary>
+        public static class Group
+        {
+            public const Level ApplicationCore = Level.CoreInfo;
+        }
+
+        /// <summary>
+        /// Whether network requests are logged; set by the BidBuild server proxies.
+        /// </summary>
+        public static bool IsRequestLoggingEnabled { get; set; }
+
+        /// <summary>
+        /// Logs a message that must reach the log even when the configured level is above the
+        /// given one: it is written at least at Level.Important.
+        /// </summary>
+        public static void LogImportant(Level level, string message, params object[] stringParams)
+        {
+            Log(level < Level.Important ? Level.Important : level, message, stringParams);
+        }
+
+        public static void LogImportant(Level level, Exception ex)
+        {
+            LogImportant(level, ex.ToString());
+        }
+
+        /// <summary>
+        /// Logs an exception with a message telling what was being done.
+        /// </summary>
+        public static void Log(Exception ex, string message)
+        {
+            Log(Level.Exception, "{0}{1}{2}", message, Environment.NewLine, ex);
+        }
+
+        /// <summary>
+        /// Logs the message as an error when the condition does not hold.
+        /// </summary>
+        public static void Assert(bool condition, string message)
+        {
+            if (!condition)
+                Log(Level.Error, "Assertion failed: " + message);
+        }
+
+        /// <summary>
+        /// An ILogger (Microsoft.Extensions.Logging) that writes through this LogManager.
+        /// </summary>
+        public static Microsoft.Extensions.Logging.ILogger GetLogger()
+        {
+            return new LogManagerLogger();
+        }
     }
 }

@@ -237,7 +237,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
         bool ICustomCurrencyColumnRegisterDialog.IsCurrencyFormatColumn(BusinessObjectFactory factory, BusinessObject bo, string columnName, out ICurrency currency, out DecimalPrecision precision, out FieldFormat format)
         {
             Boolean ret = false;
-            currency = null; precision = DecimalPrecision.TwoPlaces;
+            currency = null; precision = DecimalPrecision.Two;
             format = FieldFormat.Currency;
             
             BusinessObjectFactory bof = null;

@@ -97,7 +97,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI {
                     int handle = ((GridViewEx) sender).GetRowHandle(e.ListSourceRowIndex);
                     ICurrency currency = GetCurrencyFromRowHandle((GridViewEx) sender, handle);
                     if (currency != null) {
-                        DecimalPrecision decimalPrecision = e.Column.FieldName == "UnitCost" ? UserInterface.DecimalPrecision.Cost : UserInterface.DecimalPrecision.Amount;
+                        DecimalPrecision decimalPrecision = e.Column.FieldName == "UnitCost" ? UserInterface.DecimalPrecision.CostSummary : UserInterface.DecimalPrecision.CostSummary;
                         e.DisplayText = DecimalPrecisionController.FormatValue(decimalPrecision, FieldFormat.Currency, currency, e.Value);
                     }
                 }
@@ -140,7 +140,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI {
 
             AddColumn("Code");
             GridColumn tkoffQuantityColumn = AddColumn("TakeOffQuantity");
-            mDpController.AddGridColumn(tkoffQuantityColumn, DecimalPrecision.Quantity, FieldFormat.Default);
+            mDpController.AddGridColumn(tkoffQuantityColumn, DecimalPrecision.Quantity, FieldFormat.Number);
 
             AddColumn("UnitOfMeasureUID-D");
             AddColumn("UnitCost");

@@ -184,7 +184,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
 
       foreach (GridColumn column in repositoryItemCandidates)
       {
-        mDpController.AddGridColumn(column, DecimalPrecision.Maximum, FieldFormat.None);
+        mDpController.AddGridColumn(column, DecimalPrecision.Calculated, FieldFormat.None);
       }
 
       mStyleController = new GridCellStyleController(gridPayItems, factory, CostItemFactory.GetFactory());
@@ -551,7 +551,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
       UnitOfMeasureViewMode viewMode = BusinessObjectFactory.CurrentViewMode;
       // The && binds tighter than ||. Conversion runs for any job code other than the pay item
       // source, or for a file import when the view mode is Regular.
-      if (BidWizard.Instance.Options.SourceJobCodePayItems != jobCode || BidWizard.Instance.Options.ImportPayItemsFromFile && viewMode == UnitOfMeasureViewMode.Regular)
+      if (BidWizard.Instance.Options.SourceJobCodePayItems != jobCode || BidWizard.Instance.Options.ImportPayItemsFromFile && viewMode == UnitOfMeasureViewMode.Normal)
       {
         // Get the UMs for the job code the row exists in.
         DataTable unitsOfMeasure = UnitOfMeasureFactory.GetFactory().GetReportDataTable(jobCode, null, null, "UID", "Name", "Factor", "MeasurementTypeUID", "MeasurementSystemUID", "DefaultAlternateUID");
@@ -591,7 +591,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
           }
           // For Mixed and Standard mode use the default alternate UMs if the UM is in
           // a different measurement system than we are expecting
-          else if (viewMode == UnitOfMeasureViewMode.Standard || viewMode == UnitOfMeasureViewMode.Mixed)
+          else if (viewMode == UnitOfMeasureViewMode.English || viewMode == UnitOfMeasureViewMode.Metric)
           {
             if (destUm != null)
             {
@@ -599,7 +599,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
               if (msRow != null)
               {
                 string measurement = DataAccessManager.GetSafeDbString(msRow["Name"]);
-                if ((viewMode == UnitOfMeasureViewMode.Standard && measurement != "English") || (viewMode == UnitOfMeasureViewMode.Mixed && measurement != "Metric"))
+                if ((viewMode == UnitOfMeasureViewMode.English && measurement != "English") || (viewMode == UnitOfMeasureViewMode.Metric && measurement != "Metric"))
                 {
                   // This replaces the unit with its default alternate. A missing alternate gives
                   // null, which leaves the factor at 1.
@@ -613,7 +613,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
               if (msRow != null)
               {
                 string measurement = DataAccessManager.GetSafeDbString(msRow["Name"]);
-                if ((viewMode == UnitOfMeasureViewMode.Standard && measurement != "English") || (viewMode == UnitOfMeasureViewMode.Mixed && measurement != "Metric"))
+                if ((viewMode == UnitOfMeasureViewMode.English && measurement != "English") || (viewMode == UnitOfMeasureViewMode.Metric && measurement != "Metric"))
                 {
                   sourceUm = sourceUnitsOfMeasure.Rows.Find(sourceUm["DefaultAlternateUID"]);
                 }
@@ -1604,7 +1604,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
           ArrayList repositoryItemCandidates = PrepareDetailGrid();
           foreach (GridColumn column in repositoryItemCandidates)
           {
-            mDpController.AddGridColumn(column, DecimalPrecision.Maximum, FieldFormat.None);
+            mDpController.AddGridColumn(column, DecimalPrecision.Calculated, FieldFormat.None);
           }
           mStyleController.Reset();
           gridPayItems.EndUpdate();

@@ -35,31 +35,31 @@ namespace TalvoNix.UtilityServices.Utility.XtraGrid.Old {
 		/// outside the enum.
 		/// </summary>
 		private static TalvoNix.DataAccess.Condition.OperatorType GetOpType(ExpressionOperators devExpressOp) {
-			TalvoNix.DataAccess.Condition.OperatorType finalOp = TalvoNix.DataAccess.Condition.OperatorType.Equal;
+			TalvoNix.DataAccess.Condition.OperatorType finalOp = TalvoNix.DataAccess.Condition.OperatorType.EQUAL;
 			if (devExpressOp == ExpressionOperators.Blanks) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.Blanks;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.BLANK;
 			} else if (devExpressOp == ExpressionOperators.Equals) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.Equal;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.EQUAL;
 			} else if (devExpressOp == ExpressionOperators.Greater) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.GreaterThan;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.GREATER_THAN;
 			} else if (devExpressOp == ExpressionOperators.GreaterOrEqual) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.GreaterOrEqualThan;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.GREATER_THAN_EQUAL;
 			} else if (devExpressOp == ExpressionOperators.Less) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.LesserThan;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.LESS_THAN;
 			} else if (devExpressOp == ExpressionOperators.LessOrEqual) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.LesserOrEqualThan;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.LESS_THAN_EQUAL;
 			} else if (devExpressOp == ExpressionOperators.Like) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.Like;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.LIKE;
 			} else if (devExpressOp == ExpressionOperators.Match) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.Match;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.MATCH;
 			} else if (devExpressOp == ExpressionOperators.NonBlanks) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NonBlanks;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NOT_BLANK;
 			} else if (devExpressOp == ExpressionOperators.NotEquals) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NotEqual;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NOT_EQUAL;
 			} else if (devExpressOp == ExpressionOperators.NotLike) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NotLike;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NOT_LIKE;
 			} else if (devExpressOp == ExpressionOperators.NotMatch) {
-				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NotMatch;
+				finalOp = TalvoNix.DataAccess.Condition.OperatorType.NOT_MATCH;
 			}
 
 			return finalOp;

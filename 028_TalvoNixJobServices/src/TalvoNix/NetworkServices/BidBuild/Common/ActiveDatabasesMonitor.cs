@@ -43,16 +43,16 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
             if (request.Type == "FirstUserOpenedJobNotification")
 			{
 				mActiveJobUids.Add(jobUid);
-                LogManager.LogImportant(Level.Info, string.Format("First user opened job: {0} - {1}", jobUid, jobCode));
+                LogManager.LogImportant(Level.Information, string.Format("First user opened job: {0} - {1}", jobUid, jobCode));
 			}
 			else
 			{
 				// Remove returns false for a job never seen as opened, which keeps a repeated or
 				// unmatched close from logging a second time.
 				if(mActiveJobUids.Remove(jobUid))
-					LogManager.LogImportant(Level.Info, string.Format("Last user closed job: {0} - {1}", jobUid, jobCode));
+					LogManager.LogImportant(Level.Information, string.Format("Last user closed job: {0} - {1}", jobUid, jobCode));
 			}
-			LogManager.LogImportant(Level.Info, string.Format("# of Active Jobs: {0}", mActiveJobUids.Count));
+			LogManager.LogImportant(Level.Information, string.Format("# of Active Jobs: {0}", mActiveJobUids.Count));
 			return true;
 		}
 	}

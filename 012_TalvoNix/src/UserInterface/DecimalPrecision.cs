@@ -1,0 +1,26 @@
+namespace TalvoNix.UserInterface
+{
+	/// <summary>
+	/// How many decimals a number is shown with: a fixed count (Zero..Six), one of the user's decimal
+	/// precision settings (Quantity, UnitCost, CostSummary, ShortPercent, Integer,
+	/// CurrencyRate), every digit the value has (Calculated), or no formatting at all (None).
+	/// </summary>
+	public enum DecimalPrecision
+	{
+		None,
+		Zero,
+		One,
+		Two,
+		Three,
+		Four,
+		Five,
+		Six,
+		Quantity,
+		UnitCost,
+		CostSummary,
+		ShortPercent,
+		Integer,
+		CurrencyRate,
+		Calculated
+	}
+}

@@ -1,0 +1,235 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace TalvoNix.UserInterface
+{
+	/// <summary>
+	/// Base of every window of the program. It owns the window's decimal precision controller and
+	/// command manager, keeps the window's size and place between sessions (LoadLayout/SaveLayout,
+	/// under the form's Name), and runs HDDispose once when the window is disposed: AboutToDispose
+	/// is raised first, then IsHDDisposing is true while HDDispose runs, then IsHDDisposed.
+	/// </summary>
+	public class HDBaseForm : Form
+	{
+		private const string LayoutPreferencePrefix = "FormLayout.";
+
+		private DecimalPrecisionController mDecimalPrecisionController;
+		private bool mLayoutLoaded;
+
+		public event EventHandler AboutToDispose;
+
+		public HDBaseForm()
+		{
+			AutoScaleMode = AutoScaleMode.Font;
+			StartPosition = FormStartPosition.CenterParent;
+			MainToolBar = new ToolStrip { Name = "MainToolBar", Visible = false };
+			Controls.Add(MainToolBar);
+		}
+
+		/// <summary>
+		/// The window's tool bar; hidden until a command manager puts buttons on it.
+		/// </summary>
+		public ToolStrip MainToolBar { get; }
+
+		public IActionManager ActionManager { get; set; }
+
+		public DecimalPrecisionController DecimalPrecisionController
+		{
+			get
+			{
+				if (mDecimalPrecisionController == null)
+					mDecimalPrecisionController = new DecimalPrecisionController();
+				return mDecimalPrecisionController;
+			}
+		}
+
+		public bool IsHDDisposing { get; private set; }
+
+		public bool IsHDDisposed { get; private set; }
+
+		/// <summary>
+		/// False once the window is being disposed or is gone.
+		/// </summary>
+		public bool IsAlive
+		{
+			get { return !IsDisposed && !Disposing && !IsHDDisposing && !IsHDDisposed; }
+		}
+
+		public virtual bool CanShowMenu
+		{
+			get { return true; }
+		}
+
+		/// <summary>
+		/// Called once the window's menus are built.
+		/// </summary>
+		public virtual void PostInitMenu()
+		{
+		}
+
+		/// <summary>
+		/// Releases what the window holds; overrides call the base last.
+		/// </summary>
+		public virtual void HDDispose()
+		{
+			if (mDecimalPrecisionController != null)
+			{
+				mDecimalPrecisionController.Dispose();
+				mDecimalPrecisionController = null;
+			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && !IsHDDisposed && !IsHDDisposing)
+			{
+				AboutToDispose?.Invoke(this, EventArgs.Empty);
+				IsHDDisposing = true;
+				try
+				{
+					HDDispose();
+				}
+				finally
+				{
+					IsHDDisposing = false;
+					IsHDDisposed = true;
+				}
+			}
+			base.Dispose(disposing);
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			LoadLayout();
+			mLayoutLoaded = true;
+			base.OnLoad(e);
+		}
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			if (mLayoutLoaded)
+				SaveLayout();
+			base.OnFormClosed(e);
+		}
+
+		private string LayoutPreferenceName
+		{
+			get { return LayoutPreferencePrefix + (string.IsNullOrEmpty(Name) ? GetType().Name : Name); }
+		}
+
+		/// <summary>
+		/// Puts a sizable window back where the user left it ("x|y|width|height").
+		/// </summary>
+		protected virtual void LoadLayout()
+		{
+			if (FormBorderStyle != FormBorderStyle.Sizable && FormBorderStyle != FormBorderStyle.SizableToolWindow)
+				return;
+			string bounds = UserPreferences.GetUserPreference(LayoutPreferenceName);
+			if (string.IsNullOrEmpty(bounds))
+				return;
+			string[] parts = bounds.Split('|');
+			Rectangle rectangle = new Rectangle(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]));
+			if (Screen.AllScreens.Length > 0 && Array.Exists(Screen.AllScreens, s => s.WorkingArea.IntersectsWith(rectangle)))
+			{
+				StartPosition = FormStartPosition.Manual;
+				Bounds = rectangle;
+			}
+		}
+
+		protected virtual void SaveLayout()
+		{
+			if (FormBorderStyle != FormBorderStyle.Sizable && FormBorderStyle != FormBorderStyle.SizableToolWindow)
+				return;
+			Rectangle bounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+			UserPreferences.SaveUserPreference(LayoutPreferenceName,
+				string.Join("|", bounds.X, bounds.Y, bounds.Width, bounds.Height));
+		}
+
+		/// <summary>
+		/// Forgets the saved size and place, so the window opens as designed next time.
+		/// </summary>
+		public virtual void RestoreDefaultLayout()
+		{
+			UserPreferences.SaveUserPreference(LayoutPreferenceName, null);
+		}
+
+		/// <summary>
+		/// Called when the user picks another visual style.
+		/// </summary>
+		protected virtual void HandleVisualStyleChanged()
+		{
+		}
+
+		public void SetControlEnabled(Control control, bool enabled)
+		{
+			control.Enabled = enabled;
+		}
+
+		/// <summary>
+		/// Ends editing in every grid of the window; false when a grid kept its editor open
+		/// because the value entered is not valid.
+		/// </summary>
+		public bool RecurseCloseEditors()
+		{
+			return RecurseCloseEditors(this);
+		}
+
+		private static bool RecurseCloseEditors(Control parent)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				GridControlEx grid = control as GridControlEx;
+				if (grid != null && !grid.CloseEditors())
+					return false;
+				if (!RecurseCloseEditors(control))
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// The main window this window belongs to: its MDI parent or owner chain up to a window
+		/// registered with GuiThreadInvoker, else the active main window.
+		/// </summary>
+		public Form FindMainDialog()
+		{
+			Form[] mainDialogs = GuiThreadInvoker.GetMainDialogs();
+			for (Form form = this; form != null; form = form.MdiParent ?? form.Owner)
+			{
+				if (Array.IndexOf(mainDialogs, form) >= 0)
+					return form;
+			}
+			return GuiThreadInvoker.ActiveMainDialog;
+		}
+
+		/// <summary>
+		/// The innermost control that has the focus, or null.
+		/// </summary>
+		public Control FindFocusedControl()
+		{
+			Control control = this;
+			ContainerControl container = control as ContainerControl;
+			while (container != null && container.ActiveControl != null)
+			{
+				control = container.ActiveControl;
+				container = control as ContainerControl;
+			}
+			return control == this ? null : control;
+		}
+
+		public void SelectAllText()
+		{
+			Control focused = FindFocusedControl();
+			if (focused != null)
+				SelectAllText(focused);
+		}
+
+		public static void SelectAllText(Control control)
+		{
+			TextBoxBase textBox = control as TextBoxBase;
+			if (textBox != null)
+				textBox.SelectAll();
+		}
+	}
+}
