@@ -273,7 +273,7 @@ namespace TalvoNix.DataAccess
             }
             else
             {
-                // The invariant culture gives the form M/d/yyyy h:mm:ss tt with no fraction.
+                // The invariant culture gives the form MM/dd/yyyy HH:mm:ss with no fraction.
                 return string.Format(CultureInfo.InvariantCulture, "'{0}'", val);
             }
         }
@@ -1281,7 +1281,7 @@ namespace TalvoNix.DataAccess
         /// caller's connection is reused with a "[db].dbo." table prefix. The third argument is
         /// true only where a connection is opened here.
         /// </summary>
-        public static ConnectionContext GetConnectionContext(string databaseName, SqlConnection currentConnection, TransactionWrapper currentTransaction)
+        public static ConnectionContext GetConnectionContext(string databaseName, SqlConnection currentConnection, TransactionWrapper currentTransaction = null)
         {
             if (String.Compare(currentConnection?.Database, databaseName, System.StringComparison.OrdinalIgnoreCase) == 0)
             {

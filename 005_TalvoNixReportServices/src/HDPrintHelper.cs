@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Printing;
 
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraPrinting;

@@ -5,7 +5,6 @@ using System.Drawing.Printing;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.Drawing;
 
-using TalvoNix.ReportServices.Design;
 
 using TalvoNix.UserInterface;
 using TalvoNix.SecurityServices;

@@ -103,7 +103,17 @@ namespace TalvoNix.ActiveDirectoryServices
                 {
                     string name = ActiveDirectoryUtility.FormatIdentityName(identity.Name);
                     int at = name.IndexOf('@');
-                    mCurrentUser = new DirectoryEntryInfo(1L, name, null, name, at < 0 ? null : name.Substring(at + 1), "User", Guid.Empty, identity.User?.Value);
+                    string sid = null;
+                    try
+                    {
+                        sid = identity.User?.Value;
+                    }
+                    catch (NotImplementedException)
+                    {
+                        // Mono has no Windows security identifiers; the user then has no SID.
+                    }
+
+                    mCurrentUser = new DirectoryEntryInfo(1L, name, null, name, at < 0 ? null : name.Substring(at + 1), "User", Guid.Empty, sid);
                 }
             }
 

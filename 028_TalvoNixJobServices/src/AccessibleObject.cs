@@ -6,9 +6,9 @@ using System.Text;
 using TalvoNix.UserInterface;
 using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.SecurityServices.NetworkServices;
 using System.Windows.Forms;
 using Action = TalvoNix.SecurityServices.Action;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 namespace TalvoNix.JobServices
 {

@@ -7,10 +7,10 @@ using TalvoNix.DataAccess;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.XtraGridViews;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
 using Action = TalvoNix.SecurityServices.Action;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 namespace TalvoNix.JobServices
 {

@@ -156,7 +156,7 @@ namespace TalvoNix.JobServices
         /// </summary>
         public JobAttachmentsFolder GetAttachmentsPath(Job job)
         {
-            AttachmentsRootFolder attachmentsRootFolder = GetAttachmentsPath();
+            AttachmentsRootFolder attachmentsRootFolder = BusinessObjectFactory.GetAttachmentsPath();
             if( attachmentsRootFolder == null )
             {
 				LogManager.Log(Level.Error, "GetAttachmentsPath: returned null");

@@ -11,6 +11,7 @@ using TalvoNix.UtilityServices;
 using System.Windows.Forms;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.JobServices.GUI;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 namespace TalvoNix.JobServices
 {

@@ -13,7 +13,6 @@ using TalvoNix.UnitConversionServices;
 using UnitOfMeasure = TalvoNix.UnitConversionServices.UnitOfMeasure;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UserInterface.Dialogs.DataGridHelpers;
 using System.Windows.Forms;
 
 namespace TalvoNix.JobServices
@@ -4602,7 +4601,7 @@ namespace TalvoNix.JobServices
 		#region "private" methods and classes
 
         #region Getters
-        public Guid GetColumnGuid(string columnName)
+        public Guid GetColumnGuid([System.Runtime.CompilerServices.CallerMemberName] string columnName = null)
         {
             return (Guid)mCurrentColumnValues[(int)mFactory.mColumnValueIndices[columnName]];
         }
@@ -4612,7 +4611,7 @@ namespace TalvoNix.JobServices
             return (Guid)mCurrentColumnValues[columnIndex];
         }
 
-        public string GetColumnString(string columnName)
+        public string GetColumnString([System.Runtime.CompilerServices.CallerMemberName] string columnName = null)
         {
             return (string)mCurrentColumnValues[(int)mFactory.mColumnValueIndices[columnName]];
         }
@@ -4622,7 +4621,7 @@ namespace TalvoNix.JobServices
             return (string)mCurrentColumnValues[columnIndex];
         }
 
-        public bool GetColumnBool(string columnName)
+        public bool GetColumnBool([System.Runtime.CompilerServices.CallerMemberName] string columnName = null)
         {
             return (bool)mCurrentColumnValues[(int)mFactory.mColumnValueIndices[columnName]];
         }
@@ -4642,7 +4641,7 @@ namespace TalvoNix.JobServices
             return (int)mCurrentColumnValues[columnIndex];
         }
 
-        public double GetColumnDouble(string columnName)
+        public double GetColumnDouble([System.Runtime.CompilerServices.CallerMemberName] string columnName = null)
         {
             return (double)mCurrentColumnValues[(int)mFactory.mColumnValueIndices[columnName]];
         }
@@ -4672,7 +4671,7 @@ namespace TalvoNix.JobServices
             return (DateTime)mCurrentColumnValues[columnIndex];
         }
 
-        public Quantity GetColumnQuantity(string columnName)
+        public Quantity GetColumnQuantity([System.Runtime.CompilerServices.CallerMemberName] string columnName = null)
         {
             return (Quantity)mCurrentColumnValues[(int)mFactory.mColumnValueIndices[columnName]];
         }

@@ -550,7 +550,7 @@ namespace TalvoNix.JobServices
             return unitOfMeasureUID;
         }
 
-        protected static void ClearCachedUpgradeUnitOfMeasureRows()
+        protected internal static void ClearCachedUpgradeUnitOfMeasureRows()
         {
             mUpgradeUmRows.Clear();
         }
@@ -682,7 +682,7 @@ namespace TalvoNix.JobServices
                     DataRow[] foundMeasurementTypeRows = table.DataSet.Tables[MeasurementTypeFactory.GetFactory().TableName].Select("Name=" + DataAccessManager.PrepForSql("Unit"));
                     if (foundMeasurementTypeRows.Length > 0)
                     {
-                        fallBackAlternateUID = (Guid)foundMeasurementTypeRows[0][BusinessObjectFactory.KeyColumnName];
+                        fallBackAlternateUID = (Guid)foundMeasurementTypeRows[0][KeyColumnName];
                     }
 
                     table.BeginLoadData();

@@ -9,11 +9,8 @@ using System.Windows.Forms;
 using DevExpress.XtraGrid.Columns;
 using TalvoNix;
 using TalvoNix.DataAccess;
-using TalvoNix.TableMappings;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
-using TalvoNix.TextSearch;
-using TalvoNix.BidBuildClient;
 
 namespace TalvoNix.JobServices
 {
@@ -175,7 +172,7 @@ namespace TalvoNix.JobServices
 
                         // On a new table the key column was created with the CREATE TABLE, so only
                         // that column counts as existing; the others are added without a lookup.
-                        bool columnExists = mAddedTable && columnInfo.mColumnName == BusinessObjectFactory.KeyColumnName;
+                        bool columnExists = mAddedTable && columnInfo.mColumnName == KeyColumnName;
                         if (!columnExists && !mAddedTable)
                         {
                             primaryKeys[0] = columnInfo.mColumnName;

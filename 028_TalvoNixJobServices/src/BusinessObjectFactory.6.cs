@@ -6,18 +6,15 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using TalvoNix.DataAccess;
-using TalvoNix.LinqExtensions;
 using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.Cryptography;
-using TalvoNix.UtilityServices.Diagnostics;
-using TalvoNix.UtilityServices.Extensions;
-using TalvoNix.UtilityServices.Parallelism;
 using System.Windows.Forms;
 using System.Diagnostics;
-using TalvoNix.UtilityServices.BackgroundServices;
 
 #endregion
+
+using BusinessObjectUpdatedEventHandler = TalvoNix.JobServices.BusinessObject.BusinessObjectUpdatedEventHandler;
+using BusinessObjectDeletedEventHandler = TalvoNix.JobServices.BusinessObject.BusinessObjectDeletedEventHandler;
 
 namespace TalvoNix.JobServices
 {

@@ -733,14 +733,14 @@ namespace TalvoNix.JobServices
 		{
 			ViewDependentColumn info = GetViewDependentColumn(columnName);
 
-			return info != null && (info.Dependency & ViewDependentColumnDependency.UnitOfMeasure) > 0;
+			return info != null && (info.Dependency & ViewDependency.UnitOfMeasure) > 0;
 		}
 
 		public virtual bool IsCurrencyDependentColumn(string columnName)
 		{
 			ViewDependentColumn info = GetViewDependentColumn(columnName);
 
-			return info != null && (info.Dependency & ViewDependentColumnDependency.Currency) > 0;
+			return info != null && (info.Dependency & ViewDependency.Currency) > 0;
 		}
 
 		public virtual bool IsCurrencyFormatColumn(ColumnInfo info)

@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
+using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.DataAccess;
 using TalvoNix.NetworkServices.BidBuild.Common;
 using TalvoNix.NetworkServices.Common;
@@ -24,10 +25,16 @@ namespace TalvoNix.JobServices
 		#region Constants
 
 		/// <summary>Every factory table has this key column.</summary>
-		public const string KeyColumnName = "UID";
+		public string KeyColumnName
+		{
+			get { return "UID"; }
+		}
 
 		/// <summary>Every factory table has this column, raised on each save.</summary>
-		public const string SaveIdColumnName = "SaveID";
+		public string SaveIdColumnName
+		{
+			get { return "SaveID"; }
+		}
 
 		/// <summary>Separates the fields of a formatted log entry.</summary>
 		public const string PropertyDelimiter = "{|}";
@@ -153,6 +160,8 @@ namespace TalvoNix.JobServices
 		public delegate void BusinessObjectsClonedEventHandler(BusinessObjectsClonedEventArgs args);
 		public delegate void BusinessObjectsVerifyCanBeDeletedEventHandler(BusinessObjectsVerifyCanBeDeletedEventArgs args);
 		public delegate void BusinessObjectUidChangedHandler(Job job, BusinessObjectFactory factory, Guid oldUID, Guid newUID);
+		public delegate void IsUsedInBudgetEventHandler(IsUsedInBudgetEventArgs args);
+		public delegate void PreProcessDataColumnChangesEventHandler(Job job, string columnName, ArrayList columnChangeInfos, CancelEventArgs e);
 		public delegate void BatchOperationStartingHandler(Job job, BusinessObjectFactory factory);
 		public delegate void BatchOperationFinishedHandler(Job job, BusinessObjectFactory factory);
 		public delegate void UndoCustomWorkRequestEventHandler(Job job, Guid originatingRequestID, IRequest undoRequest);
@@ -164,7 +173,7 @@ namespace TalvoNix.JobServices
 
 		#region Fields
 
-		public static readonly ArrayList mEmptyArrayList = ArrayList.ReadOnly(new ArrayList());
+		public static readonly ArrayList mEmptyArrayList = new ArrayList();
 		protected static readonly string[] mEmptyStringArray = new string[0];
 
 		/// <summary>Stands for null in the fast lookup caches, whose keys cannot be null.</summary>
@@ -210,7 +219,7 @@ namespace TalvoNix.JobServices
 		internal ColumnInfo[] mMultiColumnUniqueFieldColumnInfos;
 		private ColumnInfo[] mColumnInfosArray;
 		private int[] mViewDependentColumnIndices;
-		private string[] mColumnNames;
+		protected string[] mColumnNames;
 
 		protected internal ColumnInfo mUnitOfMeasureColumnInfo;
 		protected internal ColumnInfo mCurrencyColumnInfo;
@@ -259,6 +268,12 @@ namespace TalvoNix.JobServices
 		public event BatchOperationFinishedHandler BatchOperationFinished;
 		public event UndoCustomWorkRequestEventHandler UndoCustomWorkRequest;
 		public event UndoCustomColumnChangeEventHandler UndoCustomColumnChange;
+
+		/// <summary>Raised before a column change is sent; a handler may cancel it.</summary>
+		public event PreProcessDataColumnChangesEventHandler PreProcessDataColumnChanges;
+
+		/// <summary>Asks the budget factories whether an object (a currency, a unit) is used in a budget.</summary>
+		public static event IsUsedInBudgetEventHandler IsUsedInBudget;
 
 		/// <summary>Raised when an object gets a new UID (for example after a merge).</summary>
 		public static event BusinessObjectUidChangedHandler BusinessObjectUidChanged;
@@ -319,11 +334,74 @@ namespace TalvoNix.JobServices
 		{
 		}
 
-		/// <summary>Called when the job closes; drops the job's objects.</summary>
+		/// <summary>Called when the job closes; drops the job's objects and its tables.</summary>
 		public virtual void HandleJobClosing(Job job)
 		{
+			if (!mInstances.ContainsKey(job))
+				return;
+
 			UnregisterAllBusinessObjectInstances(job, true);
+
+			mInstances.Remove(job);
+			foreach (string fastColumnName in mFastLookupColumnNames)
+				((Hashtable)mFastInstances[fastColumnName]).Remove(job);
+			mUpdateables.Remove(job);
 			mDeletedBusinessObjectUids.Remove(job);
+		}
+
+		/// <summary>
+		/// Creates the tables the factory keeps per job (instances, fast lookups, updateable
+		/// controls) for a job that is being loaded.
+		/// </summary>
+		internal void PrepareJob(Job job)
+		{
+			if (!mInstances.ContainsKey(job))
+				mInstances[job] = new Hashtable();
+
+			foreach (string fastColumnName in mFastLookupColumnNames)
+			{
+				Hashtable fastInstances = (Hashtable)mFastInstances[fastColumnName];
+				if (!fastInstances.ContainsKey(job))
+					fastInstances[job] = new Hashtable();
+			}
+
+			if (!mUpdateables.ContainsKey(job))
+				mUpdateables[job] = new ArrayList();
+		}
+
+		/// <summary>
+		/// Creates the objects of a job from its stored rows in one pass: they are built without
+		/// registering one by one, keep the state the rows carry (added or changed and not yet
+		/// saved) and are then registered together.
+		/// </summary>
+		internal void LoadBusinessObjects(Job job, ArrayList dataStates)
+		{
+			PrepareJob(job);
+
+			List<BusinessObject> objects = new List<BusinessObject>(dataStates.Count);
+
+			IsLoadingBusinessObjects = true;
+			try
+			{
+				foreach (BusinessObjectDataState dataState in dataStates)
+				{
+					BusinessObject businessObject = CreateExistingBusinessObject(job, dataState.ColumnValues);
+
+					if (businessObject == null)
+						continue;
+
+					if (dataState.RecordState != BusinessObjectState.Unchanged)
+						businessObject.SetRecordState(dataState.RecordState, dataState.ColumnStates);
+
+					objects.Add(businessObject);
+				}
+			}
+			finally
+			{
+				IsLoadingBusinessObjects = false;
+			}
+
+			RegisterNewBusinessObjects(job, objects);
 		}
 
 		/// <summary>Called when the job is ready, to clear the changes made while loading.</summary>
@@ -337,7 +415,7 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>Loads the objects of a job from its stored state.</summary>
-		protected virtual void HandleJobLoadedEx(Job job, CompleteJobState jobState)
+		protected internal virtual void HandleJobLoadedEx(Job job, CompleteJobState jobState)
 		{
 		}
 
@@ -353,8 +431,23 @@ namespace TalvoNix.JobServices
 			get { return IsCurrencyAware; }
 		}
 
-		/// <summary>Called after a currency's exchange rate changed.</summary>
+		/// <summary>Called before the values of a job are converted to changed exchange rates.</summary>
+		public virtual void PreCurrencyExchangeRateUpdated(Job job)
+		{
+		}
+
+		/// <summary>Called for each currency whose exchange rate changed, after the conversion.</summary>
 		public virtual void PostCurrencyExchangeRateUpdated(Job job, Guid currencyUid)
+		{
+		}
+
+		/// <summary>Called once after the values of a job were converted to changed exchange rates.</summary>
+		public virtual void PostCurrencyExchangeRateUpdated(Job job)
+		{
+		}
+
+		/// <summary>Lets a factory set up a view (filter, columns) that shows business objects.</summary>
+		public virtual void HandleBusinessObjectViewCreated(IHDObjectView view)
 		{
 		}
 
@@ -393,9 +486,26 @@ namespace TalvoNix.JobServices
 
 		#endregion
 
+		#region IComparable, ICaptionProvider
+
+		/// <summary>Factories sort by the name shown to the user.</summary>
+		public int CompareTo(object obj)
+		{
+			BusinessObjectFactory other = obj as BusinessObjectFactory;
+
+			return other == null ? 1 : string.Compare(HumanReadableName, other.HumanReadableName, StringComparison.CurrentCulture);
+		}
+
+		public string GetFieldCaption(string fieldName)
+		{
+			return GetCaption(fieldName);
+		}
+
+		#endregion
+
 		#region Columns
 
-		private bool ColumnExists(string columnName)
+		internal bool ColumnExists(string columnName)
 		{
 			return mColumnValueIndices.ContainsKey(columnName);
 		}
@@ -447,14 +557,59 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>Replaces NaN and infinities with 0.</summary>
-		public static double GetGoodValue(double value)
+		public virtual double GetGoodValue(double value)
 		{
-			return IsBadValue(value) ? 0.0 : value;
+			return GetGoodValue(value, 0.0);
 		}
 
-		public static bool IsBadValue(double value)
+		/// <summary>Replaces NaN and infinities with the alternate value.</summary>
+		public virtual double GetGoodValue(double value, double alternate)
+		{
+			return IsBadValue(value) ? alternate : value;
+		}
+
+		public virtual Quantity GetGoodValue(Quantity quantity)
+		{
+			return quantity == null || !IsBadValue(quantity.StoredValue) ? quantity : new Quantity(quantity.ParentObject, 0.0, ViewDependentValueType.Stored);
+		}
+
+		public virtual UnitQuantity GetGoodValue(UnitQuantity unitQuantity)
+		{
+			return unitQuantity == null || !IsBadValue(unitQuantity.StoredValue) ? unitQuantity : new UnitQuantity(unitQuantity.ParentObject, 0.0, ViewDependentValueType.Stored);
+		}
+
+		public virtual bool IsBadValue(double value)
 		{
 			return double.IsNaN(value) || double.IsInfinity(value);
+		}
+
+		/// <summary>
+		/// Checks a value against the column's predefined values; an error goes into the
+		/// validation result. Factories add their own rules.
+		/// </summary>
+		protected internal virtual bool ValidatePredefinedValue(string columnName, InputSource inputSource, ref object proposedValue, ref ValidationResult validationResult)
+		{
+			string errorMessage = ValidatePredefinedValue(columnName, ref proposedValue);
+
+			if (errorMessage == null)
+				return true;
+
+			validationResult.AddError(errorMessage);
+			return false;
+		}
+
+		/// <summary>Whether attachments may be kept in the job folders.</summary>
+		public static bool GetAttachmentsEnabled()
+		{
+			return mServerProxy.GetAttachmentsEnabled();
+		}
+
+		/// <summary>The folder under which the job folders of attachments are kept.</summary>
+		public static AttachmentsRootFolder GetAttachmentsPath()
+		{
+			string path = mServerProxy.GetAttachmentsPath();
+
+			return string.IsNullOrEmpty(path) ? null : AttachmentsRootFolder.Create(path);
 		}
 
 		#endregion
@@ -505,6 +660,11 @@ namespace TalvoNix.JobServices
 		public static string GetDisplayCurrencyName(Job job)
 		{
 			return BusinessObjectRequestProcessor.GetDisplayCurrencyName(job.Code);
+		}
+
+		public string GetDisplayCurrencyName(string jobCode)
+		{
+			return BusinessObjectRequestProcessor.GetDisplayCurrencyName(jobCode);
 		}
 
 		public static bool IsLoggingRequests
@@ -608,6 +768,24 @@ namespace TalvoNix.JobServices
 			return RequestWork(new Job[] { job }, instanceOrType, methodName, block, false, null, ImpossibleType.Instance, args);
 		}
 
+		/// <summary>Creates a work request for one job without sending it.</summary>
+		public static IRequest GetWorkRequest(Job job, object instance, string memberName, bool isProperty, bool block, bool isLocalWork, bool useServerTime, string taskName, object unused, params object[] args)
+		{
+			return GetWorkRequest(new Job[] { job }, instance, memberName, isProperty, block, isLocalWork, useServerTime, taskName, unused, args);
+		}
+
+		/// <summary>Creates a work request for a method without arguments.</summary>
+		public static IRequest GetWorkRequest(Job[] jobs, object instance, string memberName, bool isProperty, bool block, bool isLocalWork, bool useServerTime, string taskName, object unused)
+		{
+			return GetWorkRequest(jobs, instance, memberName, isProperty, block, isLocalWork, useServerTime, taskName, unused, new object[0]);
+		}
+
+		/// <summary>Creates new objects with default values under the given parents.</summary>
+		public List<BusinessObject> InsertNewObjects(Job job, ArrayList defaultParents)
+		{
+			return InsertNewObjects(job, defaultParents, null, null);
+		}
+
 		/// <summary>Sets a property through a work request; returns the undo request.</summary>
 		public static IRequest RequestWorkOnProperty(Job[] jobs, object instance, string propertyName, bool block, bool isLocalWork, object newValue)
 		{
@@ -669,11 +847,95 @@ namespace TalvoNix.JobServices
 		#region Column change
 
 		/// <summary>
-		/// Lets a factory act on a column change before it is sent; false cancels it.
+		/// Lets a factory and the listeners of <see cref="PreProcessDataColumnChanges"/> act on a
+		/// column change before it is sent; false cancels it.
 		/// </summary>
 		protected virtual bool PreProcessDataColumnEvents(Job job, string columnName, ArrayList columnChangeInfos)
 		{
-			return true;
+			PreProcessDataColumnChangesEventHandler handler = PreProcessDataColumnChanges;
+
+			if (handler == null)
+				return true;
+
+			CancelEventArgs e = new CancelEventArgs();
+			handler(job, columnName, columnChangeInfos, e);
+
+			return !e.Cancel;
+		}
+
+		/// <summary>Whether the user may be asked about converting values when an object's unit changes.</summary>
+		protected virtual bool IsOkToAskWhenChangingUnitOfMeasure(BusinessObject businessObject)
+		{
+			return businessObject.IsOkToAskWhenChangingUnitOfMeasure;
+		}
+
+		/// <summary>Whether the user may be asked about converting values when an object's currency changes.</summary>
+		protected virtual bool IsOkToAskWhenChangingCurrency(BusinessObject businessObject)
+		{
+			return businessObject.IsOkToAskWhenChangingCurrency;
+		}
+
+		/// <summary>
+		/// Converts a proposed value for one object and checks it; false (with the error in the
+		/// validation result) when it is not acceptable.
+		/// </summary>
+		private bool ConvertProposedValue(BusinessObject businessObject, ColumnInfo info, object proposedValue, InputSource inputSource, IFormatProvider currencyFormatProvider, ref ValidationResult validationResult, out object convertedValue)
+		{
+			string conversionError;
+			convertedValue = ConvertColumnValue(currencyFormatProvider, info, proposedValue, out conversionError);
+
+			if (conversionError != null)
+			{
+				validationResult.AddError(conversionError);
+				return false;
+			}
+
+			return ValidatePredefinedValue(info.mColumnName, inputSource, ref convertedValue, ref validationResult);
+		}
+
+		/// <summary>
+		/// Changes a column of one object at once, on the business object thread (inside other
+		/// work). Returns the request that undoes the change, or null when nothing changed.
+		/// </summary>
+		public IRequest ProcessDataColumnEventOnBusinessObjectThread(BusinessObject businessObject, string columnName, object proposedValue, InputSource inputSource, out bool isModified, out bool isValid, ref ValidationResult validationResult)
+		{
+			isModified = false;
+			isValid = false;
+
+			if (!IsBusinessObjectThread)
+				throw CreateBOThreadException("Attempt to process a column change off the BO thread", businessObject.JobAttachedTo, this, businessObject);
+
+			int columnIndex;
+			ColumnInfo info = GetColumnInfo(GetBaseColumnName(columnName, out columnIndex)) ?? GetColumnInfo(columnName);
+			if (info == null || businessObject.IsColumnReadOnly(columnName, inputSource))
+				return null;
+
+			Job job = businessObject.JobAttachedTo;
+			IFormatProvider currencyFormatProvider = IsCurrencyFormatColumn(info) ? CurrencyUtils.CreateCurrencyFormatProvider(job.DisplayedCurrency) : null;
+			object convertedValue;
+
+			if (!ConvertProposedValue(businessObject, info, proposedValue, inputSource, currencyFormatProvider, ref validationResult, out convertedValue))
+				return null;
+
+			isValid = true;
+
+			object currentValue = businessObject.GetColumnValue(columnName);
+			if (object.Equals(currentValue, convertedValue) && !AlwaysRequestColumnChange(info))
+				return null;
+
+			ArrayList columnChangeInfos = new ArrayList();
+			columnChangeInfos.Add(new ColumnChangeInfo(businessObject.UID, currentValue, convertedValue));
+
+			if (!PreProcessDataColumnEvents(job, columnName, columnChangeInfos))
+				return null;
+
+			IRequest request = BusinessObjectRequestManager.CreateColumnChangeRequest(job, this, inputSource, columnName, columnIndex, columnChangeInfos, CurrentRequest);
+			IRequest undoRequest = BusinessObjectRequestManager.CreateColumnChangeUndoRequest(request);
+
+			businessObject.SetColumnValue(columnName, convertedValue, columnIndex, true, true);
+			isModified = true;
+
+			return undoRequest;
 		}
 
 		/// <summary>
@@ -698,23 +960,20 @@ namespace TalvoNix.JobServices
 
 			Job job = ((BusinessObject)businessObjects[0]).JobAttachedTo;
 			ArrayList columnChangeInfos = new ArrayList();
+			IFormatProvider currencyFormatProvider = null;
+
+			if (IsCurrencyFormatColumn(info))
+				currencyFormatProvider = CurrencyUtils.CreateCurrencyFormatProvider(job.DisplayedCurrency);
 
 			foreach (BusinessObject businessObject in businessObjects)
 			{
 				if (businessObject == null || businessObject.IsColumnReadOnly(columnName, inputSource))
 					continue;
 
-				string conversionError;
-				object convertedValue = ConvertColumnValue(businessObject.DefaultCurrencyProvider, info, proposedValue, out conversionError);
+				object convertedValue;
 
-				if (conversionError == null)
-					conversionError = ValidatePredefinedValue(info.mColumnName, ref convertedValue);
-
-				if (conversionError != null)
-				{
-					validationResult.AddError(conversionError);
+				if (!ConvertProposedValue(businessObject, info, proposedValue, inputSource, currencyFormatProvider, ref validationResult, out convertedValue))
 					continue;
-				}
 
 				object currentValue = businessObject.GetColumnValue(columnName);
 
@@ -766,6 +1025,48 @@ namespace TalvoNix.JobServices
 
 		#endregion
 
+		/// <summary>Whether any budget uses the object; a used currency or unit is locked.</summary>
+		protected static bool OnIsUsedInBudget(BusinessObject businessObject)
+		{
+			IsUsedInBudgetEventArgs args = new IsUsedInBudgetEventArgs(businessObject);
+			IsUsedInBudgetEventHandler handler = IsUsedInBudget;
+
+			if (handler != null)
+				handler(args);
+
+			return args.IsUsed;
+		}
+
+		#region Users
+
+		private static bool? mIsUserSecurityAdmin;
+
+		/// <summary>Whether the current user is in the administrators group of the configuration (asked once).</summary>
+		public static bool IsUserSecurityAdmin
+		{
+			get
+			{
+				if (mIsUserSecurityAdmin == null)
+					mIsUserSecurityAdmin = GetIsUserSecurityAdmin(DirectoryEntryInfo.GetCurrentUser());
+
+				return mIsUserSecurityAdmin.Value;
+			}
+		}
+
+		/// <summary>Whether the user is in the administrators group; an empty group restricts no one.</summary>
+		public static bool GetIsUserSecurityAdmin(DirectoryEntryInfo user)
+		{
+			return user != null && ActiveDirectoryUtility.CheckGroupMembership(user, AppConfiguration.Instance.AdminsGroup, false);
+		}
+
+		/// <summary>Whether the current user may delete jobs; an empty job deleters group allows everyone.</summary>
+		public static bool IsUserJobDeleter
+		{
+			get { return ActiveDirectoryUtility.CheckGroupMembership(AppConfiguration.Instance.JobDeletersGroup, false); }
+		}
+
+		#endregion
+
 		#region Job files
 
 		/// <summary>Copies a file of the job's folder from the server's storage to this machine.</summary>
@@ -810,7 +1111,7 @@ namespace TalvoNix.JobServices
 			BuildSelectCommandText();
 			BuildInsertCommandText();
 			BuildUpdateCommandText();
-			mDeleteCommandText = "DELETE FROM {0} WHERE " + KeyColumnName + " = @" + KeyColumnName;
+			mDeleteCommandText = "DELETE FROM {0} WHERE [" + KeyColumnName + "] = @" + KeyColumnName;
 		}
 
 		protected virtual void BuildSelectCommandText()
@@ -827,7 +1128,7 @@ namespace TalvoNix.JobServices
 		protected virtual void BuildUpdateCommandText()
 		{
 			mUpdateCommandText = "UPDATE {0} SET " + string.Join(", ", mDatabaseCommandColumnInfos.Where(info => info.mColumnName != KeyColumnName)
-				.Select(info => "[" + info.mColumnName + "] = @" + info.mColumnName).ToArray()) + " WHERE " + KeyColumnName + " = @" + KeyColumnName;
+				.Select(info => "[" + info.mColumnName + "] = @" + info.mColumnName).ToArray()) + " WHERE [" + KeyColumnName + "] = @" + KeyColumnName;
 		}
 
 		protected string InsertCommandText
@@ -912,22 +1213,33 @@ namespace TalvoNix.JobServices
 			return command;
 		}
 
-		/// <summary>Turns a column value into what the database stores; null becomes DBNull.</summary>
+		/// <summary>
+		/// Turns a column value into what the database stores, as the timesheet bulk save does
+		/// (TSDataReader): for reference types, uniqueidentifier and datetime columns, null or the
+		/// column's empty value is stored as NULL (the load turns NULL back into the empty value)
+		/// and text longer than the column is cut; other columns store null as their empty value.
+		/// </summary>
 		private static object ToDbValue(ColumnInfo info, object value)
 		{
-			if (value == null)
-				return DBNull.Value;
-
 			if (value is IViewDependentValue)
 				value = ((IViewDependentValue)value).StoredValue;
 
-			if (value is double && (double.IsNaN((double)value) || double.IsInfinity((double)value)))
-				return 0.0;
-
 			if (value is Enum)
-				return Convert.ToInt32(value);
+				value = Convert.ToInt32(value);
 
-			return value;
+			if (!info.mDotNetType.IsValueType || info.Type == SqlDbType.UniqueIdentifier || info.Type == SqlDbType.DateTime)
+			{
+				if (value == null || object.Equals(value, info.DefaultValue))
+					return DBNull.Value;
+
+				string text = value as string;
+				if (text != null && (info.Type == SqlDbType.NVarChar || info.Type == SqlDbType.Char) && info.Length > 0 && text.Length > info.Length)
+					return text.Substring(0, info.Length);
+
+				return value;
+			}
+
+			return value ?? info.DefaultValue;
 		}
 
 		#endregion

@@ -17,7 +17,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
 using static TalvoNix.DataAccess.Condition;
 using TalvoNix.SecurityServices;
-using TalvoNix.UserInterface.Exporting;
 
 
 namespace TalvoNix.JobServices
@@ -246,7 +245,7 @@ namespace TalvoNix.JobServices
 				ColumnInfo mainRelationColumn = businessObject.mFactory.MainRelationColumn;
 
 				if (mainRelationColumn != null)
-					businessObject = mainRelationColumn.Factory.GetBusinessObject(businessObject.JobAttachedTo, KeyColumnName, businessObject.GetColumnValue(mainRelationColumn.mColumnName));
+					businessObject = mainRelationColumn.Factory.GetBusinessObject(businessObject.JobAttachedTo, mainRelationColumn.Factory.KeyColumnName, businessObject.GetColumnValue(mainRelationColumn.mColumnName));
 			}
 
 			if (businessObject != null && businessObject.HasColumnValue("Description"))

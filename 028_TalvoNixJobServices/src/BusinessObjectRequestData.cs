@@ -29,6 +29,9 @@ namespace TalvoNix.JobServices
 {
 	#region IBusinessObjectRequestData Interface
 
+	// The interface is declared (public) in IBusinessObjectRequestData.cs; this copy is not built.
+#if DUPLICATE_DECLARATION
+
 	interface IBusinessObjectRequestData
 	{
 		void UpdateBusinessObjectUID(Guid oldUID, Guid newUID);
@@ -46,6 +49,7 @@ namespace TalvoNix.JobServices
 		IDictionary<string, string> DisplayCurrencyNamesByJobCode { get; }
 		DecimalPrecisionValues DecimalPrecision { get; set; }
 	}
+#endif
 
 	#endregion
 

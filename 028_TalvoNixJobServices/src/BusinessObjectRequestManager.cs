@@ -639,6 +639,12 @@ namespace TalvoNix.JobServices
                 false, true, false, false, taskName, null, null, args);
         }
 
+        public static object RequestWork(Job jobAffected, object instanceOrType,
+            string methodName, string taskName, params object[] args)
+        {
+            return RequestWork(new Job[] { jobAffected }, instanceOrType, methodName, taskName, args);
+        }
+
         public static object RequestLocalWork(Job[] jobsAffected, object instanceOrType,
             bool useServerTime, string methodName, string taskName, params object[] args)
         {

@@ -10,7 +10,6 @@ using System.Reflection;
 
 using TalvoNix.CommonLogging;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.SqlClient;
 
 using TalvoNix.NetworkServices.BidBuild.Common;
 using TalvoNix.NetworkServices.Common;
@@ -440,7 +439,7 @@ namespace TalvoNix.JobServices
                     // Full stored state is merged into the shared cache and the cached copy is
                     // used. Additional-data-only state bypasses the cache.
                     if (storedJobState != null && !storedJobState.IsAdditionalDataOnly)
-                        storedJobState = CachedJobStateManager.Instance.Update(job.UniqueIdentifier, storedJobState);
+                        storedJobState = (StoredJobState)CachedJobStateManager.Instance.Update(job.UniqueIdentifier, storedJobState);
 
 					ModifiedJobState modifiedJobState = request.GetDataValue("GetModifiedJobStateResponse") as ModifiedJobState;
 					// A Type object stands in for a missing value in the work request argument
@@ -1020,7 +1019,7 @@ namespace TalvoNix.JobServices
 			if (!respondWithModifiedState)
 			{
 				ModifiedJobStateLoader.SetModifiedState(originalRequest, (ModifiedJobState)result);
-				IRequest notifyRequest = BusinessObjectRequestManager.CreateRequest("ModifiedJobStateReadyNotification", false);
+				IRequest notifyRequest = BusinessObjectRequestManager.CreateRequest("ModifiedJobStateReadyNotification", false, null, null, false);
 				notifyRequest.Data = originalRequest;
 				BusinessObjectRequestManager.ServerProxy.BeginSend(notifyRequest);
 				response = null;

@@ -1,10 +1,5 @@
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccessServices;
-using TalvoNix.DataAccessServices.UserControls;
 using TalvoNix.NetworkServices;
-using TalvoNix.NetworkServicesCommon;
-using TalvoNix.Reporting;
-using TalvoNix.Utilities;
 using System;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;

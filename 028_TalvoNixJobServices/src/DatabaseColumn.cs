@@ -122,6 +122,26 @@ namespace TalvoNix.JobServices
 			mLength		= length;
 		}
 
+		/// <summary>
+		/// The form that names the type and length as named arguments (DbType, DbLength).
+		/// </summary>
+		public DatabaseColumn(string columnName)
+		{
+			mColumnName	= columnName;
+		}
+
+		public SqlDbType DbType
+		{
+			get { return mType; }
+			set { mType = value; }
+		}
+
+		public int DbLength
+		{
+			get { return mLength; }
+			set { mLength = value; }
+		}
+
 		public bool IsViewContextRequired { get; set; }
 
 		public string ColumnName

@@ -6,7 +6,6 @@ using TalvoNix;
 using TalvoNix.JobServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.Security;
 
 namespace TalvoNix.JobServices
 {
@@ -537,7 +536,20 @@ namespace TalvoNix.JobServices
       CustomUDF,
       GlobalActivityCode,
       EPSActivityCode,
-      ProjectActivityCode
+      ProjectActivityCode,
+      Undefined,
+      Filter,
+      Blank,
+      TimesheetTagN
+    }
+
+    /// <summary>
+    /// How a user-defined schedule field is mapped; stored as its number in the job's schedule
+    /// settings.
+    /// </summary>
+    public enum ScheduleUserDefinedFieldType
+    {
+      Undefined
     }
 
     private static string GetInstanceNameKey(string instanceName)

@@ -16,7 +16,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.ViewInfo;
 
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Configuration;
 using TalvoNix.SecurityServices;
 
 using Action = TalvoNix.SecurityServices.Action;

@@ -6,7 +6,6 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraEditors.Repository;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Drawing;
 using static TalvoNix.UserInterface.VisualStyleHelper;
 
 namespace TalvoNix.JobServices

@@ -19,7 +19,7 @@ namespace TalvoNix.JobServices
 		{
 			get
 			{
-				return mBusinessObject.GetColumnGuid((string)mColumnIndexMap[index]);
+				return mBusinessObject.GetColumnGuid(mColumnIndexMap[index]);
 			}
 			set
 			{

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using TalvoNix.DataAccessLayer;
-using TalvoNix.JobData;
 
 namespace TalvoNix.JobServices
 {

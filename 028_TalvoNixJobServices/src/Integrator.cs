@@ -3,15 +3,11 @@ using System.Windows.Forms;
 using ExcelApp = Microsoft.Office.Interop.Excel.ApplicationClass;
 
 using TalvoNix;
-using TalvoNix.Estimating.ExcelIntegrator;
 using TalvoNix.SecurityServices;
-using TalvoNix.SecurityServices.Authentication;
 using TalvoNix.UserInterface;
 using Microsoft.Office.Interop.Excel;
 using TalvoNix.CommonStrings;
-using TalvoNix.CommonUtility;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Flags;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.UtilityServices.Configuration;
 

@@ -1,6 +1,4 @@
 using System;
-using TalvoNix.DataAccessLayer;
-using TalvoNix.JobData;
 using System.Collections.Generic;
 
 /// <summary>

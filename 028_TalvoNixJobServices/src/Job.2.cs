@@ -11,9 +11,8 @@ using TalvoNix.UserInterface;
 using TalvoNix.SecurityServices;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.ActiveDirectoryServices;
-using TalvoNix.JobServices.SchedulePerformanceServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.ArchiveServices;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 namespace TalvoNix.JobServices
 {
@@ -575,7 +574,7 @@ namespace TalvoNix.JobServices
 		public bool IsLibraryJob
 		{
 			// This uses Equals on LibraryJobCode, so it does not throw when Code is null.
-			get { return this.LibraryJobCode.Equals(this.Code); }
+			get { return LibraryJobCode.Equals(this.Code); }
 		}
 
 		public bool IsBidMaster

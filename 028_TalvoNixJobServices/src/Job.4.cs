@@ -2,15 +2,11 @@ using System;
 using System.Data;
 using System.Linq;
 using TalvoNix.DataAccess;
-using TalvoNix.Globalization;
 using TalvoNix.JobServices.BenchmarkServices;
-using TalvoNix.JobServices.GEJobServices;
 using TalvoNix.ReportServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UnitConversionServices;
-using TalvoNix.UnitConversionServices.GEUnitConversionServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Progress;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.JobServices
@@ -68,7 +64,7 @@ namespace TalvoNix.JobServices
                 var newValueGuid = DefaultCurrencyUID;
                 // Listeners are told about DefaultCurrencyUID, not about the name column, because
                 // the UID is what currency-dependent values and bound controls follow.
-                OnBusinessObjectUpdated("DefaultCurrencyUID", oldValueGuid, newValueGuid, refreshControls: true);
+                OnBusinessObjectUpdated("DefaultCurrencyUID", oldValueGuid, newValueGuid, alwaysFireEvent: true);
             }
         }
 
@@ -137,9 +133,9 @@ namespace TalvoNix.JobServices
         public string AutoArchiveFilename
         {
             // Snapshot jobs always report null here even if the column holds a value; the setter
-            // still writes the column, with validation.
+            // still writes the column.
             get { return !IsSnapshot ? GetColumnString("AutoArchiveFilename") : null; }
-            set { SetColumnValueDirect("AutoArchiveFilename", value, validate: true); }
+            set { SetColumnValueDirect("AutoArchiveFilename", value); }
         }
 
         #region Schedule Settings
@@ -200,7 +196,7 @@ namespace TalvoNix.JobServices
                         SetColumnValueDirect("Schedule", value)
                     )
                 {
-                    OnBusinessObjectUpdated("ScheduleCurrencyUID", ScheduleCurrencyUID, ScheduleCurrencyUID, refreshControls: true);
+                    OnBusinessObjectUpdated("ScheduleCurrencyUID", ScheduleCurrencyUID, ScheduleCurrencyUID, alwaysFireEvent: true);
                 }
             }
         }

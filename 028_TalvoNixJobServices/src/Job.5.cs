@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using TalvoNix.BusinessObjects.Classes;
-using TalvoNix.BusinessObjects.Query;
-using TalvoNix.DataAccess.SqlOutputParameters;
-using TalvoNix.DataProviders.Generated;
 using TalvoNix.JobServices.BenchmarkServices;
-using TalvoNix.RegionalServices;
-using TalvoNix.UnitConversionServices.Classes;
 using TalvoNix.UtilityServices.Configuration;
 
 using static TalvoNix.JobServices.DrarotroScheduleHelper;

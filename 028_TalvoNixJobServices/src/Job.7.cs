@@ -286,7 +286,7 @@ namespace TalvoNix.JobServices
     public string BenchmarkAsEstimatedItemFilterText
     {
       // Null when no filter is stored. Captions are resolved through the cost item factory.
-      get { return BenchmarkAsEstimatedCostItemFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("CostItems"), emptyTextForEmptyFilter: true); }
+      get { return BenchmarkAsEstimatedCostItemFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("CostItems")); }
     }
 
     [DatabaseColumn("BenchmarkAsBuiltCostItemFilter", DbType = SqlDbType.Image, DbLength = int.MaxValue)]
@@ -307,7 +307,7 @@ namespace TalvoNix.JobServices
     [DatabaseColumn("BenchmarkAsBuiltItemFilterText", DbType = SqlDbType.NVarChar, DbLength = 4000, IsDatabaseColumn = false)]
     public string BenchmarkAsBuiltItemFilterText
     {
-      get { return BenchmarkAsBuiltCostItemFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("CostItems"), emptyTextForEmptyFilter: true); }
+      get { return BenchmarkAsBuiltCostItemFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("CostItems")); }
     }
 
     [DatabaseColumn("BenchmarkAsEstimatedAccountFilter", DbType = SqlDbType.Image, DbLength = int.MaxValue)]
@@ -329,7 +329,7 @@ namespace TalvoNix.JobServices
     public string BenchmarkAsEstimatedAccountFilterText
     {
       // Null when no filter is stored. Captions come from the account factory.
-      get { return BenchmarkAsEstimatedAccountFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("Accounts"), emptyTextForEmptyFilter: true); }
+      get { return BenchmarkAsEstimatedAccountFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("Accounts")); }
     }
 
     [DatabaseColumn("BenchmarkAsBuiltAccountFilter", DbType = SqlDbType.Image, DbLength = int.MaxValue)]
@@ -350,7 +350,7 @@ namespace TalvoNix.JobServices
     [DatabaseColumn("BenchmarkAsBuiltAccountFilterText", DbType = SqlDbType.NVarChar, DbLength = 4000, IsDatabaseColumn = false)]
     public string BenchmarkAsBuiltAccountFilterText
     {
-      get { return BenchmarkAsBuiltAccountFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("Accounts"), emptyTextForEmptyFilter: true); }
+      get { return BenchmarkAsBuiltAccountFilter?.ToString((ICaptionProvider)BusinessObjectManager.Instance.GetFactory("Accounts")); }
     }
 
     [DatabaseColumn("BenchmarkAsEstimatedJobFilter", DbType = SqlDbType.Image, DbLength = int.MaxValue)]
@@ -379,7 +379,7 @@ namespace TalvoNix.JobServices
         ICaptionProvider    captionProvider  = GetBenchmarkDataSourceAsEstimated()?.GetJobColumnCaptionProvider();
 
         // With no stored filter this returns the all-jobs caption, not an empty string.
-        return filter is not null ? filter.ToString(captionProvider, emptyTextForEmptyFilter: true) : UIContent.BenchmarkFilterTextAllJobs;
+        return filter is not null ? filter.ToString(captionProvider) : UIContent.BenchmarkFilterTextAllJobs;
       }
     }
 
@@ -406,7 +406,7 @@ namespace TalvoNix.JobServices
         Filter              filter           = BenchmarkAsBuiltJobFilter;
         // Captions come from the as-built data source, and may be null.
         ICaptionProvider    captionProvider  = GetBenchmarkDataSourceAsBuilt()?.GetJobColumnCaptionProvider();
-        return filter is not null ? filter.ToString(captionProvider, emptyTextForEmptyFilter: true) : UIContent.BenchmarkFilterTextAllJobs;
+        return filter is not null ? filter.ToString(captionProvider) : UIContent.BenchmarkFilterTextAllJobs;
       }
     }
 

@@ -3,22 +3,10 @@ using System.Collections;
 using System.Data;
 using System.Linq;
 
-using TalvoNix.BusinessObjectServices;
-using TalvoNix.BusinessObjectServices.Attributes;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccessReports;
 using TalvoNix.JobServices.BenchmarkServices;
-using TalvoNix.JobServices.BenchmarkServices.FactoryUtilities;
-using TalvoNix.JobServices.SupportingFactories;
 using TalvoNix.NetworkServices.Common;
-using TalvoNix.ReportServices.ReportObjects;
-using TalvoNix.UtilityServices.BusinessObjects;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.Converters;
-using TalvoNix.UtilityServices.DocumentRepository;
-using TalvoNix.UtilityServices.Extensions;
-using TalvoNix.UtilityServices.Logging;
-using TalvoNix.UtilityServices.Validation;
 
 namespace TalvoNix.JobServices
 {

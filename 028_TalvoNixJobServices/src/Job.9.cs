@@ -11,14 +11,12 @@ using TalvoNix.ResourceServices;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNixDataAccess = TalvoNix.DataAccess.DataAccessManager;
 using TalvoNix.UserInterface;
-using ZipUtils;
 
 namespace TalvoNix.JobServices
 {
 	public partial class Job : BusinessObject, IBenchmarkJobSettings
 	{
 
-		private int mNumberOfUsersInJob = 1;
 
         /// <summary>
         /// Archives (zips) everything to the path. May need to be off the server if desired on the client
@@ -523,7 +521,7 @@ namespace TalvoNix.JobServices
                 string readableCode = props["Code"] as string;
                 // Temp jobs show the library's readable code when the imported code is the library
                 // job code.
-                mReadableCode = (readableCode == this.LibraryJobCode) ? this.ReadableLibraryJobCode : readableCode;
+                mReadableCode = (readableCode == LibraryJobCode) ? ReadableLibraryJobCode : readableCode;
             }
 
             // Accepting changes here stops a network editor that applies properties again after

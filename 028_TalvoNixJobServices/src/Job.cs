@@ -22,6 +22,9 @@ namespace TalvoNix.JobServices
 	#region job
 	public partial class Job : BusinessObject, IBenchmarkJobSettings
 	{
+		public const string ColumnNameDefaultCurrencyName = "DefaultCurrencyName";
+		public const string ColumnName_IsOriginalBudgetEstablished = JobFactory.FIELD_Jobs_IsOriginalBudgetEstablished;
+
 		public const string LibraryJobCode = "HDLibrary";
 		public const string SampleJobCode = "Training Job";
 		public const string PreservePhaseCodesResponseCode = "PreservePhaseCodes";
@@ -42,7 +45,7 @@ namespace TalvoNix.JobServices
 
 		private object mLoadLockObject = new object();
 
-		private JobState mJobState = JobState.Unloaded;
+		private JobState mJobState = JobState.Thin;
 		private bool mIsCopyingBareBonesData;
 
 		private string mReadableCode;

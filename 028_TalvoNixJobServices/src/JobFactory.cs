@@ -13,7 +13,6 @@ using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.CommonStrings;
 using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.DataNetwork;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.UserInterface;
@@ -35,6 +34,17 @@ namespace TalvoNix.JobServices
 	[Serializable]
 	public class JobFactory : BusinessObjectFactory
 	{
+		public const string FIELD_Jobs_IsOriginalBudgetEstablished = "IsOriginalBudgetEstablished";
+		public const string FIELD_Jobs_IsBusinessOverheadMarkup = "IsBusinessOverheadMarkup";
+		public const string FIELD_Jobs_IsForecastProfitBasedOnForecastPrice = "IsForecastProfitBasedOnForecastPrice";
+		public const string FIELD_Jobs_IsForecastProfitBasedOnCurrentUnitProfits = "IsForecastProfitBasedOnCurrentUnitProfits";
+
+		/// <summary>Column names of the Jobs table.</summary>
+		public static class Fields
+		{
+			public const string PayItemLocked = "PayItemLocked";
+		}
+
 		public const string BenchmarkDataSourceTypeNone = "None";
 		public const string BenchmarkDataSourceTypeHdDataWarehouse = "HD Data Warehouse";
 		public const string BenchmarkDataSourceTypeDataWarehouse = "Data Warehouse";

@@ -9,15 +9,13 @@ using System.Windows.Forms;
 using TalvoNix.ActiveDirectoryServices;
 using static TalvoNix.CommonStrings.Tokens;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Exceptions;
 using TalvoNix.Hosting;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.GUI;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.WindowsServices;
 using Action = TalvoNix.SecurityServices.Action;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 namespace TalvoNix.JobServices
 {
@@ -480,7 +478,7 @@ namespace TalvoNix.JobServices
 
                         bool isUpgradeNeeded = job.IsUpgradeNeeded;
                         //Load job data into all controls and formulas
-                        if (job.Load(null) == null)
+                        if (job.Load() == null)
                         {
                             job.DeleteFromGuiDirect();
                             job = null;

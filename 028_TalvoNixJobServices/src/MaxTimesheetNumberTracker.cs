@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using TalvoNix.DataAccess;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.SecurityServices;
-using TalvoNix.SecurityServices.Client;
 
 namespace TalvoNix.JobServices
 {

@@ -1207,51 +1207,51 @@ namespace TalvoNix.JobServices
 									string[] pieces = valueString.Split( new[] { '!' } );
 
 									// style L
-									System.Drawing.Color oldColorL1B = TalvoNix.UserInterface.Variation.GetColor( "L1", pieces );
-									System.Drawing.Color oldColorL2B = TalvoNix.UserInterface.Variation.GetColor( "L2", pieces );
-									System.Drawing.Color oldColorL3B = TalvoNix.UserInterface.Variation.GetColor( "L3", pieces );
-									System.Drawing.Color oldColorL4B = TalvoNix.UserInterface.Variation.GetColor( "L4", pieces );
-									System.Drawing.Color oldColorL5B = TalvoNix.UserInterface.Variation.GetColor( "L5", pieces );
+									System.Drawing.Color oldColorL1B = Variation.GetColor( "L1", pieces );
+									System.Drawing.Color oldColorL2B = Variation.GetColor( "L2", pieces );
+									System.Drawing.Color oldColorL3B = Variation.GetColor( "L3", pieces );
+									System.Drawing.Color oldColorL4B = Variation.GetColor( "L4", pieces );
+									System.Drawing.Color oldColorL5B = Variation.GetColor( "L5", pieces );
 
 									// The whole L group is swapped to the new defaults only when
 									// all five colours still match the old defaults. If any one
 									// was customised, the group is left unchanged.
 									if( oldColorL1B == oldColorL1 && oldColorL2B == oldColorL2 && oldColorL3B == oldColorL3 && oldColorL4B == oldColorL4 && oldColorL5B == oldColorL5 )
 									{
-										ReplaceColorString( valueSB, "L1", oldColorL1, TalvoNix.UserInterface.Variation.DefaultColors.ColorL1 );
-										ReplaceColorString( valueSB, "L2", oldColorL2, TalvoNix.UserInterface.Variation.DefaultColors.ColorL2 );
-										ReplaceColorString( valueSB, "L3", oldColorL3, TalvoNix.UserInterface.Variation.DefaultColors.ColorL3 );
-										ReplaceColorString( valueSB, "L4", oldColorL4, TalvoNix.UserInterface.Variation.DefaultColors.ColorL4 );
-										ReplaceColorString( valueSB, "L5", oldColorL5, TalvoNix.UserInterface.Variation.DefaultColors.ColorL5 );
+										ReplaceColorString( valueSB, "L1", oldColorL1, Variation.DefaultColors.ColorL1 );
+										ReplaceColorString( valueSB, "L2", oldColorL2, Variation.DefaultColors.ColorL2 );
+										ReplaceColorString( valueSB, "L3", oldColorL3, Variation.DefaultColors.ColorL3 );
+										ReplaceColorString( valueSB, "L4", oldColorL4, Variation.DefaultColors.ColorL4 );
+										ReplaceColorString( valueSB, "L5", oldColorL5, Variation.DefaultColors.ColorL5 );
 										isChanged = true;
 									}
 
 									// style R
-									System.Drawing.Color oldColorRB = TalvoNix.UserInterface.Variation.GetColor( "R", pieces );
-									System.Drawing.Color oldColorPRB = TalvoNix.UserInterface.Variation.GetColor( "PR", pieces );
-									System.Drawing.Color oldColorDB = TalvoNix.UserInterface.Variation.GetColor( "D", pieces );
-									System.Drawing.Color oldColorAB = TalvoNix.UserInterface.Variation.GetColor( "A", pieces );
-									System.Drawing.Color oldColorCIAB = TalvoNix.UserInterface.Variation.GetColor( "CIA", pieces );
-									System.Drawing.Color oldColorNB = TalvoNix.UserInterface.Variation.GetColor( "N", pieces );
-									System.Drawing.Color oldColorADJB = TalvoNix.UserInterface.Variation.GetColor( "ADJ", pieces );
-									System.Drawing.Color oldColorQFB = TalvoNix.UserInterface.Variation.GetColor( "QF", pieces );
-									System.Drawing.Color oldColorAQWB = TalvoNix.UserInterface.Variation.GetColor( "AQW", pieces );
-									System.Drawing.Color oldColorORB = TalvoNix.UserInterface.Variation.GetColor( "OR", pieces );
-									System.Drawing.Color oldColorURB = TalvoNix.UserInterface.Variation.GetColor( "UR", pieces );
+									System.Drawing.Color oldColorRB = Variation.GetColor( "R", pieces );
+									System.Drawing.Color oldColorPRB = Variation.GetColor( "PR", pieces );
+									System.Drawing.Color oldColorDB = Variation.GetColor( "D", pieces );
+									System.Drawing.Color oldColorAB = Variation.GetColor( "A", pieces );
+									System.Drawing.Color oldColorCIAB = Variation.GetColor( "CIA", pieces );
+									System.Drawing.Color oldColorNB = Variation.GetColor( "N", pieces );
+									System.Drawing.Color oldColorADJB = Variation.GetColor( "ADJ", pieces );
+									System.Drawing.Color oldColorQFB = Variation.GetColor( "QF", pieces );
+									System.Drawing.Color oldColorAQWB = Variation.GetColor( "AQW", pieces );
+									System.Drawing.Color oldColorORB = Variation.GetColor( "OR", pieces );
+									System.Drawing.Color oldColorURB = Variation.GetColor( "UR", pieces );
 
 									if( oldColorRB == oldColorR && oldColorPRB == oldColorPR && oldColorDB == oldColorD && oldColorAB == oldColorA && oldColorCIAB == oldColorCIA && oldColorNB == oldColorN && oldColorADJB == oldColorADJ && oldColorQFB == oldColorQF && oldColorAQWB == oldColorAQW && oldColorORB == oldColorOR && oldColorURB == oldColorUR )
 									{
-										ReplaceColorString( valueSB, "R", oldColorRB, TalvoNix.UserInterface.Variation.DefaultColors.ColorR );
-										ReplaceColorString( valueSB, "PR", oldColorPRB, TalvoNix.UserInterface.Variation.DefaultColors.ColorPR );
-										ReplaceColorString( valueSB, "D", oldColorDB, TalvoNix.UserInterface.Variation.DefaultColors.ColorD );
-										ReplaceColorString( valueSB, "A", oldColorAB, TalvoNix.UserInterface.Variation.DefaultColors.ColorA );
-										ReplaceColorString( valueSB, "CIA", oldColorCIAB, TalvoNix.UserInterface.Variation.DefaultColors.ColorCIA );
-										ReplaceColorString( valueSB, "N", oldColorNB, TalvoNix.UserInterface.Variation.DefaultColors.ColorN );
-										ReplaceColorString( valueSB, "ADJ", oldColorADJB, TalvoNix.UserInterface.Variation.DefaultColors.ColorADJ );
-										ReplaceColorString( valueSB, "QF", oldColorQFB, TalvoNix.UserInterface.Variation.DefaultColors.ColorQF );
-										ReplaceColorString( valueSB, "AQW", oldColorAQWB, TalvoNix.UserInterface.Variation.DefaultColors.ColorAQW );
-										ReplaceColorString( valueSB, "OR", oldColorORB, TalvoNix.UserInterface.Variation.DefaultColors.ColorOR );
-										ReplaceColorString( valueSB, "UR", oldColorURB, TalvoNix.UserInterface.Variation.DefaultColors.ColorUR );
+										ReplaceColorString( valueSB, "R", oldColorRB, Variation.DefaultColors.ColorR );
+										ReplaceColorString( valueSB, "PR", oldColorPRB, Variation.DefaultColors.ColorPR );
+										ReplaceColorString( valueSB, "D", oldColorDB, Variation.DefaultColors.ColorD );
+										ReplaceColorString( valueSB, "A", oldColorAB, Variation.DefaultColors.ColorA );
+										ReplaceColorString( valueSB, "CIA", oldColorCIAB, Variation.DefaultColors.ColorCIA );
+										ReplaceColorString( valueSB, "N", oldColorNB, Variation.DefaultColors.ColorN );
+										ReplaceColorString( valueSB, "ADJ", oldColorADJB, Variation.DefaultColors.ColorADJ );
+										ReplaceColorString( valueSB, "QF", oldColorQFB, Variation.DefaultColors.ColorQF );
+										ReplaceColorString( valueSB, "AQW", oldColorAQWB, Variation.DefaultColors.ColorAQW );
+										ReplaceColorString( valueSB, "OR", oldColorORB, Variation.DefaultColors.ColorOR );
+										ReplaceColorString( valueSB, "UR", oldColorURB, Variation.DefaultColors.ColorUR );
 										isChanged = true;
 									}
 
@@ -1337,42 +1337,42 @@ namespace TalvoNix.JobServices
 									string[] pieces = valueString.Split( new[] { '!' } );
 
 									// style L
-									System.Drawing.Color oldColorL1B = TalvoNix.UserInterface.Variation.GetColor( "L1", pieces );
-									System.Drawing.Color oldColorL2B = TalvoNix.UserInterface.Variation.GetColor( "L2", pieces );
-									System.Drawing.Color oldColorL3B = TalvoNix.UserInterface.Variation.GetColor( "L3", pieces );
-									System.Drawing.Color oldColorL4B = TalvoNix.UserInterface.Variation.GetColor( "L4", pieces );
-									System.Drawing.Color oldColorL5B = TalvoNix.UserInterface.Variation.GetColor( "L5", pieces );
+									System.Drawing.Color oldColorL1B = Variation.GetColor( "L1", pieces );
+									System.Drawing.Color oldColorL2B = Variation.GetColor( "L2", pieces );
+									System.Drawing.Color oldColorL3B = Variation.GetColor( "L3", pieces );
+									System.Drawing.Color oldColorL4B = Variation.GetColor( "L4", pieces );
+									System.Drawing.Color oldColorL5B = Variation.GetColor( "L5", pieces );
 
-									if( oldColorL1B == oldColorL1 ) { ReplaceColorString( valueSB, "L1", oldColorL1, TalvoNix.UserInterface.Variation.DefaultColors.ColorL1 ); }
-									if( oldColorL2B == oldColorL2 ) { ReplaceColorString( valueSB, "L2", oldColorL2, TalvoNix.UserInterface.Variation.DefaultColors.ColorL2 ); }
-									if( oldColorL3B == oldColorL3 ) { ReplaceColorString( valueSB, "L3", oldColorL3, TalvoNix.UserInterface.Variation.DefaultColors.ColorL3 ); }
-									if( oldColorL4B == oldColorL4 ) { ReplaceColorString( valueSB, "L4", oldColorL4, TalvoNix.UserInterface.Variation.DefaultColors.ColorL4 ); }
-									if( oldColorL5B == oldColorL5 ) { ReplaceColorString( valueSB, "L5", oldColorL5, TalvoNix.UserInterface.Variation.DefaultColors.ColorL5 ); }
+									if( oldColorL1B == oldColorL1 ) { ReplaceColorString( valueSB, "L1", oldColorL1, Variation.DefaultColors.ColorL1 ); }
+									if( oldColorL2B == oldColorL2 ) { ReplaceColorString( valueSB, "L2", oldColorL2, Variation.DefaultColors.ColorL2 ); }
+									if( oldColorL3B == oldColorL3 ) { ReplaceColorString( valueSB, "L3", oldColorL3, Variation.DefaultColors.ColorL3 ); }
+									if( oldColorL4B == oldColorL4 ) { ReplaceColorString( valueSB, "L4", oldColorL4, Variation.DefaultColors.ColorL4 ); }
+									if( oldColorL5B == oldColorL5 ) { ReplaceColorString( valueSB, "L5", oldColorL5, Variation.DefaultColors.ColorL5 ); }
 
 									// style R
-									System.Drawing.Color oldColorRB = TalvoNix.UserInterface.Variation.GetColor( "R", pieces );
-									System.Drawing.Color oldColorPRB = TalvoNix.UserInterface.Variation.GetColor( "PR", pieces );
-									System.Drawing.Color oldColorDB = TalvoNix.UserInterface.Variation.GetColor( "D", pieces );
-									System.Drawing.Color oldColorAB = TalvoNix.UserInterface.Variation.GetColor( "A", pieces );
-									System.Drawing.Color oldColorCIAB = TalvoNix.UserInterface.Variation.GetColor( "CIA", pieces );
-									System.Drawing.Color oldColorNB = TalvoNix.UserInterface.Variation.GetColor( "N", pieces );
-									System.Drawing.Color oldColorADJB = TalvoNix.UserInterface.Variation.GetColor( "ADJ", pieces );
-									System.Drawing.Color oldColorQFB = TalvoNix.UserInterface.Variation.GetColor( "QF", pieces );
-									System.Drawing.Color oldColorAQWB = TalvoNix.UserInterface.Variation.GetColor( "AQW", pieces );
-									System.Drawing.Color oldColorORB = TalvoNix.UserInterface.Variation.GetColor( "OR", pieces );
-									System.Drawing.Color oldColorURB = TalvoNix.UserInterface.Variation.GetColor( "UR", pieces );
+									System.Drawing.Color oldColorRB = Variation.GetColor( "R", pieces );
+									System.Drawing.Color oldColorPRB = Variation.GetColor( "PR", pieces );
+									System.Drawing.Color oldColorDB = Variation.GetColor( "D", pieces );
+									System.Drawing.Color oldColorAB = Variation.GetColor( "A", pieces );
+									System.Drawing.Color oldColorCIAB = Variation.GetColor( "CIA", pieces );
+									System.Drawing.Color oldColorNB = Variation.GetColor( "N", pieces );
+									System.Drawing.Color oldColorADJB = Variation.GetColor( "ADJ", pieces );
+									System.Drawing.Color oldColorQFB = Variation.GetColor( "QF", pieces );
+									System.Drawing.Color oldColorAQWB = Variation.GetColor( "AQW", pieces );
+									System.Drawing.Color oldColorORB = Variation.GetColor( "OR", pieces );
+									System.Drawing.Color oldColorURB = Variation.GetColor( "UR", pieces );
 
-									if( oldColorRB == oldColorR ) { ReplaceColorString( valueSB, "R", oldColorR, TalvoNix.UserInterface.Variation.DefaultColors.ColorR ); }
-									if( oldColorPRB == oldColorPR ) { ReplaceColorString( valueSB, "PR", oldColorPR, TalvoNix.UserInterface.Variation.DefaultColors.ColorPR ); }
-									if( oldColorDB == oldColorD ) { ReplaceColorString( valueSB, "D", oldColorD, TalvoNix.UserInterface.Variation.DefaultColors.ColorD ); }
-									if( oldColorAB == oldColorA ) { ReplaceColorString( valueSB, "A", oldColorA, TalvoNix.UserInterface.Variation.DefaultColors.ColorA ); }
-									if( oldColorCIAB == oldColorCIA ) { ReplaceColorString( valueSB, "CIA", oldColorCIA, TalvoNix.UserInterface.Variation.DefaultColors.ColorCIA ); }
-									if( oldColorNB == oldColorN ) { ReplaceColorString( valueSB, "N", oldColorN, TalvoNix.UserInterface.Variation.DefaultColors.ColorN ); }
-									if( oldColorADJB == oldColorADJ ) { ReplaceColorString( valueSB, "ADJ", oldColorADJ, TalvoNix.UserInterface.Variation.DefaultColors.ColorADJ ); }
-									if( oldColorQFB == oldColorQF ) { ReplaceColorString( valueSB, "QF", oldColorQF, TalvoNix.UserInterface.Variation.DefaultColors.ColorQF ); }
-									if( oldColorAQWB == oldColorAQW ) { ReplaceColorString( valueSB, "AQW", oldColorAQW, TalvoNix.UserInterface.Variation.DefaultColors.ColorAQW ); }
-									if( oldColorORB == oldColorOR ) { ReplaceColorString( valueSB, "OR", oldColorOR, TalvoNix.UserInterface.Variation.DefaultColors.ColorOR ); }
-									if( oldColorURB == oldColorUR ) { ReplaceColorString( valueSB, "UR", oldColorUR, TalvoNix.UserInterface.Variation.DefaultColors.ColorUR ); }
+									if( oldColorRB == oldColorR ) { ReplaceColorString( valueSB, "R", oldColorR, Variation.DefaultColors.ColorR ); }
+									if( oldColorPRB == oldColorPR ) { ReplaceColorString( valueSB, "PR", oldColorPR, Variation.DefaultColors.ColorPR ); }
+									if( oldColorDB == oldColorD ) { ReplaceColorString( valueSB, "D", oldColorD, Variation.DefaultColors.ColorD ); }
+									if( oldColorAB == oldColorA ) { ReplaceColorString( valueSB, "A", oldColorA, Variation.DefaultColors.ColorA ); }
+									if( oldColorCIAB == oldColorCIA ) { ReplaceColorString( valueSB, "CIA", oldColorCIA, Variation.DefaultColors.ColorCIA ); }
+									if( oldColorNB == oldColorN ) { ReplaceColorString( valueSB, "N", oldColorN, Variation.DefaultColors.ColorN ); }
+									if( oldColorADJB == oldColorADJ ) { ReplaceColorString( valueSB, "ADJ", oldColorADJ, Variation.DefaultColors.ColorADJ ); }
+									if( oldColorQFB == oldColorQF ) { ReplaceColorString( valueSB, "QF", oldColorQF, Variation.DefaultColors.ColorQF ); }
+									if( oldColorAQWB == oldColorAQW ) { ReplaceColorString( valueSB, "AQW", oldColorAQW, Variation.DefaultColors.ColorAQW ); }
+									if( oldColorORB == oldColorOR ) { ReplaceColorString( valueSB, "OR", oldColorOR, Variation.DefaultColors.ColorOR ); }
+									if( oldColorURB == oldColorUR ) { ReplaceColorString( valueSB, "UR", oldColorUR, Variation.DefaultColors.ColorUR ); }
 
 									// A delete and insert of the partly updated string are queued
 									// first, and the delete and insert added later replace them
@@ -1383,10 +1383,10 @@ namespace TalvoNix.JobServices
 
 									// conditionals
 
-									System.Drawing.Color oldColorL1C = TalvoNix.UserInterface.Variation.GetColor( "LSQ", pieces );
-									System.Drawing.Color oldColorL2C = TalvoNix.UserInterface.Variation.GetColor( "DETAIL", pieces );
-									System.Drawing.Color oldColorL3C = TalvoNix.UserInterface.Variation.GetColor( "PLUG", pieces );
-									System.Drawing.Color oldColorL4C = TalvoNix.UserInterface.Variation.GetColor( "ALSQ", pieces );
+									System.Drawing.Color oldColorL1C = Variation.GetColor( "LSQ", pieces );
+									System.Drawing.Color oldColorL2C = Variation.GetColor( "DETAIL", pieces );
+									System.Drawing.Color oldColorL3C = Variation.GetColor( "PLUG", pieces );
+									System.Drawing.Color oldColorL4C = Variation.GetColor( "ALSQ", pieces );
 
 									// A conditional colour that equals its pale default is removed
 									// from the string, so only values the user changed are stored.
@@ -1395,16 +1395,16 @@ namespace TalvoNix.JobServices
 									if( oldColorL3C == newColorPlug ) { RemoveColorString( valueSB, "PLUG", newColorPlug ); }
 									if( oldColorL4C == newColorAlsq ) { RemoveColorString( valueSB, "ALSQ", newColorAlsq ); }
 
-									System.Drawing.Color oldColorS = TalvoNix.UserInterface.Variation.GetColor( "MBE", pieces );
-									System.Drawing.Color oldColorS2 = TalvoNix.UserInterface.Variation.GetColor( "WBE", pieces );
-									System.Drawing.Color oldColorS3 = TalvoNix.UserInterface.Variation.GetColor( "DBE", pieces );
-									System.Drawing.Color oldColorS4 = TalvoNix.UserInterface.Variation.GetColor( "OBE1", pieces );
-									System.Drawing.Color oldColorS5 = TalvoNix.UserInterface.Variation.GetColor( "OBE2", pieces );
-									System.Drawing.Color oldColorS6 = TalvoNix.UserInterface.Variation.GetColor( "OBE3", pieces );
-									System.Drawing.Color oldColorS7 = TalvoNix.UserInterface.Variation.GetColor( "OBE4", pieces );
-									System.Drawing.Color oldColorS8 = TalvoNix.UserInterface.Variation.GetColor( "OBE5", pieces );
-									System.Drawing.Color oldColorS9 = TalvoNix.UserInterface.Variation.GetColor( "OBE6", pieces );
-									System.Drawing.Color oldColorS10 = TalvoNix.UserInterface.Variation.GetColor( "OBE7", pieces );
+									System.Drawing.Color oldColorS = Variation.GetColor( "MBE", pieces );
+									System.Drawing.Color oldColorS2 = Variation.GetColor( "WBE", pieces );
+									System.Drawing.Color oldColorS3 = Variation.GetColor( "DBE", pieces );
+									System.Drawing.Color oldColorS4 = Variation.GetColor( "OBE1", pieces );
+									System.Drawing.Color oldColorS5 = Variation.GetColor( "OBE2", pieces );
+									System.Drawing.Color oldColorS6 = Variation.GetColor( "OBE3", pieces );
+									System.Drawing.Color oldColorS7 = Variation.GetColor( "OBE4", pieces );
+									System.Drawing.Color oldColorS8 = Variation.GetColor( "OBE5", pieces );
+									System.Drawing.Color oldColorS9 = Variation.GetColor( "OBE6", pieces );
+									System.Drawing.Color oldColorS10 = Variation.GetColor( "OBE7", pieces );
 
 									if( oldColorS == newColorMbe ) { RemoveColorString( valueSB, "MBE", newColorMbe ); }
 									if( oldColorS2 == newColorWbe ) { RemoveColorString( valueSB, "WBE", newColorWbe ); }
@@ -1419,28 +1419,28 @@ namespace TalvoNix.JobServices
 
 									// Entries equal to the current default are removed. This
 									// leaves only customised colours in the stored string.
-									RemoveColorString( valueSB, "PR", TalvoNix.UserInterface.Variation.DefaultColors.ColorPR );
-									RemoveColorString( valueSB, "R", TalvoNix.UserInterface.Variation.DefaultColors.ColorR );
-									RemoveColorString( valueSB, "P", TalvoNix.UserInterface.Variation.DefaultColors.ColorP );
-									RemoveColorString( valueSB, "D", TalvoNix.UserInterface.Variation.DefaultColors.ColorD );
-									RemoveColorString( valueSB, "A", TalvoNix.UserInterface.Variation.DefaultColors.ColorA );
-									RemoveColorString( valueSB, "CIA", TalvoNix.UserInterface.Variation.DefaultColors.ColorCIA );
-									RemoveColorString( valueSB, "N", TalvoNix.UserInterface.Variation.DefaultColors.ColorN );
-									RemoveColorString( valueSB, "ADJ", TalvoNix.UserInterface.Variation.DefaultColors.ColorADJ );
-									RemoveColorString( valueSB, "QF", TalvoNix.UserInterface.Variation.DefaultColors.ColorQF );
-									RemoveColorString( valueSB, "AQW", TalvoNix.UserInterface.Variation.DefaultColors.ColorAQW );
-									RemoveColorString( valueSB, "OR", TalvoNix.UserInterface.Variation.DefaultColors.ColorOR );
-									RemoveColorString( valueSB, "UR", TalvoNix.UserInterface.Variation.DefaultColors.ColorUR );
-									RemoveColorString( valueSB, "L1", TalvoNix.UserInterface.Variation.DefaultColors.ColorL1 );
-									RemoveColorString( valueSB, "L2", TalvoNix.UserInterface.Variation.DefaultColors.ColorL2 );
-									RemoveColorString( valueSB, "L3", TalvoNix.UserInterface.Variation.DefaultColors.ColorL3 );
-									RemoveColorString( valueSB, "L4", TalvoNix.UserInterface.Variation.DefaultColors.ColorL4 );
-									RemoveColorString( valueSB, "L5", TalvoNix.UserInterface.Variation.DefaultColors.ColorL5 );
-									RemoveColorString( valueSB, "AL1", TalvoNix.UserInterface.Variation.DefaultColors.ColorAL1 );
-									RemoveColorString( valueSB, "AL2", TalvoNix.UserInterface.Variation.DefaultColors.ColorAL2 );
-									RemoveColorString( valueSB, "AL3", TalvoNix.UserInterface.Variation.DefaultColors.ColorAL3 );
-									RemoveColorString( valueSB, "AL4", TalvoNix.UserInterface.Variation.DefaultColors.ColorAL4 );
-									RemoveColorString( valueSB, "AL5", TalvoNix.UserInterface.Variation.DefaultColors.ColorAL5 );
+									RemoveColorString( valueSB, "PR", Variation.DefaultColors.ColorPR );
+									RemoveColorString( valueSB, "R", Variation.DefaultColors.ColorR );
+									RemoveColorString( valueSB, "P", Variation.DefaultColors.ColorP );
+									RemoveColorString( valueSB, "D", Variation.DefaultColors.ColorD );
+									RemoveColorString( valueSB, "A", Variation.DefaultColors.ColorA );
+									RemoveColorString( valueSB, "CIA", Variation.DefaultColors.ColorCIA );
+									RemoveColorString( valueSB, "N", Variation.DefaultColors.ColorN );
+									RemoveColorString( valueSB, "ADJ", Variation.DefaultColors.ColorADJ );
+									RemoveColorString( valueSB, "QF", Variation.DefaultColors.ColorQF );
+									RemoveColorString( valueSB, "AQW", Variation.DefaultColors.ColorAQW );
+									RemoveColorString( valueSB, "OR", Variation.DefaultColors.ColorOR );
+									RemoveColorString( valueSB, "UR", Variation.DefaultColors.ColorUR );
+									RemoveColorString( valueSB, "L1", Variation.DefaultColors.ColorL1 );
+									RemoveColorString( valueSB, "L2", Variation.DefaultColors.ColorL2 );
+									RemoveColorString( valueSB, "L3", Variation.DefaultColors.ColorL3 );
+									RemoveColorString( valueSB, "L4", Variation.DefaultColors.ColorL4 );
+									RemoveColorString( valueSB, "L5", Variation.DefaultColors.ColorL5 );
+									RemoveColorString( valueSB, "AL1", Variation.DefaultColors.ColorAL1 );
+									RemoveColorString( valueSB, "AL2", Variation.DefaultColors.ColorAL2 );
+									RemoveColorString( valueSB, "AL3", Variation.DefaultColors.ColorAL3 );
+									RemoveColorString( valueSB, "AL4", Variation.DefaultColors.ColorAL4 );
+									RemoveColorString( valueSB, "AL5", Variation.DefaultColors.ColorAL5 );
 
 									FullCommandSB.AppendLine( "DELETE FROM CustomColors WHERE UserName = " + DataAccessManager.PrepForSql( user ) + ";" );
 									// When every entry was removed, the user's row is deleted and

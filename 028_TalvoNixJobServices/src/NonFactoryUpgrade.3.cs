@@ -4,11 +4,9 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using TalvoNix.BusinessObjects;
 using TalvoNix.DataAccess;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.DatabaseUpgrade;
 
 namespace TalvoNix.JobServices
 {

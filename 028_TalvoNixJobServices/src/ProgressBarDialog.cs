@@ -166,8 +166,8 @@ namespace TalvoNix.JobServices
 				// RequestWork receives the parameter type in place of a null argument, so a null
 				// title or null params array is passed as typeof(String) or typeof(object[])
 				// rather than as null.
-				object sTaskTitleRepresentation = taskTitle ?? typeof(String);
-				object sStringParamsRepresentation = stringParams ?? typeof(object[]);
+				object sTaskTitleRepresentation = (object)taskTitle ?? typeof(String);
+				object sStringParamsRepresentation = (object)stringParams ?? typeof(object[]);
 
 				BusinessObjectFactory.RequestWork(null, typeof(ProgressBarDialog), "InitOnBusinessObjectThread", true, true, numberOfSteps, sTaskTitleRepresentation, sStringParamsRepresentation);
 			}
@@ -182,8 +182,8 @@ namespace TalvoNix.JobServices
 			if (!BusinessObjectFactory.IsBusinessObjectThread)
 			{
                 // Same null representation as in InitOnBusinessObjectThread.
-                object sVeryShortMessageRepresentation = veryShortMessage ?? typeof(String);
-                object sStringParamsRepresentation = stringParams ?? typeof(object[]);
+                object sVeryShortMessageRepresentation = (object)veryShortMessage ?? typeof(String);
+                object sStringParamsRepresentation = (object)stringParams ?? typeof(object[]);
 
 				BusinessObjectFactory.RequestWork(null, typeof(ProgressBarDialog), "StepOnBusinessObjectThread", true, true, sVeryShortMessageRepresentation, sStringParamsRepresentation);
 			}

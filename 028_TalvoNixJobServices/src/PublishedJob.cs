@@ -149,7 +149,7 @@ namespace TalvoNix.JobServices
 				System.Collections.ArrayList paras =
 					new System.Collections.ArrayList(PublishedJobFactory.GetPublishedJobActualResourceAssignmentFactory().
 						GetBusinessObjects(mJob, "JobCode", Code));
-				foreach(PublishedJobActualResourceAssignment para in paras)
+				foreach(BusinessObject para in paras)
 					para.Delete(this);
 
 			}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using TalvoNix.BusinesLogic;
 using TalvoNix.UserInterface;
 using TalvoNix.DataAccess;
 

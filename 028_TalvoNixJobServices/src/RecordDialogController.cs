@@ -18,6 +18,7 @@ using TalvoNix.SecurityServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 #endregion
 

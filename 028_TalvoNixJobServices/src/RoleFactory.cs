@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.NetworkServices.Common;
-using TalvoNix.Configuration;
 
 namespace TalvoNix.JobServices
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
 
-using TalvoNix.DataServices;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.JobServices

@@ -1,4 +1,3 @@
-using DataAccess;
 
 namespace TalvoNix.JobServices
 {

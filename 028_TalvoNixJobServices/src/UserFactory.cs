@@ -9,7 +9,6 @@ using TalvoNix.DataAccess;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.Miscellaneous.Extensions;
 
 namespace TalvoNix.JobServices
 {

@@ -114,9 +114,7 @@ namespace TalvoNix.NetworkServices.Common
 					{
 						if (mDedicatedThread == null)
 						{
-							mDedicatedThread = new Thread(DedicatedThreadProc);
-							mDedicatedThread.IsBackground = true;
-							mDedicatedThread.Name = DedicatedThreadName;
+							mDedicatedThread = ThreadHelper.CreateThread(DedicatedThreadProc, DedicatedThreadName);
 							OnDedicatedThreadCreated(mDedicatedThread);
 							mDedicatedThread.Start();
 						}
@@ -132,9 +130,7 @@ namespace TalvoNix.NetworkServices.Common
 
 				case ThreadingModel.MultipleSeparateBackgroundThreads:
 					Interlocked.Increment(ref mActiveCount);
-					Thread thread = new Thread(state => RunRequest((IRequest)state, false));
-					thread.IsBackground = true;
-					thread.Name = DedicatedThreadName;
+					Thread thread = ThreadHelper.CreateThread(state => RunRequest((IRequest)state, false), DedicatedThreadName);
 					thread.Start(request);
 					break;
 			}

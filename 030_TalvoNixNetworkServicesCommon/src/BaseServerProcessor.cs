@@ -35,9 +35,7 @@ namespace TalvoNix.NetworkServices.Common
 		{
 			mServerProxy = serverProxy;
 
-			mThread = new Thread(ThreadProc);
-			mThread.IsBackground = true;
-			mThread.Name = GetType().Name;
+			mThread = ThreadHelper.CreateThread(ThreadProc, GetType().Name);
 			mThread.Start();
 		}
 

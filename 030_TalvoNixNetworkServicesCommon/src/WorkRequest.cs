@@ -35,6 +35,13 @@ namespace TalvoNix.NetworkServices.Common
 		protected string mPropertyName;
 		private string mTaskName;
 
+		/// <summary>
+		/// For derived requests that set their fields themselves.
+		/// </summary>
+		protected WorkRequest()
+		{
+		}
+
 		public WorkRequest(object target, string methodName, string propertyName, string taskName, params object[] args)
 		{
 			mTarget = target;
@@ -79,6 +86,14 @@ namespace TalvoNix.NetworkServices.Common
 		public string MethodName
 		{
 			get { return mMethodName; }
+		}
+
+		/// <summary>
+		/// The arguments, live or, once marshalled, in their marshalled form.
+		/// </summary>
+		public object[] Args
+		{
+			get { return (mArgs != null) ? mArgs : mMarshalledArgs; }
 		}
 
 		public string PropertyName

@@ -145,10 +145,10 @@ namespace TalvoNix.SecurityServices
             }
         }
 
-        /// <summary>The caption without mnemonic marks and trailing dots.</summary>
+        /// <summary>The caption without mnemonic marks ("&amp;&amp;" stands for a plain '&amp;').</summary>
         public string CleanCaption
         {
-            get { return mCaption?.Replace("&&", "\u0001").Replace("&", string.Empty).Replace("\u0001", "&").TrimEnd('.'); }
+            get { return mCaption?.Replace("&&", "\u0001").Replace("&", string.Empty).Replace("\u0001", "&"); }
         }
 
         public string ImageName { get { return mImageName; } }

@@ -17,8 +17,9 @@ namespace TalvoNix.NetworkServices.Client
 
 	/// <summary>
 	/// A server proxy that talks to the server over a TCP connection. Requests go out framed by
-	/// RequestSerializer; after connecting (and after each reconnect) the proxy sends a
-	/// RegisterConsumersRequest naming the request types its consumers take.
+	/// RequestSerializer; on connecting, after each reconnect and whenever consumers are
+	/// registered, the proxy sends a RegisterConsumersRequest naming the request types its
+	/// consumers take.
 	/// </summary>
 	public class NetworkServerProxy : BaseServerProxy
 	{
@@ -42,6 +43,10 @@ namespace TalvoNix.NetworkServices.Client
 			{
 				throw new InvalidOperationException(string.Format("Could not connect to the server at {0}.", connectionString));
 			}
+
+			// The server learns this client at once, so answers to requests sent before any
+			// consumer is registered find their way back.
+			SendRegistration();
 		}
 
 		public ConnectionString ConnectionString

@@ -179,6 +179,7 @@ namespace TalvoNix.UserInterface
 		public static string BidWizardRadioButtonTextCopyFromSourceJobUnavailable => ResourceManager.GetString("BidWizardRadioButtonTextCopyFromSourceJobUnavailable", Culture);
 		public static string BooleanFalse => ResourceManager.GetString("BooleanFalse", Culture);
 		public static string BooleanTrue => ResourceManager.GetString("BooleanTrue", Culture);
+		public static string BubbleHelpNeverShowAgain => ResourceManager.GetString("BubbleHelpNeverShowAgain", Culture);
 		public static string BudgetAnotherUserCreatingOrDeleting => ResourceManager.GetString("BudgetAnotherUserCreatingOrDeleting", Culture);
 		public static string BudgetAnotherUserCreatingOrDeletingDetails => ResourceManager.GetString("BudgetAnotherUserCreatingOrDeletingDetails", Culture);
 		public static string BudgetChangeDetailColumnCaptionCostCategoryCurrentTotalCost => ResourceManager.GetString("BudgetChangeDetailColumnCaptionCostCategoryCurrentTotalCost", Culture);
@@ -223,8 +224,10 @@ namespace TalvoNix.UserInterface
 		public static string ButtonLast => ResourceManager.GetString("ButtonLast", Culture);
 		public static string ButtonNew => ResourceManager.GetString("ButtonNew", Culture);
 		public static string ButtonNext => ResourceManager.GetString("ButtonNext", Culture);
+		public static string ButtonNo => ResourceManager.GetString("ButtonNo", Culture);
 		public static string ButtonOkText => ResourceManager.GetString("ButtonOkText", Culture);
 		public static string ButtonPrev => ResourceManager.GetString("ButtonPrev", Culture);
+		public static string ButtonYes => ResourceManager.GetString("ButtonYes", Culture);
 		public static string CBSColumnFilterWarning => ResourceManager.GetString("CBSColumnFilterWarning", Culture);
 		public static string CBSTreeFilter => ResourceManager.GetString("CBSTreeFilter", Culture);
 		public static string CBSTreeFilterModeFilter => ResourceManager.GetString("CBSTreeFilterModeFilter", Culture);
@@ -673,6 +676,8 @@ namespace TalvoNix.UserInterface
 		public static string HDPrintableComponentErrorRegisterClosedTitle => ResourceManager.GetString("HDPrintableComponentErrorRegisterClosedTitle", Culture);
 		public static string HDPrintableComponentFooterDate => ResourceManager.GetString("HDPrintableComponentFooterDate", Culture);
 		public static string HDPrintableComponentFooterPage => ResourceManager.GetString("HDPrintableComponentFooterPage", Culture);
+		public static string HDYesNoFormRememberChoice => ResourceManager.GetString("HDYesNoFormRememberChoice", Culture);
+		public static string HDYesNoFormUseAsDefault => ResourceManager.GetString("HDYesNoFormUseAsDefault", Culture);
 		public static string HaulCalculatorErrorCostDriver => ResourceManager.GetString("HaulCalculatorErrorCostDriver", Culture);
 		public static string HaulCalculatorFormatAveragePayload => ResourceManager.GetString("HaulCalculatorFormatAveragePayload", Culture);
 		public static string HaulCalculatorFormatHaulDistance => ResourceManager.GetString("HaulCalculatorFormatHaulDistance", Culture);
@@ -929,6 +934,7 @@ namespace TalvoNix.UserInterface
 		public static string NewTimesheetDialogValidateDateRange => ResourceManager.GetString("NewTimesheetDialogValidateDateRange", Culture);
 		public static string NewTimesheetDialogValidateEmployees => ResourceManager.GetString("NewTimesheetDialogValidateEmployees", Culture);
 		public static string NotApplicableAbbreviated => ResourceManager.GetString("NotApplicableAbbreviated", Culture);
+		public static string NumberParserInvalidNumber => ResourceManager.GetString("NumberParserInvalidNumber", Culture);
 		public static string OperationAborted => ResourceManager.GetString("OperationAborted", Culture);
 		public static string OperationProhibited => ResourceManager.GetString("OperationProhibited", Culture);
 		public static string OptionsDialogExBorrowedLicensesNotAvailableInNetworkMode => ResourceManager.GetString("OptionsDialogExBorrowedLicensesNotAvailableInNetworkMode", Culture);
@@ -1070,6 +1076,10 @@ namespace TalvoNix.UserInterface
 		public static string PriceCategoryDialog_LookUpColumnCaption => ResourceManager.GetString("PriceCategoryDialog_LookUpColumnCaption", Culture);
 		public static string PricePercentAddOnRateRange => ResourceManager.GetString("PricePercentAddOnRateRange", Culture);
 		public static string PricePercentAddOnRateTotal => ResourceManager.GetString("PricePercentAddOnRateTotal", Culture);
+		public static string PrintOptions => ResourceManager.GetString("PrintOptions", Culture);
+		public static string PrintOptionsFont => ResourceManager.GetString("PrintOptionsFont", Culture);
+		public static string PrintOptionsUseBackColor => ResourceManager.GetString("PrintOptionsUseBackColor", Culture);
+		public static string PrintOptionsUseForeColor => ResourceManager.GetString("PrintOptionsUseForeColor", Culture);
 		public static string PrintPreviewHeaderFooterDefaultsButton => ResourceManager.GetString("PrintPreviewHeaderFooterDefaultsButton", Culture);
 		public static string ProductionColumnCostItemSummary => ResourceManager.GetString("ProductionColumnCostItemSummary", Culture);
 		public static string ProductionColumnDurationDrivenResources => ResourceManager.GetString("ProductionColumnDurationDrivenResources", Culture);
@@ -1400,6 +1410,8 @@ namespace TalvoNix.UserInterface
 		public static string WarningUpgradedZeroCostResources => ResourceManager.GetString("WarningUpgradedZeroCostResources", Culture);
 		public static string Wbs => ResourceManager.GetString("Wbs", Culture);
 		public static string WbsBlank => ResourceManager.GetString("WbsBlank", Culture);
+		public static string WbsLevelFilterFormLevel => ResourceManager.GetString("WbsLevelFilterFormLevel", Culture);
+		public static string WbsLevelFilterFormTitle => ResourceManager.GetString("WbsLevelFilterFormTitle", Culture);
 		public static string WbsRegisterDialogErrorInvalidWBSLevel => ResourceManager.GetString("WbsRegisterDialogErrorInvalidWBSLevel", Culture);
 		public static string WbsRegisterDialogErrorNoSelection => ResourceManager.GetString("WbsRegisterDialogErrorNoSelection", Culture);
 		public static string WbsRegisterDialogErrorNoSeparator => ResourceManager.GetString("WbsRegisterDialogErrorNoSeparator", Culture);

@@ -12,7 +12,6 @@ using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
-using TalvoNix.NetworkServices.BidBuildCommon;
 using TalvoNix.ResourceServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UserInterface.Extensions;

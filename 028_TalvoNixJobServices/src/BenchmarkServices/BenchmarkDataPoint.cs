@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Data;
 
-using TalvoNix.PropertySheet;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using TalvoNix.UtilityServices;
-using TalvoNix.TransactionServices;
-using TalvoNix.PropertySheet;
 
 namespace TalvoNix.JobServices.BenchmarkServices
 {

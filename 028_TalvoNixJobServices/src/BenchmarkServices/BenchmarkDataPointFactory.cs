@@ -5,11 +5,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Cross_Platform;
-using TalvoNix.DataAccess.Jobs;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.JobUI;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.JobServices.BenchmarkServices
@@ -45,7 +42,7 @@ namespace TalvoNix.JobServices.BenchmarkServices
             instance.mGetValueHandler = HandleGetCustomValue;
             foreach (IBenchmarkDataSource dataSource in JobFactory.GetFactory().GetBenchmarkDataSources())
             {
-                PropertyDescriptor[] jobColumns = dataSource.GetJobFilterColumns();
+                PropertyDescriptorCollection jobColumns = dataSource.GetJobFilterColumns();
                 foreach (PropertyDescriptor column in jobColumns)
                 {
                     CustomPropertyDescriptor propertyDescriptor = new CustomPropertyDescriptor(
@@ -412,7 +409,7 @@ namespace TalvoNix.JobServices.BenchmarkServices
 
                 // The order of this array is read back by index in
                 // LoadBenchmarkDataPointsCallback; both must change together.
-                object[] state = new[]
+                object[] state = new object[]
                     {
                         benchmarkedObject, asEstimatedDataSource, asBuiltDataSource, benchmarkJobSettings, benchmarkObjectSettings,
                         resultHandler

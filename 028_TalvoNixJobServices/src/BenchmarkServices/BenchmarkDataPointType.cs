@@ -9,5 +9,7 @@ namespace TalvoNix.JobServices.BenchmarkServices
 		AsEstimated,
 		Average,
 		Current,
+		Minimum,
+		Maximum,
 	}
 }

@@ -315,10 +315,8 @@ namespace TalvoNix.JobServices.GUI
 		{
 			public static void CreateNewJob()
 			{
-				const bool throwOnError = true;
-				// The library job must load before a new job can be created; with throwOnError
-				// set, a failed load throws rather than returning null.
-				if ( Job.LoadJob( "HDLibrary", throwOnError ) != null )
+				// The library job must load before a new job can be created.
+				if ( Job.LoadJob( "HDLibrary", true, false ) != null )
 				{
 					using ( JobRecordDialog newDialog = new JobRecordDialog() )
 					{
@@ -329,8 +327,7 @@ namespace TalvoNix.JobServices.GUI
 
 			public static void CreateTemplateJob()
 			{
-				const bool throwOnError = true;
-				if ( Job.LoadJob( "HDLibrary", throwOnError ) != null )
+				if ( Job.LoadJob( "HDLibrary", true, false ) != null )
 				{
 					using ( TemplateJobRecordDialog newDialog = new TemplateJobRecordDialog() )
 					{

@@ -31,6 +31,7 @@ namespace DevExpress.Data
         public int GroupRowHandle { get; set; }
         public bool IsTotalSummary => GroupRowHandle == 0 && GroupLevel < 0;
         public bool IsGroupSummary => !IsTotalSummary;
+        public object Row { get; set; }
         public object GetValue(string fieldName) => ValueGetter?.Invoke(fieldName);
         internal Func<string, object> ValueGetter;
     }

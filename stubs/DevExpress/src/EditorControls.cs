@@ -13,7 +13,8 @@ namespace DevExpress.XtraEditors.Controls
     public enum TextEditStyles { Standard, DisableTextEditor, HideTextEditor }
     public enum BorderStyles { Default, NoBorder, Simple, Flat, HotFlat, UltraFlat, Style3D, Office2003 }
     public enum BestFitMode { None, BestFit, BestFitResizePopup }
-    public enum CheckBoxStyle { Default, Standard, Radio, Custom, SvgToggle, SvgCheckBox1, SvgRadio1 }
+    public enum CheckBoxStyle { Default, Standard, Radio, Custom, SvgToggle, SvgToggle1, SvgCheckBox1, SvgRadio1 }
+    public enum HeaderClickMode { Sorting, AutoSearch }
     public enum ResizeMode { Default, FrameResize, LiveResize }
     public enum PopupFilterMode { Default, StartsWith, Contains }
 
@@ -36,8 +37,11 @@ namespace DevExpress.XtraEditors.Controls
         public override string ToString() => Caption.Length > 0 ? Caption : Kind == ButtonPredefines.Ellipsis ? "..." : Kind == ButtonPredefines.Combo || Kind == ButtonPredefines.DropDown ? "\u25BE" : Kind.ToString();
     }
 
-    public class EditorButtonCollection : CollectionBase
+    public class EditorButtonCollection : CollectionBase, IEnumerable<EditorButton>
     {
+        public void Insert(int index, EditorButton button) { button.Collection = this; List.Insert(index, button); for (int i = 0; i < List.Count; i++) this[i].Index = i; Changed?.Invoke(this, EventArgs.Empty); }
+        public new IEnumerator<EditorButton> GetEnumerator() { foreach (EditorButton b in List) yield return b; }
+        IEnumerator<EditorButton> IEnumerable<EditorButton>.GetEnumerator() => GetEnumerator();
         public EditorButton this[int index] => (EditorButton)List[index];
         internal event EventHandler Changed;
         public int Add(EditorButton button) { button.Collection = this; button.Index = List.Count; int i = List.Add(button); Changed?.Invoke(this, EventArgs.Empty); return i; }
@@ -177,5 +181,4 @@ namespace DevExpress.XtraEditors
 {
     public enum ImageLocation { Default, TopCenter, TopLeft, TopRight, MiddleCenter, MiddleLeft, MiddleRight, BottomCenter, BottomLeft, BottomRight }
     public enum DropDownArrowStyle { Default, SplitButton, Show, Hide }
-    public enum CheckBoxVisibility { None, BeforeText, AfterText }
 }

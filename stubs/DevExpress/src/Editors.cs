@@ -244,7 +244,7 @@ namespace DevExpress.XtraEditors
         internal override Control CreateInnerControl()
         {
             var tb = (TextBox)base.CreateInnerControl();
-            tb.Multiline = true; tb.AcceptsReturn = true; tb.ScrollBars = ScrollBars.Vertical; tb.WordWrap = true;
+            tb.Multiline = true; tb.AutoSize = false; tb.AcceptsReturn = true; tb.ScrollBars = ScrollBars.Vertical; tb.WordWrap = true;
             return tb;
         }
         protected internal override void OnPropertiesChanged()
@@ -253,6 +253,11 @@ namespace DevExpress.XtraEditors
             base.OnPropertiesChanged();
         }
         protected override Size DefaultSize => new Size(100, 96);
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            if (TextBox != null && TextBox.Height != ClientSize.Height) TextBox.Height = ClientSize.Height;
+        }
         public string[] Lines { get => TextBox.Lines; set => TextBox.Lines = value; }
     }
 
@@ -321,7 +326,7 @@ namespace DevExpress.XtraEditors
         public void CancelPopup() => ClosePopup();
 
         /// <summary>Raises QueryPopUp; true = the popup may open.</summary>
-        internal bool QueryPopUp()
+        internal bool RaiseQueryPopUp()
         {
             var e = new CancelEventArgs();
             Properties.RaiseQueryPopUp(this, e);
@@ -358,7 +363,7 @@ namespace DevExpress.XtraEditors
             cb.DrawItem += DrawComboItem;
             cb.DropDown += (s, e) =>
             {
-                if (Properties.ReadOnly || !QueryPopUp()) { BeginInvokeClose(cb); return; }
+                if (Properties.ReadOnly || !RaiseQueryPopUp()) { BeginInvokeClose(cb); return; }
                 RefreshItems();
             };
             cb.DropDownClosed += (s, e) => OnComboClosed();
@@ -417,13 +422,22 @@ namespace DevExpress.XtraEditors
             var cb = Combo;
             rows = Properties.GetRows();
             cb.BeginUpdate();
-            try { cb.Items.Clear(); foreach (var r in rows) cb.Items.Add(r); }
+            try { cb.Items.Clear(); foreach (var r in rows) cb.Items.Add(new ComboItem(r, RowText(r))); }
             finally { cb.EndUpdate(); }
             int i = IndexFromValue(EditValue);
             if (cb.SelectedIndex != i) { Syncing = true; try { cb.SelectedIndex = i; } finally { Syncing = false; } }
         }
 
-        internal override string ItemText(object row)
+        sealed class ComboItem
+        {
+            public ComboItem(object row, string text) { Row = row; Text = text; }
+            public readonly object Row; public readonly string Text;
+            public override string ToString() => Text;
+        }
+
+        internal override string ItemText(object item) => item is ComboItem ci ? ci.Text : RowText(item);
+
+        string RowText(object row)
         {
             var props = Properties.GetRowProperties();
             if (Properties is RepositoryItemLookUpEdit lu && lu.Columns.VisibleCount > 1)
@@ -514,7 +528,7 @@ namespace DevExpress.XtraEditors
             var p = new DateTimePicker { Format = DateTimePickerFormat.Short };
             p.ValueChanged += (s, e) => { if (!Syncing) { Syncing = true; try { SetEditValue(p.Value.Date, true); ShowValue(EditValue); } finally { Syncing = false; } } };
             p.KeyDown += (s, e) => { if ((e.KeyData == Keys.Delete || e.KeyData == (Keys.Control | Keys.D0)) && !Properties.ReadOnly && Properties.AllowNullInput != DefaultBoolean.False) EditValue = null; };
-            p.DropDown += (s, e) => QueryPopUp();
+            p.DropDown += (s, e) => RaiseQueryPopUp();
             p.CloseUp += (s, e) => RaiseCloseUp(EditValue);
             return p;
         }
@@ -669,7 +683,7 @@ namespace DevExpress.XtraEditors
         internal override Control CreateInnerControl()
         {
             var tb = (TextBox)base.CreateInnerControl();
-            tb.Multiline = true; tb.AcceptsReturn = true;
+            tb.Multiline = true; tb.AutoSize = false; tb.AcceptsReturn = true;
             return tb;
         }
     }
@@ -715,7 +729,7 @@ namespace DevExpress.XtraEditors
 
         public override void ShowPopup()
         {
-            if (Properties.ReadOnly || !Enabled || IsPopupOpen || !QueryPopUp()) return;
+            if (Properties.ReadOnly || !Enabled || IsPopupOpen || !RaiseQueryPopUp()) return;
             FillItemsFromDataSource();
             Properties.SetCheckedFromValue(EditValue);
             list = new CheckedListBox { CheckOnClick = true, BorderStyle = System.Windows.Forms.BorderStyle.None, IntegralHeight = false };

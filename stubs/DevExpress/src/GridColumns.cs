@@ -19,10 +19,10 @@ namespace DevExpress.XtraGrid.Columns
         public bool AllowEdit { get; set; } = true;
         public bool ReadOnly { get; set; }
         public bool AllowFocus { get; set; } = true;
-        public bool AllowSort { get; set; } = true;
+        public DefaultBoolean AllowSort { get; set; } = DefaultBoolean.Default;
         public bool AllowMove { get; set; } = true;
         public bool AllowSize { get; set; } = true;
-        public bool AllowGroup { get; set; } = true;
+        public DefaultBoolean AllowGroup { get; set; } = DefaultBoolean.Default;
         public bool AllowShowHide { get; set; } = true;
         public bool ShowInCustomizationForm { get; set; } = true;
         public bool AllowMoveToCustomizationForm { get; set; } = true;

@@ -182,6 +182,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         public ColumnHeaderCustomDrawEventArgs(GraphicsCache cache, GridColumn column, Drawing.GridColumnInfoArgs info) : base(cache, info.Bounds, info.Appearance) { Column = column; Info = info; }
         public GridColumn Column { get; }
         public Drawing.GridColumnInfoArgs Info { get; }
+        /// <summary>Paints the header the standard way.</summary>
+        public Drawing.HeaderObjectPainter Painter => new Drawing.HeaderObjectPainter(this);
     }
 
     public delegate void FooterCellCustomDrawEventHandler(object sender, FooterCellCustomDrawEventArgs e);
@@ -234,6 +236,13 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 namespace DevExpress.XtraGrid.Drawing
 {
+    public class HeaderObjectPainter
+    {
+        readonly CustomDrawEventArgs args;
+        internal HeaderObjectPainter(CustomDrawEventArgs a) { args = a; }
+        public void DrawObject(GridColumnInfoArgs info) => args.DefaultDrawAction?.Invoke();
+    }
+
     /// <summary>Where and how a column header is painted.</summary>
     public class GridColumnInfoArgs
     {

@@ -116,6 +116,20 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
+    public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, Custom, TimeSpan }
+
+    /// <summary>Input mask of a text editor (EditMask applied as the display format when asked).</summary>
+    public class MaskProperties
+    {
+        public string EditMask { get; set; } = "";
+        public MaskType MaskType { get; set; }
+        public bool UseMaskAsDisplayFormat { get; set; }
+        public bool IgnoreMaskBlank { get; set; } = true;
+        public bool SaveLiteral { get; set; } = true;
+        public bool ShowPlaceHolders { get; set; } = true;
+        public bool BeepOnError { get; set; }
+    }
+
     public class RepositoryItemCollection : CollectionBase
     {
         public RepositoryItem this[int index] => (RepositoryItem)List[index];
@@ -143,6 +157,7 @@ namespace DevExpress.XtraEditors.Repository
         public HorzAlignment HAlignment { get; set; }
         public MaskProperties Mask { get; } = new MaskProperties();
         public bool ValidateOnEnterKey { get; set; }
+        public ContextImageOptions ContextImageOptions { get; } = new ContextImageOptions();
         public override void Assign(RepositoryItem item)
         {
             base.Assign(item);
@@ -150,6 +165,9 @@ namespace DevExpress.XtraEditors.Repository
         }
         public override BaseEdit CreateEditor() => new TextEdit();
     }
+
+    public class ContextImageOptions { public Image Image { get; set; } public Utils.Svg.SvgImage SvgImage { get; set; } public ContextImageAlignment Alignment { get; set; } }
+    public enum ContextImageAlignment { Near, Far }
 
     public class RepositoryItemMemoEdit : RepositoryItemTextEdit
     {
@@ -188,12 +206,14 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemPopupBase : RepositoryItemButtonEdit
     {
         protected override void CreateDefaultButton() => Buttons.Add(new EditorButton(ButtonPredefines.Combo));
+        public new PopupBaseEdit OwnerEdit => base.OwnerEdit as PopupBaseEdit;
         public bool PopupSizeable { get; set; } = true;
         public bool ShowDropDown { get; set; } = true;
         public bool ShowPopupShadow { get; set; } = true;
         public Size PopupFormMinSize { get; set; }
         public Size PopupFormSize { get; set; }
         public ResizeMode PopupResizeMode { get; set; }
+        public KeyShortcut CloseUpKey { get; set; } = new KeyShortcut(Keys.F4);
         public event CancelEventHandler QueryPopUp;
         public event CloseUpEventHandler CloseUp;
         public event EventHandler Popup;
@@ -271,6 +291,8 @@ namespace DevExpress.XtraEditors.Repository
         public bool AllowGrayed { get; set; }
         public CheckBoxStyle CheckStyle { get; set; }
         public HorzAlignment GlyphAlignment { get; set; }
+        public VertAlignment GlyphVAlignment { get; set; }
+        public CheckBoxOptions CheckBoxOptions { get; } = new CheckBoxOptions();
         public StyleIndeterminate NullStyle { get; set; }
         public object ImageOptions { get; set; }
         public event EventHandler CheckedChanged;
@@ -285,6 +307,8 @@ namespace DevExpress.XtraEditors.Repository
         internal override DataGridViewColumn CreateGridColumn() => new DataGridViewCheckBoxColumn { ThreeState = AllowGrayed, TrueValue = ValueChecked, FalseValue = ValueUnchecked, IndeterminateValue = ValueGrayed };
         internal bool IsChecked(object value) => value != null && (Equals(value, ValueChecked) || (value is bool b && b && Equals(ValueChecked, true)));
     }
+
+    public class CheckBoxOptions { public CheckBoxStyle Style { get; set; } public Utils.Svg.SvgImage SvgImageChecked { get; set; } public Utils.Svg.SvgImage SvgImageUnchecked { get; set; } }
 
     public enum StyleIndeterminate { Unchecked, Checked, Inactive, InactiveChecked }
 
@@ -414,10 +438,12 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemLookUpEdit : RepositoryItemLookUpEditBase
     {
         public LookUpColumnInfoCollection Columns { get; } = new LookUpColumnInfoCollection();
+        public new LookUpEdit OwnerEdit => base.OwnerEdit as LookUpEdit;
         public int BestFitRowCount { get; set; }
-        public event Popup.LookUpCustomDrawCellArgsHandler CustomDrawCell;
+        public HeaderClickMode HeaderClickMode { get; set; }
+        public event DevExpress.XtraEditors.Popup.LookUpCustomDrawCellArgsHandler CustomDrawCell;
         protected internal bool HasCustomDrawCell => CustomDrawCell != null;
-        protected internal void RaiseCustomDrawCell(object sender, Popup.LookUpCustomDrawCellArgs e) => CustomDrawCell?.Invoke(sender, e);
+        protected internal void RaiseCustomDrawCell(object sender, DevExpress.XtraEditors.Popup.LookUpCustomDrawCellArgs e) => CustomDrawCell?.Invoke(sender, e);
 
         /// <summary>Makes a column per public property of the data source rows.</summary>
         public void PopulateColumns()
@@ -449,6 +475,7 @@ namespace DevExpress.XtraEditors.Repository
         public bool WordWrap { get; set; } = true;
         public bool ShowIcon { get; set; } = true;
         public int MaxLength { get; set; }
+        public object Images { get; set; }
         public override BaseEdit CreateEditor() => new MemoExEdit();
     }
 
@@ -510,5 +537,20 @@ namespace DevExpress.XtraEditors.Repository
                 using (var rtb = new RichTextBox()) { try { rtb.Rtf = s; s = rtb.Text; } catch (ArgumentException) { } }
             return RaiseCustomDisplayText(editValue, s);
         }
+    }
+}
+
+namespace DevExpress.XtraEditors.Popup
+{
+    public delegate void LookUpCustomDrawCellArgsHandler(object sender, LookUpCustomDrawCellArgs e);
+    /// <summary>Drawing of one cell of a LookUpEdit drop-down row.</summary>
+    public class LookUpCustomDrawCellArgs : XtraGrid.Views.Base.CustomDrawEventArgs
+    {
+        public LookUpCustomDrawCellArgs(DevExpress.Utils.GraphicsCache cache, System.Drawing.Rectangle bounds, DevExpress.Utils.AppearanceObject appearance, object row, DevExpress.XtraEditors.Controls.LookUpColumnInfo column, string displayText)
+            : base(cache, bounds, appearance) { Row = row; Column = column; DisplayText = displayText; }
+        public object Row { get; }
+        public int RowIndex { get; set; }
+        public DevExpress.XtraEditors.Controls.LookUpColumnInfo Column { get; }
+        public string DisplayText { get; set; }
     }
 }

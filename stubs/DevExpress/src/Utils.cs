@@ -7,7 +7,24 @@ using System.Windows.Forms;
 
 namespace DevExpress.Utils
 {
-    public enum DefaultBoolean { True, False, Default }
+    /// <summary>True, False or Default (inherit). Converts to and from bool (Default reads as true),
+    /// since the callers use both spellings for the same options.</summary>
+    public struct DefaultBoolean : IEquatable<DefaultBoolean>
+    {
+        readonly int value;
+        DefaultBoolean(int v) { value = v; }
+        public static readonly DefaultBoolean True = new DefaultBoolean(0);
+        public static readonly DefaultBoolean False = new DefaultBoolean(1);
+        public static readonly DefaultBoolean Default = new DefaultBoolean(2);
+        public static implicit operator DefaultBoolean(bool b) => b ? True : False;
+        public static implicit operator bool(DefaultBoolean d) => d.value != 1;
+        public static bool operator ==(DefaultBoolean a, DefaultBoolean b) => a.value == b.value;
+        public static bool operator !=(DefaultBoolean a, DefaultBoolean b) => a.value != b.value;
+        public bool Equals(DefaultBoolean other) => value == other.value;
+        public override bool Equals(object obj) => obj is DefaultBoolean d && d.value == value;
+        public override int GetHashCode() => value;
+        public override string ToString() => value == 0 ? "True" : value == 1 ? "False" : "Default";
+    }
     public enum HorzAlignment { Default, Near, Center, Far }
     public enum VertAlignment { Default, Top, Center, Bottom }
     public enum WordWrap { Default, Wrap, NoWrap }
@@ -187,5 +204,17 @@ namespace DevExpress.Utils
     {
         public System.Collections.Generic.List<ToolTipItem> Items { get; } = new System.Collections.Generic.List<ToolTipItem>();
         public override string ToString() => string.Join(Environment.NewLine, Items.ConvertAll(i => i.Text));
+    }
+}
+
+namespace DevExpress.Utils
+{
+    /// <summary>A key combination (e.g. the key that closes a popup).</summary>
+    public class KeyShortcut
+    {
+        public static readonly KeyShortcut Empty = new KeyShortcut(System.Windows.Forms.Keys.None);
+        public KeyShortcut(System.Windows.Forms.Keys key) { Key = key; }
+        public System.Windows.Forms.Keys Key { get; }
+        public bool IsExist => Key != System.Windows.Forms.Keys.None;
     }
 }

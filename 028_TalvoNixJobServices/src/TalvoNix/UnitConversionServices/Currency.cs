@@ -16,6 +16,25 @@ namespace TalvoNix.UnitConversionServices
     [System.Serializable()]
     public class Currency : BusinessObject, ICurrency
     {
+        #region Column names
+
+        public const string ColumnNameName = "Name";
+        public const string ColumnNameConversionRate = "ConversionRate";
+        public const string ColumnNameCode = "Code";
+        public const string ColumnNamePositiveValuePattern = "PositiveValuePattern";
+        public const string ColumnNameNegativeValuePattern = "NegativeValuePattern";
+        public const string ColumnNamePositiveValuePatternText = "PositiveValuePatternText";
+        public const string ColumnNameNegativeValuePatternText = "NegativeValuePatternText";
+        public const string ColumnNameDecimalSeparator = "DecimalSeparator";
+        public const string ColumnNameDecimalSeparatorText = "DecimalSeparatorText";
+        public const string ColumnNameDigitGroupingSeparator = "DigitGroupingSeparator";
+        public const string ColumnNameDigitGroupingSeparatorText = "DigitGroupingSeparatorText";
+        public const string ColumnNameDigitGroupSize = "DigitGroupSize";
+        public const string ColumnNameDigitGroupSizeText = "DigitGroupSizeText";
+        public const string ColumnNameIsSystemBase = "IsSystemBase";
+
+        #endregion
+
         #region Constructors
 
         protected internal Currency()

@@ -20,6 +20,15 @@ namespace TalvoNix.UnitConversionServices
 	/// </summary>
 	public class CurrencyFactory : BusinessObjectFactory, IBareBonesFactory
 	{
+		public const string ASSEMBLY_AND_CLASS_NAME = "TalvoNix.UnitConversionServices.CurrencyFactory";
+		public const string FIELD_Currencies_Code = Currency.ColumnNameCode;
+
+		/// <summary>Column names of the Currencies table.</summary>
+		public static class Fields
+		{
+			public const string Code = Currency.ColumnNameCode;
+		}
+
 		#region Variables
 
 		/// <summary>

@@ -6,6 +6,8 @@ namespace TalvoNix.UnitConversionServices
 {
     public class MeasurementSystem : BusinessObject
     {
+        public const string ColumnNameName = "Name";
+
         /// <summary>
         /// These are the stored Name values that IsEnglish, IsMetric and IsBoth compare against.
         /// </summary>

@@ -23,9 +23,9 @@ namespace TalvoNix.UnitConversionServices
 			// independent of the UI language.
 			mInstance.AddLocalizedColumnValues(MeasurementSystem.ColumnNameName,
 				new string[] {
-						MeasurementSystem.BothSystem, UIContent.MeasurementSystemBoth,
-						MeasurementSystem.EnglishSystem, UIContent.MeasurementSystemEnglish,
-						MeasurementSystem.MetricSystem, UIContent.MeasurementSystemMetric});
+						MeasurementSystem.Both, UIContent.MeasurementSystemBoth,
+						MeasurementSystem.English, UIContent.MeasurementSystemEnglish,
+						MeasurementSystem.Metric, UIContent.MeasurementSystemMetric});
 		}
 
 		#region Constructor
@@ -117,15 +117,15 @@ namespace TalvoNix.UnitConversionServices
 
 		public MeasurementSystem GetEnglishSystem(Job job)
 		{
-			return GetMeasurementSystem(job, MeasurementSystem.EnglishSystem);
+			return GetMeasurementSystem(job, MeasurementSystem.English);
 		}
 		public MeasurementSystem GetMetricSystem(Job job)
 		{
-			return GetMeasurementSystem(job, MeasurementSystem.MetricSystem);
+			return GetMeasurementSystem(job, MeasurementSystem.Metric);
 		}
 		public MeasurementSystem GetBothSystem(Job job)
 		{
-			return GetMeasurementSystem(job, MeasurementSystem.BothSystem);
+			return GetMeasurementSystem(job, MeasurementSystem.Both);
 		}
 		#endregion
 

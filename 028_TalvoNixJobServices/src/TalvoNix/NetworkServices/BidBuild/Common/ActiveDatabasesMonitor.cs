@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.JobServices;
-using TalvoNix.SecurityServices.NetworkServices;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNixConfiguration = TalvoNix.UtilityServices.Configuration.Configuration;
 

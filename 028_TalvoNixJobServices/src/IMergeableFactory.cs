@@ -1,0 +1,9 @@
+namespace TalvoNix.JobServices
+{
+	/// <summary>
+	/// Marks a factory whose objects are merged into the destination job when jobs are merged.
+	/// </summary>
+	public interface IMergeableFactory
+	{
+	}
+}
