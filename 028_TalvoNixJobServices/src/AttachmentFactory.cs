@@ -433,7 +433,7 @@ namespace TalvoNix.JobServices
                         }
                         // Delete the database records
                         RequestWork(new Job[] { job }, this, "DeleteBusinessObjects", true, false,
-                            "Delete Attachments", job, businessObjects);
+                            "Delete Attachments", null, job, businessObjects);
                     }
                 }
                 catch (BusinessObjectDeleteException e)

@@ -99,7 +99,7 @@ namespace TalvoNix.JobServices
                     // A null parent list is passed as typeof(ArrayList) instead of null. The last
                     // argument pairs with the method named as a string, so that method's signature
                     // must keep matching this argument list.
-                    newObjects = (ArrayList)RequestWork(jobsLocked, this, "InsertBusinessObjectsWork", true, IsLocalOnly, verb, job, parentObjects ?? (object)typeof(ArrayList), objects, action, userResponses);
+                    newObjects = (ArrayList)RequestWork(jobsLocked, this, "InsertBusinessObjectsWork", true, IsLocalOnly, verb, null, job, parentObjects ?? (object)typeof(ArrayList), objects, action, userResponses);
                 }
 
                 // Post-insert processing runs after the work has returned, on the calling path. It

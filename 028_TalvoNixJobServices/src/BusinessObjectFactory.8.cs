@@ -42,6 +42,9 @@ namespace TalvoNix.JobServices
 		/// <summary>Stands for an empty field of a formatted log entry.</summary>
 		public const string PropertyMemberNotFound = "{?}";
 
+		/// <summary>The length of a Notes column.</summary>
+		public const int NotesLength = 4000;
+
 		/// <summary>Suffix of the report column that shows a foreign key as text.</summary>
 		public const string ReportDataTableForeignKeyDisplayColumnSuffix = "_Display";
 
@@ -822,6 +825,13 @@ namespace TalvoNix.JobServices
 				CompletePendingRequests();
 
 			return undoRequest;
+		}
+
+		/// <summary>Records who changed the given objects and when (reached by name as work).</summary>
+		public void UpdateSecurityFields(Job job, ArrayList businessObjects, string userName, DateTime time)
+		{
+			foreach (BusinessObject businessObject in businessObjects)
+				businessObject.UpdateSecurityFields(userName, time);
 		}
 
 		/// <summary>Tells the undo controllers of a change that undoes itself by a work request.</summary>

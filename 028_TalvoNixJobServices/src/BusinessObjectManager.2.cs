@@ -460,12 +460,15 @@ namespace TalvoNix.JobServices
 
 		/// <summary>
 		/// Asks the user a yes/no question. A response code whose answer the user chose to keep
-		/// gives that answer without asking; without user interaction the default answer is
-		/// taken.
+		/// gives that answer without asking; the question then offers to keep the answer. Without
+		/// user interaction the default answer is taken. The last two arguments (the text and
+		/// height of the keep-answer box) are laid out by the form itself.
 		/// </summary>
 		public bool GetConfirmationFromUser(string responseCode, string message, BusinessObject businessObject = null, bool defaultResponse = false, bool allowNeverAskAgain = true, bool defaultNeverAskAgain = false, string neverAskAgainText = null, int height = 0)
 		{
-			if (!string.IsNullOrEmpty(responseCode))
+			bool hasResponseCode = !string.IsNullOrEmpty(responseCode);
+
+			if (hasResponseCode)
 			{
 				bool[] storedResponse = UserPreferences.GetUserResponse(responseCode);
 
@@ -476,16 +479,28 @@ namespace TalvoNix.JobServices
 			if (!UIHelper.IsUserInteractionAllowed)
 				return defaultResponse;
 
-			string caption = businessObject != null ? businessObject.ReadableName : Application.ProductName;
-			DialogResult result = MessageBox.Show(message, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question,
-				defaultResponse ? MessageBoxDefaultButton.Button1 : MessageBoxDefaultButton.Button2);
+			ConfirmationOptions options = ConfirmationOptions.Yes | ConfirmationOptions.No;
+			if (hasResponseCode && allowNeverAskAgain)
+				options |= ConfirmationOptions.RememberChoice;
 
-			return result == DialogResult.Yes;
+			string caption = businessObject != null ? businessObject.ReadableName : null;
+
+			using (HDYesNoForm form = new HDYesNoForm(options, defaultResponse ? ConfirmationCode.Yes : ConfirmationCode.No, message, caption))
+			{
+				form.ShowDialog();
+
+				bool answer = form.ConfirmationResult.mCode == ConfirmationCode.Yes;
+
+				if (hasResponseCode && form.ConfirmationResult.mRemember)
+					UserPreferences.SaveUserResponse(responseCode, answer);
+
+				return answer;
+			}
 		}
 
 		/// <summary>
-		/// Asks whether an object may be overwritten; the answer may be applied to the
-		/// remaining objects of the same operation.
+		/// Asks whether an object may be overwritten; the answer may be applied to the remaining
+		/// objects of the same operation.
 		/// </summary>
 		public bool GetConfirmationFromUser(string message, BusinessObject businessObject, string responseCode, bool defaultResponse, out bool applyToAll, out ConfirmationCode confirmationCode)
 		{
@@ -497,12 +512,17 @@ namespace TalvoNix.JobServices
 				return defaultResponse;
 			}
 
-			string caption = businessObject != null ? businessObject.ReadableName : Application.ProductName;
-			DialogResult result = MessageBox.Show(message, caption, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+			string caption = businessObject != null ? businessObject.ReadableName : null;
 
-			confirmationCode = result == DialogResult.Yes ? ConfirmationCode.Yes : result == DialogResult.No ? ConfirmationCode.No : ConfirmationCode.Cancel;
+			using (HDYesNoForm form = new HDYesNoForm(ConfirmationOptions.YesNoCancel | ConfirmationOptions.RememberChoice, defaultResponse ? ConfirmationCode.Yes : ConfirmationCode.No, message, caption))
+			{
+				form.ShowDialog();
 
-			return result == DialogResult.Yes;
+				confirmationCode = form.ConfirmationResult.mCode;
+				applyToAll = form.ConfirmationResult.mRemember;
+
+				return confirmationCode == ConfirmationCode.Yes;
+			}
 		}
 
 		#endregion

@@ -3874,7 +3874,7 @@ namespace TalvoNix.JobServices
 
 		public void RemoveFromRecentJobs( string jobCode, bool isJobDeleted )
 		{
-			RequestWork( (Job[])null, this, "RemoveFromRecentJobsViaBusinessThread", true, true, null, jobCode, isJobDeleted);
+			RequestWork( (Job[])null, this, "RemoveFromRecentJobsViaBusinessThread", true, true, null, null, jobCode, isJobDeleted);
 		}
 
 		private void RemoveFromRecentJobsViaBusinessThread( string jobCode, bool isJobDeleted )
@@ -3942,7 +3942,7 @@ namespace TalvoNix.JobServices
 
 		public void UpdateSavedJobHistory( string jobCode )
 		{
-			RequestWork( (Job[])null, this, "UpdateSavedJobHistoryViaBusinessThread", true, true, null, jobCode );
+			RequestWork( (Job[])null, this, "UpdateSavedJobHistoryViaBusinessThread", true, true, null, null, jobCode );
 		}
 
 		private void UpdateSavedJobHistoryViaBusinessThread( string jobCode )
@@ -3969,7 +3969,7 @@ namespace TalvoNix.JobServices
 
 		public void RemoveFromSavedJobHistory( string jobCode )
 		{
-			RequestWork( (Job[])null, this, "RemoveFromSavedJobHistoryViaBusinessThread", true, true, null, jobCode );
+			RequestWork( (Job[])null, this, "RemoveFromSavedJobHistoryViaBusinessThread", true, true, null, null, jobCode );
 		}
 
 		private void RemoveFromSavedJobHistoryViaBusinessThread( string jobCode )

@@ -3557,7 +3557,7 @@ namespace TalvoNix.JobServices
         private void RestoreSnapshots()
         {
             this.mUndoController.Undo();
-            BusinessObjectFactory.RequestWork(mJobArray, mFactory, "RestoreSnapshots", true, this.mFactory.IsLocalOnly, "Cancel Changes", mJob, new ArrayList(mObjects), this.mSnapshots);
+            BusinessObjectFactory.RequestWork(mJobArray, mFactory, "RestoreSnapshots", true, this.mFactory.IsLocalOnly, "Cancel Changes", null, mJob, new ArrayList(mObjects), this.mSnapshots);
         }
 
         /// <summary>
@@ -3601,7 +3601,7 @@ namespace TalvoNix.JobServices
 
             if (oneBO.Factory.HasSecurityFields == true)
             {
-                BusinessObjectFactory.RequestWork(mJobArray, oneBO, "UpdateSecurityFields", false, oneBO.Factory.IsLocalOnly, (string)null,
+                BusinessObjectFactory.RequestWork(mJobArray, oneBO, "UpdateSecurityFields", false, oneBO.Factory.IsLocalOnly, (string)null, null,
                     DirectoryEntryInfo.CurrentUserNameForDisplay, BusinessObjectFactory.GetUTCTime());
             }
         }

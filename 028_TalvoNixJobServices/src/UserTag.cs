@@ -307,6 +307,9 @@ namespace TalvoNix.JobServices
 
 	public class UserTagFactory : BusinessObjectFactory, IMergeableFactory
 	{
+		public const string ASSEMBLY_AND_CLASS_NAME = "TalvoNix.JobServices.UserTagFactory";
+		public const string FactoryName = ASSEMBLY_AND_CLASS_NAME;
+
 		private static readonly UserTagFactory mInstance = new UserTagFactory();
 
 		public static void Initialize()

@@ -618,7 +618,7 @@ namespace TalvoNix.JobServices {
             if (!BusinessObjectFactory.IsBusinessObjectThread) {
                 BusinessObjectFactory.RequestWork(
                     null,
-                                typeof(Variation), "LoadColors", true, true, null, (object)colorSetting ?? typeof(string));
+                                typeof(Variation), "LoadColors", true, true, null, null, (object)colorSetting ?? typeof(string));
                 return;
             }
             try {

@@ -25,6 +25,7 @@ namespace TalvoNix.UserInterface
 			StartPosition = FormStartPosition.CenterParent;
 			MainToolBar = new ToolStrip { Name = "MainToolBar", Visible = false };
 			Controls.Add(MainToolBar);
+			Controls.Add(MenuControlEx);
 		}
 
 		/// <summary>
@@ -33,6 +34,49 @@ namespace TalvoNix.UserInterface
 		public ToolStrip MainToolBar { get; }
 
 		public IActionManager ActionManager { get; set; }
+
+		/// <summary>
+		/// Whether the window shows the commands of its command manager (classic menu or ribbon).
+		/// </summary>
+		public bool ShowMenus { get; set; }
+
+		/// <summary>
+		/// The classic menu, filled by the command manager; hidden until it is used.
+		/// </summary>
+		public MenuStrip MenuControlEx { get; } = new MenuStrip { Name = "MenuControlEx", Visible = false };
+
+		private RibbonControlEx mRibbon;
+
+		/// <summary>
+		/// The window's ribbon, made on first use and put on the window by SetRibbonVisibility.
+		/// </summary>
+		public RibbonControlEx RibbonEx
+		{
+			get
+			{
+				if (mRibbon == null)
+					mRibbon = new RibbonControlEx { Name = "Ribbon", Visible = false };
+				return mRibbon;
+			}
+		}
+
+		public DevExpress.XtraBars.Ribbon.RibbonControl Ribbon
+		{
+			get { return RibbonEx; }
+		}
+
+		/// <summary>
+		/// Shows the ribbon at the top of the window, or hides it.
+		/// </summary>
+		public void SetRibbonVisibility(bool visible)
+		{
+			if (visible && RibbonEx.Parent != this)
+			{
+				Controls.Add(RibbonEx);
+				RibbonEx.SendToBack();
+			}
+			RibbonEx.Visible = visible;
+		}
 
 		public DecimalPrecisionController DecimalPrecisionController
 		{
@@ -73,6 +117,11 @@ namespace TalvoNix.UserInterface
 		/// </summary>
 		public virtual void HDDispose()
 		{
+			if (mRibbon != null)
+			{
+				mRibbon.Dispose();
+				mRibbon = null;
+			}
 			if (mDecimalPrecisionController != null)
 			{
 				mDecimalPrecisionController.Dispose();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using TalvoNix.DataAccess;
 using TalvoNix.SecurityServices;
 using Action = TalvoNix.SecurityServices.Action;
 
@@ -20,6 +21,24 @@ namespace TalvoNix.UserInterface {
 
 		public CaptionController CaptionController {
 			get { return mCaptionController; }
+		}
+
+		/// <summary>
+		/// Picking rows shows OK and Cancel and limits the rows to the filter given.
+		/// </summary>
+		public override void ActivateSelectionMode(bool allowMultiSelect, Filter filter) {
+			base.ActivateSelectionMode(allowMultiSelect, filter);
+			SetSelectionHiddenFilter();
+			ShowButtons();
+		}
+
+		/// <summary>
+		/// Hides the rows of the grid picked from that do not pass the selection filter.
+		/// </summary>
+		protected virtual void SetSelectionHiddenFilter() {
+			if (GridView != null) {
+				GridView.HiddenFilter = SelectionFilter;
+			}
 		}
 
 		/// <summary>

@@ -37,10 +37,11 @@ namespace TalvoNix.UserInterface {
 			// 
 			this.pnlSplitter.Panel1.Controls.Add(this.tvCategories);
 			this.pnlSplitter.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-			this.pnlSplitter.SplitterDistance = 180;
+			this.pnlSplitter.FixedPanel = System.Windows.Forms.FixedPanel.Panel1;
 			this.pnlSplitter.Location = new System.Drawing.Point(12, 12);
 			this.pnlSplitter.Name = "pnlSplitter";
 			this.pnlSplitter.Size = new System.Drawing.Size(620, 380);
+			this.pnlSplitter.SplitterDistance = 180;
 			this.pnlSplitter.TabIndex = 0;
 			// 
 			// tvCategories

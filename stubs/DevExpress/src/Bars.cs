@@ -193,12 +193,14 @@ namespace DevExpress.XtraBars
         internal bool OwnVisible => visible;
     }
 
-    public class BarItemLinkCollection : IEnumerable<BarItemLink>, IEnumerable
+    /// <summary>The links of a holder; it is itself a holder (its ItemLinks is itself), as callers treat it as one.</summary>
+    public class BarItemLinkCollection : BarLinksHolder, IEnumerable<BarItemLink>, IEnumerable
     {
         readonly List<BarItemLink> links = new List<BarItemLink>();
         readonly object holder;
         internal event EventHandler Changed;
         internal BarItemLinkCollection(object holder) { this.holder = holder; }
+        public override BarItemLinkCollection ItemLinks => this;
         public int Count => links.Count;
         public BarItemLink this[int index] => links[index];
         public BarItemLink Add(BarItem item) { var l = new BarItemLink(item, holder); item.links.Add(l); links.Add(l); Changed?.Invoke(this, EventArgs.Empty); return l; }
@@ -225,8 +227,8 @@ namespace DevExpress.XtraBars
     /// <summary>Something that holds item links (page group, pop-up menu, quick access toolbar).</summary>
     public class BarLinksHolder : Component
     {
-        public BarLinksHolder() { ItemLinks = new BarItemLinkCollection(this); }
-        public BarItemLinkCollection ItemLinks { get; }
+        BarItemLinkCollection itemLinks;
+        public virtual BarItemLinkCollection ItemLinks => itemLinks ?? (itemLinks = new BarItemLinkCollection(this));
         public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);
         public void AddItems(BarItem[] items) { foreach (var i in items) ItemLinks.Add(i); }
 

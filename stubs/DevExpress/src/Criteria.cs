@@ -63,7 +63,7 @@ namespace DevExpress.Data.Filtering
         public override int GetHashCode() => ToString().GetHashCode();
     }
 
-    public sealed class OperandValue : CriteriaOperator
+    sealed class OperandValue : CriteriaOperator
     {
         public OperandValue(object value) { Value = value; }
         public object Value { get; }
@@ -72,7 +72,7 @@ namespace DevExpress.Data.Filtering
         internal override string Describe() => Value is string s ? "'" + s.Replace("'", "''") + "'" : Value == null ? "null" : Convert.ToString(Value, CultureInfo.InvariantCulture);
     }
 
-    public sealed class OperandProperty : CriteriaOperator
+    sealed class OperandProperty : CriteriaOperator
     {
         public OperandProperty(string name) { PropertyName = name; }
         public string PropertyName { get; }
@@ -81,7 +81,7 @@ namespace DevExpress.Data.Filtering
         internal override string Describe() => "[" + PropertyName + "]";
     }
 
-    public sealed class UnaryOperator : CriteriaOperator
+    sealed class UnaryOperator : CriteriaOperator
     {
         public UnaryOperator(string op, CriteriaOperator operand) { Op = op; Operand = operand; }
         public string Op { get; }
@@ -101,7 +101,7 @@ namespace DevExpress.Data.Filtering
         internal override string Describe() => Op == "isnull" ? "IsNull(" + Operand.Describe() + ")" : (Op == "not" ? "Not " : Op) + Operand.Describe();
     }
 
-    public sealed class BinaryOperator : CriteriaOperator
+    sealed class BinaryOperator : CriteriaOperator
     {
         public BinaryOperator(string op, CriteriaOperator left, CriteriaOperator right) { Op = op; Left = left; Right = right; }
         public BinaryOperator(string propertyName, object value) : this("=", new OperandProperty(propertyName), new OperandValue(value)) { }
@@ -129,7 +129,7 @@ namespace DevExpress.Data.Filtering
         internal override string Describe() => "(" + Left.Describe() + " " + (Op == "and" ? "And" : Op == "or" ? "Or" : Op == "like" ? "Like" : Op) + " " + Right.Describe() + ")";
     }
 
-    public sealed class FunctionOperator : CriteriaOperator
+    sealed class FunctionOperator : CriteriaOperator
     {
         public FunctionOperator(string name, IList<CriteriaOperator> operands) { Name = name; Operands = operands; }
         public string Name { get; }
@@ -151,7 +151,7 @@ namespace DevExpress.Data.Filtering
         internal override string Describe() { var sb = new StringBuilder(Name).Append('('); for (int i = 0; i < Operands.Count; i++) { if (i > 0) sb.Append(", "); sb.Append(Operands[i].Describe()); } return sb.Append(')').ToString(); }
     }
 
-    public sealed class InOperator : CriteriaOperator
+    sealed class InOperator : CriteriaOperator
     {
         public InOperator(CriteriaOperator left, IList<CriteriaOperator> values) { Left = left; Values = values; }
         public CriteriaOperator Left { get; }

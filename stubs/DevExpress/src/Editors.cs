@@ -117,7 +117,8 @@ namespace DevExpress.XtraEditors
             if (a.HasFont) Inner.Font = a.Font;
         }
 
-        protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); OnPropertiesChanged(); }
+        protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); OnPropertiesChanged(); BeginInvoke((MethodInvoker)(() => PerformLayout())); }
+        protected override void OnSizeChanged(EventArgs e) { base.OnSizeChanged(e); PerformLayout(); }
         protected override void OnEnabledChanged(EventArgs e) { base.OnEnabledChanged(e); ApplyAppearance(); }
         protected override void OnKeyDown(KeyEventArgs e) { base.OnKeyDown(e); properties.RaiseKeyDown(this, e); }
         protected override void OnKeyUp(KeyEventArgs e) { base.OnKeyUp(e); properties.RaiseKeyUp(this, e); }
@@ -253,11 +254,6 @@ namespace DevExpress.XtraEditors
             base.OnPropertiesChanged();
         }
         protected override Size DefaultSize => new Size(100, 96);
-        protected override void OnLayout(LayoutEventArgs e)
-        {
-            base.OnLayout(e);
-            if (TextBox != null && TextBox.Height != ClientSize.Height) TextBox.Height = ClientSize.Height;
-        }
         public string[] Lines { get => TextBox.Lines; set => TextBox.Lines = value; }
     }
 

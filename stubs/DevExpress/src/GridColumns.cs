@@ -272,7 +272,7 @@ namespace DevExpress.XtraGrid
         }
         public GridGroupSummaryItem Add(SummaryItemType type, string fieldName, GridColumn showInColumn) => Add(type, fieldName, showInColumn, "");
         public void AddRange(GridSummaryItem[] items) { foreach (var i in items) List.Add(i); }
-        public void Remove(GridGroupSummaryItem item) => List.Remove(item);
+        public void Remove(GridSummaryItem item) => List.Remove(item);
         public new IEnumerator<GridGroupSummaryItem> GetEnumerator() { foreach (GridGroupSummaryItem i in List) yield return i; }
         IEnumerator<GridGroupSummaryItem> IEnumerable<GridGroupSummaryItem>.GetEnumerator() => GetEnumerator();
     }

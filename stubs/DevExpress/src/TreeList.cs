@@ -182,7 +182,6 @@ namespace DevExpress.XtraTreeList.Nodes.Operations
 namespace DevExpress.XtraTreeList
 {
     public enum HitInfoType { None, Empty, EmptyRow, Cell, Node, Button, StateImage, SelectImage, Column, ColumnPanel, RowIndicator, HScrollBar, VScrollBar, ColumnEdge, CheckBox }
-    public enum NodeChangeTypeEnum { Add, Remove, Expanded, Collapsed, Tag, ImageIndex, SelectImageIndex, StateImageIndex, CheckedState, User1, User2, User3 }
 
     public class TreeListHitInfo
     {
@@ -300,7 +299,7 @@ namespace DevExpress.XtraTreeList
         public object SelectImageList { get => tree.ImageList; set => tree.ImageList = value as ImageList; }
         public bool IsLoading => initCount > 0;
         public bool IsUpdateLocked => updateCount > 0;
-        public UserLookAndFeelHolder LookAndFeel { get; } = new UserLookAndFeelHolder();
+        public LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new LookAndFeel.UserLookAndFeel(null);
         public int AllNodesCount => GetNodeList().Count;
 
         // ---------------------------------------------------------------- data
@@ -353,7 +352,6 @@ namespace DevExpress.XtraTreeList
             foreach (var n in GetNodeList()) if (n.Record != null && expanded.Contains(KeyOf(n.Record) ?? n.Record)) n.View.Expand();
             var again = focusedRecord == null ? null : GetNodeList().FirstOrDefault(n => n.Record == focusedRecord);
             SetFocusedNodeCore(again ?? (Nodes.Count > 0 ? Nodes[0] : null));
-            NodesReloaded?.Invoke(this, EventArgs.Empty);
         }
         object KeyOf(object rec) { var pd = props.Find(KeyFieldName, true); return pd?.GetValue(rec); }
 
@@ -377,7 +375,6 @@ namespace DevExpress.XtraTreeList
             if (n.Values == null) n.Values = new object[Columns.Count];
             (parentNode?.Nodes ?? Nodes).AddInternal(n);
             if (!IsUpdateLocked) { AddView(n, parentNode?.View.Nodes ?? tree.Nodes); }
-            NodeChanged?.Invoke(this, new NodeChangedEventArgs(n, NodeChangeTypeEnum.Add));
             return n;
         }
         public TreeListNode AppendNode(object nodeData, int parentNodeId) => AppendNode(nodeData, FindNodeByID(parentNodeId));
@@ -389,7 +386,6 @@ namespace DevExpress.XtraTreeList
             (node.ParentNode?.Nodes ?? Nodes).RemoveInternal(node);
             node.View.Remove();
             if (focusedNode == node || (focusedNode != null && focusedNode.HasAsParent(node))) SetFocusedNodeCore(tree.SelectedNode?.Tag as TreeListNode);
-            NodeChanged?.Invoke(this, new NodeChangedEventArgs(node, NodeChangeTypeEnum.Remove));
         }
         public void DeleteSelectedNodes() { foreach (var n in Selection.ToList()) DeleteNode(n); }
         public void ClearNodes() => ClearNodesCore();
@@ -533,9 +529,6 @@ namespace DevExpress.XtraTreeList
             if (activeEditor != null && !PostEditor()) return;
             HideEditor();
             var old = focusedNode;
-            var before = new BeforeFocusNodeEventArgs(old, node);
-            BeforeFocusNode?.Invoke(this, before);
-            if (!before.CanFocus) return;
             focusedNode = node;
             if (!OptionsSelection.MultiSelect) Selection.Set(node);
             FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs(old, node));
@@ -663,7 +656,6 @@ namespace DevExpress.XtraTreeList
         }
 
         public event FocusedNodeChangedEventHandler FocusedNodeChanged;
-        public event BeforeFocusNodeEventHandler BeforeFocusNode;
         public event FocusedColumnChangedEventHandler FocusedColumnChanged;
         public event CellValueChangedEventHandler CellValueChanged;
         public event CellValueChangedEventHandler CellValueChanging;
@@ -682,23 +674,16 @@ namespace DevExpress.XtraTreeList
         public event NodeEventHandler AfterExpand;
         public event NodeEventHandler AfterCollapse;
         public event NodeEventHandler AfterCheckNode;
-        public event NodeChangedEventHandler NodeChanged;
         public event EventHandler SelectionChanged;
-        public event EventHandler NodesReloaded;
     }
 
-    public class UserLookAndFeelHolder : LookAndFeel.UserLookAndFeel { public UserLookAndFeelHolder() : base(null) { } }
 
     public delegate void FocusedNodeChangedEventHandler(object sender, FocusedNodeChangedEventArgs e);
     public class NodeEventArgs : EventArgs { public NodeEventArgs(TreeListNode node) { Node = node; } public TreeListNode Node { get; } }
     public delegate void NodeEventHandler(object sender, NodeEventArgs e);
     public class FocusedNodeChangedEventArgs : NodeEventArgs { public FocusedNodeChangedEventArgs(TreeListNode oldNode, TreeListNode node) : base(node) { OldNode = oldNode; } public TreeListNode OldNode { get; } }
-    public delegate void BeforeFocusNodeEventHandler(object sender, BeforeFocusNodeEventArgs e);
-    public class BeforeFocusNodeEventArgs : NodeEventArgs { public BeforeFocusNodeEventArgs(TreeListNode oldNode, TreeListNode node) : base(node) { OldNode = oldNode; } public TreeListNode OldNode { get; } public bool CanFocus { get; set; } = true; }
     public delegate void BeforeExpandEventHandler(object sender, BeforeExpandEventArgs e);
     public class BeforeExpandEventArgs : NodeEventArgs { public BeforeExpandEventArgs(TreeListNode node) : base(node) { } public bool CanExpand { get; set; } = true; }
-    public delegate void NodeChangedEventHandler(object sender, NodeChangedEventArgs e);
-    public class NodeChangedEventArgs : NodeEventArgs { public NodeChangedEventArgs(TreeListNode node, NodeChangeTypeEnum type) : base(node) { ChangeType = type; } public NodeChangeTypeEnum ChangeType { get; } }
     public delegate void FocusedColumnChangedEventHandler(object sender, FocusedColumnChangedEventArgs e);
     public class FocusedColumnChangedEventArgs : EventArgs { public FocusedColumnChangedEventArgs(TreeListColumn column, TreeListColumn oldColumn) { Column = column; OldColumn = oldColumn; } public TreeListColumn Column { get; } public TreeListColumn OldColumn { get; } }
 

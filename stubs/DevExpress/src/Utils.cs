@@ -198,11 +198,15 @@ namespace DevExpress.Utils
 
     public class ToolTipItem { public string Text { get; set; } }
     public class ToolTipTitleItem : ToolTipItem { }
+    public class ToolTipItemCollection : System.Collections.Generic.List<ToolTipItem>
+    {
+        public ToolTipItem Add(string text) { var i = new ToolTipItem { Text = text }; Add(i); return i; }
+    }
 
     /// <summary>A tool tip made of items; shown as plain text.</summary>
     public class SuperToolTip
     {
-        public System.Collections.Generic.List<ToolTipItem> Items { get; } = new System.Collections.Generic.List<ToolTipItem>();
+        public ToolTipItemCollection Items { get; } = new ToolTipItemCollection();
         public override string ToString() => string.Join(Environment.NewLine, Items.ConvertAll(i => i.Text));
     }
 }

@@ -22,6 +22,8 @@ namespace TalvoNix.UnitConversionServices
 	/// </summary>
 	public class UnitOfMeasureFactory : BusinessObjectFactory, IBareBonesFactory, IMergeableFactory
 	{
+		public const string ASSEMBLY_AND_CLASS_NAME = "TalvoNix.UnitConversionServices.UnitOfMeasureFactory";
+
 		private static readonly UnitOfMeasureFactory mInstance = new UnitOfMeasureFactory();
 
 		private static string[] mDefaultUnitsOfMeasure;
