@@ -47,7 +47,8 @@ namespace TalvoNix.DataAccess
          STARTS_WITH,
          ENDS_WITH,
          CONTAINS,
-         NOT_CONTAINS
+         NOT_CONTAINS,
+         Between
       }
       ;
 

@@ -768,6 +768,121 @@ namespace TalvoNix.JobServices {
             return null;
         }
 
+        #region Application instance
+
+        /// <summary>
+        /// Starts Excel (hidden, no alerts) once, after clearing dead instances, and listens to its
+        /// workbook events.
+        /// </summary>
+        protected override bool CreateApplicationInstance() {
+            if (mStopProcessing) {
+                return false;
+            }
+            if (mExcelApplication != null) {
+                return true;
+            }
+
+            TerminateDeadExcelInstances();
+            try {
+                mExcelApplication = new Excel.Application();
+                mExcelApplication.DisplayAlerts = false;
+                mExcelApplication.Visible = false;
+                mExcelApplication.WorkbookBeforeClose += HandleBeforeWorkbookClose;
+                mExcelApplication.WorkbookBeforeSave += HandleBeforeWorkbookSave;
+                SetWorkbookActivateHandlerEnabled(true);
+                ValidateAddIns();
+                LogManager.Log(Level.Information, "Excel version: " + mExcelApplication.Version);
+            } catch (Exception ex) {
+                LogManager.Log(ex);
+                mExcelApplication = null;
+                throw ExcelNotLoadedException();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Closes every workbook without saving and lets Excel go.
+        /// </summary>
+        public override void ShutDownInstance() {
+            if (mExcelApplication == null) {
+                return;
+            }
+            try {
+                SetWorkbookActivateHandlerEnabled(false);
+                mExcelApplication.WorkbookBeforeClose -= HandleBeforeWorkbookClose;
+                mExcelApplication.WorkbookBeforeSave -= HandleBeforeWorkbookSave;
+                mExcelApplication.Workbooks.Close();
+                mExcelApplication.Quit();
+            } catch (Exception ex) {
+                LogManager.Log(Level.Warning, ex);
+            } finally {
+                mExcelApplication = null;
+                mWorkbooksByJob.Clear();
+                mVisibleWorkbooksByJob.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Closes the job's workbook without saving. The activate handler is off meanwhile unless
+        /// the activation of the next workbook is to be handled.
+        /// </summary>
+        protected override void CloseWorkbookFile(Job job, bool fireWorkbookActivated) {
+            Excel.Workbook workbook;
+            mWorkbooksByJob.TryGetValue(job, out workbook);
+            if (workbook == null || mExcelApplication == null) {
+                return;
+            }
+
+            mExcelApplication.WorkbookBeforeClose -= HandleBeforeWorkbookClose;
+            if (!fireWorkbookActivated) {
+                SetWorkbookActivateHandlerEnabled(false);
+            }
+            try {
+                workbook.Close(false, Missing.Value, Missing.Value);
+            } finally {
+                mExcelApplication.WorkbookBeforeClose += HandleBeforeWorkbookClose;
+                if (!fireWorkbookActivated) {
+                    SetWorkbookActivateHandlerEnabled(true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Saves the job's workbook to its file when it is writable and changed, then uploads the
+        /// file with the job.
+        /// </summary>
+        protected override void SaveWorkbook(Job job) {
+            Excel.Workbook workbook = GetWorkbook(job);
+            if (workbook == null || workbook.ReadOnly || workbook.Saved) {
+                return;
+            }
+
+            // Our own save must not be redirected to the application's save.
+            mExcelApplication.WorkbookBeforeSave -= HandleBeforeWorkbookSave;
+            try {
+                workbook.Save();
+            } finally {
+                mExcelApplication.WorkbookBeforeSave += HandleBeforeWorkbookSave;
+            }
+            BusinessObjectFactory.UploadJobFile(job, GetExistingExcelFileNameNoPath(job.Code));
+        }
+
+        private bool mIsWorkbookActivateHandlerEnabled;
+
+        private void SetWorkbookActivateHandlerEnabled(bool enabled) {
+            if (mExcelApplication == null || enabled == mIsWorkbookActivateHandlerEnabled) {
+                return;
+            }
+            if (enabled) {
+                mExcelApplication.WorkbookActivate += HandleWorkbookActivated;
+            } else {
+                mExcelApplication.WorkbookActivate -= HandleWorkbookActivated;
+            }
+            mIsWorkbookActivateHandlerEnabled = enabled;
+        }
+
+        #endregion
+
         #region Exceptions
 
         public ApplicationException WorkSheetNotFoundException(string worksheetIdentifier) {

@@ -88,7 +88,7 @@ namespace TalvoNix.JobServices
 				this.mApp.DisplayAlerts = false;
 				this.mWorkbooks = this.mApp.Workbooks;
 				this.mApp.Visible = false;
-				LogManager.Log(EXCELUTILS_LOGLEVEL.INFO, "Excel version: " + this.mApp.Version);
+				LogManager.Log(EXCELUTILS_LOGLEVEL.Information, "Excel version: " + this.mApp.Version);
 			}
 			catch (Exception excep)
 			{
@@ -152,7 +152,7 @@ namespace TalvoNix.JobServices
 			 */
 			if (!File.Exists(path))
 			{
-				LogManager.Log(EXCELUTILS_LOGLEVEL.WARNING, "ExcelTool attempted to open a file that does not exist.");
+				LogManager.Log(EXCELUTILS_LOGLEVEL.Warning, "ExcelTool attempted to open a file that does not exist.");
 				return false;
 			}
 
@@ -165,7 +165,7 @@ namespace TalvoNix.JobServices
 				);
 			if (null == this.mWorkbook)
 			{
-				LogManager.Log(EXCELUTILS_LOGLEVEL.WARNING,
+				LogManager.Log(EXCELUTILS_LOGLEVEL.Warning,
 					"ExcelTool mWorkbook = null");
 			}
 			if (null != this.mWorkbook)
@@ -175,7 +175,7 @@ namespace TalvoNix.JobServices
 				// this instance cannot be used again.
 				if (editable && this.mWorkbook.ReadOnly)
 				{
-					LogManager.Log(EXCELUTILS_LOGLEVEL.WARNING,
+					LogManager.Log(EXCELUTILS_LOGLEVEL.Warning,
 						"ExcelTool opened file as read-only, needed editable.");
 					Close();
 					Quit();
@@ -185,7 +185,7 @@ namespace TalvoNix.JobServices
 					this.mWorksheet = (Excel.Worksheet)this.mWorkbook.Worksheets.get_Item(1);
 					if (null == this.mWorksheet)
 					{
-						LogManager.Log(EXCELUTILS_LOGLEVEL.WARNING,
+						LogManager.Log(EXCELUTILS_LOGLEVEL.Warning,
 							"ExcelTool mWorksheet = null");
 					}
 				}

@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Forms;
-using ExcelApp = Microsoft.Office.Interop.Excel.ApplicationClass;
 
 using TalvoNix;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
-using Microsoft.Office.Interop.Excel;
 using TalvoNix.CommonStrings;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices.GUI;

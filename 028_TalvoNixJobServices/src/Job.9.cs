@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using TalvoNix.CommonLogging;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices.BenchmarkServices;
-using TalvoNix.ResourceServices;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNixDataAccess = TalvoNix.DataAccess.DataAccessManager;
 using TalvoNix.UserInterface;

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
-using DevExpress.XtraRichEdit.Forms;
 
 namespace TalvoNix.JobServices
 {

@@ -3,12 +3,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using TalvoNix.DataAccess;
+using TalvoNix.UtilityServices.Configuration;
 using Xunit;
 
 namespace TalvoNix.JobConsolidation.Common.Tests
 {
     public class JobConsolidationStatusInfoTests
     {
+        // The data layer (its empty date) reads the application configuration, as in every process using it.
+        public JobConsolidationStatusInfoTests()
+        {
+            bool isNewVersion;
+            AppConfiguration.Initialize(LicenseUsage.None, false, "JobConsolidationTests", out isNewVersion);
+        }
+
         private static object RoundTrip(object value)
         {
             using (var stream = new MemoryStream())

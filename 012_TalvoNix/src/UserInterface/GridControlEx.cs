@@ -17,7 +17,7 @@ namespace TalvoNix.UserInterface
 	/// inserted, print options (OptionsPrintEx, SavedPageSettings, PropertyEditorForm), and
 	/// raises FocusedCellChanged whenever the focused row or column of a view changes.
 	/// </summary>
-	public class GridControlEx : GridControl
+	public partial class GridControlEx : GridControl
 	{
 		public delegate void ViewLoadedHandler(GridViewEx gridView);
 		public delegate void FocusedCellChangedHandler(GridControlEx sender, GridViewEx focusedView, GridColumn focusedColumn);

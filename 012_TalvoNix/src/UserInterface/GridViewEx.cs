@@ -15,7 +15,7 @@ namespace TalvoNix.UserInterface
 	/// ReadOnlyWhenInsertColumns from being edited on a new row, can keep rows ordered by a hidden
 	/// sort column, and raises CellValueChangedEx with the old value of a changed cell.
 	/// </summary>
-	public class GridViewEx : GridView
+	public partial class GridViewEx : GridView
 	{
 		public class CellValueChangedExEventArgs : EventArgs
 		{

@@ -176,6 +176,19 @@ namespace TalvoNix.UserInterface
 			set { SaveBooleanSetting(value, "AutoIncludeJobInConnectedAnalytics", false); }
 		}
 
+		/// <summary>
+		/// The currency remembered for new jobs; null when the user is to be asked.
+		/// </summary>
+		public static TalvoNix.DataAccess.CurrencyInfo DefaultJobCurrencyInfo
+		{
+			get
+			{
+				byte[] data = GetBinaryUserPreference("DefaultJobCurrencyInfo");
+				return data == null ? null : TalvoNix.DataAccess.CurrencyInfo.Deserialize(data);
+			}
+			set { SaveBinaryUserPreference("DefaultJobCurrencyInfo", value?.Serialize()); }
+		}
+
 		public static bool AskTotalCostQuestion
 		{
 			get { return IsCheckedByDefault("AskTotalCostQuestion", true); }

@@ -7,7 +7,7 @@ namespace TalvoNix.UserInterface
 	/// <summary>
 	/// Window helpers shared by the dialogs.
 	/// </summary>
-	public static class Utility
+	public static partial class Utility
 	{
 		/// <summary>
 		/// Shows a message box over the active main window.

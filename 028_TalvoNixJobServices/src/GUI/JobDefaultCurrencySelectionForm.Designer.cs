@@ -106,9 +106,12 @@ namespace TalvoNix.UserInterface {
 			this.pnlNewCurrency.Controls.Add(this.cboDecimalSymbol);
 			this.pnlNewCurrency.Controls.Add(this.label7);
 			this.pnlNewCurrency.Controls.Add(this.cboDigitGroupingSeparator);
+			this.pnlNewCurrency.Controls.Add(this.label8);
+			this.pnlNewCurrency.Controls.Add(this.cboDigitGrouping);
+			this.pnlNewCurrency.Controls.Add(this.btnClear);
 			this.pnlNewCurrency.Location = new System.Drawing.Point(28, 118);
 			this.pnlNewCurrency.Name = "pnlNewCurrency";
-			this.pnlNewCurrency.Size = new System.Drawing.Size(332, 192);
+			this.pnlNewCurrency.Size = new System.Drawing.Size(332, 216);
 			this.pnlNewCurrency.TabIndex = 5;
 			// 
 			// label1
@@ -219,21 +222,21 @@ namespace TalvoNix.UserInterface {
 			// label8
 			// 
 			this.label8.AutoSize = true;
-			this.label8.Location = new System.Drawing.Point(12, 321);
+			this.label8.Location = new System.Drawing.Point(0, 192);
 			this.label8.Name = "label8";
 			this.label8.TabIndex = 20;
 			this.label8.Text = "Digit grouping:";
 			// 
 			// cboDigitGrouping
 			// 
-			this.cboDigitGrouping.Location = new System.Drawing.Point(158, 318);
+			this.cboDigitGrouping.Location = new System.Drawing.Point(130, 189);
 			this.cboDigitGrouping.Name = "cboDigitGrouping";
 			this.cboDigitGrouping.Size = new System.Drawing.Size(130, 20);
 			this.cboDigitGrouping.TabIndex = 21;
 			// 
 			// btnClear
 			// 
-			this.btnClear.Location = new System.Drawing.Point(295, 317);
+			this.btnClear.Location = new System.Drawing.Point(267, 188);
 			this.btnClear.Name = "btnClear";
 			this.btnClear.Size = new System.Drawing.Size(65, 23);
 			this.btnClear.TabIndex = 22;
@@ -241,7 +244,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// chkRemember
 			// 
-			this.chkRemember.Location = new System.Drawing.Point(12, 350);
+			this.chkRemember.Location = new System.Drawing.Point(12, 344);
 			this.chkRemember.Name = "chkRemember";
 			this.chkRemember.Size = new System.Drawing.Size(348, 20);
 			this.chkRemember.TabIndex = 23;
@@ -250,7 +253,7 @@ namespace TalvoNix.UserInterface {
 			// btnOK
 			// 
 			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.btnOK.Location = new System.Drawing.Point(204, 380);
+			this.btnOK.Location = new System.Drawing.Point(204, 374);
 			this.btnOK.Name = "btnOK";
 			this.btnOK.Size = new System.Drawing.Size(75, 23);
 			this.btnOK.TabIndex = 24;
@@ -259,7 +262,7 @@ namespace TalvoNix.UserInterface {
 			// btnCancel
 			// 
 			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.btnCancel.Location = new System.Drawing.Point(285, 380);
+			this.btnCancel.Location = new System.Drawing.Point(285, 374);
 			this.btnCancel.Name = "btnCancel";
 			this.btnCancel.Size = new System.Drawing.Size(75, 23);
 			this.btnCancel.TabIndex = 25;
@@ -269,7 +272,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			this.AcceptButton = this.btnOK;
 			this.CancelButton = this.btnCancel;
-			this.ClientSize = new System.Drawing.Size(372, 415);
+			this.ClientSize = new System.Drawing.Size(372, 409);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
@@ -280,9 +283,6 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.cboCurrencies);
 			this.Controls.Add(this.rbUseNew);
 			this.Controls.Add(this.pnlNewCurrency);
-			this.Controls.Add(this.label8);
-			this.Controls.Add(this.cboDigitGrouping);
-			this.Controls.Add(this.btnClear);
 			this.Controls.Add(this.chkRemember);
 			this.Controls.Add(this.btnOK);
 			this.Controls.Add(this.btnCancel);

@@ -13,8 +13,6 @@ namespace TalvoNix.UserInterface {
 		/// </summary>
 		protected void EnableNewCurrencyControls(bool enabled) {
 			pnlNewCurrency.Enabled = enabled;
-			cboDigitGrouping.Enabled = enabled;
-			btnClear.Enabled = enabled;
 		}
 	}
 }

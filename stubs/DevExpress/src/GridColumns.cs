@@ -177,7 +177,21 @@ namespace DevExpress.XtraGrid.Columns
         public GridColumn AddField(string fieldName) { var c = View?.CreateColumn() ?? new GridColumn(); c.FieldName = fieldName; Add(c); return c; }
         public GridColumn AddVisible(string fieldName) { var c = AddField(fieldName); c.Visible = true; return c; }
         public GridColumn AddVisible(string fieldName, string caption) { var c = AddVisible(fieldName); c.Caption = caption; return c; }
-        public void AddRange(GridColumn[] columns) { View?.BeginUpdate(); try { foreach (var c in columns) Add(c); } finally { View?.EndUpdate(); } }
+        /// <summary>Adds columns keeping the VisibleIndex each was given (designer code sets them before adding).</summary>
+        public void AddRange(GridColumn[] columns)
+        {
+            View?.BeginUpdate();
+            try
+            {
+                var wanted = columns.ToDictionary(c => c, c => c.VisibleIndex);
+                foreach (var c in columns) { c.SetVisibleIndexDirect(-1); Add(c); }
+                var order = this.Where(c => c.Visible).Select(c => Tuple.Create(c, c.VisibleIndex))
+                    .Concat(columns.Where(c => wanted[c] >= 0).Select(c => Tuple.Create(c, wanted[c])))
+                    .OrderBy(t => t.Item2).Select(t => t.Item1).ToList();
+                for (int i = 0; i < order.Count; i++) order[i].SetVisibleIndexDirect(i);
+            }
+            finally { View?.EndUpdate(); }
+        }
         public void Insert(int index, GridColumn column) => List.Insert(index, column);
         public void Remove(GridColumn column) { if (List.Contains(column)) List.Remove(column); }
         public bool Contains(GridColumn column) => List.Contains(column);

@@ -106,7 +106,7 @@ namespace DevExpress.XtraGrid
         void BindViews()
         {
             if (initCount > 0) return;
-            if (mainView is ColumnView cv) cv.SetDataSource(dataSource, dataMember);
+            if (MainView is ColumnView cv) cv.SetDataSource(dataSource, dataMember);
             UpdateFooter();
         }
 
@@ -164,7 +164,7 @@ namespace DevExpress.XtraGrid
         {
             var table = new List<string[]>();
             columns = new List<Columns.GridColumn>();
-            if (!(mainView is ColumnView cv)) return table;
+            if (!(MainView is ColumnView cv)) return table;
             columns = cv.VisibleColumnsOrdered.ToList();
             var cols = columns;
             table.Add(cols.Select(c => c.GetCaption()).ToArray());

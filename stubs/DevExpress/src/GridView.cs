@@ -147,7 +147,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public GridView(GridControl ownerGrid) { Init(); GridControl = ownerGrid; }
         void Init()
         {
-            OptionsView.Changed = () => ApplyOptions();
+            OptionsView.Changed = () => { ApplyOptions(); if (dgv != null && !IsLockUpdate && !IsLoading) OnRowsChanged(true); };
             OptionsSelection.Changed = () => ApplyOptions();
         }
 
@@ -205,6 +205,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             dgv.CellValueNeeded += HandleCellValueNeeded;
             dgv.CellFormatting += HandleCellFormatting;
             dgv.CellPainting += HandleCellPainting;
+            dgv.RowPostPaint += HandleRowPostPaint;
             dgv.CurrentCellChanged += HandleCurrentCellChanged;
             dgv.SelectionChanged += HandleSelectionChanged;
             dgv.ColumnHeaderMouseClick += HandleHeaderClick;
@@ -237,6 +238,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             dgv.CellValueNeeded -= HandleCellValueNeeded;
             dgv.CellFormatting -= HandleCellFormatting;
             dgv.CellPainting -= HandleCellPainting;
+            dgv.RowPostPaint -= HandleRowPostPaint;
             dgv.CurrentCellChanged -= HandleCurrentCellChanged;
             dgv.SelectionChanged -= HandleSelectionChanged;
             dgv.ColumnHeaderMouseClick -= HandleHeaderClick;
@@ -264,8 +266,11 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>The editor is placed on the grid control, over the cell.</summary>
         Control EditorHost => (Control)dgv?.Parent ?? dgv;
         bool HasNewItemRow => OptionsView.NewItemRowPosition != NewItemRowPosition.None && Editable && DataList is IBindingList bl && bl.AllowNew;
-        int DgvIndexToHandle(int index) => index < 0 ? GridControl.InvalidRowHandle : index < RowCount ? index : (HasNewItemRow ? GridControl.NewItemRowHandle : GridControl.InvalidRowHandle);
-        int HandleToDgvIndex(int handle) => handle == GridControl.NewItemRowHandle ? (HasNewItemRow ? RowCount : -1) : IsValidRowHandle(handle) ? handle : -1;
+        int ShownCount => Display?.Count ?? RowCount;
+        int DgvIndexToHandle(int index) => index < 0 ? GridControl.InvalidRowHandle : index < ShownCount ? (Display != null ? Display[index] : index) : (HasNewItemRow ? GridControl.NewItemRowHandle : GridControl.InvalidRowHandle);
+        int HandleToDgvIndex(int handle) => handle == GridControl.NewItemRowHandle ? (HasNewItemRow ? ShownCount : -1) : !IsValidRowHandle(handle) ? -1 : Display != null ? Display.IndexOf(handle) : handle;
+        internal override IEnumerable<GridSummaryItem> GroupSummaryItems => GroupSummary;
+        internal override bool AutoExpandGroups => OptionsBehavior.AutoExpandAllGroups;
         GridColumn ColumnOf(int dgvColumnIndex) => dgv != null && dgvColumnIndex >= 0 && dgvColumnIndex < dgv.Columns.Count ? dgv.Columns[dgvColumnIndex].Tag as GridColumn : null;
         int DgvColumnIndex(GridColumn c) { if (dgv == null || c == null) return -1; foreach (DataGridViewColumn dc in dgv.Columns) if (dc.Tag == c) return dc.Index; return -1; }
 
@@ -334,7 +339,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 syncing = true;
                 try
                 {
-                    int n = RowCount + (HasNewItemRow ? 1 : 0);
+                    int n = ShownCount + (HasNewItemRow ? 1 : 0);
                     if (dgv.RowCount != n) { if (n == 0) dgv.Rows.Clear(); else dgv.RowCount = n; RaiseRowCountChanged(); }
                     foreach (DataGridViewColumn dc in dgv.Columns)
                         if (dc.Tag is GridColumn c) dc.HeaderCell.SortGlyphDirection = c.SortOrder == ColumnSortOrder.Ascending ? SortOrder.Ascending : c.SortOrder == ColumnSortOrder.Descending ? SortOrder.Descending : SortOrder.None;
@@ -364,7 +369,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             int h = DgvIndexToHandle(e.RowIndex);
             var c = ColumnOf(e.ColumnIndex);
-            if (c == null || !IsValidRowHandle(h)) { e.Value = null; return; }
+            if (c == null || !IsDataHandle(h)) { e.Value = null; return; }
             object v = GetRowCellValue(h, c);
             if (dgv.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn)
             {
@@ -380,7 +385,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             int h = DgvIndexToHandle(e.RowIndex);
             var c = ColumnOf(e.ColumnIndex);
             if (c == null) return;
-            if (!IsValidRowHandle(h)) { if (!(dgv.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn)) { e.Value = ""; e.FormattingApplied = true; } return; }
+            if (!IsDataHandle(h)) { if (!(dgv.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn)) { e.Value = ""; e.FormattingApplied = true; } if (IsGroupRow(h)) { var ga = new AppearanceObject(); ga.BackColor = SystemColors.Control; ga.Assign(Appearance.GroupRow); ga.ApplyTo(e.CellStyle); if (!ga.Options.UseBackColor) e.CellStyle.BackColor = SystemColors.Control; } return; }
             object raw = GetRowCellValue(h, c);
             if (!(dgv.Columns[e.ColumnIndex] is DataGridViewCheckBoxColumn))
             {
@@ -432,7 +437,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             }
             int h = DgvIndexToHandle(e.RowIndex);
-            if (CustomDrawCell == null || !IsValidRowHandle(h)) return;
+            if (IsGroupRow(h)) { e.PaintBackground(e.ClipBounds, false); e.Handled = true; return; }
+            if (CustomDrawCell == null || !IsDataHandle(h)) return;
             var ca = new AppearanceObject();
             ca.BackColor = e.CellStyle.BackColor; ca.ForeColor = e.CellStyle.ForeColor; ca.Font = e.CellStyle.Font;
             ca.Options.UseBackColor = ca.Options.UseForeColor = false;
@@ -453,6 +459,17 @@ namespace DevExpress.XtraGrid.Views.Grid
                 TextRenderer.DrawText(e.Graphics, a.DisplayText, ca.Font, Rectangle.Inflate(e.CellBounds, -2, 0), sel ? e.CellStyle.SelectionForeColor : ca.ForeColor, flags);
                 e.Handled = true;
             }
+        }
+
+        /// <summary>Writes a group row's text across the row, indented by its level, with its expand sign.</summary>
+        void HandleRowPostPaint(object sender, DataGridViewRowPostPaintEventArgs e)
+        {
+            int h = DgvIndexToHandle(e.RowIndex);
+            if (!IsGroupRow(h)) return;
+            var g = GetGroup(h);
+            int x = e.RowBounds.Left + (dgv.RowHeadersVisible ? dgv.RowHeadersWidth : 0) + 4 + g.Level * 16 - dgv.HorizontalScrollingOffset;
+            var r = new Rectangle(x, e.RowBounds.Top, Math.Max(0, e.RowBounds.Right - x), e.RowBounds.Height);
+            TextRenderer.DrawText(e.Graphics, (GetRowExpanded(h) ? "\u2212 " : "+ ") + GetGroupRowDisplayText(h), dgv.Font, r, SystemColors.ControlText, TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
         }
 
         void HandleCurrentCellChanged(object sender, EventArgs e)
@@ -482,8 +499,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             if (dgv == null || !MultiSelect) return;
             SelectedSet.Clear();
-            if (dgv.SelectionMode == DataGridViewSelectionMode.FullRowSelect) { foreach (DataGridViewRow r in dgv.SelectedRows) if (IsValidRowHandle(r.Index)) SelectedSet.Add(r.Index); }
-            else foreach (DataGridViewCell cell in dgv.SelectedCells) if (IsValidRowHandle(cell.RowIndex)) SelectedSet.Add(cell.RowIndex);
+            if (dgv.SelectionMode == DataGridViewSelectionMode.FullRowSelect) { foreach (DataGridViewRow r in dgv.SelectedRows) { int h = DgvIndexToHandle(r.Index); if (IsValidRowHandle(h)) SelectedSet.Add(h); } }
+            else foreach (DataGridViewCell cell in dgv.SelectedCells) { int h = DgvIndexToHandle(cell.RowIndex); if (IsValidRowHandle(h)) SelectedSet.Add(h); }
         }
         internal override bool HasUiSelection => dgv != null && dgv.SelectedCells.Count > 0;
         internal override void OnSelectionChangedByCode()
@@ -491,7 +508,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (dgv != null && MultiSelect)
             {
                 syncing = true;
-                try { dgv.ClearSelection(); foreach (var h in SelectedSet) if (h < dgv.RowCount) dgv.Rows[h].Selected = true; }
+                try { dgv.ClearSelection(); foreach (var h in SelectedSet) { int r = HandleToDgvIndex(h); if (r >= 0 && r < dgv.RowCount) dgv.Rows[r].Selected = true; } }
                 finally { syncing = false; }
             }
             base.OnSelectionChangedByCode();
@@ -524,6 +541,11 @@ namespace DevExpress.XtraGrid.Views.Grid
                     menu.Items.Add(new Utils.Menu.DXMenuItem("Sort Descending", (s, e) => { foreach (var o in Columns) o.SetSortDirect(ColumnSortOrder.None, -1); c.SetSortDirect(ColumnSortOrder.Descending, 0); OnSortChanged(); }));
                     menu.Items.Add(new Utils.Menu.DXMenuItem("Clear Sorting", (s, e) => ClearSorting()));
                 }
+                if (c.OptionsColumn.AllowGroup && OptionsCustomization.AllowGroup)
+                {
+                    if (c.GroupIndex < 0) menu.Items.Add(new Utils.Menu.DXMenuItem("Group By This Column", (s, e) => c.GroupIndex = Columns.Count(x => x.GroupIndex >= 0)));
+                    else menu.Items.Add(new Utils.Menu.DXMenuItem("Ungroup", (s, e) => c.UnGroup()));
+                }
                 if (c.OptionsFilter.AllowFilter && OptionsCustomization.AllowFilter)
                 {
                     var values = new List<object>();
@@ -550,6 +572,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (e.RowIndex < 0) return;
             int h = DgvIndexToHandle(e.RowIndex);
             var c = ColumnOf(e.ColumnIndex);
+            if (IsGroupRow(h) && e.Button == MouseButtons.Left) { SetRowExpanded(h, !GetRowExpanded(h)); return; }
             if (e.Button == MouseButtons.Right)
             {
                 var args = new PopupMenuShowingEventArgs(GridMenuType.Row, CalcHitInfo(dgv.PointToClient(Control.MousePosition)), dgv.PointToClient(Control.MousePosition)) { Menu = new Utils.Menu.DXPopupMenu() };
@@ -579,7 +602,9 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             RaiseKeyDown(e);
             if (e.Handled) return;
-            if (e.KeyCode == Keys.F2 || (e.KeyCode == Keys.Enter && activeEditor == null && Editable)) { ShowEditor(); e.Handled = true; }
+            if (IsGroupRow(FocusedRowHandle) && (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Add || e.KeyCode == Keys.Subtract || e.KeyCode == Keys.Right || e.KeyCode == Keys.Left))
+            { SetRowExpanded(FocusedRowHandle, e.KeyCode == Keys.Enter ? !GetRowExpanded(FocusedRowHandle) : e.KeyCode == Keys.Add || e.KeyCode == Keys.Right); e.Handled = true; }
+            else if (e.KeyCode == Keys.F2 || (e.KeyCode == Keys.Enter && activeEditor == null && Editable)) { ShowEditor(); e.Handled = true; }
             else if (e.KeyCode == Keys.Space && FocusedColumn != null && dgv.CurrentCell?.OwningColumn is DataGridViewCheckBoxColumn) { ToggleCheck(FocusedRowHandle, FocusedColumn); e.Handled = true; }
             else if (e.KeyCode == Keys.Delete && e.Control && OptionsBehavior.AllowDeleteRows && Editable) { DeleteSelectedRows(); e.Handled = true; }
         }
@@ -645,7 +670,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             if (c == null || !Editable || !c.OptionsColumn.AllowEdit || c.OptionsColumn.ReadOnly) return false;
             if (h == GridControl.NewItemRowHandle) return true;
-            if (!IsValidRowHandle(h)) return false;
+            if (!IsDataHandle(h)) return false;
             var pd = GetProperty(c.FieldName);
             return pd == null ? c.IsUnbound : !pd.IsReadOnly;
         }
@@ -655,7 +680,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var ri = base.GetRowCellRepositoryItem(rowHandle, column, forEditing);
             if (CustomRowCellEdit != null)
             {
-                var e = new CustomRowCellEditEventArgs(rowHandle, column, ri) { CellValue = IsValidRowHandle(rowHandle) ? GetRowCellValue(rowHandle, column) : null };
+                var e = new CustomRowCellEditEventArgs(rowHandle, column, ri) { CellValue = IsDataHandle(rowHandle) ? GetRowCellValue(rowHandle, column) : null };
                 CustomRowCellEdit(this, e);
                 ri = e.RepositoryItem;
             }
@@ -680,7 +705,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (ri != null) editor.Properties.Assign(ri);
             if (ri == null && c.DisplayFormat.FormatType != FormatType.None) editor.Properties.DisplayFormat.Assign(c.DisplayFormat);
             editor.Syncing = true;
-            try { editor.EditValue = IsValidRowHandle(h) ? GetRowCellValue(h, c) : null; } finally { editor.Syncing = false; }
+            try { editor.EditValue = IsDataHandle(h) ? GetRowCellValue(h, c) : null; } finally { editor.Syncing = false; }
             editor.UpdateInner();
             editor.IsModified = false;
             activeEditor = editor; editorRow = h; editorColumn = c;
@@ -843,26 +868,17 @@ namespace DevExpress.XtraGrid.Views.Grid
             for (int h = 0; h < n; h++) w = Math.Max(w, TextRenderer.MeasureText(GetRowCellDisplayText(h, c), font).Width + 10);
             return w;
         }
-        public void ExpandAllGroups() { }
-        public void CollapseAllGroups() { }
         public void CollapseAllDetails() { }
         public void ExpandMasterRow(int rowHandle) { }
         public void CollapseMasterRow(int rowHandle) { }
         public void SetMasterRowExpanded(int rowHandle, bool expand) { }
         public bool GetMasterRowExpanded(int rowHandle) => false;
-        public void SetRowExpanded(int rowHandle, bool expanded) { }
-        public bool GetRowExpanded(int rowHandle) => true;
-        public int GetRowLevel(int rowHandle) => 0;
-        public int GetChildRowCount(int rowHandle) => 0;
-        public int GetChildRowHandle(int rowHandle, int childIndex) => GridControl.InvalidRowHandle;
-        public int GetParentRowHandle(int rowHandle) => GridControl.InvalidRowHandle;
-        public string GetGroupRowDisplayText(int rowHandle) => "";
 
         /// <summary>True for a row whose data source row has detail lists (IRelationList) that are not empty.</summary>
-        public bool IsMasterRow(int rowHandle) => DataList is IRelationList rl && rl.RelationCount > 0 && IsValidRowHandle(rowHandle);
+        public bool IsMasterRow(int rowHandle) => DataList is IRelationList rl && rl.RelationCount > 0 && IsDataHandle(rowHandle);
         public bool IsMasterRowEmpty(int rowHandle)
         {
-            if (!(DataList is IRelationList rl) || !IsValidRowHandle(rowHandle)) return true;
+            if (!(DataList is IRelationList rl) || !IsDataHandle(rowHandle)) return true;
             for (int i = 0; i < rl.RelationCount; i++) if (!rl.IsMasterRowEmpty(GetDataSourceRowIndex(rowHandle), i)) return false;
             return true;
         }

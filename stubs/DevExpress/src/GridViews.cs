@@ -205,7 +205,7 @@ namespace DevExpress.XtraGrid.Views.Base
         internal void RebuildRows(bool resetFocus)
         {
             int prevHandle = focusedRowHandle;
-            int focusedListIndex = IsValidRowHandle(focusedRowHandle) ? rows[focusedRowHandle] : -1;
+            int focusedListIndex = IsDataHandle(focusedRowHandle) ? rows[focusedRowHandle] : -1;
             var filters = Columns.Where(c => !c.FilterInfo.IsEmpty).ToList();
             var crit = activeFilterEnabled && !string.IsNullOrEmpty(activeFilterString) ? Data.Filtering.CriteriaOperator.Parse(activeFilterString) : null;
             var result = new List<int>(list.Count);
@@ -240,7 +240,8 @@ namespace DevExpress.XtraGrid.Views.Base
                 });
             }
             rows = result;
-            selected.RemoveWhere(h => h >= rows.Count);
+            BuildGroups();
+            selected.RemoveWhere(h => !IsValidRowHandle(h));
             int newHandle = resetFocus || focusedListIndex < 0 ? (rows.Count > 0 ? 0 : GridControl.InvalidRowHandle) : rows.IndexOf(focusedListIndex);
             if (newHandle < 0 && rows.Count > 0) newHandle = Math.Min(Math.Max(prevHandle, 0), rows.Count - 1);
             if (newHandle < 0) newHandle = GridControl.InvalidRowHandle;
@@ -274,27 +275,33 @@ namespace DevExpress.XtraGrid.Views.Base
         // ---------------------------------------------------------------- rows
         public int RowCount => rows.Count;
         public int DataRowCount => rows.Count;
-        public bool IsValidRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < rows.Count;
-        public bool IsDataRow(int rowHandle) => IsValidRowHandle(rowHandle);
-        public virtual bool IsGroupRow(int rowHandle) => false;
+        internal bool IsDataHandle(int rowHandle) => rowHandle >= 0 && rowHandle < rows.Count;
+        /// <summary>A data row (0..) or a group row (-1, -2, ...).</summary>
+        public bool IsValidRowHandle(int rowHandle) => IsDataHandle(rowHandle) || IsGroupRow(rowHandle);
+        public bool IsDataRow(int rowHandle) => IsDataHandle(rowHandle);
+        public bool IsGroupRow(int rowHandle) => rowHandle < 0 && rowHandle > -1000000 && -rowHandle - 1 < groups.Count;
         public bool IsNewItemRow(int rowHandle) => rowHandle == GridControl.NewItemRowHandle;
         public bool IsFilterRow(int rowHandle) => rowHandle == GridControl.AutoFilterRowHandle;
-        public int GetDataSourceRowIndex(int rowHandle) => IsValidRowHandle(rowHandle) ? rows[rowHandle] : -1;
+        public int GetDataSourceRowIndex(int rowHandle) => IsDataHandle(rowHandle) ? rows[rowHandle] : -1;
         public int GetRowHandle(int dataSourceIndex) { int h = rows.IndexOf(dataSourceIndex); return h < 0 ? GridControl.InvalidRowHandle : h; }
-        public int GetVisibleIndex(int rowHandle) => IsValidRowHandle(rowHandle) ? rowHandle : -1;
-        public int GetVisibleRowHandle(int visibleIndex) => IsValidRowHandle(visibleIndex) ? visibleIndex : GridControl.InvalidRowHandle;
-        public object GetRow(int rowHandle) => IsValidRowHandle(rowHandle) ? list[rows[rowHandle]] : null;
+        public int GetVisibleIndex(int rowHandle) => IsDataHandle(rowHandle) ? rowHandle : -1;
+        public int GetVisibleRowHandle(int visibleIndex) => IsDataHandle(visibleIndex) ? visibleIndex : GridControl.InvalidRowHandle;
+        public object GetRow(int rowHandle) => IsDataHandle(rowHandle) ? list[rows[rowHandle]] : null;
         public DataRow GetDataRow(int rowHandle) => (GetRow(rowHandle) as DataRowView)?.Row ?? GetRow(rowHandle) as DataRow;
         public object GetFocusedRow() => GetRow(FocusedRowHandle);
         public DataRow GetFocusedDataRow() => GetDataRow(FocusedRowHandle);
         public int LocateByValue(string fieldName, object value) { var c = Columns.ColumnByFieldName(fieldName); for (int h = 0; h < rows.Count; h++) if (Equals(c != null ? GetRowCellValue(h, c) : GetProperty(fieldName)?.GetValue(list[rows[h]]), value)) return h; return GridControl.InvalidRowHandle; }
 
-        public object GetRowCellValue(int rowHandle, GridColumn column) => IsValidRowHandle(rowHandle) ? GetListValue(rows[rowHandle], column) : null;
+        public object GetRowCellValue(int rowHandle, GridColumn column)
+        {
+            if (IsGroupRow(rowHandle)) { var g = groups[-rowHandle - 1]; return g.Column == column ? g.Value : null; }
+            return IsDataHandle(rowHandle) ? GetListValue(rows[rowHandle], column) : null;
+        }
         public object GetRowCellValue(int rowHandle, string fieldName)
         {
             var c = Columns.ColumnByFieldName(fieldName);
             if (c != null) return GetRowCellValue(rowHandle, c);
-            return IsValidRowHandle(rowHandle) ? GetProperty(fieldName)?.GetValue(list[rows[rowHandle]]) : null;
+            return IsDataHandle(rowHandle) ? GetProperty(fieldName)?.GetValue(list[rows[rowHandle]]) : null;
         }
         public object GetListSourceRowCellValue(int listSourceRowIndex, GridColumn column) => GetListValue(listSourceRowIndex, column);
         public object GetListSourceRowCellValue(int listSourceRowIndex, string fieldName) => GetListValue(listSourceRowIndex, Columns.ColumnByFieldName(fieldName) ?? new GridColumn { FieldName = fieldName });
@@ -307,7 +314,7 @@ namespace DevExpress.XtraGrid.Views.Base
         {
             if (column == null) return;
             if (rowHandle == GridControl.NewItemRowHandle) rowHandle = AddNewRowInternal();
-            if (!IsValidRowHandle(rowHandle)) return;
+            if (!IsDataHandle(rowHandle)) return;
             CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column, value));
             int listIndex = rows[rowHandle];
             object row = list[listIndex];
@@ -385,6 +392,99 @@ namespace DevExpress.XtraGrid.Views.Base
         }
         static readonly RepositoryItemCheckEdit DefaultCheck = new RepositoryItemCheckEdit();
 
+        // ---------------------------------------------------------------- groups
+        /// <summary>A group row: the rows sharing a value of a grouped column (handle -1, -2, ...).</summary>
+        internal sealed class GroupInfo
+        {
+            public int Handle, Level, Parent = GridControl.InvalidRowHandle;
+            public GridColumn Column;
+            public object Value;
+            public string Key;
+            public readonly List<int> Children = new List<int>();
+            public readonly List<int> DataRows = new List<int>();
+        }
+        readonly List<GroupInfo> groups = new List<GroupInfo>();
+        readonly List<int> topLevel = new List<int>();
+        readonly Dictionary<string, bool> expanded = new Dictionary<string, bool>();
+        internal List<int> Display { get; private set; }
+        internal bool HasGroups => groups.Count > 0;
+        internal virtual bool AutoExpandGroups => false;
+
+        void BuildGroups()
+        {
+            groups.Clear(); topLevel.Clear();
+            var groupCols = Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex).ToList();
+            if (groupCols.Count > 0) Build(Enumerable.Range(0, rows.Count).ToList(), 0, null, groupCols, "");
+            RebuildDisplay();
+        }
+
+        void Build(List<int> handles, int level, GroupInfo parent, List<GridColumn> groupCols, string keyPrefix)
+        {
+            var target = parent?.Children ?? topLevel;
+            if (level == groupCols.Count) { target.AddRange(handles); return; }
+            var col = groupCols[level];
+            int i = 0;
+            while (i < handles.Count)
+            {
+                object v = GetListValue(rows[handles[i]], col);
+                int j = i + 1;
+                while (j < handles.Count && CompareValues(GetListValue(rows[handles[j]], col), v) == 0) j++;
+                var g = new GroupInfo { Handle = -(groups.Count + 1), Level = level, Column = col, Value = v, Parent = parent?.Handle ?? GridControl.InvalidRowHandle, Key = keyPrefix + "|" + col.FieldName + "=" + Convert.ToString(v) };
+                groups.Add(g);
+                target.Add(g.Handle);
+                var run = handles.GetRange(i, j - i);
+                g.DataRows.AddRange(run);
+                Build(run, level + 1, g, groupCols, g.Key);
+                i = j;
+            }
+        }
+
+        /// <summary>The shown sequence of rows: group rows, and the children of expanded groups.</summary>
+        internal void RebuildDisplay()
+        {
+            if (groups.Count == 0) { Display = null; return; }
+            var d = new List<int>();
+            void add(List<int> hs) { foreach (var h in hs) { d.Add(h); if (h < 0 && GetRowExpanded(h)) add(groups[-h - 1].Children); } }
+            add(topLevel);
+            Display = d;
+        }
+
+        public bool GetRowExpanded(int rowHandle) => IsGroupRow(rowHandle) && (expanded.TryGetValue(groups[-rowHandle - 1].Key, out var e) ? e : AutoExpandGroups);
+        public void SetRowExpanded(int rowHandle, bool expand) => SetRowExpanded(rowHandle, expand, false);
+        public void SetRowExpanded(int rowHandle, bool expand, bool recursive)
+        {
+            if (!IsGroupRow(rowHandle)) return;
+            var g = groups[-rowHandle - 1];
+            expanded[g.Key] = expand;
+            if (recursive) foreach (var c in g.Children) if (c < 0) SetRowExpanded(c, expand, true);
+            RebuildDisplay();
+            OnRowsChanged(true);
+        }
+        public void ExpandAllGroups() { foreach (var g in groups) expanded[g.Key] = true; RebuildDisplay(); OnRowsChanged(true); }
+        public void CollapseAllGroups() { foreach (var g in groups) expanded[g.Key] = false; RebuildDisplay(); OnRowsChanged(true); }
+        public int GetRowLevel(int rowHandle) => IsGroupRow(rowHandle) ? groups[-rowHandle - 1].Level : Columns.Count(c => c.GroupIndex >= 0);
+        public int GetChildRowCount(int rowHandle) => IsGroupRow(rowHandle) ? groups[-rowHandle - 1].Children.Count : 0;
+        public int GetChildRowHandle(int rowHandle, int childIndex) => IsGroupRow(rowHandle) && childIndex >= 0 && childIndex < groups[-rowHandle - 1].Children.Count ? groups[-rowHandle - 1].Children[childIndex] : GridControl.InvalidRowHandle;
+        public int GetParentRowHandle(int rowHandle)
+        {
+            if (IsGroupRow(rowHandle)) return groups[-rowHandle - 1].Parent;
+            foreach (var g in groups) if (g.Children.Contains(rowHandle)) return g.Handle;
+            return GridControl.InvalidRowHandle;
+        }
+        internal GroupInfo GetGroup(int rowHandle) => IsGroupRow(rowHandle) ? groups[-rowHandle - 1] : null;
+        internal object GetGroupRowValue(int rowHandle) => GetGroup(rowHandle)?.Value;
+
+        /// <summary>"Caption: value (count)" and the group summaries.</summary>
+        public string GetGroupRowDisplayText(int rowHandle)
+        {
+            var g = GetGroup(rowHandle);
+            if (g == null) return "";
+            var text = g.Column.GetCaption() + ": " + GetDisplayText(g.DataRows.FirstOrDefault(), g.Column, g.Value) + " (" + g.DataRows.Count + ")";
+            foreach (var item in GroupSummaryItems) text += "  " + item.GetDisplayText(CalcSummary(item, g.DataRows), false);
+            return text;
+        }
+        internal virtual IEnumerable<GridSummaryItem> GroupSummaryItems => Enumerable.Empty<GridSummaryItem>();
+
         // ---------------------------------------------------------------- focus & selection
         public virtual int FocusedRowHandle
         {
@@ -432,7 +532,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public bool IsRowSelected(int rowHandle) => MultiSelect ? GetSelectedRows().Contains(rowHandle) : rowHandle == focusedRowHandle;
         public void SelectRow(int rowHandle) { if (!IsValidRowHandle(rowHandle)) return; SyncSelectionFromUi(); if (selected.Add(rowHandle)) OnSelectionChangedByCode(); }
         public void UnselectRow(int rowHandle) { SyncSelectionFromUi(); if (selected.Remove(rowHandle)) OnSelectionChangedByCode(); }
-        public void SelectRange(int start, int end) { SyncSelectionFromUi(); for (int h = Math.Min(start, end); h <= Math.Max(start, end); h++) if (IsValidRowHandle(h)) selected.Add(h); OnSelectionChangedByCode(); }
+        public void SelectRange(int start, int end) { SyncSelectionFromUi(); for (int h = Math.Min(start, end); h <= Math.Max(start, end); h++) if (IsDataHandle(h)) selected.Add(h); OnSelectionChangedByCode(); }
         public virtual void SelectAll() { for (int h = 0; h < rows.Count; h++) selected.Add(h); OnSelectionChangedByCode(); }
         public void ClearSelection() { if (selected.Count == 0 && !HasUiSelection) return; selected.Clear(); OnSelectionChangedByCode(); }
         internal HashSet<int> SelectedSet => selected;
@@ -463,7 +563,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public void AddNewRow() => AddNewRowInternal();
         public void DeleteRow(int rowHandle)
         {
-            if (!IsValidRowHandle(rowHandle)) return;
+            if (!IsDataHandle(rowHandle)) return;
             int i = rows[rowHandle];
             if (list is IBindingList bl && !bl.AllowRemove) return;
             list.RemoveAt(i);
@@ -636,7 +736,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public int VisibleCount => view.RowCount;
         public int ListSourceRowCount => view.DataList.Count;
         public DataColumnSortInfoCollection SortInfo => new DataColumnSortInfoCollection(view);
-        public object GetGroupRowValue(int rowHandle) => null;
+        public object GetGroupRowValue(int rowHandle) => view.GetGroupRowValue(rowHandle);
         public object GetRow(int rowHandle) => view.GetRow(rowHandle);
         public object GetRowValue(int rowHandle, string fieldName) => view.GetRowCellValue(rowHandle, fieldName);
         public int GetListSourceRowIndex(int rowHandle) => view.GetDataSourceRowIndex(rowHandle);

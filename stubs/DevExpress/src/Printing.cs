@@ -46,8 +46,24 @@ namespace DevExpress.XtraPrinting
         {
             ps.Landscape = landscape;
             ps.Margins = (Margins)margins.Clone();
-            foreach (PaperSize size in ps.PrinterSettings.PaperSizes) if (size.Kind == paperKind) { ps.PaperSize = size; break; }
+            try { foreach (PaperSize size in ps.PrinterSettings.PaperSizes) if (size.Kind == paperKind) { ps.PaperSize = size; break; } }
+            catch (InvalidPrinterException) { var s = PaperSizeOf(paperKind); ps.PaperSize = new PaperSize(paperKind.ToString(), s.Width, s.Height); }
         }
+
+        /// <summary>Paper size in hundredths of an inch (portrait).</summary>
+        internal static Size PaperSizeOf(PaperKind kind)
+        {
+            switch (kind)
+            {
+                case PaperKind.A4: return new Size(827, 1169);
+                case PaperKind.A3: return new Size(1169, 1654);
+                case PaperKind.Legal: return new Size(850, 1400);
+                case PaperKind.Tabloid: return new Size(1100, 1700);
+                default: return new Size(850, 1100);
+            }
+        }
+        /// <summary>The page in hundredths of an inch, with orientation applied.</summary>
+        internal Rectangle PageBounds { get { var s = PaperSizeOf(paperKind); return landscape ? new Rectangle(0, 0, s.Height, s.Width) : new Rectangle(0, 0, s.Width, s.Height); } }
         internal void ReadFrom(PageSettings ps)
         {
             landscape = ps.Landscape; margins = (Margins)ps.Margins.Clone(); paperKind = ps.PaperSize?.Kind ?? paperKind;
@@ -274,10 +290,8 @@ namespace DevExpress.XtraPrinting
         {
             var system = EnsureSystem();
             var pages = new List<PageContent>();
-            var settings = new PrintDocument().DefaultPageSettings;
-            system.PageSettings.ApplyTo(settings);
-            var bounds = settings.Bounds;
-            var m = settings.Margins;
+            var bounds = system.PageSettings.PageBounds;
+            var m = system.PageSettings.Margins;
             float width = bounds.Width - m.Left - m.Right, height = bounds.Height - m.Top - m.Bottom;
             List<string[]> table = null; bool[] right = null; float[] widths = null; Font font = null;
             bool printHeader = true, horz = true, vert = true;
@@ -308,7 +322,7 @@ namespace DevExpress.XtraPrinting
                 var p = new PageContent
                 {
                     Header = Three(pageHF.Header.Content), Footer = Three(pageHF.Footer.Content), HeaderFont = pageHF.Header.Font, FooterFont = pageHF.Footer.Font,
-                    Font = font, ColumnCaptions = table?[0], ColumnWidths = widths, RightAligned = right, HorzLines = horz, VertLines = vert, PrintHeader = printHeader,
+                    Font = font, ColumnCaptions = table != null && table.Count > 0 ? table[0] : null, ColumnWidths = widths, RightAligned = right, HorzLines = horz, VertLines = vert, PrintHeader = printHeader,
                     WatermarkText = system.Watermark.Text,
                 };
                 p.Rows.AddRange(rows.Skip(index).Take(perPage));
@@ -362,13 +376,14 @@ namespace DevExpress.XtraPrinting.Preview
     public class PrintPreviewFormEx : XtraEditors.XtraForm
     {
         readonly PrintingSystem system;
-        readonly PrintPreviewControl preview = new PrintPreviewControl { Dock = DockStyle.Fill, UseAntiAlias = true, Zoom = 1.0 };
+        readonly PagesView preview;
         readonly PrintControl printControl = new PrintControl();
 
         public PrintPreviewFormEx() : this(new PrintingSystem()) { }
         internal PrintPreviewFormEx(PrintingSystem system)
         {
             this.system = system;
+            preview = new PagesView(system) { Dock = DockStyle.Fill };
             Text = "Print Preview";
             Size = new Size(900, 700);
             var bar = new ToolStrip();
@@ -377,12 +392,12 @@ namespace DevExpress.XtraPrinting.Preview
             Add(bar, "Header/Footer...", PrintingSystemCommand.EditPageHF);
             Add(bar, "Options...", PrintingSystemCommand.PropertyEditor);
             bar.Items.Add(new ToolStripSeparator());
-            bar.Items.Add("Zoom In", null, (s, e) => preview.Zoom *= 1.25);
-            bar.Items.Add("Zoom Out", null, (s, e) => preview.Zoom /= 1.25);
+            bar.Items.Add("Zoom In", null, (s, e) => { preview.Zoom *= 1.25; preview.Invalidate(); });
+            bar.Items.Add("Zoom Out", null, (s, e) => { preview.Zoom /= 1.25; preview.Invalidate(); });
             Add(bar, "Close", PrintingSystemCommand.ClosePreview);
             Controls.Add(preview);
             Controls.Add(bar);
-            system.AfterBuildPages += (s, e) => preview.Document = system.Document;
+            system.AfterBuildPages += (s, e) => preview.Invalidate();
             printControl.PrintingSystem = system;
             Controls.Add(printControl);
         }
@@ -394,12 +409,39 @@ namespace DevExpress.XtraPrinting.Preview
             {
                 bool handled = false;
                 if (system.Link != null) system.Link.HandleCommand(cmd, new object[0], printControl, ref handled);
-                preview.Document = system.Document;
-                preview.InvalidatePreview();
+                preview.Invalidate();
             });
         }
 
-        protected override void OnShown(EventArgs e) { base.OnShown(e); preview.Document = system.Document ?? system.CreatePrintDocument(); }
+        protected override void OnShown(EventArgs e) { base.OnShown(e); preview.Invalidate(); }
+
+        /// <summary>Draws the built pages one under the other (no printer needed).</summary>
+        sealed class PagesView : Panel
+        {
+            readonly PrintingSystem system;
+            public double Zoom { get; set; } = 1.0;
+            public PagesView(PrintingSystem s) { system = s; AutoScroll = true; DoubleBuffered = true; BackColor = SystemColors.AppWorkspace; }
+            Size PageSize => new Size((int)(system.PageSettings.PageBounds.Width * 0.96 * Zoom), (int)(system.PageSettings.PageBounds.Height * 0.96 * Zoom));
+            public new void Invalidate() { var ps = PageSize; AutoScrollMinSize = new Size(ps.Width + 40, (ps.Height + 20) * Math.Max(1, system.PageCount) + 20); base.Invalidate(); }
+            protected override void OnPaint(PaintEventArgs e)
+            {
+                base.OnPaint(e);
+                var ps = PageSize;
+                var b = system.PageSettings.PageBounds; var m = system.PageSettings.Margins;
+                for (int i = 0; i < system.Pages.Count; i++)
+                {
+                    int x = 20 + AutoScrollPosition.X, y = 20 + i * (ps.Height + 20) + AutoScrollPosition.Y;
+                    if (y > ClientSize.Height || y + ps.Height < 0) continue;
+                    e.Graphics.FillRectangle(Brushes.White, x, y, ps.Width, ps.Height);
+                    e.Graphics.DrawRectangle(Pens.Black, x, y, ps.Width, ps.Height);
+                    var state = e.Graphics.Save();
+                    e.Graphics.TranslateTransform(x, y);
+                    e.Graphics.ScaleTransform((float)(0.96 * Zoom), (float)(0.96 * Zoom));
+                    system.Pages[i].Draw(e.Graphics, new Rectangle(m.Left, m.Top, b.Width - m.Left - m.Right, b.Height - m.Top - m.Bottom), i + 1, system.Pages.Count);
+                    e.Graphics.Restore(state);
+                }
+            }
+        }
         public PrintingSystem PrintingSystem => system;
         public PrintControl PrintControl => printControl;
     }

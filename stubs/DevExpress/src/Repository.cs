@@ -116,13 +116,11 @@ namespace DevExpress.XtraEditors.Repository
         }
     }
 
-    public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, Custom, TimeSpan }
-
     /// <summary>Input mask of a text editor (EditMask applied as the display format when asked).</summary>
     public class MaskProperties
     {
         public string EditMask { get; set; } = "";
-        public MaskType MaskType { get; set; }
+        public Mask.MaskType MaskType { get; set; }
         public bool UseMaskAsDisplayFormat { get; set; }
         public bool IgnoreMaskBlank { get; set; } = true;
         public bool SaveLiteral { get; set; } = true;
@@ -553,4 +551,9 @@ namespace DevExpress.XtraEditors.Popup
         public DevExpress.XtraEditors.Controls.LookUpColumnInfo Column { get; }
         public string DisplayText { get; set; }
     }
+}
+
+namespace DevExpress.XtraEditors.Mask
+{
+    public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, Custom, TimeSpan }
 }

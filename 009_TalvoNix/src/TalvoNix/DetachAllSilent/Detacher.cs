@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
 using System.Security.Principal;
-using DetachAllSilent;
 using TalvoNix.CommonStrings;
 using TalvoNix.UtilityServices.Configuration;
 

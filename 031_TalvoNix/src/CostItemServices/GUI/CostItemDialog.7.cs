@@ -422,7 +422,7 @@ namespace TalvoNix.CostItemServices.GUI
             {
                 // The dialog is removed from the input controller first, so no input events reach
                 // a form that is being disposed.
-                HDBaseForm.mInputController.RemoveControlee(this);
+                InputController.Instance.RemoveControlee(this);
 
                 #region Dispose fields we're responsible for
 

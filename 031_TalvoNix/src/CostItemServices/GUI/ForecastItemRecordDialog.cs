@@ -1638,7 +1638,7 @@ namespace TalvoNix.CostItemServices.GUI {
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
 				// The form is removed from the input controller before its controls are disposed.
-				HDBaseForm.mInputController.RemoveControlee(this);
+				InputController.Instance.RemoveControlee(this);
 
 				if (mImageSuperior != null) {
 					mImageSuperior.Dispose();

@@ -32,6 +32,17 @@ namespace TalvoNix.UtilityServices.Configuration
 
         public static bool CheckFolderFullControl(string path, bool throwException, int levelsToRecurse)
         {
+            // Mono on Unix has neither Windows identities nor ACLs: there the user must be able to
+            // read, write and enter the folder (and its subfolders to the same depth).
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                bool hasUnixAccess = CheckFolderFullControlUnix(path, levelsToRecurse);
+                if (!hasUnixAccess && throwException)
+                    throw new ApplicationException(String.Format(CoreContent.FolderPermissionsInstructions, Environment.UserName,
+                        FullControlText, path));
+                return hasUnixAccess;
+            }
+
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
 
             List<IdentityReference> identities = new List<IdentityReference>();
@@ -52,6 +63,26 @@ namespace TalvoNix.UtilityServices.Configuration
                     FullControlText, path));
 
             return hasAccess;
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int access(string path, int mode);
+
+        private static bool CheckFolderFullControlUnix(string path, int levelsToRecurse)
+        {
+            const int ReadWriteExecute = 4 | 2 | 1;
+            path = path.Replace('\\', '/');
+            if (!Directory.Exists(path) || access(path, ReadWriteExecute) != 0)
+                return false;
+            if (levelsToRecurse > 0)
+            {
+                foreach (string dir in Directory.GetDirectories(path))
+                {
+                    if (!CheckFolderFullControlUnix(dir, levelsToRecurse - 1))
+                        return false;
+                }
+            }
+            return true;
         }
 
         private static bool CheckFolderFullControlInternal(List<IdentityReference> identities, string path, int levelsToRecurse)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.JobServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNixConfiguration = TalvoNix.UtilityServices.Configuration.Configuration;
 
 namespace TalvoNix.NetworkServices.BidBuild.Common
 {

@@ -1,0 +1,8 @@
+namespace TalvoNix.SecurityServices
+{
+	/// <summary>A ribbon page of a window's ribbon layout.</summary>
+	public class RibbonPageInfo : RibbonLayoutInfo
+	{
+		public RibbonPageType PageType { get; set; }
+	}
+}

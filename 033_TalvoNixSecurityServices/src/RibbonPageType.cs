@@ -1,0 +1,12 @@
+namespace TalvoNix.SecurityServices
+{
+	/// <summary>Where a ribbon entry is shown.</summary>
+	public enum RibbonPageType
+	{
+		Job,
+		Library,
+		File,
+		PageHeader,
+		QuickAccess,
+	}
+}
