@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.DataAccess;
+using TalvoNix.JobServices.GUI;
 using TalvoNix.NetworkServices.BidBuild.Common;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
@@ -820,6 +821,21 @@ namespace TalvoNix.JobServices
 		protected IRequest RequestColumnChange(Job job, InputSource inputSource, string columnName, int columnIndex, ArrayList columnChangeInfos, bool block, IRequest sourceRequest)
 		{
 			IRequest undoRequest = BusinessObjectRequestManager.RequestColumnChange(job, this, inputSource, columnName, columnIndex, columnChangeInfos, sourceRequest);
+
+			if (block && !IsBusinessObjectThread)
+				CompletePendingRequests();
+
+			return undoRequest;
+		}
+
+		/// <summary>
+		/// Sends a column change request made earlier (an undo or redo kept by the undo
+		/// controller); returns the request that reverses it.
+		/// </summary>
+		public IRequest RequestColumnChange(IRequest request, bool block)
+		{
+			IRequest undoRequest = BusinessObjectRequestManager.CreateColumnChangeUndoRequest(request);
+			BusinessObjectRequestManager.SendRequestCommon(request, null, null);
 
 			if (block && !IsBusinessObjectThread)
 				CompletePendingRequests();

@@ -31,6 +31,7 @@ namespace TalvoNix.JobServices
 			public Form Form;
 			public Job Job;
 			public BusinessObjectFactory Factory;
+			public bool IsRegister;
 			public bool IsCached;
 			public bool IsSelectionRegister;
 		}
@@ -250,7 +251,7 @@ namespace TalvoNix.JobServices
 				registerDialog.Init(job, factory);
 			}
 
-			Remember(register, job, factory);
+			Remember(register, job, factory).IsRegister = true;
 			ShowModeless(register);
 			return register;
 		}
@@ -262,8 +263,7 @@ namespace TalvoNix.JobServices
 		{
 			foreach (OpenForm entry in mOpenForms.ToArray())
 			{
-				if (entry.Job == job && entry.Factory == factory && !entry.IsSelectionRegister
-					&& entry.Form is IRegisterForm && !entry.Form.IsDisposed)
+				if (entry.IsRegister && entry.Job == job && entry.Factory == factory && !entry.Form.IsDisposed)
 				{
 					return entry.Form;
 				}

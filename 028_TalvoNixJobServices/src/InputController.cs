@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Drawing;
 using System.Windows.Forms;
 
 using TalvoNix.DataAccess;
@@ -140,29 +139,13 @@ namespace TalvoNix.JobServices
 		private static bool AskPassword(string prompt, string title, out string password)
 		{
 			password = null;
-			using (Form form = new Form())
+			using (InputBox box = new InputBox(prompt, title, null, true))
 			{
-				form.Text = title;
-				form.FormBorderStyle = FormBorderStyle.FixedDialog;
-				form.StartPosition = FormStartPosition.CenterParent;
-				form.MinimizeBox = false;
-				form.MaximizeBox = false;
-				form.ShowInTaskbar = false;
-				form.ClientSize = new Size(320, 100);
-
-				Label label = new Label { Text = prompt, Location = new Point(12, 9), Size = new Size(296, 20) };
-				TextBox textBox = new TextBox { Name = "txtPassword", UseSystemPasswordChar = true, Location = new Point(12, 32), Width = 296 };
-				Button ok = new Button { Text = UIContent.ButtonOkText, DialogResult = DialogResult.OK, Location = new Point(152, 66) };
-				Button cancel = new Button { Text = UIContent.ButtonCancelText, DialogResult = DialogResult.Cancel, Location = new Point(233, 66) };
-				form.Controls.AddRange(new Control[] { label, textBox, ok, cancel });
-				form.AcceptButton = ok;
-				form.CancelButton = cancel;
-
-				if (form.ShowDialog(DialogManager.Instance.ActiveMdiParent) != DialogResult.OK)
+				if (box.ShowDialog(DialogManager.Instance.ActiveMdiParent) != DialogResult.OK)
 				{
 					return false;
 				}
-				password = textBox.Text;
+				password = box.InputText;
 				return true;
 			}
 		}

@@ -12,8 +12,11 @@ using DevExpress.XtraGrid.Views.Grid;
 
 using TalvoNix.DataAccess;
 using TalvoNix.NetworkServices.Common;
+using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
+
+using Action = TalvoNix.SecurityServices.Action;
 
 namespace TalvoNix.JobServices
 {
@@ -87,11 +90,8 @@ namespace TalvoNix.JobServices
 		private readonly Job mJob;
 		private readonly Control mParentControl;
 		private readonly BusinessObjectFactory[] mFactories;
-		private readonly IRelation[] mRelations;
 		private readonly GridControlEx mGridControl;
 		private readonly bool mIsReadOnly;
-		private string mFilterColumn;
-		private object mFilterValue;
 		private ArrayList mRecordBusinessObjects;
 		private IHDObjectView mView;
 		private readonly List<BusinessObjectReadOnlyEventHandler> mReadOnlyHandlers = new List<BusinessObjectReadOnlyEventHandler>();
@@ -100,6 +100,14 @@ namespace TalvoNix.JobServices
 		private GridCellStyleController mStyleController;
 		private DecimalPrecisionController mDecimalPrecisionController;
 		private bool mAllowNewItemRow = true;
+
+		/// <summary>
+		/// The objects a paste goes under and the insert actions allowed for it, found when the
+		/// paste command is enabled and used when it runs.
+		/// </summary>
+		public ArrayList mPasteBusinessObjects;
+
+		public BusinessObjectFactory.InsertActionFlags mPasteAction;
 
 		#endregion
 
@@ -157,12 +165,9 @@ namespace TalvoNix.JobServices
 			mJob = job;
 			mParentControl = parentControl;
 			mFactories = factories;
-			mRelations = relations;
 			mGridControl = grid;
 			mRecordBusinessObjects = recordBusinessObjects;
 			mIsReadOnly = isReadOnly;
-			mFilterColumn = filterColumn;
-			mFilterValue = filterValue;
 
 			if (mGridControl == null)
 			{
@@ -308,7 +313,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Whether a master row whose detail view is empty is shown collapsed.
 		/// </summary>
-		public virtual bool IsCollapseMasterRowForEmptyDetailView
+		protected virtual bool IsCollapseMasterRowForEmptyDetailView
 		{
 			get { return false; }
 		}
@@ -331,11 +336,9 @@ namespace TalvoNix.JobServices
 		public void SetDefaultFilter(string filterColumn, object filterValue)
 		{
 			BusinessObject businessObject = filterValue as BusinessObject;
-			mFilterColumn = filterColumn;
-			mFilterValue = businessObject != null ? (object)businessObject.UID : filterValue;
 			if (mView != null)
 			{
-				mView.SetDefaultFilter(mFilterColumn, mFilterValue);
+				mView.SetDefaultFilter(filterColumn, businessObject != null ? (object)businessObject.UID : filterValue);
 				mView.ResetItems();
 			}
 		}
@@ -355,6 +358,20 @@ namespace TalvoNix.JobServices
 			if (viewEx == null || factory == null)
 			{
 				return;
+			}
+
+			// Bound columns of fields the list no longer has (custom columns that were removed)
+			// go, unless the owner keeps them.
+			if (viewEx == mGridControl.PrimaryView && mView != null)
+			{
+				PropertyDescriptorCollection properties = mView.GetItemProperties(null);
+				foreach (GridColumn column in viewEx.Columns.OfType<GridColumn>().ToArray())
+				{
+					if (column.UnboundType == DevExpress.Data.UnboundColumnType.Bound && properties.Find(column.FieldName, false) == null)
+					{
+						RemoveCustomColumn(viewEx, factory, column);
+					}
+				}
 			}
 
 			foreach (ColumnInfo info in factory.ColumnInfos)
@@ -436,6 +453,15 @@ namespace TalvoNix.JobServices
 				return null;
 			}
 			return columnView.GetRow(rowHandle) as BusinessObject;
+		}
+
+		/// <summary>
+		/// The objects of the selected rows of the primary view (the focused row's when none is
+		/// selected).
+		/// </summary>
+		public ArrayList GetSelectedBusinessObjects()
+		{
+			return GetSelectedBusinessObjects(false, true);
 		}
 
 		/// <summary>
@@ -587,30 +613,27 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>
-		/// Runs a register command: "Insert" adds a row (through InsertRequested when handled),
-		/// "InsertResource" picks resources to add, "Open" opens the selected rows, "Delete"
-		/// deletes them.
+		/// Runs a command of the register's factories (for example "Insert" or
+		/// "InsertResource") on the register's selection, as if chosen in the grid.
 		/// </summary>
 		public void DoAction(string actionIdentifier)
 		{
-			switch (actionIdentifier)
+			foreach (BusinessObjectFactory factory in mFactories.Distinct())
 			{
-				case "Insert":
-					RequestInsert(new KeyEventArgs(Keys.Insert));
-					break;
-				case "InsertResource":
-					BusinessObjectFactory resourceFactory = BusinessObjectManager.Instance.GetFactoryByTypeName("TalvoNix.ResourceServices.ResourceFactory");
-					if (resourceFactory != null)
-					{
-						ShowPickRegister(mJob, resourceFactory, mGridControl.PrimaryView, true, false);
-					}
-					break;
-				case "Open":
-					OpenBusinessObjects(GetSelectedBusinessObjects(true, true));
-					break;
-				case "Delete":
-					DeleteSelectedBusinessObjects();
-					break;
+				IActionConsumer consumer = factory.ActionConsumer;
+				Action action = consumer == null ? null : ActionRepository.Instance.GetAction(consumer, actionIdentifier);
+				if (action == null)
+				{
+					continue;
+				}
+
+				BusinessObjectActionEventArgs arguments = new BusinessObjectActionEventArgs(action, ParentForm as HDBaseForm, null, InterfaceFlags.Grid, mJob,
+					mGridControl.PrimaryView, this, GetSelectedBusinessObjects(true, true), new ArrayList());
+				if (consumer.IsActionEnabled(action, arguments) && consumer.IsActionVisible(action, arguments))
+				{
+					action.Do(consumer, new object[] { action, arguments });
+				}
+				return;
 			}
 		}
 
@@ -680,11 +703,59 @@ namespace TalvoNix.JobServices
 				return;
 			}
 			ArrayList selected = GetSelectedBusinessObjects(false, true);
-			if (selected.Count == 0)
+			if (selected.Count > 0)
 			{
-				return;
+				DeleteBusinessObjects(selected, true);
 			}
-			HandleUndoRequest(Factory.RequestDeleteBusinessObjects(mJob, selected, true));
+		}
+
+		/// <summary>
+		/// Deletes the objects (each through its factory), recording the undo step when asked.
+		/// </summary>
+		/// <returns>False when an object could not be deleted (the user was told why).</returns>
+		public bool DeleteBusinessObjects(ArrayList businessObjects, bool createUndoRequest)
+		{
+			try
+			{
+				foreach (IGrouping<BusinessObjectFactory, BusinessObject> group in businessObjects.OfType<BusinessObject>().GroupBy(x => x.Factory))
+				{
+					IRequest undoRequest = group.Key.RequestDeleteBusinessObjects(mJob, new ArrayList(group.ToList()), createUndoRequest);
+					HandleUndoRequest(undoRequest);
+				}
+				return true;
+			}
+			catch (BusinessObjectDeleteException x)
+			{
+				if (!x.IsSilent)
+				{
+					ErrorHandler.Instance.ShowError(UIContent.BusinessObjectErrorCannotDelete, x.Message, x.DetailedMessage);
+				}
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Whether the objects can be opened in a record dialog: each stands for an object that
+		/// has one.
+		/// </summary>
+		/// <param name="businessObjects">The objects to open.</param>
+		/// <param name="failedReadLockObjects">The objects that cannot be opened.</param>
+		public static bool CanOpenBusinessObjects(ArrayList businessObjects, out ArrayList failedReadLockObjects)
+		{
+			failedReadLockObjects = new ArrayList();
+			if (businessObjects == null)
+			{
+				return false;
+			}
+			foreach (object item in businessObjects)
+			{
+				BusinessObject recordObject = (item as BusinessObject)?.GetRecordDialogBusinessObject();
+				if (recordObject == null || !recordObject.CanBeDisplayedInRecord)
+				{
+					failedReadLockObjects.Add(item);
+				}
+			}
+			return businessObjects.Count > 0 && failedReadLockObjects.Count == 0;
 		}
 
 		/// <summary>
@@ -817,15 +888,6 @@ namespace TalvoNix.JobServices
 		private static string GetBolucKey(BaseView view, BusinessObjectFactory factory, string columnName)
 		{
 			return (view == null ? string.Empty : view.GetHashCode().ToString()) + "|" + (factory == null ? string.Empty : factory.TableName) + "|" + columnName;
-		}
-
-		/// <summary>
-		/// Asks the owner which currency a column's summary is shown in (the job's by default).
-		/// </summary>
-		protected ICurrency GetSummaryItemCurrency(BusinessObjectFactory factory, bool isDetailView, string columnName, ICurrency currency)
-		{
-			SummaryItemCurrency?.Invoke(this, factory, isDetailView, columnName, ref currency);
-			return currency;
 		}
 
 		/// <summary>

@@ -44,5 +44,13 @@ namespace TalvoNix.SecurityServices
         {
             get { return mChosenInterface; }
         }
+
+        /// <summary>
+        /// The main window the action was chosen in: the MDI parent of the form, or the form itself.
+        /// </summary>
+        public virtual Form GetMainDialog()
+        {
+            return mParentForm?.MdiParent ?? mParentForm;
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace TalvoNix.UserInterface
 	/// under the form's Name), and runs HDDispose once when the window is disposed: AboutToDispose
 	/// is raised first, then IsHDDisposing is true while HDDispose runs, then IsHDDisposed.
 	/// </summary>
-	public class HDBaseForm : Form
+	public partial class HDBaseForm : Form
 	{
 		private const string LayoutPreferencePrefix = "FormLayout.";
 
@@ -213,6 +213,12 @@ namespace TalvoNix.UserInterface
 		public void SetControlEnabled(Control control, bool enabled)
 		{
 			control.Enabled = enabled;
+		}
+
+		public void SetControlsEnabled(bool enabled, params Control[] controls)
+		{
+			foreach (Control control in controls)
+				SetControlEnabled(control, enabled);
 		}
 
 		/// <summary>

@@ -7,5 +7,10 @@ namespace TalvoNix.UserInterface
 	public interface IActionManager
 	{
 		void UpdateActionAvailability();
+
+		/// <summary>
+		/// Raised before a command runs, so that pending edits are committed first.
+		/// </summary>
+		event System.EventHandler RequestCommitChanges;
 	}
 }

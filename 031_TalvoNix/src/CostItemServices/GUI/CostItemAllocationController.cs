@@ -170,7 +170,7 @@ namespace TalvoNix.CostItemServices.GUI
             {
                 mCostItemsChangedHandler = this.HandleCostItemsChanged;
                 CostItemFactory.GetFactory().AddBusinessObjectsChangedEventHandler(mJob, mCostItemsChangedHandler);
-                mParentForm.ActionManager.IsActionVisible += HandleIsActionVisible;
+                ((ActionManager)mParentForm.ActionManager).IsActionVisible += HandleIsActionVisible;
 
                 // Saved views are switched off while the register controller is built and the
                 // columns are set up. They are switched back on just before LoadLayout applies the

@@ -222,7 +222,7 @@ namespace TalvoNix.CostItemServices.GUI
             EmploymentFactory.GetFactory().RemoveBusinessObjectsChangedEventHandler(mJob, EmploymentsChangedHandler);
             CurrencyFactory.GetFactory().RemoveBusinessObjectsUpdatedEventHandler(mJob, CurrenciesUpdatedHandler);
 
-            ActionManager.IsActionVisible -= HandleIsActionVisible;
+            ((ActionManager)ActionManager).IsActionVisible -= HandleIsActionVisible;
 
             mDialogController.FormAboutToClose -= FormAboutToCloseHandler;
             mDialogController.BusinessObjectsSet -= BusinessObjectsSetHandler;

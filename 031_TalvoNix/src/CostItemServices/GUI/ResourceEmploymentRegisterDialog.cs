@@ -22,7 +22,7 @@ namespace TalvoNix.CostItemServices.GUI
     public ResourceEmploymentRegisterDialog()
     {
       mEmploymentFactory = EmploymentFactory.GetFactory();
-      ActionManager.IsActionVisible += HandleIsActionVisible;
+      ((ActionManager)ActionManager).IsActionVisible += HandleIsActionVisible;
     }
 
     private void HandleIsActionVisible(BusinessObjectActionEventArgs e, ref bool currentValue)

@@ -129,7 +129,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 
 				// Unsubscribed in HDDispose; the static event would otherwise keep this dialog
 				// alive.
-				ActionManager.IsActionVisible += HandleIsActionVisible;
+				((ActionManager)ActionManager).IsActionVisible += HandleIsActionVisible;
 			}
 
 			// Runs on every Init, including the first, so child grids reflect the single- or
@@ -229,7 +229,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 			// Reverses the subscriptions made in Init and InitCostItemsGrid. Assumes Init has run,
 			// since mController is used without a null check.
 			mController.BusinessObjectsSet -= this.HandleBusinessObjectsSet;
-			ActionManager.IsActionVisible -= HandleIsActionVisible;
+			((ActionManager)ActionManager).IsActionVisible -= HandleIsActionVisible;
 
 			WbsFactory.GetFactory().RemoveBusinessObjectsChangedEventHandler(mJob, HandleWbsesChanged);
 
