@@ -197,6 +197,10 @@ namespace TalvoNix.JobServices
 			}
 		}
 
+		/// <summary>The column names of the menu name and the ribbon name of an accessible object.</summary>
+		public const string NameAttribute = "Name";
+		public const string RibbonNameAttribute = "RibbonName";
+
 		[DatabaseColumn("Name", SqlDbType.NVarChar, 100, HumanReadableIndex = 3, IsDatabaseColumn = false, 
 			IsDisplayField = true, IsReadOnly = true)]
 		public string Name

@@ -843,6 +843,25 @@ namespace TalvoNix.JobServices
 			return undoRequest;
 		}
 
+		/// <summary>
+		/// The directory account of the user running the program (role based security needs one
+		/// that is not a local account). With showErrors a failure is shown to the user; the
+		/// exception is passed on either way.
+		/// </summary>
+		public static DirectoryEntryInfo Authenticate(System.Windows.Forms.IWin32Window owner, bool showErrors)
+		{
+			try
+			{
+				return DirectoryEntryInfo.GetCurrentUser();
+			}
+			catch (Exception ex)
+			{
+				if (showErrors)
+					ErrorHandler.Instance.ShowError(ex.Message);
+				throw;
+			}
+		}
+
 		/// <summary>Records who changed the given objects and when (reached by name as work).</summary>
 		public void UpdateSecurityFields(Job job, ArrayList businessObjects, string userName, DateTime time)
 		{

@@ -533,6 +533,11 @@ namespace TalvoNix.JobServices
 		/// Puts business objects on the clipboard: their identity for pasting inside the program
 		/// and their text for other programs.
 		/// </summary>
+		public void SetClipboardData(ArrayList businessObjects, bool isCut, ArrayList columnNames)
+		{
+			SetClipboardData(businessObjects, isCut, columnNames == null ? null : (string[])columnNames.ToArray(typeof(string)));
+		}
+
 		public void SetClipboardData(ArrayList businessObjects, bool isCut, string[] columnNames)
 		{
 			if (businessObjects == null || businessObjects.Count == 0)
@@ -547,7 +552,7 @@ namespace TalvoNix.JobServices
 			mClipboardInfo = new ClipboardInfo(first.JobAttachedTo.Code, first.Factory.TableName, uids, isCut, columnNames != null);
 
 			DataObject data = new DataObject();
-			AddExternalFormatsToDataObject(data, businessObjects, columnNames);
+			AddExternalFormatsToDataObject(data, businessObjects, columnNames == null ? null : new ArrayList(columnNames));
 			Clipboard.SetDataObject(data, false);
 
 			if (ClipboardDataChanged != null)
@@ -582,30 +587,32 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>Adds the objects as tab-separated text and as CSV to the data object.</summary>
-		public void AddExternalFormatsToDataObject(DataObject dataObject, ArrayList businessObjects, string[] columnNames)
+		public void AddExternalFormatsToDataObject(DataObject dataObject, ArrayList businessObjects, ArrayList columnNames)
 		{
-			DataTable table = CreateClipboardTable(businessObjects, columnNames);
+			ArrayList table = CreateClipboardTable(businessObjects, columnNames);
 
 			dataObject.SetData(DataFormats.UnicodeText, GetTabularStringFromBusinessObjects(table));
 			dataObject.SetData(DataFormats.CommaSeparatedValue, GetCsvStreamFromBusinessObjects(table));
 		}
 
-		public string GetTabularStringFromBusinessObjects(DataTable table)
+		/// <summary>The rows (string arrays) as lines of tab-separated values.</summary>
+		public string GetTabularStringFromBusinessObjects(ArrayList table)
 		{
 			StringBuilder text = new StringBuilder();
 
-			foreach (DataRow row in table.Rows)
-				text.AppendLine(string.Join("\t", row.ItemArray.Select(value => Convert.ToString(value)).ToArray()));
+			foreach (string[] row in table)
+				text.AppendLine(string.Join("\t", row.Select(value => value ?? string.Empty).ToArray()));
 
 			return text.ToString();
 		}
 
-		public Stream GetCsvStreamFromBusinessObjects(DataTable table)
+		/// <summary>The rows (string arrays) as comma-separated values, UTF-8.</summary>
+		public Stream GetCsvStreamFromBusinessObjects(ArrayList table)
 		{
 			StringBuilder text = new StringBuilder();
 
-			foreach (DataRow row in table.Rows)
-				text.AppendLine(string.Join(",", row.ItemArray.Select(value => QuoteCsv(Convert.ToString(value))).ToArray()));
+			foreach (string[] row in table)
+				text.AppendLine(string.Join(",", row.Select(value => QuoteCsv(value ?? string.Empty)).ToArray()));
 
 			return new MemoryStream(Encoding.UTF8.GetBytes(text.ToString()));
 		}
@@ -618,21 +625,18 @@ namespace TalvoNix.JobServices
 			return "\"" + value.Replace("\"", "\"\"") + "\"";
 		}
 
-		private static DataTable CreateClipboardTable(ArrayList businessObjects, string[] columnNames)
+		private static ArrayList CreateClipboardTable(ArrayList businessObjects, ArrayList columnNames)
 		{
-			DataTable table = new DataTable();
+			ArrayList table = new ArrayList();
 
 			if (businessObjects == null || businessObjects.Count == 0)
 				return table;
 
 			BusinessObjectFactory factory = ((BusinessObject)businessObjects[0]).Factory;
-			string[] names = columnNames ?? (string[])factory.ReadableColumnNames.ToArray(typeof(string));
-
-			foreach (string name in names)
-				table.Columns.Add(name, typeof(string));
+			string[] names = (string[])(columnNames ?? factory.ReadableColumnNames).ToArray(typeof(string));
 
 			foreach (BusinessObject businessObject in businessObjects)
-				table.Rows.Add(names.Select(name => (object)Convert.ToString(businessObject.GetDisplayColumnValue(name))).ToArray());
+				table.Add(names.Select(name => Convert.ToString(businessObject.GetDisplayColumnValue(name))).ToArray());
 
 			return table;
 		}

@@ -27,6 +27,8 @@ namespace TalvoNix.JobServices
 		private Filter mRowFilter;
 		private string mSort;
 		private bool mIsDisposed;
+		private bool mIsFindMode;
+		private bool mHasPendingChanges;
 
 		public BusinessObjectView(Job job, BusinessObjectFactory factory, bool followsFactory)
 			: this(job, factory, followsFactory, null, null)
@@ -88,6 +90,31 @@ namespace TalvoNix.JobServices
 		public Form ParentForm { get; set; }
 
 		public bool IsAlive { get; set; }
+
+		public bool IsDisposed
+		{
+			get { return mIsDisposed; }
+		}
+
+		/// <summary>
+		/// Set while the user searches the list (a lookup's find box); changes reported by the
+		/// factory meanwhile wait for the next reset, so the rows do not move under the search.
+		/// </summary>
+		public bool IsFindMode
+		{
+			get { return mIsFindMode; }
+			set
+			{
+				if (mIsFindMode == value)
+					return;
+				mIsFindMode = value;
+				if (!value && mHasPendingChanges)
+				{
+					mHasPendingChanges = false;
+					ResetItems();
+				}
+			}
+		}
 
 		#region Filters and sort
 
@@ -227,6 +254,11 @@ namespace TalvoNix.JobServices
 		{
 			if (!mFollowsFactory || args.Job != mJob)
 				return;
+			if (mIsFindMode)
+			{
+				mHasPendingChanges = true;
+				return;
+			}
 			ChangeItems(args.CreatedArgsList, true);
 		}
 
@@ -234,6 +266,11 @@ namespace TalvoNix.JobServices
 		{
 			if (!mFollowsFactory || args.Job != mJob)
 				return;
+			if (mIsFindMode)
+			{
+				mHasPendingChanges = true;
+				return;
+			}
 			ChangeItems(args.DeletedArgsList, false);
 		}
 
@@ -241,6 +278,11 @@ namespace TalvoNix.JobServices
 		{
 			if (!mFollowsFactory || args.Job != mJob)
 				return;
+			if (mIsFindMode)
+			{
+				mHasPendingChanges = true;
+				return;
+			}
 
 			BeforeBusinessObjectViewUpdated?.Invoke(this);
 			foreach (BusinessObject businessObject in args.GetAffectedBusinessObjects())
@@ -322,6 +364,12 @@ namespace TalvoNix.JobServices
 			if (resetItems)
 				clone.LoadItems();
 			return clone;
+		}
+
+		/// <summary>A second view of the same objects, filters and order.</summary>
+		public object Clone()
+		{
+			return CloneTo(false, mSort, true);
 		}
 
 		public void UpdateOther(IBusinessObjectDataSource other)

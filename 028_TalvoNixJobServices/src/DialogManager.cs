@@ -52,6 +52,8 @@ namespace TalvoNix.JobServices
 
 		private DialogManager()
 		{
+			// Every window gets its command manager when it is made.
+			HDBaseForm.ActionManagerCreator = form => new ActionManager(form);
 		}
 
 		public static DialogManager Instance

@@ -12,9 +12,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using DevExpress.Data;
-using DevExpress.Data.Helpers;
 using DevExpress.Export.Xl;
-using DevExpress.RichEdit.Export.Rtf;
 using DevExpress.Utils;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -802,7 +800,7 @@ namespace TalvoNix.JobServices
 
                     if (formatInfo != null)
                     {
-                        precision = DecimalPrecisionController.FormatInfo.GetPrecision(formatInfo.Precision,
+                        precision = DecimalPrecisionController.FormatInfo.GetPrecision(formatInfo.DecimalPrecision,
                             formatInfo.FieldFormat, out gridFieldFormat);
                     }
                 }
@@ -1002,7 +1000,7 @@ namespace TalvoNix.JobServices
             // The form can override the currency of the summary; when it returns none, the plain
             // cached precision pattern stays.
             ICurrency standardCurrency = mFormatProvider?.GetDisplayCurrency(column.View as GridViewEx, rowHandle,
-                column.FieldName, useSummaryCurrency: true);
+                column.FieldName, summaryItem: true);
             if (standardCurrency != null)
             {
                 cellFormat.NumberFormat =

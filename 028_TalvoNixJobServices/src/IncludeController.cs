@@ -473,7 +473,7 @@ namespace TalvoNix.JobServices
 				if (SelectedJob != null)
 				{
 					mTable.BeginLoadData();
-					IEnumerable<BusinessObject> objects = (mRowFilter == null) ? mFactory.GetBusinessObjects(SelectedJob) : mFactory.GetBusinessObjects(SelectedJob, mRowFilter);
+					IEnumerable<BusinessObject> objects = System.Linq.Enumerable.Cast<BusinessObject>((mRowFilter == null) ? mFactory.GetBusinessObjects(SelectedJob) : mFactory.GetBusinessObjects(SelectedJob, mRowFilter));
 					foreach (BusinessObject jobObject in objects)
 					{
 						// Call subscribers

@@ -120,7 +120,8 @@ namespace TalvoNix.JobServices
 			}
 			if (GuiThreadInvoker.InvokeRequired)
 			{
-				return (bool)GuiThreadInvoker.InvokeOrBeginInvoke(new System.Func<Job, string, string, bool>(TryToUnlock), job, password, prompt);
+				// The answer is needed here, so the question waits on the GUI thread.
+				return (bool)GuiThreadInvoker.ActiveMainDialog.Invoke(new System.Func<Job, string, string, bool>(TryToUnlock), job, password, prompt);
 			}
 
 			string entered;

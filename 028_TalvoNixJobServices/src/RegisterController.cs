@@ -323,11 +323,12 @@ namespace TalvoNix.JobServices
 		#region View
 
 		/// <summary>
-		/// Makes the list the grid shows: the factory's objects of the job, limited by the filter.
+		/// Makes the list the grid shows: the factory's objects of the job, limited by the filter,
+		/// following the factory as objects are created, changed and deleted.
 		/// </summary>
 		public virtual IHDObjectView CreateObjectView(Job job, BusinessObjectFactory factory, string filterColumn, object filterValue, IRelation[] relations)
 		{
-			return new BusinessObjectView(job, factory, false, filterColumn, filterValue);
+			return new BusinessObjectView(job, factory, true, filterColumn, filterValue);
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Spreadsheet;
-using DevExpress.Utils.Commands;
 using DevExpress.XtraSpreadsheet;
 using DevExpress.XtraSpreadsheet.Commands;
 using DevExpress.XtraSpreadsheet.Services;
@@ -143,7 +142,7 @@ namespace TalvoNix.JobServices {
 
                         return;
                     }
-                    workbook.SaveDocument(fileName, DocumentFormat.Xlsm);
+                    workbook.SaveDocument(fileName, DevExpress.Spreadsheet.DocumentFormat.Xlsm);
                     // Modified is cleared only after SaveDocument has written the file, so a save
                     // that throws leaves the workbook dirty.
                     workbook.Modified = false;

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 namespace TalvoNix.UserInterface
@@ -22,6 +23,10 @@ namespace TalvoNix.UserInterface
 
 		public GridHitInfo HoverInfo { get; }
 		public bool IsHandled { get; set; }
+
+		/// <summary>The tool tip to show; with OverwriteDefault it replaces the cell's own text.</summary>
+		public string ToolTipText { get; set; }
+		public bool OverwriteDefault { get; set; }
 	}
 
 	/// <summary>
@@ -43,6 +48,9 @@ namespace TalvoNix.UserInterface
 
 		/// <summary>Whether the user may save and load views (layouts) of this grid.</summary>
 		public bool AllowSavedViews { get; set; }
+
+		/// <summary>The saved view of the grid.</summary>
+		public GridSavedViewManager SavedViewManager { get; } = new GridSavedViewManager();
 
 		/// <summary>Whether detail views take the primary view's column layout.</summary>
 		public bool KeepDetailsInSync { get; set; }
@@ -203,10 +211,37 @@ namespace TalvoNix.UserInterface
 			base.OnMouseDown(e);
 		}
 
+		private readonly ToolTip mToolTip = new ToolTip();
+
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
-			GetCustomToolTip?.Invoke(this, new GetCustomToolTipEventArgs(PrimaryView.CalcHitInfo(e.Location)));
+			if (GetCustomToolTip == null)
+				return;
+			GetCustomToolTipEventArgs args = new GetCustomToolTipEventArgs(PrimaryView.CalcHitInfo(e.Location));
+			GetCustomToolTip(this, args);
+			string text = args.IsHandled || args.OverwriteDefault ? args.ToolTipText : null;
+			if (mToolTip.GetToolTip(this) != (text ?? string.Empty))
+				mToolTip.SetToolTip(this, text);
+		}
+
+		/// <summary>The view at a point of the grid; null when the point is outside it.</summary>
+		public new GridViewEx GetViewAt(Point point)
+		{
+			return base.GetViewAt(point) as GridViewEx;
+		}
+
+		/// <summary>The level of the view at a point: 0 primary, 1 detail, -1 none.</summary>
+		public int GetDetailViewLevel(Point point)
+		{
+			GridViewEx view = GetViewAt(point);
+			return view == null ? -1 : GetDetailViewLevel(view);
+		}
+
+		/// <summary>Adds a column at the end of the view, with an editor and read-only when asked.</summary>
+		public GridColumn AddColumn(DevExpress.XtraGrid.Views.Grid.GridView view, string fieldName, string caption, RepositoryItem editor, bool readOnly)
+		{
+			return AddColumn(view, fieldName, caption, view.VisibleColumns.Count, editor, readOnly);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)

@@ -192,7 +192,7 @@ namespace TalvoNix.UserInterface
 		/// Adds a column to a view bound to a field, at a visible index (-1 hides it), with an
 		/// editor and read-only when asked.
 		/// </summary>
-		public GridColumn AddColumn(GridViewEx view, string fieldName, string caption, int visibleIndex, RepositoryItem editor, bool readOnly = false)
+		public GridColumn AddColumn(DevExpress.XtraGrid.Views.Grid.GridView view, string fieldName, string caption, int visibleIndex, RepositoryItem editor, bool readOnly = false)
 		{
 			GridColumn column = view.Columns.AddField(fieldName);
 			column.Name = "col" + fieldName;
@@ -208,7 +208,7 @@ namespace TalvoNix.UserInterface
 			return column;
 		}
 
-		public GridColumn AddColumn(GridViewEx view, string fieldName, string caption, RepositoryItem editor)
+		public GridColumn AddColumn(DevExpress.XtraGrid.Views.Grid.GridView view, string fieldName, string caption, RepositoryItem editor)
 		{
 			return AddColumn(view, fieldName, caption, view.VisibleColumns.Count, editor, false);
 		}

@@ -131,6 +131,49 @@ namespace TalvoNix.UserInterface
 		/// <summary>How many rows a detail view shows at most.</summary>
 		public int DetailViewVisibleRowCount { get; set; }
 
+		private TalvoNix.DataAccess.Filter mHiddenFilter;
+
+		/// <summary>
+		/// A filter the user does not see: given to the view's business object data source as
+		/// its raw filter, so the rows outside it are not listed.
+		/// </summary>
+		public TalvoNix.DataAccess.Filter HiddenFilter
+		{
+			get { return mHiddenFilter; }
+			set
+			{
+				mHiddenFilter = value;
+				TalvoNix.DataAccess.IBusinessObjectDataSource dataSource = DataSource as TalvoNix.DataAccess.IBusinessObjectDataSource;
+				if (dataSource != null && dataSource.SetRawFilter(value))
+					RefreshData();
+			}
+		}
+
+		/// <summary>The invisible columns that keep rows in order (see EnableHiddenSortColumn).</summary>
+		public IEnumerable<GridColumn> HiddenSortColumns
+		{
+			get { return Columns.Cast<GridColumn>().Where(c => !c.Visible && c.Tag is string && c.SortOrder != DevExpress.Data.ColumnSortOrder.None).ToList(); }
+		}
+
+		/// <summary>The hidden sort columns of the master view this view is a detail of.</summary>
+		public IEnumerable<GridColumn> HiddenSortParentColumns
+		{
+			get
+			{
+				GridControlEx grid = GridControlEx;
+				return grid == null || grid.PrimaryView == this ? new List<GridColumn>() : grid.PrimaryView.HiddenSortColumns;
+			}
+		}
+
+		/// <summary>The rows (data objects) the view shows, top to bottom.</summary>
+		public IEnumerable GetVisibleRows()
+		{
+			ArrayList rows = new ArrayList();
+			for (int rowHandle = 0; rowHandle < RowCount; rowHandle++)
+				rows.Add(GetRow(rowHandle));
+			return rows;
+		}
+
 		public List<string[]> GetBlockColumns(int firstVisibleIndex, int lastVisibleIndex)
 		{
 			List<string[]> columns = new List<string[]>();

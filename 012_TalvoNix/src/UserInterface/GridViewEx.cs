@@ -44,6 +44,7 @@ namespace TalvoNix.UserInterface
 		public GridViewEx()
 		{
 			ShowingEditor += HandleShowingEditor;
+			PopupMenuShowing += HandleColumnMenuShowing;
 			CellValueChanging += HandleCellValueChanging;
 			CellValueChanged += HandleCellValueChanged;
 		}

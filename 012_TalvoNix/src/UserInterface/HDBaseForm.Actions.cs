@@ -14,6 +14,12 @@ namespace TalvoNix.UserInterface
 	/// </summary>
 	public partial class HDBaseForm : IActionConsumer
 	{
+		/// <summary>
+		/// Makes the action manager of each new window; the command layer sets it before windows
+		/// are made.
+		/// </summary>
+		public static Func<HDBaseForm, IActionManager> ActionManagerCreator { get; set; }
+
 		public virtual bool IsFocusRequired
 		{
 			get { return true; }

@@ -26,6 +26,7 @@ namespace TalvoNix.UserInterface
 			MainToolBar = new ToolStrip { Name = "MainToolBar", Visible = false };
 			Controls.Add(MainToolBar);
 			Controls.Add(MenuControlEx);
+			ActionManager = ActionManagerCreator?.Invoke(this);
 		}
 
 		/// <summary>
@@ -263,14 +264,47 @@ namespace TalvoNix.UserInterface
 		/// </summary>
 		public Control FindFocusedControl()
 		{
-			Control control = this;
+			return FindFocusedControl(this);
+		}
+
+		/// <summary>
+		/// The innermost control inside the parent that has the focus, or null.
+		/// </summary>
+		public static Control FindFocusedControl(Control parent)
+		{
+			Control control = parent;
 			ContainerControl container = control as ContainerControl;
 			while (container != null && container.ActiveControl != null)
 			{
 				control = container.ActiveControl;
 				container = control as ContainerControl;
 			}
-			return control == this ? null : control;
+			return control == parent ? null : control;
+		}
+
+		/// <summary>
+		/// Tells the user, beside the control, that its list is filtered and how to show all rows.
+		/// </summary>
+		public static void ShowFilterHelp(Control control)
+		{
+			BubbleHelp.Show("FilterHelp", UIContent.FilterHelp, control, true);
+		}
+
+		/// <summary>
+		/// Shows the tab page of that name (on whichever tab control of the window holds it).
+		/// </summary>
+		public bool SelectTab(string tabPageName)
+		{
+			foreach (Control found in Controls.Find(tabPageName, true))
+			{
+				TabPage page = found as TabPage;
+				if (page != null && page.Parent is TabControl)
+				{
+					((TabControl)page.Parent).SelectedTab = page;
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public void SelectAllText()

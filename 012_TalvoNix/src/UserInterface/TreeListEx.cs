@@ -72,14 +72,14 @@ namespace TalvoNix.UserInterface
 
 		/// <summary>
 		/// Puts back the column widths and order saved under the key ("field:width:index;..."),
-		/// and saves them there when the tree is disposed.
+		/// and saves them there when the tree is disposed. False when none was saved.
 		/// </summary>
-		public void InitLayout(string layoutKey)
+		public bool InitLayout(string layoutKey)
 		{
 			mLayoutKey = layoutKey;
 			string layout = UserPreferences.GetUserPreference(LayoutPreferencePrefix + layoutKey);
 			if (string.IsNullOrEmpty(layout))
-				return;
+				return false;
 			foreach (string entry in layout.Split(';'))
 			{
 				string[] parts = entry.Split(':');
@@ -89,9 +89,10 @@ namespace TalvoNix.UserInterface
 				column.Width = int.Parse(parts[1]);
 				column.VisibleIndex = int.Parse(parts[2]);
 			}
+			return true;
 		}
 
-		private void SaveLayout()
+		public void SaveLayout()
 		{
 			UserPreferences.SaveUserPreference(LayoutPreferencePrefix + mLayoutKey,
 				string.Join(";", Columns.Select(c => c.FieldName + ":" + c.Width + ":" + c.VisibleIndex)));

@@ -1419,6 +1419,8 @@ namespace TalvoNix.UserInterface
 		public static string WorkbookDisabled => ResourceManager.GetString("WorkbookDisabled", Culture);
 		public static string WorkbookExceptionThrown => ResourceManager.GetString("WorkbookExceptionThrown", Culture);
 		public static string WorkbookInUse => ResourceManager.GetString("WorkbookInUse", Culture);
+		public static string HelpNotFound => ResourceManager.GetString("HelpNotFound", Culture);
+		public static string FilterHelp => ResourceManager.GetString("FilterHelp", Culture);
 		public static string WorkbookIsEditedByAnotherUser => ResourceManager.GetString("WorkbookIsEditedByAnotherUser", Culture);
 		public static string WorkbookOpened => ResourceManager.GetString("WorkbookOpened", Culture);
 		public static string YouHaveOrdered => ResourceManager.GetString("YouHaveOrdered", Culture);

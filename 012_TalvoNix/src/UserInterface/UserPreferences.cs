@@ -144,6 +144,12 @@ namespace TalvoNix.UserInterface
 			RemoveAll(ResponsePrefix);
 		}
 
+		/// <summary>Removes the saved preferences whose names start with the prefix.</summary>
+		public static void ClearUserPreferences(string namePrefix)
+		{
+			RemoveAll(PreferencePrefix + namePrefix);
+		}
+
 		public static void ClearUserPreferences()
 		{
 			RemoveAll(PreferencePrefix);

@@ -84,6 +84,11 @@ namespace TalvoNix.UserInterface
 			VisualStyleChanged?.Invoke(null, EventArgs.Empty);
 		}
 
+		public static void SetVisualStyle(VisualStyleName style)
+		{
+			SetVisualStyle(style.Name);
+		}
+
 		public static void SetVisualStyleFromUserPreferences()
 		{
 			SetVisualStyle(UserPreferences.VisualStyleName);

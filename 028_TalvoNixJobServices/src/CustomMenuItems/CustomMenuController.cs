@@ -187,7 +187,7 @@ namespace TalvoNix.JobServices.CustomMenuItems
         internal static void SyncWithRibbon(HDBaseForm mainDialog, List<Tuple<string, string>> items, string actionID)
         {
             // add new items
-            BarButtonItems buttonItems = ((ActionManager)(object)mainDialog.ActionManager).GetRibbonButtons(actionID);
+            BarItem[] buttonItems = ((ActionManager)(object)mainDialog.ActionManager).GetRibbonButtons(actionID);
             foreach (BarButtonItem buttonItem in buttonItems)
             {
                 // get menu for this item

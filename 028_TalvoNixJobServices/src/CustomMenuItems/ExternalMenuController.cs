@@ -188,7 +188,7 @@ namespace TalvoNix.JobServices.CustomMenuItems
         internal static void SyncWithRibbon(HDBaseForm mainDialog, List<Tuple<string, string>> items, string actionID)
         {
             // add new items
-            BarButtonItems buttonItems = ((ActionManager)(object)mainDialog.ActionManager).GetRibbonButtons(actionID);
+            BarItem[] buttonItems = ((ActionManager)(object)mainDialog.ActionManager).GetRibbonButtons(actionID);
             
             foreach (BarButtonItem buttonItem in buttonItems)
             {

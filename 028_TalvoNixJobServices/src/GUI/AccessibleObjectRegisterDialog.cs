@@ -7,6 +7,7 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using TalvoNix.UtilityServices.Configuration;
+using AccessibleObjectBO = TalvoNix.JobServices.AccessibleObject;
 
 namespace TalvoNix.JobServices.GUI
 {

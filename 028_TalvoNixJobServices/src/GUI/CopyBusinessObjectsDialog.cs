@@ -467,6 +467,41 @@ namespace TalvoNix.JobServices.GUI
                 SetupGridColumns();
             }
 
+            /// <summary>
+            /// Captions the factory's columns and makes them read-only, hides the bookkeeping
+            /// columns, groups the rows by status and puts the editable Include check box first.
+            /// </summary>
+            private void SetupGridColumns()
+            {
+                GridViewEx view = mGridObjects.PrimaryView;
+                foreach (DevExpress.XtraGrid.Columns.GridColumn column in view.Columns)
+                {
+                    switch (column.FieldName)
+                    {
+                        case "UID":
+                        case "ModifiedFields":
+                        case "DestinationUID":
+                            column.Visible = false;
+                            break;
+                        case "Status":
+                            column.GroupIndex = 0;
+                            column.OptionsColumn.AllowEdit = false;
+                            break;
+                        case "Include":
+                            column.ColumnEdit = mGridObjects.CheckEditor;
+                            column.OptionsColumn.AllowEdit = true;
+                            column.VisibleIndex = 0;
+                            break;
+                        default:
+                            ColumnInfo info = mFactory.GetColumnInfo(column.FieldName);
+                            if (info != null)
+                                column.Caption = info.CleanCaption;
+                            column.OptionsColumn.AllowEdit = false;
+                            break;
+                    }
+                }
+            }
+
             internal void SaveGridLayout()
             {
                 Utility.SaveGridLayout(null, "Copy" + mFactory.TableName, mGridObjects);

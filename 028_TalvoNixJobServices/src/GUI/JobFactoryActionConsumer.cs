@@ -11,6 +11,7 @@ using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
 using Action = TalvoNix.SecurityServices.Action;
+using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 
 namespace TalvoNix.JobServices.GUI
 {

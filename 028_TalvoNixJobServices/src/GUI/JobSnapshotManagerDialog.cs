@@ -491,7 +491,7 @@ namespace TalvoNix.JobServices.GUI
         private static void ConvertDateTimeValueForDisplay(DataRow row, string columnName)
         {
             // convert datetime values using local time for display
-            var val = DataAccessManager.GetSafeDbDateTime(row[columnName]);
+            var val = DataAccessManager.GetSafeDbDateTime(row[columnName], true);
 
             // An empty database date becomes DBNull so the cell shows blank instead of a
             // placeholder date.

@@ -1,4 +1,3 @@
-using TalvoNix.Data;
 
 namespace TalvoNix.JobServices.GUI
 {

@@ -9,7 +9,7 @@ namespace TalvoNix.JobServices.GUI
         private UndoController mUndoController;
         private bool mIsActionChosen;
 
-        public override void Init(Job job, Data.BusinessObjectFactory factory)
+        public override void Init(Job job, BusinessObjectFactory factory)
         {
             base.Init(job, factory);
             mUndoController = new UndoController(mRegisterController);

@@ -24,11 +24,11 @@ namespace TalvoNix.JobServices.GUI
 	using TalvoNix.UserInterface;
 
 	using CommonStrings = TalvoNix.CommonStrings;
-	using NetworkServicesBidBuild = TalvoNix.NetworkServicesBidBuild;
 	using Configuration = TalvoNix.UtilityServices.Configuration;
 	using AppConfiguration = TalvoNix.UtilityServices.Configuration.AppConfiguration;
 	using ActiveDirectoryUtility = TalvoNix.ActiveDirectoryServices.ActiveDirectoryUtility;
 	using DirectoryEntryInfo = TalvoNix.ActiveDirectoryServices.DirectoryEntryInfo;
+	using ActivationServices = TalvoNix.SecurityServices.ActivationServices;
 	using UIContent = TalvoNix.UserInterface.UIContent;
 	using LanguageUtility = TalvoNix.UtilityServices.Configuration.LanguageUtility;
 	using LanguageInfo = TalvoNix.UtilityServices.Configuration.LanguageUtility.LanguageInfo;

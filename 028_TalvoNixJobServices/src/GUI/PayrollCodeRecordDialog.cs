@@ -1,5 +1,4 @@
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Controllers;
 
 
 namespace TalvoNix.JobServices.GUI

@@ -5,12 +5,10 @@ using System.Windows.Forms;
 
 using TalvoNix.UserInterface;
 
-using DevExpress.Utils.Drawing;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Layout;
 
 
 namespace TalvoNix.JobServices.GUI

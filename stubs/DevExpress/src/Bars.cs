@@ -283,6 +283,8 @@ namespace DevExpress.XtraBars
         public ImageList Images { get; set; }
         public ImageList LargeImages { get; set; }
         public bool AllowCustomization { get; set; }
+        /// <summary>Whether pressing Alt alone moves the focus to the menu (key tips).</summary>
+        public bool UseAltKeyForMenu { get; set; }
         public event ItemClickEventHandler ItemClick;
         internal void RaiseItemClick(ItemClickEventArgs e) => ItemClick?.Invoke(this, e);
         public void BeginInit() { }

@@ -142,7 +142,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     public enum NewItemRowPosition { None, Top, Bottom }
     public enum GroupFooterShowMode { Hidden, VisibleIfExpanded, VisibleAlways }
     public enum GridMultiSelectMode { RowSelect, CellSelect, CheckBoxRowSelect }
-    [Flags] public enum GridRowCellState { Default = 0, Focused = 1, Selected = 2, GridFocused = 4, FocusedCell = 8, FocusedAndGridFocused = Focused | GridFocused, Dirty = 16, Even = 32, Odd = 64, Pressed = 128, Hot = 256 }
+    [Flags] public enum GridRowCellState { Default = 0, Focused = 1, Selected = 2, GridFocused = 4, FocusedCell = 8, FocusedAndGridFocused = Focused | GridFocused, Dirty = 16, Even = 32, Odd = 64, Pressed = 128, Hot = 256, FocusedRow = 512 }
     public enum GridMenuType { User, Summary, Column, Group, Row }
 
     public delegate void RowCellStyleEventHandler(object sender, RowCellStyleEventArgs e);

@@ -19,6 +19,8 @@ using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 namespace DevExpress.XtraGrid.Views.Grid
 {
+    public enum RowVisibleState { Hidden, Visible, Partially }
+
     public class GridOptionsView
     {
         internal Action Changed;
@@ -438,7 +440,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             int h = DgvIndexToHandle(e.RowIndex);
             if (IsGroupRow(h)) { e.PaintBackground(e.ClipBounds, false); e.Handled = true; return; }
-            if (CustomDrawCell == null || !IsDataHandle(h)) return;
+            if (!IsDataHandle(h)) return;
+            if (CustomDrawCell == null) { PostDrawCell(e, cache, new GridCellInfo(c, h, e.CellBounds)); return; }
             var ca = new AppearanceObject();
             ca.BackColor = e.CellStyle.BackColor; ca.ForeColor = e.CellStyle.ForeColor; ca.Font = e.CellStyle.Font;
             ca.Options.UseBackColor = ca.Options.UseForeColor = false;
@@ -449,7 +452,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 Cell = new GridCellInfo(c, h, e.CellBounds)
             };
             CustomDrawCell(this, a);
-            if (a.Handled) { e.Handled = true; return; }
+            if (a.Handled) { e.Handled = true; PostDrawCell(e, cache, a.Cell); return; }
             if (a.DisplayText != text || ca.Options.UseBackColor || ca.Options.UseForeColor)
             {
                 bool sel = (e.State & DataGridViewElementStates.Selected) != 0;
@@ -459,7 +462,18 @@ namespace DevExpress.XtraGrid.Views.Grid
                 TextRenderer.DrawText(e.Graphics, a.DisplayText, ca.Font, Rectangle.Inflate(e.CellBounds, -2, 0), sel ? e.CellStyle.SelectionForeColor : ca.ForeColor, flags);
                 e.Handled = true;
             }
+            PostDrawCell(e, cache, a.Cell);
         }
+
+        /// <summary>Lets a derived view draw over a data cell once it is drawn.</summary>
+        void PostDrawCell(DataGridViewCellPaintingEventArgs e, GraphicsCache cache, GridCellInfo cell)
+        {
+            if (!HasCellPostDraw) return;
+            if (!e.Handled) { e.Paint(e.ClipBounds, DataGridViewPaintParts.All); e.Handled = true; }
+            OnCellPostDraw(cache, cell);
+        }
+        protected virtual bool HasCellPostDraw => false;
+        protected virtual void OnCellPostDraw(GraphicsCache cache, GridCellInfo cell) { }
 
         /// <summary>Writes a group row's text across the row, indented by its level, with its expand sign.</summary>
         void HandleRowPostPaint(object sender, DataGridViewRowPostPaintEventArgs e)
@@ -857,7 +871,13 @@ namespace DevExpress.XtraGrid.Views.Grid
         public void MakeRowVisible(int rowHandle) { int r = HandleToDgvIndex(rowHandle); if (dgv != null && r >= 0 && r < dgv.RowCount && !dgv.Rows[r].Displayed) dgv.FirstDisplayedScrollingRowIndex = r; }
         public void MakeRowVisible(int rowHandle, bool invalidate) => MakeRowVisible(rowHandle);
         public void MakeColumnVisible(GridColumn column) { int ci = DgvColumnIndex(column); if (dgv != null && ci >= 0 && !dgv.Columns[ci].Frozen && !dgv.Columns[ci].Displayed) dgv.FirstDisplayedScrollingColumnIndex = ci; }
-        public bool IsRowVisible(int rowHandle) { int r = HandleToDgvIndex(rowHandle); return dgv != null && r >= 0 && r < dgv.RowCount && dgv.Rows[r].Displayed; }
+        /// <summary>Whether the row is scrolled into the grid's client area, wholly or in part.</summary>
+        public RowVisibleState IsRowVisible(int rowHandle)
+        {
+            int r = HandleToDgvIndex(rowHandle);
+            if (dgv == null || r < 0 || r >= dgv.RowCount || !dgv.Rows[r].Displayed) return RowVisibleState.Hidden;
+            return dgv.GetRowDisplayRectangle(r, true).Height < dgv.GetRowDisplayRectangle(r, false).Height ? RowVisibleState.Partially : RowVisibleState.Visible;
+        }
         public void BestFitColumns() { foreach (var c in VisibleColumnsOrdered.ToList()) BestFitColumn(c); }
         internal override void BestFitColumn(GridColumn c) { c.Width = CalcBestWidth(c); }
         internal override int CalcBestWidth(GridColumn c)
@@ -884,6 +904,19 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
         public BaseView GetDetailView(int rowHandle, int relationIndex) => null;
         public BaseView GetVisibleDetailView(int rowHandle) => null;
+
+        /// <summary>
+        /// The group summary shown for the column in a group row (Key: the summary item, Value:
+        /// its value for the group's rows); an empty entry when there is none.
+        /// </summary>
+        public DictionaryEntry GetRowSummaryItem(int rowHandle, GridColumn column)
+        {
+            var g = GetGroup(rowHandle);
+            if (g == null || column == null) return new DictionaryEntry();
+            var item = GroupSummary.OfType<GridGroupSummaryItem>().FirstOrDefault(i => i.ShowInGroupColumnFooter == column)
+                ?? GroupSummary.OfType<GridGroupSummaryItem>().FirstOrDefault(i => i.ShowInGroupColumnFooter == null && i.FieldName == column.FieldName);
+            return item == null ? new DictionaryEntry() : new DictionaryEntry(item, CalcSummary(item, g.DataRows));
+        }
 
         public void CopyToClipboard()
         {

@@ -292,7 +292,7 @@ namespace DevExpress.XtraEditors.Repository
         public VertAlignment GlyphVAlignment { get; set; }
         public CheckBoxOptions CheckBoxOptions { get; } = new CheckBoxOptions();
         public StyleIndeterminate NullStyle { get; set; }
-        public object ImageOptions { get; set; }
+        public CheckEditImageOptions ImageOptions { get; } = new CheckEditImageOptions();
         public event EventHandler CheckedChanged;
         public event EventHandler CheckStateChanged;
         protected internal void RaiseCheckedChanged(object sender, EventArgs e) { CheckedChanged?.Invoke(sender, e); CheckStateChanged?.Invoke(sender, e); }
@@ -304,6 +304,14 @@ namespace DevExpress.XtraEditors.Repository
         public override BaseEdit CreateEditor() => new CheckEdit();
         internal override DataGridViewColumn CreateGridColumn() => new DataGridViewCheckBoxColumn { ThreeState = AllowGrayed, TrueValue = ValueChecked, FalseValue = ValueUnchecked, IndeterminateValue = ValueGrayed };
         internal bool IsChecked(object value) => value != null && (Equals(value, ValueChecked) || (value is bool b && b && Equals(ValueChecked, true)));
+    }
+
+    /// <summary>The glyphs a check editor shows for its checked, unchecked and grayed states.</summary>
+    public class CheckEditImageOptions
+    {
+        public System.Drawing.Image ImageChecked { get; set; }
+        public System.Drawing.Image ImageUnchecked { get; set; }
+        public System.Drawing.Image ImageGrayed { get; set; }
     }
 
     public class CheckBoxOptions { public CheckBoxStyle Style { get; set; } public Utils.Svg.SvgImage SvgImageChecked { get; set; } public Utils.Svg.SvgImage SvgImageUnchecked { get; set; } }

@@ -13,7 +13,7 @@ namespace DevExpress.XtraBars.Ribbon
 {
     [Flags] public enum RibbonItemStyles { Default = 0, Large = 1, SmallWithText = 2, SmallWithoutText = 4, All = 7 }
     public enum RibbonQuickAccessToolbarLocation { Default, Above, Below, Hidden }
-    public enum RibbonPageGroupItemsLayout { Default, OneRow, TwoRows, ThreeRows }
+    public enum GroupLayoutOption { Default, OneRow, TwoRows, ThreeRows }
 
     public class RibbonPageGroup : BarLinksHolder
     {
@@ -25,7 +25,7 @@ namespace DevExpress.XtraBars.Ribbon
         public bool ShowCaptionButton { get; set; } = true;
         public bool AllowMinimize { get; set; } = true;
         public bool AllowTextClipping { get; set; } = true;
-        public RibbonPageGroupItemsLayout ItemsLayout { get; set; }
+        public GroupLayoutOption ItemsLayout { get; set; }
         public BarItemLink ToolbarContentButtonLink { get; set; }
         public RibbonPage Page { get; internal set; }
     }

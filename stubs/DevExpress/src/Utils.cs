@@ -115,6 +115,9 @@ namespace DevExpress.Utils
         public Font Font { get => font ?? Control.DefaultFont; set { font = value; Options.UseFont = value != null; Changed?.Invoke(this, EventArgs.Empty); } }
         public Image Image { get; set; }
         public System.Drawing.Drawing2D.LinearGradientMode GradientMode { get; set; }
+        /// <summary>Styles added to the font (bold, italic, ...) when it is drawn.</summary>
+        public FontStyle FontStyleDelta { get => fontStyleDelta; set { fontStyleDelta = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        FontStyle fontStyleDelta = FontStyle.Regular;
 
         internal bool HasFont => font != null;
         public event EventHandler Changed;
@@ -123,7 +126,7 @@ namespace DevExpress.Utils
         {
             if (source == null) return;
             backColor = source.backColor; backColor2 = source.backColor2; foreColor = source.foreColor;
-            borderColor = source.borderColor; font = source.font; Image = source.Image;
+            borderColor = source.borderColor; font = source.font; Image = source.Image; fontStyleDelta = source.fontStyleDelta;
             Options.Assign(source.Options); TextOptions.Assign(source.TextOptions);
             Changed?.Invoke(this, EventArgs.Empty);
         }
@@ -156,6 +159,7 @@ namespace DevExpress.Utils
             if (Options.UseBackColor && !backColor.IsEmpty) style.BackColor = backColor;
             if (Options.UseForeColor && !foreColor.IsEmpty) style.ForeColor = foreColor;
             if (font != null) style.Font = font;
+            if (fontStyleDelta != FontStyle.Regular) { var f = style.Font ?? Control.DefaultFont; style.Font = new Font(f, f.Style | fontStyleDelta); }
             switch (TextOptions.HAlignment)
             {
                 case HorzAlignment.Near: style.Alignment = DataGridViewContentAlignment.MiddleLeft; break;

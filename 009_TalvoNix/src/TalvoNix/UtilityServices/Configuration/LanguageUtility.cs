@@ -76,7 +76,7 @@ namespace TalvoNix.UtilityServices.Configuration
 
                         // Appending a separator and taking the directory name yields the folder
                         // name itself, for example "de-DE\" becomes "de-DE".
-                        string candidate = Path.GetDirectoryName(directory.Name + @"\");
+                        string candidate = Path.GetDirectoryName(directory.Name + Path.DirectorySeparatorChar);
 
                         // exclude the default
                         if (string.Compare(candidate, DefaultId, true) == 0)

@@ -1,4 +1,4 @@
-namespace TalvoNix.SecurityServices
+namespace TalvoNix.JobServices
 {
 	/// <summary>A ribbon page of a window's ribbon layout.</summary>
 	public class RibbonPageInfo : RibbonLayoutInfo

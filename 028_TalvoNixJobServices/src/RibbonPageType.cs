@@ -1,4 +1,4 @@
-namespace TalvoNix.SecurityServices
+namespace TalvoNix.JobServices
 {
 	/// <summary>Where a ribbon entry is shown.</summary>
 	public enum RibbonPageType

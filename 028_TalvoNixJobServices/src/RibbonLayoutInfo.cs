@@ -1,4 +1,4 @@
-namespace TalvoNix.SecurityServices
+namespace TalvoNix.JobServices
 {
 	/// <summary>
 	/// One entry of a window's ribbon layout (a page, a group or a button). Its caption, when not

@@ -1,4 +1,6 @@
-namespace TalvoNix.SecurityServices
+using TalvoNix.SecurityServices;
+
+namespace TalvoNix.JobServices
 {
 	/// <summary>
 	/// A ribbon button (or check box, toggle, label, editor) bound to the action

@@ -1,4 +1,4 @@
-namespace TalvoNix.SecurityServices
+namespace TalvoNix.JobServices
 {
 	/// <summary>The size of a ribbon button's icon.</summary>
 	public enum IconSize

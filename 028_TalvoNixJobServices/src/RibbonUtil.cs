@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TalvoNix.SecurityServices
+namespace TalvoNix.JobServices
 {
 	/// <summary>
 	/// The ribbon layouts of the windows, by window type, as registered with

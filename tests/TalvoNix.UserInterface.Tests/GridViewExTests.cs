@@ -1,0 +1,107 @@
+using System.Collections;
+using System.ComponentModel;
+using System.Windows.Forms;
+using DevExpress.Data;
+using DevExpress.XtraGrid.Columns;
+using Xunit;
+
+namespace TalvoNix.UserInterface.Tests
+{
+	public class GridViewExTests
+	{
+		public GridViewExTests()
+		{
+			TestEnvironment.Start();
+		}
+
+		public class Row
+		{
+			public string Code { get; set; }
+			public double Quantity { get; set; }
+		}
+
+		private static GridControlEx CreateGrid(Form form)
+		{
+			GridControlEx grid = new GridControlEx { Dock = DockStyle.Fill };
+			form.Controls.Add(grid);
+			form.Show();
+			grid.SetDataSource(new BindingList<Row>
+			{
+				new Row { Code = "A", Quantity = 1 },
+				new Row { Code = "B", Quantity = 2 },
+				new Row { Code = "A", Quantity = 4 }
+			});
+			Application.DoEvents();
+			return grid;
+		}
+
+		[Fact]
+		public void CustomSummaryIsWorkedOutFromTheRowObjects()
+		{
+			using (Form form = new Form())
+			{
+				GridViewEx view = CreateGrid(form).PrimaryView;
+				view.CustomSummaryValue += (sender, e) =>
+				{
+					if (e.SummaryProcess == CustomSummaryProcess.Start)
+						e.TotalValue = 0.0;
+					else if (e.SummaryProcess == CustomSummaryProcess.Calculate)
+						e.TotalValue = (double)e.TotalValue + ((Row)e.DataObject).Quantity * 10;
+				};
+				GridColumn quantity = view.Columns["Quantity"];
+				quantity.SummaryItem.SummaryType = SummaryItemType.Custom;
+
+				Assert.Equal(70.0, quantity.SummaryItem.SummaryValue);
+			}
+		}
+
+		[Fact]
+		public void GroupRowGivesTheGroupSummaryOfItsColumn()
+		{
+			using (Form form = new Form())
+			{
+				GridViewEx view = CreateGrid(form).PrimaryView;
+				GridColumn quantity = view.Columns["Quantity"];
+				view.GroupSummary.Add(SummaryItemType.Sum, "Quantity", quantity);
+				view.Columns["Code"].GroupIndex = 0;
+
+				int groupA = -1;
+				Assert.Equal("A", view.DataController.GetGroupRowValue(groupA));
+				DictionaryEntry summary = view.GetRowSummaryItem(groupA, quantity);
+				Assert.Same(view.GroupSummary[0], summary.Key);
+				Assert.Equal(5m, summary.Value);
+				Assert.Null(view.GetRowSummaryItem(groupA, view.Columns["Code"]).Key);
+			}
+		}
+
+		[Theory]
+		[InlineData("WbsUID1#Level2", "WbsUID1", 2)]
+		[InlineData("Code#Level1", "Code", 1)]
+		public void MultiLevelColumnNamesGiveTheirFieldAndLevel(string columnName, string field, int level)
+		{
+			Assert.True(MultiLevelGroupUtil.IsMultiLevelColumnName(columnName));
+			Assert.Equal(field, MultiLevelGroupUtil.GetParts(columnName).Item1);
+			Assert.Equal(level, MultiLevelGroupUtil.GetParts(columnName).Item2);
+		}
+
+		[Theory]
+		[InlineData("WbsUID1")]
+		[InlineData("#Level2")]
+		[InlineData("Code#LevelX")]
+		public void OtherColumnNamesAreNotMultiLevel(string columnName)
+		{
+			Assert.False(MultiLevelGroupUtil.IsMultiLevelColumnName(columnName));
+		}
+
+		[Fact]
+		public void TheChosenDefaultFormIsKeptAndTheInitialOneStandsUntilThen()
+		{
+			UserPreferences.SaveUserPreference("DefaultForm", null);
+			Assert.Equal(DefaultFormPreference.InitialDefaultForm, DefaultFormPreference.GetDefaultForm());
+
+			DefaultFormPreference.SetDefaultForm(DefaultForm.PayItemRegister);
+			Assert.Equal(DefaultForm.PayItemRegister, DefaultFormPreference.GetDefaultForm());
+			Assert.Contains(DefaultFormPreference.DefaultFormOptions, o => o.Id == DefaultForm.PayItemRegister && o.DisplayName == "Pay Item Register");
+		}
+	}
+}
