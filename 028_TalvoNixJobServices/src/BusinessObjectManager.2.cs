@@ -57,8 +57,14 @@ namespace TalvoNix.JobServices
 		/// consumers, passes the job's ready and closing steps on to the factories and tells the
 		/// listeners that the factories are ready.
 		/// </summary>
+		private static readonly BusinessObjectRequestMarshaller mRequestMarshaller = new BusinessObjectRequestMarshaller();
+
 		public void Initialize()
 		{
+			// Work requests sent through the bus carry business objects and factories by reference
+			// to them (job, table, UID); this marshaller turns them into those references and back.
+			TalvoNix.NetworkServices.Common.WorkRequest.RegisterMarshaller(mRequestMarshaller);
+
 			foreach (BusinessObjectFactory factory in GetAllFactories())
 			{
 				factory.PopulateCaptionConsumerColumnNames();

@@ -134,6 +134,11 @@ namespace TalvoNix.JobServices
 		{
 		}
 
+		public RegisterController(Job job, Control parentControl, BusinessObjectFactory[] factories, GridControlEx grid, ArrayList recordBusinessObjects, bool isReadOnly)
+			: this(job, parentControl, factories, null, grid, recordBusinessObjects, isReadOnly, null, null, true)
+		{
+		}
+
 		public RegisterController(Job job, Control parentControl, BusinessObjectFactory[] factories, GridControlEx grid, ArrayList recordBusinessObjects, bool isReadOnly,
 			string filterColumn, object filterValue)
 			: this(job, parentControl, factories, null, grid, recordBusinessObjects, isReadOnly, filterColumn, filterValue, true)
@@ -317,6 +322,21 @@ namespace TalvoNix.JobServices
 		{
 			get { return false; }
 		}
+
+		#region Custom summaries
+
+		/// <summary>
+		/// One step of a custom summary of a view showing the factory's objects: the view's
+		/// summary calculator (made for it on first use) works it out.
+		/// </summary>
+		public static void CustomSummaryCalculate(RegisterController controller, Job job, BusinessObjectFactory factory, GridViewEx view, GridViewEx.CustomSummaryValueEventArgs e)
+		{
+			CustomGridSummaryCalculator calculator = view.CustomSummaryCalculator as CustomGridSummaryCalculator
+				?? new CustomGridSummaryCalculator(job ?? controller?.Job, factory, view);
+			calculator.Calculate(view, e);
+		}
+
+		#endregion
 
 		#endregion
 

@@ -74,6 +74,25 @@ namespace TalvoNix.UserInterface.Tests
 			}
 		}
 
+		[Fact]
+		public void SelectTabShowsTheNamedPageOfANestedTabControl()
+		{
+			using (HDBaseForm form = new HDBaseForm())
+			{
+				TabControl tabs = new TabControl { Dock = DockStyle.Fill };
+				tabs.TabPages.Add(new TabPage { Name = "tabpgGeneral" });
+				tabs.TabPages.Add(new TabPage { Name = "tabpgOverVw" });
+				Panel panel = new Panel { Dock = DockStyle.Fill };
+				panel.Controls.Add(tabs);
+				form.Controls.Add(panel);
+				form.Show();
+
+				Assert.True(form.SelectTab("tabpgOverVw"));
+				Assert.Equal("tabpgOverVw", tabs.SelectedTab.Name);
+				Assert.False(form.SelectTab("tabpgMissing"));
+			}
+		}
+
 		[Theory]
 		[InlineData("WbsUID1#Level2", "WbsUID1", 2)]
 		[InlineData("Code#Level1", "Code", 1)]

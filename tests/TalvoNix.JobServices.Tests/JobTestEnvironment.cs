@@ -1,0 +1,71 @@
+using System;
+using System.Reflection;
+using TalvoNix.UtilityServices.Configuration;
+
+namespace TalvoNix.JobServices.Tests
+{
+	/// <summary>
+	/// Starts the configuration (no configuration file), the business object request processor and
+	/// the job factory, and builds job
+	/// objects from column values as the load path does (the BidMaster job, which the factory
+	/// keeps out of its instance tables, so no job database is needed).
+	/// </summary>
+	internal static class JobTestEnvironment
+	{
+		private static readonly object mLock = new object();
+		private static bool mStarted;
+
+		public static JobFactory Start()
+		{
+			lock (mLock)
+			{
+				if (!mStarted)
+				{
+					if (!AppConfiguration.IsInitialized)
+					{
+						AppConfiguration.SetCommandLineOptions(new[] { "UseConfigFile=false" });
+						AppConfiguration.Initialize(LicenseUsage.None, false, "TalvoNix.JobServices.Tests.log", out bool _);
+					}
+					BusinessObjectRequestProcessor.Initialize(null);
+					DeletedObjectFactory.Initialize();
+					JobFactory.Initialize();
+					mStarted = true;
+				}
+				return JobFactory.GetFactory();
+			}
+		}
+
+		/// <summary>The BidMaster job, loaded as BidMaster.Initialize leaves it (without a database).</summary>
+		public static Job BidMasterJob
+		{
+			get
+			{
+				lock (mLock)
+				{
+					if (BidMaster.Instance == null)
+					{
+						Job bidMaster = CreateLoadedJob(AppConfiguration.CurrentVersion);
+						typeof(BidMaster).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, bidMaster);
+					}
+					return BidMaster.Instance;
+				}
+			}
+		}
+
+		/// <summary>A loaded (unchanged) BidMaster job stored at the given application version.</summary>
+		public static Job CreateLoadedJob(string appVersion)
+		{
+			JobFactory factory = Start();
+			object[] values = new object[factory.GetNumberOfColumns()];
+			for (int i = 0; i < values.Length; i++)
+				values[i] = DBNull.Value;
+			values[factory.GetColumnInfo("UID").mColumnIndex] = BidMaster.StaticUID;
+			values[factory.GetColumnInfo("Code").mColumnIndex] = BidMaster.StaticCode;
+			values[factory.GetColumnInfo("AppVersion").mColumnIndex] = appVersion;
+
+			ConstructorInfo constructor = typeof(BidMaster).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null,
+				new[] { typeof(Job), typeof(object[]), typeof(JobFactory) }, null);
+			return (Job)constructor.Invoke(new object[] { null, values, factory });
+		}
+	}
+}
