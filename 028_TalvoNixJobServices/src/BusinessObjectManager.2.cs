@@ -185,8 +185,9 @@ namespace TalvoNix.JobServices
 			List<BusinessObjectFactory> factories = GetAllFactories().Cast<BusinessObjectFactory>().Where(f => f.IsActive(job)).ToList();
 
 			// Every factory has its tables for the job before any object is built, since objects
-			// look up objects of other factories.
-			foreach (BusinessObjectFactory factory in factories)
+			// look up objects of other factories (of any factory: ExcelLinkFactory for the display
+			// style of a BidMaster object).
+			foreach (BusinessObjectFactory factory in GetAllFactories())
 				factory.PrepareJob(job);
 
 			foreach (BusinessObjectFactory factory in factories)

@@ -178,7 +178,8 @@ namespace TalvoNix.JobServices
 
 		private bool IsFit(BusinessObject businessObject)
 		{
-			if (businessObject == null || businessObject.IsDeleted || businessObject.GetJob() != mJob)
+			// A job is itself its GetJob(); the job that holds it (BidMaster) is JobAttachedTo.
+			if (businessObject == null || businessObject.IsDeleted || businessObject.JobAttachedTo != mJob)
 				return false;
 			if (mDefaultFilterColumnName != null && !Equals(businessObject.GetColumnValue(mDefaultFilterColumnName), mDefaultFilterColumnValue))
 				return false;

@@ -228,6 +228,9 @@ namespace TalvoNix.NetworkServices.Common
 			Type type = (target is Type) ? (Type)target : target.GetType();
 			BindingFlags flags = MemberFlags | ((target is Type) ? BindingFlags.Static : BindingFlags.Instance);
 			object instance = (target is Type) ? null : target;
+			// A private member of a base class is found only on the class that declares it.
+			while (type.BaseType != null && type.GetMember(mMethodName ?? mPropertyName, flags).Length == 0)
+				type = type.BaseType;
 
 			object[] callArgs = (args == null) ? new object[0] : (object[])args.Clone();
 			Type[] argTypes = new Type[callArgs.Length];

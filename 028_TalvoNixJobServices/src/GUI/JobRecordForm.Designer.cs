@@ -45,9 +45,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtCode
 			// 
-			this.txtCode.Location = new System.Drawing.Point(110, 12);
+			this.txtCode.Location = new System.Drawing.Point(130, 12);
 			this.txtCode.Name = "txtCode";
-			this.txtCode.Size = new System.Drawing.Size(250, 20);
+			this.txtCode.Size = new System.Drawing.Size(230, 20);
 			this.txtCode.TabIndex = 1;
 			// 
 			// label2
@@ -61,16 +61,16 @@ namespace TalvoNix.UserInterface {
 			// txtDescription
 			// 
 			this.txtDescription.Multiline = true;
-			this.txtDescription.Location = new System.Drawing.Point(110, 40);
+			this.txtDescription.Location = new System.Drawing.Point(130, 40);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(250, 34);
+			this.txtDescription.Size = new System.Drawing.Size(230, 34);
 			this.txtDescription.TabIndex = 3;
 			// 
 			// chkAutoIncludeJobToConnectedAnalytics
 			// 
-			this.chkAutoIncludeJobToConnectedAnalytics.Location = new System.Drawing.Point(110, 80);
+			this.chkAutoIncludeJobToConnectedAnalytics.Location = new System.Drawing.Point(12, 80);
 			this.chkAutoIncludeJobToConnectedAnalytics.Name = "chkAutoIncludeJobToConnectedAnalytics";
-			this.chkAutoIncludeJobToConnectedAnalytics.Size = new System.Drawing.Size(250, 20);
+			this.chkAutoIncludeJobToConnectedAnalytics.Size = new System.Drawing.Size(348, 20);
 			this.chkAutoIncludeJobToConnectedAnalytics.TabIndex = 4;
 			this.chkAutoIncludeJobToConnectedAnalytics.Text = "Include the job in connected analytics";
 			// 

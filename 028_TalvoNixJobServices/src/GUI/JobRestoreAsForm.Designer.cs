@@ -48,40 +48,40 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtCode
 			// 
-			this.txtCode.Location = new System.Drawing.Point(110, 12);
+			this.txtCode.Location = new System.Drawing.Point(130, 12);
 			this.txtCode.Name = "txtCode";
-			this.txtCode.Size = new System.Drawing.Size(250, 20);
+			this.txtCode.Size = new System.Drawing.Size(230, 20);
 			this.txtCode.TabIndex = 1;
 			// 
 			// chkCopyCostDetails
 			// 
-			this.chkCopyCostDetails.Location = new System.Drawing.Point(110, 38);
+			this.chkCopyCostDetails.Location = new System.Drawing.Point(130, 38);
 			this.chkCopyCostDetails.Name = "chkCopyCostDetails";
-			this.chkCopyCostDetails.Size = new System.Drawing.Size(250, 20);
+			this.chkCopyCostDetails.Size = new System.Drawing.Size(230, 20);
 			this.chkCopyCostDetails.TabIndex = 2;
 			this.chkCopyCostDetails.Text = "Copy cost details";
 			// 
 			// chkCopyPBSChangesLog
 			// 
-			this.chkCopyPBSChangesLog.Location = new System.Drawing.Point(110, 58);
+			this.chkCopyPBSChangesLog.Location = new System.Drawing.Point(130, 58);
 			this.chkCopyPBSChangesLog.Name = "chkCopyPBSChangesLog";
-			this.chkCopyPBSChangesLog.Size = new System.Drawing.Size(250, 20);
+			this.chkCopyPBSChangesLog.Size = new System.Drawing.Size(230, 20);
 			this.chkCopyPBSChangesLog.TabIndex = 3;
 			this.chkCopyPBSChangesLog.Text = "Copy PBS changes log";
 			// 
 			// chkCopyQuoteRelated
 			// 
-			this.chkCopyQuoteRelated.Location = new System.Drawing.Point(110, 78);
+			this.chkCopyQuoteRelated.Location = new System.Drawing.Point(130, 78);
 			this.chkCopyQuoteRelated.Name = "chkCopyQuoteRelated";
-			this.chkCopyQuoteRelated.Size = new System.Drawing.Size(250, 20);
+			this.chkCopyQuoteRelated.Size = new System.Drawing.Size(230, 20);
 			this.chkCopyQuoteRelated.TabIndex = 4;
 			this.chkCopyQuoteRelated.Text = "Copy quote related data";
 			// 
 			// chkAutoIncludeJobToConnectedAnalytics
 			// 
-			this.chkAutoIncludeJobToConnectedAnalytics.Location = new System.Drawing.Point(110, 98);
+			this.chkAutoIncludeJobToConnectedAnalytics.Location = new System.Drawing.Point(12, 98);
 			this.chkAutoIncludeJobToConnectedAnalytics.Name = "chkAutoIncludeJobToConnectedAnalytics";
-			this.chkAutoIncludeJobToConnectedAnalytics.Size = new System.Drawing.Size(250, 20);
+			this.chkAutoIncludeJobToConnectedAnalytics.Size = new System.Drawing.Size(348, 20);
 			this.chkAutoIncludeJobToConnectedAnalytics.TabIndex = 5;
 			this.chkAutoIncludeJobToConnectedAnalytics.Text = "Include the job in connected analytics";
 			// 

@@ -44,9 +44,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtCode
 			// 
-			this.txtCode.Location = new System.Drawing.Point(110, 12);
+			this.txtCode.Location = new System.Drawing.Point(130, 12);
 			this.txtCode.Name = "txtCode";
-			this.txtCode.Size = new System.Drawing.Size(250, 20);
+			this.txtCode.Size = new System.Drawing.Size(230, 20);
 			this.txtCode.TabIndex = 1;
 			// 
 			// label2
@@ -59,24 +59,24 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(110, 40);
+			this.txtDescription.Location = new System.Drawing.Point(130, 40);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(250, 20);
+			this.txtDescription.Size = new System.Drawing.Size(230, 20);
 			this.txtDescription.TabIndex = 3;
 			// 
 			// chkCopyQuoteRelated
 			// 
-			this.chkCopyQuoteRelated.Location = new System.Drawing.Point(110, 66);
+			this.chkCopyQuoteRelated.Location = new System.Drawing.Point(130, 66);
 			this.chkCopyQuoteRelated.Name = "chkCopyQuoteRelated";
-			this.chkCopyQuoteRelated.Size = new System.Drawing.Size(250, 20);
+			this.chkCopyQuoteRelated.Size = new System.Drawing.Size(230, 20);
 			this.chkCopyQuoteRelated.TabIndex = 4;
 			this.chkCopyQuoteRelated.Text = "Copy quote related data";
 			// 
 			// chkAutoIncludeJobToConnectedAnalytics
 			// 
-			this.chkAutoIncludeJobToConnectedAnalytics.Location = new System.Drawing.Point(110, 86);
+			this.chkAutoIncludeJobToConnectedAnalytics.Location = new System.Drawing.Point(12, 86);
 			this.chkAutoIncludeJobToConnectedAnalytics.Name = "chkAutoIncludeJobToConnectedAnalytics";
-			this.chkAutoIncludeJobToConnectedAnalytics.Size = new System.Drawing.Size(250, 20);
+			this.chkAutoIncludeJobToConnectedAnalytics.Size = new System.Drawing.Size(348, 20);
 			this.chkAutoIncludeJobToConnectedAnalytics.TabIndex = 5;
 			this.chkAutoIncludeJobToConnectedAnalytics.Text = "Include the job in connected analytics";
 			// 

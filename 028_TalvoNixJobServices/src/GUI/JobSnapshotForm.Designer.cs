@@ -54,9 +54,9 @@ namespace TalvoNix.UserInterface {
 			// txtJobCode
 			// 
 			this.txtJobCode.ReadOnly = true;
-			this.txtJobCode.Location = new System.Drawing.Point(110, 12);
+			this.txtJobCode.Location = new System.Drawing.Point(130, 12);
 			this.txtJobCode.Name = "txtJobCode";
-			this.txtJobCode.Size = new System.Drawing.Size(250, 20);
+			this.txtJobCode.Size = new System.Drawing.Size(230, 20);
 			this.txtJobCode.TabIndex = 1;
 			// 
 			// label2
@@ -70,9 +70,9 @@ namespace TalvoNix.UserInterface {
 			// txtJobDescription
 			// 
 			this.txtJobDescription.ReadOnly = true;
-			this.txtJobDescription.Location = new System.Drawing.Point(110, 40);
+			this.txtJobDescription.Location = new System.Drawing.Point(130, 40);
 			this.txtJobDescription.Name = "txtJobDescription";
-			this.txtJobDescription.Size = new System.Drawing.Size(250, 20);
+			this.txtJobDescription.Size = new System.Drawing.Size(230, 20);
 			this.txtJobDescription.TabIndex = 3;
 			// 
 			// label3
@@ -86,17 +86,17 @@ namespace TalvoNix.UserInterface {
 			// txtSnapshotComment
 			// 
 			this.txtSnapshotComment.Multiline = true;
-			this.txtSnapshotComment.Location = new System.Drawing.Point(110, 68);
+			this.txtSnapshotComment.Location = new System.Drawing.Point(130, 68);
 			this.txtSnapshotComment.Name = "txtSnapshotComment";
-			this.txtSnapshotComment.Size = new System.Drawing.Size(250, 48);
+			this.txtSnapshotComment.Size = new System.Drawing.Size(230, 48);
 			this.txtSnapshotComment.TabIndex = 5;
 			// 
 			// cbIncludeAttachments
 			// 
 			this.cbIncludeAttachments.ThreeState = true;
-			this.cbIncludeAttachments.Location = new System.Drawing.Point(110, 122);
+			this.cbIncludeAttachments.Location = new System.Drawing.Point(130, 122);
 			this.cbIncludeAttachments.Name = "cbIncludeAttachments";
-			this.cbIncludeAttachments.Size = new System.Drawing.Size(250, 20);
+			this.cbIncludeAttachments.Size = new System.Drawing.Size(230, 20);
 			this.cbIncludeAttachments.TabIndex = 6;
 			this.cbIncludeAttachments.Text = "Include attachments";
 			// 

@@ -42,9 +42,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(110, 12);
+			this.txtDescription.Location = new System.Drawing.Point(130, 12);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(250, 20);
+			this.txtDescription.Size = new System.Drawing.Size(230, 20);
 			this.txtDescription.TabIndex = 1;
 			// 
 			// label2
@@ -57,9 +57,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboStatusType
 			// 
-			this.cboStatusType.Location = new System.Drawing.Point(110, 40);
+			this.cboStatusType.Location = new System.Drawing.Point(130, 40);
 			this.cboStatusType.Name = "cboStatusType";
-			this.cboStatusType.Size = new System.Drawing.Size(250, 20);
+			this.cboStatusType.Size = new System.Drawing.Size(230, 20);
 			this.cboStatusType.TabIndex = 3;
 			// 
 			// btnOK

@@ -38,9 +38,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(110, 12);
+			this.txtDescription.Location = new System.Drawing.Point(130, 12);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(250, 20);
+			this.txtDescription.Size = new System.Drawing.Size(230, 20);
 			this.txtDescription.TabIndex = 1;
 			// 
 			// btnOK

@@ -52,9 +52,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(110, 12);
+			this.txtDescription.Location = new System.Drawing.Point(130, 12);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(380, 20);
+			this.txtDescription.Size = new System.Drawing.Size(360, 20);
 			this.txtDescription.TabIndex = 1;
 			// 
 			// label2
@@ -67,7 +67,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lblAwardStatus
 			// 
-			this.lblAwardStatus.Location = new System.Drawing.Point(110, 43);
+			this.lblAwardStatus.Location = new System.Drawing.Point(130, 43);
 			this.lblAwardStatus.Name = "lblAwardStatus";
 			this.lblAwardStatus.Size = new System.Drawing.Size(150, 13);
 			this.lblAwardStatus.TabIndex = 3;
@@ -91,7 +91,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lblLastReviewed
 			// 
-			this.lblLastReviewed.Location = new System.Drawing.Point(110, 65);
+			this.lblLastReviewed.Location = new System.Drawing.Point(130, 65);
 			this.lblLastReviewed.Name = "lblLastReviewed";
 			this.lblLastReviewed.Size = new System.Drawing.Size(150, 13);
 			this.lblLastReviewed.TabIndex = 6;
@@ -123,9 +123,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUserDefined1
 			// 
-			this.txtUserDefined1.Location = new System.Drawing.Point(110, 110);
+			this.txtUserDefined1.Location = new System.Drawing.Point(130, 110);
 			this.txtUserDefined1.Name = "txtUserDefined1";
-			this.txtUserDefined1.Size = new System.Drawing.Size(380, 20);
+			this.txtUserDefined1.Size = new System.Drawing.Size(360, 20);
 			this.txtUserDefined1.TabIndex = 10;
 			// 
 			// lblUserDefined2
@@ -138,9 +138,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUserDefined2
 			// 
-			this.txtUserDefined2.Location = new System.Drawing.Point(110, 138);
+			this.txtUserDefined2.Location = new System.Drawing.Point(130, 138);
 			this.txtUserDefined2.Name = "txtUserDefined2";
-			this.txtUserDefined2.Size = new System.Drawing.Size(380, 20);
+			this.txtUserDefined2.Size = new System.Drawing.Size(360, 20);
 			this.txtUserDefined2.TabIndex = 12;
 			// 
 			// lblUserDefined3
@@ -153,9 +153,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUserDefined3
 			// 
-			this.txtUserDefined3.Location = new System.Drawing.Point(110, 166);
+			this.txtUserDefined3.Location = new System.Drawing.Point(130, 166);
 			this.txtUserDefined3.Name = "txtUserDefined3";
-			this.txtUserDefined3.Size = new System.Drawing.Size(380, 20);
+			this.txtUserDefined3.Size = new System.Drawing.Size(360, 20);
 			this.txtUserDefined3.TabIndex = 14;
 			// 
 			// gridScopeItems

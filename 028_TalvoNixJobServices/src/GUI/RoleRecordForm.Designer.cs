@@ -40,9 +40,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtName
 			// 
-			this.txtName.Location = new System.Drawing.Point(110, 12);
+			this.txtName.Location = new System.Drawing.Point(130, 12);
 			this.txtName.Name = "txtName";
-			this.txtName.Size = new System.Drawing.Size(250, 20);
+			this.txtName.Size = new System.Drawing.Size(230, 20);
 			this.txtName.TabIndex = 1;
 			// 
 			// label2
@@ -55,9 +55,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(110, 40);
+			this.txtDescription.Location = new System.Drawing.Point(130, 40);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(250, 20);
+			this.txtDescription.Size = new System.Drawing.Size(230, 20);
 			this.txtDescription.TabIndex = 3;
 			// 
 			// btnOK

@@ -45,9 +45,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtCode
 			// 
-			this.txtCode.Location = new System.Drawing.Point(110, 12);
+			this.txtCode.Location = new System.Drawing.Point(130, 12);
 			this.txtCode.Name = "txtCode";
-			this.txtCode.Size = new System.Drawing.Size(250, 20);
+			this.txtCode.Size = new System.Drawing.Size(230, 20);
 			this.txtCode.TabIndex = 1;
 			// 
 			// label2
@@ -60,9 +60,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(110, 40);
+			this.txtDescription.Location = new System.Drawing.Point(130, 40);
 			this.txtDescription.Name = "txtDescription";
-			this.txtDescription.Size = new System.Drawing.Size(250, 20);
+			this.txtDescription.Size = new System.Drawing.Size(230, 20);
 			this.txtDescription.TabIndex = 3;
 			// 
 			// label3
@@ -75,9 +75,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lkUpRegister
 			// 
-			this.lkUpRegister.Location = new System.Drawing.Point(110, 68);
+			this.lkUpRegister.Location = new System.Drawing.Point(130, 68);
 			this.lkUpRegister.Name = "lkUpRegister";
-			this.lkUpRegister.Size = new System.Drawing.Size(250, 20);
+			this.lkUpRegister.Size = new System.Drawing.Size(230, 20);
 			this.lkUpRegister.TabIndex = 5;
 			// 
 			// label4
@@ -90,9 +90,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lkUpField
 			// 
-			this.lkUpField.Location = new System.Drawing.Point(110, 96);
+			this.lkUpField.Location = new System.Drawing.Point(130, 96);
 			this.lkUpField.Name = "lkUpField";
-			this.lkUpField.Size = new System.Drawing.Size(250, 20);
+			this.lkUpField.Size = new System.Drawing.Size(230, 20);
 			this.lkUpField.TabIndex = 7;
 			// 
 			// btnNew

@@ -342,7 +342,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 try
                 {
                     int n = ShownCount + (HasNewItemRow ? 1 : 0);
-                    if (dgv.RowCount != n) { if (n == 0) dgv.Rows.Clear(); else dgv.RowCount = n; RaiseRowCountChanged(); }
+                    // Rows need columns (Mono's DataGridView fails on rows without any); LayoutChanged comes back here once they exist.
+                    if (dgv.RowCount != n && (n == 0 || dgv.Columns.Count > 0)) { if (n == 0) dgv.Rows.Clear(); else dgv.RowCount = n; RaiseRowCountChanged(); }
                     foreach (DataGridViewColumn dc in dgv.Columns)
                         if (dc.Tag is GridColumn c) dc.HeaderCell.SortGlyphDirection = c.SortOrder == ColumnSortOrder.Ascending ? SortOrder.Ascending : c.SortOrder == ColumnSortOrder.Descending ? SortOrder.Descending : SortOrder.None;
                     ApplyFocusToGrid();

@@ -41,9 +41,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtMenuText
 			// 
-			this.txtMenuText.Location = new System.Drawing.Point(110, 12);
+			this.txtMenuText.Location = new System.Drawing.Point(130, 12);
 			this.txtMenuText.Name = "txtMenuText";
-			this.txtMenuText.Size = new System.Drawing.Size(250, 20);
+			this.txtMenuText.Size = new System.Drawing.Size(230, 20);
 			this.txtMenuText.TabIndex = 1;
 			// 
 			// label2
@@ -56,9 +56,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtCommandLine
 			// 
-			this.txtCommandLine.Location = new System.Drawing.Point(110, 40);
+			this.txtCommandLine.Location = new System.Drawing.Point(130, 40);
 			this.txtCommandLine.Name = "txtCommandLine";
-			this.txtCommandLine.Size = new System.Drawing.Size(219, 20);
+			this.txtCommandLine.Size = new System.Drawing.Size(200, 20);
 			this.txtCommandLine.TabIndex = 3;
 			// 
 			// btnBrowse

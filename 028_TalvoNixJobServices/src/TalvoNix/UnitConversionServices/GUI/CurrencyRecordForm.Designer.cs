@@ -56,9 +56,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtName
 			// 
-			this.txtName.Location = new System.Drawing.Point(110, 12);
+			this.txtName.Location = new System.Drawing.Point(130, 12);
 			this.txtName.Name = "txtName";
-			this.txtName.Size = new System.Drawing.Size(250, 20);
+			this.txtName.Size = new System.Drawing.Size(230, 20);
 			this.txtName.TabIndex = 1;
 			// 
 			// label2
@@ -71,9 +71,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboCode
 			// 
-			this.cboCode.Location = new System.Drawing.Point(110, 40);
+			this.cboCode.Location = new System.Drawing.Point(130, 40);
 			this.cboCode.Name = "cboCode";
-			this.cboCode.Size = new System.Drawing.Size(250, 20);
+			this.cboCode.Size = new System.Drawing.Size(230, 20);
 			this.cboCode.TabIndex = 3;
 			// 
 			// label3
@@ -86,9 +86,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtConversionRate
 			// 
-			this.txtConversionRate.Location = new System.Drawing.Point(110, 68);
+			this.txtConversionRate.Location = new System.Drawing.Point(130, 68);
 			this.txtConversionRate.Name = "txtConversionRate";
-			this.txtConversionRate.Size = new System.Drawing.Size(250, 20);
+			this.txtConversionRate.Size = new System.Drawing.Size(230, 20);
 			this.txtConversionRate.TabIndex = 5;
 			// 
 			// label4
@@ -101,9 +101,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboPositiveFormat
 			// 
-			this.cboPositiveFormat.Location = new System.Drawing.Point(110, 96);
+			this.cboPositiveFormat.Location = new System.Drawing.Point(130, 96);
 			this.cboPositiveFormat.Name = "cboPositiveFormat";
-			this.cboPositiveFormat.Size = new System.Drawing.Size(250, 20);
+			this.cboPositiveFormat.Size = new System.Drawing.Size(230, 20);
 			this.cboPositiveFormat.TabIndex = 7;
 			// 
 			// label5
@@ -116,9 +116,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboNegativeFormat
 			// 
-			this.cboNegativeFormat.Location = new System.Drawing.Point(110, 124);
+			this.cboNegativeFormat.Location = new System.Drawing.Point(130, 124);
 			this.cboNegativeFormat.Name = "cboNegativeFormat";
-			this.cboNegativeFormat.Size = new System.Drawing.Size(250, 20);
+			this.cboNegativeFormat.Size = new System.Drawing.Size(230, 20);
 			this.cboNegativeFormat.TabIndex = 9;
 			// 
 			// label6
@@ -131,9 +131,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboDecimalSymbol
 			// 
-			this.cboDecimalSymbol.Location = new System.Drawing.Point(110, 152);
+			this.cboDecimalSymbol.Location = new System.Drawing.Point(130, 152);
 			this.cboDecimalSymbol.Name = "cboDecimalSymbol";
-			this.cboDecimalSymbol.Size = new System.Drawing.Size(250, 20);
+			this.cboDecimalSymbol.Size = new System.Drawing.Size(230, 20);
 			this.cboDecimalSymbol.TabIndex = 11;
 			// 
 			// label7
@@ -146,9 +146,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboDigitGroupingSeparator
 			// 
-			this.cboDigitGroupingSeparator.Location = new System.Drawing.Point(110, 180);
+			this.cboDigitGroupingSeparator.Location = new System.Drawing.Point(130, 180);
 			this.cboDigitGroupingSeparator.Name = "cboDigitGroupingSeparator";
-			this.cboDigitGroupingSeparator.Size = new System.Drawing.Size(250, 20);
+			this.cboDigitGroupingSeparator.Size = new System.Drawing.Size(230, 20);
 			this.cboDigitGroupingSeparator.TabIndex = 13;
 			// 
 			// label8
@@ -161,9 +161,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// cboDigitGrouping
 			// 
-			this.cboDigitGrouping.Location = new System.Drawing.Point(110, 208);
+			this.cboDigitGrouping.Location = new System.Drawing.Point(130, 208);
 			this.cboDigitGrouping.Name = "cboDigitGrouping";
-			this.cboDigitGrouping.Size = new System.Drawing.Size(250, 20);
+			this.cboDigitGrouping.Size = new System.Drawing.Size(230, 20);
 			this.cboDigitGrouping.TabIndex = 15;
 			// 
 			// label9
@@ -176,9 +176,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lblChangedBy
 			// 
-			this.lblChangedBy.Location = new System.Drawing.Point(110, 239);
+			this.lblChangedBy.Location = new System.Drawing.Point(130, 239);
 			this.lblChangedBy.Name = "lblChangedBy";
-			this.lblChangedBy.Size = new System.Drawing.Size(250, 13);
+			this.lblChangedBy.Size = new System.Drawing.Size(230, 13);
 			this.lblChangedBy.TabIndex = 17;
 			this.lblChangedBy.Text = "";
 			// 
@@ -192,9 +192,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lblChangedOn
 			// 
-			this.lblChangedOn.Location = new System.Drawing.Point(110, 259);
+			this.lblChangedOn.Location = new System.Drawing.Point(130, 259);
 			this.lblChangedOn.Name = "lblChangedOn";
-			this.lblChangedOn.Size = new System.Drawing.Size(250, 13);
+			this.lblChangedOn.Size = new System.Drawing.Size(230, 13);
 			this.lblChangedOn.TabIndex = 19;
 			this.lblChangedOn.Text = "";
 			// 

@@ -57,9 +57,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUMName
 			// 
-			this.txtUMName.Location = new System.Drawing.Point(110, 12);
+			this.txtUMName.Location = new System.Drawing.Point(140, 12);
 			this.txtUMName.Name = "txtUMName";
-			this.txtUMName.Size = new System.Drawing.Size(250, 20);
+			this.txtUMName.Size = new System.Drawing.Size(220, 20);
 			this.txtUMName.TabIndex = 1;
 			// 
 			// label2
@@ -72,9 +72,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lkUpMeasureType
 			// 
-			this.lkUpMeasureType.Location = new System.Drawing.Point(110, 40);
+			this.lkUpMeasureType.Location = new System.Drawing.Point(140, 40);
 			this.lkUpMeasureType.Name = "lkUpMeasureType";
-			this.lkUpMeasureType.Size = new System.Drawing.Size(250, 20);
+			this.lkUpMeasureType.Size = new System.Drawing.Size(220, 20);
 			this.lkUpMeasureType.TabIndex = 3;
 			// 
 			// label3
@@ -87,9 +87,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lkUpMeasureSystem
 			// 
-			this.lkUpMeasureSystem.Location = new System.Drawing.Point(110, 68);
+			this.lkUpMeasureSystem.Location = new System.Drawing.Point(140, 68);
 			this.lkUpMeasureSystem.Name = "lkUpMeasureSystem";
-			this.lkUpMeasureSystem.Size = new System.Drawing.Size(250, 20);
+			this.lkUpMeasureSystem.Size = new System.Drawing.Size(220, 20);
 			this.lkUpMeasureSystem.TabIndex = 5;
 			// 
 			// label4
@@ -102,9 +102,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtFactor
 			// 
-			this.txtFactor.Location = new System.Drawing.Point(110, 96);
+			this.txtFactor.Location = new System.Drawing.Point(140, 96);
 			this.txtFactor.Name = "txtFactor";
-			this.txtFactor.Size = new System.Drawing.Size(100, 20);
+			this.txtFactor.Size = new System.Drawing.Size(70, 20);
 			this.txtFactor.TabIndex = 7;
 			// 
 			// lblMeasureName
@@ -141,9 +141,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// lkUpAlternateUM
 			// 
-			this.lkUpAlternateUM.Location = new System.Drawing.Point(110, 124);
+			this.lkUpAlternateUM.Location = new System.Drawing.Point(140, 124);
 			this.lkUpAlternateUM.Name = "lkUpAlternateUM";
-			this.lkUpAlternateUM.Size = new System.Drawing.Size(250, 20);
+			this.lkUpAlternateUM.Size = new System.Drawing.Size(220, 20);
 			this.lkUpAlternateUM.TabIndex = 12;
 			// 
 			// label7
@@ -156,9 +156,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtAgency
 			// 
-			this.txtAgency.Location = new System.Drawing.Point(110, 152);
+			this.txtAgency.Location = new System.Drawing.Point(140, 152);
 			this.txtAgency.Name = "txtAgency";
-			this.txtAgency.Size = new System.Drawing.Size(250, 20);
+			this.txtAgency.Size = new System.Drawing.Size(220, 20);
 			this.txtAgency.TabIndex = 14;
 			// 
 			// label8
@@ -171,9 +171,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUDF1
 			// 
-			this.txtUDF1.Location = new System.Drawing.Point(110, 180);
+			this.txtUDF1.Location = new System.Drawing.Point(140, 180);
 			this.txtUDF1.Name = "txtUDF1";
-			this.txtUDF1.Size = new System.Drawing.Size(250, 20);
+			this.txtUDF1.Size = new System.Drawing.Size(220, 20);
 			this.txtUDF1.TabIndex = 16;
 			// 
 			// label9
@@ -186,9 +186,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUDF2
 			// 
-			this.txtUDF2.Location = new System.Drawing.Point(110, 208);
+			this.txtUDF2.Location = new System.Drawing.Point(140, 208);
 			this.txtUDF2.Name = "txtUDF2";
-			this.txtUDF2.Size = new System.Drawing.Size(250, 20);
+			this.txtUDF2.Size = new System.Drawing.Size(220, 20);
 			this.txtUDF2.TabIndex = 18;
 			// 
 			// label10
@@ -201,9 +201,9 @@ namespace TalvoNix.UserInterface {
 			// 
 			// txtUDF3
 			// 
-			this.txtUDF3.Location = new System.Drawing.Point(110, 236);
+			this.txtUDF3.Location = new System.Drawing.Point(140, 236);
 			this.txtUDF3.Name = "txtUDF3";
-			this.txtUDF3.Size = new System.Drawing.Size(250, 20);
+			this.txtUDF3.Size = new System.Drawing.Size(220, 20);
 			this.txtUDF3.TabIndex = 20;
 			// 
 			// btnOK
