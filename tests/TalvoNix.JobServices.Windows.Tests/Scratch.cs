@@ -49,10 +49,18 @@ namespace TalvoNix.JobServices.Windows.Tests
 			JobStatus st = (JobStatus)statuses[0];
 			Form f = DialogManager.Instance.ShowRecordDialog(bm, new System.Collections.ArrayList { st });
 			Console.WriteLine("form: " + f);
-			var txt = (TextBox)f.Controls.Find("txtDescription", true)[0];
+			foreach (Control c in f.Controls) Console.WriteLine(" ctl " + c.Name + " " + c.GetType().Name + " " + c.Text);
+			var txt = (TextBox)typeof(TalvoNix.UserInterface.JobStatusForm).GetField("txtDescription", System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.NonPublic).GetValue(f);
+			Console.WriteLine("txt parent: " + txt.Parent + " visible=" + txt.Visible);
 			Console.WriteLine("txt: " + txt.Text);
-			txt.Text = "Tender lost";
+			f.Activate(); txt.Select(); Application.DoEvents();
+			Console.WriteLine("active: " + f.ActiveControl?.Name + " focused=" + txt.Focused);
+			txt.Text = "Tender lost"; txt.Modified = true;
 			Scratch.Shot("jobstatus");
+			var ctl = (RecordDialogController)typeof(JobStatusRecordDialog).GetField("mController", System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.NonPublic).GetValue(f);
+			Console.WriteLine("ok=" + typeof(RecordDialogController).GetField("mOkButton", System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.NonPublic).GetValue(ctl) + " dirty=" + ctl.IsRecordDirty);
+			((Button)f.AcceptButton).Select(); Application.DoEvents();
+			Console.WriteLine("after select dirty=" + ctl.IsRecordDirty + " desc=" + st.Description + " active=" + f.ActiveControl?.Name);
 			try { ((Button)f.AcceptButton).PerformClick(); } catch (Exception e) { Console.WriteLine("OK: " + e); }
 			Console.WriteLine("desc after: " + st.Description + " dirty=" + st.IsDirty + " bmdirty=" + bm.IsDirty);
 		}

@@ -3,7 +3,9 @@ using System.Collections;
 using System.Reflection;
 using TalvoNix.NetworkServices.BidBuild.Common;
 using TalvoNix.NetworkServices.Common;
+using System.Windows.Forms;
 using TalvoNix.JobServices.GUI;
+using TalvoNix.UserInterface;
 using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices.Configuration;
 
@@ -43,6 +45,10 @@ namespace TalvoNix.JobServices.Windows.Tests
 				AppConfiguration.SetCommandLineOptions(new[] { "UseConfigFile=false" });
 				AppConfiguration.Initialize(LicenseUsage.None, false, "TalvoNix.JobServices.Windows.Tests.log", out bool _);
 			}
+			// The main window that the start-up hands to GuiThreadInvoker (015 ApplicationInitializer).
+			Form mainDialog = new Form();
+			IntPtr handle = mainDialog.Handle;
+			GuiThreadInvoker.Initialize(mainDialog);
 			BusinessObjectRequestProcessor.Initialize(null);
 			IBidBuildServerProxy proxy = LocalServerProxy.Create();
 			BusinessObjectRequestManager.Initialize(proxy);
