@@ -1,5 +1,9 @@
 using System;
 using System.Reflection;
+using System.Windows.Forms;
+using TalvoNix.JobServices.Windows.Tests;
+using TalvoNix.NetworkServices.BidBuild.Common;
+using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.JobServices.Tests
@@ -35,6 +39,28 @@ namespace TalvoNix.JobServices.Tests
 			}
 		}
 
+		/// <summary>
+		/// For the paths that send work requests or open windows: also hands GuiThreadInvoker the
+		/// main window, as the start-up does, and joins the request manager to a request bus whose
+		/// requests go to the local request processor (the window tests' LocalServerProxy).
+		/// </summary>
+		public static void StartRequests()
+		{
+			lock (mLock)
+			{
+				Start();
+				if (BusinessObjectRequestManager.ServerProxy == null)
+				{
+					Form mainDialog = new Form();
+					IntPtr handle = mainDialog.Handle;
+					GuiThreadInvoker.Initialize(mainDialog);
+					IBidBuildServerProxy proxy = LocalServerProxy.Create();
+					BusinessObjectRequestManager.Initialize(proxy);
+					proxy.RegisterConsumers(BusinessObjectRequestProcessor.Instance);
+				}
+			}
+		}
+
 		/// <summary>The BidMaster job, loaded as BidMaster.Initialize leaves it (without a database).</summary>
 		public static Job BidMasterJob
 		{
@@ -56,9 +82,10 @@ namespace TalvoNix.JobServices.Tests
 		public static Job CreateLoadedJob(string appVersion)
 		{
 			JobFactory factory = Start();
+			// As the load (StoredJobStateManager) leaves a row: stored columns hold their default, the others null.
 			object[] values = new object[factory.GetNumberOfColumns()];
-			for (int i = 0; i < values.Length; i++)
-				values[i] = DBNull.Value;
+			foreach (ColumnInfo info in factory.DatabaseCommandColumnInfos)
+				values[info.mColumnIndex] = info.DefaultValue;
 			values[factory.GetColumnInfo("UID").mColumnIndex] = BidMaster.StaticUID;
 			values[factory.GetColumnInfo("Code").mColumnIndex] = BidMaster.StaticCode;
 			values[factory.GetColumnInfo("AppVersion").mColumnIndex] = appVersion;

@@ -21,8 +21,22 @@ namespace TalvoNix.JobServices.Windows.Tests
 		{
 			public LocalOnly() { ClientUID = Guid.NewGuid(); }
 			// The server hands a job's requests to the clients in that job; here that is this one.
-			protected override void EnqueueOutgoing(IRequest request, bool isLocal) { ReceiveInbound(request); }
+			// Requests for the server itself (SaveJobRequest: its StoredJobStateManager writes to
+			// SQL Server) are noted and refused.
+			protected override void EnqueueOutgoing(IRequest request, bool isLocal)
+			{
+				if (Array.IndexOf(BusinessObjectRequestProcessor.Instance.GetTypesConsumed(), request.Type) >= 0)
+				{
+					ReceiveInbound(request);
+					return;
+				}
+				ServerRequests.Add(request);
+				throw new NotSupportedException("The server's part needs SQL Server: " + request.Type);
+			}
 		}
+
+		/// <summary>The requests sent for the server's own processing.</summary>
+		public static readonly System.Collections.Generic.List<IRequest> ServerRequests = new System.Collections.Generic.List<IRequest>();
 
 		private readonly LocalOnly mInner = new LocalOnly();
 

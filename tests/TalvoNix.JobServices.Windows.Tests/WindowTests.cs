@@ -1,0 +1,120 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using TalvoNix.JobServices.BenchmarkServices.GUI;
+using TalvoNix.JobServices.GUI;
+using TalvoNix.UserInterface;
+using Xunit;
+
+namespace TalvoNix.JobServices.Windows.Tests
+{
+	/// <summary>
+	/// The job windows opened as the program opens them (DialogManager, the dialogs' own Init) on
+	/// the BidMaster job loaded from its stored state.
+	/// </summary>
+	public class WindowTests
+	{
+		private static T Field<T>(object owner, Type declaringType, string name)
+		{
+			return (T)declaringType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+		}
+
+		[Fact]
+		public void JobRegisterListsTheJobsOfTheBidMaster()
+		{
+			Job bidMaster = WindowTestEnvironment.BidMasterJob;
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(bidMaster, JobFactory.GetFactory());
+			try
+			{
+				Assert.IsType<JobRegisterDialog>(register);
+				GridViewEx view = Field<GridControlEx>(register, typeof(StandardRegisterForm), "gridControl").PrimaryView;
+				string[] codes = Enumerable.Range(0, view.RowCount).Select(i => (string)view.GetRowCellValue(i, "Code")).OrderBy(x => x).ToArray();
+				Assert.Equal(WindowTestEnvironment.JobCodes, codes);
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(bidMaster, register);
+			}
+		}
+
+		/// <summary>
+		/// OK commits the typed description into the status; the dialog's commit handler then saves
+		/// the BidMaster, whose save request is the server's (its StoredJobStateManager writes to
+		/// SQL Server), and that is where it stops here.
+		/// </summary>
+		[Fact]
+		public void JobStatusRecordDialogCommitsTheTypedDescriptionAndSavesTheBidMaster()
+		{
+			Job bidMaster = WindowTestEnvironment.BidMasterJob;
+			JobStatus status = JobStatusFactory.GetFactory().GetBusinessObjects(bidMaster).Cast<JobStatus>().First(x => x.Description == "Tendering");
+
+			Form dialog = DialogManager.Instance.ShowRecordDialog(bidMaster, new ArrayList { status });
+			try
+			{
+				Assert.IsType<JobStatusRecordDialog>(dialog);
+				TextBox description = Field<TextBox>(dialog, typeof(JobStatusForm), "txtDescription");
+				Assert.Equal("Tendering", description.Text);
+
+				// Text put in the box without typing is not taken.
+				description.Text = "Not typed";
+				((Button)dialog.AcceptButton).Select();
+				Assert.Equal("Tendering", status.Description);
+
+				description.Select();
+				description.Text = "Tender lost";
+				description.Modified = true; // as typing leaves it
+				int serverRequests = LocalServerProxy.ServerRequests.Count;
+				NotSupportedException refused = Assert.Throws<NotSupportedException>(() => ((Button)dialog.AcceptButton).PerformClick());
+
+				Assert.Equal("Tender lost", status.Description);
+				Assert.Contains("SaveJobRequest", refused.Message);
+				Assert.Equal(BidMaster.StaticCode, LocalServerProxy.ServerRequests.Skip(serverRequests).Single().GetDataValue("JobCode"));
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(bidMaster, dialog);
+			}
+		}
+
+		[Fact]
+		public void CancelInTheRecordDialogRestoresTheTypedChange()
+		{
+			Job bidMaster = WindowTestEnvironment.BidMasterJob;
+			JobStatus status = JobStatusFactory.GetFactory().GetBusinessObjects(bidMaster).Cast<JobStatus>().First(x => x.Description == "Won");
+
+			Form dialog = DialogManager.Instance.ShowRecordDialog(bidMaster, new ArrayList { status });
+			TextBox description = Field<TextBox>(dialog, typeof(JobStatusForm), "txtDescription");
+			description.Select();
+			description.Text = "Won twice";
+			description.Modified = true;
+			((Button)dialog.CancelButton).Select(); // leaving the box writes the value
+
+			Assert.Equal("Won twice", status.Description);
+			((Button)dialog.CancelButton).PerformClick();
+
+			Assert.Equal("Won", status.Description);
+		}
+
+		[Fact]
+		public void ServerOperationStatusDialogShowsTheProgressOfAnOperation()
+		{
+			WindowTestEnvironment.BidMasterJob.ToString();
+			Guid requestUid = Guid.NewGuid();
+
+			using (BenchmarkStatusDialog dialog = new BenchmarkStatusDialog(null, null))
+			{
+				dialog.Show();
+				dialog.AddStatus(new StatusInfo(requestUid, Guid.Empty, "Road-202", "Refreshing benchmarks"));
+				dialog.UpdateStatus(requestUid, "50%");
+
+				ListView list = Field<ListView>(dialog, typeof(ServerOperationStatusDialog), "lvwStatus");
+				Assert.True(dialog.IsVisible);
+				Assert.Equal(new[] { "50%", "Road-202", "Refreshing benchmarks" },
+					list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray());
+			}
+		}
+	}
+}
