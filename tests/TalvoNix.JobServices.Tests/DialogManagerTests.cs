@@ -30,9 +30,13 @@ namespace TalvoNix.JobServices.Tests
 					if (mJob == null)
 					{
 						JobTestEnvironment.StartRequests();
-						ExcelLinkFactory.Initialize();
-						RoleFactory.Initialize();
-						UserAccountRoleAssignmentFactory.Initialize();
+						// The start-up's factories these windows need, once per process (other tests start some).
+						if (ExcelLinkFactory.GetFactory().TableName == null)
+							ExcelLinkFactory.Initialize();
+						if (RoleFactory.GetFactory().TableName == null)
+							RoleFactory.Initialize();
+						if (UserAccountRoleAssignmentFactory.GetFactory().TableName == null)
+							UserAccountRoleAssignmentFactory.Initialize();
 						Load(JobTestEnvironment.BidMasterJob, JobFactory.GetFactory(), "Code", "Bridge-101", "AppVersion", AppConfiguration.CurrentVersion,
 							"UniqueIdentifier", Guid.NewGuid(), "IsTempJob", false, "IsTemplate", false);
 						Job job = JobFactory.GetFactory().GetJob("Bridge-101");
