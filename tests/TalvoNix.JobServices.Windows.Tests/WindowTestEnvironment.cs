@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Reflection;
+using TalvoNix.DataAccess;
 using TalvoNix.NetworkServices.BidBuild.Common;
 using TalvoNix.NetworkServices.Common;
 using System.Windows.Forms;
@@ -53,6 +54,9 @@ namespace TalvoNix.JobServices.Windows.Tests
 			IBidBuildServerProxy proxy = LocalServerProxy.Create();
 			BusinessObjectRequestManager.Initialize(proxy);
 			proxy.RegisterConsumers(BusinessObjectRequestProcessor.Instance);
+			// DatabaseServer.Initialize hands the proxy to DataAccessManager, which checks the
+			// database; with no SQL Server here the check fails and IsNetworkAlive stays false.
+			try { DataAccessManager.Initialize(proxy); } catch (Exception) { }
 			DeletedObjectFactory.Initialize();
 			// The BidMaster factories these windows show, in ApplicationInitializer's order (015).
 			JobFactory.Initialize();

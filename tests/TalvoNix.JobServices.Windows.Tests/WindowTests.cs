@@ -69,7 +69,8 @@ namespace TalvoNix.JobServices.Windows.Tests
 				int serverRequests = LocalServerProxy.ServerRequests.Count;
 				NotSupportedException refused = Assert.Throws<NotSupportedException>(() => ((Button)dialog.AcceptButton).PerformClick());
 
-				Assert.Equal("Tender lost", status.Description);
+				// The value is set by a request on the business object thread.
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => status.Description == "Tender lost", 5000));
 				Assert.Contains("SaveJobRequest", refused.Message);
 				Assert.Equal(BidMaster.StaticCode, LocalServerProxy.ServerRequests.Skip(serverRequests).Single().GetDataValue("JobCode"));
 			}
@@ -92,7 +93,7 @@ namespace TalvoNix.JobServices.Windows.Tests
 			description.Modified = true;
 			((Button)dialog.CancelButton).Select(); // leaving the box writes the value
 
-			Assert.Equal("Won twice", status.Description);
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => status.Description == "Won twice", 5000));
 			((Button)dialog.CancelButton).PerformClick();
 
 			Assert.Equal("Won", status.Description);
@@ -114,6 +115,31 @@ namespace TalvoNix.JobServices.Windows.Tests
 				Assert.True(dialog.IsVisible);
 				Assert.Equal(new[] { "50%", "Road-202", "Refreshing benchmarks" },
 					list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray());
+			}
+		}
+
+		/// <summary>
+		/// The options dialog opens when the database cannot be reached (its sections that read the
+		/// BidMaster are disabled, the timesheet week starts on Sunday) and shows a section when its
+		/// node is chosen.
+		/// </summary>
+		[Fact]
+		public void OptionsDialogOpensWithoutTheDatabaseAndShowsTheChosenSection()
+		{
+			WindowTestEnvironment.BidMasterJob.ToString();
+			Assert.False(TalvoNix.DataAccess.DataAccessManager.IsNetworkAlive);
+
+			using (OptionsDialogEx dialog = new OptionsDialogEx())
+			{
+				dialog.Show();
+				OptionsDecimalPrecisionControl precision = Field<OptionsDecimalPrecisionControl>(dialog, typeof(OptionsDialogEx), "mOptionsDecimalPrecisionControl");
+				Assert.Equal(TalvoNix.UtilityServices.Configuration.AppConfiguration.Instance.QuantityPrecision.ToString(), precision.txtQuantityPrecision.Text);
+				Assert.False(Field<OptionsAccountsControl>(dialog, typeof(OptionsDialogEx), "mOptionsAccountsControl").grpAccountCodeSettings.Enabled);
+				Assert.Equal((int)DayOfWeek.Sunday, Field<TimesheetWarehouseSettingsControl>(dialog, typeof(OptionsDialogEx), "mTimesheetWarehouseSettingsControl").cboWeekStartDay.SelectedIndex);
+
+				TreeView categories = Field<TreeView>(dialog, typeof(OptionsFormEx), "tvCategories");
+				categories.SelectedNode = categories.Nodes.Find("tnDecimalPrecision", true).Single();
+				Assert.True(precision.Visible);
 			}
 		}
 	}

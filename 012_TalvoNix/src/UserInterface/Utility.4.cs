@@ -14,7 +14,10 @@ namespace TalvoNix.UserInterface
 	/// </summary>
 	public static partial class Utility
 	{
-		/// <summary>The setting of the given name; null when none is stored.</summary>
+		/// <summary>
+		/// The setting of the given name; null when none is stored, or when no connection could be
+		/// opened (as DataAccessManager's ExecuteScalar and LoadTable give null then).
+		/// </summary>
 		public static ApplicationSetting GetApplicationSetting(string name)
 		{
 			using (ConnectionContext context = DataAccessManager.GetConnectionContext(DatabaseServer.BidMasterDatabaseName, null))
@@ -22,6 +25,8 @@ namespace TalvoNix.UserInterface
 				"SELECT Name, Category, Setting, SettingBinary, LastChangedBy, LastChanged FROM " + context.TablePrefix + "ApplicationSettings WHERE Name=@Name", context))
 			{
 				command.Parameters.Add(new SqlParameter("@Name", SqlDbType.NVarChar, 200)).Value = name;
+				if (command.Connection == null)
+					return null;
 				using (SqlDataReader reader = command.ExecuteReader())
 				{
 					if (!reader.Read())
