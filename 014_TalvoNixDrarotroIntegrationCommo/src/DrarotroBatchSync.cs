@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using DataAccess = TalvoNix.DataAccess;
 using TalvoNix.UserInterface;
 using ADS = TalvoNix.ActiveDirectoryServices;
+using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.DrarotroIntegration.Common
 {
@@ -160,12 +161,12 @@ namespace TalvoNix.DrarotroIntegration.Common
 
 		public static DrarotroBatchSync DeserializeFromXML(string xml)
 		{
-			return Utility.DeserializeFromUTF8<DrarotroBatchSync>(xml);
+			return ConfigUtils.DeserializeFromUTF8<DrarotroBatchSync>(xml);
 		}
 
 		public string SerializeToXML()
 		{
-			return Utility.SerializeToUTF8(this);
+			return ConfigUtils.SerializeToUTF8(this);
 		}
 	}
 

@@ -203,7 +203,7 @@ namespace TalvoNix.LormeZa.Service
 
 						trackingItemDetailDataList.Add(new TrackingItemDetailData()
 						{
-							DetailType = TrackingDetailType.Tracking,
+							DetailType = TrackingDetailType.Direct,
 							TrackingItemRef = new ObjectReference("Code", task.Code ?? string.Empty),
 							PeriodStart = plan.Date,
 							PeriodEnd = plan.Date,
@@ -297,7 +297,7 @@ namespace TalvoNix.LormeZa.Service
 				// Every returned actual must name a project in this batch, or the dictionary
 				// lookup throws. The assignments run in parallel, but each touches only its own
 				// actual and the dictionary is only read.
-				actuals.AsParallel().ForEach(c => { c.ProjectName = suiteProjectsDictionary[c.ProjectId].ProjectName; });
+				actuals.AsParallel().ForAll(c => { c.ProjectName = suiteProjectsDictionary[c.ProjectId].ProjectName; });
 
 				controlActuals.AddRange(actuals);
 			}

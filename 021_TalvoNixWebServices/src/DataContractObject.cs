@@ -27,6 +27,9 @@ namespace TalvoNix.WebServices
     [KnownType(typeof(TrackingItemDetailData))]
     [KnownType(typeof(TrackingItemDetailExpenseData))]
     [KnownType(typeof(JobSettingData))]
+    [KnownType(typeof(TrackingItemData))]
+    [KnownType(typeof(AccountUtilizationData))]
+    [KnownType(typeof(ResourceEmploymentData))]
     [DataContract]
     public abstract class DataContractObject
     {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Timers;
 using System.Xml.Serialization;
-using TalvoNix.WebServices.Common;
 
 namespace TalvoNix.WebServices
 {

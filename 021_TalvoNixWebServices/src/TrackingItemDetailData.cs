@@ -1,4 +1,3 @@
-using TalvoNix.WebServices.Validation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

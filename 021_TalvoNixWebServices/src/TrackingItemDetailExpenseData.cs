@@ -1,4 +1,3 @@
-using TalvoNix.WebServices.Validation;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 

@@ -1,4 +1,3 @@
-using TalvoNix.WebServices.Validation;
 using System.Runtime.Serialization;
 
 namespace TalvoNix.WebServices

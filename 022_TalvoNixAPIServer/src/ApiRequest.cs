@@ -258,7 +258,10 @@ namespace TalvoNix.API.Server
 
                 using (XmlReader reader = XmlReader.Create(new StringReader(settingsXml)))
                 {
-                    while (reader.Read())
+                    // ReadOuterXml/ReadInnerXml leave the reader on the next node already, so only
+                    // the other nodes move it on (a further Read would skip a sibling).
+                    reader.Read();
+                    while (!reader.EOF)
                     {
                         switch (reader.Name)
                         {
@@ -276,6 +279,7 @@ namespace TalvoNix.API.Server
                                 break;
                             case "AsyncCall":
                                 IsAsync = true;
+                                reader.Read();
                                 break;
                             case "ReturnURI":
                                 XElement returnURI = new XElement("ReturnURI", reader.ReadOuterXml());
@@ -287,6 +291,9 @@ namespace TalvoNix.API.Server
                                 break;
                             case "Password":
                                 SetPassword(reader.ReadInnerXml());
+                                break;
+                            default:
+                                reader.Read();
                                 break;
                         }
                     }

@@ -3,7 +3,6 @@ namespace PM
     using System;
     using System.Collections;
     using System.Runtime.InteropServices;
-    using System.Runtime.CompilerServices;
     using System.Threading;
     internal sealed partial class IApplicationEvents_EventProvider: 
             IApplicationEvents_Event, 
@@ -466,9 +465,9 @@ namespace PM
             this.m_ConnectionPointContainer = ((UCOMIConnectionPointContainer)(container));
         }
         public void Dispose() {
-            this.Finalize();
-            // Finalize has already run on the line above, so suppressing finalization stops the
-            // runtime from running it a second time.
+            this.ReleaseConnection();
+            // The finalizer's work has already run on the line above, so suppressing finalization
+            // stops the runtime from running it a second time.
             GC.SuppressFinalize(this);
         }
     }
