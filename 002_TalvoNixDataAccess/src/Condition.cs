@@ -48,7 +48,9 @@ namespace TalvoNix.DataAccess
          ENDS_WITH,
          CONTAINS,
          NOT_CONTAINS,
-         Between
+         Between,
+         NotBetween,
+         OpenParenthesis
       }
       ;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.General;
 using TalvoNix.JobServices;
 using TalvoNix.UserInterface;
 using TalvoNix.DataAccess;
@@ -328,7 +327,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn ("PlannedTotalCost", SqlDbType.Float, 8, FieldFormat=FieldFormat.Currency)]
-		[ViewDependentColumn("PlannedTotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("PlannedTotalCost", ViewDependency.Currency)]
 		public double PlannedTotalCost {
 			get { return GetColumnDouble ("PlannedTotalCost"); }
 			set
@@ -348,7 +347,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn ("PlannedUnitCost", SqlDbType.Float, 8, IsDatabaseColumn=false, FieldFormat=FieldFormat.Currency)]
-		[ViewDependentColumn("PlannedUnitCost", ViewDependency.Cost)]
+		[ViewDependentColumn("PlannedUnitCost", ViewDependency.Currency)]
 		public double PlannedUnitCost {
 			// PlannedUnitCost is PlannedTotalCost divided by PlannedQuantity, for example 1200 /
 			// 300 = 4. When the quantity is zero, the division gives Infinity or NaN, which is
@@ -358,7 +357,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn ("PlannedToDateTotalCost", SqlDbType.Float, 8, IsDatabaseColumn=false, 
 			 FieldFormat=FieldFormat.Currency)]
-		[ViewDependentColumn("PlannedToDateTotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("PlannedToDateTotalCost", ViewDependency.Currency)]
 		public double PlannedToDateTotalCost {
 			// PlannedToDateTotalCost is PlannedUnitCost times PeriodQuantity. For example, 4 × 50
 			// = 200.
@@ -391,7 +390,7 @@ namespace TalvoNix.TimesheetServices
 		}
 		
 		[DatabaseColumn ("ActualTotalCost", SqlDbType.Float, 8, FieldFormat=FieldFormat.Currency)]
-		[ViewDependentColumn("ActualTotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("ActualTotalCost", ViewDependency.Currency)]
 		public double ActualTotalCost {
 			get { return GetColumnDouble ("ActualTotalCost"); }
 			set
@@ -409,7 +408,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
         [DatabaseColumn("ActualUnitCost", SqlDbType.Float, 8, IsDatabaseColumn = false, FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("ActualUnitCost", ViewDependency.Cost)]
+        [ViewDependentColumn("ActualUnitCost", ViewDependency.Currency)]
         public double ActualUnitCost {
 			// ActualUnitCost is ActualTotalCost divided by PeriodQuantity, for example 500 / 50 =
 			// 10. A period quantity of zero goes through GetGoodValue in the same way as for
@@ -418,7 +417,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn ("TotalCost", SqlDbType.Float, 8, FieldFormat=FieldFormat.Currency)]
-		[ViewDependentColumn("TotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost {
 			get { return GetColumnDouble ("TotalCost"); }
 			set

@@ -460,7 +460,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("TimesheetNumber", SqlDbType.Float, 8, IsDatabaseColumn = false,
-			HumanReadableIndex = 0, IsReadOnly = true, Fixed = FixedColumn.Always, IsDefaultSearchColumn = true,
+			HumanReadableIndex = 0, IsReadOnly = true, Fixed = FixedColumn.Left, IsDefaultSearchColumn = true,
 			OverrideFixed = false)]
 		public double TimesheetNumber
 		{
@@ -496,7 +496,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("JobCode", SqlDbType.NVarChar, 200, HumanReadableIndex = 0.1f, IsDatabaseColumn = false, IsReadOnly = true,
-			Fixed = FixedColumn.Always, OverrideFixed = false)]
+			Fixed = FixedColumn.Left, OverrideFixed = false)]
 		public string JobCode
 		{
 			get
@@ -507,7 +507,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("PhaseCode", SqlDbType.NVarChar, 200, HumanReadableIndex = 0.2f, IsDatabaseColumn = false, IsReadOnly = true,
-			Fixed = FixedColumn.Always, OverrideFixed = false)]
+			Fixed = FixedColumn.Left, OverrideFixed = false)]
 		public string PhaseCode
 		{
 			get
@@ -558,7 +558,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("AccountCode", SqlDbType.NVarChar, 50, HumanReadableIndex = 0.21f, IsDatabaseColumn = false,
-			IsReadOnly = true, Fixed = FixedColumn.Always, OverrideFixed = false)]
+			IsReadOnly = true, Fixed = FixedColumn.Left, OverrideFixed = false)]
 		public string AccountCode
 		{
 			get
@@ -569,7 +569,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("RowNumber", SqlDbType.Int, 4, HumanReadableIndex = 0.9f, IsDatabaseColumn = false,
-			IsReadOnly = true, Fixed = FixedColumn.Always, OverrideFixed = false)]
+			IsReadOnly = true, Fixed = FixedColumn.Left, OverrideFixed = false)]
 		public int RowNumber
 		{
 			get
@@ -581,7 +581,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("ActualResourceUID", SqlDbType.UniqueIdentifier, 16, HumanReadableIndex = 1, IsDatabaseColumn = false, IsReadOnly = true,
 			FactoryName = "TalvoNix.ResourceServices.ActualResourceFactory", PickRegisterImageName = "Resources.svg",
-			IsNullAllowed = true, Fixed = FixedColumn.Always, OverrideFixed = false)]
+			IsNullAllowed = true, Fixed = FixedColumn.Left, OverrideFixed = false)]
 		public Guid ActualResourceUID
 		{
 			get
@@ -593,7 +593,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("ActualResource1UID", SqlDbType.UniqueIdentifier, 16, HumanReadableIndex = 1.25f,
 			IsDatabaseColumn = false, IsReadOnly = true, FactoryName = "TalvoNix.ResourceServices.ActualResourceFactory",
-			LookupDisplayMember = "IdentificationNumber", PickRegisterImageName = "Resources.svg", IsNullAllowed = true, Fixed = FixedColumn.Always, OverrideFixed = false)]
+			LookupDisplayMember = "IdentificationNumber", PickRegisterImageName = "Resources.svg", IsNullAllowed = true, Fixed = FixedColumn.Left, OverrideFixed = false)]
 		public Guid ActualResource1UID
 		{
 			get
@@ -745,7 +745,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("ChargeRate1", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency),
-		ViewDependentColumn("ChargeRate1", ViewDependency.OnUtility)]
+		ViewDependentColumn("ChargeRate1", ViewDependency.Currency)]
 		public double ChargeRate1
 		{
 			get
@@ -763,7 +763,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("ChargeRate2", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency),
-		ViewDependentColumn("ChargeRate2", ViewDependency.OnUtility)]
+		ViewDependentColumn("ChargeRate2", ViewDependency.Currency)]
 		public double ChargeRate2
 		{
 			get
@@ -781,7 +781,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("ChargeRate3", SqlDbType.Float, 8, DecimalPrecision= DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency),
-		ViewDependentColumn("ChargeRate3", ViewDependency.OnUtility)]
+		ViewDependentColumn("ChargeRate3", ViewDependency.Currency)]
 		public double ChargeRate3
 		{
 			get
@@ -799,7 +799,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("ResourceTotal", SqlDbType.Float, 8, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary,
 			FieldFormat = FieldFormat.Currency),
-		ViewDependentColumn("ResourceTotal", ViewDependency.OnUtility)]
+		ViewDependentColumn("ResourceTotal", ViewDependency.Currency)]
 		public double ResourceTotal
 		{
 			get
@@ -817,7 +817,7 @@ namespace TalvoNix.TimesheetServices
 
 		[DatabaseColumn("AddOnTotal", SqlDbType.Float, 8, HumanReadableIndex = 17, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}"),
-		ViewDependentColumn("AddOnTotal", ViewDependency.OnUtility)]
+		ViewDependentColumn("AddOnTotal", ViewDependency.Currency)]
 		public double AddOnTotal
 		{
 			get
@@ -961,7 +961,7 @@ namespace TalvoNix.TimesheetServices
 
         [DatabaseColumn("DetailTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false,
             IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}"),
-            ViewDependentColumn("DetailTotalCost", ViewDependency.OnUtility)]
+            ViewDependentColumn("DetailTotalCost", ViewDependency.Currency)]
         public double DetailTotalCost
         {
             get

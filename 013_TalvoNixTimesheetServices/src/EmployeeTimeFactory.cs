@@ -284,7 +284,7 @@ namespace TalvoNix.TimesheetServices
 					// Only new, unsaveable records flagged for recreation are handled here; all
 					// other records are left to the base handling used when forceDelete is set.
 					if (!time.CanBeSaved
-						&& time.RecordState == BusinessObjectState.New && time.mRecreateOnDelete)
+						&& time.RecordState == BusinessObjectState.Added && time.mRecreateOnDelete)
 					{
 						TimesheetDetail detail = time.TimesheetDetail;
 						CostItemProgress progress = time.CostItemProgress;

@@ -225,7 +225,7 @@ namespace TalvoNix.TimesheetServices
             TSObject tso = bo as TSObject;
             // Only the first edit of a clean child is reported, so the timesheet factory records
             // each dirty child once per timesheet.
-            if ((this is JobServices.ITimesheetChildFactory) && tso != null && tso.RecordState == BusinessObjectState.Clean)
+            if ((this is JobServices.ITimesheetChildFactory) && tso != null && tso.RecordState == BusinessObjectState.Unchanged)
             {
                 TimesheetFactory.GetFactory().AddDirtyChild(tso.GetTimesheetUID(), tso);
             }
@@ -242,7 +242,7 @@ namespace TalvoNix.TimesheetServices
             return base.PreDeleteBusinessObjects(job, businessObjects);
         }
 
-        public override bool HandleJobIsDirty(JobIsDirtyEventArgs args)
+        public bool HandleJobIsDirty(JobIsDirtyEventArgs args)
         {
             return args.IsDirty;
         }

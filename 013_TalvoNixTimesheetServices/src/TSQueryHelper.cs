@@ -211,14 +211,14 @@ namespace TalvoNix.TimesheetServices
 
             // Raw SQL clauses and open-parenthesis markers name no column, so no type lookup or
             // join is done for them.
-            if (condition.OpType != Condition.OperatorType.SqlWhereClause && condition.OpType != Condition.OperatorType.OpenParenthesis)
+            if (condition.OpType != Condition.OperatorType.CUSTOM && condition.OpType != Condition.OperatorType.OpenParenthesis)
             {
                 columnInfo = mFactory.GetColumnInfo(condition.FieldName);
                 // Month conditions compare a month number, not a date, so they skip the date
                 // widening below.
-                adjustDate = columnInfo != null && columnInfo.Type == SqlDbType.DateTime && condition.OpType != Condition.OperatorType.Month;
+                adjustDate = columnInfo != null && columnInfo.Type == SqlDbType.DateTime && condition.OpType != Condition.OperatorType.GET_MONTH;
                 adjustDecimal = columnInfo != null && columnInfo.Type == SqlDbType.Float;
-                checkMonth = condition.OpType == Condition.OperatorType.Month;
+                checkMonth = condition.OpType == Condition.OperatorType.GET_MONTH;
 
                 string displayMember;
                 int joinIndex = ProcessJoin(condition.FieldName, out displayMember);
@@ -277,21 +277,21 @@ namespace TalvoNix.TimesheetServices
                                 condition.OverrideSqlString = string.Format("{0}.[{1}] not between {2} and {3}", tableAlias, condition.FieldName,
                                     DataAccessManager.PrepForSql(newValue), DataAccessManager.PrepForSql(newValue.AddMilliseconds(999), true));
                                 break;
-                            case Condition.OperatorType.GreaterThanOrEqualTo:
+                            case Condition.OperatorType.GREATER_THAN_EQUAL:
                                 condition.OverrideSqlString = string.Format("{0}.[{1}] >= {2}", tableAlias, condition.FieldName,
                                     DataAccessManager.PrepForSql(newValue));
                                 break;
-                            case Condition.OperatorType.LessThanOrEqualTo:
+                            case Condition.OperatorType.LESS_THAN_EQUAL:
                                 condition.OverrideSqlString = string.Format("{0}.[{1}] <= {2}", tableAlias, condition.FieldName,
                                     DataAccessManager.PrepForSql(newValue.AddMilliseconds(999)));
                                 break;
-                            case Condition.OperatorType.GreaterThan:
+                            case Condition.OperatorType.GREATER_THAN:
                                 // Greater than starts after the end of that second, so values
                                 // within the given second are excluded.
                                 condition.OverrideSqlString = string.Format("{0}.[{1}] > {2}", tableAlias, condition.FieldName,
                                     DataAccessManager.PrepForSql(newValue.AddMilliseconds(999)));
                                 break;
-                            case Condition.OperatorType.LessThan:
+                            case Condition.OperatorType.LESS_THAN:
                                 condition.OverrideSqlString = string.Format("{0}.[{1}] < {2}", tableAlias, condition.FieldName,
                                     DataAccessManager.PrepForSql(newValue));
                                 break;

@@ -1454,7 +1454,7 @@ namespace TalvoNix.TimesheetServices
 		/// Total cost of timesheet.
 		/// </summary>
 		[DatabaseColumn( "TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 17.0f, IsReadOnly = true, DecimalPrecision=DecimalPrecision.Zero, FieldFormat=FieldFormat.Currency )]
-		[ViewDependentColumn( "TotalCost", ViewDependency.CumulativeCost )]
+		[ViewDependentColumn( "TotalCost", ViewDependency.Currency )]
 		public double TotalCost
 		{
 			get { return GetColumnDouble( "TotalCost" ); }

@@ -1,6 +1,5 @@
 using System;
 
-using TalvoNix.Exceptions;
 
 
 namespace TalvoNix.TimesheetServices

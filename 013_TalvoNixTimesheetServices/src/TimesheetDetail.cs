@@ -554,7 +554,7 @@ namespace TalvoNix.TimesheetServices
             }
         }
 
-        [DatabaseColumn("ActualResourceUID", SqlDbType.UniqueIdentifier, 16, HumanReadableIndex = 1f, FactoryName = "TalvoNix.ResourceServices.ActualResourceFactory", PickRegisterImageName = "Resources.svg", IsPickSettingColumnValue = true, IsNullAllowed = false, Fixed = FixedColumn.Frozen)]
+        [DatabaseColumn("ActualResourceUID", SqlDbType.UniqueIdentifier, 16, HumanReadableIndex = 1f, FactoryName = "TalvoNix.ResourceServices.ActualResourceFactory", PickRegisterImageName = "Resources.svg", IsPickSettingColumnValue = true, IsNullAllowed = false, Fixed = FixedColumn.Left)]
         public Guid ActualResourceUID
         {
             get
@@ -600,7 +600,7 @@ namespace TalvoNix.TimesheetServices
             }
         }
 
-        [DatabaseColumn("ActualResource1UID", SqlDbType.UniqueIdentifier, 16, IsDatabaseColumn = false, HumanReadableIndex = 1.25f, FactoryName = "TalvoNix.ResourceServices.ActualResourceFactory", LookupDisplayMember = "IdentificationNumber", PickRegisterImageName = "Resources.svg", IsPickSettingColumnValue = true, IsNullAllowed = false, Fixed = FixedColumn.Frozen)]
+        [DatabaseColumn("ActualResource1UID", SqlDbType.UniqueIdentifier, 16, IsDatabaseColumn = false, HumanReadableIndex = 1.25f, FactoryName = "TalvoNix.ResourceServices.ActualResourceFactory", LookupDisplayMember = "IdentificationNumber", PickRegisterImageName = "Resources.svg", IsPickSettingColumnValue = true, IsNullAllowed = false, Fixed = FixedColumn.Left)]
         public Guid ActualResource1UID
         {
             get
@@ -774,7 +774,7 @@ namespace TalvoNix.TimesheetServices
             }
         }
 
-        [ViewDependentColumn("TotalCost", ViewDependency.StandardAndAlternate)]
+        [ViewDependentColumn("TotalCost", ViewDependency.Currency)]
         [DatabaseColumn("TotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         public double TotalCost
         {
@@ -1020,7 +1020,7 @@ namespace TalvoNix.TimesheetServices
         }
 
         [DatabaseColumn("AddOnTotal", SqlDbType.Float, 8, HumanReadableIndex = 17f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn("AddOnTotal", ViewDependency.StandardAndAlternate)]
+        [ViewDependentColumn("AddOnTotal", ViewDependency.Currency)]
         public double AddOnTotal
         {
             get
@@ -1155,7 +1155,7 @@ namespace TalvoNix.TimesheetServices
             }
         }
 
-        [DatabaseColumn("RowNumber", SqlDbType.Int, 4, HumanReadableIndex = 0f, Fixed = FixedColumn.Frozen)]
+        [DatabaseColumn("RowNumber", SqlDbType.Int, 4, HumanReadableIndex = 0f, Fixed = FixedColumn.Left)]
         public int RowNumber
         {
             get

@@ -576,7 +576,7 @@ namespace TalvoNix.TimesheetServices
 			IsTotalQuantityValid = true;
 			SetColumnValueDirect("UnitOfMeasureUID", UnitOfMeasureFactory.GetFactory().GetEachUM(mJob).UID);
 			SetColumnValueDirect("AlternateUnitOfMeasureUID", UnitOfMeasureUID);
-			TotalQuantity = (Quantity)CreateViewDependentValue("TotalQuantity", 0, ViewDependentValueType.ParentDefaultUOM);
+			TotalQuantity = (Quantity)CreateViewDependentValue("TotalQuantity", 0, ViewDependentValueType.Stored);
 			base.SetDefaultValues();
 			AssignDefaultRowNumber();
 		}
@@ -1014,7 +1014,7 @@ namespace TalvoNix.TimesheetServices
 					// blank.
 					totalQuantitySum = 0.0;
 				}
-				SetColumnValueDirect("TotalQuantity", (Quantity)CreateViewDependentValue("TotalQuantity", totalQuantitySum, ViewDependentValueType.ParentDefaultUOM), true);
+				SetColumnValueDirect("TotalQuantity", (Quantity)CreateViewDependentValue("TotalQuantity", totalQuantitySum, ViewDependentValueType.Stored), true);
 			} 
 			finally 
 			{

@@ -2,14 +2,8 @@ using System;
 using System.Data;
 
 using TalvoNix;
-using TalvoNix.Collections;
-using TalvoNix.Configuration;
 using TalvoNix.DataAccess;
-using TalvoNix.EmployeeReviewServices;
 using TalvoNix.JobServices;
-using TalvoNix.JobServices.PayableServices;
-using TalvoNix.JobServices.ReceivableServices;
-using TalvoNix.JobServices.WorkPlanServices;
 using TalvoNix.PayItemServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.UnitConversionServices;
@@ -197,7 +191,7 @@ namespace TalvoNix.TimesheetServices
       SetColumnValueDirect("UnitOfMeasureUID", UnitOfMeasureFactory.GetFactory().GetEachUM(mJob).UID);
       SetColumnValueDirect("AlternateUnitOfMeasureUID", UnitOfMeasureUID);
 
-      SetColumnValueDirect("Quantity", CreateViewDependentValue("Quantity", 1.0, ViewDependentValueType.PrimaryValue));
+      SetColumnValueDirect("Quantity", CreateViewDependentValue("Quantity", 1.0, ViewDependentValueType.Stored));
       IsBillable = false;
       IgnoreAccrual = false;
 
@@ -297,7 +291,7 @@ namespace TalvoNix.TimesheetServices
     /// </summary>
     [DatabaseColumn("Quantity", SqlDbType.Float, 8, HumanReadableIndex = 7,
       DecimalPrecision = DecimalPrecision.Two)]
-    [ViewDependentColumn("Quantity", ViewDependency.PrimaryValue)]
+    [ViewDependentColumn("Quantity", ViewDependency.UnitOfMeasure)]
     public Quantity Quantity
     {
       get { return GetColumnQuantity("Quantity"); }
@@ -412,7 +406,7 @@ namespace TalvoNix.TimesheetServices
     /// </summary>
     [DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 9, IsReadOnly = true,
       DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("UnitCost", ViewDependency.SecondaryValue, IsUnitValue = true)]
+    [ViewDependentColumn("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
     public UnitQuantity UnitCost
     {
       get { return GetColumnUnitQuantity("UnitCost"); }
@@ -424,7 +418,7 @@ namespace TalvoNix.TimesheetServices
     /// </summary>
     [DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10, IsReadOnly = true,
       DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("TotalCost", ViewDependency.TotalValue)]
+    [ViewDependentColumn("TotalCost", ViewDependency.Currency)]
     public double TotalCost
     {
       get { return GetColumnDouble("TotalCost"); }
@@ -461,7 +455,7 @@ namespace TalvoNix.TimesheetServices
     /// </summary>
     [DatabaseColumn("_CostValue@", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency,
       NumberOfIndices = NumberOfCategories)]
-    [ViewDependentColumn("_CostValue@", ViewDependency.TotalValue, NumberOfIndices = NumberOfCategories)]
+    [ViewDependentColumn("_CostValue@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
     public double GetCostValue(int index)
     {
       return mColumnCostValues[index];

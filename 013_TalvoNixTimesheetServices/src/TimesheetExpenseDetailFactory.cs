@@ -130,7 +130,7 @@ namespace TalvoNix.TimesheetServices
             {
                 Filter filter = new Filter();
 
-                filter.AddCondition("TotalCost", Condition.OperatorType.NotEqual, 0);
+                filter.AddCondition("TotalCost", Condition.OperatorType.NOT_EQUAL, 0);
 
                 ((IBusinessObjectDataSource)v).RowFilter = filter;
             }

@@ -8,7 +8,6 @@ using TalvoNix.DataAccess;
 using TalvoNix.ResourceServices;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.NetworkServicesBidBuildCommon;
 using TalvoNix.SecurityServices;
 using TalvoNix.TimesheetServices.GUI;
 using TalvoNix.UserInterface;

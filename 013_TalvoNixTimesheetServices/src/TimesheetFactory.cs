@@ -9,7 +9,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Condition;
+using static TalvoNix.DataAccess.Condition;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.NetworkServices.Common;
@@ -732,13 +732,13 @@ namespace TalvoNix.TimesheetServices
         {
             // These rules apply to every column: SimilarTo is always allowed, and LessThan and
             // GreaterThan never are. Other operators fall through to the base rules.
-            if (operatorType == OperatorType.SimilarTo)
+            if (operatorType == OperatorType.LIKE)
             {
                 return true;
             }
 
-            if (operatorType == OperatorType.LessThan ||
-                operatorType == OperatorType.GreaterThan)
+            if (operatorType == OperatorType.LESS_THAN ||
+                operatorType == OperatorType.GREATER_THAN)
             {
                 return false;
             }
@@ -2106,7 +2106,7 @@ namespace TalvoNix.TimesheetServices
                     {
                         ArrayList objectsList = null;
 
-                        if (modifiedState.RecordState == BusinessObjectState.New)
+                        if (modifiedState.RecordState == BusinessObjectState.Added)
                         {
                             objectsList = inserts;
                         }
@@ -2239,7 +2239,7 @@ namespace TalvoNix.TimesheetServices
 
                                             if (modifiedState != null)
                                             {
-                                                if (modifiedState.RecordState == BusinessObjectState.New)
+                                                if (modifiedState.RecordState == BusinessObjectState.Added)
                                                 {
                                                     inserts.Add(modifiedState);
                                                 }
@@ -3118,7 +3118,7 @@ namespace TalvoNix.TimesheetServices
                                             listOfColumnValues.Add(
                                               new BusinessObjectDataState(
                                                 columnValues,
-                                                BusinessObjectState.NA,
+                                                BusinessObjectState.Unchanged,
                                                 null));
                                         }
 

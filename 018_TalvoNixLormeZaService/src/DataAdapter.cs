@@ -363,7 +363,7 @@ namespace TalvoNix.LormeZa.Service
 				string[] invoiceValidationResults;
 				bool jobExists;
 				bool insertResult = HDAPIUtility.Instance.UpdateJobTrackingDetails(jobCode, trackingObjects, out invoiceValidationResults, out jobExists);
-				IntegrationLogger.LogInfoMessage(string.Format("Downloaded Invoices for Job {0} - [{1}]", jobCode, insertResult ? "SUCCESS" : "FAILED"), "ElraLia Estimate API");
+				IntegrationLogger.LogInfoMessage(string.Format("Downloaded Invoices for Job {0} - [{1}]", jobCode, insertResult ? "SUCCESS" : "FAILED"), bearer, "ElraLia Estimate API");
 				Dictionary<int, Tuple<bool, string[]>> jobsDictForPost;
 				if (!jobExists)
 				{

@@ -1,13 +1,7 @@
-using TalvoNix.CompanyServices;
 using TalvoNix.CostItemServices;
-using TalvoNix.CostItemServices.ConstructionMethod;
 using TalvoNix.DataAccess;
-using TalvoNix.Drawings;
-using TalvoNix.FieldServices;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices;
-using TalvoNix.PayItemServices.ElementPayItems;
-using TalvoNix.ProjectServices;
 using TalvoNix.QuoteServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.UnitConversionServices;
@@ -15,7 +9,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.AccessControl;
 
 namespace TalvoNix
 {

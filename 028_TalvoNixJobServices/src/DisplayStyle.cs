@@ -54,5 +54,11 @@ namespace TalvoNix.JobServices
 		Overrun						= 0x0000000200000000,
 		Underrun					= 0x0000000400000000,
 		CostItemAssembly			= 0x0000000800000000,
+		Bold = 0x0000001000000000,
+		Strikeout = 0x0000002000000000,
+		NotHyperLinkable = 0x0000004000000000,
+		NoChange = 0x0000008000000000,
+		FilterListByPresence = 0x0000010000000000,
+		OnlyRecord = 0x0000020000000000,
 	}
 }

@@ -8,5 +8,7 @@ namespace TalvoNix.JobServices
 		Normal,
 		Stored,
 		Display,
+		/// <summary>A per-unit rate in stored units (ResourceCost: the total unit cost a resource takes).</summary>
+		Rate,
 	}
 }

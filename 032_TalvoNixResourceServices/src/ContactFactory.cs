@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Diagnostics;
 using System.Linq;
 
 using TalvoNix.DataAccess;
@@ -305,7 +306,7 @@ namespace TalvoNix.ResourceServices
 				}
 
 				var showAllFilter = new Filter();
-				showAllFilter.AddCondition("IsActive", Condition.OperatorType.Equal, true);
+				showAllFilter.AddCondition("IsActive", Condition.OperatorType.EQUAL, true);
 
 				newFilters.AddFilter(showAllFilter);
 
@@ -562,7 +563,7 @@ namespace TalvoNix.ResourceServices
 									competitor.ContactUID = newId;
 							}
 
-							foreach (var contact in BusinessObjectManager.Instance.GetFactory("TrenchCalcs").GetBusinessObjects(dstJob))
+							foreach (BusinessObject contact in BusinessObjectManager.Instance.GetFactory("TrenchCalcs").GetBusinessObjects(dstJob))
 							{
 								var contactUID = contact.GetColumnGuid("ContactUID");
 								if (newObjectUidMap.TryGetValue(contactUID, out var newId))

@@ -1121,7 +1121,7 @@ namespace TalvoNix.ResourceServices
 					// the resource's own UnitCost. It uses the top category, index 0, as a rate.
 					if (Scale == 1 && !resource.IsAwarded)
 					{
-						resource.UnitCost = resource.CreateViewDependentValue("UnitCost", UnitCost[0], ViewDependentValueType.Rate);
+						resource.UnitCost = (UnitQuantity) resource.CreateViewDependentValue("UnitCost", UnitCost[0], ViewDependentValueType.Rate);
 					}
 
 					resource.RefreshBillingInfo();

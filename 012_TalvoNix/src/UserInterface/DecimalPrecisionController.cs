@@ -67,6 +67,36 @@ namespace TalvoNix.UserInterface
 				return DecimalPrecisionController.GetFormatString(DecimalPrecision, FieldFormat, Currency, out formatProvider);
 			}
 
+			/// <summary>
+			/// Whether the values are amounts of money (a currency format or a currency given).
+			/// </summary>
+			public bool IsCurrency
+			{
+				get { return Currency != null || FieldFormat == FieldFormat.Currency; }
+			}
+
+			public string FormatString
+			{
+				get
+				{
+					IFormatProvider formatProvider;
+					return GetFormatString(out formatProvider);
+				}
+			}
+
+			/// <summary>
+			/// The number format of the currency (symbol and separators) the values are shown in.
+			/// </summary>
+			public IFormatProvider CurrencyFormatProvider
+			{
+				get
+				{
+					IFormatProvider formatProvider;
+					GetFormatString(out formatProvider);
+					return formatProvider;
+				}
+			}
+
 			public string Format(object value)
 			{
 				return FormatValue(DecimalPrecision, FieldFormat, Currency, value);

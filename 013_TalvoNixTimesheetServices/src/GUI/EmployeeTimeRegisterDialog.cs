@@ -1,7 +1,6 @@
 using System;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Layout;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;

@@ -114,7 +114,7 @@ namespace TalvoNix.TimesheetServices.GUI {
 
 			// Limits the selection register to employees, leaving out other actual resource types.
 			mEmployeeFilter = new Filter();
-			mEmployeeFilter.AddCondition("ActualResourceType", Condition.OperatorType.Equals,
+			mEmployeeFilter.AddCondition("ActualResourceType", Condition.OperatorType.EQUAL,
 				Employee.ResourceTypeID);
         }
 

@@ -196,9 +196,9 @@ namespace TalvoNix.TimesheetServices.GUI
 			}
 			// Foreman choices are limited to active employees.
 			Filter foremanFilter = new Filter();
-			foremanFilter.AddCondition("ActualResourceType", Condition.OperatorType.Equals,
+			foremanFilter.AddCondition("ActualResourceType", Condition.OperatorType.EQUAL,
 				Employee.ResourceTypeID);
-			foremanFilter.AddCondition("IsActive", Condition.OperatorType.Equals,
+			foremanFilter.AddCondition("IsActive", Condition.OperatorType.EQUAL,
 				true);
 			mForemanBoluc.RowFilter = foremanFilter;
 		}

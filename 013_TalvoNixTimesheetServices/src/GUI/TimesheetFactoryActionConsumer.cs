@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using TalvoNix.DataAccess;
 using TalvoNix.UserInterface;
 using TalvoNix.JobServices;
-using TalvoNix.JobServices.Definitions;
-using TalvoNix.JobServices.Constants;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.SecurityServices;
 using TalvoNix.ResourceServices;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using TalvoNix.UserInterface;
 using TalvoNix.ResourceServices;
 using TalvoNix.JobServices;
-using TalvoNix.Support;
 using TalvoNix.DataAccess;
 
 namespace TalvoNix.TimesheetServices.GUI

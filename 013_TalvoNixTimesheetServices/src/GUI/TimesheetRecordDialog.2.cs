@@ -14,8 +14,6 @@ using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Extensions;
-using TalvoNix.UserInterface.Validation;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.TimesheetServices.GUI

@@ -917,7 +917,7 @@ namespace TalvoNix.TimesheetServices.GUI
                     {
                         // Quantity is stored as a view-dependent value of type Shipped, not as a
                         // plain double.
-                        propertyVal = detail.CreateViewDependentValue(propertyName, (double)propertyVal, ViewDependentValueType.Shipped);
+                        propertyVal = detail.CreateViewDependentValue(propertyName, (double)propertyVal, ViewDependentValueType.Stored);
                     }
                     mRecordDialogController.UndoController.Push(BusinessObjectRequestManager.RequestLocalWorkOnProperty(mJobArray, false, detail, propertyName, propertyVal));
                 }

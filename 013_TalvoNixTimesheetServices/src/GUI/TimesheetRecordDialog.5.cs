@@ -39,10 +39,10 @@ namespace TalvoNix.TimesheetServices.GUI
                 if (boluc != null)
                 {
                     Filter filter = new Filter();
-                    filter.AddCondition("ResourceType", Condition.OperatorType.Equals, resourceTypes[0]);
+                    filter.AddCondition("ResourceType", Condition.OperatorType.EQUAL, resourceTypes[0]);
                     for (int i = 1; i < resourceTypes.Length; ++i)
                     {
-                        filter.AddCondition("ResourceType", Condition.OperatorType.Equals, Condition.BooleanType.Or, resourceTypes[i]);
+                        filter.AddCondition("ResourceType", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, resourceTypes[i]);
                     }
                     boluc.RowFilter = filter;
                 }

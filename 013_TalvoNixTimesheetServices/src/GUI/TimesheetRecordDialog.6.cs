@@ -18,7 +18,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using TalvoNix;
 using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.TimesheetServices.GUI.Properties;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.NetworkServices.Common;

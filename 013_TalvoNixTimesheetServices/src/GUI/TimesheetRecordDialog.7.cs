@@ -13,17 +13,12 @@ using DevExpress.XtraGrid.Columns ;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid ;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
-using DevExpress.XtraSplashScreen;
 
 using TalvoNix.DataAccess ;
 using TalvoNix.NetworkServices;
 using TalvoNix.NetworkServices.Client ;
-using TalvoNix.NetworkServicesBidBuild;
 using TalvoNix.JobServices ;
-using TalvoNix.JobServices.BidBuild;
-using TalvoNix.JobServices.BidBuild.UtilityServices;
 using TalvoNix.ResourceServices ;
-using TalvoNix.JobServices.Security;
 using TalvoNix.SecurityServices ;
 using TalvoNix.UserInterface ;
 using TalvoNix.UtilityServices ;

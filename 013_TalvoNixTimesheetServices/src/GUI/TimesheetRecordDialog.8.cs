@@ -16,9 +16,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
-using DevExpress.XtraGrid.Views.Layout;
-using DevExpress.XtraGrid.Views.Layout.Painter;
-using DevExpress.XtraGrid.Views.Layout.ViewInfo;
 
 using TalvoNix.JobServices;
 using TalvoNix.SecurityServices;

@@ -8,12 +8,9 @@ using TalvoNix.UserInterface;
 using System.Collections;
 using TalvoNix.UtilityServices.Configuration;
 using System.Xml;
-using PayItemServices;
 using System.Collections.Generic;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.JobServices.Components;
 using System.Windows.Forms;
-using TalvoNix.TimesheetServices.Enumerations;
 
 namespace TalvoNix.TimesheetServices.GUI
 {

@@ -483,7 +483,7 @@ namespace TalvoNix.TimesheetServices.GUI
             if (lookUpController != null)
             {
                 Filter resourceFilter = new Filter();
-                resourceFilter.AddCondition("ActualResourceType", Condition.OperatorType.Equal, ResourceServices.Employee.ResourceTypeID);
+                resourceFilter.AddCondition("ActualResourceType", Condition.OperatorType.EQUAL, ResourceServices.Employee.ResourceTypeID);
                 lookUpController.RowFilter = resourceFilter;
             }
         }

@@ -16,7 +16,6 @@ using TalvoNix.UserInterface;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.Common.Interfaces;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
 
@@ -33,9 +32,9 @@ namespace TalvoNix.TimesheetServices.GUI
 	
 		private Job mJob;
 		private TimesheetRegisterController mRegisterController;
-		private ViewLoadedHandler mViewLoadedHandler;
-		private BusinessObjectReadOnlyEventHandler mBusinessObjectReadOnlyHandler;
-		private OpenBusinessObjectsRequestEventHandler mOpenBusinessObjectsHandler;
+		private GridControlEx.ViewLoadedHandler mViewLoadedHandler;
+		private RegisterController.BusinessObjectReadOnlyEventHandler mBusinessObjectReadOnlyHandler;
+		private RegisterController.OpenBusinessObjectsRequestEventHandler mOpenBusinessObjectsHandler;
 		private System.Windows.Forms.FormClosingEventHandler mFormClosingHandler;
 		private TimesheetView.IsTimesheetDetaisLoadRequestedHandler mIsTimesheetDetailsLoadRequested;
 		private TimesheetFactory.RefreshCompleteHandler mRefreshCompleteHandler;
@@ -50,9 +49,9 @@ namespace TalvoNix.TimesheetServices.GUI
         {
 			// Handlers are kept in fields so the exact same delegate instances can be unsubscribed
 			// in HDDispose and HandleCloseAllDialogs.
-			mViewLoadedHandler = new ViewLoadedHandler(HandleViewLoaded);
-			mBusinessObjectReadOnlyHandler = new BusinessObjectReadOnlyEventHandler(HandleBusinessObjectReadOnly);
-			mOpenBusinessObjectsHandler = new OpenBusinessObjectsRequestEventHandler(HandleOpenTimesheetsRequest);
+			mViewLoadedHandler = new GridControlEx.ViewLoadedHandler(HandleViewLoaded);
+			mBusinessObjectReadOnlyHandler = new RegisterController.BusinessObjectReadOnlyEventHandler(HandleBusinessObjectReadOnly);
+			mOpenBusinessObjectsHandler = new RegisterController.OpenBusinessObjectsRequestEventHandler(HandleOpenTimesheetsRequest);
 			mFormClosingHandler = new System.Windows.Forms.FormClosingEventHandler(HandleFormClosing);
 			mIsTimesheetDetailsLoadRequested = new TimesheetView.IsTimesheetDetaisLoadRequestedHandler(HandleIsTimesheetDetaisLoadRequested);
 			mRefreshCompleteHandler = new TimesheetFactory.RefreshCompleteHandler(HandleRefreshComplete);

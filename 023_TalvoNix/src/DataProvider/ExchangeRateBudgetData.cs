@@ -1,14 +1,5 @@
 using System.Xml.Serialization;
 using TalvoNix;
-using TalvoNix.Globalization;
-using TalvoNix.Services;
-using TalvoNix.Services.DataFoundation;
-using TalvoNix.Services.Quote;
-using TalvoNix.Services.Job;
-using TalvoNix.Services.Configuration;
-using TalvoNix.ResourceManagement;
-using TalvoNix.Services.Resource;
-using TalvoNix.Services.Period;
 
 namespace TalvoNix.DataProvider
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Windows;
-using TalvoNix.SimpleDataProvider;
 
 namespace TalvoNix.DataProvider
 {

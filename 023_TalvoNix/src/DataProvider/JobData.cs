@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using TalvoNix.SimpleDataProvider;
 
 namespace TalvoNix.DataProvider
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TalvoNix.SimpleDataProvider;
 using System.Xml.Serialization;
 using System;
 using System.Windows;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Xml;
 using System.Xml.Serialization;
-using TalvoNix.SimpleDataProvider;
 
 namespace TalvoNix.DataProvider
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using TalvoNix.DataProvider.Core;
 
 namespace TalvoNix.DataProvider
 {

@@ -1,4 +1,3 @@
-using TalvoNix.DataProvider.Core;
 
 namespace TalvoNix.DataProvider
 {

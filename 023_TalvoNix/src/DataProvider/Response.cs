@@ -1,4 +1,3 @@
-using TalvoNix.DataProvider.BusinessObjectServices;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using TalvoNix.DataProvider.Core;
 
 namespace TalvoNix.DataProvider
 {

@@ -225,7 +225,7 @@ namespace TalvoNix.CostItemServices
             IsReadOnly = true, IsDatabaseColumn = false,
             DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.CostSummary,
             FieldFormat = TalvoNix.UserInterface.FieldFormat.Currency)]
-        [ViewDependentColumn("AccountTotalCost", TalvoNix.JobServices.ViewDependency.HonorsCurrentLocationAttributes)]
+        [ViewDependentColumn("AccountTotalCost", TalvoNix.JobServices.ViewDependency.Currency)]
         public double AccountTotalCost
         {
             get { return GetColumnDouble("AccountTotalCost"); }
@@ -270,7 +270,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("IsQuantityContributorPrimary", System.Data.SqlDbType.Bit, 1,
 			EnablingProperty = "IsQuantityContributorPrimaryAllowed",
-			Fixed=FixedColumn.Yes, HumanReadableIndex=99.0f)]
+			Fixed=FixedColumn.Right, HumanReadableIndex=99.0f)]
 		public bool IsQuantityContributorPrimary
 		{
 			get { return GetColumnBool("IsQuantityContributorPrimary"); }
@@ -318,7 +318,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("IsQuantityContributorPrimaryToSecondary", System.Data.SqlDbType.Bit, 1,
 			EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed",
-			Fixed=FixedColumn.Yes, HumanReadableIndex=99.1f)]
+			Fixed=FixedColumn.Right, HumanReadableIndex=99.1f)]
 		public bool IsQuantityContributorPrimaryToSecondary
 		{
 			get { return GetColumnBool("IsQuantityContributorPrimaryToSecondary"); }
@@ -366,7 +366,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("IsQuantityContributorSecondary", System.Data.SqlDbType.Bit, 1,
 			EnablingProperty = "IsQuantityContributorSecondaryAllowed",
-			Fixed=FixedColumn.Yes, HumanReadableIndex=99.2f)]
+			Fixed=FixedColumn.Right, HumanReadableIndex=99.2f)]
 		public bool IsQuantityContributorSecondary
 		{
 			get { return GetColumnBool("IsQuantityContributorSecondary"); }

@@ -267,7 +267,7 @@ namespace TalvoNix.CostItemServices
         IsDatabaseColumn = false,
         DecimalPrecision = DecimalPrecision.CostSummary,
         FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("AccountTotalCost", ViewDependency.UtilizationsUpdate)]
+        [ViewDependentColumn("AccountTotalCost", ViewDependency.Currency)]
         public double AccountTotalCost
         {
             get { return GetColumnDouble("AccountTotalCost"); }
@@ -318,7 +318,7 @@ namespace TalvoNix.CostItemServices
         /// owning cost item utilization.
         /// </summary>
         [DatabaseColumn("IsQuantityContributorPrimary", SqlDbType.Bit, 1,
-            Fixed = FixedColumn.DefaultGroup,
+            Fixed = FixedColumn.Right,
             HumanReadableIndex = 99f,
             EnablingProperty = "IsQuantityContributorPrimaryAllowed")]
         public bool IsQuantityContributorPrimary
@@ -357,7 +357,7 @@ namespace TalvoNix.CostItemServices
         /// They also exclude both secondary flags on the cost item utilization.
         /// </summary>
         [DatabaseColumn("IsQuantityContributorPrimaryToSecondary", SqlDbType.Bit, 1,
-            Fixed = FixedColumn.DefaultGroup,
+            Fixed = FixedColumn.Right,
             HumanReadableIndex = 99.1f,
             EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed")]
         public bool IsQuantityContributorPrimaryToSecondary
@@ -395,7 +395,7 @@ namespace TalvoNix.CostItemServices
         /// and both secondary flags on the cost item utilization.
         /// </summary>
         [DatabaseColumn("IsQuantityContributorSecondary", SqlDbType.Bit, 1,
-            Fixed = FixedColumn.DefaultGroup,
+            Fixed = FixedColumn.Right,
             HumanReadableIndex = 99.2f,
             IsReadOnly = true)]
         public bool IsQuantityContributorSecondary

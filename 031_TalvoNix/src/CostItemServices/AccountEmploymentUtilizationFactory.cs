@@ -82,11 +82,11 @@ namespace TalvoNix.CostItemServices
                 if (v.DefaultFilterColumnName == "AccountCostItemUtilizationUID")
                 {
                     //this list filters out sub cost item utilization
-                    f.AddCondition("ParentEmploymentUtilizationUID", Condition.OperatorType.IsNull, null);
+                    f.AddCondition("ParentEmploymentUtilizationUID", Condition.OperatorType.BLANK, null);
                 }
                 else if (v.DefaultFilterColumnName == "ParentEmploymentUtilizationUID")
                 {
-                    f.AddCondition("ParentEmploymentUtilizationUID", Condition.OperatorType.IsNotNull, null);
+                    f.AddCondition("ParentEmploymentUtilizationUID", Condition.OperatorType.NOT_BLANK, null);
                 }
                 if (f.Conditions.Count > 0 && v.SetRawFilter(f))
                 {

@@ -15,7 +15,6 @@ using System.Windows.Forms;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.PayItemServices.Budget;
-using TalvoNix.SecurityServices.LicenseManagement;
 
 namespace TalvoNix.CostItemServices
 {
@@ -159,19 +158,19 @@ namespace TalvoNix.CostItemServices
 			// that do not match.
 			if (columnName == "Quantity" && !IsQuantityCalculated)
 			{
-				ds |= DisplayStyle.Highlighted;
+				ds |= DisplayStyle.Attention;
 			}
 			else if (columnName == "SecondaryQuantity" && !IsSecondaryQuantityCalculated)
 			{
-				ds |= DisplayStyle.Highlighted;
+				ds |= DisplayStyle.Attention;
 			}
 			else if (columnName == "UnitOfMeasureUID" && Account != null && Account.HasMismatchedPrimaryUnits)
 			{
-				ds |= DisplayStyle.Highlighted;
+				ds |= DisplayStyle.Attention;
 			}
 			else if (columnName == "SecondaryUnitOfMeasureUID" && Account != null && Account.HasMismatchedSecondaryUnits)
 			{
-				ds |= DisplayStyle.Highlighted;
+				ds |= DisplayStyle.Attention;
 			}
 			else if (columnName.StartsWith("Benchmark"))
 			{
@@ -1060,7 +1059,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("Quantity", SqlDbType.Float, 8, HumanReadableIndex = 2.0f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsDatabaseColumn = false, IsCaptionDynamic = true), ViewDependentColumnAttribute("Quantity", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("Quantity", SqlDbType.Float, 8, HumanReadableIndex = 2.0f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsDatabaseColumn = false, IsCaptionDynamic = true), ViewDependentColumn("Quantity", ViewDependency.UnitOfMeasure)]
 		public Quantity Quantity
 		{
 			get
@@ -1097,7 +1096,7 @@ namespace TalvoNix.CostItemServices
 			get { return Account != null && Account.IsQuantityContributorSecondaryAllowed; }
 		}
 
-		[DatabaseColumn("IsQuantityContributorPrimary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryAllowed", HumanReadableIndex = 99.0f, Fixed = FixedColumn.Hide, IsDatabaseColumn = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("IsQuantityContributorPrimary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryAllowed", HumanReadableIndex = 99.0f, Fixed = FixedColumn.Right, IsDatabaseColumn = false, IsCaptionDynamic = true)]
 		public bool IsQuantityContributorPrimary
 		{
 			get { return Account != null && Account.IsQuantityContributorPrimary; }
@@ -1110,7 +1109,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("IsQuantityContributorPrimaryToSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed", HumanReadableIndex = 99.1f, Fixed = FixedColumn.Hide, IsDatabaseColumn = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("IsQuantityContributorPrimaryToSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed", HumanReadableIndex = 99.1f, Fixed = FixedColumn.Right, IsDatabaseColumn = false, IsCaptionDynamic = true)]
 		public bool IsQuantityContributorPrimaryToSecondary
 		{
 			get { return Account != null && Account.IsQuantityContributorPrimaryToSecondary; }
@@ -1123,7 +1122,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("IsQuantityContributorSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorSecondaryAllowed", HumanReadableIndex = 99.2f, Fixed = FixedColumn.Hide, IsDatabaseColumn = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("IsQuantityContributorSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorSecondaryAllowed", HumanReadableIndex = 99.2f, Fixed = FixedColumn.Right, IsDatabaseColumn = false, IsCaptionDynamic = true)]
 		public bool IsQuantityContributorSecondary
 		{
 			get { return Account != null && Account.IsQuantityContributorSecondary; }
@@ -1599,7 +1598,7 @@ namespace TalvoNix.CostItemServices
 			base.SetColumnValue(columnName, newValue, index, handleViewColumn, requireAsEnteredMode);
 		}
 
-		[DatabaseColumn("SecondaryQuantity", SqlDbType.Float, 8, HumanReadableIndex = 3.01f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsDatabaseColumn = false, IsCaptionDynamic = true), ViewDependentColumnAttribute("SecondaryQuantity", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("SecondaryQuantity", SqlDbType.Float, 8, HumanReadableIndex = 3.01f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsDatabaseColumn = false, IsCaptionDynamic = true), ViewDependentColumn("SecondaryQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity SecondaryQuantity
 		{
 			get { return Account == null ? Quantity.Zero : Account.SecondaryQuantity; }
@@ -1630,28 +1629,28 @@ namespace TalvoNix.CostItemServices
 			get { return Account == null ? mJob.DefaultCurrencyUID : Account.CurrencyUID; }
 		}
 
-		[DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 7.0f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 7.0f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity UnitCost
 		{
 			get { return GetColumnUnitQuantity("UnitCost"); }
 			set { SetColumnValueDirect("UnitCost", value); }
 		}
 
-		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 8.0f, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("TotalCost", ViewDependency.Currency)]
+		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 8.0f, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{
 			get { return GetColumnDouble("TotalCost"); }
 			set { SetColumnValueDirect("TotalCost", value); }
 		}
 
-		[DatabaseColumn("PayCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("PayCost", ViewDependency.Currency)]
+		[DatabaseColumn("PayCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("PayCost", ViewDependency.Currency)]
 		public double PayCost
 		{
 			get { return GetColumnDouble("PayCost"); }
 			set { SetColumnValueDirect("PayCost", value); }
 		}
 
-		[DatabaseColumn("_TopLevelCategoryUnitCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 90.0f, FieldFormat = FieldFormat.Currency, IsReadOnly = true), ViewDependentColumnAttribute("_TopLevelCategoryUnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 10)]
+		[DatabaseColumn("_TopLevelCategoryUnitCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 90.0f, FieldFormat = FieldFormat.Currency, IsReadOnly = true), ViewDependentColumn("_TopLevelCategoryUnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 10)]
 		public UnitQuantity GetTopLevelCategoryUnitCost(int index)
 		{
 			return GetColumnUnitQuantity(mTopLevelUnitCostIndexes[index]);
@@ -1662,7 +1661,7 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mTopLevelUnitCostNames[index], value);
 		}
 
-		[DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 91.0f, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = 10)]
+		[DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 91.0f, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = 10)]
 		public double GetTopLevelCategoryTotalCost(int index)
 		{
 			return GetColumnDouble(mTopLevelTotalCostIndexes[index]);
@@ -1673,7 +1672,7 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mTopLevelTotalCostNames[index], value);
 		}
 
-		[DatabaseColumn("_CategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_CategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_CategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumn("_CategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetCategoryTotalCost(int index)
 		{
 			return GetColumnDouble(mTotalCostIndexes[index]);
@@ -1684,7 +1683,7 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mTotalCostNames[index], value);
 		}
 
-		[DatabaseColumn("_CategoryPayCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_CategoryPayCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_CategoryPayCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumn("_CategoryPayCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetCategoryPayCost(int index)
 		{
 			return GetColumnDouble(mPayCostIndexes[index]);
@@ -1737,26 +1736,26 @@ namespace TalvoNix.CostItemServices
 			set { SetColumnValueDirect("NodeManHoursWithMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity ManHoursPerUM
 		{
 			// A zero quantity has its quotient passed through GetGoodValue.
 			get { return GetGoodValue(ManHours / Quantity); }
 		}
 
-		[DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumnAttribute("UMPerManHour", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("UMPerManHour", ViewDependency.UnitOfMeasure)]
 		public Quantity UMPerManHour
 		{
 			get { return GetGoodValue(Quantity / ManHours); }
 		}
 
-		[DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.1f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("TotalCostPerManHour", ViewDependency.Currency)]
+		[DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.1f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false), ViewDependentColumn("TotalCostPerManHour", ViewDependency.Currency)]
 		public double TotalCostPerManHour
 		{
 			get { return GetGoodValue(TotalCost / ManHours); }
 		}
 
-		[DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.2f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("LaborCostPerManHour", ViewDependency.Currency)]
+		[DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 20.2f, DecimalPrecision = DecimalPrecision.UnitCost, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false), ViewDependentColumn("LaborCostPerManHour", ViewDependency.Currency)]
 		public double LaborCostPerManHour
 		{
 			// Category 0 of the top-level totals is divided by man hours.
@@ -2168,19 +2167,19 @@ namespace TalvoNix.CostItemServices
 			return result == null ? defaultValue : result;
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.0f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.0f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitLow
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitLow : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.01f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.01f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitHigh
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitHigh : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.02f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.02f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitAverage
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitAverage : ZeroUnitQuantityObject; }
@@ -2204,19 +2203,19 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.04f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.04f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourLow : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.05f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.05f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourHigh : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.06f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.06f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourAverage : ZeroQuantityObject; }
@@ -2240,19 +2239,19 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.08f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostLow", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.08f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitCostLow", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostLow : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.09f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostHigh", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.09f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitCostHigh", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostHigh : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.1f, IsDisplayedInLookUpEdit = false), ViewDependentColumnAttribute("BenchmarkUnitCostAverage", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.1f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitCostAverage", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostAverage : ZeroUnitQuantityObject; }
@@ -2505,7 +2504,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("CurrentBudgetQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10000.06f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true), ViewDependentColumnAttribute("CurrentBudgetQuantity", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("CurrentBudgetQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10000.06f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true), ViewDependentColumn("CurrentBudgetQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity CurrentBudgetQuantity
 		{
 			get { return BudgetItem == null ? ZeroQuantityObject : BudgetItem.CurrentQuantity; }
@@ -2523,19 +2522,19 @@ namespace TalvoNix.CostItemServices
 			get { return BudgetItem == null ? 0 : BudgetItem.CurrentManHours; }
 		}
 
-		[DatabaseColumn("CurrentBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.09f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("CurrentBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("CurrentBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.09f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency), ViewDependentColumn("CurrentBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity CurrentBudgetUnitCost
 		{
 			get { return BudgetItem == null ? ZeroUnitQuantityObject : BudgetItem.CurrentUnitCost; }
 		}
 
-		[DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.1f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumnAttribute("CurrentBudgetTotalCost", ViewDependency.Currency)]
+		[DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.1f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumn("CurrentBudgetTotalCost", ViewDependency.Currency)]
 		public double CurrentBudgetTotalCost
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.CurrentTotalCost; }
 		}
 
-		[DatabaseColumn("_CurrentBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("_CurrentBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_CurrentBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.Currency), ViewDependentColumn("_CurrentBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetCurrentBudgetTotalCost(int categoryIndex)
 		{
 			return BudgetItem == null ? 0 : BudgetItem.GetCurrentTotalCostValue(categoryIndex);
@@ -2547,7 +2546,7 @@ namespace TalvoNix.CostItemServices
 			get { return CurrencyUID; }
 		}
 
-		[DatabaseColumn("OriginalBudgetQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10000.0f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true), ViewDependentColumnAttribute("OriginalBudgetQuantity", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("OriginalBudgetQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10000.0f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true), ViewDependentColumn("OriginalBudgetQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity OriginalBudgetQuantity
 		{
 			get { return BudgetItem == null ? ZeroQuantityObject : BudgetItem.OriginalQuantity; }
@@ -2565,19 +2564,19 @@ namespace TalvoNix.CostItemServices
 			get { return BudgetItem == null ? 0 : BudgetItem.OriginalManHours; }
 		}
 
-		[DatabaseColumn("OriginalBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.03f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("OriginalBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[DatabaseColumn("OriginalBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.03f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency), ViewDependentColumn("OriginalBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity OriginalBudgetUnitCost
 		{
 			get { return BudgetItem == null ? ZeroUnitQuantityObject : BudgetItem.OriginalUnitCost; }
 		}
 
-		[DatabaseColumn("OriginalBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.04f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumnAttribute("OriginalBudgetTotalCost", ViewDependency.Currency)]
+		[DatabaseColumn("OriginalBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.04f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true), ViewDependentColumn("OriginalBudgetTotalCost", ViewDependency.Currency)]
 		public double OriginalBudgetTotalCost
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.OriginalTotalCost; }
 		}
 
-		[DatabaseColumn("_OriginalBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.Currency), ViewDependentColumnAttribute("_OriginalBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_OriginalBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = CostCategoryManager.NumberOfCategories, FieldFormat = FieldFormat.Currency), ViewDependentColumn("_OriginalBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetOriginalBudgetTotalCost(int categoryIndex)
 		{
 			return BudgetItem == null ? 0 : BudgetItem.GetOriginalTotalCostValue(categoryIndex);
@@ -2643,7 +2642,7 @@ namespace TalvoNix.CostItemServices
 		/// This account's own share of a category: its rolled-up value minus each child's. For
 		/// example, 500 minus 300 and 150 gives 50.
 		/// </summary>
-		[DatabaseColumn("_NodeCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumnAttribute("_NodeCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
+		[DatabaseColumn("_NodeCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = CostCategoryManager.NumberOfCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsReadOnly = true), ViewDependentColumn("_NodeCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = CostCategoryManager.NumberOfCategories)]
 		public double GetNodeCategoryTotalCost(int index)
 		{
 			double totalCosts = GetCategoryTotalCost(index);

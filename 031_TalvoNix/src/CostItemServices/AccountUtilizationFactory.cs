@@ -1,11 +1,11 @@
 namespace TalvoNix.CostItemServices {
 
     using System;
+    using JetBrains.Annotations;
     using System.Collections;
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using TalvoNix.ConfigurationServices.GUI;
     using TalvoNix.CostItemServices.BenchmarkServices;
     using TalvoNix.CostItemServices.GUI;
     using TalvoNix.DataFoundationServices;
@@ -306,7 +306,7 @@ namespace TalvoNix.CostItemServices {
             hasMismatchedUnits = false;
             var job = account.JobAttachedTo;
             Quantity quantity = accountQuantityColumnName == Account.SecondaryQuantityColumnName
-                ? new SecondaryQuantity(account, 0d, ViewDependentValueType.Ignore, accountQuantityColumnName)
+                ? new SecondaryQuantity(account, 0d, ViewDependentValueType.Stored, accountQuantityColumnName)
                 : new Quantity(account);
             // Without a unit of measure nothing is summed and the quantity stays zero.
             if (accountUnitOfMeasure != null) {

@@ -324,7 +324,7 @@ namespace TalvoNix.CostItemServices
 
 		//_Amount@0
 		[DatabaseColumn("_Amount@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories)]
-		[ViewDependentColumn("_Amount@", ViewDependency.ActiveCurrencyCost, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_Amount@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
 		public double GetAmount(int index)
 		{
 			return GetColumnDouble(mAmountColumnIndices[index]);
@@ -438,6 +438,12 @@ namespace TalvoNix.CostItemServices
                 costs[i] = GetDisplayedTotalCostValue(costs[i]);
             }
             return costs;
+        }
+
+        // An add-on is a rate on its subject costs and has no unit costs (as BudgetChangeDetail).
+        double[] ICostItem.GetDisplayedUnitCosts(int scale)
+        {
+            throw new NotImplementedException();
         }
 		#endregion
 	}

@@ -264,7 +264,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("AllocationQuantity", SqlDbType.Float, 8)]
-		[ViewDependentColumn("AllocationQuantity", ViewDependency.ActiveUnitOfMeasure)]
+		[ViewDependentColumn("AllocationQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity AllocationQuantity
 		{
 			get { return GetColumnQuantity("AllocationQuantity"); }
@@ -301,7 +301,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("AllocationTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false)]
-        [ViewDependentColumn("AllocationTotalCost", ViewDependency.ActiveCurrencyCost)]
+        [ViewDependentColumn("AllocationTotalCost", ViewDependency.Currency)]
 		public double AllocationTotalCost
 		{
             get { return PercentOfTotalCost / 100 * AllocationSource.TotalCost; }

@@ -18,7 +18,7 @@ namespace TalvoNix.CostItemServices
     /// <summary>
     /// Business object factory responsible for creating, deleting, and maintaining <see cref="AllocationAssignment"/> objects for a particular job.
     /// </summary>
-    public class AllocationAssignmentFactory : BusinessObjectFactory
+    public partial class AllocationAssignmentFactory : BusinessObjectFactory
     {
         #region Public Static Methods
 
@@ -1365,9 +1365,9 @@ namespace TalvoNix.CostItemServices
                     {
                         target.CostItemPlug.SetBillingInfo((BillingInfoDrivers)allocationSourceDistributionSource.CostItemPlug.BillingInfoDriver, 0.0);
                     }
-                    else if (allocationSourceDistributionSource.CostItemPlug.BillingInfoDriver == (int)BillingInfoDrivers.Markup)
+                    else if (allocationSourceDistributionSource.CostItemPlug.BillingInfoDriver == (int)BillingInfoDrivers.MarkupAmount)
                     {
-                        target.CostItemPlug.SetBillingInfo(BillingInfoDrivers.Markup, allocationSourceDistributionSource.CostItemPlug.BillingRateMarkup * marker);
+                        target.CostItemPlug.SetBillingInfo(BillingInfoDrivers.MarkupAmount, allocationSourceDistributionSource.CostItemPlug.BillingRateMarkup * marker);
                     }
                     else if (allocationSourceDistributionSource.CostItemPlug.BillingInfoDriver == (int)BillingInfoDrivers.Rate)
                     {

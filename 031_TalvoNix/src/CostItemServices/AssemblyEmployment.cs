@@ -76,7 +76,7 @@ namespace TalvoNix.CostItemServices
 			// value of 1 and not 0.
 			mIsInitialized = false;
 			Init(costItem, false);
-			Quantity = CreateViewDependentValue("Quantity", quantity, ViewDependentValueType.SubmittedBySelf); //NOXLATE
+			Quantity = CreateViewDependentValue("Quantity", quantity, ViewDependentValueType.Stored); //NOXLATE
 			UpdateResourceUtilizationCount();
 		}
 #endregion Constructors
@@ -190,7 +190,7 @@ namespace TalvoNix.CostItemServices
 			{
 				quantityLessWaste = member.Quantity.Value * quantity;
 			}
-			employment.QuantityLessWaste = employment.CreateViewDependentValue("QuantityLessWaste", quantityLessWaste, ViewDependentValueType.SubmittedBySelf); //NOXLATE
+			employment.QuantityLessWaste = employment.CreateViewDependentValue("QuantityLessWaste", quantityLessWaste, ViewDependentValueType.Stored); //NOXLATE
 			//The following needs to be set afterward since Quantity will do a full update and create resource employments, which is currently what we need to avoid.
 			employment.SetColumnValueDirect("ResourceAssemblyUID", mResourceAssembly.UID); //NOXLATE
 		}
@@ -452,7 +452,7 @@ namespace TalvoNix.CostItemServices
 					// The stored value is copied, not the view-dependent one.
 					// Utilization-dependent items reset instead, because their quantity comes from
 					// subject utilization.
-					clonedAssemblyEmployment.Quantity = CreateViewDependentValue("Quantity", Quantity.StoredValue, ViewDependentValueType.SubmittedByOther); //NOXLATE
+					clonedAssemblyEmployment.Quantity = CreateViewDependentValue("Quantity", Quantity.StoredValue, ViewDependentValueType.Stored); //NOXLATE
 				}
 				clonedAssemblyEmployment.UpdateResourceUtilizationCount();
 
@@ -837,7 +837,7 @@ namespace TalvoNix.CostItemServices
 						// of them are scaled here.
 						if (!mResourceAssembly.Quantity.IsCompatible(oldAssembly))
 						{
-							Quantity = CreateViewDependentValue("Quantity", oldQuantity, ViewDependentValueType.SubmittedBySelf); //NOXLATE
+							Quantity = CreateViewDependentValue("Quantity", oldQuantity, ViewDependentValueType.Stored); //NOXLATE
 						}
 
 						// Note: no need to send the callback down to the employees when keeping the quantity.  Members will have been deleted and
@@ -965,7 +965,7 @@ namespace TalvoNix.CostItemServices
 			// otherwise heavily utilized members of the assembly would be expected to be off the job after 8 hours
 			if (!memberEmployment.CostDriver.IsDuration && memberEmployment.IsHourly && employedCostItem is UtilizationDependentCostItemBase)
 			{
-				value = memberEmployment.CreateViewDependentValue("QuantityLessWaste", memberEmployment.Quantity.Value * Quantity.Value, ViewDependentValueType.SubmittedBySelf); //NOXLATE
+				value = memberEmployment.CreateViewDependentValue("QuantityLessWaste", memberEmployment.Quantity.Value * Quantity.Value, ViewDependentValueType.Stored); //NOXLATE
 			}
 			// if there's an assembly member to extract from, all good - we will be as accurate as the assembly in defining modification default member qty and qty calc
 			// otherwise our math is TERRIBLE - heuristics is all we got...
@@ -1469,13 +1469,13 @@ namespace TalvoNix.CostItemServices
                 {
                     // Setting the column directly bypasses the Quantity setter, so members aren't
                     // rescaled from the old value.
-                    SetColumnValueDirect("Quantity", (Quantity)CreateViewDependentValue("Quantity", 1d, ViewDependentValueType.SubmittedBySelf)); //NOXLATE
+                    SetColumnValueDirect("Quantity", (Quantity)CreateViewDependentValue("Quantity", 1d, ViewDependentValueType.Stored)); //NOXLATE
                 }
                 else
                 {
                     // This goes through the Quantity setter, so the existing members are rescaled
                     // or rebuilt against the reset value of 1.
-                    Quantity = (Quantity)CreateViewDependentValue("Quantity", 1d, ViewDependentValueType.SubmittedBySelf); //NOXLATE
+                    Quantity = (Quantity)CreateViewDependentValue("Quantity", 1d, ViewDependentValueType.Stored); //NOXLATE
                 }
                 
                 // after quantity is set, adjust subject utilization

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using TalvoNix.CommonStrings;
-using TalvoNix.CostItemServices.Alternates;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
@@ -13,7 +12,6 @@ using TalvoNix.JobServices.GUI;
 using TalvoNix.PayItemServices;
 using TalvoNix.PayItemServices.Alternates;
 using TalvoNix.ResourceServices;
-using TalvoNix.ResourceServices.Pipes;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using BindingFlags = System.Reflection.BindingFlags;
@@ -30,7 +28,7 @@ namespace TalvoNix.CostItemServices
         /// Get/Set the UMPerShift.  This is similar to ManHoursPerShift, but has the specialized unit of measure which is defined by the UM column.
         /// </summary>
         [DatabaseColumn("UMPerShift", SqlDbType.Float, 8, HumanReadableIndex = 13, EnablingProperty = nameof(CanHaveHours), IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two)]
-        [ViewDependentColumn(nameof(UMPerShift), ViewDependency.ResourceView)]
+        [ViewDependentColumn(nameof(UMPerShift), ViewDependency.UnitOfMeasure)]
         public Quantity UMPerShift
         {
 
@@ -53,7 +51,7 @@ namespace TalvoNix.CostItemServices
         /// Get/Set the Quantity in terms of UMS
         /// </summary>
         [DatabaseColumn("UMPerShiftQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn(nameof(UMPerShiftQuantity), ViewDependency.ResourceView)]
+        [ViewDependentColumn(nameof(UMPerShiftQuantity), ViewDependency.UnitOfMeasure)]
         public Quantity UMPerShiftQuantity
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerShiftQuantity")); }
@@ -66,7 +64,7 @@ namespace TalvoNix.CostItemServices
         /// Get/Set the Quantity in terms of UMS, summarized for the entire tree
         /// </summary>
         [DatabaseColumn("UMPerShiftSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn(nameof(UMPerShiftSummary), ViewDependency.ResourceView)]
+        [ViewDependentColumn(nameof(UMPerShiftSummary), ViewDependency.UnitOfMeasure)]
         public Quantity UMPerShiftSummary
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerShiftSummary")); }
@@ -120,7 +118,7 @@ namespace TalvoNix.CostItemServices
         /// Gets the revenue total as a dollar amount
         /// </summary>
         [DatabaseColumn("RevenueTotal", SqlDbType.Float, 8, HumanReadableIndex = 202, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, IsCustomSummary = true, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn(nameof(RevenueTotal), ViewDependency.BudgetView)]
+        [ViewDependentColumn(nameof(RevenueTotal), ViewDependency.Currency)]
         public double RevenueTotal
         {
             get
@@ -146,7 +144,7 @@ namespace TalvoNix.CostItemServices
         /// Get/Set the UMsPerShift, factored by the UtilizationFactor
         /// </summary>
         [DatabaseColumn("UMPerShiftFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn(nameof(UMPerShiftFactored), ViewDependency.ResourceView)]
+        [ViewDependentColumn(nameof(UMPerShiftFactored), ViewDependency.UnitOfMeasure)]
         public Quantity UMPerShiftFactored
         {
             get { return GetColumnQuantity("UMPerShiftFactored"); }
@@ -162,14 +160,14 @@ namespace TalvoNix.CostItemServices
         /// Gets the total cost per summarized Man Hour (this category only, lump-sum categories do not apply)
         /// </summary>
         [DatabaseColumn("TotalCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 21.1f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn(nameof(TotalCostPerManHour), ViewDependency.BudgetView)]
+        [ViewDependentColumn(nameof(TotalCostPerManHour), ViewDependency.Currency)]
         public double TotalCostPerManHour => GetGoodValue((IsJobItem ? GetJobItemTotalWithoutMarkup(nameof(TotalCost)) : TotalCost) / ManHoursSummary);
 
         /// <summary>
         /// Gets the Labor category cost per summarized Man Hour (this category only, lump-sum categories do not apply)
         /// </summary>
         [DatabaseColumn("LaborCostPerManHour", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 21.2f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn(nameof(LaborCostPerManHour), ViewDependency.BudgetView)]
+        [ViewDependentColumn(nameof(LaborCostPerManHour), ViewDependency.Currency)]
         public double LaborCostPerManHour => GetGoodValue((IsJobItem ? GetJobItemTotalWithoutMarkup("_TopLevelCategoryTotalCost@0") : GetTopLevelCategoryTotalCost(0)) / ManHoursSummary);
 
         #endregion
@@ -197,7 +195,7 @@ namespace TalvoNix.CostItemServices
         /// <summary>
         /// Gets a value indicating whether or not this NCI's predefined status is user-changeable.
         /// </summary>
-        public bool IsUniqueIdentifierPredefined => PredefinedItemId != PredefinedItemIds.NotPredefined && PredefinedItemId != PredefinedItemIds.Bond;
+        public bool IsUniqueIdentifierPredefined => PredefinedItemId != PredefinedItemIds.None && PredefinedItemId != PredefinedItemIds.Bond;
 
         /// <summary>
         /// Gets a value indicating whether or not this cost item is the bond cost item.
@@ -210,7 +208,7 @@ namespace TalvoNix.CostItemServices
         /// Applies a bond adjustment to the total bond cost.
         /// </summary>
         [DatabaseColumn(nameof(BondAdjustmentAmount), SqlDbType.Float, 8, EnablingProperty = nameof(IsBondCostItem), DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn(nameof(BondAdjustmentAmount), ViewDependency.BudgetView)]
+        [ViewDependentColumn(nameof(BondAdjustmentAmount), ViewDependency.Currency)]
         public virtual double BondAdjustmentAmount { get; set; }
         #endregion
         #region BondCostWithoutAdjustment
@@ -218,7 +216,7 @@ namespace TalvoNix.CostItemServices
         /// Gets the bond cost without the bond adjustment amount applied
         /// </summary>
         [DatabaseColumn(nameof(BondCostWithoutAdjustment), SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, EnablingProperty = nameof(IsBondCostItem), DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn(nameof(BondCostWithoutAdjustment), ViewDependency.BudgetView)]
+        [ViewDependentColumn(nameof(BondCostWithoutAdjustment), ViewDependency.Currency)]
         public virtual double BondCostWithoutAdjustment => 0;
 
         #endregion

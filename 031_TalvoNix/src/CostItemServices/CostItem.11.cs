@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using TalvoNix.ConfigurationServices;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
@@ -390,7 +389,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("UnitCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 40.6f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("UnitCostBilling", ViewDependency.TakeOffCosts, IsUnitValue = true)]
+		[ViewDependentColumn("UnitCostBilling", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity UnitCostBilling
 		{
 			get { return GetColumnUnitQuantity("UnitCostBilling"); }
@@ -398,7 +397,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("TotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 40.61f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("TotalCostBilling", ViewDependency.TakeOffValue)]
+		[ViewDependentColumn("TotalCostBilling", ViewDependency.Currency)]
 		public double TotalCostBilling
 		{
 			get { return GetColumnDouble("TotalCostBilling"); }
@@ -406,7 +405,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("BillingRateMarkup", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 40.62f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BillingRateMarkup", ViewDependency.TakeOffValue)]
+		[ViewDependentColumn("BillingRateMarkup", ViewDependency.Currency)]
 		public double BillingRateMarkup
 		{
 			get { return GetColumnDouble("BillingRateMarkup"); }
@@ -421,7 +420,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("_TopLevelCategoryUnitCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 40.64f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("_TopLevelCategoryUnitCostBilling@", ViewDependency.TakeOffValue, NumberOfIndices = 10)]
+		[ViewDependentColumn("_TopLevelCategoryUnitCostBilling@", ViewDependency.Currency, NumberOfIndices = 10)]
 		public UnitQuantity GetTopLevelCategoryUnitCostBilling(int index)
 		{
 			// Uses the take-off quantity, unlike UnitCostBilling, which divides by Quantity.
@@ -433,7 +432,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("_TopLevelCategoryTotalCostBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 40.65f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("_TopLevelCategoryTotalCostBilling@", ViewDependency.TakeOffValue, NumberOfIndices = 10)]
+		[ViewDependentColumn("_TopLevelCategoryTotalCostBilling@", ViewDependency.Currency, NumberOfIndices = 10)]
 		public double GetTopLevelCategoryTotalCostBilling(int index)
 		{
 			return GetColumnDouble(mTopLevelTotalCostBillingNames[index]);
@@ -444,7 +443,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("BillingRateAdjustment", SqlDbType.Float, 8, IsDatabaseColumn = false, HumanReadableIndex = 40.611f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BillingRateAdjustment", ViewDependency.TakeOffValue)]
+		[ViewDependentColumn("BillingRateAdjustment", ViewDependency.Currency)]
 		public double BillingRateAdjustment
 		{
 			get { return GetColumnDouble("BillingRateAdjustment"); }
@@ -452,7 +451,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("TotalAdjustmentAmountBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, EnablingProperty = "CanEditAdjustmentAmounts", HumanReadableIndex = 61.5f, IsVisibleByDefault = false, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("TotalAdjustmentAmountBilling", ViewDependency.TakeOffValue)]
+		[ViewDependentColumn("TotalAdjustmentAmountBilling", ViewDependency.Currency)]
 		public double TotalAdjustmentAmountBilling
 		{
 			get { return GetColumnDouble("TotalAdjustmentAmountBilling"); }
@@ -478,7 +477,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("_TopLevelCategoryAdjustmentAmountBilling@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, EnablingProperty = "CanEditAdjustmentAmounts", HumanReadableIndex = 63.5f, IsVisibleByDefault = false, DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("_TopLevelCategoryAdjustmentAmountBilling@", ViewDependency.TakeOffValue, NumberOfIndices = 10)]
+		[ViewDependentColumn("_TopLevelCategoryAdjustmentAmountBilling@", ViewDependency.Currency, NumberOfIndices = 10)]
 		public double GetTopLevelCategoryAdjustmentAmountBilling(int index)
 		{
 			return GetColumnDouble(mTopLevelAdjustmentAmountsBillingNames[index]);

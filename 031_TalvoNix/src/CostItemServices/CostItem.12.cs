@@ -694,7 +694,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The description.</value>
         [DatabaseColumn(mDescriptionPropertyName, System.Data.SqlDbType.NVarChar, 5000,
-        HumanReadableIndex = 2.0F, Fixed = FixedColumn.PrintAndExport, UseMemoEditor = false)]
+        HumanReadableIndex = 2.0F, Fixed = FixedColumn.Left, UseMemoEditor = false)]
         public string Description
         {
             get
@@ -732,7 +732,7 @@ namespace TalvoNix.CostItemServices
             {
                 SetHours(value);
                 //reset production drivers to default Qty because of update from takeoff dialog BIDBUILD-38308, BIDBUILD-38533
-                ProductionDriver = (int)ProductionDrivers.TakeoffDriven;
+                ProductionDriver = (int)ProductionDrivers.Hours;
             }
         }
 

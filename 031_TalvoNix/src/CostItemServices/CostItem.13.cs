@@ -121,7 +121,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("PayQuantity", SqlDbType.Float, 8, HumanReadableIndex = 22, IsReadOnly = true,
             DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("PayQuantity", ViewDependency.Unit)]
+        [ViewDependentColumn("PayQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity PayQuantity
         {
             get => GetColumnQuantity("PayQuantity");
@@ -195,7 +195,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("SecondaryQuantity", SqlDbType.Float, 8, HumanReadableIndex = 90, IsDisplayedInLookUpEdit = false,
             DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent, SummaryFormat = "{0:n}", IsCustomSummary = true)]
-        [ViewDependentColumn("SecondaryQuantity", ViewDependency.Unit)]
+        [ViewDependentColumn("SecondaryQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity SecondaryQuantity
         {
             get
@@ -431,7 +431,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("TakeOffQuantity", SqlDbType.Float, 8, HumanReadableIndex = 4,
             DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent, SummaryFormat = "{0:n}", IsCustomSummary = true)]
-        [ViewDependentColumn("TakeOffQuantity", ViewDependency.Unit)]
+        [ViewDependentColumn("TakeOffQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity TakeOffQuantity
         {
             get => GetColumnQuantity("TakeOffQuantity");
@@ -615,10 +615,10 @@ namespace TalvoNix.CostItemServices
                             CostItemPlug.SetPlugValue(i, value);
                         }
 
-                        if (CostItemPlug.BillingInfoDriver == BillingInfoDrivers.Markup)
-                            CostItemPlug.SetBillingInfo(BillingInfoDrivers.Markup, CostItemPlug.BillingRateMarkup / ratio);
-                        else if (CostItemPlug.BillingInfoDriver == BillingInfoDrivers.BillingRate)
-                            CostItemPlug.SetBillingInfo(BillingInfoDrivers.BillingRate, CostItemPlug.BillingRate / ratio);
+                        if (CostItemPlug.BillingInfoDriver == BillingInfoDrivers.MarkupAmount)
+                            CostItemPlug.SetBillingInfo(BillingInfoDrivers.MarkupAmount, CostItemPlug.BillingRateMarkup / ratio);
+                        else if (CostItemPlug.BillingInfoDriver == BillingInfoDrivers.Rate)
+                            CostItemPlug.SetBillingInfo(BillingInfoDrivers.Rate, CostItemPlug.BillingRate / ratio);
 
                         CostItemPlug.RefreshBillingInfo();
                     }
@@ -654,7 +654,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("SavedQuantityRatio", SqlDbType.Float, 8)]
-        [ViewDependentColumn("SavedQuantityRatio", ViewDependency.Unit)]
+        [ViewDependentColumn("SavedQuantityRatio", ViewDependency.UnitOfMeasure)]
         public Quantity SavedQuantityRatio
         {
             get
@@ -672,7 +672,7 @@ namespace TalvoNix.CostItemServices
         internal bool IsUsingSavedQuantityRatio => HasSavedQuantityRatio && IsTakeOffQuantityZero;
 
         [DatabaseColumn("SavedUMPerHour", SqlDbType.Float, 8)]
-        [ViewDependentColumn("SavedUMPerHour", ViewDependency.Unit)]
+        [ViewDependentColumn("SavedUMPerHour", ViewDependency.UnitOfMeasure)]
         public Quantity SavedUMPerHour
         {
             get

@@ -9,7 +9,6 @@ using System.Linq;
 
 using TalvoNix.CostItemServices.GUI;
 using TalvoNix.SecurityServices;
-using TalvoNix.ScheduleServices;
 using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.ResourceServices.GUI;
@@ -20,7 +19,6 @@ using TalvoNix.DataAccess;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.PayItemServices;
 using TalvoNix.PayItemServices.Alternates;
-using TalvoNix.CommonUtilityServices;
 
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.UserInterface;
@@ -428,7 +426,6 @@ namespace TalvoNix.CostItemServices
         #endregion Get MetaData
         #region UI column read/write-ability methods
 
-        private static HashSet<string> mEditableColumnNamesForPredefined;
         ///<summary>
         ///IsColumnReadOnly is overridden so that CostItem default values are set correctly.
         ///The values set should mirror any overridden IsColumnReadOnly implementations at derived levels.
@@ -438,7 +435,7 @@ namespace TalvoNix.CostItemServices
         internal static bool IsColumnReadOnlyForPredefined(string columnName, InputSource inputSource)
         {
             // Schedule date columns stay editable from the tree grid even on predefined items.
-            if (inputSource == InputSource.TreeGrid && CostItemFactory.GetFactory().IsScheduleDateColumn(columnName))
+            if (inputSource == InputSource.Normal && CostItemFactory.GetFactory().IsScheduleDateColumn(columnName))
             {
                 return false;
             }
@@ -499,7 +496,7 @@ namespace TalvoNix.CostItemServices
                 return true;
             }
 
-            if (IsCostItemAssemblyEmployment && inputSource != InputSource.CostItemAssembly)
+            if (IsCostItemAssemblyEmployment && inputSource != InputSource.Calculation)
             {
                 return true;
             }
@@ -507,12 +504,12 @@ namespace TalvoNix.CostItemServices
             bool isCICalculationLinkingAllowed = true;
             // A column bound to an assembly calculation link can only be changed through the
             // assembly.
-            if (isCICalculationLinkingAllowed.Equals(mFactory.GetColumnInfo(columnName)?.IsCalculationLinkingAllowed) && inputSource != InputSource.CostItemAssembly && CostItemAssemblyCalculationLinkFactory.GetLink(this, columnName) != null)
+            if (isCICalculationLinkingAllowed.Equals(mFactory.GetColumnInfo(columnName)?.IsCalculationLinkingAllowed) && inputSource != InputSource.Calculation && CostItemAssemblyCalculationLinkFactory.GetLink(this, columnName) != null)
             {
                 return true;
             }
 
-            if (inputSource == InputSource.TreeGrid && (mFactory as CostItemFactory).IsScheduleDateColumn(columnName))
+            if (inputSource == InputSource.Normal && (mFactory as CostItemFactory).IsScheduleDateColumn(columnName))
             {
                 return false;
             }
@@ -520,7 +517,7 @@ namespace TalvoNix.CostItemServices
             // days from the tree grid.
             if (IsJobItem && columnName != "ScheduleID" && columnName != "Description" && columnName != "TakeOffQuantity" && columnName != "UnitOfMeasureUID")
             {
-                if (inputSource == InputSource.TreeGrid && columnName == "PlugDays")
+                if (inputSource == InputSource.Normal && columnName == "PlugDays")
                 {
                     return false;
                 }
@@ -549,13 +546,13 @@ namespace TalvoNix.CostItemServices
             {
                 // Plug days on a parent are locked outside the tree grid unless it or an ancestor
                 // rolls up the schedule.
-                return (!IsLeaf && !IsScheduleRolledUp && GetParentScheduleRolledUpTo() == null && inputSource != InputSource.TreeGrid) || base.IsColumnReadOnly(columnName, inputSource);
+                return (!IsLeaf && !IsScheduleRolledUp && GetParentScheduleRolledUpTo() == null && inputSource != InputSource.Normal) || base.IsColumnReadOnly(columnName, inputSource);
             }
             else if (columnName == "SchedulePlugDays")
             {
                 return (!IsLeaf || base.IsColumnReadOnly(columnName, inputSource));
             }
-            else if (columnName == "WorkHoursPerDaySchedule" && inputSource != InputSource.TreeGrid)
+            else if (columnName == "WorkHoursPerDaySchedule" && inputSource != InputSource.Normal)
             {
                 return true;
             }
@@ -594,7 +591,7 @@ namespace TalvoNix.CostItemServices
                     }
                 }
             }
-            else if (columnName == "Days" && inputSource == InputSource.TreeGrid && IsLeaf && !CanHaveHours)
+            else if (columnName == "Days" && inputSource == InputSource.Normal && IsLeaf && !CanHaveHours)
             {
                 return true;
             }

@@ -5,12 +5,10 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using DevExpress.XtraEditors.Repository;
-using TalvoNix.BalloonWindowServices;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.PayItemServices.Budget;
 using TalvoNix.PayItemServices.Alternates;
-using TalvoNix.PayItemServices.Unitization;
 using TalvoNix.DataAccess;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.UserInterface;
@@ -19,8 +17,6 @@ using TalvoNix.JobServices.GUI;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.CostItemServices.Parametric;
-using TalvoNix.JobServices.Schedule;
-using TalvoNix.JobServices.Performance;
 
 namespace TalvoNix.CostItemServices
 {
@@ -76,7 +72,7 @@ namespace TalvoNix.CostItemServices
                             resourceEmployment1.MaintenanceLaborTotalCost = totalCost;
                             // Unit cost is the rolled-up total divided by the cost factor, e.g. a
                             // total of 1200 with a factor of 4 gives a unit cost of 300.
-                            resourceEmployment1.MaintenanceLaborUnitCost = new UnitQuantity(resourceEmployment1, totalCost / costFactor, ViewDependentValueType.Cost);
+                            resourceEmployment1.MaintenanceLaborUnitCost = new UnitQuantity(resourceEmployment1, totalCost / costFactor, ViewDependentValueType.Stored);
                         }
                     }
                 }
@@ -217,7 +213,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("OriginalBudgetQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10000f, IsDisplayedInLookUpEdit = false,
         IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Four, SummaryFormat = "{0:n}", IsCustomSummary = true)]
-        [ViewDependentColumn("OriginalBudgetQuantity", ViewDependency.Quantity)]
+        [ViewDependentColumn("OriginalBudgetQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity OriginalBudgetQuantity
         {
             get
@@ -259,7 +255,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("OriginalBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.3f, IsDisplayedInLookUpEdit = false,
         IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("OriginalBudgetUnitCost", ViewDependency.Cost | ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+        [ViewDependentColumn("OriginalBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
         public UnitQuantity OriginalBudgetUnitCost
         {
             get
@@ -272,7 +268,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("OriginalBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.4f, IsDisplayedInLookUpEdit = false,
         IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
-        [ViewDependentColumn("OriginalBudgetTotalCost", ViewDependency.Cost)]
+        [ViewDependentColumn("OriginalBudgetTotalCost", ViewDependency.Currency)]
         public double OriginalBudgetTotalCost
         {
             get
@@ -285,7 +281,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("_OriginalBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = MaxNumberOfCategories, FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("_OriginalBudgetTotalCostValue@", ViewDependency.Cost, NumberOfIndices = MaxNumberOfCategories)]
+        [ViewDependentColumn("_OriginalBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = MaxNumberOfCategories)]
         public double GetOriginalBudgetTotalCost(int categoryIndex)
         {
             if (BudgetItem == null)
@@ -408,7 +404,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("CurrentBudgetQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10000.6f, IsDisplayedInLookUpEdit = false,
         IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Four, SummaryFormat = "{0:n}", IsCustomSummary = true)]
-        [ViewDependentColumn("CurrentBudgetQuantity", ViewDependency.Quantity)]
+        [ViewDependentColumn("CurrentBudgetQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity CurrentBudgetQuantity
         {
             get
@@ -446,7 +442,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("CurrentBudgetUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.9f, IsDisplayedInLookUpEdit = false,
         IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("CurrentBudgetUnitCost", ViewDependency.Cost | ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+        [ViewDependentColumn("CurrentBudgetUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
         public UnitQuantity CurrentBudgetUnitCost
         {
             get
@@ -459,7 +455,7 @@ namespace TalvoNix.CostItemServices
 
         [DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 10000.1f, IsDisplayedInLookUpEdit = false,
         IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
-        [ViewDependentColumn("CurrentBudgetTotalCost", ViewDependency.Cost)]
+        [ViewDependentColumn("CurrentBudgetTotalCost", ViewDependency.Currency)]
         public double CurrentBudgetTotalCost
         {
             get
@@ -472,7 +468,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("_CurrentBudgetTotalCostValue@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = MaxNumberOfCategories, FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("_CurrentBudgetTotalCostValue@", ViewDependency.Cost, NumberOfIndices = MaxNumberOfCategories)]
+        [ViewDependentColumn("_CurrentBudgetTotalCostValue@", ViewDependency.Currency, NumberOfIndices = MaxNumberOfCategories)]
         public double GetCurrentBudgetTotalCost(int categoryIndex)
         {
             if (BudgetItem == null)
@@ -715,7 +711,7 @@ namespace TalvoNix.CostItemServices
                                                                                                 oldChoice, oldByUser));
             }
 
-            if (choice != AllowAsBuiltChoices.Clear)
+            if (choice != AllowAsBuiltChoices.None)
             {
                 using (new BatchHelper(mJob, mFactory))
                 {

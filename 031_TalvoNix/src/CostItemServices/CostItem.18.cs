@@ -9,17 +9,12 @@ using TalvoNix.JobServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.IncidentReportServices;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.PayItemServices.Alternates;
-using TalvoNix.RequestForInformationServices;
-using TalvoNix.PunchListServices;
 using TalvoNix.CostItemServices.BenchmarkServices;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.DataFoundationServices;
-using PropertyDescriptor = TalvoNix.JobServices.PropertyDescriptor;
-using PropertyUpdateArgs = TalvoNix.JobServices.PropertyUpdateArgs;
 
 namespace TalvoNix.CostItemServices
 {
@@ -82,12 +77,12 @@ namespace TalvoNix.CostItemServices
 
 		public bool IsAllowedAsBuiltCosts
 		{
-			get { return ((AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.All || (AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.CostOnly); }
+			get { return ((AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.All || (AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.Costs); }
 		}
 
 		public bool IsAllowedAsBuiltProgress
 		{
-			get { return ((AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.All || (AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.ProgressOnly); }
+			get { return ((AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.All || (AllowAsBuiltChoices)AllowAsBuiltChoiceId == AllowAsBuiltChoices.Quantities); }
 		}
 
 		/// <summary>
@@ -434,19 +429,19 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.000f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkManHoursPerUnitLow", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitLow
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitLow : ZeroUnitQuantityObject; }
 		}
 		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.010f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkManHoursPerUnitHigh", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitHigh
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitHigh : ZeroUnitQuantityObject; }
 		}
 		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.020f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkManHoursPerUnitAverage", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitAverage
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitAverage : ZeroUnitQuantityObject; }
@@ -464,19 +459,19 @@ namespace TalvoNix.CostItemServices
 			get { return GetBenchmarkStdDev(ManHoursPerUM.Value, BenchmarkManHoursPerUnitAverage.Value, ShowBenchmark ? Benchmark.ManHoursPerUnitStdDev.Value : 0.0); }
 		}
 		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.040f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkUnitsPerManHourLow", ViewDependency.Unit)]
+		[ViewDependentColumn("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourLow : ZeroQuantityObject; }
 		}
 		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.050f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkUnitsPerManHourHigh", ViewDependency.Unit)]
+		[ViewDependentColumn("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourHigh : ZeroQuantityObject; }
 		}
 		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two, HumanReadableIndex = 80.060f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkUnitsPerManHourAverage", ViewDependency.Unit)]
+		[ViewDependentColumn("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourAverage : ZeroQuantityObject; }
@@ -492,19 +487,19 @@ namespace TalvoNix.CostItemServices
 			get { return GetBenchmarkStdDev(UMPerManHour.Value, BenchmarkUnitsPerManHourAverage.Value, ShowBenchmark ? Benchmark.UnitsPerManHourStdDev.Value : 0.0); }
 		}
 		[DatabaseColumn("BenchmarkUnitCostLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.080f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkUnitCostLow", ViewDependency.UnitToIncludeCurrency, IsUnitValue = true)]
+		[ViewDependentColumn("BenchmarkUnitCostLow", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostLow : ZeroUnitQuantityObject; }
 		}
 		[DatabaseColumn("BenchmarkUnitCostHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.090f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkUnitCostHigh", ViewDependency.UnitToIncludeCurrency, IsUnitValue = true)]
+		[ViewDependentColumn("BenchmarkUnitCostHigh", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostHigh : ZeroUnitQuantityObject; }
 		}
 		[DatabaseColumn("BenchmarkUnitCostAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 80.100f, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BenchmarkUnitCostAverage", ViewDependency.UnitToIncludeCurrency, IsUnitValue = true)]
+		[ViewDependentColumn("BenchmarkUnitCostAverage", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BenchmarkUnitCostAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitCostAverage : ZeroUnitQuantityObject; }

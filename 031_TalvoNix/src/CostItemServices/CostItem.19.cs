@@ -12,7 +12,6 @@ using TalvoNix.JobServices.GUI;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.PayItemServices.Alternates;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Views;
 using TalvoNix.DataFoundationServices;
 
 namespace TalvoNix.CostItemServices
@@ -310,7 +309,7 @@ namespace TalvoNix.CostItemServices
                         continue;
 
                     assignment.AllocationQuantity =
-                        new Quantity(assignment, existingQuantity, ViewDependentValueType.NonStandardQuantity);
+                        new Quantity(assignment, existingQuantity, ViewDependentValueType.Stored);
                 }
             }
         }
@@ -604,7 +603,7 @@ namespace TalvoNix.CostItemServices
         [DatabaseColumn("AllocationQuantity", SqlDbType.Float, 8, IsDatabaseColumn = false,
                 DecimalPrecision = DecimalPrecision.Zero, IsCaptionDynamic = true,
                 IsViewContextRequired = true)]
-        [ViewDependentColumn("AllocationQuantity", ViewDependency.NonStandardQuantity)]
+        [ViewDependentColumn("AllocationQuantity", ViewDependency.UnitOfMeasure)]
         public double AllocationQuantity
         {
             get
@@ -648,7 +647,7 @@ namespace TalvoNix.CostItemServices
         [DatabaseColumn("AllocationTotalCost", SqlDbType.Float, 8, IsDatabaseColumn = false,
                 DecimalPrecision = DecimalPrecision.None, FieldFormat = FieldFormat.Currency,
                 IsViewContextRequired = true)]
-        [ViewDependentColumn("AllocationTotalCost", ViewDependency.TargetCost)]
+        [ViewDependentColumn("AllocationTotalCost", ViewDependency.Currency)]
         public double AllocationTotalCost
         {
             get

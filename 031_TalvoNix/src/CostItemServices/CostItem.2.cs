@@ -1,36 +1,15 @@
 namespace TalvoNix.CostItemServices
 {
-    using TalvoNix.AbstractDisplayTableServices;
-    using TalvoNix.AccessServices;
-    using TalvoNix.CalculationEngine;
-    using TalvoNix.CalculationEngine.Definitions;
     using TalvoNix.CommonStrings;
-    using TalvoNix.CommonUtilities;
-    using TalvoNix.CoreServices.Imports;
     using TalvoNix.DataAccess;
-    using TalvoNix.DataAccess.AccessLayer;
     using TalvoNix.DataFoundationServices;
-    using TalvoNix.DataLayer;
     using TalvoNix.JobServices;
-    using TalvoNix.JobServices.Exceptions;
-    using TalvoNix.JobServices.Management.Phases;
     using TalvoNix.NetworkServices;
-    using TalvoNix.NetworkServicesBidBuildCommon;
-    using TalvoNix.NetworkServicesBidBuildCommon.UserRoles;
-    using TalvoNix.NetworkServicesCommon;
     using TalvoNix.PayItemServices;
     using TalvoNix.PayItemServices.Alternates;
-    using TalvoNix.PayItemParts;
-    using TalvoNix.QuantitySchedule;
     using TalvoNix.ResourceServices;
-    using TalvoNix.ResourceServices.LaborCostServices;
-    using TalvoNix.ScheduleServices;
     using TalvoNix.SecurityServices;
-    using TalvoNix.Support;
     using TalvoNix.UserInterface;
-    using TalvoNix.UserInterface.DevExpress;
-    using TalvoNix.UserInterface.UserColumnSupport;
-    using TalvoNix.UserInterface.WbsCodes;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -42,7 +21,6 @@ namespace TalvoNix.CostItemServices
     using TalvoNix.JobServices.BenchmarkServices;
     using TalvoNix.CostItemServices.GUI;
     using TalvoNix.ActiveDirectoryServices;
-    using TalvoNix.BalloonWindow;
     using System.Windows.Forms;
     using System.Security.Permissions;
     using ClosedXML.Excel;
@@ -60,11 +38,11 @@ namespace TalvoNix.CostItemServices
             }
             if (IsAllocationDistribution)
             {
-                style |= DisplayStyle.AllocationDistribution;
+                style |= DisplayStyle.Distribution;
             }
             if (IsSuspended)
             {
-                style |= DisplayStyle.Suspended;
+                style |= DisplayStyle.Strikeout;
             }
 
             if (columnName == "DisplayedAssemblyQuantity" && double.IsNaN(DisplayedAssemblyQuantity))
@@ -74,17 +52,17 @@ namespace TalvoNix.CostItemServices
 
             if (columnName == "HasAdjustmentValues" && HasAdjustmentValues)
             {
-                style |= DisplayStyle.AdjustmentWarning;
+                style |= DisplayStyle.Adjustment;
             }
 
             if (columnName == "HasAdjustmentValuesBilling" && HasAdjustmentValuesBilling)
             {
-                style |= DisplayStyle.AdjustmentWarning;
+                style |= DisplayStyle.Adjustment;
             }
 
             if (columnName == "QuantityFlagWarning" && QuantityFlagWarning)
             {
-                style |= DisplayStyle.ForecastQtyMismatch;
+                style |= DisplayStyle.Warning;
             }
 
             // Any column whose name starts with "Benchmark" is passed on, but only names ending in
@@ -96,7 +74,7 @@ namespace TalvoNix.CostItemServices
 
             if (IsCostItemAssemblyEmployment)
             {
-                style |= DisplayStyle.CostItemAssemblyEmployment;
+                style |= DisplayStyle.CostItemAssembly;
             }
 
             // GetColumnInfo may return null, so the null-conditional result is compared with true;
@@ -105,11 +83,11 @@ namespace TalvoNix.CostItemServices
             {
                 if (CostItemAssemblyCalculationLinkFactory.GetLink(this, columnName) != null)  // This cost item has a calc link
                 {
-                    style |= DisplayStyle.CostItemAssemblyLinking;
+                    style |= DisplayStyle.CostItemAssembly;
                 }
                 else if (IsCostItemAssemblyEmployment && CostItemAssemblyCalculationLinkFactory.GetLink(GetCostItemAssemblySourceCostItem(), columnName) != null)
                 {
-                    style |= DisplayStyle.CostItemAssemblyLinking;
+                    style |= DisplayStyle.CostItemAssembly;
                 }
             }
 
@@ -139,7 +117,7 @@ namespace TalvoNix.CostItemServices
                 bool onBilling = columnName.Contains("Billing");
                 if (HasChildAdjustments(adjustmentIndex, onBilling))
                 {
-                    style |= DisplayStyle.AdjustmentWarning;
+                    style |= DisplayStyle.Adjustment;
                 }
             }
 
@@ -156,7 +134,7 @@ namespace TalvoNix.CostItemServices
         {
             Job job = businessObject.JobAttachedTo;
             IBenchmarkedObject benchmarkedObj = (IBenchmarkedObject)businessObject;
-            DisplayStyle st = DisplayStyle.None;
+            DisplayStyle st = DisplayStyle.Normal;
             // Variance columns are flagged only when the job uses percent flagging, the object
             // shows benchmarks and the cell has a displayed value; that null check guards the
             // double cast below.
@@ -171,15 +149,15 @@ namespace TalvoNix.CostItemServices
                 double value = Math.Abs((double)businessObject.GetPropertyValue(businessObject.Factory.GetColumnInfo(columnName)));
                 if (value > job.BenchmarkFlagPercentHigh)
                 {
-                    st |= DisplayStyle.BenchmarkPercentBaseColorHigh;
+                    st |= DisplayStyle.BenchmarkClassHigh;
                 }
                 else if (value > job.BenchmarkFlagPercentMed)
                 {
-                    st |= DisplayStyle.BenchmarkPercentBaseColorMed;
+                    st |= DisplayStyle.BenchmarkClassMedium;
                 }
                 else if (value > job.BenchmarkFlagPercentLow)
                 {
-                    st |= DisplayStyle.BenchmarkPercentBaseColorLow;
+                    st |= DisplayStyle.BenchmarkClassLow;
                 }
             }
             else if (columnName.EndsWith("StdDev") &&
@@ -191,15 +169,15 @@ namespace TalvoNix.CostItemServices
                 double value = Math.Abs((double)businessObject.GetPropertyValue(businessObject.Factory.GetColumnInfo(columnName)));
                 if (value > job.BenchmarkFlagStdDevHigh)
                 {
-                    st |= DisplayStyle.BenchmarkPercentBaseColorHigh;
+                    st |= DisplayStyle.BenchmarkClassHigh;
                 }
                 else if (value > job.BenchmarkFlagStdDevMed)
                 {
-                    st |= DisplayStyle.BenchmarkPercentBaseColorMed;
+                    st |= DisplayStyle.BenchmarkClassMedium;
                 }
                 else if (value > job.BenchmarkFlagStdDevLow)
                 {
-                    st |= DisplayStyle.BenchmarkPercentBaseColorLow;
+                    st |= DisplayStyle.BenchmarkClassLow;
                 }
             }
             return st;
@@ -229,11 +207,11 @@ namespace TalvoNix.CostItemServices
                 level = level % 5;
                 switch (level)
                 {
-                    case 1: style |= DisplayStyle.CBSLevel1; break;
-                    case 2: style |= DisplayStyle.CBSLevel2; break;
-                    case 3: style |= DisplayStyle.CBSLevel3; break;
-                    case 4: style |= DisplayStyle.CBSLevel4; break;
-                    case 0: style |= DisplayStyle.CBSLevel5; break;
+                    case 1: style |= DisplayStyle.Level1; break;
+                    case 2: style |= DisplayStyle.Level2; break;
+                    case 3: style |= DisplayStyle.Level3; break;
+                    case 4: style |= DisplayStyle.Level4; break;
+                    case 0: style |= DisplayStyle.Level5; break;
                 }
             }
             return style;
@@ -659,7 +637,7 @@ namespace TalvoNix.CostItemServices
             if (Parent == null)
             {
                 // Without a parent the quantity is taken as 1.
-                return new Quantity(this, 1, ViewDependentValueType.Go);
+                return new Quantity(this, 1, ViewDependentValueType.Stored);
             }
             return new Quantity(this, ((CostItem)Parent).TakeOffQuantity);
         }
@@ -673,7 +651,7 @@ namespace TalvoNix.CostItemServices
             if (PayItem == null)
             {
                 // Without a pay item the quantity is taken as 1.
-                return new Quantity(this, 1, ViewDependentValueType.Go);
+                return new Quantity(this, 1, ViewDependentValueType.Stored);
             }
             return new Quantity(this, PayItem.OriginalForecastQuantity);
         }

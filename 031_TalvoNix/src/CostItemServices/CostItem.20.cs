@@ -12,7 +12,6 @@ using TalvoNix.JobServices.GUI;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.PayItemServices.Alternates;
 using TalvoNix.PayItemServices.Budget;
-using TalvoNix.PayItemServices.Stfnd;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.CostItemServices.Parametric;
 
@@ -321,7 +320,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		/// <value>0.0</value>
         [DatabaseColumn("DependentSubjectCost", SqlDbType.Float, 8, HumanReadableIndex = 6.1f, IsVisibleByDefault=false, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Integer, FieldFormat=FieldFormat.Currency, IsReadOnly=true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("DependentSubjectCost", ViewDependency.Values)]
+		[ViewDependentColumn("DependentSubjectCost", ViewDependency.Currency)]
 		public virtual double DependentSubjectCost {
 			get {
 				return 0.0;
@@ -344,7 +343,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		/// <value>0.0</value>
         [DatabaseColumn("DependentSubjectBillingAmount", SqlDbType.Float, 8, HumanReadableIndex = 90.1f, IsVisibleByDefault=false, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Integer, FieldFormat=FieldFormat.Currency, IsReadOnly=true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("DependentSubjectBillingAmount", ViewDependency.Values)]
+		[ViewDependentColumn("DependentSubjectBillingAmount", ViewDependency.Currency)]
 		public virtual double DependentSubjectBillingAmount {
 			get {
                 return 0.0;

@@ -86,7 +86,33 @@ namespace TalvoNix.CostItemServices
             ForecastDetail,
             AssemblyComponent,
             AssemblyEmploymentPreview,
-            MergePreview
+            MergePreview,
+            // Predefined markup subjects (see DependentCostItemBase.GetPredefinedFilter) and the WBS item.
+            WBSItem,
+            Subcontractor,
+            SubMarkup,
+            Labor,
+            Overhead,
+            NonLaborMarkup,
+            IndirectMarkup,
+            Material,
+            MaterialMarkup,
+            Travel,
+            CollegeLabor,
+            CollegeLaborMarkup,
+            CollegeOverhead,
+            CollegeOverheadMarkup,
+            UndergraduateOverhead,
+            CostDriver,
+            Cost,
+            LaborExtension,
+            Quantity,
+            RequiredEmploymentRuleGroup,
+            ForecastItemFuelAccounts,
+            BidDocumentExpense,
+            BidVentureExpense,
+            Mobilization,
+            Demobilization,
         }
 
         /// <summary>
@@ -109,7 +135,9 @@ namespace TalvoNix.CostItemServices
             UMPerDay,
             UMPerHour,
             UMPerManHour,
-            UMPerShift
+            UMPerShift,
+            FixedDuration,
+            FixedProduction
         }
 
         /// <summary>

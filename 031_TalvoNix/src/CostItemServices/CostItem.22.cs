@@ -5,19 +5,11 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using TalvoNix.BalloonWindow;
-using TalvoNix.CostItemServices.CopyOptions;
-using TalvoNix.CostItemTree.Service;
-using TalvoNix.Dashboard.Shared.CostItems.Services.Commands;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.ResourceServices.Employment;
-using TalvoNix.ScheduleService.Services.Impl.External.NetMPM;
-using TalvoNix.ScheduleServices;
 using TalvoNix.SecurityServices;
-using TalvoNix.Shared.UMRates.Services.Impl;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
 
@@ -214,6 +206,7 @@ namespace TalvoNix.CostItemServices
 		[Flags]
 		public enum CostTypes
 		{
+			None = 0x0,
 			Labor = 0x1,
 			Equipment = 0x2,
 			Material = 0x4,

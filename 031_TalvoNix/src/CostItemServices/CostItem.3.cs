@@ -87,7 +87,7 @@ namespace TalvoNix.CostItemServices
 
                     if(CurrentCostItemAssemblyEmployment.IsPreviewInProgress)
                     {
-                        clonedItem.PredefinedID = (int)CostItem.PredefinedItemIds.RequiredEmploymentsPreview;
+                        clonedItem.PredefinedID = (int)CostItem.PredefinedItemIds.AssemblyEmploymentPreview;
                     }
                     else if (CurrentCostItemAssemblyEmployment.GetCostItemSubAssembly() == null)
                     {
@@ -452,7 +452,7 @@ namespace TalvoNix.CostItemServices
 
                             if (copyTo.IsMergePreview)
                             {
-                                clone.PredefinedID = (int)PredefinedItemIds.RequiredEmploymentsPreview;
+                                clone.PredefinedID = (int)PredefinedItemIds.AssemblyEmploymentPreview;
                                 clone.IsCBSItem = false;
                             }
 

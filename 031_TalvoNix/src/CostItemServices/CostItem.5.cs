@@ -10,31 +10,15 @@ using TalvoNix.ResourceServices;
 using TalvoNix.JobServices.GUI;
 using System.Data;
 using System.Linq;
-using TalvoNix.JobServices.Rollback;
 using System.Windows.Forms;
 using TalvoNix.DataAccess;
-using TalvoNix.ResourceServices.Rollback;
-using TalvoNix.CostItemServices.Rollback;
 using TalvoNix.PayItemServices.Alternates;
-using TalvoNix.DataAccess.DAException;
 using TalvoNix.ResourceServices.GUI;
-using TalvoNix.JobServices.DataGridMerge;
-using TalvoNix.ResourceServices.CostCodeValidation;
 using TalvoNix.UserInterface;
-using TalvoNix.DataAccess.PermissionsWatchdog;
-using TalvoNix.TakeOffServices;
 using DevEx = DevExpress.XtraGrid;
-using TalvoNix.ExtensibleServices;
-using TalvoNix.JobServices.Generics;
-using CRUDFramework;
 using TalvoNix.UnitConversionServices;
-using TalvoNix.JobServices.Job_Stagnation;
 using TalvoNix.CostItemServices.Parametric;
-using TalvoNix.JobServices.DCASharedServices.Classification;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.CostCodeServices;
-using TalvoNix.JobServices.WbsRehost;
-using TalvoNix.UserInterface.TargetBackColor;
 #endregion
 namespace TalvoNix.CostItemServices
 {
@@ -188,7 +172,7 @@ namespace TalvoNix.CostItemServices
 		private void SetQuantityPerUnitOfMeasureValuesAsOneEachDefaults(CostItem newParent)
 		{
 			UnitOfMeasure = UnitOfMeasureFactory.GetFactory().GetEachUM(mJob);
-			TakeOffQuantity = new Quantity(this, 1, ViewDependentValueType.Adjusted);
+			TakeOffQuantity = new Quantity(this, 1, ViewDependentValueType.Stored);
 		}
 
 		private void SetQuantityPerUnitOfMeasureValuesFromParentCostItem(CostItem newParent)
@@ -428,18 +412,18 @@ namespace TalvoNix.CostItemServices
 				filter = new DataAccess.Filter();
 				filter.AddCondition(
 						"UID",
-						DataAccess.Condition.OperatorType.NotEqual,
-						DataAccess.Condition.BooleanType.And,
+						DataAccess.Condition.OperatorType.NOT_EQUAL,
+						DataAccess.Condition.BooleanType.AND,
 						CostCurveFactory.GetFactory().GetEmployedCostItemCostCurve(this.JobAttachedTo).UID).IsLiteral = true;
 				filter.AddCondition(
 						"UID",
-						DataAccess.Condition.OperatorType.NotEqual,
-						DataAccess.Condition.BooleanType.And,
+						DataAccess.Condition.OperatorType.NOT_EQUAL,
+						DataAccess.Condition.BooleanType.AND,
 						CostCurveFactory.GetFactory().GetCostItemPeriodsCostCurve(this.JobAttachedTo).UID).IsLiteral = true;
 				filter.AddCondition(
 						"UID",
-						DataAccess.Condition.OperatorType.NotEqual,
-						DataAccess.Condition.BooleanType.And,
+						DataAccess.Condition.OperatorType.NOT_EQUAL,
+						DataAccess.Condition.BooleanType.AND,
 						CostCurveFactory.GetFactory().GetResourcePeriodsCostCurve(this.JobAttachedTo).UID).IsLiteral = true;
 				return filter;
 			}
@@ -452,8 +436,8 @@ namespace TalvoNix.CostItemServices
 				DataAccess.Filter wbsFilter = new DataAccess.Filter();
 				wbsFilter.AddCondition(
 						"WbsUID",
-						DataAccess.Condition.OperatorType.Equal,
-						DataAccess.Condition.BooleanType.And,
+						DataAccess.Condition.OperatorType.EQUAL,
+						DataAccess.Condition.BooleanType.AND,
 						wbsUID).IsLiteral = true;
 				return wbsFilter;
 			}
@@ -462,7 +446,7 @@ namespace TalvoNix.CostItemServices
 			{
 				DataAccess.Filter payItemFilter = new DataAccess.Filter();
 				// Only leaf pay items can be chosen.
-				payItemFilter.AddCondition("IsLeaf", DataAccess.Condition.OperatorType.Equal, true);
+				payItemFilter.AddCondition("IsLeaf", DataAccess.Condition.OperatorType.EQUAL, true);
 				return payItemFilter;
 			}
 

@@ -10,12 +10,9 @@ using System.Windows.Forms;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
-using LanteRo.BalloonWindow;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.JobServices.LogicalFilters;
 using TalvoNix.PayItemServices.Alternates;
 using TalvoNix.ResourceServices;
-using LanteRo.CommonLogging;
 
 namespace TalvoNix.CostItemServices
 {
@@ -696,7 +693,6 @@ namespace TalvoNix.CostItemServices
 
         #region Private Variables
 
-        double[] mImmediateUnadjustedCosts;
 
         #endregion
 

@@ -9,7 +9,6 @@ using TalvoNix.DataAccess;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
-using TalvoNix.JobServices.DataAccess;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.NetworkServices;
 using TalvoNix.PayItemServices;
@@ -17,8 +16,6 @@ using TalvoNix.PayItemServices.Alternates;
 using TalvoNix.ResourceServices;
 using TalvoNix.UserInterface;
 using ClosedXML.Excel;
-using TalvoNix.CostItemServices.Data;
-using TalvoNix.PayItemServices.Variables;
 
 namespace TalvoNix.CostItemServices
 {
@@ -51,7 +48,7 @@ namespace TalvoNix.CostItemServices
 				{
 					((CostItemFactory) mFactory).CacheStateChange(this,
 						recalculateChildren
-							? CostItemFactory.StateChange.PlugDaysAndChildPlugDays
+							? CostItemFactory.StateChange.PlugDaysRecalcChildren
 							: CostItemFactory.StateChange.PlugDays);
 					return;
 				}
@@ -764,7 +761,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedPrice", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedPrice
 		{
 			get
@@ -779,7 +776,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedBond", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedBond", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedBond", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedBond
 		{
 			get
@@ -794,7 +791,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedTaxes", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedTaxes", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedTaxes", ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedTaxes
 		{
 			get
@@ -809,7 +806,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedConditions", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedConditions", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedConditions", ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedConditions
 		{
 			get
@@ -824,7 +821,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedTotal", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedTotal", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedTotal", ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedTotal
 		{
 			get
@@ -884,7 +881,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("DaysPerUM", SqlDbType.Float, 8, HumanReadableIndex = 17, IsDisplayedInLookUpEdit = false,
 			DecimalPrecision = DecimalPrecision.Quantity, EnablingProperty = "CanHaveHours")]
-		[ViewDependentColumn("DaysPerUM", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("DaysPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity DaysPerUM
 		{
 			get
@@ -906,7 +903,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("DaysPerUMQuantity", SqlDbType.Float, 8)]
-		[ViewDependentColumn("DaysPerUMQuantity", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("DaysPerUMQuantity", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity DaysPerUMQuantity
 		{
 			get
@@ -920,7 +917,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("DaysPerUMSummary", SqlDbType.Float, 8)]
-		[ViewDependentColumn("DaysPerUMSummary", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("DaysPerUMSummary", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity DaysPerUMSummary
 		{
 			get
@@ -935,7 +932,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("DaysPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("DaysPerUMFactored", ViewDependency.Unit, IsUnitValue = true)]
+		[ViewDependentColumn("DaysPerUMFactored", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity DaysPerUMFactored
 		{
 			get

@@ -44,7 +44,7 @@ namespace TalvoNix.CostItemServices
         /// Equipment hours per cost item quantity (Driver).
         /// </summary>
         [DatabaseColumn("EquipHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 21, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("EquipHoursPerUM", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("EquipHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity EquipHoursPerUM
         {
             get { return GetGoodValue(GetColumnUnitQuantity("EquipHoursPerUM")); }
@@ -65,7 +65,7 @@ namespace TalvoNix.CostItemServices
         /// Equipment hours per UM for quantity.
         /// </summary>
         [DatabaseColumn("EquipHoursPerUMQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("EquipHoursPerUMQuantity", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("EquipHoursPerUMQuantity", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity EquipHoursPerUMQuantity
         {
             get { return GetGoodValue(GetColumnUnitQuantity("EquipHoursPerUMQuantity")); }
@@ -76,7 +76,7 @@ namespace TalvoNix.CostItemServices
         /// Equipment hours per UM for summary.
         /// </summary>
         [DatabaseColumn("EquipHoursPerUMSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("EquipHoursPerUMSummary", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("EquipHoursPerUMSummary", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity EquipHoursPerUMSummary
         {
             get { return GetGoodValue(GetColumnUnitQuantity("EquipHoursPerUMSummary")); }
@@ -87,7 +87,7 @@ namespace TalvoNix.CostItemServices
         /// Equipment hours per UM for factored.
         /// </summary>
         [DatabaseColumn("EquipHoursPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("EquipHoursPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("EquipHoursPerUMFactored", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity EquipHoursPerUMFactored
         {
             // The factored getters return the stored column without GetGoodValue, so they show
@@ -101,7 +101,7 @@ namespace TalvoNix.CostItemServices
         /// Hours per cost item quantity (Driver).
         /// </summary>
         [DatabaseColumn("HoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 19, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("HoursPerUM", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("HoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity HoursPerUM
         {
             get { return GetGoodValue(GetColumnUnitQuantity("HoursPerUM")); }
@@ -124,7 +124,7 @@ namespace TalvoNix.CostItemServices
         /// Hours per UM for quantity.
         /// </summary>
         [DatabaseColumn("HoursPerUMQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("HoursPerUMQuantity", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("HoursPerUMQuantity", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity HoursPerUMQuantity
         {
             get { return GetGoodValue(GetColumnUnitQuantity("HoursPerUMQuantity")); }
@@ -135,7 +135,7 @@ namespace TalvoNix.CostItemServices
         /// Hours per UM for summary.
         /// </summary>
         [DatabaseColumn("HoursPerUMSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("HoursPerUMSummary", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("HoursPerUMSummary", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity HoursPerUMSummary
         {
             get { return GetGoodValue(GetColumnUnitQuantity("HoursPerUMSummary")); }
@@ -146,7 +146,7 @@ namespace TalvoNix.CostItemServices
         /// Hours per UM for factored.
         /// </summary>
         [DatabaseColumn("HoursPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("HoursPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("HoursPerUMFactored", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity HoursPerUMFactored
         {
             get { return GetColumnUnitQuantity("HoursPerUMFactored"); }
@@ -421,7 +421,7 @@ namespace TalvoNix.CostItemServices
         /// Manhours per cost item quantity (Driver).
         /// </summary>
         [DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("ManHoursPerUM", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ManHoursPerUM
         {
             get { return GetGoodValue(GetColumnUnitQuantity("ManHoursPerUM")); }
@@ -445,7 +445,7 @@ namespace TalvoNix.CostItemServices
         /// Manhours per UM for quantity.
         /// </summary>
         [DatabaseColumn("ManHoursPerUMQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("ManHoursPerUMQuantity", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ManHoursPerUMQuantity", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ManHoursPerUMQuantity
         {
             get { return GetGoodValue(GetColumnUnitQuantity("ManHoursPerUMQuantity")); }
@@ -456,7 +456,7 @@ namespace TalvoNix.CostItemServices
         /// Manhours per UM for summary.
         /// </summary>
         [DatabaseColumn("ManHoursPerUMSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("ManHoursPerUMSummary", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ManHoursPerUMSummary", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ManHoursPerUMSummary
         {
             get { return GetGoodValue(GetColumnUnitQuantity("ManHoursPerUMSummary")); }
@@ -467,7 +467,7 @@ namespace TalvoNix.CostItemServices
         /// Manhours per UM for factored.
         /// </summary>
         [DatabaseColumn("ManHoursPerUMFactored", SqlDbType.Float, 8, HumanReadableIndex = 10.041f, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("ManHoursPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ManHoursPerUMFactored", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ManHoursPerUMFactored
         {
             get { return GetColumnUnitQuantity("ManHoursPerUMFactored"); }
@@ -482,7 +482,7 @@ namespace TalvoNix.CostItemServices
         /// Shifts per cost item quantity (Driver).
         /// </summary>
         [DatabaseColumn("ShiftsPerUM", SqlDbType.Float, 8, HumanReadableIndex = 18, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("ShiftsPerUM", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ShiftsPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ShiftsPerUM
         {
             get { return GetGoodValue(GetColumnUnitQuantity("ShiftsPerUM")); }
@@ -508,7 +508,7 @@ namespace TalvoNix.CostItemServices
         /// Shifts per UM for quantity.
         /// </summary>
         [DatabaseColumn("ShiftsPerUMQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("ShiftsPerUMQuantity", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ShiftsPerUMQuantity", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ShiftsPerUMQuantity
         {
             get { return GetGoodValue(GetColumnUnitQuantity("ShiftsPerUMQuantity")); }
@@ -519,7 +519,7 @@ namespace TalvoNix.CostItemServices
         /// Shifts per UM for summary.
         /// </summary>
         [DatabaseColumn("ShiftsPerUMSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("ShiftsPerUMSummary", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ShiftsPerUMSummary", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ShiftsPerUMSummary
         {
             get { return GetGoodValue(GetColumnUnitQuantity("ShiftsPerUMSummary")); }
@@ -530,7 +530,7 @@ namespace TalvoNix.CostItemServices
         /// Shifts per UM for factored.
         /// </summary>
         [DatabaseColumn("ShiftsPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("ShiftsPerUMFactored", ViewDependency.Coupled, IsUnitValue = true)]
+        [ViewDependentColumn("ShiftsPerUMFactored", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
         public UnitQuantity ShiftsPerUMFactored
         {
             get { return GetColumnUnitQuantity("ShiftsPerUMFactored"); }
@@ -545,7 +545,7 @@ namespace TalvoNix.CostItemServices
         /// UM per day (Driver).
         /// </summary>
         [DatabaseColumn("UMPerDay", SqlDbType.Float, 8, HumanReadableIndex = 12, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("UMPerDay", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerDay", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerDay
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerDay")); }
@@ -568,7 +568,7 @@ namespace TalvoNix.CostItemServices
         /// UM per day for quantity.
         /// </summary>
         [DatabaseColumn("UMPerDayQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerDayQuantity", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerDayQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerDayQuantity
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerDayQuantity")); }
@@ -579,7 +579,7 @@ namespace TalvoNix.CostItemServices
         /// UM per day for summary.
         /// </summary>
         [DatabaseColumn("UMPerDaySummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerDaySummary", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerDaySummary", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerDaySummary
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerDaySummary")); }
@@ -590,7 +590,7 @@ namespace TalvoNix.CostItemServices
         /// UM per day for factored.
         /// </summary>
         [DatabaseColumn("UMPerDayFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UMPerDayFactored", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerDayFactored", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerDayFactored
         {
             get { return GetColumnQuantity("UMPerDayFactored"); }
@@ -605,7 +605,7 @@ namespace TalvoNix.CostItemServices
         /// UM per equipment hour (Driver).
         /// </summary>
         [DatabaseColumn("UMPerEquipHour", SqlDbType.Float, 8, HumanReadableIndex = 16, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("UMPerEquipHour", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerEquipHour", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerEquipHour
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerEquipHour")); }
@@ -626,7 +626,7 @@ namespace TalvoNix.CostItemServices
         /// UM per equipment hour for quantity.
         /// </summary>
         [DatabaseColumn("UMPerEquipHourQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerEquipHourQuantity", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerEquipHourQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerEquipHourQuantity
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerEquipHourQuantity")); }
@@ -637,7 +637,7 @@ namespace TalvoNix.CostItemServices
         /// UM per equipment hour for summary.
         /// </summary>
         [DatabaseColumn("UMPerEquipHourSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerEquipHourSummary", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerEquipHourSummary", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerEquipHourSummary
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerEquipHourSummary")); }
@@ -648,7 +648,7 @@ namespace TalvoNix.CostItemServices
         /// UM per equipment hour for factored.
         /// </summary>
         [DatabaseColumn("UMPerEquipHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UMPerEquipHourFactored", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerEquipHourFactored", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerEquipHourFactored
         {
             get { return GetColumnQuantity("UMPerEquipHourFactored"); }
@@ -663,7 +663,7 @@ namespace TalvoNix.CostItemServices
         /// UM per hour (Driver).
         /// </summary>
         [DatabaseColumn("UMPerHour", SqlDbType.Float, 8, HumanReadableIndex = 14, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("UMPerHour", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerHour", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerHour
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerHour")); }
@@ -687,7 +687,7 @@ namespace TalvoNix.CostItemServices
         /// UM per hour for quantity.
         /// </summary>
         [DatabaseColumn("UMPerHourQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerHourQuantity", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerHourQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerHourQuantity
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerHourQuantity")); }
@@ -698,7 +698,7 @@ namespace TalvoNix.CostItemServices
         /// UM per hour for summary.
         /// </summary>
         [DatabaseColumn("UMPerHourSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerHourSummary", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerHourSummary", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerHourSummary
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerHourSummary")); }
@@ -709,7 +709,7 @@ namespace TalvoNix.CostItemServices
         /// UM per hour for factored.
         /// </summary>
         [DatabaseColumn("UMPerHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UMPerHourFactored", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerHourFactored", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerHourFactored
         {
             get { return GetColumnQuantity("UMPerHourFactored"); }
@@ -724,7 +724,7 @@ namespace TalvoNix.CostItemServices
         /// UM per man hour (Driver).
         /// </summary>
         [DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "CanHaveHours")]
-        [ViewDependentColumn("UMPerManHour", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerManHour", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerManHour
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerManHour")); }
@@ -746,7 +746,7 @@ namespace TalvoNix.CostItemServices
         /// UM per man hour for quantity.
         /// </summary>
         [DatabaseColumn("UMPerManHourQuantity", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerManHourQuantity", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerManHourQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerManHourQuantity
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerManHourQuantity")); }
@@ -757,7 +757,7 @@ namespace TalvoNix.CostItemServices
         /// UM per man hour for summary.
         /// </summary>
         [DatabaseColumn("UMPerManHourSummary", SqlDbType.Float, 8)]
-        [ViewDependentColumn("UMPerManHourSummary", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerManHourSummary", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerManHourSummary
         {
             get { return GetGoodValue(GetColumnQuantity("UMPerManHourSummary")); }
@@ -768,7 +768,7 @@ namespace TalvoNix.CostItemServices
         /// UM per man hour for factored.
         /// </summary>
         [DatabaseColumn("UMPerManHourFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UMPerManHourFactored", ViewDependency.Coupled)]
+        [ViewDependentColumn("UMPerManHourFactored", ViewDependency.UnitOfMeasure)]
         public Quantity UMPerManHourFactored
         {
             get { return GetColumnQuantity("UMPerManHourFactored"); }

@@ -6,16 +6,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using TalvoNix.JobServices;
-using TalvoNix.UtilityServices.Trace;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.PayItemServices.Alternates;
 using TalvoNix.UtilityServices;
 using TalvoNix.UnitConversionServices;
-using TalvoNix.DataAccessService;
 using TalvoNix.SecurityServices;
 using TalvoNix.CostItemServices.GUI;
-using TalvoNix.DataFoundationServices.AttachmentServices;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.PayItemServices;
 namespace TalvoNix.CostItemServices
@@ -281,7 +278,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 			{
 				TalvoNix.CostItemServices.Parametric.CostItemAssembly costItemAssembly = (mFactory.DefaultParentBusinessObjects[0] as TalvoNix.CostItemServices.Parametric.CostItemAssembly);
 				IsCBSItem = false;
-				PredefinedID = (int)PredefinedItemIds.CBSAssemblyItem;
+				PredefinedID = (int)PredefinedItemIds.AssemblyComponent;
 				CostItemAssemblyUID = costItemAssembly.UID;
 				CostItem rootCostItem = costItemAssembly.GetRootCostItem();
 				String rootCostItemWbs = rootCostItem.WbsCode;
@@ -474,7 +471,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 
 			// The production driver is forced to manual last, after all the production columns
 			// were zeroed.
-			ProductionDriver = (int)ProductionDrivers.Manual;
+			ProductionDriver = (int)ProductionDrivers.Hours;
 		}
 	}
 
@@ -585,7 +582,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 						(this.DefaultAccountUID != costItem.DefaultAccountUID)
 					 || (this.DefaultCostCurveUID != costItem.DefaultCostCurveUID)
 					 || ((this.QuantityDriverUID != costItem.QuantityDriverUID)
-										 && !IsColumnReadOnly("QuantityDriverUID", InputSource.User))
+										 && !IsColumnReadOnly("QuantityDriverUID", InputSource.Normal))
 					 || (this.QuoteGroupUID != costItem.QuoteGroupUID)
 					 || (this.MinorityGoalAllowance != costItem.MinorityGoalAllowance)
 					 || (this.PhaseCode != costItem.PhaseCode)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 using System.Linq;
 using System.Text;
-using TalvoNix.Common;
 using TalvoNix.DataAccess;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
@@ -629,7 +628,7 @@ namespace TalvoNix.CostItemServices
 		}
         
 		[DatabaseColumn("CostPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 3, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CostPerManHour", ViewDependency.Autocalc)]
+		[ViewDependentColumn("CostPerManHour", ViewDependency.Currency)]
 		public double CostPerManHour
 		{
 			get
@@ -656,7 +655,7 @@ namespace TalvoNix.CostItemServices
 		}
         
 		[DatabaseColumn("CostPerEquipHour", SqlDbType.Float, 8, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CostPerEquipHour", ViewDependency.Autocalc)]
+		[ViewDependentColumn("CostPerEquipHour", ViewDependency.Currency)]
 		public double CostPerEquipHour
 		{
 			get
@@ -670,7 +669,7 @@ namespace TalvoNix.CostItemServices
 		}
 		
 		[DatabaseColumn("TotalCost", SqlDbType.Float, 8, HumanReadableIndex = 7, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("TotalCost", ViewDependency.Autocalc)]
+		[ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{
 			get
@@ -684,7 +683,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("BillingPerManHour", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 20.01f)]
-		[ViewDependentColumn("BillingPerManHour", ViewDependency.Autocalc)]
+		[ViewDependentColumn("BillingPerManHour", ViewDependency.Currency)]
 		public double BillingPerManHour
 		{
 			get
@@ -698,7 +697,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("BillingPerEquipHour", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 20.02f)]
-		[ViewDependentColumn("BillingPerEquipHour", ViewDependency.Autocalc)]
+		[ViewDependentColumn("BillingPerEquipHour", ViewDependency.Currency)]
 		public double BillingPerEquipHour
 		{
 			get
@@ -712,7 +711,7 @@ namespace TalvoNix.CostItemServices
 		}
 		      
 		[DatabaseColumn("TotalCostBilling", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 20.03f)]
-		[ViewDependentColumn("TotalCostBilling", ViewDependency.Autocalc)]
+		[ViewDependentColumn("TotalCostBilling", ViewDependency.Currency)]
 		public double TotalCostBilling
 		{
 			get
@@ -735,7 +734,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("_Cost@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 103)]
-		[ViewDependentColumn("_Cost@", ViewDependency.Autocalc, NumberOfIndices = 103)]
+		[ViewDependentColumn("_Cost@", ViewDependency.Currency, NumberOfIndices = 103)]
 		public double GetCost(int index)
 		{
 			return GetTotalCost(-1, index);

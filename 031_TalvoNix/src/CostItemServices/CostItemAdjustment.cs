@@ -205,7 +205,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("_SavedUnitCost@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories)]
-		[ViewDependentColumn("_SavedUnitCost@", ViewDependency.BudgetQuantities, IsUnitValue = true, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_SavedUnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = NumberOfCategories)]
 		public UnitQuantity GetSavedUnitCost(int index)
 		{
 			return GetColumnUnitQuantity(mSavedUnitCostColumnIndices[index]);
@@ -308,7 +308,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("_SavedUnitCostBilling@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories)]
-		[ViewDependentColumn("_SavedUnitCostBilling@", ViewDependency.BudgetQuantities, IsUnitValue = true, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_SavedUnitCostBilling@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = NumberOfCategories)]
 		public UnitQuantity GetSavedUnitCostBilling(int index)
 		{
 			return GetColumnUnitQuantity(mSavedUnitCostBillingColumnIndices[index]);

@@ -6,26 +6,16 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using TalvoNix;
-using TalvoNix.BaseCamp;
 using TalvoNix.CostItemServices.GUI;
-using TalvoNix.CostItemServices.Utilities;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Providers;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
-using TalvoNix.JobServices.Extensions;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.JobServices.Utilities;
 using TalvoNix.NetworkServices;
 using TalvoNix.NetworkServices.Common;
-using TalvoNix.NetworkServices.Common.BidBuild;
 using TalvoNix.ResourceServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Common.StaticUtilities.StringUtilities;
-using TalvoNix.UserInterface.DataTemplates;
-using TalvoNix.UserInterface.GUI;
-using TalvoNix.UserInterface.Utilities;
 using WbsFactory = TalvoNix.DataFoundationServices.WbsFactory;
 
 namespace TalvoNix.CostItemServices
@@ -541,7 +531,7 @@ namespace TalvoNix.CostItemServices
 				// Members of a crew assembly are skipped here, and the assembly link is followed
 				// only when ResourceAssembly is set. The cast assumes such a member's Parent is an
 				// AssemblyEmployment.
-				foreach (ResourceEmployment re in ci.Employments.OfType<ResourceEmployment>().Where(re => re.ResourceAssembly == null || ((AssemblyEmployment)re.Parent).EmploymentType != EmploymentTypes.Crew))
+				foreach (ResourceEmployment re in ci.Employments.OfType<ResourceEmployment>().Where(re => re.ResourceAssembly == null || ((AssemblyEmployment)re.Parent).EmploymentType != EmploymentTypes.AssemblyEmployment))
 				{
 					switch (re.ResourceTypeUID)
 					{

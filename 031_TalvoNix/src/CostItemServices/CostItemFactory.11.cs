@@ -861,16 +861,16 @@ namespace TalvoNix.CostItemServices
             CostItem costItem = GetRootCostItem(job);
              
             // The totals are read from the root item, because it covers the whole job.
-            double mbeTotal = costItem.GetDBETotalCost(TalvoNix.JobServices. MinorityTypes.Mbe, true);
-            double wbeTotal = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Wbe, true);
-            double dbeTotal = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Dbe, true);
-            double obe1Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe1, true);
-            double obe2Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe2, true);
-            double obe3Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe3, true);
-            double obe4Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe4, true);
-            double obe5Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe5, true);
-            double obe6Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe6, true);
-            double obe7Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.Obe7, true);
+            double mbeTotal = costItem.GetDBETotalCost(TalvoNix.JobServices. MinorityTypes.MBE, true);
+            double wbeTotal = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.WBE, true);
+            double dbeTotal = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.DBE, true);
+            double obe1Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE1, true);
+            double obe2Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE2, true);
+            double obe3Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE3, true);
+            double obe4Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE4, true);
+            double obe5Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE5, true);
+            double obe6Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE6, true);
+            double obe7Total = costItem.GetDBETotalCost(TalvoNix.JobServices.MinorityTypes.OBE7, true);
 
             CostItemFactory.DBETotalCostChangedEventArgs e = new CostItemFactory.DBETotalCostChangedEventArgs(job);
 
@@ -881,70 +881,70 @@ namespace TalvoNix.CostItemServices
             {
                 costs.mMbeTotal = mbeTotal;
 
-                e.AddCost(  TalvoNix.JobServices. MinorityTypes.Mbe, mbeTotal);
+                e.AddCost(  TalvoNix.JobServices. MinorityTypes.MBE, mbeTotal);
             }
 
             if (costs.mWbeTotal != wbeTotal)
             {
                 costs.mWbeTotal = wbeTotal;
 
-                e.AddCost(TalvoNix.JobServices. MinorityTypes.Wbe, wbeTotal);
+                e.AddCost(TalvoNix.JobServices. MinorityTypes.WBE, wbeTotal);
             }
 
             if (costs.mDbeTotal != dbeTotal)
             {
                 costs.mDbeTotal = dbeTotal;
 
-                e.AddCost( TalvoNix.JobServices. MinorityTypes.Dbe, dbeTotal);
+                e.AddCost( TalvoNix.JobServices. MinorityTypes.DBE, dbeTotal);
             }
 
             if (costs.mObe1Total != obe1Total)
             {
                 costs.mObe1Total = obe1Total;
 
-                e.AddCost( TalvoNix.JobServices. MinorityTypes.Obe1, obe1Total);
+                e.AddCost( TalvoNix.JobServices. MinorityTypes.OBE1, obe1Total);
             }
 
             if (costs.mObe2Total != obe2Total)
             {
                 costs.mObe2Total = obe2Total;
 
-                e.AddCost(TalvoNix.JobServices. MinorityTypes.Obe2, obe2Total);
+                e.AddCost(TalvoNix.JobServices. MinorityTypes.OBE2, obe2Total);
             }
 
             if (costs.mObe3Total != obe3Total)
             {
                 costs.mObe3Total = obe3Total;
 
-                e.AddCost( TalvoNix.JobServices.MinorityTypes.Obe3, obe3Total);
+                e.AddCost( TalvoNix.JobServices.MinorityTypes.OBE3, obe3Total);
             }
 
             if (costs.mObe4Total != obe4Total)
             {
                 costs.mObe4Total = obe4Total;
 
-                e.AddCost( TalvoNix.JobServices. MinorityTypes.Obe4, obe4Total);
+                e.AddCost( TalvoNix.JobServices. MinorityTypes.OBE4, obe4Total);
             }
 
             if (costs.mObe5Total != obe5Total)
             {
                 costs.mObe5Total = obe5Total;
 
-                e.AddCost( TalvoNix.JobServices. MinorityTypes.Obe5, obe5Total);
+                e.AddCost( TalvoNix.JobServices. MinorityTypes.OBE5, obe5Total);
             }
 
             if (costs.mObe6Total != obe6Total)
             {
                 costs.mObe6Total = obe6Total;
 
-                e.AddCost(  TalvoNix.JobServices.MinorityTypes.Obe6, obe6Total);
+                e.AddCost(  TalvoNix.JobServices.MinorityTypes.OBE6, obe6Total);
             }
 
             if (costs.mObe7Total != obe7Total)
             {
                 costs.mObe7Total = obe7Total;
 
-                e.AddCost( TalvoNix.JobServices. MinorityTypes.Obe7, obe7Total);
+                e.AddCost( TalvoNix.JobServices. MinorityTypes.OBE7, obe7Total);
             }
 
             if (e.ChangedMinorityTypes != TalvoNix.JobServices.MinorityTypes.None)

@@ -5,16 +5,12 @@ using System.Diagnostics.CodeAnalysis;
 using System.Data;
 using System.Linq;
 
-using TalvoNix.CostItemServices.PerformanceServices;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.ResourceServices.QuoteItemServices;
-using TalvoNix.ResourceServices.ResourceItemServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.JobServices.SecurityServices;
 
 namespace TalvoNix.CostItemServices
 {
@@ -604,9 +600,9 @@ namespace TalvoNix.CostItemServices
 				if (mQuoteableFilter == null)
 				{
 					mQuoteableFilter = new Filter();
-					mQuoteableFilter.AddCondition("PredefinedID", Condition.OperatorType.Equal, 0);
-					mQuoteableFilter.AddCondition("IsAllocationDistribution", Condition.OperatorType.Equal, false);
-					mQuoteableFilter.AddCondition("IsCostItemAssemblyEmployment", Condition.OperatorType.Equal, false);
+					mQuoteableFilter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, 0);
+					mQuoteableFilter.AddCondition("IsAllocationDistribution", Condition.OperatorType.EQUAL, false);
+					mQuoteableFilter.AddCondition("IsCostItemAssemblyEmployment", Condition.OperatorType.EQUAL, false);
 				}
 				// A clone is returned so callers can add conditions without changing the cached
 				// filter.
@@ -621,7 +617,7 @@ namespace TalvoNix.CostItemServices
 				if (mQuoteGroupFilter == null)
 				{
 					mQuoteGroupFilter = new Filter();
-					mQuoteGroupFilter.AddCondition("IsUtilizedByCostItems", Condition.OperatorType.Equal, true);
+					mQuoteGroupFilter.AddCondition("IsUtilizedByCostItems", Condition.OperatorType.EQUAL, true);
 				}
 				return (Filter)mQuoteGroupFilter.Clone();
 			}

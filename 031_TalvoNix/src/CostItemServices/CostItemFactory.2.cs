@@ -9,7 +9,6 @@ using TalvoNix.DataAccess;
 using System.Data.SqlClient;
 using TalvoNix.PayItemServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.NetworkServicesCommon;
 using UserInterface = TalvoNix.UserInterface;
 using System.Linq;
 using System.Data.SqlTypes;
@@ -215,7 +214,7 @@ namespace TalvoNix.CostItemServices
 			object CostItem_TYPE = columnValues[(int)this.mColumnValueIndices["CostItemType"]];
 			if (CostItem_TYPE != null)
 			{
-				if ((int)CostItem_TYPE == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentItem)
+				if ((int)CostItem_TYPE == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.Dependent)
 					ci = new DependentCostItem(job, columnValues, this);
 				else if ((int)CostItem_TYPE == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentDirectCost)
 					ci = new DirectCostDependentCostItem(job, columnValues, this);

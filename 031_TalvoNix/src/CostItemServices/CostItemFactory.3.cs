@@ -375,7 +375,7 @@ namespace TalvoNix.CostItemServices
                     ci.UniqueIdentifier = mJobMatchUID;
                 else if (ci.PredefinedID == (int)CostItem.PredefinedItemIds.JobManagement)
                     ci.UniqueIdentifier = mJobManagementMatchUID;
-                else if (ci.PredefinedID == (int)CostItem.PredefinedItemIds.JobOverheadEscalation)
+                else if (ci.PredefinedID == (int)CostItem.PredefinedItemIds.IndirectCostEscalation)
                     ci.UniqueIdentifier = mJobOverheadEscalationMatchUID;
                 else if (ci.PredefinedID == (int)CostItem.PredefinedItemIds.Markup)
                     ci.UniqueIdentifier = mMarkupMatchUID;

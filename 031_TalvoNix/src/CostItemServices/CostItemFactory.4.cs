@@ -16,7 +16,6 @@ using TalvoNix.PayItemServices;
 using TalvoNix.CommonStrings;
 using TalvoNix.PayItemServices.Budget;
 
-using TalvoNix.Configuration;
 #endregion
 
 namespace TalvoNix.CostItemServices

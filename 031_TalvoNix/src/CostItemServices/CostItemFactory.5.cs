@@ -27,13 +27,13 @@ namespace TalvoNix.CostItemServices
 			{
 				Filter filter = new Filter();
 				// Each condition is OR-ed, so the only choices offered are these three curves.
-				filter.AddCondition("UID", Condition.OperatorType.Equal, Condition.BooleanType.Or,
+				filter.AddCondition("UID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR,
 					CostCurveFactory.GetFactory().GetEmployedCostItemCostCurve(job).UID).IsLiteral = true;
 
-				filter.AddCondition("UID", Condition.OperatorType.Equal, Condition.BooleanType.Or,
+				filter.AddCondition("UID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR,
 					CostCurveFactory.GetFactory().GetCostItemPeriodsCostCurve(job).UID).IsLiteral = true;
 
-				filter.AddCondition("UID", Condition.OperatorType.Equal, Condition.BooleanType.Or,
+				filter.AddCondition("UID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR,
 					CostCurveFactory.GetFactory().GetResourcePeriodsCostCurve(job).UID).IsLiteral = true;
 
 				return filter;
@@ -49,7 +49,7 @@ namespace TalvoNix.CostItemServices
 					Guid wbsUID = WbsFactory.GetFactory().GetWbsUID(job, columnInfo.mIndex);
 
 					Filter wbsFilter = new Filter();
-					wbsFilter.AddCondition("WbsUID", Condition.OperatorType.Is, Condition.BooleanType.Or,
+					wbsFilter.AddCondition("WbsUID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR,
 					wbsUID).IsLiteral = true;
 
 					return wbsFilter;
@@ -59,7 +59,7 @@ namespace TalvoNix.CostItemServices
 			{
 				Filter filter = new Filter();
 				// Only leaf pay items are offered.
-				filter.AddCondition("IsLeaf", Condition.OperatorType.Is, true);
+				filter.AddCondition("IsLeaf", Condition.OperatorType.EQUAL, true);
 				return filter;
 			}
 			return base.GetValidChoicesFilter (job, columnInfo);
@@ -101,7 +101,7 @@ namespace TalvoNix.CostItemServices
 							{
 								ArrayList changes = new ArrayList();
 								changes.Add(new ColumnChangeInfo(result.UID, true, false));
-								RequestColumnChange(job, InputSource.UserGrid, "IsAutoInclude", -1, changes, true, CurrentRequest);
+								RequestColumnChange(job, InputSource.Normal, "IsAutoInclude", -1, changes, true, CurrentRequest);
 							}
 						}
 					}

@@ -852,7 +852,7 @@ namespace TalvoNix.CostItemServices
 						changeTotal = false;
 						keepSubQuantities = true;
 					}
-					else if (costItemToModify.PredefinedID == (int)CostItem.PredefinedItemIds.ForecastItem)
+					else if (costItemToModify.PredefinedID == (int)CostItem.PredefinedItemIds.ForecastDetail)
 					{
 						changeTotal = false;
 						keepSubQuantities = false;

@@ -5,21 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using TalvoNix.AccountCategoryServices;
-using TalvoNix.AccountServices;
-using TalvoNix.ActionServices;
-using TalvoNix.AssertionServices;
-using TalvoNix.AssignmentServices;
-using TalvoNix.AssumptionServices;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.SqlBuilder;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.DataHitchServices;
-using TalvoNix.JobCopyAttributeServices;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.NetworkServicesCommon;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 
@@ -802,7 +792,7 @@ namespace TalvoNix.CostItemServices
                 costItem.CopyDetailsFromAnotherCostItem(previewItem);
 
                 if (previewItem.CostSource.IsPlug)
-                    costItem.SetPlugBillingRate(BillingInfoDrivers.StoredValue, ((Quantity)previewItem.CostItemPlug.BillingRateMarkup).StoredValue);
+                    costItem.SetPlugBillingRate(BillingInfoDrivers.MarkupAmount, ((Quantity)previewItem.CostItemPlug.BillingRateMarkup).StoredValue);
 
                 UpdateDescriptiveAttributesWork(costItem, null, previewItem);
                 double[] adjustmentAmounts = previewItem.GetAdjustmentAmounts();

@@ -6,50 +6,13 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using TalvoNix.AccessControlServices;
-using TalvoNix.CaptionServices;
-using TalvoNix.ClassificationServices;
 using TalvoNix.DataAccess;
-using TalvoNix.ContractServices;
-using TalvoNix.CorporateOrgServices;
-using TalvoNix.CostCodeServices;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.EditListServices;
 using TalvoNix.JobServices;
-using TalvoNix.JobServices.Resources;
-using TalvoNix.PropertyServices;
-using TalvoNix.ReportingServices;
 using TalvoNix.ResourceServices;
-using TalvoNix.ResourceServices.Calculations;
-using TalvoNix.ResourceServices.Productivity;
-using TalvoNix.ResourceServices.ViewFilters;
 using TalvoNix.UnitConversionServices;
-using TalvoNix.UnitOfMeasureServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.Explorer;
-using TalvoNix.UserInterface.Explorer.Finances;
-using TalvoNix.UserInterface.Explorer.Resources;
-using TalvoNix.UserInterface.Finances.Variables;
-using TalvoNix.UserInterface.Precision;
-using TalvoNix.UserInterface.Search;
-using TalvoNix.UserInterface.Security;
-using TalvoNix.UserInterface.Views.AllocationViews;
-using TalvoNix.UserInterface.Views;
-using TalvoNix.UserInterface.Views.PayItemViews;
-using TalvoNix.UserInterface.Views.CellEditors;
-using TalvoNix.UserInterface.Views.CellMessageHandlers;
-using TalvoNix.UserInterface.Views.GridColumns;
-using TalvoNix.UserInterface.Views.WbsViews.CostItemViews;
-using TalvoNix.UserInterface.Views.WbsViews.CostItemViews.PayItemViews;
-using TalvoNix.UserInterface.Views.WbsViews.ResourceViews;
-using TalvoNix.UserInterface.Wizards;
-using TalvoNix.UserInterface.Wizards.ResourceWizards;
-using TalvoNix.UserInterface.ChangeLogs;
-using TalvoNix.UserInterface.Wizards.TakeoffWizards;
-using TalvoNix.UserInterface.Job;
 
-using CommonLogging = CommonLogging.CommonLogging;
-using TalvoNix.UnitOfMeasureServices.MainConvUnitOfMeasures;
 
 using DevExpress.Data;
 using static TalvoNix.ResourceServices.AutomaticProductivityAssignmentManager;
@@ -177,7 +140,7 @@ namespace TalvoNix.CostItemServices
                 double plugTotalBilling = costsContractor[0];
                 double adjustedTotalBilling = plugTotalBilling - costs[0];
                 double plugTotalRateBilling = GetGoodValue(adjustedTotalBilling / previewItem.TakeOffQuantity.StoredValue);
-                previewItem.SetPlugBillingRate(BillingInfoDrivers.Total, plugTotalRateBilling); 
+                previewItem.SetPlugBillingRate(BillingInfoDrivers.Rate, plugTotalRateBilling); 
             }
         }
 
@@ -503,10 +466,10 @@ namespace TalvoNix.CostItemServices
                     // overwritten with the summed hours.
                     if (!pair.Key.IsManOrEquipmentCountContributor)
                     {
-                        pair.Key.QuantityLessWaste = new Quantity(pair.Key, pair.Value, ViewDependentValueType.Precision);
+                        pair.Key.QuantityLessWaste = new Quantity(pair.Key, pair.Value, ViewDependentValueType.Stored);
                     }
 
-                    pair.Key.Quantity = new Quantity(pair.Key, pair.Value, ViewDependentValueType.Precision);
+                    pair.Key.Quantity = new Quantity(pair.Key, pair.Value, ViewDependentValueType.Stored);
 
                     if (mergeInfo.ChangeEmploymentCostDriverToFixed)
                     {
@@ -527,7 +490,7 @@ namespace TalvoNix.CostItemServices
 
                     if (!pair.Key.IsManOrEquipmentCountContributor)
                     {
-                        pair.Key.QuantityLessWaste = new Quantity(pair.Key, arr[1], ViewDependentValueType.Precision);
+                        pair.Key.QuantityLessWaste = new Quantity(pair.Key, arr[1], ViewDependentValueType.Stored);
                         // Waste percent is derived from the gross quantity and the quantity less
                         // waste. For example, 110 gross against 100 net gives 10. A net of zero
                         // produces a non-finite value.
@@ -535,7 +498,7 @@ namespace TalvoNix.CostItemServices
                     }
                     else
                     {
-                        pair.Key.Quantity = new Quantity(pair.Key, arr[0], ViewDependentValueType.Precision); 
+                        pair.Key.Quantity = new Quantity(pair.Key, arr[0], ViewDependentValueType.Stored); 
                     }
 
                     if (pair.Key.IsHourly)
@@ -681,8 +644,8 @@ namespace TalvoNix.CostItemServices
             // kept. The sums may be zero.
             if (!info.KeepSuperiorQty)
             {
-                Quantity takeOff = new Quantity(previewItem, takeOffQty, ViewDependentValueType.Precision);
-                SecondaryQuantity secondaryQuantity = new SecondaryQuantity(previewItem, secondaryQty, ViewDependentValueType.Precision, "SecondaryQuantity");
+                Quantity takeOff = new Quantity(previewItem, takeOffQty, ViewDependentValueType.Stored);
+                SecondaryQuantity secondaryQuantity = new SecondaryQuantity(previewItem, secondaryQty, ViewDependentValueType.Stored, "SecondaryQuantity");
 
                 previewItem.SetTakeOffQuantity(takeOff, false);
                 previewItem.SecondaryQuantity = secondaryQuantity;

@@ -10,32 +10,16 @@ using TalvoNix.JobServices;
 using TalvoNix.DataAccess;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.PayItemServices;
-using TalvoNix.PayItemServices.Factories;
 using TalvoNix.PayItemServices.GUI;
-using TalvoNix.PayItemServices.JobObject;
 using TalvoNix.ResourceServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UtilityServices;
-using TalvoNix.UtilityServices.Functional;
-using TalvoNix.UtilityServices.Threading;
-using TalvoNix.DataAccess.Exceptions;
 using TalvoNix.PayItemServices.Budget;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.UtilityServices.Logging;
 using TalvoNix.JobServices.BenchmarkServices;
-using TalvoNix.CostItemServices.Benchmarks;
-using TalvoNix.CostItemServices.Benchmarks.Charts;
 using TalvoNix.CostItemServices.BenchmarkServices;
-using TalvoNix.UserInterface.Controls.Calendar.Wrappers;
-using TalvoNix.UtilityServices.ObjectModel;
-using TalvoNix.UserInterface.Models;
-using TalvoNix.DataFoundationServices.Migration;
-using TalvoNix.CostItemServices.WorkAssignment;
-using TalvoNix.CostItemServices.WorkAssignment.Assignments;
-using TalvoNix.ResourceServices.Workspace;
-using TalvoNix.PayItemServices.WorkAssignment.Approvals;
 
 namespace TalvoNix.CostItemServices
 {

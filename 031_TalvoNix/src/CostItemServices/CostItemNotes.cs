@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using TalvoNix.JobServices;
-using CommonLogging;
 
 namespace TalvoNix.CostItemServices
 {

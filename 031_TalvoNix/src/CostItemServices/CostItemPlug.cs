@@ -147,7 +147,7 @@ namespace TalvoNix.CostItemServices
 		#region Utility and validation routines
 		[DatabaseColumn("_PlugValue@", SqlDbType.Float, 8, NumberOfIndices=103, 
 			 FieldFormat=FieldFormat.Currency)]
-		[ViewDependentColumn("_PlugValue@", ViewDependency.ImmediateParent, IsUnitValue = true, NumberOfIndices = 103)]
+		[ViewDependentColumn("_PlugValue@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 103)]
 		public double GetPlugValue(int index)
 		{
 			return GetColumnDouble(mPlugValueColumnNames[index]);
@@ -351,7 +351,7 @@ namespace TalvoNix.CostItemServices
 		#region Billing Info
 
 		[DatabaseColumn("BillingRate", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BillingRate", ViewDependency.ImmediateParent, IsUnitValue = true)]
+		[ViewDependentColumn("BillingRate", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BillingRate
 		{
 			get
@@ -365,7 +365,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("BillingRateMarkup", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("BillingRateMarkup", ViewDependency.ImmediateParent, IsUnitValue = true)]
+		[ViewDependentColumn("BillingRateMarkup", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BillingRateMarkup
 		{
 			get
@@ -428,11 +428,11 @@ namespace TalvoNix.CostItemServices
 			
 			// Get the cost 
 			UnitQuantity budgetedCost = new UnitQuantity(this, GetPlugValue(0)
-				, ViewDependentValueType.StoredValue);
+				, ViewDependentValueType.Stored);
 
 			switch (driver)
 			{
-				case BillingInfoDrivers.BudgetedCost:
+				case BillingInfoDrivers.None:
 				{
 					UnitQuantity newRate = (UnitQuantity)budgetedCost.Clone();				
 					UnitQuantity newMarkup = newRate - budgetedCost;
@@ -446,7 +446,7 @@ namespace TalvoNix.CostItemServices
 					break;
 				}
 				
-				case BillingInfoDrivers.BillingMarkup:
+				case BillingInfoDrivers.MarkupAmount:
 				{
 					// We're editing the markup so rate has to be computed
 					if(columnValue != null)
@@ -465,7 +465,7 @@ namespace TalvoNix.CostItemServices
 					break;
 				}
 
-				case BillingInfoDrivers.BillingRate:
+				case BillingInfoDrivers.Rate:
 				{
 					if(columnValue != null)
 					{
@@ -482,7 +482,7 @@ namespace TalvoNix.CostItemServices
 					break;
 				}
 
-				case BillingInfoDrivers.PercentMarkup:
+				case BillingInfoDrivers.MarkupPercent:
 				{
 					if(columnValue != null)
 					{
@@ -511,11 +511,11 @@ namespace TalvoNix.CostItemServices
 		{
 			switch (billingInfoDriver)
 			{
-				case BillingInfoDrivers.BillingRate:
+				case BillingInfoDrivers.Rate:
 					return BillingRate.Value;
-				case BillingInfoDrivers.BillingMarkup:
+				case BillingInfoDrivers.MarkupAmount:
 					return BillingRateMarkup.Value;
-				case BillingInfoDrivers.PercentMarkup:
+				case BillingInfoDrivers.MarkupPercent:
 					return BillingRateMarkupPercent;
 				default:
 					return 0;

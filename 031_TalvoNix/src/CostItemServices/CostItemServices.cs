@@ -242,7 +242,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 5, IsDisplayedInLookUpEdit = false,
 			FieldFormat = TalvoNix.UserInterface.FieldFormat.Currency)]
-		[ViewDependentColumn("UnitCost", ViewDependency.Bill, IsUnitValue = true)]
+		[ViewDependentColumn("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity UnitCost
 		{
 			get { return GetColumnUnitQuantity("UnitCost"); }
@@ -274,7 +274,7 @@ namespace TalvoNix.CostItemServices
 			DecimalPrecision = TalvoNix.UserInterface.DecimalPrecision.CostSummary,
 			FieldFormat = TalvoNix.UserInterface.FieldFormat.Currency,
 			SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("TotalCost", ViewDependency.Dollar)]
+		[ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{
 			get

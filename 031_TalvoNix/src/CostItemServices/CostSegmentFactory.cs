@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using TalvoNix.JobServices;
 
-using TalvoNix.CostEstimateServices;
 using System.Diagnostics.CodeAnalysis;
 
 namespace TalvoNix.CostItemServices 

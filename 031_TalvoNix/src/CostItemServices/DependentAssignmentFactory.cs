@@ -5,7 +5,6 @@ using System.Data;
 
 using TalvoNix.JobServices;
 using TalvoNix.DataAccess;
-using TalvoNix.CostEstimateServices;
 using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.ResourceServices;
 

@@ -515,16 +515,16 @@ namespace TalvoNix.CostItemServices
 					{
 						// IsLiteral is set on the segment condition only. It marks the direct cost
 						// uid as a literal value in the condition.
-						filter.AddCondition("CostSegmentUID", Condition.OperatorType.Equals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-						filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-						filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+						filter.AddCondition("CostSegmentUID", Condition.OperatorType.EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+						filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+						filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
 					else
 					{
-						filter.AddCondition("PayItemUID", Condition.OperatorType.IsNull);
-						filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int) CostItemTypes.Cost);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+						filter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int) CostItemTypes.CostItem);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
 					break;
 					#endregion
@@ -537,25 +537,25 @@ namespace TalvoNix.CostItemServices
 						// leaf. The Or condition is joined to the nested segment filter.
 						Filter idFilter = new Filter();
 						Filter segmentFilter = new Filter();
-						segmentFilter.AddCondition("CostSegmentUID", Condition.OperatorType.Equals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-						segmentFilter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
+						segmentFilter.AddCondition("CostSegmentUID", Condition.OperatorType.EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+						segmentFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
 						idFilter.AddFilter(segmentFilter);
-						idFilter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Subcontractor);
+						idFilter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Subcontractor);
 						filter.AddFilter(idFilter);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
 					else
 					{
 						Filter idFilter = new Filter();
 						Filter segmentFilter = new Filter();
-						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.IsNull);
-						segmentFilter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
+						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						segmentFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
 						idFilter.AddFilter(segmentFilter);
-						idFilter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Subcontractor);
+						idFilter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Subcontractor);
 						filter.AddFilter(idFilter);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
 					break;
 					#endregion
@@ -569,30 +569,30 @@ namespace TalvoNix.CostItemServices
 						// items.
 						if (broken2008_1)
 						{
-							filter.AddCondition("CostSegmentUID", Condition.OperatorType.Equals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-							filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-							filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-							filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+							filter.AddCondition("CostSegmentUID", Condition.OperatorType.EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+							filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+							filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+							filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 						}
 						else
 						{
-							filter.AddCondition("CostSegmentUID", Condition.OperatorType.Equals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-							filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-							filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-							filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.CollegeLabor);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.NonLaborMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.IndirectMarkup);
+							filter.AddCondition("CostSegmentUID", Condition.OperatorType.EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+							filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+							filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+							filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.CollegeLabor);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.NonLaborMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.IndirectMarkup);
 						}
 					}
 					else
 					{
-						filter.AddCondition("PayItemUID", Condition.OperatorType.IsNull);
-						filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.CollegeLabor);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.NonLaborMarkup);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.IndirectMarkup);
+						filter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.CollegeLabor);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.NonLaborMarkup);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.IndirectMarkup);
 					}
 					break;
 					#endregion
@@ -605,42 +605,42 @@ namespace TalvoNix.CostItemServices
 						// predefined dependents out of overhead.
 						if (broken2008_1)
 						{
-							filter.AddCondition("CostSegmentUID", Condition.OperatorType.NotEquals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-							filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-							filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+							filter.AddCondition("CostSegmentUID", Condition.OperatorType.NOT_EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+							filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+							filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 						}
 						else
 						{
-							filter.AddCondition("CostSegmentUID", Condition.OperatorType.NotEquals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-							filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-							filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.SubMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Labor);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Overhead);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.CollegeLabor);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.NonLaborMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.IndirectMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Material);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.MaterialMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Travel);
+							filter.AddCondition("CostSegmentUID", Condition.OperatorType.NOT_EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+							filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+							filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.SubMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Labor);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Overhead);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.CollegeLabor);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.NonLaborMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.IndirectMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Material);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.MaterialMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Travel);
 						}
 					}
 					else
 					{
 						// Without cost segments, overhead is told apart from direct costs by
 						// PayItemUID being not null, where subcontractor and labor test for null.
-						filter.AddCondition("PayItemUID", Condition.OperatorType.IsNotNull);
-						filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.SubMarkup);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Labor);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Overhead);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.CollegeLabor);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.NonLaborMarkup);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.IndirectMarkup);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Material);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.MaterialMarkup);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.NotEquals, (int) PredefinedItemIds.Travel);
+						filter.AddCondition("PayItemUID", Condition.OperatorType.NOT_BLANK);
+						filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.SubMarkup);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Labor);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Overhead);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.CollegeLabor);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.NonLaborMarkup);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.IndirectMarkup);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Material);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.MaterialMarkup);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.Travel);
 					}
 					break;
 					#endregion
@@ -652,23 +652,23 @@ namespace TalvoNix.CostItemServices
 						// pulled in as a subject alongside direct costs.
 						Filter idFilter = new Filter();
 						Filter segmentFilter = new Filter();
-						segmentFilter.AddCondition("CostSegmentUID", Condition.OperatorType.Equals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
+						segmentFilter.AddCondition("CostSegmentUID", Condition.OperatorType.EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
 						idFilter.AddFilter(segmentFilter);
-						idFilter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Labor);
+						idFilter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Labor);
 						filter.AddFilter(idFilter);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
 					else
 					{
 						Filter idFilter = new Filter();
 						Filter segmentFilter = new Filter();
-						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.IsNull);
+						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
 						idFilter.AddFilter(segmentFilter);
-						idFilter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Labor);
+						idFilter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Labor);
 						filter.AddFilter(idFilter);
-						filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
 					break;
 					#endregion
@@ -683,55 +683,55 @@ namespace TalvoNix.CostItemServices
 						if (addNewDependentsToIndirectMarkup)
 						{
 							Filter idFilter = new Filter();
-							idFilter.AddCondition("CostSegmentUID", Condition.OperatorType.NotEquals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-							idFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-							idFilter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-							idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+							idFilter.AddCondition("CostSegmentUID", Condition.OperatorType.NOT_EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+							idFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+							idFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+							idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 							filter.AddFilter(idFilter);
 							// These Or conditions sit at the top level, beside the nested
 							// non-direct leaf filter.
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Subcontractor);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Overhead);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CollegeLaborMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CollegeOverheadMarkup);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CostDriver);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Cost);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Subcontractor);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Overhead);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CollegeLaborMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CollegeOverheadMarkup);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CostDriver);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Cost);
 						}
 						else
 						{
 							Filter idFilter = new Filter();
-							idFilter.AddCondition("CostSegmentUID", Condition.OperatorType.NotEquals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-							idFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-							idFilter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-							idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+							idFilter.AddCondition("CostSegmentUID", Condition.OperatorType.NOT_EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+							idFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+							idFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+							idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 							filter.AddFilter(idFilter);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Subcontractor);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Overhead);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CollegeOverhead);
-							filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.UndergraduateOverhead);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Subcontractor);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Overhead);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CollegeOverhead);
+							filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.UndergraduateOverhead);
 						}
 					}
 					else
 					{
 						Filter idFilter = new Filter();
-						idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
-						idFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-						idFilter.AddCondition("PayItemUID", Condition.OperatorType.IsNotNull);
-						idFilter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
+						idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
+						idFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+						idFilter.AddCondition("PayItemUID", Condition.OperatorType.NOT_BLANK);
+						idFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
 						filter.AddFilter(idFilter);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Subcontractor);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Overhead);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CollegeOverhead);
-						filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.UndergraduateOverhead);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Subcontractor);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Overhead);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CollegeOverhead);
+						filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.UndergraduateOverhead);
 					}
 					break;
 					#endregion
 					#region SubLabor Markup
 				case (int) PredefinedItemIds.CollegeLaborMarkup:
-					filter.AddCondition("CostSegmentUID", Condition.OperatorType.Equals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-					filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-					filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-					filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+					filter.AddCondition("CostSegmentUID", Condition.OperatorType.EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+					filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+					filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+					filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					break;
 					#endregion
 					#region SubOverhead Markup
@@ -739,27 +739,27 @@ namespace TalvoNix.CostItemServices
 					// Non-direct leaf costs, or the college labor markup, Cost and CostDriver
 					// items. The leaf test applies only inside the nested filter.
 					Filter markupFilter = new Filter();
-					markupFilter.AddCondition("CostSegmentUID", Condition.OperatorType.NotEquals, CostSegmentFactory.DirectCostUid).IsLiteral = true;
-					markupFilter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-					markupFilter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-					markupFilter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+					markupFilter.AddCondition("CostSegmentUID", Condition.OperatorType.NOT_EQUAL, CostSegmentFactory.DirectCostUid).IsLiteral = true;
+					markupFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+					markupFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+					markupFilter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					filter.AddFilter(markupFilter);
-					filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CollegeLaborMarkup);
-					filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.Cost);
-					filter.AddCondition("PredefinedID", Condition.OperatorType.Equals, Condition.BooleanType.Or, (int) PredefinedItemIds.CostDriver);
+					filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CollegeLaborMarkup);
+					filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Cost);
+					filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.CostDriver);
 					break;
 					#endregion
 					#region Additional PredefinedCostItems
 				case (int) PredefinedItemIds.CostDriver:
 				case (int) PredefinedItemIds.Cost:
-					filter.AddCondition("WbsCode", Condition.OperatorType.NotEquals, "0");
-					filter.AddCondition("CostItemType", Condition.OperatorType.Equals, (int)CostItemTypes.Cost);
-					filter.AddCondition(isLeafColumnName, Condition.OperatorType.Equals, true);
+					filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
+					filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
+					filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					break;
 				case (int) PredefinedItemIds.LaborExtension:
 				case (int) PredefinedItemIds.Quantity:
 					// These items only select rows whose Code is null.
-					filter.AddCondition("Code", Condition.OperatorType.IsNull);
+					filter.AddCondition("Code", Condition.OperatorType.BLANK);
 					break;
 					#endregion
 			}

@@ -8,7 +8,6 @@ using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
 using System.Data;
 using DevExpress.XtraEditors;
-using TalvoNix.UIServices;
 
 namespace TalvoNix.CostItemServices
 {

@@ -1,5 +1,4 @@
 using TalvoNix.JobServices;
-using TalvoNix.UIServices;
 
 namespace TalvoNix.CostItemServices
 {

@@ -176,27 +176,27 @@ namespace TalvoNix.CostItemServices
 			DisplayStyle result = base.GetDisplayStyle(columnName);
 
 			if (CostItem != null && CostItem.IsAllocated)
-				result |= DisplayStyle.AllocatedStyle;
+				result |= DisplayStyle.Allocated;
 
 			// Show red text for cost items which are not contributing to rolled-up costs
 			if (IsContributing(columnName))
-				result |= DisplayStyle.NonContributingStyle;
+				result |= DisplayStyle.Negative;
 
 			if (IsAllocationDistribution)
-				result |= DisplayStyle.AllocationDistributionStyle;
+				result |= DisplayStyle.Distribution;
 
 			if (columnName == "CostDriverUID" && IsUsingResourcePeriods && HasPeriodCountMismatch)
-				result |= DisplayStyle.CellWarningStyle;
+				result |= DisplayStyle.Warning;
 
 			if (IsCostItemAssemblyEmployment)
-				result |= DisplayStyle.CostItemAssemblyEmploymentStyle;
+				result |= DisplayStyle.CostItemAssembly;
 
 			if (mFactory.GetColumnInfo(columnName)?.IsCalculationLinkingAllowed == true)
 			{
 				if (Parametric.CostItemAssemblyCalculationLinkFactory.GetLink(this, columnName) != null)
-					result |= DisplayStyle.CellCalculationLinkStyle;
+					result |= DisplayStyle.CostItemAssembly;
 				else if (IsCostItemAssemblyEmployment && Parametric.CostItemAssemblyCalculationLinkFactory.GetLink(GetCostItemAssemblySourceEmployment(), columnName) != null)
-					result |= DisplayStyle.CellCalculationLinkStyle;
+					result |= DisplayStyle.CostItemAssembly;
 			}
 
 			return result;
@@ -211,8 +211,8 @@ namespace TalvoNix.CostItemServices
 				Filter filter = new Filter();
 
 				// CostItem curves cannot be used on resources, must use at least separate items
-				filter.AddCondition("UID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, CostCurveFactory.GetFactory().GetCostItemPeriodsCostCurve(mJob).UID).IsLiteral = true;
-				filter.AddCondition("UID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, CostCurveFactory.GetFactory().GetResourcePeriodsCostCurve(mJob).UID).IsLiteral = true;
+				filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, CostCurveFactory.GetFactory().GetCostItemPeriodsCostCurve(mJob).UID).IsLiteral = true;
+				filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, CostCurveFactory.GetFactory().GetResourcePeriodsCostCurve(mJob).UID).IsLiteral = true;
 
 				return filter;
 			}
@@ -221,14 +221,14 @@ namespace TalvoNix.CostItemServices
 				if (CostItem != null && CostItem.PredefinedID == (int)CostItem.Predefined.Forecast)
 				{
 					Filter filter = new Filter();
-					filter.AddCondition("UID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, CostDriverFactory.GetFactory().GetPeriodCostDriver(mJob).UID).IsLiteral = true;
+					filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, CostDriverFactory.GetFactory().GetPeriodCostDriver(mJob).UID).IsLiteral = true;
 					return filter;
 				}
 				// Roll up employment cannot use the duration cost driver
 				else if (QuantityRollUpUID != Guid.Empty)
 				{
 					Filter filter = new Filter();
-					filter.AddCondition("UID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, CostDriverFactory.GetFactory().GetDurationCostDriver(mJob).UID).IsLiteral = true;
+					filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, CostDriverFactory.GetFactory().GetDurationCostDriver(mJob).UID).IsLiteral = true;
 					return filter;
 				}
 			}
@@ -237,7 +237,7 @@ namespace TalvoNix.CostItemServices
 				if (QuantityRollUpUID != Guid.Empty)
 				{
 					Filter filter = new Filter();
-					filter.AddCondition("UID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, UnitOfMeasureFactory.GetFactory().GetHourUM(mJob).UID).IsLiteral = true;
+					filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, UnitOfMeasureFactory.GetFactory().GetHourUM(mJob).UID).IsLiteral = true;
 					return filter;
 				}
 			}
@@ -254,7 +254,7 @@ namespace TalvoNix.CostItemServices
 			// Calculation link has priority over all other restrictions
 			if (mFactory.GetColumnInfo(columnName)?.IsCalculationLinkingAllowed == true)
 			{
-				if (inputSource != InputSource.ImportData && Parametric.CostItemAssemblyCalculationLinkFactory.GetLink(this, columnName) != null)
+				if (inputSource != InputSource.Excel && Parametric.CostItemAssemblyCalculationLinkFactory.GetLink(this, columnName) != null)
 					return true;
 			}
 
@@ -262,7 +262,7 @@ namespace TalvoNix.CostItemServices
 			if (IsAllocationDistribution)
 				return true;
 
-			if (IsCostItemAssemblyEmployment && inputSource != InputSource.ImportData)
+			if (IsCostItemAssemblyEmployment && inputSource != InputSource.Excel)
 				return true;
 
 			return base.IsColumnReadOnly(columnName, inputSource);
@@ -889,7 +889,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuantityLessWaste", SqlDbType.Float, 8, HumanReadableIndex = 2.8f,
 			DecimalPrecision = DecimalPrecision.Two, EnablingProperty = "IsWasteEnabled")]
-		[ViewDependentColumn("QuantityLessWaste", ViewDependency.Full)]
+		[ViewDependentColumn("QuantityLessWaste", ViewDependency.UnitOfMeasure)]
 		public virtual Quantity QuantityLessWaste
 		{
 			get { return GetColumnQuantity("QuantityLessWaste"); }
@@ -901,7 +901,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("Quantity", SqlDbType.Float, 8, HumanReadableIndex = 3.0f, DecimalPrecision = DecimalPrecision.Two)]
-		[ViewDependentColumn("Quantity", ViewDependency.Full)]
+		[ViewDependentColumn("Quantity", ViewDependency.UnitOfMeasure)]
 		public virtual Quantity Quantity
 		{
 			get
@@ -923,7 +923,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("SavedQuantityRatio", SqlDbType.Float, 8)]
-		[ViewDependentColumn("SavedQuantityRatio", ViewDependency.Full)]
+		[ViewDependentColumn("SavedQuantityRatio", ViewDependency.UnitOfMeasure)]
 		public Quantity SavedQuantityRatio
 		{
 			get
@@ -954,7 +954,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("SubjectUtilization", SqlDbType.Float, 8, HumanReadableIndex = 3.1f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two)]
-		[ViewDependentColumn("SubjectUtilization", ViewDependency.Full)]
+		[ViewDependentColumn("SubjectUtilization", ViewDependency.UnitOfMeasure)]
 		public Quantity SubjectUtilization
 		{
 			get { return GetColumnQuantity("SubjectUtilization"); }
@@ -1068,7 +1068,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 7.0f, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("UnitCost", ViewDependency.Currency | ViewDependency.ConvertibleUnit, IsUnitValue = true)]
+		[ViewDependentColumn("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity UnitCost
 		{
 			get { return GetColumnUnitQuantity("UnitCost"); }
@@ -1098,7 +1098,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("UnitCostBilling", SqlDbType.Float, 8, HumanReadableIndex = 200.1f, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("UnitCostBilling", ViewDependency.Currency | ViewDependency.ConvertibleUnit,
+		[ViewDependentColumn("UnitCostBilling", ViewDependency.UnitOfMeasure | ViewDependency.Currency,
 			IsUnitValue = true)]
 		public virtual UnitQuantity UnitCostBilling
 		{
@@ -1409,7 +1409,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("EmployedQuantity", SqlDbType.Float, 8, IsReadOnly = true,
 		IsDatabaseColumn = false)]
-		[ViewDependentColumn("EmployedQuantity", ViewDependency.Full)]
+		[ViewDependentColumn("EmployedQuantity", ViewDependency.UnitOfMeasure)]
 		public virtual Quantity EmployedQuantity
 		{
 			get { return GetEmployedQuantity(true); }
@@ -2090,7 +2090,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("MaintenanceLaborUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 100.1f, IsReadOnly = true, IsCloneable = false,
 			DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("MaintenanceLaborUnitCost", ViewDependency.Currency | ViewDependency.ConvertibleUnit, IsUnitValue = true)]
+		[ViewDependentColumn("MaintenanceLaborUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity MaintenanceLaborUnitCost
 		{
 			get { return GetColumnUnitQuantity("MaintenanceLaborUnitCost"); }

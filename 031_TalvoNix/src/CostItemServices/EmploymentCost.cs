@@ -127,7 +127,7 @@ namespace TalvoNix.CostItemServices
 
 		#region Unit Costs per Cost Category
 		[DatabaseColumn(_UnitCost_, SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories)]
-		[ViewDependentColumn(_UnitCost_, ViewDependency.LinkedToJobUnits | ViewDependency.LinkedToJobCurrency, IsUnitValue = true, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn(_UnitCost_, ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = NumberOfCategories)]
 		public double GetUnitCost( int index )
 		{
 			return GetColumnDouble( mUnitCostColumnNames[index] );
@@ -196,7 +196,7 @@ namespace TalvoNix.CostItemServices
 		#endregion
 
 		[DatabaseColumn(_BillingRate, SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn(_BillingRate, ViewDependency.LinkedToJobUnits | ViewDependency.LinkedToJobCurrency, IsUnitValue = true)]
+		[ViewDependentColumn(_BillingRate, ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BillingRate
 		{
 			get { return GetColumnUnitQuantity(_BillingRate); }
@@ -204,7 +204,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn(_BillingRateMarkup, SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn(_BillingRateMarkup, ViewDependency.LinkedToJobUnits | ViewDependency.LinkedToJobCurrency, IsUnitValue = true)]
+		[ViewDependentColumn(_BillingRateMarkup, ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity BillingRateMarkup
 		{
 			get { return GetColumnUnitQuantity(_BillingRateMarkup); }
@@ -250,11 +250,11 @@ namespace TalvoNix.CostItemServices
 
 			// Billing is always derived from category 0's unit cost, whatever the scale or other
 			// categories hold.
-			UnitQuantity unitCost = new UnitQuantity(this, this.GetUnitCost(0), ViewDependentValueType.UnitVariant);
+			UnitQuantity unitCost = new UnitQuantity(this, this.GetUnitCost(0), ViewDependentValueType.Stored);
 
 			switch (driver)
 			{
-				case BillingInfoDrivers.BillingInfoDriverCalc:
+				case BillingInfoDrivers.None:
 					UnitQuantity rate = (UnitQuantity)unitCost.Clone();
 					UnitQuantity markup = rate - unitCost;
 					// The calc driver makes the rate equal the cost, so markup and percent come
@@ -265,7 +265,7 @@ namespace TalvoNix.CostItemServices
 					base.SetColumnValueDirect(markupColumn, markup);
 					base.SetColumnValueDirect(markupPercentColumn, markupPercent);
 					break;
-				case BillingInfoDrivers.BillingInfoDriverMarkup:
+				case BillingInfoDrivers.MarkupAmount:
 					if (columnValue != null)
 					{
 						base.SetColumnValueDirect(markupColumn, columnValue);
@@ -280,7 +280,7 @@ namespace TalvoNix.CostItemServices
 					base.SetColumnValueDirect(rateColumn, tempRate);
 					base.SetColumnValueDirect(markupPercentColumn, tempMarkupPercent);
 					break;
-				case BillingInfoDrivers.BillingInfoDriverRate:
+				case BillingInfoDrivers.Rate:
 					if (columnValue != null)
 					{
 						base.SetColumnValueDirect(rateColumn, columnValue);
@@ -293,7 +293,7 @@ namespace TalvoNix.CostItemServices
 					base.SetColumnValueDirect(markupColumn, tempMarkup2);
 					base.SetColumnValueDirect(markupPercentColumn, tempMarkupPercent2);
 					break;
-				case BillingInfoDrivers.BillingInfoDriverPercent:
+				case BillingInfoDrivers.MarkupPercent:
 					if (columnValue != null)
 					{
 						base.SetColumnValueDirect(markupPercentColumn, columnValue);

@@ -344,7 +344,7 @@ namespace TalvoNix.CostItemServices
 
 						// Early 2004 releases had no default value set for EmploymentType.
 						// This change sets that column appropriately.
-						memberRow["EmploymentType"] = (int)Employment.EmploymentTypes.Resource;
+						memberRow["EmploymentType"] = (int)Employment.EmploymentTypes.ResourceEmployment;
 					}
 				}
 
@@ -543,7 +543,7 @@ namespace TalvoNix.CostItemServices
 				{
 					row = employments.NewRow();
 					row["UID"] = Guid.NewGuid();
-					row["EmploymentType"] = (int)Employment.EmploymentTypes.Assembly;
+					row["EmploymentType"] = (int)Employment.EmploymentTypes.AssemblyEmployment;
 					// A RowNumber of -1 marks the row as created during upgrade; PostJobLoaded
 					// reinitializes assembly employments with RowNumber <= 0.
 					row["RowNumber"] = -1;
@@ -879,7 +879,7 @@ namespace TalvoNix.CostItemServices
 						Quantity quantity = (Quantity)columnValues[(int)mColumnValueIndices["Quantity"]];
 						// The quantity is rebuilt from the stored value so that it belongs to the
 						// new employment.
-						restoredEmployment.Quantity = new Quantity(restoredEmployment, quantity.StoredValue, ViewDependentValueType.PlanningQuantity);
+						restoredEmployment.Quantity = new Quantity(restoredEmployment, quantity.StoredValue, ViewDependentValueType.Stored);
 
 						if (restoredEmployment is AssemblyEmployment) 
 						{
@@ -986,8 +986,8 @@ namespace TalvoNix.CostItemServices
 						}
 					}
 
-					resource.UtilizationCount = (Quantity)resource.CreateViewDependentValue("UtilizationCount", utilizationCount, ViewDependentValueType.PlanningQuantity);
-					resource.UtilizationCountFromDependents = (Quantity)resource.CreateViewDependentValue("UtilizationCountFromDependents", hoursFromDependents, ViewDependentValueType.PlanningQuantity);
+					resource.UtilizationCount = (Quantity)resource.CreateViewDependentValue("UtilizationCount", utilizationCount, ViewDependentValueType.Stored);
+					resource.UtilizationCountFromDependents = (Quantity)resource.CreateViewDependentValue("UtilizationCountFromDependents", hoursFromDependents, ViewDependentValueType.Stored);
 					resource.MaintenanceManHours = maintenanceManHours;
 					// A resource is suspended only when it has employments and none of them are on
 					// an active detail or plug CBS item.
@@ -1034,7 +1034,7 @@ namespace TalvoNix.CostItemServices
 
 					// BeginEdit and EndEdit group the three assignments into one edit.
 					assembly.BeginEdit();
-                    assembly.UtilizationCount = (Quantity)assembly.CreateViewDependentValue("UtilizationCount", totals.Quantity, ViewDependentValueType.PlanningQuantity);
+                    assembly.UtilizationCount = (Quantity)assembly.CreateViewDependentValue("UtilizationCount", totals.Quantity, ViewDependentValueType.Stored);
                     assembly.UtilizationHours = totals.Hours;
                     assembly.UtilizationHoursFromDependents = totals.HoursFromDependents;
 					assembly.EndEdit();
@@ -1672,16 +1672,16 @@ namespace TalvoNix.CostItemServices
 				if(v.DefaultFilterColumnName == "CostItemUID")
 				{
 					// Only need for RE's and MLAE's.  Otherwise bad join with subassembly resources
-					filter.AddCondition("ParentUID", Condition.OperatorType.Equals, null);
+					filter.AddCondition("ParentUID", Condition.OperatorType.EQUAL, null);
 				}
 				else if(v.DefaultFilterColumnName == "ParentUID")
 				{
 					// Only need for RE's and MLAE's.  Otherwise bad join with subassembly resources
-					filter.AddCondition("ParentUID", Condition.OperatorType.NotEquals, null);
+					filter.AddCondition("ParentUID", Condition.OperatorType.NOT_EQUAL, null);
 				}
 
 				// Only need this to exclude "Delta" res emp's which are replacing 'none'.
-				filter.AddCondition("OwnerEmploymentUID", Condition.OperatorType.Equals, null);
+				filter.AddCondition("OwnerEmploymentUID", Condition.OperatorType.EQUAL, null);
 				
 				if (filter.Conditions.Count > 0 && v.SetRawFilter(filter) == true)
 				{
@@ -1820,13 +1820,13 @@ namespace TalvoNix.CostItemServices
 				Filter filter = new Filter();
 				filter.AddCondition(
 					"UID", 
-					Condition.OperatorType.EqualsColumnValue, 
-					Condition.BooleanType.Or, 
+					Condition.OperatorType.EQUAL, 
+					Condition.BooleanType.OR, 
 					((BusinessObject)CostCurveFactory.GetFactory().GetCostItemPeriodsCostCurve(job)).UID).IsLiteral = true;
 				filter.AddCondition(
 					"UID", 
-					Condition.OperatorType.EqualsColumnValue, 
-					Condition.BooleanType.Or, 
+					Condition.OperatorType.EQUAL, 
+					Condition.BooleanType.OR, 
 					((BusinessObject)CostCurveFactory.GetFactory().GetResourcePeriodsCostCurve(job)).UID).IsLiteral = true;
 				return filter;
 			}
@@ -1855,22 +1855,22 @@ namespace TalvoNix.CostItemServices
 			Object resourceAssemblyUID = columnValues[(int)mColumnValueIndices["ResourceAssemblyUID"]];
 
 			// Instantiate the type assigned in the database.
-			if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.MaintenanceLaborAssembly))
+			if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.MaintenanceLaborAssemblyEmployment))
 			{
 				// EmploymentType is tested first; the UID fallbacks only apply when the stored
 				// type does not match, and a row with neither a resource nor an assembly becomes a
 				// ResourceEmployment.
 				return new MaintenanceLaborAssemblyEmployment(job, columnValues, this);
 			}
-			else if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.MaintenanceLaborResource))
+			else if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.MaintenanceLaborResourceEmployment))
 			{
 				return new MaintenanceLaborResourceEmployment(job, columnValues, this);
 			}
-			else if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.Resource) || !Object.Equals(resourceUID, null) && !Object.Equals(resourceUID, Guid.Empty))
+			else if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.ResourceEmployment) || !Object.Equals(resourceUID, null) && !Object.Equals(resourceUID, Guid.Empty))
 			{
 				return new ResourceEmployment(job, columnValues, this);
 			}
-			else if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.Assembly) || !Object.Equals(resourceAssemblyUID, null) && !Object.Equals(resourceAssemblyUID, Guid.Empty))
+			else if (Object.Equals(employmentType, (int)Employment.EmploymentTypes.AssemblyEmployment) || !Object.Equals(resourceAssemblyUID, null) && !Object.Equals(resourceAssemblyUID, Guid.Empty))
 			{
 				return new AssemblyEmployment(job, columnValues, this);
 			}

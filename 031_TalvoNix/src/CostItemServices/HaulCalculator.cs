@@ -146,13 +146,13 @@ namespace TalvoNix.CostItemServices
 					// The cost item unit of measure was lost, use previous
 					// values as entered values.
 					clone.SetColumnValueDirect("AveragePayload1",
-						clone.CreateViewDependentValue("AveragePayload1", quantities[0], ViewDependentValueType.Entered));
+						clone.CreateViewDependentValue("AveragePayload1", quantities[0], ViewDependentValueType.Stored));
 					clone.SetColumnValueDirect("AveragePayload2",
-						clone.CreateViewDependentValue("AveragePayload2", quantities[1], ViewDependentValueType.Entered));
+						clone.CreateViewDependentValue("AveragePayload2", quantities[1], ViewDependentValueType.Stored));
 					clone.SetColumnValueDirect("AveragePayload3",
-						clone.CreateViewDependentValue("AveragePayload3", quantities[2], ViewDependentValueType.Entered));
+						clone.CreateViewDependentValue("AveragePayload3", quantities[2], ViewDependentValueType.Stored));
 					clone.SetColumnValueDirect("AveragePayloadTotal",
-						clone.CreateViewDependentValue("AveragePayloadTotal", 0, ViewDependentValueType.Calculated));
+						clone.CreateViewDependentValue("AveragePayloadTotal", 0, ViewDependentValueType.Stored));
 				}
 
 				// This runs inside the batch, so the recalculation is only registered with the
@@ -196,7 +196,7 @@ namespace TalvoNix.CostItemServices
 					// Prime the pump!!! This will make calculations happen
 					// with the correct total data.
 					SetColumnValueDirect("QuantityTotal",
-						CreateViewDependentValue("QuantityTotal", quantity, ViewDependentValueType.Calculated));
+						CreateViewDependentValue("QuantityTotal", quantity, ViewDependentValueType.Stored));
 					// Route quantities are split by the stored scales and the scales are then
 					// rebuilt from them. Example: 1000 at 60% gives 600, and 600 x 100 / 1000
 					// gives 60 again.
@@ -248,31 +248,31 @@ namespace TalvoNix.CostItemServices
 				SetColumnValueDirect("RouteScale3", 0.0);
 
 				SetColumnValueDirect("Quantity1",
-					CreateViewDependentValue("Quantity1", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("Quantity1", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("Quantity2",
-					CreateViewDependentValue("Quantity2", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("Quantity2", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("Quantity3",
-					CreateViewDependentValue("Quantity3", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("Quantity3", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("QuantityTotal",
-					CreateViewDependentValue("QuantityTotal", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("QuantityTotal", 0, ViewDependentValueType.Stored));
 
 				SetColumnValueDirect("HaulDistance1",
-					CreateViewDependentValue("HaulDistance1", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("HaulDistance1", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("HaulDistance2",
-					CreateViewDependentValue("HaulDistance2", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("HaulDistance2", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("HaulDistance3",
-					CreateViewDependentValue("HaulDistance3", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("HaulDistance3", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("HaulDistanceTotal",
-					CreateViewDependentValue("HaulDistanceTotal", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("HaulDistanceTotal", 0, ViewDependentValueType.Stored));
 
 				SetColumnValueDirect("AveragePayload1",
-					CreateViewDependentValue("AveragePayload1", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("AveragePayload1", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("AveragePayload2",
-					CreateViewDependentValue("AveragePayload2", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("AveragePayload2", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("AveragePayload3",
-					CreateViewDependentValue("AveragePayload3", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("AveragePayload3", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("AveragePayloadTotal",
-					CreateViewDependentValue("AveragePayloadTotal", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("AveragePayloadTotal", 0, ViewDependentValueType.Stored));
 
 				SetColumnValueDirect("TotalLoads1", 0.0);
 				SetColumnValueDirect("TotalLoads2", 0.0);
@@ -285,13 +285,13 @@ namespace TalvoNix.CostItemServices
 				SetColumnValueDirect("LoadTimeTotal", 0.0);
 
 				SetColumnValueDirect("TravelSpeedFull1",
-					CreateViewDependentValue("TravelSpeedFull1", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedFull1", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("TravelSpeedFull2",
-					CreateViewDependentValue("TravelSpeedFull2", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedFull2", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("TravelSpeedFull3",
-					CreateViewDependentValue("TravelSpeedFull3", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedFull3", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("TravelSpeedFullTotal",
-					CreateViewDependentValue("TravelSpeedFullTotal", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedFullTotal", 0, ViewDependentValueType.Stored));
 
 				SetColumnValueDirect("DumpTime1", 0.0);
 				SetColumnValueDirect("DumpTime2", 0.0);
@@ -299,13 +299,13 @@ namespace TalvoNix.CostItemServices
 				SetColumnValueDirect("DumpTimeTotal", 0.0);
 
 				SetColumnValueDirect("TravelSpeedEmpty1",
-					CreateViewDependentValue("TravelSpeedEmpty1", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedEmpty1", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("TravelSpeedEmpty2",
-					CreateViewDependentValue("TravelSpeedEmpty2", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedEmpty2", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("TravelSpeedEmpty3",
-					CreateViewDependentValue("TravelSpeedEmpty3", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedEmpty3", 0, ViewDependentValueType.Stored));
 				SetColumnValueDirect("TravelSpeedEmptyTotal",
-					CreateViewDependentValue("TravelSpeedEmptyTotal", 0, ViewDependentValueType.Calculated));
+					CreateViewDependentValue("TravelSpeedEmptyTotal", 0, ViewDependentValueType.Stored));
 
 				SetColumnValueDirect("CycleTime1", 0.0);
 				SetColumnValueDirect("CycleTime2", 0.0);
@@ -421,13 +421,13 @@ namespace TalvoNix.CostItemServices
 				{
 					double quantity = CostItem.TakeOffQuantity.StoredValue;
 					SetColumnValueDirect("QuantityTotal",
-						CreateViewDependentValue("QuantityTotal", quantity, ViewDependentValueType.Calculated));
+						CreateViewDependentValue("QuantityTotal", quantity, ViewDependentValueType.Stored));
 					SetColumnValueDirect("Quantity1",
-						CreateViewDependentValue("Quantity1", quantity * RouteScale1 / 100.0, ViewDependentValueType.Calculated));
+						CreateViewDependentValue("Quantity1", quantity * RouteScale1 / 100.0, ViewDependentValueType.Stored));
 					SetColumnValueDirect("Quantity2",
-						CreateViewDependentValue("Quantity2", quantity * RouteScale2 / 100.0, ViewDependentValueType.Calculated));
+						CreateViewDependentValue("Quantity2", quantity * RouteScale2 / 100.0, ViewDependentValueType.Stored));
 					SetColumnValueDirect("Quantity3",
-						CreateViewDependentValue("Quantity3", quantity * RouteScale3 / 100.0, ViewDependentValueType.Calculated));
+						CreateViewDependentValue("Quantity3", quantity * RouteScale3 / 100.0, ViewDependentValueType.Stored));
 					calculate = true;
 				}
 				if (e == null || e.Contains("Hours"))
@@ -667,7 +667,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the quantity.
 		/// </summary>
 		[DatabaseColumn("Quantity1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("Quantity1", ViewDependency.Calculated)]
+		[ViewDependentColumn("Quantity1", ViewDependency.UnitOfMeasure)]
 		public Quantity Quantity1
 		{
 			get { return GetColumnQuantity("Quantity1"); }
@@ -692,7 +692,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the quantity.
 		/// </summary>
 		[DatabaseColumn("Quantity2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("Quantity2", ViewDependency.Calculated)]
+		[ViewDependentColumn("Quantity2", ViewDependency.UnitOfMeasure)]
 		public Quantity Quantity2
 		{
 			get { return GetColumnQuantity("Quantity2"); }
@@ -717,7 +717,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the quantity.
 		/// </summary>
 		[DatabaseColumn("Quantity3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("Quantity3", ViewDependency.Calculated)]
+		[ViewDependentColumn("Quantity3", ViewDependency.UnitOfMeasure)]
 		public Quantity Quantity3
 		{
 			get { return GetColumnQuantity("Quantity3"); }
@@ -743,7 +743,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("QuantityTotal", SqlDbType.Float, 8, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("QuantityTotal", ViewDependency.Calculated)]
+		[ViewDependentColumn("QuantityTotal", ViewDependency.UnitOfMeasure)]
 		public Quantity QuantityTotal
 		{
 			get { return GetColumnQuantity("QuantityTotal"); }
@@ -754,7 +754,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the haul distance.
 		/// </summary>
 		[DatabaseColumn("HaulDistance1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistance1", ViewDependency.Calculated)]
+		[ViewDependentColumn("HaulDistance1", ViewDependency.None)]
 		public Quantity HaulDistance1
 		{
 			get { return GetColumnQuantity("HaulDistance1"); }
@@ -787,7 +787,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the haul distance.
 		/// </summary>
 		[DatabaseColumn("HaulDistance2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistance2", ViewDependency.Calculated)]
+		[ViewDependentColumn("HaulDistance2", ViewDependency.None)]
 		public Quantity HaulDistance2
 		{
 			get { return GetColumnQuantity("HaulDistance2"); }
@@ -815,7 +815,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the haul distance.
 		/// </summary>
 		[DatabaseColumn("HaulDistance3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistance3", ViewDependency.Calculated)]
+		[ViewDependentColumn("HaulDistance3", ViewDependency.None)]
 		public Quantity HaulDistance3
 		{
 			get { return GetColumnQuantity("HaulDistance3"); }
@@ -844,7 +844,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("HaulDistanceTotal", SqlDbType.Float, 8, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistanceTotal", ViewDependency.Calculated)]
+		[ViewDependentColumn("HaulDistanceTotal", ViewDependency.None)]
 		public Quantity HaulDistanceTotal
 		{
 			get { return GetColumnQuantity("HaulDistanceTotal"); }
@@ -855,7 +855,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the average payload.
 		/// </summary>
 		[DatabaseColumn("AveragePayload1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("AveragePayload1", ViewDependency.Calculated)]
+		[ViewDependentColumn("AveragePayload1", ViewDependency.UnitOfMeasure)]
 		public Quantity AveragePayload1
 		{
 			get { return GetColumnQuantity("AveragePayload1"); }
@@ -885,7 +885,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the average payload.
 		/// </summary>
 		[DatabaseColumn("AveragePayload2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("AveragePayload2", ViewDependency.Calculated)]
+		[ViewDependentColumn("AveragePayload2", ViewDependency.UnitOfMeasure)]
 		public Quantity AveragePayload2
 		{
 			get { return GetColumnQuantity("AveragePayload2"); }
@@ -913,7 +913,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the average payload.
 		/// </summary>
 		[DatabaseColumn("AveragePayload3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("AveragePayload3", ViewDependency.Calculated)]
+		[ViewDependentColumn("AveragePayload3", ViewDependency.UnitOfMeasure)]
 		public Quantity AveragePayload3
 		{
 			get { return GetColumnQuantity("AveragePayload3"); }
@@ -942,7 +942,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("AveragePayloadTotal", SqlDbType.Float, 8, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("AveragePayloadTotal", ViewDependency.Calculated)]
+		[ViewDependentColumn("AveragePayloadTotal", ViewDependency.UnitOfMeasure)]
 		public Quantity AveragePayloadTotal
 		{
 			get { return GetColumnQuantity("AveragePayloadTotal"); }
@@ -1131,7 +1131,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFull1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFull1", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedFull1", ViewDependency.None)]
 		public Quantity TravelSpeedFull1
 		{
 			get { return GetColumnQuantity("TravelSpeedFull1"); }
@@ -1159,7 +1159,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFull2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFull2", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedFull2", ViewDependency.None)]
 		public Quantity TravelSpeedFull2
 		{
 			get { return GetColumnQuantity("TravelSpeedFull2"); }
@@ -1187,7 +1187,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFull3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFull3", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedFull3", ViewDependency.None)]
 		public Quantity TravelSpeedFull3
 		{
 			get { return GetColumnQuantity("TravelSpeedFull3"); }
@@ -1216,7 +1216,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFullTotal", SqlDbType.Float, 8,
 			DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFullTotal", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedFullTotal", ViewDependency.None)]
 		public Quantity TravelSpeedFullTotal
 		{
 			get { return GetColumnQuantity("TravelSpeedFullTotal"); }
@@ -1319,7 +1319,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmpty1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmpty1", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedEmpty1", ViewDependency.None)]
 		public Quantity TravelSpeedEmpty1
 		{
 			get { return GetColumnQuantity("TravelSpeedEmpty1"); }
@@ -1347,7 +1347,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmpty2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmpty2", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedEmpty2", ViewDependency.None)]
 		public Quantity TravelSpeedEmpty2
 		{
 			get { return GetColumnQuantity("TravelSpeedEmpty2"); }
@@ -1375,7 +1375,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmpty3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmpty3", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedEmpty3", ViewDependency.None)]
 		public Quantity TravelSpeedEmpty3
 		{
 			get { return GetColumnQuantity("TravelSpeedEmpty3"); }
@@ -1404,7 +1404,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmptyTotal", SqlDbType.Float, 8, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmptyTotal", ViewDependency.Calculated)]
+		[ViewDependentColumn("TravelSpeedEmptyTotal", ViewDependency.None)]
 		public Quantity TravelSpeedEmptyTotal
 		{
 			get { return GetColumnQuantity("TravelSpeedEmptyTotal"); }
@@ -1432,12 +1432,12 @@ namespace TalvoNix.CostItemServices
 						SetColumnValueDirect("IsCycleTimePlugged1", true);
 						SetColumnValueDirect("LoadTime1", 0);
 						SetColumnValueDirect("HaulDistance1",
-							CreateViewDependentValue("HaulDistance1", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("HaulDistance1", 0, ViewDependentValueType.Stored));
 						SetColumnValueDirect("TravelSpeedFull1",
-							CreateViewDependentValue("TravelSpeedFull1", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("TravelSpeedFull1", 0, ViewDependentValueType.Stored));
 						SetColumnValueDirect("DumpTime1", 0);
 						SetColumnValueDirect("TravelSpeedEmpty1",
-							CreateViewDependentValue("TravelSpeedEmpty1", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("TravelSpeedEmpty1", 0, ViewDependentValueType.Stored));
 
 						SetCalculatorDirty();
 					}
@@ -1467,12 +1467,12 @@ namespace TalvoNix.CostItemServices
 						SetColumnValueDirect("IsCycleTimePlugged2", true);
 						SetColumnValueDirect("LoadTime2", 0);
 						SetColumnValueDirect("HaulDistance2",
-							CreateViewDependentValue("HaulDistance2", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("HaulDistance2", 0, ViewDependentValueType.Stored));
 						SetColumnValueDirect("TravelSpeedFull2",
-							CreateViewDependentValue("TravelSpeedFull2", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("TravelSpeedFull2", 0, ViewDependentValueType.Stored));
 						SetColumnValueDirect("DumpTime2", 0);
 						SetColumnValueDirect("TravelSpeedEmpty2",
-							CreateViewDependentValue("TravelSpeedEmpty2", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("TravelSpeedEmpty2", 0, ViewDependentValueType.Stored));
 
 						SetCalculatorDirty();
 					}
@@ -1502,12 +1502,12 @@ namespace TalvoNix.CostItemServices
 						SetColumnValueDirect("IsCycleTimePlugged3", true);
 						SetColumnValueDirect("LoadTime3", 0);
 						SetColumnValueDirect("HaulDistance3",
-							CreateViewDependentValue("HaulDistance3", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("HaulDistance3", 0, ViewDependentValueType.Stored));
 						SetColumnValueDirect("TravelSpeedFull3",
-							CreateViewDependentValue("TravelSpeedFull3", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("TravelSpeedFull3", 0, ViewDependentValueType.Stored));
 						SetColumnValueDirect("DumpTime3", 0);
 						SetColumnValueDirect("TravelSpeedEmpty3",
-							CreateViewDependentValue("TravelSpeedEmpty3", 0, ViewDependentValueType.Calculated));
+							CreateViewDependentValue("TravelSpeedEmpty3", 0, ViewDependentValueType.Stored));
 
 						SetCalculatorDirty();
 					}
@@ -1942,11 +1942,11 @@ namespace TalvoNix.CostItemServices
 					Factory.BeginBatchOperation(mJob);
 
 					SetColumnValueDirect("Quantity1",
-						CreateViewDependentValue("Quantity1", quantities[0], ViewDependentValueType.Calculated));
+						CreateViewDependentValue("Quantity1", quantities[0], ViewDependentValueType.Stored));
 					SetColumnValueDirect("Quantity2",
-						CreateViewDependentValue("Quantity2", quantities[1], ViewDependentValueType.Calculated));
+						CreateViewDependentValue("Quantity2", quantities[1], ViewDependentValueType.Stored));
 					SetColumnValueDirect("Quantity3",
-						CreateViewDependentValue("Quantity3", quantities[2], ViewDependentValueType.Calculated));
+						CreateViewDependentValue("Quantity3", quantities[2], ViewDependentValueType.Stored));
 					SetColumnValueDirect("RouteScale1", GetGoodValue(Quantity1 * 100.0 / QuantityTotal));
 					SetColumnValueDirect("RouteScale2", GetGoodValue(Quantity2 * 100.0 / QuantityTotal));
 					SetColumnValueDirect("RouteScale3", GetGoodValue(Quantity3 * 100.0 / QuantityTotal));
@@ -2046,7 +2046,7 @@ namespace TalvoNix.CostItemServices
 				// The unit picker is limited to units of the Length measurement type, which
 				// matches the check in PreProcessDataColumnEvent.
 				Condition condition = new Condition(filter, "MeasurementTypeUID",
-					Condition.OperatorType.Equals,
+					Condition.OperatorType.EQUAL,
 					MeasurementTypeFactory.GetFactory().GetMeasurementType(mJob, "Length").UID);
 				condition.IsLiteral = true;
 				filter.AddCondition(condition);

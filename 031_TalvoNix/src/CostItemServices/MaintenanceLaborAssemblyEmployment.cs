@@ -77,7 +77,7 @@ namespace TalvoNix.CostItemServices
 								// with this quantity at 3, gives 0.5 * 3 = 1.5 hours. GetGoodValue
 								// handles an assembly quantity of zero, falling back to 0.
 								childEmployment.ActualWorkHours = GetGoodValue(member.Quantity.Value / ResourceAssembly.Quantity.Value, 0) * quantity;
-								childEmployment.Quantity = (Quantity)childEmployment.CreateViewDependentValue("Quantity", member.Quantity.Value, ViewDependentValueType.Units);
+								childEmployment.Quantity = (Quantity)childEmployment.CreateViewDependentValue("Quantity", member.Quantity.Value, ViewDependentValueType.Stored);
 								childEmployment.SetColumnValueDirect("ResourceAssemblyUID", ((TalvoNix.JobServices.BusinessObject)ResourceAssembly).UID);
 							}
 						}

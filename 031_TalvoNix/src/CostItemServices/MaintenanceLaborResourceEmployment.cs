@@ -78,7 +78,7 @@ namespace TalvoNix.CostItemServices
 			{
 				if (category.Index == categoryIndex)
 				{
-						return new UnitQuantity(this, Resource.GetUnitCost(scale, (int) ViewDependentValueType.Units));
+						return new UnitQuantity(this, Resource.GetUnitCost(scale, (int) ViewDependentValueType.Stored));
 				}
 			}
 			return ZeroUnitQuantityObject;

@@ -298,8 +298,8 @@ namespace TalvoNix.CostItemServices
 
                         if (!hasSameProductionDriver)
                         {
-                            previewItem.MergeCostItemInfo.ProductionDriver = (int) CostItem.ProductionDrivers.Duration;
-                            previewItem.MergeCostItemInfo.ProductionDriverName = Enum.GetName(typeof(CostItem.ProductionDrivers), (int) CostItem.ProductionDrivers.Duration);
+                            previewItem.MergeCostItemInfo.ProductionDriver = (int) CostItem.ProductionDrivers.Days;
+                            previewItem.MergeCostItemInfo.ProductionDriverName = Enum.GetName(typeof(CostItem.ProductionDrivers), (int) CostItem.ProductionDrivers.Days);
                         }
 
                         previewItem.MergeCostItemInfo.CopyProductionInfo(subCIs);    

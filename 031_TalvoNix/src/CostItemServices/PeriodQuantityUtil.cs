@@ -29,16 +29,16 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         public static int GetPeriodEnd(CashFlowPeriodType periodType, DateTime referenceDate, int periodNumber)
         {
-            if (periodType == CashFlowPeriodType.Weekly)
+            if (periodType == CashFlowPeriodType.Week)
             {
                 return 7*(periodNumber + 1) - GetDayOfWeek(referenceDate) - 1;
             }
-            if (periodType == CashFlowPeriodType.Monthly)
+            if (periodType == CashFlowPeriodType.Month)
             {
                 DateTime date = new DateTime(referenceDate.Year, referenceDate.Month, 1).AddMonths(periodNumber + 1);
                 return date.Subtract(referenceDate).Days - 1;
             }
-            if (periodType == CashFlowPeriodType.Quarterly)
+            if (periodType == CashFlowPeriodType.Quarter)
             {
                 // Rounds down to the first month of the quarter: May gives 3*((5-1)/3)+1 = 4,
                 // which is April.
@@ -47,7 +47,7 @@ namespace TalvoNix.CostItemServices
                                                                                                         (periodNumber + 1)).
                         Subtract(referenceDate).Days - 1;
             }
-            if (periodType == CashFlowPeriodType.Yearly)
+            if (periodType == CashFlowPeriodType.Year)
             {
                 DateTime date = new DateTime(referenceDate.Year + periodNumber + 1, 1, 1);
                 return date.Subtract(referenceDate).Days - 1;
@@ -67,21 +67,21 @@ namespace TalvoNix.CostItemServices
 
         public static int GetPeriodNumber(CashFlowPeriodType periodType, DateTime referenceDate, DateTime date)
         {
-            if (periodType == CashFlowPeriodType.Weekly)
+            if (periodType == CashFlowPeriodType.Week)
             {
                 // Adding the weekday of the reference aligns weeks to Sunday. From a Wednesday,
                 // Saturday is (3+3)/7 = 0 and Sunday is (4+3)/7 = 1.
                 return (date.Subtract(referenceDate).Days + GetDayOfWeek(referenceDate))/7;
             }
-            if (periodType == CashFlowPeriodType.Monthly)
+            if (periodType == CashFlowPeriodType.Month)
             {
                 return 12*(date.Year - referenceDate.Year) + (date.Month) - (referenceDate.Month);
             }
-            if (periodType == CashFlowPeriodType.Quarterly)
+            if (periodType == CashFlowPeriodType.Quarter)
             {
                 return 4*(date.Year - referenceDate.Year) + ((date.Month - 1)/3 - (referenceDate.Month - 1)/3);
             }
-            if (periodType == CashFlowPeriodType.Yearly)
+            if (periodType == CashFlowPeriodType.Year)
             {
                 return date.Year - referenceDate.Year;
             }
@@ -212,7 +212,7 @@ namespace TalvoNix.CostItemServices
         /// <param name="finishDate"></param>
         public static void GetDatesForCashFlow(CostItem costItem, out DateTime startDate, out DateTime finishDate)
         {
-            if (costItem.JobAttachedTo.CashFlowDateTypeID == (int)CashFlowDateType.Actual)
+            if (costItem.JobAttachedTo.CashFlowDateTypeID == (int)CashFlowDateType.Regular)
             {
                 startDate = costItem.Start;
                 finishDate = costItem.Finish;

@@ -15,7 +15,7 @@ namespace TalvoNix.CostItemServices
 	/// Factory for the ranges of a bond rate table; each range belongs to a rate table through
 	/// RateMasterUID. Only one instance exists, reached through GetFactory.
 	/// </summary>
-	public class RateRangeFactory : BusinessObjectFactory
+	public partial class RateRangeFactory : BusinessObjectFactory
 	{
 		#region Constructors
 		public static void Initialize()

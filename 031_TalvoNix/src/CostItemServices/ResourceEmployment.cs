@@ -1544,7 +1544,7 @@ namespace TalvoNix.CostItemServices
 
 					if (Math.Abs(mResource.GetColumnUnitQuantity("BillingRateMarkup" + scale).Value - GetBillingRateMarkup(scale).Value) > 1e-8)
 					{
-						mDeltaBillingFieldsByScale[scale - 1].Add(BillingInfoDrivers.Markup);
+						mDeltaBillingFieldsByScale[scale - 1].Add(BillingInfoDrivers.MarkupAmount);
 						deltaBillingInfo = true;
 					}
 
@@ -4054,7 +4054,7 @@ namespace TalvoNix.CostItemServices
 		public void SetDisplayedBillingInfo(int scale, BillingInfoDrivers driver, object columnValue)
 		{
 			// this is necessary because we only want to convert the UnitQuantities BillingRate and BillingRateMarkup
-			if ((driver == BillingInfoDrivers.Rate) || (driver == BillingInfoDrivers.Markup))
+			if ((driver == BillingInfoDrivers.Rate) || (driver == BillingInfoDrivers.MarkupAmount))
 			{
 				// get stored UM value
 				columnValue = new UnitQuantity(this, GetStoredUnitCostValue((double)columnValue), ViewDependentValueType.Stored);
@@ -4087,7 +4087,7 @@ namespace TalvoNix.CostItemServices
 				return (BillingInfoDrivers)((EmploymentCost)mEmploymentCosts[scale - 1]).BillingInfoDriver;
 			}
 			// With no matching row the driver falls back to employee-based.
-			return BillingInfoDrivers.EmployeeBased;
+			return BillingInfoDrivers.None;
 		}
 		//------------------------------------------------	
 		public UnitQuantity GetBillingRate(int scale)

@@ -44,7 +44,7 @@ namespace TalvoNix.CostItemServices
         }
 
         /// <summary>
-        /// The predefinded ID of this cost item. For user created cost items this will return PredefinedItemIds.Unknown.
+        /// The predefinded ID of this cost item. For user created cost items this will return PredefinedItemIds.None.
         /// </summary>
         public override PredefinedItemIds PredefinedItemId
         {

@@ -79,7 +79,7 @@ namespace TalvoNix.CostItemServices
                         }
                         else
                         {
-                            item.SetTakeOffQuantity(new Quantity(item, rolledUpQuantity, ViewDependentValueType.StoredValue));
+                            item.SetTakeOffQuantity(new Quantity(item, rolledUpQuantity, ViewDependentValueType.Stored));
                         }
                     }
                 }

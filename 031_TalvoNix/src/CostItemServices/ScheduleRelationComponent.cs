@@ -105,7 +105,7 @@ namespace TalvoNix.CostItemServices
       if (columnInfo.mColumnName == "RelatedCostItemUID")
       {
         // Stops the owner from being offered as its own related item.
-        filter.AddCondition("UID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, CostItemUID).IsLiteral = true;
+        filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, CostItemUID).IsLiteral = true;
       }
       return filter;
     }

@@ -296,8 +296,8 @@ namespace TalvoNix.CostItemServices
       {
         if (filter == null)
           filter = new Filter();
-        filter.AddCondition("IsCBSItem", Condition.OperatorType.Equals, true);
-        filter.AddCondition("IsCostItemAssemblyEmployment", Condition.OperatorType.Equals, false);
+        filter.AddCondition("IsCBSItem", Condition.OperatorType.EQUAL, true);
+        filter.AddCondition("IsCostItemAssemblyEmployment", Condition.OperatorType.EQUAL, false);
       }
 
       return (filter);

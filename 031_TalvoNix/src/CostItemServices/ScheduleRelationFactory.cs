@@ -11,7 +11,7 @@ namespace TalvoNix.CostItemServices
 	/// <summary>
 	/// Factory for the stored relations between a predecessor and a successor cost item.
 	/// </summary>
-	public class ScheduleRelationFactory:BusinessObjectFactory
+	public partial class ScheduleRelationFactory:BusinessObjectFactory
 	{
     /// <summary>
     /// Every creation builds a new relation, because IsAlwaysCreateNew is true.

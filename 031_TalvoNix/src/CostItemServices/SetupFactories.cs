@@ -383,7 +383,7 @@ namespace TalvoNix.CostItemServices
 
 	#region RateMasterFactory
 
-	public class RateMasterFactory : BusinessObjectFactory
+	public partial class RateMasterFactory : BusinessObjectFactory
 	{
 		private RateMasterFactory()
 		{
@@ -679,12 +679,12 @@ namespace TalvoNix.CostItemServices
 		protected override object GetDisplayColumnValueEx(ColumnInfo info, string columnName)
 		{
             if (columnName == "EndRange") {
-                return CurrencyValue.GetDisplayValue(EndRange, DefaultCurrencyProvider, ViewDependentValueType.Range);
+                return CurrencyValue.GetDisplayValue(EndRange, DefaultCurrencyProvider, ViewDependentValueType.Stored);
 			} else if ((columnName == "BeginRange") && (BeginRange != 0)) {
                 // A non-zero begin is shown a cent above the stored value, so a band that starts
                 // at the previous band's end of 100000 reads as 100000.01 and adjacent bands don't
                 // show overlapping edges.
-                return Math.Round(CurrencyValue.GetDisplayValue(BeginRange, DefaultCurrencyProvider, ViewDependentValueType.Range) + 0.01, 2);
+                return Math.Round(CurrencyValue.GetDisplayValue(BeginRange, DefaultCurrencyProvider, ViewDependentValueType.Stored) + 0.01, 2);
 			}
 			return base.GetDisplayColumnValueEx(info, columnName);
 		}
@@ -715,7 +715,7 @@ namespace TalvoNix.CostItemServices
 			IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Calculated,
 			FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("BeginRange", ViewDependency.Range)]
+		[ViewDependentColumn("BeginRange", ViewDependency.Currency)]
 		public double BeginRange
 		{
 			get
@@ -732,7 +732,7 @@ namespace TalvoNix.CostItemServices
 			HumanReadableIndex = 1,
 			DecimalPrecision = DecimalPrecision.Calculated,
 			FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("EndRange", ViewDependency.Range)]
+		[ViewDependentColumn("EndRange", ViewDependency.Currency)]
 		public double EndRange
 		{
 			get

@@ -18,7 +18,7 @@ namespace TalvoNix.CostItemServices
 	/// Represents a tax associated with a cost item that utilized a specific amount of an account.
 	/// </summary>
 	/// <seealso cref="TalvoNix.CostItemServices.TaxAddOn"/>
-	public class TaxAddOn : BusinessObject
+	public partial class TaxAddOn : BusinessObject
 	{
 		#region Constructors
 
@@ -299,7 +299,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("TotalCost", System.Data.SqlDbType.Float, BytesCount.DoubleByteSize, IsReadOnly = true, IsDatabaseColumn = false)]
-		[ViewDependentColumn("TotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{
 			get 

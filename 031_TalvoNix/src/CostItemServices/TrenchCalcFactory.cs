@@ -6,7 +6,6 @@ using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.ResourceServices.Xml;
 
 namespace TalvoNix.CostItemServices
 {
@@ -523,7 +522,7 @@ namespace TalvoNix.CostItemServices
                 // 1E-8 tolerance. A zero result therefore never clears an existing quantity.
                 if (data.SetCostItemQuantity && Math.Abs(data.CostItemQuantity) > 0.00000001) // 1E-8
                 {
-                    costItem.TakeOffQuantity = (Quantity)costItem.CreateViewDependentValue("TakeOffQuantity", data.CostItemQuantity, ViewDependentValueType.Defined);
+                    costItem.TakeOffQuantity = (Quantity)costItem.CreateViewDependentValue("TakeOffQuantity", data.CostItemQuantity, ViewDependentValueType.Stored);
                 }
                 
                 // Resources are employed only on leaf cost items; for a parent item at most the
@@ -564,7 +563,7 @@ namespace TalvoNix.CostItemServices
             // Creates a new employment on each call, so running this twice for the same data adds
             // a second employment and does not update the first.
             ResourceEmployment item = EmploymentFactory.GetFactory().CreateEmployment(job, resource, costItem);
-            item.QuantityLessWaste = (Quantity)item.CreateViewDependentValue("Quantity", resourceQuantity, ViewDependentValueType.Defined);
+            item.QuantityLessWaste = (Quantity)item.CreateViewDependentValue("Quantity", resourceQuantity, ViewDependentValueType.Stored);
             // Bedding quantities are taken as final, so any default waste on the new employment is
             // cleared to zero.
             item.WastePercent = 0.0;
@@ -593,12 +592,12 @@ namespace TalvoNix.CostItemServices
             // created.
             if (resource.CanHaveWaste)
             {
-                item.QuantityLessWaste = (Quantity)item.CreateViewDependentValue("Quantity", resourceQuantityLessWaste, ViewDependentValueType.Defined);
+                item.QuantityLessWaste = (Quantity)item.CreateViewDependentValue("Quantity", resourceQuantityLessWaste, ViewDependentValueType.Stored);
                 item.WastePercent = wastePercent;
             }
             else
             {
-                item.QuantityLessWaste = (Quantity)item.CreateViewDependentValue("Quantity", resourceQuantity, ViewDependentValueType.Defined);
+                item.QuantityLessWaste = (Quantity)item.CreateViewDependentValue("Quantity", resourceQuantity, ViewDependentValueType.Stored);
             }
         }
 

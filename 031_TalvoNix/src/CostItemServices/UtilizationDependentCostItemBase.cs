@@ -375,7 +375,7 @@ namespace TalvoNix.CostItemServices
 			{
 				if (employment.SubjectUtilization == null || !BusinessObject.IsZero(employment.SubjectUtilization.Value - this.mSubjectUtilization.Value))
 				{
-					employment.SubjectUtilization = (Quantity)employment.CreateViewDependentValue("SubjectUtilization", this.mSubjectUtilization.Value, ViewDependentValueType.Total);
+					employment.SubjectUtilization = (Quantity)employment.CreateViewDependentValue("SubjectUtilization", this.mSubjectUtilization.Value, ViewDependentValueType.Stored);
 				}
 			}
 		}

@@ -860,13 +860,13 @@ namespace TalvoNix.PayItemServices
 
 					// Both conditions are joined with And and marked literal, so a choice must
 					// match the register and the field UID exactly.
-					Condition condition = new Condition(filter, "RegisterUID", Condition.OperatorType.EqualTo, factory.UID);
-					condition.BooleanOp = Condition.BooleanType.And;
+					Condition condition = new Condition(filter, "RegisterUID", Condition.OperatorType.EQUAL, factory.UID);
+					condition.BooleanOp = Condition.BooleanType.AND;
 					condition.IsLiteral = true;
 					filter.AddCondition(condition);
 
-					condition = new Condition(filter, "FieldUID", Condition.OperatorType.EqualTo, field.UID);
-					condition.BooleanOp = Condition.BooleanType.And;
+					condition = new Condition(filter, "FieldUID", Condition.OperatorType.EQUAL, field.UID);
+					condition.BooleanOp = Condition.BooleanType.AND;
 					condition.IsLiteral = true;
 					filter.AddCondition(condition);
 				}

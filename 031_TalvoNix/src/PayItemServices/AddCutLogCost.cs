@@ -196,7 +196,7 @@ namespace TalvoNix.PayItemServices
     // global cost info
     [DatabaseColumn("OldDirectCost", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("OldCost", ViewDependency.Summary)]
+    [ViewDependentColumn("OldCost", ViewDependency.Currency)]
     public double OldDirectCost
     {
       get
@@ -211,7 +211,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("NewDirectCost", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("NewDirectCost", ViewDependency.Summary)]
+    [ViewDependentColumn("NewDirectCost", ViewDependency.Currency)]
     public double NewDirectCost
     {
       get
@@ -226,7 +226,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("OldIndirectCost", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("OldIndirectCost", ViewDependency.Summary)]
+    [ViewDependentColumn("OldIndirectCost", ViewDependency.Currency)]
     public double OldIndirectCost
     {
       get
@@ -241,7 +241,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("NewIndirectCost", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("NewIndirectCost", ViewDependency.Summary)]
+    [ViewDependentColumn("NewIndirectCost", ViewDependency.Currency)]
     public double NewIndirectCost
     {
       get
@@ -256,7 +256,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("OldProfit", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("OldProfit", ViewDependency.Summary)]
+    [ViewDependentColumn("OldProfit", ViewDependency.Currency)]
     public double OldProfit
     {
       get
@@ -271,7 +271,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("NewProfit", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("NewProfit", ViewDependency.Summary)]
+    [ViewDependentColumn("NewProfit", ViewDependency.Currency)]
     public double NewProfit
     {
       get
@@ -286,7 +286,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("OldDirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("OldCostBilling", ViewDependency.Summary)]
+    [ViewDependentColumn("OldCostBilling", ViewDependency.Currency)]
     public double OldDirectCostBilling
     {
       get
@@ -301,7 +301,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("NewDirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("NewDirectCostBilling", ViewDependency.Summary)]
+    [ViewDependentColumn("NewDirectCostBilling", ViewDependency.Currency)]
     public double NewDirectCostBilling
     {
       get
@@ -316,7 +316,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("OldIndirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("OldIndirectCostBilling", ViewDependency.Summary)]
+    [ViewDependentColumn("OldIndirectCostBilling", ViewDependency.Currency)]
     public double OldIndirectCostBilling
     {
       get
@@ -331,7 +331,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("NewIndirectCostBilling", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("NewIndirectCostBilling", ViewDependency.Summary)]
+    [ViewDependentColumn("NewIndirectCostBilling", ViewDependency.Currency)]
     public double NewIndirectCostBilling
     {
       get
@@ -346,7 +346,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("OldProfitBilling", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("OldProfitBilling", ViewDependency.Summary)]
+    [ViewDependentColumn("OldProfitBilling", ViewDependency.Currency)]
     public double OldProfitBilling
     {
       get
@@ -361,7 +361,7 @@ namespace TalvoNix.PayItemServices
 
     [DatabaseColumn("NewProfitBilling", SqlDbType.Float, 8, IsReadOnly = true,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-    [ViewDependentColumn("NewProfitBilling", ViewDependency.Summary)]
+    [ViewDependentColumn("NewProfitBilling", ViewDependency.Currency)]
     public double NewProfitBilling
     {
       get
@@ -379,7 +379,7 @@ namespace TalvoNix.PayItemServices
     // indexed cost info
     [DatabaseColumn("_JobOldTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat="{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_JobOldTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_JobOldTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetJobOldTotalCost(int index)
     {
       // Valid indexes run from 0 to 10, and anything outside that range throws
@@ -397,7 +397,7 @@ namespace TalvoNix.PayItemServices
     // JobNewTotalCost@
     [DatabaseColumn("_JobNewTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_JobNewTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_JobNewTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetJobNewTotalCost(int index)
     {
       return GetColumnDouble(mJobNewTotalCostColumnNames[index]);
@@ -412,7 +412,7 @@ namespace TalvoNix.PayItemServices
     // JobOldTotalCostBilling@
     [DatabaseColumn("_JobOldTotalCostBilling@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_JobOldTotalCostBilling@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_JobOldTotalCostBilling@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetJobOldTotalCostBilling(int index)
     {
       return GetColumnDouble(mJobOldTotalCostBillingColumnNames[index]);
@@ -427,7 +427,7 @@ namespace TalvoNix.PayItemServices
     // JobNewTotalCostBilling@
     [DatabaseColumn("_JobNewTotalCostBilling@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_JobNewTotalCostBilling@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_JobNewTotalCostBilling@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetJobNewTotalCostBilling(int index)
     {
       return GetColumnDouble(mJobNewTotalCostBillingColumnNames[index]);
@@ -442,7 +442,7 @@ namespace TalvoNix.PayItemServices
     // CostItemOldChargeRateTotalCost@
     [DatabaseColumn("_CostItemOldChargeRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_CostItemOldChargeRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_CostItemOldChargeRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetCostItemOldChargeRateTotalCost(int index)
     {
       return GetColumnDouble(mCostItemOldChargeRateTotalCostColumnNames[index]);
@@ -457,7 +457,7 @@ namespace TalvoNix.PayItemServices
     // CostItemNewChargeRateTotalCost@
     [DatabaseColumn("_CostItemNewChargeRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_CostItemNewChargeRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_CostItemNewChargeRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetCostItemNewChargeRateTotalCost(int index)
     {
       return GetColumnDouble(mCostItemNewChargeRateTotalCostColumnNames[index]);
@@ -472,7 +472,7 @@ namespace TalvoNix.PayItemServices
     // CostItemOldBillingRateTotalCost@
     [DatabaseColumn("_CostItemOldBillingRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_CostItemOldBillingRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_CostItemOldBillingRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetCostItemOldBillingRateTotalCost(int index)
     {
       return GetColumnDouble(mCostItemOldBillingRateTotalCostColumnNames[index]);
@@ -487,7 +487,7 @@ namespace TalvoNix.PayItemServices
     // CostItemNewBillingRateTotalCost@
     [DatabaseColumn("_CostItemNewBillingRateTotalCost@", SqlDbType.Float, 8, IsReadOnly = true, NumberOfIndices = 11,
        DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsDisplayedInLookUpEdit = false)]
-    [ViewDependentColumn("_CostItemNewBillingRateTotalCost@", ViewDependency.Summary, NumberOfIndices = 11)]
+    [ViewDependentColumn("_CostItemNewBillingRateTotalCost@", ViewDependency.Currency, NumberOfIndices = 11)]
     public double GetCostItemNewBillingRateTotalCost(int index)
     {
       return GetColumnDouble(mCostItemNewBillingRateTotalCostColumnNames[index]);

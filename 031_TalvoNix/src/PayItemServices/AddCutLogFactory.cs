@@ -508,7 +508,7 @@ public class AddCutLogFactory : BusinessObjectFactory, ILockedFactory
     if (job.CanTrackChanges && trackingChanges != job.TrackingChanges)
     {
       job.Factory.ProcessDataColumnEvent(job, "TrackingChanges",
-        trackingChanges, InputSource.UserEdit, out _);
+        trackingChanges, InputSource.Normal, out _);
     }
   }
 

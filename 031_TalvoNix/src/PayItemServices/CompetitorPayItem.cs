@@ -44,7 +44,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("UnitPrice", SqlDbType.Float, 8, DecimalPrecision = UserInterface.DecimalPrecision.Four, FieldFormat = UserInterface.FieldFormat.Currency)]
-        [ViewDependentColumn("UnitPrice", ViewDependency.PayItem, IsUnitValue = true)]
+        [ViewDependentColumn("UnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
         public UnitQuantity UnitPrice
         {
             get { return GetColumnUnitQuantity("UnitPrice"); }

@@ -162,8 +162,8 @@ namespace TalvoNix.PayItemServices
                                 totalPlug += dependentCostItem.GetPayCost(0, CostSourceFactory.GetFactory().GetPlugCostSource(mJob));
                                 totalQuote += dependentCostItem.GetPayCost(0, CostSourceFactory.GetFactory().GetQuoteCostSource(mJob));
                             }
-                            else if (ci.PredefinedID != (int)CostItem.PredefinedID.Mobilization  &&  // Mobilization is fixed final pay, not schedule driven, so it shouldn't be counted towards the detail cost items
-                                ci.PredefinedID != (int)CostItem.PredefinedID.Demobilization) // Demobilization is fixed final pay, not schedule driven, so it shouldn't be counted towards the detail cost items
+                            else if (ci.PredefinedID != (int)CostItem.PredefinedItemIds.Mobilization  &&  // Mobilization is fixed final pay, not schedule driven, so it shouldn't be counted towards the detail cost items
+                                ci.PredefinedID != (int)CostItem.PredefinedItemIds.Demobilization) // Demobilization is fixed final pay, not schedule driven, so it shouldn't be counted towards the detail cost items
                             {
                                 if (ci.CostSource.IsPlug)
                                     totalPlug += ci.PayCost;
@@ -544,7 +544,7 @@ namespace TalvoNix.PayItemServices
 
 			// The TotalCost node keeps its own description. Every other node takes the description
 			// of its linked item.
-			if( PredefinedID != (int)PBSItemFactory.PredefinedID.TotalCost && LinkedCostItem != null )
+			if( PredefinedID != (int)PBSItemFactory.PredefinedID.Cost && LinkedCostItem != null )
 				Description = LinkedCostItem.Description;
 
 			if( calculateCosts )
@@ -637,7 +637,7 @@ namespace TalvoNix.PayItemServices
 		}
 
 		[DatabaseColumn("AssignedTotalCost", SqlDbType.Float, 8)]
-		[ViewDependentColumn("AssignedTotalCost", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("AssignedTotalCost", ViewDependency.Currency)]
 		public double AssignedTotalCost
 		{
 			get{ return GetColumnDouble("AssignedTotalCost"); }
@@ -656,7 +656,7 @@ namespace TalvoNix.PayItemServices
 		}
 
 		[DatabaseColumn("UnassignedTotalCost", SqlDbType.Float, 8)]
-		[ViewDependentColumn("UnassignedTotalCost", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("UnassignedTotalCost", ViewDependency.Currency)]
 		public double UnassignedTotalCost
 		{
 			get{ return GetColumnDouble("UnassignedTotalCost"); }
@@ -674,7 +674,7 @@ namespace TalvoNix.PayItemServices
 		[DatabaseColumn("TotalCost", SqlDbType.Float, 8,
 			IsDatabaseColumn = false,
 			HumanReadableIndex = 1)]
-		[ViewDependentColumn("TotalCost", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("TotalCost", ViewDependency.Currency)]
 		public double TotalCost
 		{
 			// Not stored; it always equals assigned plus unassigned.
@@ -683,7 +683,7 @@ namespace TalvoNix.PayItemServices
 
 		[DatabaseColumn("AssignedTotalCostBilling", SqlDbType.Float, 8,
 			 IsDatabaseColumn = false)]
-		[ViewDependentColumn("AssignedTotalCostBilling", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("AssignedTotalCostBilling", ViewDependency.Currency)]
 		public double AssignedTotalCostBilling
 		{
 			get{ return GetColumnDouble("AssignedTotalCostBilling"); }
@@ -700,7 +700,7 @@ namespace TalvoNix.PayItemServices
 
 		[DatabaseColumn("UnassignedTotalCostBilling", SqlDbType.Float, 8,
 			 IsDatabaseColumn = false)]
-		[ViewDependentColumn("UnassignedTotalCostBilling", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("UnassignedTotalCostBilling", ViewDependency.Currency)]
 		public double UnassignedTotalCostBilling
 		{
 			get{ return GetColumnDouble("UnassignedTotalCostBilling"); }
@@ -717,7 +717,7 @@ namespace TalvoNix.PayItemServices
 
 		[DatabaseColumn("TotalCostBilling", SqlDbType.Float, 8,
 			 IsDatabaseColumn = false)]
-		[ViewDependentColumn("TotalCostBilling", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("TotalCostBilling", ViewDependency.Currency)]
 		public double TotalCostBilling
 		{
 			get{ return AssignedTotalCostBilling + UnassignedTotalCostBilling; }
@@ -725,7 +725,7 @@ namespace TalvoNix.PayItemServices
 
 		[DatabaseColumn("DetailTotalCost", SqlDbType.Float, 8,
 			 IsDatabaseColumn = false)]
-		[ViewDependentColumn("DetailTotalCost", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("DetailTotalCost", ViewDependency.Currency)]
 		public double DetailTotalCost
 		{
 			get{ return GetColumnDouble("DetailTotalCost"); }
@@ -734,7 +734,7 @@ namespace TalvoNix.PayItemServices
 
 		[DatabaseColumn("PlugTotalCost", SqlDbType.Float, 8,
 			 IsDatabaseColumn = false)]
-		[ViewDependentColumn("PlugTotalCost", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("PlugTotalCost", ViewDependency.Currency)]
 		public double PlugTotalCost
 		{
 			get{ return GetColumnDouble("PlugTotalCost"); }
@@ -743,7 +743,7 @@ namespace TalvoNix.PayItemServices
 
 		[DatabaseColumn("QuoteTotalCost", SqlDbType.Float, 8,
 			 IsDatabaseColumn = false)]
-		[ViewDependentColumn("QuoteTotalCost", ViewDependency.CurrencyBased)]
+		[ViewDependentColumn("QuoteTotalCost", ViewDependency.Currency)]
 		public double QuoteTotalCost
 		{
 			get{ return GetColumnDouble("QuoteTotalCost"); }
@@ -919,7 +919,7 @@ namespace TalvoNix.PayItemServices
 			var items = new List<CostItem>();
 
 			CostSegment segment;
-			if (PredefinedID == (int)PBSItemFactory.PredefinedID.DirectCosts)
+			if (PredefinedID == (int)PBSItemFactory.PredefinedID.DirectCost)
 				segment = CostSegmentFactory.GetFactory().GetDirectCostSegment(mJob);
 			else if (PredefinedID == (int)PBSItemFactory.PredefinedID.JobOverhead)
 				segment = CostSegmentFactory.GetFactory().GetJobOverheadSegment(mJob);
@@ -974,7 +974,7 @@ namespace TalvoNix.PayItemServices
 		protected override void SetDefaultValues()
 		{
 			base.SetDefaultValues();
-			PredefinedID = (int)PBSItemFactory.PredefinedID.DynamicDefault;
+			PredefinedID = (int)PBSItemFactory.PredefinedID.CostItem;
 		}
 
 		public override bool IsPredefined

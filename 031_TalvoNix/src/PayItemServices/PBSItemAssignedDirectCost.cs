@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using TalvoNix.CostItemServices;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.FinancialServices;
 using TalvoNix.JobServices;
-using TalvoNix.ProjectServices;
 
 namespace TalvoNix.PayItemServices
 {

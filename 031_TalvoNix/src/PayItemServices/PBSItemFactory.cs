@@ -17,7 +17,7 @@ using TalvoNix.DataAccess;
 
 namespace TalvoNix.PayItemServices
 {
-	public class PBSItemFactory : BusinessObjectFactory, IBareBonesFactory
+	public partial class PBSItemFactory : BusinessObjectFactory, IBareBonesFactory
 	{
 		private static readonly PBSItemFactory mInstance = new PBSItemFactory();
 
@@ -1736,7 +1736,7 @@ namespace TalvoNix.PayItemServices
 				// Predefined items
 				if (Parent != null && CostItem != null)
 				{
-					if (CostItem.PredefinedID == (int)CostItem.PredefinedItemIds.PrimeBond)
+					if (CostItem.PredefinedID == (int)CostItem.PredefinedItemIds.Bond)
 					{
 						return new PBSItemBond(Job, Parent, CostItem, (PBSItemFactory)factory);
 					}

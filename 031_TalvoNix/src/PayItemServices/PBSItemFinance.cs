@@ -1,14 +1,8 @@
-using TalvoNix.CentralizedInformationServices;
 using TalvoNix.CostItemServices;
-using TalvoNix.DataSetServices;
-using TalvoNix.DimensionService;
-using TalvoNix.DocumentServices;
 using TalvoNix.JobServices;
 using TalvoNix.NetworkServices;
-using TalvoNix.ProposalServices;
 using TalvoNix.SecurityServices;
 using System.Windows.Forms;
-using DCT = DataFoundationServices.DataConnection;
 using TalvoNix.UserInterface;
 
 namespace TalvoNix.PayItemServices

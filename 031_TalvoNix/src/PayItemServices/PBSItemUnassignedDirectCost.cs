@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.FinancialServices;
 using TalvoNix.JobServices;
-using TalvoNix.ProjectServices;
 using TalvoNix.CostItemServices;
 
 namespace TalvoNix.PayItemServices

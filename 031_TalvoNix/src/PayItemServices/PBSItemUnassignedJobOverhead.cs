@@ -1,8 +1,6 @@
 using System.Collections;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.FinancialServices;
 using TalvoNix.JobServices;
-using TalvoNix.ProjectServices;
 using TalvoNix.CostItemServices;
 
 namespace TalvoNix.PayItemServices

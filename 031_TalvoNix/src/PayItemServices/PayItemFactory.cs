@@ -22,7 +22,8 @@ using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.PayItemServices {
-    public class PayItemFactory : BusinessObjectFactory, IDirtyManager {
+    public partial class PayItemFactory : BusinessObjectFactory, IDirtyManager {
+        public const string ASSEMBLY_AND_CLASS_NAME = "TalvoNix.PayItemServices.PayItemFactory";
         public override Type GetRegisterDialogType() {
             return typeof(TalvoNix.PayItemServices.GUI.PayItemDialog);
         }
@@ -38,7 +39,7 @@ namespace TalvoNix.PayItemServices {
 
         private PayItemFactory() {
             mCostItemFilter = new Filter();
-            mCostItemFilter.AddCondition("PayItemCreatorUID", Condition.OperatorType.IsNotNull, Condition.BooleanType.And, null);
+            mCostItemFilter.AddCondition("PayItemCreatorUID", Condition.OperatorType.NOT_BLANK, Condition.BooleanType.AND, null);
             JobFactory.GetFactory().BusinessObjectsUpdated += HandleJobsUpdated;
             JobFactory.GetFactory().PayItemLockedChanging += HandlePayItemLockedChanging;
         }
@@ -1504,19 +1505,19 @@ namespace TalvoNix.PayItemServices {
                 Filter filter = new Filter();
 
                 if (!copyUnassigned) {
-                    filter.AddCondition("PredefinedID", Condition.OperatorType.NotEqualTo, (int)CostItem.PredefinedItemIds.Normal);
+                    filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int)CostItem.PredefinedItemIds.None);
                 }
                 if (sourceJob.IsLibraryJob) {
-                    filter.AddCondition("IsAutoInclude", Condition.OperatorType.EqualTo, Condition.BooleanType.And, 1);
+                    filter.AddCondition("IsAutoInclude", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, 1);
                 }
 
                 Filter templateTypeFilter = new Filter();
                 templateTypeFilter.AddCondition("CostItemType", Condition.OperatorType.BitwiseAnd, (int)CostItem.StandardOrBTType.Template);
                 if (copyMarkup) {
-                    templateTypeFilter.AddCondition("IsLeaf", Condition.OperatorType.EqualTo, Condition.BooleanType.Or, 1);
+                    templateTypeFilter.AddCondition("IsLeaf", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, 1);
                 }
                 if (filter.Conditions.Count > 0) {
-                    templateTypeFilter.BooleanOp = Condition.BooleanType.And;
+                    templateTypeFilter.BooleanOp = Condition.BooleanType.AND;
                     filter.AddFilter(templateTypeFilter);
                 } else {
                     filter = templateTypeFilter;

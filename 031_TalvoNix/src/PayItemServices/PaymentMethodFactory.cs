@@ -9,6 +9,7 @@ namespace TalvoNix.PayItemServices
 {
     public class PaymentMethodFactory : BusinessObjectFactory, IStaticFactory, IBareBonesFactory, ILockedFactory
     {
+        public const string ASSEMBLY_AND_CLASS_NAME = "TalvoNix.PayItemServices.PaymentMethodFactory";
         #region Construction
         public static void Initialize()
         {

@@ -179,7 +179,7 @@ namespace TalvoNix.PayItemServices
 			{
 				if (ProcessPayItem(pi))
 				{
-					pi.BalancedUnitPrice = (UnitQuantity)pi.CreateViewDependentValue("BalancedUnitPrice", 0D, ViewDependentValueType.Both);
+					pi.BalancedUnitPrice = (UnitQuantity)pi.CreateViewDependentValue("BalancedUnitPrice", 0D, ViewDependentValueType.Stored);
 					pi.BalancedDirectProfit = pi.BalancedIndirectProfit = pi.UnassignedBusinessOverhead = pi.UnassignedJobOverhead = pi.AssignedDirectCost = pi.AssignedJobOverhead = pi.AssignedBusinessOverhead = pi.UnassignedDirectCost = 0;
 					if (resetCurrentPrices)
 					{
@@ -1122,11 +1122,11 @@ namespace TalvoNix.PayItemServices
 						var unitPrice = mPayItemFactory.Round(payItem.CalculatedUnitPrice, payItem.RoundingPrecision);
 						if (((UnitQuantity)unitPrice).StoredValue > unitPriceMaxValue)
 						{
-							unitPrice = new UnitQuantity(payItem, unitPriceMaxValue, ViewDependentValueType.Both);
+							unitPrice = new UnitQuantity(payItem, unitPriceMaxValue, ViewDependentValueType.Stored);
 						}
 						if (((UnitQuantity)unitPrice).StoredValue < unitPriceMinValue)
 						{
-							unitPrice = new UnitQuantity(payItem, unitPriceMinValue, ViewDependentValueType.Both);
+							unitPrice = new UnitQuantity(payItem, unitPriceMinValue, ViewDependentValueType.Stored);
 						}
 
 						double modifiedVariantUnitPrice = ((UnitQuantity)unitPrice).StoredValue * payItem.OriginalPayQuantity.StoredValue;

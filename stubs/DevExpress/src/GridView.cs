@@ -395,6 +395,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 e.Value = GetDisplayText(h, c, raw);
                 e.FormattingApplied = true;
             }
+            int indent = GetCellIndent(h, c);
+            if (indent > 0) e.CellStyle.Padding = new Padding(indent, 0, 0, 0);
             var state = GetState(h, c);
             var app = new AppearanceObject();
             if ((h & 1) == 0 && OptionsView.EnableAppearanceEvenRow) app.Assign(Appearance.EvenRow);
@@ -474,6 +476,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             OnCellPostDraw(cache, cell);
         }
         protected virtual bool HasCellPostDraw => false;
+        /// <summary>Lets a derived view move the text of a data cell right by some pixels.</summary>
+        protected virtual int GetCellIndent(int rowHandle, GridColumn column) => 0;
         protected virtual void OnCellPostDraw(GraphicsCache cache, GridCellInfo cell) { }
 
         /// <summary>Writes a group row's text across the row, indented by its level, with its expand sign.</summary>

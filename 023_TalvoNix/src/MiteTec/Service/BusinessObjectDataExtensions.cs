@@ -17,7 +17,6 @@ using TalvoNix.UserInterface;
 using TalvoNix.QuoteServices;
 using System.Xml.Serialization;
 using TalvoNix.PayItemServices;
-using TalvoNix.UserInterface.Utility;
 
 namespace TalvoNix.MiteTec.Service
 {
@@ -163,17 +162,17 @@ namespace TalvoNix.MiteTec.Service
             return null;
         }
 
-        public static string[] GetTable(Type type)
+        public static string[] GetTable(this Type type)
         {
             return ((type == null) || !mTablesByType.ContainsKey(type)) ? null : mTablesByType[type];
         }
 
-        public static Type[] GetAllTypes(EntityFlags entities)
+        public static Type[] GetAllTypes(this EntityFlags entities)
         {
             return mTablesByType.Keys.Where(type => IsActiveType(type, entities)).ToArray();
         }
 
-        public static bool IsActiveType(Type type, EntityFlags entities)
+        public static bool IsActiveType(this Type type, EntityFlags entities)
         {
             if (type == null)
                 return false;
@@ -248,7 +247,7 @@ namespace TalvoNix.MiteTec.Service
                     // Only the column path does this; values read from a plain CLR property are
                     // passed through as they are.
                     if (value is double && propertyInfo.mIsCurrencyDependentColumn)
-                        value = CurrencyValue.GetNormalValue((double) value, bo, ViewDependentValueType.Block);
+                        value = CurrencyValue.GetNormalValue((double) value, bo, ViewDependentValueType.Stored);
                     else if (value is DateTime)
                     {
                         // An empty date becomes null so the property is left unset and its
@@ -404,7 +403,7 @@ namespace TalvoNix.MiteTec.Service
             return member.GetCustomAttributes(typeof(T), false).OfType<T>().FirstOrDefault(predicate);
         }
 
-        internal static object GetBusinessObjectPropertyValue(BusinessObject bo, ColumnInfo columnInfo)
+        internal static object GetBusinessObjectPropertyValue(this BusinessObject bo, ColumnInfo columnInfo)
         {
             if ((bo == null) || (columnInfo == null))
                 return null;
@@ -1117,7 +1116,7 @@ namespace TalvoNix.MiteTec.Service
             return contactData;
         }
 
-        public static List<ContactData> CreateContacts(Job libraryJob, EntityFlags entities)
+        public static List<ContactData> CreateContacts(this Job libraryJob, EntityFlags entities)
         {
             return ContactFactory.GetFactory().GetBusinessObjects(libraryJob).OfType<Contact>().OrderBy(c => c.GetFullName(false)).Select(c => c.CreateContactData(entities)).ToList();
         }
@@ -1414,7 +1413,7 @@ namespace TalvoNix.MiteTec.Service
             };
         }
 
-        public static List<CostCategoryData> CreateCostCategories(EntityFlags entities)
+        public static List<CostCategoryData> CreateCostCategories(this EntityFlags entities)
         {
             if (entities.IsSet(EntityFlags.CostCategories))
             {
@@ -1425,7 +1424,7 @@ namespace TalvoNix.MiteTec.Service
                 return null;
         }
 
-        public static List<FieldDocumentTypeData> CreateFieldDocumentTypes(EntityFlags entities)
+        public static List<FieldDocumentTypeData> CreateFieldDocumentTypes(this EntityFlags entities)
         {
             if (entities.IsSet(EntityFlags.FieldDocumentTypes))
             {
@@ -1447,7 +1446,7 @@ namespace TalvoNix.MiteTec.Service
                 return null;
         }
 
-        public static List<ResourceTypeData> CreateResourceTypes(EntityFlags entities)
+        public static List<ResourceTypeData> CreateResourceTypes(this EntityFlags entities)
         {
             if (entities.IsSet(EntityFlags.ResourceTypes))
             {
@@ -1473,7 +1472,7 @@ namespace TalvoNix.MiteTec.Service
             return data;
         }
 
-        public static List<ActualResourceData> CreateActualResources(Job libraryJob, EntityFlags entities)
+        public static List<ActualResourceData> CreateActualResources(this Job libraryJob, EntityFlags entities)
         {
             if (entities.IsSet(EntityFlags.ActualResources))
             {

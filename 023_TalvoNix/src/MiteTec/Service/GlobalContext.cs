@@ -1,8 +1,5 @@
-using TalvoNix.CompanyServices;
 using TalvoNix.DataProvider;
-using TalvoNix.DataProviderFacade;
 using TalvoNix.JobServices;
-using TalvoNix.Logging;
 
 namespace TalvoNix.MiteTec.Service
 {

@@ -3,7 +3,6 @@ using System;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
 
-using TalvoNix.DataAccessServices;
 
 namespace TalvoNix.CostItemServices.BenchmarkServices
 {
@@ -62,7 +61,7 @@ namespace TalvoNix.CostItemServices.BenchmarkServices
         public override BenchmarkObjectType GetBenchmarkObjectType()
         {
             // Account benchmarks are always reported as cost benchmarks.
-            return BenchmarkObjectType.Cost;
+            return BenchmarkObjectType.CostItem;
         }
     }
 }

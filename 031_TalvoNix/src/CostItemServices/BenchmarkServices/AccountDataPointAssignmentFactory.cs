@@ -1,7 +1,6 @@
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
 
-using TalvoNix.DataAccessServices;
 
 namespace TalvoNix.CostItemServices.BenchmarkServices
 {

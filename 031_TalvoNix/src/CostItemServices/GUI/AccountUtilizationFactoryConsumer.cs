@@ -63,7 +63,7 @@ namespace TalvoNix.CostItemServices.GUI
             if (column != null)
             {
                 Filter filter = new Filter();
-                filter.AddCondition(colName, Condition.OperatorType.EqualTo, Condition.BooleanType.And, true);
+                filter.AddCondition(colName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
                 column.FilterInfo = new ColumnFilterInfoEx(filter, null);
 
 				// DE3280 CR 5279: Show a message when the user clicks the Filter by UOM Mismatch action if there are no entries resulting from the filter
@@ -81,7 +81,7 @@ namespace TalvoNix.CostItemServices.GUI
             if (column != null)
             {
                 Filter filter = new Filter();
-                filter.AddCondition(colName, Condition.OperatorType.EqualTo, Condition.BooleanType.And, true);
+                filter.AddCondition(colName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
                 column.FilterInfo = new ColumnFilterInfoEx(filter, null);
 
                 // DE3280 CR 5279: Show a message when the user clicks the Filter by UOM Mismatch action if there are no entries resulting from the filter

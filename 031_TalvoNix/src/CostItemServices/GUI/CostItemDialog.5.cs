@@ -209,7 +209,7 @@ namespace TalvoNix.CostItemServices.GUI
                 {
                     // Only currency columns are re-registered, using the dialog's displayed
                     // currency so amounts show the current currency format.
-                    mDpController.AddTreeListColumn(column, formatInfo.Precision, formatInfo.FieldFormat, mDialogController.DisplayedCurrency);
+                    mDpController.AddTreeListColumn(column, formatInfo.DecimalPrecision, formatInfo.FieldFormat, mDialogController.DisplayedCurrency);
                 }
             }
         }

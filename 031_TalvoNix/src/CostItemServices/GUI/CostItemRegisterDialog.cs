@@ -1964,7 +1964,7 @@ namespace TalvoNix.CostItemServices.GUI
             foreach( CostItem costItem in dialog.SelectedRows )
             {
                 filter.AddCondition( "FilterByScheduleRelation",
-                    Condition.OperatorType.StartsWith, Condition.BooleanType.OR, costItem.WbsCode );
+                    Condition.OperatorType.STARTS_WITH, Condition.BooleanType.OR, costItem.WbsCode );
             }
             var filterInfo = new ColumnFilterInfoEx( filter, null );
             //we also need the Uids for post-processing
@@ -1996,7 +1996,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // on the fly filter
                 AddFilterFitHandler();
                 Filter filter = new Filter();
-                filter.AddCondition( "FilterByResource", Condition.OperatorType.StartsWith, filterResource.Code );
+                filter.AddCondition( "FilterByResource", Condition.OperatorType.STARTS_WITH, filterResource.Code );
                 fbrc.FilterInfo = new ColumnFilterInfoEx( filter, null );
             }
 
@@ -2022,7 +2022,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // on the fly filter
                 AddFilterFitHandler();
                 Filter filter = new Filter();
-                filter.AddCondition( "FilterByAssembly", Condition.OperatorType.StartsWith, filterAssembly.Code );
+                filter.AddCondition( "FilterByAssembly", Condition.OperatorType.STARTS_WITH, filterAssembly.Code );
                 fbac.FilterInfo = new ColumnFilterInfoEx( filter, null );
             }
         }
@@ -2051,7 +2051,7 @@ namespace TalvoNix.CostItemServices.GUI
                 Filter filter = new Filter();
                 // When "blank" is chosen, the condition value is an empty string and the displayed
                 // text is the Blank operator's name. Only the caption changes, not the operator.
-                var condition = filter.AddCondition( "FilterByResourceAccount", Condition.OperatorType.StartsWith, filterResourceAccount == null ? String.Empty : filterResourceAccount.Code );
+                var condition = filter.AddCondition( "FilterByResourceAccount", Condition.OperatorType.STARTS_WITH, filterResourceAccount == null ? String.Empty : filterResourceAccount.Code );
                 if( filterByBlank )
                 {
                     condition.CustomFilterValueText = Condition.OperatorNames[ Condition.OperatorType.Blank ];
@@ -2083,7 +2083,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // on the fly filter
                 AddFilterFitHandler();
                 Filter filter = new Filter();
-                filter.AddCondition( "FilterByResourceType", Condition.OperatorType.StartsWith, selectedResourceType ).CustomFilterValueText = selectedResourceTypeCaption;
+                filter.AddCondition( "FilterByResourceType", Condition.OperatorType.STARTS_WITH, selectedResourceType ).CustomFilterValueText = selectedResourceTypeCaption;
                 fbrtc.FilterInfo = new ColumnFilterInfoEx( filter, null );
             }
         }
@@ -2093,7 +2093,7 @@ namespace TalvoNix.CostItemServices.GUI
             GridColumn feisd = gridCostItems.PrimaryView.Columns[ "FilterByEmploymentIsDelta" ];
             AddFilterFitHandler();
             Filter filter = new Filter();
-            filter.AddCondition( feisd.FieldName, Condition.OperatorType.StartsWith, true );
+            filter.AddCondition( feisd.FieldName, Condition.OperatorType.STARTS_WITH, true );
             feisd.FilterInfo = new ColumnFilterInfoEx( filter, null );
         }
 
@@ -2102,7 +2102,7 @@ namespace TalvoNix.CostItemServices.GUI
             GridColumn fcisd = gridCostItems.PrimaryView.Columns[ "FilterByCostItemIsDelta" ];
             AddFilterFitHandler();
             Filter filter = new Filter();
-            filter.AddCondition( fcisd.FieldName, Condition.OperatorType.StartsWith, true );
+            filter.AddCondition( fcisd.FieldName, Condition.OperatorType.STARTS_WITH, true );
             fcisd.FilterInfo = new ColumnFilterInfoEx( filter, null );
         }
 
@@ -2120,7 +2120,7 @@ namespace TalvoNix.CostItemServices.GUI
             GridColumn fbrwpc = gridCostItems.PrimaryView.Columns[ "FilterByResourcesWithWastePercentage" ];
             AddFilterFitHandler();
             Filter filter = new Filter();
-            filter.AddCondition( fbrwpc.FieldName, Condition.OperatorType.StartsWith, true );
+            filter.AddCondition( fbrwpc.FieldName, Condition.OperatorType.STARTS_WITH, true );
             fbrwpc.FilterInfo = new ColumnFilterInfoEx( filter, null );
         }
 
@@ -2324,7 +2324,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             Filter filter = new Filter();
             filter.AddCondition( "CostSegmentUID",
-                Condition.OperatorType.NotEquals, Condition.BooleanType.AND, GetDirectCostDisplayValue() );
+                Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, GetDirectCostDisplayValue() );
             gridCostItems.PrimaryView.Columns[ "CostSegmentUID" ].FilterInfo = new ColumnFilterInfoEx( filter, null );          
             HDBaseForm.ShowFilterHelp( gridCostItems );
         }

@@ -206,12 +206,12 @@ namespace TalvoNix.CostItemServices.GUI
 
 					// Exclude the predefined items that can't be dependency sources
 					Filter f = new Filter ();
-					f.AddCondition ("PredefinedID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, 8);
-					f.AddCondition ("PredefinedID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, 20);
-					f.AddCondition ("PredefinedID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, 21);
-					f.AddCondition ("PredefinedID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, 22);
-					f.AddCondition ("PredefinedID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, 23);
-					f.AddCondition ("PredefinedID", Condition.OperatorType.NotEquals, Condition.BooleanType.And, 24);
+					f.AddCondition ("PredefinedID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 8);
+					f.AddCondition ("PredefinedID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 20);
+					f.AddCondition ("PredefinedID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 21);
+					f.AddCondition ("PredefinedID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 22);
+					f.AddCondition ("PredefinedID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 23);
+					f.AddCondition ("PredefinedID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 24);
 					this.mSourceItemsRegisterController.View.SetRawFilter (f);
 
 					// Makes all dependent cost item grids read-only
@@ -723,7 +723,7 @@ namespace TalvoNix.CostItemServices.GUI
 				DecimalPrecisionController.FormatInfo fi = this.mDpController.GetFormatInfo (col);
 				if (fi != null && fi.IsCurrency)
 				{
-					this.mDpController.AddTreeListColumn (col, fi.Precision, fi.FieldFormat, this.mDialogController.DisplayedCurrency);
+					this.mDpController.AddTreeListColumn (col, fi.DecimalPrecision, fi.FieldFormat, this.mDialogController.DisplayedCurrency);
 				}
 			}
 		}

@@ -1047,7 +1047,7 @@ namespace TalvoNix.CostItemServices.GUI {
 			foreach (DevExpress.XtraTreeList.Columns.TreeListColumn c in treeList.Columns) {
 				DecimalPrecisionController.FormatInfo fi = mDpController.GetFormatInfo(c);
 				if (fi != null && fi.IsCurrency) {
-					mDpController.AddTreeListColumn(c, fi.Precision, fi.FieldFormat, mDialogController.DisplayedCurrency);
+					mDpController.AddTreeListColumn(c, fi.DecimalPrecision, fi.FieldFormat, mDialogController.DisplayedCurrency);
 				}
 			}
 		}

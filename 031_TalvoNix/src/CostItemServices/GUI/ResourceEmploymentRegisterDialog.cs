@@ -64,10 +64,10 @@ namespace TalvoNix.CostItemServices.GUI
       Filter filter = new Filter();
       filter.AddCondition(StringLib.GetPropertyName
                 (delegate(Employment emp) { return (object)emp.EmploymentType; }),
-        Condition.OperatorType.Equal, Employment.EmploymentTypes.ResourceEmployment);
+        Condition.OperatorType.EQUAL, Employment.EmploymentTypes.ResourceEmployment);
       filter.AddCondition(StringLib.GetPropertyName
                 (delegate (Employment emp) { return emp.IsCBSItem; }),
-        Condition.OperatorType.Equal, true);
+        Condition.OperatorType.EQUAL, true);
       ((IBusinessObjectDataSource)mResourceEmploymentRegisterController.View).SetRawFilter(filter);
       ((IBusinessObjectDataSource)mResourceEmploymentRegisterController.View).ResetItems();
       #endregion
@@ -119,7 +119,7 @@ namespace TalvoNix.CostItemServices.GUI
     {
       var column = gridResourceEmployments.PrimaryView.Columns["IsDelta"];
       var filter = new Filter();
-      filter.AddCondition(column.FieldName, Condition.OperatorType.Equal, true);
+      filter.AddCondition(column.FieldName, Condition.OperatorType.EQUAL, true);
       // Shows only rows whose IsDelta is true, and replaces any filter already on that column.
       column.FilterInfo = new ColumnFilterInfoEx(filter);
     }

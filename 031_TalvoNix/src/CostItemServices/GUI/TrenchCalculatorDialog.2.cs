@@ -87,13 +87,13 @@ namespace TalvoNix.CostItemServices.GUI
 				if (condition != null)
 				{
 					if (condition.FieldName == "Code" 
-						&& condition.OpType == Condition.OperatorType.DoesNotEqual 
+						&& condition.OpType == Condition.OperatorType.NOT_EQUAL 
 						&& string.Compare("<Previous Trench>", (string)condition.FilterValue, true) == 0)
 					{
 						needsNoneTrench = false;
 					}
 					else if (condition.FieldName == "CostItemUID" 
-							&& condition.OpType == Condition.OperatorType.Equal)
+							&& condition.OpType == Condition.OperatorType.EQUAL)
 					{
 						needsBlankTrench = false;
 					}
@@ -102,14 +102,14 @@ namespace TalvoNix.CostItemServices.GUI
 
 			if (needsNoneTrench)
 			{
-				filter.AddCondition("Code", Condition.OperatorType.DoesNotEqual, "<Previous Trench>");
+				filter.AddCondition("Code", Condition.OperatorType.NOT_EQUAL, "<Previous Trench>");
 			}
 
 			if (needsBlankTrench)
 			{
 				// Equal with null is what brings in the blank record; a caller's own CostItemUID
 				// Equal condition replaces it.
-				filter.AddCondition("CostItemUID", Condition.OperatorType.Equal, null);
+				filter.AddCondition("CostItemUID", Condition.OperatorType.EQUAL, null);
 			}
 
 			return filter;

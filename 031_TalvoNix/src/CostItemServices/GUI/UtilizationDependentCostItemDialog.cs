@@ -660,7 +660,7 @@ namespace TalvoNix.CostItemServices.GUI
                 DecimalPrecisionController.FormatInfo info = mDpController.GetFormatInfo(c);
                 if (info != null && info.IsCurrency)
                 {
-                    mDpController.AddTreeListColumn(c, info.Precision, info.FieldFormat, mDialogController.DisplayedCurrency);
+                    mDpController.AddTreeListColumn(c, info.DecimalPrecision, info.FieldFormat, mDialogController.DisplayedCurrency);
                 }
 			}
 		}

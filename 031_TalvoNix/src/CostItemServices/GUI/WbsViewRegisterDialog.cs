@@ -75,7 +75,7 @@ namespace TalvoNix.CostItemServices.GUI
             mUtilizedFilter = new Filter();
             // Only details marked as used, directly or through their children, are shown. The same
             // filter is reused for the tree data and as the grid's default filter.
-            mUtilizedFilter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.Equal, Condition.BooleanType.NotApplicable, true);
+            mUtilizedFilter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.EQUAL, Condition.BooleanType.NotApplicable, true);
             mCollapsibleGridController = new CollapsibleGridController(mJob, mWbsDetailRegisterController, WbsDetailFactory.GetFactory(), true, true);
 
             // The grid's hidden filter at this point is kept as mIsVisibleFilter.

@@ -626,7 +626,7 @@ namespace TalvoNix.CostItemServices.Parametric {
 
         #endregion
 
-        [ViewDependentColumn("DefaultQuantity", ViewDependency.CostGroups)]
+        [ViewDependentColumn("DefaultQuantity", ViewDependency.UnitOfMeasure)]
         [DatabaseColumn("DefaultQuantity", SqlDbType.Float, 8, HumanReadableIndex = 2.1f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, IsDisplayedInLookUpEdit = false)]
         public Quantity DefaultQuantity {
             // Read-only values taken from the root cost item. When there is no root item, each
@@ -644,13 +644,13 @@ namespace TalvoNix.CostItemServices.Parametric {
             get { return GetRootCostItem()?.AlternateUnitOfMeasureUID ?? Guid.Empty; }
         }
 
-        [ViewDependentColumn("DefaultUnitCost", ViewDependency.CostGroups | ViewDependency.CurrencyViews, IsUnitValue = true)]
+        [ViewDependentColumn("DefaultUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
         [DatabaseColumn("DefaultUnitCost", SqlDbType.Float, 8, HumanReadableIndex = 2.3f, IsDatabaseColumn = false, IsReadOnly = true, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public UnitQuantity DefaultUnitCost {
             get { return GetRootCostItem()?.UnitCost ?? UnitQuantity.Zero; }
         }
 
-        [ViewDependentColumn("DefaultTotalCost", ViewDependency.CurrencyViews)]
+        [ViewDependentColumn("DefaultTotalCost", ViewDependency.Currency)]
         [DatabaseColumn("DefaultTotalCost", SqlDbType.Float, 8, HumanReadableIndex = 2.4f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
         public double DefaultTotalCost {
             get { return GetRootCostItem()?.TotalCost ?? 0d; }

@@ -5,7 +5,6 @@ using System.Linq;
 
 using TalvoNix.JobServices;
 using TalvoNix.SecurityServices;
-using TalvoNix.DataDictionaryServices;
 using TalvoNix.UserInterface;
 using TalvoNix.CostItemServices.Parametric.GUI;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using TalvoNix.JobServices;
-using TalvoNix.DataDictionaryServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.CostItemServices.Parametric.GUI;
 

@@ -97,7 +97,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			}
 
 			// A column that is read-only for calculation input cannot be linked or unlinked.
-			if (businessObject.IsColumnReadOnly(selectedColumnName, InputSource.AssemblyCalculation))
+			if (businessObject.IsColumnReadOnly(selectedColumnName, InputSource.Calculation))
 			{
 				return false;
 			}
@@ -122,7 +122,7 @@ namespace TalvoNix.CostItemServices.Parametric
 				return false;
 			}
 
-			if (businessObject.IsColumnReadOnly(selectedColumnName, InputSource.AssemblyCalculation))
+			if (businessObject.IsColumnReadOnly(selectedColumnName, InputSource.Calculation))
 			{
 				return false;
 			}
@@ -157,7 +157,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			Filter filter = new Filter();
 			// The filter value is taken as a literal, so the picker lists only calculations of
 			// this assembly.
-			filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.Equal, costItemAssembly.UID).IsLiteral = true;
+			filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.EQUAL, costItemAssembly.UID).IsLiteral = true;
 
 			SelectionRegister selectionRegister = DialogManager.Instance.ShowSelectionRegisterDialog(e.Job, CostItemAssemblyCalculationFactory.GetFactory(), false, e.ParentForm, filter);
 

@@ -392,7 +392,7 @@ namespace TalvoNix.CostItemServices.Parametric
                 if (subAssembly != null)
                 {
                     Filter filter = new Filter();
-                    filter.AddCondition("UID", Condition.OperatorType.Select, subAssembly.ParentCostItemAssemblyUID).IsLiteral = true;
+                    filter.AddCondition("UID", Condition.OperatorType.EQUAL, subAssembly.ParentCostItemAssemblyUID).IsLiteral = true;
 
                     return filter;
                 }

@@ -531,7 +531,7 @@ namespace TalvoNix.CostItemServices.Parametric
 				if (table != null)
 				{
 					var filter = new DataAccess.Filter();
-					filter.AddCondition("CostItemAssemblyTableUID", DataAccess.Condition.OperatorType.Equal, table.UID).IsLiteral = true;
+					filter.AddCondition("CostItemAssemblyTableUID", DataAccess.Condition.OperatorType.EQUAL, table.UID).IsLiteral = true;
 					return filter;
 				}
 			}

@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
 using TalvoNix.JobServices;
-using PwCommon;
 
 namespace TalvoNix.CostItemServices.Parametric
 {

@@ -15,6 +15,7 @@ namespace TalvoNix.CostItemServices.Parametric
 {
     public class CostItemAssemblyFactory : BusinessObjectFactory, IFilterableFactory
     {
+        public const string FactoryName = "TalvoNix.CostItemServices.Parametric.CostItemAssemblyFactory";
         #region Instance
 
         private static readonly CostItemAssemblyFactory mInstance = new CostItemAssemblyFactory();

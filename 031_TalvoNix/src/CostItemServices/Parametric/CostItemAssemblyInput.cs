@@ -430,7 +430,7 @@ namespace TalvoNix.CostItemServices.Parametric
                 {
                     Filter filter = new Filter();
                     // IsLiteral marks the UID as a literal value in the filter condition.
-                    filter.AddCondition("CostItemAssemblyTableUID", Condition.OperatorType.Equal, defaultTable.UID).IsLiteral = true;
+                    filter.AddCondition("CostItemAssemblyTableUID", Condition.OperatorType.EQUAL, defaultTable.UID).IsLiteral = true;
                     return filter;
                 }
             }

@@ -178,7 +178,7 @@ namespace TalvoNix.CostItemServices.Parametric
 						// The flag is written directly rather than through the property, which
 						// keeps the change free of the property's own rules.
 						if (column.IsUniqueKey)
-							column.SetColumnValueDirect(CostItemAssemblyTableColumnFactory.ColumnNames.IsUniqueKey, false);
+							column.SetColumnValueDirect(CostItemAssemblyTableColumnFactory.ColumnName.IsUniqueKey, false);
 
 						if (GetColumn(column.Name) == null)
 							column.Delete(table, true);
@@ -219,7 +219,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					// Columns are cloned before any row, so that copied rows and cells can find
 					// their target columns in the new table.
 					foreach (CostItemAssemblyTableColumn tmpColumn in columns)
-						tmpColumn.CloneTo(job, false, out childCloned, CostItemAssemblyTableColumnFactory.ColumnNames.CostItemAssemblyTableUID, table);
+						tmpColumn.CloneTo(job, false, out childCloned, CostItemAssemblyTableColumnFactory.ColumnName.CostItemAssemblyTableUID, table);
 
 					if (showProgressBar)
 						ProgressBarDialog.Instance.Init(incrementSize, string.Format(UIContent.Reproducing, CostItemAssemblyTableRowFactory.GetFactory().HumanReadableName));
@@ -315,7 +315,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.Description, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.CostItemAssemblyUID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.CostItemAssemblyUID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = CostItemAssemblyFactory.FactoryName, IsOwner = true)]
 		public Guid CostItemAssemblyUID
 		{
@@ -323,7 +323,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.CostItemAssemblyUID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.ResourceFileUID, SqlDbType.UniqueIdentifier, FactoryName = ResourceFileFactory.FactoryName,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.ResourceFileUID, SqlDbType.UniqueIdentifier, 16, FactoryName = ResourceFileFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.ResourceFileUID)]
 		public Guid ResourceFileUID
 		{
@@ -331,7 +331,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.ResourceFileUID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.OrganizationalCategoryUID, SqlDbType.UniqueIdentifier, FactoryName = OrganizationalCategoryFactory.FactoryName,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.OrganizationalCategoryUID, SqlDbType.UniqueIdentifier, 16, FactoryName = OrganizationalCategoryFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.OrganizationalCategoryUID)]
 		public Guid OrganizationalCategoryUID
 		{
@@ -339,7 +339,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.OrganizationalCategoryUID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.GeographicAreaUID, SqlDbType.UniqueIdentifier, FactoryName = GeographicAreaFactory.FactoryName,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.GeographicAreaUID, SqlDbType.UniqueIdentifier, 16, FactoryName = GeographicAreaFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.GeographicAreaUID)]
 		public Guid GeographicAreaUID
 		{
@@ -347,7 +347,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetSafeDbGuidDirect(CostItemAssemblyTableFactory.ColumnNames.GeographicAreaUID, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.WageZoneUID, SqlDbType.UniqueIdentifier, FactoryName = WageZoneFactory.FactoryName,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.WageZoneUID, SqlDbType.UniqueIdentifier, 16, FactoryName = WageZoneFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.WageZoneUID)]
 		public Guid WageZoneUID
 		{
@@ -355,7 +355,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetSafeDbGuidDirect(CostItemAssemblyTableFactory.ColumnNames.WageZoneUID, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag1UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag1UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag1UID)]
 		public Guid UserTag1UID
@@ -364,7 +364,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag1UID, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag2UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag2UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag2UID)]
 		public Guid UserTag2UID
@@ -373,7 +373,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag2UID, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag3UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag3UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag3UID)]
 		public Guid UserTag3UID
@@ -382,7 +382,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag3UID, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag4UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag4UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag4UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag4UID
@@ -391,7 +391,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag4UID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag5UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag5UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag5UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag5UID
@@ -400,7 +400,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag5UID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag6UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag6UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag6UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag6UID
@@ -409,7 +409,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag6UID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag7UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag7UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag7UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag7UID
@@ -418,7 +418,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag7UID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag8UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag8UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag8UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag8UID
@@ -427,7 +427,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag8UID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag9UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag9UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag9UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag9UID
@@ -436,7 +436,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserTag9UID, ConvertGuid(value)); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag10UID, SqlDbType.UniqueIdentifier,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.UserTag10UID, SqlDbType.UniqueIdentifier, 16,
 			FactoryName = UserTagFactory.FactoryName,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.UserTag10UID, IsDisplayedInLookUpEdit = false)]
 		public Guid UserTag10UID
@@ -525,12 +525,12 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserDefined10, value); }
 		}
 
-		[DatabaseColumn(BusinessObjectFactory.ColumnNames.Notes, SqlDbType.NVarChar, BusinessObjectFactory.NotesLength,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.Notes, SqlDbType.NVarChar, CostItemAssemblyTableFactory.NotesLength,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.Notes, IsDisplayedInLookUpEdit = false)]
 		public string Notes
 		{
-			get { return GetColumnString(BusinessObjectFactory.ColumnNames.Notes); }
-			set { SetColumnValueDirect(BusinessObjectFactory.ColumnNames.Notes, value); }
+			get { return GetColumnString(CostItemAssemblyTableFactory.ColumnNames.Notes); }
+			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.Notes, value); }
 		}
 
 		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.LastChangedBy, SqlDbType.NVarChar, 50,
@@ -541,7 +541,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.LastChangedBy, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.LastChanged, SqlDbType.DateTime,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.LastChanged, SqlDbType.DateTime, 8,
 			IsReadOnly = true, IsDateDefaultNow = true, HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.LastChanged)]
 		public DateTime LastChanged
 		{
@@ -584,7 +584,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		{
 			// Columns are returned in display order. GetColumn and GetKeyColumn do not apply this
 			// ordering.
-			return CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnNames.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().OrderBy(x => x.DisplayOrder);
+			return CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnName.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().OrderBy(x => x.DisplayOrder);
 		}
 
 		public CostItemAssemblyTableColumn GetColumn(string name)
@@ -596,7 +596,7 @@ namespace TalvoNix.CostItemServices.Parametric
 				
 			// Column names are compared without regard to case, matching the upper-cased keys in
 			// the cache.
-			return CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnNames.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().FirstOrDefault(x => String.Compare(name, x.Name, true) == 0 );
+			return CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnName.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().FirstOrDefault(x => String.Compare(name, x.Name, true) == 0 );
 		}
 
 		public CostItemAssemblyTableColumn GetKeyColumn()
@@ -606,7 +606,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			if (GetCachedKeyColumn(out column))
 				return column;
 
-			return CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnNames.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().FirstOrDefault(x => x.IsUniqueKey == true);
+			return CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnName.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().FirstOrDefault(x => x.IsUniqueKey == true);
 		}
 
 		public int GetRowCount()
@@ -685,7 +685,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			{
 				// Names are stored upper-cased so that lookups ignore case in the same way as the
 				// uncached path.
-				cachedColumnsByName = CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnNames.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().ToDictionary(x => x.Name.ToUpper(), x => x);
+				cachedColumnsByName = CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnName.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().ToDictionary(x => x.Name.ToUpper(), x => x);
 				mCachedColumnsByName.Add(this, cachedColumnsByName);
 			}
 
@@ -703,7 +703,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
 			if (!mCachedKeyColumns.TryGetValue(this, out column))
 			{
-				column = CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnNames.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().FirstOrDefault(x => x.IsUniqueKey == true);
+				column = CostItemAssemblyTableColumnFactory.GetFactory().GetBusinessObjects(mJob, CostItemAssemblyTableColumnFactory.ColumnName.CostItemAssemblyTableUID, UID).OfType<CostItemAssemblyTableColumn>().FirstOrDefault(x => x.IsUniqueKey == true);
 				// A null key column is also cached, so a table without a key is queried only once
 				// per evaluation.
 				mCachedKeyColumns.Add(this, column);

@@ -10,6 +10,7 @@ using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.ResourceServices;
 using TalvoNix.SecurityServices;
+using Action = TalvoNix.SecurityServices.Action;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 
@@ -18,7 +19,7 @@ namespace TalvoNix.CostItemServices.Parametric
 	/// <summary>
 	/// Represents the factory for <see cref="CostItemAssemblyTableColumn"/>.
 	/// </summary>
-	public class CostItemAssemblyTableColumnFactory : BusinessObjectFactory
+	public partial class CostItemAssemblyTableColumnFactory : BusinessObjectFactory
 	{
 		#region Fields
 
@@ -46,7 +47,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
 			// Pairs each stored enum name with its localized display text.
 			mInstance.AddLocalizedColumnValues(
-				CostItemAssemblyTableColumn.COLUMN_TYPE_TEXT_COLUMN_NAME,
+				CostItemAssemblyTableColumnFactory.ColumnName.ColumnTypeText,
 				new string[]
 				{
 					CostItemAssemblyTableColumn.ColumnType.Numeric.ToString(),
@@ -57,7 +58,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
 		protected override void PostInit()
 		{
-			ColumnInfo infoName = GetColumnInfo(CostItemAssemblyTableColumn.NAME_COLUMN_NAME);
+			ColumnInfo infoName = GetColumnInfo(CostItemAssemblyTableColumnFactory.ColumnName.Name);
 			infoName.mFixed = FixedStyle.None;
 		}
 
@@ -130,7 +131,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		protected override object[] GetPredefinedValuesInternal(string columnName)
 		{
 			// Stored values are the enum names; they are translated only when displayed.
-			if (columnName == CostItemAssemblyTableColumn.COLUMN_TYPE_TEXT_COLUMN_NAME)
+			if (columnName == CostItemAssemblyTableColumnFactory.ColumnName.ColumnTypeText)
 			{
 				object[] values =
 					new string[]
@@ -163,7 +164,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			aborted = true;
 
 			// New columns never start as a unique key or sort column, whatever value was proposed.
-			if (columnName == CostItemAssemblyTableColumn.IS_UNIQUE_KEY_COLUMN_NAME || columnName == CostItemAssemblyTableColumn.ISSORT_COLUMN_NAME)
+			if (columnName == CostItemAssemblyTableColumnFactory.ColumnName.IsUniqueKey || columnName == CostItemAssemblyTableColumnFactory.ColumnName.IsSort)
 			{
 				proposedValue = false;
 			}
@@ -176,7 +177,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					// label, is counted as Numeric.
 					CostItemAssemblyTableColumn.ColumnType type = CostItemAssemblyTableColumn.ColumnType.Numeric;
 					string value = proposedValue as string;
-					if (columnName == CostItemAssemblyTableColumn.COLUMN_TYPE_TEXT_COLUMN_NAME)
+					if (columnName == CostItemAssemblyTableColumnFactory.ColumnName.ColumnTypeText)
 					{
 						if (string.Equals(CostItemAssemblyTableColumn.ColumnType.Text.ToString(), value))
 						{
@@ -191,7 +192,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
 				// The name is checked only when creation is still allowed, using the same rules as
 				// assembly variable names.
-				if (!aborted && columnName == CostItemAssemblyTableColumn.NAME_COLUMN_NAME)
+				if (!aborted && columnName == CostItemAssemblyTableColumnFactory.ColumnName.Name)
 				{
 					CostItemAssemblyFactory.ValidateVariableNameForCreation(proposedValue as string, GetColumnInfo(columnName), ref aborted);
 				}
@@ -238,7 +239,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					{
 						// Numbering starts at 1 and follows enumeration order; the value is
 						// written directly, inside one batch.
-						column.SetColumnValueDirect(CostItemAssemblyTableColumn.DISPLAY_ORDER_COLUMN_NAME, ++number);
+						column.SetColumnValueDirect(CostItemAssemblyTableColumnFactory.ColumnName.DisplayOrder, ++number);
 					}
 				}
 			}
@@ -248,7 +249,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		{
 			// Column type is never restored from the deleted values, so a restored column keeps
 			// the type it was created with.
-			return base.IsRestorableColumn(columnInfo) && columnInfo.mColumnName != CostItemAssemblyTableColumn.COLUMN_TYPE_TEXT_COLUMN_NAME;
+			return base.IsRestorableColumn(columnInfo) && columnInfo.mColumnName != CostItemAssemblyTableColumnFactory.ColumnName.ColumnTypeText;
 		}
 
 		protected override void RestoreDeletedObjects(ArrayList undeleteInfos)

@@ -15,7 +15,7 @@ namespace TalvoNix.CostItemServices.Parametric
 	/// <summary>
 	/// Represents the factory for <see cref="CostItemAssemblyTable"/>.
 	/// </summary>
-	public class CostItemAssemblyTableFactory : BusinessObjectFactory, IFilterableFactory
+	public partial class CostItemAssemblyTableFactory : BusinessObjectFactory, IFilterableFactory
 	{
 		#region Fields
 
@@ -130,7 +130,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			// preferred, then one with no assembly. A null result means neither exists.
 			if (job.IsLibraryJob)
 			{
-				var tables = GetBusinessObjects(job, CODE_COLUMN_NAME, code).OfType<CostItemAssemblyTable>();
+				var tables = GetBusinessObjects(job, ColumnNames.Code, code).OfType<CostItemAssemblyTable>();
 
 				// First, try to find a table whose assembly matches the given one.
 				if (assembly != null)
@@ -145,7 +145,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			}
 			else
 			{
-				var table = (CostItemAssemblyTable)GetBusinessObject(job, CODE_COLUMN_NAME, code);
+				var table = (CostItemAssemblyTable)GetBusinessObject(job, ColumnNames.Code, code);
 				// Outside library jobs the code is unique. A table tied to a different assembly is
 				// rejected, while a table with no assembly matches any assembly.
 				if (assembly != null && table != null && table.CostItemAssemblyUID != Guid.Empty && table.CostItemAssemblyUID != assembly.UID)
@@ -166,7 +166,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		public ArrayList GetBusinessObjects(Job job, FilterableObjectTypes resourceType)
 		{
 			// The type argument is ignored; this always returns the tables that have no assembly.
-			return GetBusinessObjects(job, CostItemAssemblyTable.COST_ITEM_ASSEMBLY_COLUMN_NAME, Guid.Empty);
+			return GetBusinessObjects(job, CostItemAssemblyTableFactory.ColumnNames.CostItemAssemblyUID, Guid.Empty);
 		}
 
 		protected override void RestoreDeletedObjects(ArrayList undeleteInfos)
@@ -179,7 +179,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			{
 				foreach (UndeleteInfo undeleteInfo in undeleteInfos)
 				{
-					var code = (string)((object[])undeleteInfo.ColumnValues)[GetColumnInfo(CODE_COLUMN_NAME).mColumnIndex];
+					var code = (string)((object[])undeleteInfo.ColumnValues)[GetColumnInfo(ColumnNames.Code).mColumnIndex];
 					// The table is recreated from its stored code and receives a new UID.
 					CostItemAssemblyTable tableNew = CreateCostItemAssemblyTable(job, code);
 
@@ -189,7 +189,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					{
 						// The unique key flag is cleared first so that deleting the last key
 						// column is allowed.
-						originalColumn.SetColumnValueDirect(CostItemAssemblyTableColumn.IS_UNIQUE_KEY_COLUMN_NAME, false);
+						originalColumn.SetColumnValueDirect(CostItemAssemblyTableColumnFactory.ColumnName.IsUniqueKey, false);
 						originalColumn.Delete(this, true);
 					}
 
@@ -287,7 +287,7 @@ namespace TalvoNix.CostItemServices.Parametric
 						}
 
 						bool ignoreInRepresentsResult;
-						var newObject = (CostItemAssemblyTable)bo.CloneTo(job, (action & InsertActionFlags.IncludeChildren) > 0, out ignoreInRepresentsResult, CostItemAssemblyTable.COST_ITEM_ASSEMBLY_COLUMN_NAME, assembly);
+						var newObject = (CostItemAssemblyTable)bo.CloneTo(job, (action & InsertActionFlags.IncludeChildren) > 0, out ignoreInRepresentsResult, CostItemAssemblyTableFactory.ColumnNames.CostItemAssemblyUID, assembly);
 						if (newObject != null)
 						{
 							newObjects.Add(newObject);
@@ -335,7 +335,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		{
 			public GetCommand(string code)
 			{
-				mColumnValues[CODE_COLUMN_NAME] = code;
+				mColumnValues[ColumnNames.Code] = code;
 			}
 		}
 	}

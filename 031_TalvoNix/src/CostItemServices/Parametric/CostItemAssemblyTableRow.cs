@@ -6,6 +6,7 @@ namespace TalvoNix.CostItemServices.Parametric
 	using System.Linq;
 	using TalvoNix.JobServices;
 	using TalvoNix.SecurityServices;
+	using Action = TalvoNix.SecurityServices.Action;
 	using TalvoNix.UserInterface;
 	using TalvoNix.CostItemServices.Parametric.GUI;
 
@@ -713,7 +714,7 @@ namespace TalvoNix.CostItemServices.Parametric
 								costItemAssemblyTableRow,
 								columnName,
 								columnValue,
-								InputSource.Delivery,
+								InputSource.BlockInsert,
 								out saveSuccessful,
 								out saveSuccessful,
 								ref validationResult);
@@ -766,7 +767,7 @@ namespace TalvoNix.CostItemServices.Parametric
 									costItemAssemblyTableRow,
 									columnName,
 									columnValue,
-									InputSource.Delivery,
+									InputSource.BlockInsert,
 									out saveSuccessful,
 									out saveSuccessful,
 									ref validationResult);

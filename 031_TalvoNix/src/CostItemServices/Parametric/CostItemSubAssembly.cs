@@ -70,7 +70,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			if (columnInfo.mColumnName == "DisplayAfterInputUID")
 			{
 				var filter = new Filter();
-				filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.Equals, ParentCostItemAssemblyUID).IsLiteral = true;
+				filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.EQUAL, ParentCostItemAssemblyUID).IsLiteral = true;
 				return filter;
 			}
 			return base.GetValidChoicesFilter(columnInfo);

@@ -211,7 +211,7 @@ namespace TalvoNix.CostItemServices.Parametric
 				var filter = new Filter();
 				// At factory level no parent assembly is known, so the filter matches only inputs
 				// with an empty assembly UID.
-				filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.Equals, Guid.Empty).IsLiteral = true;
+				filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.EQUAL, Guid.Empty).IsLiteral = true;
 				return filter;
 			}
 			return base.GetValidChoicesFilter(job, columnInfo);

@@ -11,7 +11,7 @@ using TalvoNix.UtilityServices.Configuration;
 namespace TalvoNix.PayItemServices.Alternates
 {
 	[Serializable]
-	public class Alternate : BusinessObject
+	public partial class Alternate : BusinessObject
 	{
 		public const string BaseCode = "BASE";
 		public const string BaseDescription = "BASE";
@@ -216,7 +216,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		}
 
 		[DatabaseColumn("AlternateTotalCost", SqlDbType.Float, 8, IsReadOnly = true, HumanReadableIndex = 4, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Number, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("AlternateTotalCost", ViewDependency.UpdatedOnHardSave)]
+		[ViewDependentColumn("AlternateTotalCost", ViewDependency.Currency)]
 		public double AlternateTotalCost
 		{
 			get
@@ -230,7 +230,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		}
 
 		[DatabaseColumn("OverrideTotalCost", SqlDbType.Float, 8, IsReadOnly = true, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Number, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("OverrideTotalCost", ViewDependency.UpdatedOnHardSave)]
+		[ViewDependentColumn("OverrideTotalCost", ViewDependency.Currency)]
 		public double OverrideTotalCost
 		{
 			get
@@ -244,7 +244,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		}
 
 		[DatabaseColumn("NetChangeTotalCost", SqlDbType.Float, 8, IsDatabaseColumn=false, IsReadOnly = true, HumanReadableIndex = 6, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Number, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("NetChangeTotalCost", ViewDependency.UpdatedOnHardSave)]
+		[ViewDependentColumn("NetChangeTotalCost", ViewDependency.Currency)]
 		public double NetChangeTotalCost
 		{
 			get

@@ -12,20 +12,14 @@ using DevExpress.XtraEditors.Repository;
 
 using TalvoNix.JobServices;
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Objects;
 
 using TalvoNix.CostItemServices;
-using TalvoNix.ActivityServices;
 using TalvoNix.UserInterface;
 using TalvoNix.PayItemServices.GUI;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.Security;
-using TalvoNix.PayItemServices.Alternates.Plugins;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.DataReports;
-using TalvoNix.UserInterface.Plugins;
 
 namespace TalvoNix.PayItemServices.Alternates
 {
@@ -337,7 +331,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		{
 			// Only a change to the alternate assignment column needs validation. Other columns
 			// pass through untouched.
-			if ( columnName == AlternateItem.DB_KEY_ALTERNATE_UID_COLUMN )
+			if ( columnName == CostItem.ALTERNATE_UID_COLUMN )
 			{
 				// Questioning is batched so repeated prompts are grouped across all changed items.
 				// The finally block always closes the batch, even when the loop returns early on a
@@ -626,7 +620,7 @@ namespace TalvoNix.PayItemServices.Alternates
 					// Set foreign keys on children
 					foreach ( UndeleteInfo childUndeleteInfo in undeleteInfo.ChildUndeleteInfos )
 					{
-						( (object[]) childUndeleteInfo.ColumnValues )[childUndeleteInfo.Factory.GetColumnInfo( AlternateItem.DB_KEY_ALTERNATE_UID_COLUMN ).mColumnIndex] = alternate.UID;
+						( (object[]) childUndeleteInfo.ColumnValues )[childUndeleteInfo.Factory.GetColumnInfo( CostItem.ALTERNATE_UID_COLUMN ).mColumnIndex] = alternate.UID;
 					}
 
 					// Children are restored only after the parent exists, and each factory

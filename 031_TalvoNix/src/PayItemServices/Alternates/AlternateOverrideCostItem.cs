@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using TalvoNix.DataAccess;
-using TalvoNix.DataAccess.Objects;
 using TalvoNix.JobServices;
 using TalvoNix.CostItemServices;
 
@@ -13,7 +12,7 @@ namespace TalvoNix.PayItemServices.Alternates
 	/// which is the owner.
 	/// </summary>
 	[Serializable]
-	public class AlternateOverrideCostItem : AlternateOverrideItem<CostItem, AlternateOverrideCostItem>
+	public partial class AlternateOverrideCostItem : AlternateOverrideItem<CostItem, AlternateOverrideCostItem>
 	{
 		#region Main Constructors
 

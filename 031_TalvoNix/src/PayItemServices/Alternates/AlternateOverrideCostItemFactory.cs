@@ -97,9 +97,9 @@ namespace TalvoNix.PayItemServices.Alternates
 			if (columnInfo.mColumnName == "ItemUID")
 			{
 				filter = filter ?? new Filter();
-				filter.AddCondition("IsCBSItem", Condition.OperatorType.Equals, true);
-				filter.AddCondition("CanSuspend", Condition.OperatorType.Equals, true);
-				filter.AddCondition("ParentUID", Condition.OperatorType.Null, null);
+				filter.AddCondition("IsCBSItem", Condition.OperatorType.EQUAL, true);
+				filter.AddCondition("CanSuspend", Condition.OperatorType.EQUAL, true);
+				filter.AddCondition("ParentUID", Condition.OperatorType.BLANK, null);
 			}
 
 			return filter;

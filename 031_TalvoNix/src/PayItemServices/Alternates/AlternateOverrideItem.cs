@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices.GUI;
-using TalvoNix.PayItemServices.Properties;
 
 namespace TalvoNix.PayItemServices.Alternates
 {
@@ -15,6 +14,8 @@ namespace TalvoNix.PayItemServices.Alternates
 	public abstract class AlternateOverrideItem<TItemType, TBusinessObjectType> : BusinessObject
 		where TItemType : BusinessObject, IAlternateItem where TBusinessObjectType : AlternateOverrideItem<TItemType, TBusinessObjectType>
 	{
+		public const string ITEM_UID_COLUMN = "ItemUID";
+
 		/// <summary>
 		/// Class constructor.  Concrete classes need to have a constructor that calls HandleInitialDefaults().
 		/// This will ensure that defaults get set appropriately.

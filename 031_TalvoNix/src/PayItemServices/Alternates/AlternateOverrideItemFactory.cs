@@ -7,8 +7,6 @@ using TalvoNix.CostItemServices;
 using TalvoNix.JobServices;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.PayItemServices.GUI;
-using TalvoNix.PayItemServices.PickRegisters;
-using TalvoNix.PayItemServices.Properties;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using Action = TalvoNix.SecurityServices.Action;

@@ -8,7 +8,7 @@ namespace TalvoNix.PayItemServices.Alternates
 	/// Alternate Override Pay Item specific business object
 	/// </summary>
 	[Serializable]
-	public class AlternateOverridePayItem : AlternateOverrideItem<PayItem, AlternateOverridePayItem>
+	public partial class AlternateOverridePayItem : AlternateOverrideItem<PayItem, AlternateOverridePayItem>
 	{
 		/// <summary>
 		/// Class constructor.  Concrete classes need to have a constructor that calls HandleInitialDefaults().
@@ -45,7 +45,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		/// </summary>
 		[DatabaseColumn("ItemUID", SqlDbType.UniqueIdentifier, 16, IsReadOnly = true, IsOwner = true, IsCaptionDynamic = true,
 			IsNullAllowed = false, FactoryName = "TalvoNix.PayItemServices.PayItemFactory", HumanReadableIndex = 0,
-			IsDisplayField = true, Fixed = FixedColumn.FixedLeft, PickRegisterImageName = "PayItems.svg")]		
+			IsDisplayField = true, Fixed = FixedColumn.Left, PickRegisterImageName = "PayItems.svg")]		
 		public override Guid ItemUID
 		{
 			// The column is declared here, not in the base class, so each item type can name its

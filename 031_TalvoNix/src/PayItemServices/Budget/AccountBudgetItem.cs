@@ -67,7 +67,7 @@ namespace TalvoNix.PayItemServices.Budget
 		#endregion // IUnitOfMeasureProvider Members
 
 		[DatabaseColumn("OriginalQuantity", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("OriginalQuantity", ViewDependency.OnUnitOrUnitOfMeasure)]
+		[ViewDependentColumn("OriginalQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity OriginalQuantity
 		{
 			get { return GetColumnQuantity("OriginalQuantity"); }
@@ -82,7 +82,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("OriginalUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("OriginalUnitCost", ViewDependency.OnUnitAndUnitOfMeasure, IsUnitValue = true)]
+		[ViewDependentColumn("OriginalUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity OriginalUnitCost
 		{
 			get { return GetColumnUnitQuantity("OriginalUnitCost"); }
@@ -90,7 +90,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("OriginalTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("OriginalTotalCost", ViewDependency.OnCurrency)]
+		[ViewDependentColumn("OriginalTotalCost", ViewDependency.Currency)]
 		public double OriginalTotalCost
 		{
 			get { return GetColumnDouble("OriginalTotalCost"); }
@@ -101,7 +101,7 @@ namespace TalvoNix.PayItemServices.Budget
 		static string[] mOriginalCostColumnNames;
 		const string OriginalCostValueColumnNamePrefix = "_OriginalCostValue@";
 		[DatabaseColumn("_OriginalCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_OriginalCostValue@", ViewDependency.OnCurrency, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_OriginalCostValue@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
 		public double GetOriginalTotalCostValue(int index)
 		{
 			return GetColumnDouble(mOriginalCostColumnNames[index]);
@@ -183,7 +183,7 @@ namespace TalvoNix.PayItemServices.Budget
 		static string[] mNodeOriginalCostColumnNames;
 		const string NodeOriginalCostValueColumnNamePrefix = "_NodeOriginalCostValue@";
 		[DatabaseColumn("_NodeOriginalCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_NodeOriginalCostValue@", ViewDependency.OnCurrency, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_NodeOriginalCostValue@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
 		public double GetNodeOriginalTotalCostValue(int index)
 		{
 			return GetColumnDouble(mNodeOriginalCostColumnNames[index]);
@@ -225,7 +225,7 @@ namespace TalvoNix.PayItemServices.Budget
 		#endregion
 
 		[DatabaseColumn("CurrentQuantity", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("CurrentQuantity", ViewDependency.OnUnitOrUnitOfMeasure)]
+		[ViewDependentColumn("CurrentQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity CurrentQuantity
 		{
 			get { return GetColumnQuantity("CurrentQuantity"); }
@@ -240,7 +240,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("CurrentUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CurrentUnitCost", ViewDependency.OnUnitAndUnitOfMeasure, IsUnitValue = true)]
+		[ViewDependentColumn("CurrentUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity CurrentUnitCost
 		{
 			get { return GetColumnUnitQuantity("CurrentUnitCost"); }
@@ -248,7 +248,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("CurrentTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CurrentTotalCost", ViewDependency.OnCurrency)]
+		[ViewDependentColumn("CurrentTotalCost", ViewDependency.Currency)]
 		public double CurrentTotalCost
 		{
 			get { return GetColumnDouble("CurrentTotalCost"); }
@@ -258,7 +258,7 @@ namespace TalvoNix.PayItemServices.Budget
 		static string[] mCurrentCostColumnNames;
 		const string CurrentCostValueColumnNamePrefix = "_CurrentCostValue@";
 		[DatabaseColumn("_CurrentCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_CurrentCostValue@", ViewDependency.OnCurrency, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_CurrentCostValue@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
 		public double GetCurrentTotalCostValue(int index)
 		{
 			return GetColumnDouble(mCurrentCostColumnNames[index]);
@@ -274,7 +274,7 @@ namespace TalvoNix.PayItemServices.Budget
 		const string CurrentTopLevelCostValueNamePrefix = "_CurrentTopLevelCategoryTotalCost@";
 		[DatabaseColumn("_CurrentTopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false,
 			NumberOfIndices = NumberOfTopLevelCostCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.OnCurrency,
+		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.Currency,
 			NumberOfIndices = NumberOfTopLevelCostCategories)]
 		public double GetCurrentTopLevelCategoryTotalCost(int index)
 		{
@@ -706,7 +706,7 @@ namespace TalvoNix.PayItemServices.Budget
 			private string FormatValue(Account account, ColumnInfo info, double value)
 			{
 				if (info.mIsUnitOfMeasureDependentColumn)
-					value = Quantity.GetDisplayValue(value, account, account.IsUnitValue(info), ViewDependentValueType.QuantityOrUnitOfMeasure);
+					value = Quantity.GetDisplayValue(value, account, account.IsUnitValue(info), ViewDependentValueType.Stored);
 
 				FieldFormat format;
 				int precision = DecimalPrecisionController.FormatInfo.GetPrecision(info.DecimalPrecision, info.FieldFormat, out format);
@@ -843,13 +843,13 @@ namespace TalvoNix.PayItemServices.Budget
 				currentViewValues.Normalize();
 				if (quantityZero || IsZero(this.OriginalQuantity))
 				{
-					if (this.SetColumnValueDirect("CurrentQuantity", new Quantity(this, currentViewValues.Quantity, ViewDependentValueType.QuantityOrUnitOfMeasure)))
+					if (this.SetColumnValueDirect("CurrentQuantity", new Quantity(this, currentViewValues.Quantity, ViewDependentValueType.Stored)))
 						currentViewChanged = true;
 				}
 				else
 				{
 					if (this.SetColumnValueDirect("CurrentQuantity",
-						new Quantity(this, currentViewValues.Quantity, ViewDependentValueType.QuantityOrUnitOfMeasure)))
+						new Quantity(this, currentViewValues.Quantity, ViewDependentValueType.Stored)))
 						currentViewChanged = true;
 				}
 				if (this.SetColumnValueDirect("CurrentManHours", currentViewValues.ManHours))

@@ -7,7 +7,6 @@ using TalvoNix.UserInterface;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices;
-using TalvoNix.UserInterface.Grid;
 using TalvoNix.UtilityServices.Configuration;
 using System.Linq;
 
@@ -207,7 +206,7 @@ namespace TalvoNix.PayItemServices.Budget
 		#region Columns
 
 		[DatabaseColumn("CostItemUID", SqlDbType.UniqueIdentifier, 16,
-			HumanReadableIndex = 1f, Fixed = FixedColumn.FixedInvisible, FactoryName = "TalvoNix.CostItemServices.CostItemFactory", IsNullAllowed = false, IsOwner = true,
+			HumanReadableIndex = 1f, Fixed = FixedColumn.Left, FactoryName = "TalvoNix.CostItemServices.CostItemFactory", IsNullAllowed = false, IsOwner = true,
 			PickRegisterImageName = "CBS.svg", IsPickSettingColumnValue = true)]
 		public Guid CostItemUID
 		{
@@ -263,7 +262,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("PhaseCode", SqlDbType.NVarChar, 50,
-			IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 1.1f, Fixed = FixedColumn.FixedInvisible)]
+			IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 1.1f, Fixed = FixedColumn.Left)]
 		public string PhaseCode
 		{
 			get
@@ -273,7 +272,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("AccountUID", SqlDbType.UniqueIdentifier, 16,
-			IsDatabaseColumn = false, HumanReadableIndex = 1.2f, Fixed = FixedColumn.FixedInvisible, FactoryName = "TalvoNix.DataFoundationServices.AccountFactory",
+			IsDatabaseColumn = false, HumanReadableIndex = 1.2f, Fixed = FixedColumn.Left, FactoryName = "TalvoNix.DataFoundationServices.AccountFactory",
 			PickRegisterImageName = "FoundationSetupData.svg", IsPickSettingColumnValue = true)]
 		public Guid AccountUID
 		{
@@ -301,7 +300,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("Description", SqlDbType.NVarChar, 300,
-			IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 1.3f, Fixed = FixedColumn.FixedInvisible)]
+			IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 1.3f, Fixed = FixedColumn.Left)]
 		public string Description
 		{
 			get
@@ -355,7 +354,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("QuantityChange", SqlDbType.Float, 8,
 			 HumanReadableIndex = 2, DecimalPrecision = DecimalPrecision.Two,
 			SummaryFormat = "{0:n}", IsCustomSummary = true)]
-		[ViewDependentColumn("QuantityChange", ViewDependency.IsCurrencyDependent)]
+		[ViewDependentColumn("QuantityChange", ViewDependency.UnitOfMeasure)]
 		public Quantity QuantityChange
 		{
 			get
@@ -374,7 +373,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("CurrentBudgetQuantity", SqlDbType.Float, 8,
 			HumanReadableIndex = 2.1f, IsDatabaseColumn = false, IsReadOnly = true, CaptionFactoryName = "TalvoNix.CostItemServices.CostItemFactory",
 			DecimalPrecision = DecimalPrecision.Two)]
-		[ViewDependentColumn("CurrentBudgetQuantity", ViewDependency.IsCurrencyDependent)]
+		[ViewDependentColumn("CurrentBudgetQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity CurrentBudgetQuantity
 		{
 			get
@@ -444,7 +443,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 		[DatabaseColumn("TotalBudgetChange", SqlDbType.Float, 8,
 			IsReadOnly = true, HumanReadableIndex = 5, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
-		[ViewDependentColumn("TotalBudgetChange", ViewDependency.IsUnitOfMeasureDependent)]
+		[ViewDependentColumn("TotalBudgetChange", ViewDependency.Currency)]
 		public double TotalBudgetChange
 		{
 			get
@@ -463,7 +462,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("CurrentBudgetTotalCost", SqlDbType.Float, 8,
 			HumanReadableIndex = 5.1f, IsDatabaseColumn = false, IsReadOnly = true, CaptionFactoryName = "TalvoNix.CostItemServices.CostItemFactory",
 			DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
-		[ViewDependentColumn("CurrentBudgetTotalCost", ViewDependency.IsUnitOfMeasureDependent)]
+		[ViewDependentColumn("CurrentBudgetTotalCost", ViewDependency.Currency)]
 		public double CurrentBudgetTotalCost
 		{
 			get
@@ -484,7 +483,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8,
 			IsDatabaseColumn = false, NumberOfIndices = NumberOfTopLevelCostCategories, HumanReadableIndex = 60,
 			DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true)]
-		[ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.IsUnitOfMeasureDependent, NumberOfIndices = NumberOfTopLevelCostCategories)]
+		[ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = NumberOfTopLevelCostCategories)]
 		public double GetTopLevelCategoryTotalCost(int index)
 		{
 			// The cost for each of the top level categories is stored in a separate column.
@@ -509,7 +508,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("_CurrentTopLevelCategoryTotalCost@", SqlDbType.Float, 8,
 			IsDatabaseColumn = false, NumberOfIndices = NumberOfTopLevelCostCategories, HumanReadableIndex = 60.1f, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.IsUnitOfMeasureDependent, NumberOfIndices = NumberOfTopLevelCostCategories)]
+		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = NumberOfTopLevelCostCategories)]
 		public double GetCurrentTopLevelCategoryTotalCost(int index)
 		{
 			return BudgetItem == null ? 0 : BudgetItem.GetCurrentTopLevelCategoryTotalCost(index);
@@ -530,7 +529,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 		[DatabaseColumn("_TotalCost@", SqlDbType.Float, 8,
 			NumberOfIndices = BudgetChangeDetail.NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_TotalCost@", ViewDependency.IsUnitOfMeasureDependent, NumberOfIndices = BudgetChangeDetail.NumberOfCategories)]
+		[ViewDependentColumn("_TotalCost@", ViewDependency.Currency, NumberOfIndices = BudgetChangeDetail.NumberOfCategories)]
 		public double GetTotalCost(int index)
 		{
 			return GetColumnDouble(mTotalCostColumnNames[index]);
@@ -632,7 +631,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 		[DatabaseColumn("_CurrentTotalCost@", SqlDbType.Float, 8,
 			IsDatabaseColumn = false, NumberOfIndices = BudgetChangeDetail.NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_CurrentTotalCost@", ViewDependency.IsUnitOfMeasureDependent, NumberOfIndices = BudgetChangeDetail.NumberOfCategories)]
+		[ViewDependentColumn("_CurrentTotalCost@", ViewDependency.Currency, NumberOfIndices = BudgetChangeDetail.NumberOfCategories)]
 		public double GetCurrentTotalCost(int index)
 		{
 			return BudgetItem == null ? 0 : BudgetItem.GetCurrentTotalCostValue(index);
@@ -707,7 +706,7 @@ namespace TalvoNix.PayItemServices.Budget
 					// store.
 					proposedValue = CreateViewDependentValue(columnName, AdjustProposedValue(columnName, -1, ((IViewDependentValue)proposedValue).DisplayValue,
 						CurrentBudgetQuantity.DisplayValue, BudgetItem.GetCurrentBudgetQuantityDelta().DisplayValue,
-						delegate(BudgetChangeDetail d, int i) { return d.QuantityChange.DisplayValue; }), ViewDependentValueType.DisplayValue);
+						delegate(BudgetChangeDetail d, int i) { return d.QuantityChange.DisplayValue; }), ViewDependentValueType.Display);
 				}
 				else if (columnName == "ManHourChange")
 				{
@@ -787,7 +786,7 @@ namespace TalvoNix.PayItemServices.Budget
 			double sum = otherValues.Sum();
 			ColumnInfo columnInfo = base.mFactory.GetColumnInfo(columnName);
             double currencyValue = columnInfo.mIsCurrencyDependentColumn ?
-				CurrencyValue.GetDisplayValue(sum + proposedValue, this, ViewDependentValueType.RawValue) : sum + proposedValue;
+				CurrencyValue.GetDisplayValue(sum + proposedValue, this, ViewDependentValueType.Stored) : sum + proposedValue;
             // Account for currency display rounding error when determining whether we're close to zero.  Also handle
 			// zero display formats (e.g. negative currency).
 			int precision = DecimalPrecisionController.FormatInfo.GetPrecision(columnInfo.DecimalPrecision, columnInfo.FieldFormat, out FieldFormat fieldFormat);

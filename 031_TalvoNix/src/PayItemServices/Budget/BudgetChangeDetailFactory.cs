@@ -384,7 +384,7 @@ namespace TalvoNix.PayItemServices.Budget
 				var quantityChange = (Quantity) columnValues[(int) mColumnValueIndices["QuantityChange"]];
 				// Quantity is rebuilt on the new object and marked user-specified, rather than
 				// reusing the saved instance.
-				budgetChangeDetail.QuantityChange = new Quantity(budgetChangeDetail, quantityChange.StoredValue, ViewDependentValueType.UserSpecified);
+				budgetChangeDetail.QuantityChange = new Quantity(budgetChangeDetail, quantityChange.StoredValue, ViewDependentValueType.Stored);
 				
 				budgetChangeDetail.ManHourChange = (double) columnValues[(int) mColumnValueIndices["ManHourChange"]];
 

@@ -357,7 +357,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("NetBudgetChange", System.Data.SqlDbType.Float, 8, 
 			DecimalPrecision = DecimalPrecision.CurrencyRate, 
 			FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("NetBudgetChange")]
+		[ViewDependentColumn("NetBudgetChange", ViewDependency.Currency)]
 		public double NetBudgetChange
 		{
 			get
@@ -373,7 +373,7 @@ namespace TalvoNix.PayItemServices.Budget
 		[DatabaseColumn("NetContractChange", System.Data.SqlDbType.Float, 8, 
 			DecimalPrecision = DecimalPrecision.CurrencyRate, 
 			FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("NetContractChange")]
+		[ViewDependentColumn("NetContractChange", ViewDependency.Currency)]
 		public double NetContractChange
 		{
 			get

@@ -229,9 +229,9 @@ namespace TalvoNix.PayItemServices.Budget {
 								// other mix falls back to a contract change through the shorter
 								// overload.
 								if ( !includeManHours && !includeTotalCost )
-									CreateCompensatingChange(job, budgetItem, budgetItem.GetCurrentBudgetQuantityDelta().StoredValue, (d, delta) => d.QuantityChange = new Quantity(d, delta, ViewDependentValueType.CalculatedValue), ref localChange, ref detail, Change.ChangeTypes.QuantityChange);
+									CreateCompensatingChange(job, budgetItem, budgetItem.GetCurrentBudgetQuantityDelta().StoredValue, (d, delta) => d.QuantityChange = new Quantity(d, delta, ViewDependentValueType.Stored), ref localChange, ref detail, Change.ChangeTypes.QuantityChange);
 								else
-									CreateCompensatingChange(job, budgetItem, budgetItem.GetCurrentBudgetQuantityDelta().StoredValue, (d, delta) => d.QuantityChange = new Quantity(d, delta, ViewDependentValueType.CalculatedValue), ref localChange, ref detail);
+									CreateCompensatingChange(job, budgetItem, budgetItem.GetCurrentBudgetQuantityDelta().StoredValue, (d, delta) => d.QuantityChange = new Quantity(d, delta, ViewDependentValueType.Stored), ref localChange, ref detail);
 							}
 							if ( includeManHours ) {
 								CreateCompensatingChange(job, budgetItem, budgetItem.GetCurrentBudgetManHoursDelta(), (d, delta) => d.ManHourChange = delta, ref localChange, ref detail);

@@ -107,12 +107,12 @@ namespace TalvoNix.PayItemServices.Budget {
             set { SetColumnValueDirect("ContractChangeDetailUID", value); }
         }
 
-        [DatabaseColumn("ChangeID", SqlDbType.Int, 4, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=1.0f, Fixed=FixedColumn.Width)]
+        [DatabaseColumn("ChangeID", SqlDbType.Int, 4, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=1.0f, Fixed=FixedColumn.Left)]
         public int ChangeID {
             get { return mChange.ChangeID; }
         }
 
-        [DatabaseColumn("Description", SqlDbType.NVarChar, 300, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=2.0f, Fixed=FixedColumn.Width)]
+        [DatabaseColumn("Description", SqlDbType.NVarChar, 300, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=2.0f, Fixed=FixedColumn.Left)]
         public string Description {
             get { return mChange.Description; }
         }
@@ -238,7 +238,7 @@ namespace TalvoNix.PayItemServices.Budget {
             }
         }
 
-        [ViewDependentColumn("CostItemQuantityChange", ViewDependency.Total)]
+        [ViewDependentColumn("CostItemQuantityChange", ViewDependency.UnitOfMeasure | ViewDependency.Currency)]
         [DatabaseColumn("CostItemQuantityChange", SqlDbType.Float, 8, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Two, IsReadOnly=true, HumanReadableIndex=7.5f, SummaryFormat="{0:n}", IsCustomSummary=true)]
         public Quantity CostItemQuantityChange {
             get { 
@@ -251,7 +251,7 @@ namespace TalvoNix.PayItemServices.Budget {
             }
         }
 
-        [ViewDependentColumn("PayItemQuantityChange", ViewDependency.Total)]
+        [ViewDependentColumn("PayItemQuantityChange", ViewDependency.UnitOfMeasure)]
         [DatabaseColumn("PayItemQuantityChange", SqlDbType.Float, 8, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Two, IsReadOnly=true, HumanReadableIndex=7.6f, SummaryFormat="{0:n}", IsCustomSummary=true)]
         public Quantity PayItemQuantityChange {
             get { 
@@ -301,7 +301,7 @@ namespace TalvoNix.PayItemServices.Budget {
             }
         }
 
-        [ViewDependentColumn("TotalBudgetChange", ViewDependency.CurrencyTotal)]
+        [ViewDependentColumn("TotalBudgetChange", ViewDependency.Currency)]
         [DatabaseColumn("TotalBudgetChange", SqlDbType.Float, 8, IsDatabaseColumn=false, FieldFormat=FieldFormat.Currency, DecimalPrecision=DecimalPrecision.Zero, IsReadOnly=true, HumanReadableIndex=8.0f, SummaryFormat="{0:C}", IsCustomSummary=true)]
         public double TotalBudgetChange {
             get {
@@ -314,7 +314,7 @@ namespace TalvoNix.PayItemServices.Budget {
             }
         }
 
-        [ViewDependentColumn("TotalPriceChange", ViewDependency.CurrencyTotal)]
+        [ViewDependentColumn("TotalPriceChange", ViewDependency.Currency)]
         [DatabaseColumn("TotalPriceChange", SqlDbType.Float, 8, IsDatabaseColumn=false, FieldFormat=FieldFormat.Currency, DecimalPrecision=DecimalPrecision.Zero, IsReadOnly=true, HumanReadableIndex=9.0f, SummaryFormat="{0:C}", IsCustomSummary=true)]
         public double TotalPriceChange {
             get {
@@ -347,7 +347,7 @@ namespace TalvoNix.PayItemServices.Budget {
         /// One column per index, ten in all, named from the "_TopLevelCategoryTotalCost@" prefix;
         /// the display blanking matches on that prefix.
         /// </summary>
-        [ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.CurrencyTotal, NumberOfIndices = 10)]
+        [ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = 10)]
         [DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, FieldFormat = FieldFormat.Currency, DecimalPrecision = DecimalPrecision.Zero, IsReadOnly = true, HumanReadableIndex = 10.2f, SummaryFormat = "{0:C}", IsCustomSummary = true)]
         public double GetTopLevelCategoryTotalCost(int index) {
             if (mBudgetDetail == null)

@@ -103,7 +103,7 @@ namespace TalvoNix.PayItemServices.Budget
 			if( columnInfo.mColumnName == "BudgetItemUID" )
 			{
 				var filter = new Filter();
-				filter.AddCondition( "IsLeaf", Condition.OperatorType.IsTrue, true );
+				filter.AddCondition( "IsLeaf", Condition.OperatorType.EQUAL, true );
 				return filter;
 			}
 
@@ -180,7 +180,7 @@ namespace TalvoNix.PayItemServices.Budget
 		public string LineID => this.BudgetItem?.LineID;
 
 		[ DatabaseColumn( "QuantityChange", SqlDbType.Float, 8, HumanReadableIndex = 2.0f, DecimalPrecision = DecimalPrecision.Two, SummaryFormat = "{0:n}", IsCustomSummary = true ) ]
-		[ ViewDependentColumn( "QuantityChange", ViewDependency.FileBasedPending ) ]
+		[ ViewDependentColumn( "QuantityChange", ViewDependency.UnitOfMeasure ) ]
 		public Quantity QuantityChange
 		{
 			get { return GetColumnQuantity( "QuantityChange" ); }
@@ -200,7 +200,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "TakeOffQuantityChange", SqlDbType.Float, 8, HumanReadableIndex = 7.0f, DecimalPrecision = DecimalPrecision.Two, SummaryFormat = "{0:n}", IsCustomSummary = true ) ]
-		[ ViewDependentColumn( "TakeOffQuantityChange", ViewDependency.FileBasedPending ) ]
+		[ ViewDependentColumn( "TakeOffQuantityChange", ViewDependency.UnitOfMeasure ) ]
 		public Quantity TakeOffQuantityChange
 		{
 			get { return GetColumnQuantity( "TakeOffQuantityChange" ); }
@@ -217,7 +217,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "PayItemQuantity", SqlDbType.Float, 8, HumanReadableIndex = 2.1f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two ) ]
-		[ ViewDependentColumn( "PayItemQuantity", ViewDependency.FileBasedPending ) ]
+		[ ViewDependentColumn( "PayItemQuantity", ViewDependency.UnitOfMeasure ) ]
 		public Quantity PayItemQuantity
 		{
 			get
@@ -230,7 +230,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "TakeOffQuantity", SqlDbType.Float, 8, HumanReadableIndex = 7.1f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two ) ]
-		[ ViewDependentColumn( "TakeOffQuantity", ViewDependency.FileBasedPending ) ]
+		[ ViewDependentColumn( "TakeOffQuantity", ViewDependency.UnitOfMeasure ) ]
 		public Quantity TakeOffQuantity
 		{
 			get
@@ -242,7 +242,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "UnitPriceChange", SqlDbType.Float, 8, HumanReadableIndex = 3.99f, FieldFormat = FieldFormat.Currency ) ]
-		[ ViewDependentColumn( "UnitPriceChange", ViewDependency.Unit, IsUnitValue = true ) ]
+		[ ViewDependentColumn( "UnitPriceChange", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true ) ]
 		public UnitQuantity UnitPriceChange
 		{
 			get { return GetColumnUnitQuantity( "UnitPriceChange" ); }
@@ -268,11 +268,11 @@ namespace TalvoNix.PayItemServices.Budget
 
 
 		[ DatabaseColumn( "UnitPrice", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 4.0f, FieldFormat = FieldFormat.Currency ) ]
-		[ ViewDependentColumn( "UnitPrice", ViewDependency.Unit, IsUnitValue = true ) ]
+		[ ViewDependentColumn( "UnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true ) ]
 		public UnitQuantity UnitPrice => this.BudgetItem == null ? ZeroUnitQuantityObject : this.BudgetItem.UnitPrice;
 
 		[ DatabaseColumn( "TotalPriceChange", SqlDbType.Float, 8, HumanReadableIndex = 5.0f, DecimalPrecision = 0, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}" ) ]
-		[ ViewDependentColumn( "TotalPriceChange", ViewDependency.UnconvertedValue ) ]
+		[ ViewDependentColumn( "TotalPriceChange", ViewDependency.Currency ) ]
 		public double TotalPriceChange
 		{
 			get { return GetColumnDouble( "TotalPriceChange" ); }
@@ -313,7 +313,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "PayItemTotalPrice", SqlDbType.Float, 8, HumanReadableIndex = 5.1f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = 0, FieldFormat = FieldFormat.Currency ) ]
-		[ ViewDependentColumn( "PayItemTotalPrice", ViewDependency.UnconvertedValue ) ]
+		[ ViewDependentColumn( "PayItemTotalPrice", ViewDependency.Currency ) ]
 		public double PayItemTotalPrice =>
 			this.BudgetItem == null || this.BudgetItem.IsPending ? 0 : this.BudgetItem.TotalPrice;
 
@@ -438,7 +438,7 @@ namespace TalvoNix.PayItemServices.Budget
 						( (IViewDependentValue)proposedValue ).DisplayValue,
 						() => this.PayItemQuantity.DisplayValue,
 						d => d.QuantityChange.DisplayValue ),
-					ViewDependentValueType.Unconverted );
+					ViewDependentValueType.Normal );
 			}
 			else if( columnName == "TotalPriceChange" )
 			{

@@ -104,7 +104,7 @@ namespace TalvoNix.PayItemServices.Budget
 				Filter filter = new Filter();
 				// Only leaf budget items can be chosen, so a detail never points at a grouping
 				// item.
-				filter.AddCondition("IsLeaf", Condition.OperatorType.Equals, true);
+				filter.AddCondition("IsLeaf", Condition.OperatorType.EQUAL, true);
 
 				return filter;
 			}

@@ -275,7 +275,7 @@ namespace TalvoNix.PayItemServices.Budget {
         /// Gets or sets original budget quantity.
         /// </summary>
         [DatabaseColumn("OriginalQuantity", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("OriginalQuantity", ViewDependency.Quantity)]
+		[ViewDependentColumn("OriginalQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity OriginalQuantity {
 			get { return GetColumnQuantity("OriginalQuantity"); }
 			set { SetColumnValueDirect("OriginalQuantity", value); }
@@ -294,7 +294,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets or sets original unit cost.
 		/// </summary>
 		[DatabaseColumn("OriginalUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("OriginalUnitCost", ViewDependency.QuantityAndCost, IsUnitValue = true)]
+		[ViewDependentColumn("OriginalUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity OriginalUnitCost {
 			get { return GetColumnUnitQuantity("OriginalUnitCost"); }
 			set { SetColumnValueDirect("OriginalUnitCost", value); }
@@ -304,7 +304,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets or sets original total cost.
 		/// </summary>
 		[DatabaseColumn("OriginalTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("OriginalTotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("OriginalTotalCost", ViewDependency.Currency)]
 		public double OriginalTotalCost {
 			get { return GetColumnDouble("OriginalTotalCost"); }
 			set { SetColumnValueDirect("OriginalTotalCost", value); }
@@ -314,7 +314,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets value of the original cost value specified by an index.
 		/// </summary>
 		[DatabaseColumn("_OriginalCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_OriginalCostValue@", ViewDependency.Cost, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_OriginalCostValue@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
 		public double GetOriginalTotalCostValue(int index) {
 			return GetColumnDouble(mOriginalCostColumnNames[index]);
 		}
@@ -391,7 +391,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets or sets current budget quantity.
 		/// </summary>
 		[DatabaseColumn("CurrentQuantity", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("CurrentQuantity", ViewDependency.Quantity)]
+		[ViewDependentColumn("CurrentQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity CurrentQuantity {
 			get { return GetColumnQuantity("CurrentQuantity"); }
 			set { SetColumnValueDirect("CurrentQuantity", value); }
@@ -410,7 +410,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets or sets current unit cost.
 		/// </summary>
 		[DatabaseColumn("CurrentUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CurrentUnitCost", ViewDependency.QuantityAndCost, IsUnitValue = true)]
+		[ViewDependentColumn("CurrentUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity CurrentUnitCost {
 			get { return GetColumnUnitQuantity("CurrentUnitCost"); }
 			set { SetColumnValueDirect("CurrentUnitCost", value); }
@@ -420,7 +420,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets or sets current total cost.
 		/// </summary>
 		[DatabaseColumn("CurrentTotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CurrentTotalCost", ViewDependency.Cost)]
+		[ViewDependentColumn("CurrentTotalCost", ViewDependency.Currency)]
 		public double CurrentTotalCost {
 			get { return GetColumnDouble("CurrentTotalCost"); }
 			set { SetColumnValueDirect("CurrentTotalCost", value); }
@@ -430,7 +430,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets value of the current cost value specified by an index.
 		/// </summary>
 		[DatabaseColumn("_CurrentCostValue@", SqlDbType.Float, 8, NumberOfIndices = NumberOfCategories, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_CurrentCostValue@", ViewDependency.Cost, NumberOfIndices = NumberOfCategories)]
+		[ViewDependentColumn("_CurrentCostValue@", ViewDependency.Currency, NumberOfIndices = NumberOfCategories)]
 		public double GetCurrentTotalCostValue(int index) {
 			return GetColumnDouble(mCurrentCostColumnNames[index]);
 		}
@@ -446,7 +446,7 @@ namespace TalvoNix.PayItemServices.Budget {
 		/// Gets current top level category total cost value specified by an index.
 		/// </summary>
 		[DatabaseColumn("_CurrentTopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = NumberOfTopLevelCostCategories, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.Cost, NumberOfIndices = NumberOfTopLevelCostCategories)]
+		[ViewDependentColumn("_CurrentTopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = NumberOfTopLevelCostCategories)]
 		public double GetCurrentTopLevelCategoryTotalCost(int index) {
 			return GetColumnDouble(mCurrentTopLevelTotalCostColumnNames[index]);
 		}
@@ -793,12 +793,12 @@ namespace TalvoNix.PayItemServices.Budget {
 				// approved change of +20 gives 120, not 220.
 				if(isCurrentEqualOriginal || IsZero(OriginalQuantity)) {
 					//Original leaf or zero original quantity -> current quantity = changes total
-					if(SetColumnValueDirect("CurrentQuantity", new Quantity(this, currentValues.Quantity, ViewDependentValueType.Quantity))) {
+					if(SetColumnValueDirect("CurrentQuantity", new Quantity(this, currentValues.Quantity, ViewDependentValueType.Stored))) {
 						currentValueChanged = true;
 					}
 				} else {
 					//Not original leaf -> current quantity = original + changes total
-					if(SetColumnValueDirect("CurrentQuantity", new Quantity(this, OriginalQuantity.StoredValue + currentValues.Quantity, ViewDependentValueType.Quantity))) {
+					if(SetColumnValueDirect("CurrentQuantity", new Quantity(this, OriginalQuantity.StoredValue + currentValues.Quantity, ViewDependentValueType.Stored))) {
 						currentValueChanged = true;
 					}
 				}
@@ -1059,7 +1059,7 @@ namespace TalvoNix.PayItemServices.Budget {
 
 			private string FormatValue(CostItem costItem, ColumnInfo info, double value) {
 				if(info.mIsUnitOfMeasureDependentColumn) {
-					value = JobServices.Quantity.GetDisplayValue(value, costItem, costItem.IsUnitValue(info), ViewDependentValueType.Quantity);
+					value = JobServices.Quantity.GetDisplayValue(value, costItem, costItem.IsUnitValue(info), ViewDependentValueType.Stored);
 				}
 				FieldFormat format;
 				var precision = DecimalPrecisionController.FormatInfo.GetPrecision(info.DecimalPrecision, info.FieldFormat, out format);

@@ -1,6 +1,5 @@
 using TalvoNix.CostItemServices;
 using TalvoNix.JobServices;
-using TalvoNix.PayItemServices.Resources;
 using TalvoNix.UserInterface;
 using System;
 using System.Collections.Generic;
@@ -435,7 +434,7 @@ namespace TalvoNix.PayItemServices.Budget
 			{
 				if (info.mIsUnitOfMeasureDependentColumn)
 				{
-					value = TalvoNix.JobServices.Quantity.GetDisplayValue(value, payItem, payItem.IsUnitValue(info), ViewDependentValueType.UnitOfMeasure);
+					value = TalvoNix.JobServices.Quantity.GetDisplayValue(value, payItem, payItem.IsUnitValue(info), ViewDependentValueType.Stored);
 				}
 
 				// A value too small to show at the column precision is formatted with six decimals
@@ -522,13 +521,13 @@ namespace TalvoNix.PayItemServices.Budget
 				// explain which values were rejected.
 				if (values.IsValid)
 				{
-					bool currentQuantityIsChanged = SetColumnValueDirect(nameof(CurrentQuantity), new Quantity(this, values.Quantity, ViewDependentValueType.UnitOfMeasure));
+					bool currentQuantityIsChanged = SetColumnValueDirect(nameof(CurrentQuantity), new Quantity(this, values.Quantity, ViewDependentValueType.Stored));
 					bool currentTakeOffQuantityIsChanged = false;
 					// The current take-off quantity is written only when some detail changes it,
 					// so items without take-off deltas keep their stored value.
 					if (values.IsChangingTakeOffQuantity)
 					{
-						currentTakeOffQuantityIsChanged = SetColumnValueDirect(nameof(CurrentTakeOffQuantity), new Quantity(this, values.TakeOffQuantity, ViewDependentValueType.UnitOfMeasure));
+						currentTakeOffQuantityIsChanged = SetColumnValueDirect(nameof(CurrentTakeOffQuantity), new Quantity(this, values.TakeOffQuantity, ViewDependentValueType.Stored));
 					}
 					bool currentTotalPriceIsChanged = SetColumnValueDirect(nameof(CurrentTotalPrice), values.TotalPrice);
 					// The pay item is updated only on a status change and only when at least one
@@ -705,7 +704,7 @@ namespace TalvoNix.PayItemServices.Budget
         }
 
         [DatabaseColumn(nameof(UnitPrice), SqlDbType.Float, NativeFloat.WIDTH, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, HumanReadableIndex = 8)]
-        [ViewDependentColumn(nameof(UnitPrice), ViewDependency.UnitAndCurrency, IsUnitValue = true)]
+        [ViewDependentColumn(nameof(UnitPrice), ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
         public UnitQuantity UnitPrice
         {
             get { return CurrentPayItem?.UnitPrice ?? ZeroUnitQuantityObject; }                                                                                              

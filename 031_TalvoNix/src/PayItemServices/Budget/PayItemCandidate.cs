@@ -1139,7 +1139,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		[DatabaseColumn("OriginalForecastQuantity", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
-		[ViewDependentColumn("OriginalForecastQuantity", ViewDependency.Quantity)]
+		[ViewDependentColumn("OriginalForecastQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity OriginalForecastQuantity
 		{
 			get
@@ -1165,7 +1165,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		[DatabaseColumn("OriginalPayQuantity", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Two,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
-		[ViewDependentColumn("OriginalPayQuantity", ViewDependency.Quantity)]
+		[ViewDependentColumn("OriginalPayQuantity", ViewDependency.UnitOfMeasure)]
 		public Quantity OriginalPayQuantity
 		{
 			get
@@ -1200,7 +1200,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// </summary>
 		//*******************************************************************************
 		[DatabaseColumn("QtyVariance", SqlDbType.Float, 8, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Two)]
-		[ViewDependentColumn("QtyVariance", ViewDependency.Quantity)]
+		[ViewDependentColumn("QtyVariance", ViewDependency.UnitOfMeasure)]
 		public Quantity QtyVariance
 		{
 			get
@@ -1354,7 +1354,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		[DatabaseColumn("TotalPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
-		[ViewDependentColumn("TotalPrice", ViewDependency.Price)]
+		[ViewDependentColumn("TotalPrice", ViewDependency.Currency)]
 		public double TotalPrice
 		{
 			get
@@ -1382,7 +1382,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// </summary>
 		//*******************************************************************************
 		[DatabaseColumn("UnitPrice", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Number)]
-		[ViewDependentColumn("UnitPrice", ViewDependency.UnitPrice, IsUnitValue = true)]
+		[ViewDependentColumn("UnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity UnitPrice
 		{
 			get
@@ -1534,7 +1534,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		[DatabaseColumn("AlertPriceMin", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
-		[ViewDependentColumn("AlertPriceMin", ViewDependency.UnitPrice, IsUnitValue = true)]
+		[ViewDependentColumn("AlertPriceMin", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity AlertPriceMin
 		{
 			get
@@ -1553,7 +1553,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		[DatabaseColumn("AlertPriceMax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Number,
 			CaptionFactoryName = "TalvoNix.PayItemServices.PayItemFactory")]
-		[ViewDependentColumn("AlertPriceMax", ViewDependency.UnitPrice, IsUnitValue = true)]
+		[ViewDependentColumn("AlertPriceMax", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity AlertPriceMax
 		{
 			get

@@ -11,6 +11,7 @@ namespace TalvoNix.PayItemServices.Budget
 {
 	public class PayItemCandidateFactory : BusinessObjectFactory, ICloudObsoleteFactory
 	{
+		public const string ASSEMBLY_AND_CLASS_NAME = "TalvoNix.PayItemServices.Budget.PayItemCandidateFactory";
 		static readonly PayItemCandidateFactory mInstance = new PayItemCandidateFactory();
 
 		public static void Initialize()

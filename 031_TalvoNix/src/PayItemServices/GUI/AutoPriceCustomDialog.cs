@@ -210,13 +210,13 @@ namespace TalvoNix.PayItemServices.GUI
             FormatInfo fi = new FormatInfo(DecimalPrecision.CostSummary, FieldFormat.Currency, currency);
 
             lblCurrentPriceData.Text =
-                fi.FormatValue(CurrencyValue.GetDisplayValue(currentPrice, currency));
+                fi.Format(CurrencyValue.GetDisplayValue(currentPrice, currency));
 
             lblAutoPriceTargetData.Text =
-                fi.FormatValue(CurrencyValue.GetDisplayValue(autoPriceTarget, currency));
+                fi.Format(CurrencyValue.GetDisplayValue(autoPriceTarget, currency));
 
             lblDifferenceData.Text =
-                fi.FormatValue(CurrencyValue.GetDisplayValue((autoPriceTarget - currentPrice), currency));
+                fi.Format(CurrencyValue.GetDisplayValue((autoPriceTarget - currentPrice), currency));
         }
 
         /// <summary>

@@ -1520,7 +1520,7 @@ namespace TalvoNix.PayItemServices.GUI {
 			// Uses the format registered for the control, so each control must be added to the
 			// precision controller before its text is set.
 			var fInfo = DecimalPrecisionController.GetFormatInfo(control);
-			control.Text = fInfo.FormatValue(value);
+			control.Text = fInfo.Format(value);
 		}
 
 		private void PopulateListView(ListView listView, IList<PBSInfo.VendorInfo> infoList)

@@ -1158,19 +1158,19 @@ namespace TalvoNix.PayItemServices.GUI
                         VarianceMarginRate = Math.Abs(VarianceMarginRate);
 
                         // set control text
-                        proposalRecapControl.lblCurrentPrice.Text = format.FormatValue(CurrencyValue.GetDisplayValue(currentPrice, currency));
-                        proposalRecapControl.lblTargetPrice.Text = format.FormatValue(CurrencyValue.GetDisplayValue(targetPrice, currency));
-                        proposalRecapControl.lblForecastPrice.Text = format.FormatValue(CurrencyValue.GetDisplayValue(forecastPrice, currency));
-                        proposalRecapControl.lblVariancePrice.Text = format.FormatValue(CurrencyValue.GetDisplayValue(priceVariance, currency));
-                        proposalRecapControl.lblCurrentMarkup.Text = format.FormatValue(CurrencyValue.GetDisplayValue(currentMarkup, currency));
-                        proposalRecapControl.lblTargetMarkup.Text = format.FormatValue(CurrencyValue.GetDisplayValue(targetMarkup, currency));
-                        proposalRecapControl.lblForecastMarkup.Text = format.FormatValue(CurrencyValue.GetDisplayValue(forecastMarkup, currency));
-                        proposalRecapControl.lblVarianceMarkup.Text = format.FormatValue(CurrencyValue.GetDisplayValue(markupVariance, currency));
+                        proposalRecapControl.lblCurrentPrice.Text = format.Format(CurrencyValue.GetDisplayValue(currentPrice, currency));
+                        proposalRecapControl.lblTargetPrice.Text = format.Format(CurrencyValue.GetDisplayValue(targetPrice, currency));
+                        proposalRecapControl.lblForecastPrice.Text = format.Format(CurrencyValue.GetDisplayValue(forecastPrice, currency));
+                        proposalRecapControl.lblVariancePrice.Text = format.Format(CurrencyValue.GetDisplayValue(priceVariance, currency));
+                        proposalRecapControl.lblCurrentMarkup.Text = format.Format(CurrencyValue.GetDisplayValue(currentMarkup, currency));
+                        proposalRecapControl.lblTargetMarkup.Text = format.Format(CurrencyValue.GetDisplayValue(targetMarkup, currency));
+                        proposalRecapControl.lblForecastMarkup.Text = format.Format(CurrencyValue.GetDisplayValue(forecastMarkup, currency));
+                        proposalRecapControl.lblVarianceMarkup.Text = format.Format(CurrencyValue.GetDisplayValue(markupVariance, currency));
 
                         proposalRecapControl.lblCurrentMargin.Text = currentMargin.ToString();
                         proposalRecapControl.lblTargetMargin.Text = targetMargin.ToString();
                         proposalRecapControl.lblForecastMargin.Text = forecastMargin.ToString();
-                        proposalRecapControl.lblVarianceMargin.Text = format.FormatValue(
+                        proposalRecapControl.lblVarianceMargin.Text = format.Format(
                             CurrencyValue.GetDisplayValue(VarianceMarginRate, currency));
 
                         // These exact comparisons run on the rounded values, so amounts that

@@ -2110,7 +2110,7 @@ namespace TalvoNix.PayItemServices.ImportExport
                             // writing zero.
                             if (info.ImportInfo.mUnitPrice != 0)
                             {
-                                destPayItem.UnitPrice = new UnitQuantity(destPayItem, info.ImportInfo.mUnitPrice, ViewDependentValueType.Estimated);
+                                destPayItem.UnitPrice = new UnitQuantity(destPayItem, info.ImportInfo.mUnitPrice, ViewDependentValueType.Normal);
                             }
 
                             if (info.ImportInfo.mFixedFinalPay)
@@ -3275,7 +3275,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 			//  Do not show the HDLibrary job.
 			//
 
-			filter.AddCondition( "Code", DataAccess.Condition.OperatorType.Is_Not, "HDLibrary" );
+			filter.AddCondition( "Code", DataAccess.Condition.OperatorType.NOT_EQUAL, "HDLibrary" );
 
 			//
 			//  Do not show the destination if needed.
@@ -3283,7 +3283,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 
 			if ( mOptions.WizardType != WizardType.NewJob && excludeDestination )
 			{
-				filter.AddCondition( "Code", DataAccess.Condition.OperatorType.Is_Not, mOptions.DestinationJobCode );
+				filter.AddCondition( "Code", DataAccess.Condition.OperatorType.NOT_EQUAL, mOptions.DestinationJobCode );
 			}
 
 			//

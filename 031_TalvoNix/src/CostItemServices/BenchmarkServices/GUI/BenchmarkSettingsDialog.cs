@@ -82,8 +82,8 @@ namespace TalvoNix.CostItemServices.BenchmarkServices.GUI
             // Hides data points whose DataPointType is 0 or 1; both conditions are joined with
             // And, so only other types show.
             var filter = new Filter();
-            filter.AddCondition("DataPointType", Condition.OperatorType.NotEqualTo, Condition.BooleanType.And, 0);
-            filter.AddCondition("DataPointType", Condition.OperatorType.NotEqualTo, Condition.BooleanType.And, 1);
+            filter.AddCondition("DataPointType", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 0);
+            filter.AddCondition("DataPointType", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, 1);
             this.mRegisterController.View.SetRawFilter(filter);
 
             this.btnEditOverrideJobFilterAsEstimated.Click += btnEditOverrideJobFilterAsEstimated_Click;

@@ -409,7 +409,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 			SetCalculationsRegisterFilter();
 
 			Filter filter = new Filter();
-			filter.AddCondition("PredefinedID", Condition.OperatorType.Equal, 23);
+			filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, 23);
 			SetRegisterFilter(mPreviewRegisterController, filter);
 		}
 
@@ -420,7 +420,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 			{
 				// Hide those not meant to be seen.
 				filter = new Filter();
-				filter.AddCondition("IsVisible", Condition.OperatorType.Equal, true);
+				filter.AddCondition("IsVisible", Condition.OperatorType.EQUAL, true);
 			}
 			SetRegisterFilter(mInputsRegisterController, filter);
 		}
@@ -436,7 +436,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 				filter.AddCondition("CostItemSubAssemblyCode", Condition.OperatorType.Is, null);
 				// Both conditions must hold: only visible calculations that have no sub-assembly
 				// code are shown.
-				filter.AddCondition("IsVisible", Condition.OperatorType.Equal, Condition.BooleanType.And, true);
+				filter.AddCondition("IsVisible", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
 			}
 			SetRegisterFilter(mCalculationsRegisterController, filter);
 		}

@@ -79,7 +79,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 			// their own filters.
 			if (gridView == this.gridControl.PrimaryView) {
 				Filter filter = new Filter();
-				filter.AddCondition("IsVisible", Condition.OperatorType.Equal, true);
+				filter.AddCondition("IsVisible", Condition.OperatorType.EQUAL, true);
 				gridView.HiddenFilter = filter;
 			}
 		}
@@ -179,19 +179,19 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 					// The three delta conditions are ORed, so an item appears if it has a delta in
 					// any chosen measure. If none is chosen, no delta condition is added.
 					if (this.mIncludeQuantity == true)
-						filter.AddCondition("IsCurrentBudgetQuantityDelta", Condition.OperatorType.Equal, Condition.BooleanType.Or, true);
+						filter.AddCondition("IsCurrentBudgetQuantityDelta", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, true);
 					if (this.mIncludeManHours == true)
-						filter.AddCondition("IsCurrentBudgetManHoursDelta", Condition.OperatorType.Equal, Condition.BooleanType.Or, true);
+						filter.AddCondition("IsCurrentBudgetManHoursDelta", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, true);
 					if (this.mIncludeTotalCost == true)
-						filter.AddCondition("IsCurrentBudgetTotalCostDelta", Condition.OperatorType.Equal, Condition.BooleanType.Or, true);
+						filter.AddCondition("IsCurrentBudgetTotalCostDelta", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, true);
 
 					// leave only rows that are real cost items or account, not CBS distribution
 					if (factory is CostItemFactory)
-						filter.AddCondition("IsAllocationDistribution", Condition.OperatorType.Equal, Condition.BooleanType.And, false);
+						filter.AddCondition("IsAllocationDistribution", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, false);
 					else if (factory is AccountFactory) {
 						// For accounts, only accounts used by the CBS are listed. Utilization is
 						// refreshed first so this flag is current.
-						filter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.Equal, Condition.BooleanType.And, true);
+						filter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
 						AccountUtilizationFactory.GetFactory().Refresh(job, refreshChildren: true);
 					}
 

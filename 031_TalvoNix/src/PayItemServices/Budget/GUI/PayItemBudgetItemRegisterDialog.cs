@@ -42,7 +42,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
       Filter hiddenFilter = new Filter();
 
       // A hidden filter cannot be cleared from the grid, so non-pending rows never show.
-      hiddenFilter.AddCondition("IsPending", Condition.OperatorType.NotEquals, false);
+      hiddenFilter.AddCondition("IsPending", Condition.OperatorType.NOT_EQUAL, false);
       gridView.HiddenFilter = hiddenFilter;
     }
 
@@ -58,7 +58,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
         dialogFilter.AddFilterContents(filter);
       }
 
-      dialogFilter.AddCondition("IsPending", Condition.OperatorType.NotEquals, Condition.BooleanType.And, false);
+      dialogFilter.AddCondition("IsPending", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, false);
       base.ActivateSelectionMode(allowMultiSelect, dialogFilter);
      }
   }

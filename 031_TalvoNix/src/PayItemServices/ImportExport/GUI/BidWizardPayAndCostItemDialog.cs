@@ -261,15 +261,15 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
 			Filter filter = new Filter();
 			// Excludes the destination job (when not creating a new one) and jobs already listed,
 			// so the register cannot offer duplicates.
-			filter.AddCondition("Code", Condition.OperatorType.NotEqualTo, "HDLibrary");
+			filter.AddCondition("Code", Condition.OperatorType.NOT_EQUAL, "HDLibrary");
 
 			if (BidWizard.Instance.Options.WizardType != BidWizard.WizardType.NewJob)
 			{
-				filter.AddCondition("Code", Condition.OperatorType.NotEqualTo, BidWizard.Instance.Options.DestinationJobCode);
+				filter.AddCondition("Code", Condition.OperatorType.NOT_EQUAL, BidWizard.Instance.Options.DestinationJobCode);
 			}
 			foreach (string jobCode in GetCostItemJobCodes())
 			{
-				filter.AddCondition("Code", Condition.OperatorType.NotEqualTo, jobCode);
+				filter.AddCondition("Code", Condition.OperatorType.NOT_EQUAL, jobCode);
 			}
 			// Template jobs are shown only for this selection; the old setting is restored in the
 			// finally block even if the dialog throws.

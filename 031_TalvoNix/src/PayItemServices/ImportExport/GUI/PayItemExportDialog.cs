@@ -130,7 +130,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
 			if (formatCode == null)
 			{
 				// Return nothing if the user has not selected a format
-				filter.AddCondition("OwnerCode", DataAccess.Condition.OperatorType.Equal, null);
+				filter.AddCondition("OwnerCode", DataAccess.Condition.OperatorType.EQUAL, null);
 			}
 			else
 			{

@@ -1,0 +1,10 @@
+namespace TalvoNix.UserInterface {
+	/// <summary>
+	/// Designer base of ForecastItemRecordDialog: the controls its code fills and reads.
+	/// </summary>
+	public partial class ForecastItemRecordForm : HDBaseForm {
+		public ForecastItemRecordForm() {
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,77 @@
+namespace TalvoNix.UserInterface {
+	partial class PayItemForm {
+		/// <summary>
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components = null;
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing ) {
+			if (disposing && (components != null)) {
+				components.Dispose();
+			}
+			base.Dispose( disposing );
+		}
+
+		#region Windows Form Designer generated code
+
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent() {
+			this.components = new System.ComponentModel.Container();
+			this.gridPayItems = new TalvoNix.UserInterface.GridControlEx();
+			this.mDockManager = new DevExpress.XtraBars.Docking.DockManager(this.components);
+			this.payItemRecapControl = new TalvoNix.UserInterface.PayItemRecapControl();
+			this.proposalRecapControl = new TalvoNix.UserInterface.ProposalRecapControl();
+			this.SuspendLayout();
+			// 
+			// gridPayItems
+			// 
+			this.gridPayItems.Location = new System.Drawing.Point(12, 12);
+			this.gridPayItems.Name = "gridPayItems";
+			this.gridPayItems.Size = new System.Drawing.Size(576, 200);
+			this.gridPayItems.TabIndex = 0;
+			// 
+			// payItemRecapControl
+			// 
+			this.payItemRecapControl.Location = new System.Drawing.Point(12, 218);
+			this.payItemRecapControl.Name = "payItemRecapControl";
+			this.payItemRecapControl.Size = new System.Drawing.Size(576, 200);
+			this.payItemRecapControl.TabIndex = 1;
+			// 
+			// proposalRecapControl
+			// 
+			this.proposalRecapControl.Location = new System.Drawing.Point(12, 424);
+			this.proposalRecapControl.Name = "proposalRecapControl";
+			this.proposalRecapControl.Size = new System.Drawing.Size(576, 200);
+			this.proposalRecapControl.TabIndex = 2;
+			// 
+			// mDockManager
+			// 
+			this.mDockManager.Form = this;
+			// 
+			// PayItemForm
+			// 
+			this.ClientSize = new System.Drawing.Size(600, 642);
+			this.Controls.Add(this.gridPayItems);
+			this.Controls.Add(this.payItemRecapControl);
+			this.Controls.Add(this.proposalRecapControl);
+			this.Name = "PayItemForm";
+			this.Text = "Pay item";
+			this.ResumeLayout(false);
+			this.PerformLayout();
+
+		}
+
+		#endregion
+
+		protected TalvoNix.UserInterface.GridControlEx gridPayItems;
+		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
+		protected TalvoNix.UserInterface.PayItemRecapControl payItemRecapControl;
+		protected TalvoNix.UserInterface.ProposalRecapControl proposalRecapControl;
+	}
+}
