@@ -17,6 +17,59 @@ namespace TalvoNix.TimesheetServices
 		{
 		}
 
+        #region Views
+
+        // The grid views of this factory's objects, so that a bulk rebuild of the timesheets
+        // (GetTimesheetDataWork) holds their updates and resets them once at the end.
+        private readonly List<BusinessObjectView> mViews = new List<BusinessObjectView>();
+
+        public override void HandleBusinessObjectViewCreated(IHDObjectView view)
+        {
+            base.HandleBusinessObjectViewCreated(view);
+            BusinessObjectView businessObjectView = view as BusinessObjectView;
+            if (businessObjectView != null && view.Factory == this)
+            {
+                lock (mViews)
+                {
+                    mViews.RemoveAll(v => v.IsDisposed);
+                    mViews.Add(businessObjectView);
+                }
+            }
+        }
+
+        private List<BusinessObjectView> GetViews(Job job)
+        {
+            lock (mViews)
+            {
+                return mViews.FindAll(v => !v.IsDisposed && v.Job == job);
+            }
+        }
+
+        /// <summary>
+        /// Holds the updates of the job's views of this factory until OnViewsReset.
+        /// </summary>
+        public void OnViewsSuspended(Job job)
+        {
+            foreach (BusinessObjectView view in GetViews(job))
+            {
+                view.IsFindMode = true;
+            }
+        }
+
+        /// <summary>
+        /// Lets the job's views of this factory follow it again and reads their rows anew.
+        /// </summary>
+        public void OnViewsReset(Job job)
+        {
+            foreach (BusinessObjectView view in GetViews(job))
+            {
+                view.IsFindMode = false;
+                view.ResetItems();
+            }
+        }
+
+        #endregion
+
         #region "Db Methods"
 
 		protected const string mDatabaseName = "HDLibrary";

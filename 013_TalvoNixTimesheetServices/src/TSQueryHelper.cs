@@ -33,7 +33,7 @@ namespace TalvoNix.TimesheetServices
             mSortColumns = new SortColumns(factory, orderBy);
             // The filter is cloned because conversion rewrites condition table and field names in
             // place; the caller's filter stays untouched.
-            mFilter = filter != null ? filter.Clone() : null;
+            mFilter = filter != null ? (Filter)filter.Clone() : null;
             Build();
         }
 

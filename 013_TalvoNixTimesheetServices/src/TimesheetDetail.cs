@@ -580,7 +580,7 @@ namespace TalvoNix.TimesheetServices
             var actualResource = ActualResource;
             if (uid != Guid.Empty && actualResource != null)
             {
-                ActualResourceType = actualResource.ActualResourceType;
+                ActualResourceType = (int)actualResource.ActualResourceType;
                 // Each of these setters that calls CalcIsDelta finds the value equal to the
                 // resource default, so IsDelta ends up false once the assignment is complete.
                 ResourceUID = actualResource.ResourceUID;

@@ -1097,9 +1097,9 @@ namespace TalvoNix.TimesheetServices
                         "ApproveAndPublishTimesheetsWork",
                         true,
                         true,
-                        "Approve and Publish Timesheets",
+                        "Approve and Publish Timesheets", new object[] {
                         job,
-                        timesheets);
+                        timesheets });
                 }
             }
         }
@@ -1137,18 +1137,18 @@ namespace TalvoNix.TimesheetServices
                 {
                     // Queued by method name; the string and the trailing arguments must stay in
                     // step with PublishTimesheetsWork.
-                    request = BusinessObjectFactory.RequestWork(
+                    request = (IRequest)BusinessObjectFactory.RequestWork(
                         new Job[] { job },
                         this,
                         "PublishTimesheetsWork",
                         true,
                         true,
-                        "Publish Timesheets",
+                        "Publish Timesheets", new object[] {
                         job,
                         timesheets,
                         onlyApproved,
                         onlyUnpublished,
-                        onlyFlagged);
+                        onlyFlagged });
                 }
             }
 
@@ -1264,7 +1264,7 @@ namespace TalvoNix.TimesheetServices
 
             // 5) Return an undo request.
             IRequest request = BusinessObjectFactory.GetWorkRequest(
-                new Job[] { job },
+                job,
                 this,
                 "UndoPublishTimesheetsWork",
                 false,
@@ -2096,7 +2096,7 @@ namespace TalvoNix.TimesheetServices
                         timesheet.GetModifiedObjectState(
                             null,
                             true,
-                            false, ref itemUids
+                            false, out itemUids
                             );
 
                     // A timesheet with no state change but with dirty children is still listed, so
@@ -2234,7 +2234,7 @@ namespace TalvoNix.TimesheetServices
                                                 tsObject.GetModifiedObjectState(
                                                     null,
                                                     true,
-                                                    false, ref childItemUids
+                                                    false, out childItemUids
                                                     );
 
                                             if (modifiedState != null)

@@ -58,7 +58,7 @@ namespace TalvoNix.TimesheetServices
 
 				string prefix = null;
 				BusinessObjectFactory factory = BusinessObjectManager.Instance.GetFactory(tableName,
-					ref prefix);
+					out prefix);
 
 				ColumnInfo[] columnInfos = factory.DatabaseCommandColumnInfos;
 

@@ -296,7 +296,7 @@ namespace TalvoNix.MsProjectIntegration
 			}
 
 			// If user can't update this value, cancel the event.
-			if( costItem.IsColumnReadOnly( updatedFieldName, InputSource.MsProject ) )
+			if( costItem.IsColumnReadOnly( updatedFieldName, InputSource.Project ) )
 			{
 				cancel = true;
 				return;
@@ -357,7 +357,7 @@ namespace TalvoNix.MsProjectIntegration
 
 				bool accepted;
 
-				mCostItemFactory.ProcessDataColumnEvent(costItem, fieldName, bidValue, InputSource.MsProject, out accepted);
+				mCostItemFactory.ProcessDataColumnEvent(costItem, fieldName, bidValue, InputSource.Project, out accepted);
 			}
 		}
 
@@ -412,7 +412,7 @@ namespace TalvoNix.MsProjectIntegration
 					mCostItemFactory.ProcessDataColumnEvent( costItem, 
 									"SchedulePlugDays", 
 									true,
-									InputSource.MsProject, 
+									InputSource.Project, 
 									out accepted );
 				}
 				else
@@ -454,7 +454,7 @@ namespace TalvoNix.MsProjectIntegration
 						mCostItemFactory.ProcessDataColumnEvent( costItem, 
 										"SchedulePlugDays", 
 										true, 
-										InputSource.MsProject, 
+										InputSource.Project, 
 										out accepted );
 
 						if( field == "Days" )
@@ -477,7 +477,7 @@ namespace TalvoNix.MsProjectIntegration
 							costItem, 
 							fieldName, 
 							bidValue, 
-							InputSource.MsProject, 
+							InputSource.Project, 
 							out accepted );
 
 					// This will cause the fields to be realigned per MS Project scheduling algorithm. 
@@ -2666,7 +2666,7 @@ namespace TalvoNix.MsProjectIntegration
 					BusinessObject lbJob = job;
 
 					lbJob.Factory.ProcessDataColumnEvent( lbJob, "ScheduleLastUpdated",
-						BusinessObjectFactory.GetTime(), InputSource.MsProject, out accepted );
+						BusinessObjectFactory.GetTime(), InputSource.Project, out accepted );
 				}
 				catch( Exception e)
 				{
@@ -2733,7 +2733,7 @@ namespace TalvoNix.MsProjectIntegration
 
 					mCostItemFactory.ProcessDataColumnEvent( costItem, durationFieldToUpdate, 
 						durationInDays,
-						InputSource.MsProject, out accepted );
+						InputSource.Project, out accepted );
 				}
 
 				if( updateParent )

@@ -123,7 +123,7 @@ namespace TalvoNix.JobServices
         /// without duplicates, into a sorted list that IsSortedLookupColumn searches with
         /// BinarySearch.
         /// </summary>
-        public void AddFastLookupSortColumn(ColumnInfo sortColumn, string[] fastLookupsToSort)
+        public void AddFastLookupSortColumn(ColumnInfo sortColumn, params string[] fastLookupsToSort)
         {
             if (this.mRecalculateSortColumns.ContainsKey(sortColumn.mColumnName))
             {

@@ -388,6 +388,7 @@ namespace TalvoNix.JobServices
 		{
 			List<BusinessObjectFactory> factories = GetAllFactories().Cast<BusinessObjectFactory>().Where(f => f.IsActive(job)).ToList();
 
+			BusinessObjectFactory.SetCurrencyConversionInProgress(job, true);
 			foreach (BusinessObjectFactory factory in factories)
 				factory.PreCurrencyExchangeRateUpdated(job);
 
@@ -417,6 +418,8 @@ namespace TalvoNix.JobServices
 
 				factory.PostCurrencyExchangeRateUpdated(job);
 			}
+
+			BusinessObjectFactory.SetCurrencyConversionInProgress(job, false);
 		}
 
 		#endregion

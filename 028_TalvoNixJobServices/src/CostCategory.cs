@@ -63,7 +63,7 @@ namespace TalvoNix.JobServices
 			get { return mParent; }
 		}
 
-		public IList<CostCategory> Children
+		public System.Collections.ObjectModel.ReadOnlyCollection<CostCategory> Children
 		{
 			get { return mChildren.AsReadOnly(); }
 		}
@@ -71,6 +71,24 @@ namespace TalvoNix.JobServices
 		public bool HasChildren
 		{
 			get { return mChildren.Count > 0; }
+		}
+
+		/// <summary>
+		/// True for an equipment category that a machine's idle (overtime) hours are charged to: one
+		/// outside the operation branches ("OE Operation", "RE Operation"), which take the running
+		/// (double time) hours. Used to cost timesheet machine hours.
+		/// </summary>
+		public bool IsIdleEquipmentCategory
+		{
+			get
+			{
+				for (CostCategory category = this; category != null; category = category.Parent)
+				{
+					if (category.Name == "OE Operation" || category.Name == "RE Operation")
+						return false;
+				}
+				return true;
+			}
 		}
 
 		/// <summary>

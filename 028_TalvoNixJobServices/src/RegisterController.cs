@@ -180,6 +180,7 @@ namespace TalvoNix.JobServices
 			}
 
 			mView = CreateObjectView(job, Factory, filterColumn, filterValue, relations);
+			Factory.HandleBusinessObjectViewCreated(mView);
 			mGridControl.SetDataSource(mView);
 
 			RebuildColumns(mGridControl.PrimaryView, Factory);

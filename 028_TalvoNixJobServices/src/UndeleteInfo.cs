@@ -18,7 +18,7 @@ namespace TalvoNix.JobServices
 		private readonly object[] mColumnValues;
 		private readonly string[] mProtectedColumnNames;
 		private readonly Hashtable mSnapshots;
-		private readonly ArrayList mChildUndeleteInfos;
+		private readonly UndeleteInfo[] mChildUndeleteInfos;
 
 		public UndeleteInfo(BusinessObject businessObject)
 			: this(businessObject, (IEnumerable<BusinessObject>)null)
@@ -47,13 +47,14 @@ namespace TalvoNix.JobServices
 
 			if (deletedChildren != null)
 			{
-				mChildUndeleteInfos = new ArrayList();
+				List<UndeleteInfo> childUndeleteInfos = new List<UndeleteInfo>();
 
 				foreach (BusinessObject child in deletedChildren)
 				{
 					if (child != null)
-						mChildUndeleteInfos.Add(child.GetUndeleteInfo());
+						childUndeleteInfos.Add(child.GetUndeleteInfo());
 				}
+				mChildUndeleteInfos = childUndeleteInfos.ToArray();
 			}
 		}
 
@@ -96,7 +97,7 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>The undelete information of the objects deleted together with this one; null when none.</summary>
-		public ArrayList ChildUndeleteInfos
+		public UndeleteInfo[] ChildUndeleteInfos
 		{
 			get { return mChildUndeleteInfos; }
 		}

@@ -102,7 +102,7 @@ namespace TalvoNix.ResourceServices
 			return ContactDescriptor ?? string.Empty;
 		}
 
-		[DatabaseColumn("CompanyName", SqlDbType.NVarChar, 100, HumanReadableIndex = 0)]
+		[DatabaseColumn("CompanyName", SqlDbType.NVarChar, 100, HumanReadableIndex = 0, IsLocalized = true)]
 		public string CompanyName
 		{
 			get { return GetColumnString("CompanyName"); }

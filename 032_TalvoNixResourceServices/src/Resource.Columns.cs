@@ -326,11 +326,76 @@ namespace TalvoNix.ResourceServices
 			set { SetColumnValueDirect("IsQuoteable", value); }
 		}
 
-		[DatabaseColumn("IsAwarded", SqlDbType.Bit, 1)]
-		public virtual bool IsAwarded
+		[DatabaseColumn("QuotedPrice", SqlDbType.Float, 8, IsCloneable = false, FieldFormat = FieldFormat.Currency)]
+		[ViewDependentColumn("QuotedPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		public virtual UnitQuantity QuotedPrice
 		{
-			get { return GetColumnBool("IsAwarded"); }
-			set { SetColumnValueDirect("IsAwarded", value); }
+			get { return GetColumnUnitQuantity("QuotedPrice"); }
+			set { SetColumnValueDirect("QuotedPrice", value); }
+		}
+		[DatabaseColumn("QuotedBond", SqlDbType.Float, 8, IsCloneable = false, FieldFormat = FieldFormat.Currency)]
+		[ViewDependentColumn("QuotedBond", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		public virtual UnitQuantity QuotedBond
+		{
+			get { return GetColumnUnitQuantity("QuotedBond"); }
+			set { SetColumnValueDirect("QuotedBond", value); }
+		}
+		[DatabaseColumn("QuotedTaxes", SqlDbType.Float, 8, IsCloneable = false, FieldFormat = FieldFormat.Currency)]
+		[ViewDependentColumn("QuotedTaxes", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		public virtual UnitQuantity QuotedTaxes
+		{
+			get { return GetColumnUnitQuantity("QuotedTaxes"); }
+			set { SetColumnValueDirect("QuotedTaxes", value); }
+		}
+		[DatabaseColumn("QuotedConditions", SqlDbType.Float, 8, IsCloneable = false, FieldFormat = FieldFormat.Currency)]
+		[ViewDependentColumn("QuotedConditions", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		public virtual UnitQuantity QuotedConditions
+		{
+			get { return GetColumnUnitQuantity("QuotedConditions"); }
+			set { SetColumnValueDirect("QuotedConditions", value); }
+		}
+		[DatabaseColumn("QuotedTotal", SqlDbType.Float, 8, IsCloneable = false, FieldFormat = FieldFormat.Currency)]
+		[ViewDependentColumn("QuotedTotal", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		public virtual UnitQuantity QuotedTotal
+		{
+			get { return GetColumnUnitQuantity("QuotedTotal"); }
+			set { SetColumnValueDirect("QuotedTotal", value); }
+		}
+		[DatabaseColumn("QuotedContactName", SqlDbType.NVarChar, 100, IsCloneable = false)]
+		public virtual string QuotedContactName
+		{
+			get { return GetColumnString("QuotedContactName"); }
+			set { SetColumnValueDirect("QuotedContactName", value); }
+		}
+		[DatabaseColumn("QuotedBusinessPhoneNumber", SqlDbType.NVarChar, 50, IsCloneable = false)]
+		public virtual string QuotedBusinessPhoneNumber
+		{
+			get { return GetColumnString("QuotedBusinessPhoneNumber"); }
+			set { SetColumnValueDirect("QuotedBusinessPhoneNumber", value); }
+		}
+		[DatabaseColumn("AwardeeUID", SqlDbType.UniqueIdentifier, 16, IsCloneable = false)]
+		public virtual Guid AwardeeUID
+		{
+			get { return GetColumnGuid("AwardeeUID"); }
+			set { SetColumnValueDirect("AwardeeUID", value); }
+		}
+		[DatabaseColumn("CostSourceUID", SqlDbType.UniqueIdentifier, 16, FactoryName = "TalvoNix.JobServices.CostSourceFactory")]
+		public virtual Guid CostSourceUID
+		{
+			get { return GetColumnGuid("CostSourceUID"); }
+			set { SetColumnValueDirect("CostSourceUID", value); }
+		}
+		[DatabaseColumn("OriginalCurrencyUID", SqlDbType.UniqueIdentifier, 16, FactoryName = "TalvoNix.UnitConversionServices.CurrencyFactory")]
+		public virtual Guid OriginalCurrencyUID
+		{
+			get { return GetColumnGuid("OriginalCurrencyUID"); }
+			set { SetColumnValueDirect("OriginalCurrencyUID", value); }
+		}
+		[DatabaseColumn("IsLocked", SqlDbType.Bit, 1)]
+		public virtual bool IsLocked
+		{
+			get { return GetColumnBool("IsLocked"); }
+			set { SetColumnValueDirect("IsLocked", value); }
 		}
 
 		[DatabaseColumn("QuotedCompanyName", SqlDbType.NVarChar, 550, HumanReadableIndex = 0.732f)]
@@ -338,20 +403,6 @@ namespace TalvoNix.ResourceServices
 		{
 			get { return GetColumnString("QuotedCompanyName"); }
 			set { SetColumnValueDirect("QuotedCompanyName", value); }
-		}
-
-		[DatabaseColumn("QuotedTotal", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		public virtual double QuotedTotal
-		{
-			get { return GetColumnDouble("QuotedTotal"); }
-			set { SetColumnValueDirect("QuotedTotal", value); }
-		}
-
-		[DatabaseColumn("QuotedBond", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		public virtual double QuotedBond
-		{
-			get { return GetColumnDouble("QuotedBond"); }
-			set { SetColumnValueDirect("QuotedBond", value); }
 		}
 
 		[DatabaseColumn("AwardeeDBEType", SqlDbType.Int, 4)]

@@ -121,12 +121,6 @@ namespace TalvoNix.ResourceServices
 			set { SetColumnValueDirect("CurrencyUID", value); }
 		}
 
-		/// <summary>A quantity of zero in the resource's unit of measure.</summary>
-		public Quantity Quantity
-		{
-			get { return new Quantity(this); }
-		}
-
 		#endregion
 
 		#region Lookups

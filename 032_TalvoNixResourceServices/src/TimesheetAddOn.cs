@@ -15,8 +15,12 @@ namespace TalvoNix.ResourceServices
 	[Serializable]
 	public class TimesheetAddOn : BusinessObject
 	{
+		/// <summary>
+		/// Default no-arg constructor - used by the factory's Init, which reads the indexer.
+		/// </summary>
 		protected internal TimesheetAddOn()
 		{
+			Init();
 		}
 
 		protected internal TimesheetAddOn(Job job, string description, TimesheetAddOnFactory factory) : base(job, factory)

@@ -15,8 +15,12 @@ namespace TalvoNix.ResourceServices
 	[Serializable]
 	public class WorkersCompOverride : BusinessObject
 	{
+		/// <summary>
+		/// Default no-arg constructor - used by the factory's Init, which reads the indexer.
+		/// </summary>
 		protected internal WorkersCompOverride()
 		{
+			Init();
 		}
 
 		protected internal WorkersCompOverride(Job job, string description, WorkersCompOverrideFactory factory) : base(job, factory)

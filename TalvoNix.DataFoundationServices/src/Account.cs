@@ -54,11 +54,6 @@ namespace TalvoNix.DataFoundationServices
 			get { return new ArrayList(mFactory.GetBusinessObjects(mJob, "ParentUID", UID).OfType<Account>().Where(a => !a.IsDeleted).ToArray()); }
 		}
 
-		public bool HasChildren
-		{
-			get { return Children.Count > 0; }
-		}
-
 		/// <summary>1 for a top-level account, one more for each level below.</summary>
 		public int HierarchyLevel
 		{
@@ -256,18 +251,55 @@ namespace TalvoNix.DataFoundationServices
 			}
 		}
 
-		/// <summary>The account's budget values were recalculated; views of the account refresh.</summary>
+		/// <summary>
+		/// The account's budget values were recalculated: the flags that compare the account with
+		/// its current budget are refreshed.
+		/// </summary>
 		public void OnBudgetUpdated(bool plannedViewChanged, bool currentViewChanged)
 		{
-			if (plannedViewChanged || currentViewChanged)
+			if (currentViewChanged)
 			{
-				OnBusinessObjectUpdated("BudgetItemUID", BudgetItemUID, BudgetItemUID, true);
+				OnBusinessObjectUpdated("IsCurrentBudgetQuantityDelta", IsCurrentBudgetQuantityDelta);
+				OnBusinessObjectUpdated("IsCurrentBudgetManHoursDelta", IsCurrentBudgetManHoursDelta);
+				OnBusinessObjectUpdated("IsCurrentBudgetTotalCostDelta", IsCurrentBudgetTotalCostDelta);
 			}
+		}
+
+		/// <summary>The account's quantity differs from its current budget quantity.</summary>
+		[DatabaseColumn("IsCurrentBudgetQuantityDelta", SqlDbType.Bit, 1, IsDatabaseColumn = false)]
+		public bool IsCurrentBudgetQuantityDelta
+		{
+			get { return IsBudgetItemFlagSet("IsCurrentBudgetQuantityDelta"); }
+		}
+
+		[DatabaseColumn("IsCurrentBudgetManHoursDelta", SqlDbType.Bit, 1, IsDatabaseColumn = false)]
+		public bool IsCurrentBudgetManHoursDelta
+		{
+			get { return IsBudgetItemFlagSet("IsCurrentBudgetManHoursDelta"); }
+		}
+
+		[DatabaseColumn("IsCurrentBudgetTotalCostDelta", SqlDbType.Bit, 1, IsDatabaseColumn = false)]
+		public bool IsCurrentBudgetTotalCostDelta
+		{
+			get { return IsBudgetItemFlagSet("IsCurrentBudgetTotalCostDelta"); }
+		}
+
+		/// <summary>A flag column of the budget item (the budget item works out the deltas).</summary>
+		private bool IsBudgetItemFlagSet(string columnName)
+		{
+			BusinessObject budgetItem = BudgetItem as BusinessObject;
+			ColumnInfo info = budgetItem == null ? null : budgetItem.Factory.GetColumnInfo(columnName);
+			return info != null && true.Equals(budgetItem.GetPropertyValue(info));
 		}
 
 		#endregion
 
 		#region Overrides
+
+		public override Type GetRecordDialogType()
+		{
+			return typeof(GUI.AccountRecordDialog);
+		}
 
 		public override BusinessObject GetLikeInstance(Job job, BusinessObject parent)
 		{

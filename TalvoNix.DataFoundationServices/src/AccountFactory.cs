@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using TalvoNix.JobServices;
+using TalvoNix.JobServices.GUI;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 
@@ -37,6 +38,18 @@ namespace TalvoNix.DataFoundationServices
 		public static void Initialize()
 		{
 			mInstance.Init(new Account(), "Accounts");
+		}
+
+		public override Type GetRegisterDialogType()
+		{
+			return typeof(StandardRegisterDialog);
+		}
+
+		/// <summary>Foundation data is edited in the foundation data dialog of the estimate program.</summary>
+		public override Type GetRegisterDialogTypeForEditing()
+		{
+			return Type.GetType("TalvoNix.MainInterface.GUI.FoundationDataDialog, " +
+				TalvoNix.CommonStrings.Tokens.FoldersAndFiles.EstimateAssemblyName);
 		}
 
 		protected AccountFactory()
@@ -131,10 +144,10 @@ namespace TalvoNix.DataFoundationServices
 			HashSet<Guid> cbsCostItems = new HashSet<Guid>();
 			foreach (BusinessObject costItem in costItemFactory.GetBusinessObjects(job).OfType<BusinessObject>())
 			{
-				if (!costItem.IsDeleted && true.Equals(costItem.GetColumnValue("IsCBSItem")))
+				if (!costItem.IsDeleted && true.Equals(GetValue(costItem, "IsCBSItem")))
 				{
 					cbsCostItems.Add(costItem.UID);
-					AddGuid(result, costItem.GetColumnValue("DefaultAccountUID"));
+					AddGuid(result, GetValue(costItem, "DefaultAccountUID"));
 				}
 			}
 
@@ -143,16 +156,23 @@ namespace TalvoNix.DataFoundationServices
 			{
 				foreach (BusinessObject employment in employmentFactory.GetBusinessObjects(job).OfType<BusinessObject>())
 				{
-					object costItemUid = employment.GetColumnValue("CostItemUID");
+					object costItemUid = GetValue(employment, "CostItemUID");
 					if (!employment.IsDeleted && costItemUid is Guid && cbsCostItems.Contains((Guid)costItemUid))
 					{
-						AddGuid(result, employment.GetColumnValue("AccountUID"));
-						AddGuid(result, employment.GetColumnValue("FuelAccountUID"));
+						AddGuid(result, GetValue(employment, "AccountUID"));
+						AddGuid(result, GetValue(employment, "FuelAccountUID"));
 					}
 				}
 			}
 			result.Remove(Guid.Empty);
 			return result;
+		}
+
+		/// <summary>The value of a column of another part's object (stored or worked out); null without the column.</summary>
+		private static object GetValue(BusinessObject businessObject, string columnName)
+		{
+			ColumnInfo info = businessObject.Factory.GetColumnInfo(columnName);
+			return info == null ? null : businessObject.GetPropertyValue(info);
 		}
 
 		private static void AddGuid(HashSet<Guid> set, object value)

@@ -1,6 +1,7 @@
 using System;
 
 using TalvoNix.JobServices;
+using TalvoNix.JobServices.GUI;
 
 namespace TalvoNix.DataFoundationServices
 {
@@ -17,6 +18,18 @@ namespace TalvoNix.DataFoundationServices
 		public static void Initialize()
 		{
 			mInstance.Init(new QuantityRollUp(), "QuantityRollUps");
+		}
+
+		public override Type GetRegisterDialogType()
+		{
+			return typeof(StandardRegisterDialog);
+		}
+
+		/// <summary>Foundation data is edited in the foundation data dialog of the estimate program.</summary>
+		public override Type GetRegisterDialogTypeForEditing()
+		{
+			return Type.GetType("TalvoNix.MainInterface.GUI.FoundationDataDialog, " +
+				TalvoNix.CommonStrings.Tokens.FoldersAndFiles.EstimateAssemblyName);
 		}
 
 		protected QuantityRollUpFactory()

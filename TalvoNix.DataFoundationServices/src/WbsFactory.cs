@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 using TalvoNix.JobServices;
+using TalvoNix.JobServices.GUI;
 
 namespace TalvoNix.DataFoundationServices
 {
@@ -19,6 +20,18 @@ namespace TalvoNix.DataFoundationServices
 		public static void Initialize()
 		{
 			mInstance.Init(new Wbs(), "Wbses");
+		}
+
+		public override Type GetRegisterDialogType()
+		{
+			return typeof(StandardRegisterDialog);
+		}
+
+		/// <summary>Foundation data is edited in the foundation data dialog of the estimate program.</summary>
+		public override Type GetRegisterDialogTypeForEditing()
+		{
+			return Type.GetType("TalvoNix.MainInterface.GUI.FoundationDataDialog, " +
+				TalvoNix.CommonStrings.Tokens.FoldersAndFiles.EstimateAssemblyName);
 		}
 
 		protected WbsFactory()

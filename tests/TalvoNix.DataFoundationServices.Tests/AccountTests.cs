@@ -6,6 +6,7 @@ using static TalvoNix.DataFoundationServices.Tests.FoundationJobEnvironment;
 
 namespace TalvoNix.DataFoundationServices.Tests
 {
+	[Collection(FoundationJobEnvironment.CollectionName)]
 	public class AccountTests
 	{
 		[Fact]

@@ -14,16 +14,24 @@ namespace TalvoNix.DataFoundationServices.Tests
 	/// units (meter and linear feet of type Length, each and box of type Unit); accounts 100 >
 	/// 100-20 > 100-20-5 and 200, and 300 (m, secondary each) > 300.1 (LF, secondary box) and 300.2 (each);
 	/// quantity roll-ups RU-M (m) > RU-LF (LF); the WBSes "Phase" and "Area", whose detail 1 >
-	/// 1.1 has one cost item assigned.
+	/// 1.1 has one cost item assigned; the price categories "Materials" (material and a category
+	/// no longer in the tree) and "Labor and equipment".
 	/// </summary>
 	internal static class FoundationJobEnvironment
 	{
+		/// <summary>
+		/// The tests share one collection: the main window that GuiThreadInvoker is given belongs to
+		/// the thread that loads the job, and the dialogs are shown on that thread.
+		/// </summary>
+		public const string CollectionName = "Loaded job";
+
 		public static readonly Guid Meter = Guid.NewGuid(), LinearFeet = Guid.NewGuid(), Each = Guid.NewGuid(), Box = Guid.NewGuid();
 		public static readonly Guid Site = Guid.NewGuid(), Earthwork = Guid.NewGuid(), Excavation = Guid.NewGuid(), Paving = Guid.NewGuid();
 		public static readonly Guid Fencing = Guid.NewGuid(), FencingInFeet = Guid.NewGuid(), FencingInEach = Guid.NewGuid();
 		public static readonly Guid RollUpMeters = Guid.NewGuid(), RollUpFeet = Guid.NewGuid();
 		public static readonly Guid PhaseWbs = Guid.NewGuid(), AreaWbs = Guid.NewGuid(), Phase1 = Guid.NewGuid(), Phase11 = Guid.NewGuid();
 		public static readonly Guid CostItem = Guid.NewGuid(), Assignment = Guid.NewGuid();
+		public static readonly Guid LaborAndEquipment = Guid.NewGuid(), Materials = Guid.NewGuid();
 
 		private static readonly Lazy<Job> mJob = new Lazy<Job>(Load);
 
@@ -45,6 +53,8 @@ namespace TalvoNix.DataFoundationServices.Tests
 			WbsFactory.Initialize();
 			WbsDetailFactory.Initialize();
 			WbsDetailAssignmentFactory.Initialize();
+			PriceCategoryFactory.Initialize();
+			PriceCategoryAssignmentFactory.Initialize();
 
 			Guid length = Guid.NewGuid(), unit = Guid.NewGuid();
 			MeasurementTypeFactory types = MeasurementTypeFactory.GetFactory();
@@ -74,6 +84,13 @@ namespace TalvoNix.DataFoundationServices.Tests
 			Add(state, details, Row(Phase1, "WbsUID", PhaseWbs, "Code", "1", "QuantityRollUpUID", RollUpMeters, "UnitOfMeasureUID", LinearFeet),
 				Row(Phase11, "WbsUID", PhaseWbs, "Code", "1.1", "ParentUID", Phase1, "QuantityRollUpUID", RollUpMeters, "UnitOfMeasureUID", Each));
 			Add(state, WbsDetailAssignmentFactory.GetFactory(), Row(Assignment, "WbsUID", PhaseWbs, "CostItemUID", CostItem, "WbsDetailUID", Phase11));
+
+			Add(state, PriceCategoryFactory.GetFactory(), Row(LaborAndEquipment, "Description", "Labor and equipment", "DisplayOrder", 1),
+				Row(Materials, "Description", "Materials", "DisplayOrder", 0));
+			Add(state, PriceCategoryAssignmentFactory.GetFactory(), Row(Guid.NewGuid(), "PriceCategoryUID", LaborAndEquipment, "CostCategoryName", "Labor"),
+				Row(Guid.NewGuid(), "PriceCategoryUID", LaborAndEquipment, "CostCategoryName", "Equipment"),
+				Row(Guid.NewGuid(), "PriceCategoryUID", Materials, "CostCategoryName", "Material"),
+				Row(Guid.NewGuid(), "PriceCategoryUID", Materials, "CostCategoryName", "Removed category"));
 
 			BusinessObjectManager.Instance.HandleJobLoaded(job, new CompleteJobState(state, null));
 			return job;

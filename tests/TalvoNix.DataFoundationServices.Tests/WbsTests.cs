@@ -5,6 +5,7 @@ using static TalvoNix.DataFoundationServices.Tests.FoundationJobEnvironment;
 
 namespace TalvoNix.DataFoundationServices.Tests
 {
+	[Collection(FoundationJobEnvironment.CollectionName)]
 	public class WbsTests
 	{
 		[Fact]

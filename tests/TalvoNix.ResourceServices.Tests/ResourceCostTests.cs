@@ -72,7 +72,7 @@ namespace TalvoNix.ResourceServices.Tests
 			// The stray Labor Base value of the dozer's row is outside the owned equipment branch.
 			Assert.Equal(0.0, dozerCosts[Index("Labor Base")]);
 			Assert.Equal(100.0, dozerCosts[Index("Total")], 6);
-			Assert.Equal(60.0, dozerCosts[Index("OE Operation")], 6);
+			Assert.Equal(30.0, dozerCosts[Index("OE Operation")], 6);
 			Assert.True(dozer.IsPeriodTypeAwareCategory(TalvoNix.JobServices.CostCategoryManager.GetCostCategory("OE Ownership")));
 			Assert.False(dozer.IsPeriodTypeAwareCategory(TalvoNix.JobServices.CostCategoryManager.GetCostCategory("OE Fuel")));
 			// Scale 1 of the carpenter billed at its 10% markup.

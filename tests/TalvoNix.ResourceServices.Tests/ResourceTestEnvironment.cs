@@ -76,8 +76,27 @@ namespace TalvoNix.ResourceServices.Tests
 				// The start-up's factories (015 ApplicationInitializer's order).
 				DeletedObjectFactory.Initialize();
 				JobFactory.Initialize();
+				CostCurveFactory.Initialize();
+				CostCurvePointFactory.Initialize();
+				CostDriverFactory.Initialize();
+				ActualResourceFactory.Initialize();
+				ContactFactory.Initialize();
+				TimesheetAddOnFactory.Initialize();
 				ResourceFactory.Initialize();
 				ResourceCostFactory.Initialize();
+				GeographicAreaFactory.Initialize();
+				WorkersCompOverrideFactory.Initialize();
+
+				// The BidMaster job, which holds the jobs (JobFactory builds a job's object in it).
+				JobFactory jobFactory = JobFactory.GetFactory();
+				object[] masterValues = NewRow(jobFactory, BidMaster.StaticUID);
+				masterValues[jobFactory.GetColumnInfo("Code").mColumnIndex] = BidMaster.StaticCode;
+				masterValues[jobFactory.GetColumnInfo("AppVersion").mColumnIndex] = AppConfiguration.CurrentVersion;
+				ConstructorInfo constructor = typeof(BidMaster).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null,
+					new[] { typeof(Job), typeof(object[]), typeof(JobFactory) }, null);
+				Job bidMaster = (Job)constructor.Invoke(new object[] { null, masterValues, jobFactory });
+				typeof(BidMaster).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, bidMaster);
+				BusinessObjectManager.Instance.HandleJobLoaded(bidMaster, null);
 				mStarted = true;
 			}
 		}
@@ -92,7 +111,7 @@ namespace TalvoNix.ResourceServices.Tests
 			jobValues[jobFactory.GetColumnInfo("AppVersion").mColumnIndex] = AppConfiguration.CurrentVersion;
 			ConstructorInfo constructor = typeof(Job).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null,
 				new[] { typeof(Job), typeof(object[]), typeof(JobFactory) }, null);
-			Job job = (Job)constructor.Invoke(new object[] { null, jobValues, jobFactory });
+			Job job = (Job)constructor.Invoke(new object[] { BidMaster.Instance, jobValues, jobFactory });
 
 			StoredJobState state = new StoredJobState(code, false, false);
 			foreach (DictionaryEntry entry in rowsByTable)

@@ -34,9 +34,6 @@ namespace TalvoNix.UserInterface {
 			this.lkupUM = new DevExpress.XtraEditors.LookUpEdit();
 			this.lkupUMParent = new DevExpress.XtraEditors.LookUpEdit();
 			this.lkupUMTop = new DevExpress.XtraEditors.LookUpEdit();
-			this.txtCbsCode = new System.Windows.Forms.TextBox();
-			this.txtCbsCodeParent = new System.Windows.Forms.TextBox();
-			this.txtCbsCodeTop = new System.Windows.Forms.TextBox();
 			this.txtCode = new System.Windows.Forms.TextBox();
 			this.txtCodeParent = new System.Windows.Forms.TextBox();
 			this.txtCodeTop = new System.Windows.Forms.TextBox();
@@ -54,6 +51,9 @@ namespace TalvoNix.UserInterface {
 			this.txtUnitCost = new System.Windows.Forms.TextBox();
 			this.txtUnitCostParent = new System.Windows.Forms.TextBox();
 			this.txtUnitCostTop = new System.Windows.Forms.TextBox();
+			this.txtCbsCode = new TalvoNix.UserInterface.TextBoxEx();
+			this.txtCbsCodeParent = new TalvoNix.UserInterface.TextBoxEx();
+			this.txtCbsCodeTop = new TalvoNix.UserInterface.TextBoxEx();
 			this.SuspendLayout();
 			// 
 			// lblPayQty
@@ -134,145 +134,145 @@ namespace TalvoNix.UserInterface {
 			this.lkupUMTop.Size = new System.Drawing.Size(188, 20);
 			this.lkupUMTop.TabIndex = 10;
 			// 
-			// txtCbsCode
-			// 
-			this.txtCbsCode.Location = new System.Drawing.Point(12, 298);
-			this.txtCbsCode.Name = "txtCbsCode";
-			this.txtCbsCode.Size = new System.Drawing.Size(188, 20);
-			this.txtCbsCode.TabIndex = 11;
-			// 
-			// txtCbsCodeParent
-			// 
-			this.txtCbsCodeParent.Location = new System.Drawing.Point(12, 324);
-			this.txtCbsCodeParent.Name = "txtCbsCodeParent";
-			this.txtCbsCodeParent.Size = new System.Drawing.Size(188, 20);
-			this.txtCbsCodeParent.TabIndex = 12;
-			// 
-			// txtCbsCodeTop
-			// 
-			this.txtCbsCodeTop.Location = new System.Drawing.Point(12, 350);
-			this.txtCbsCodeTop.Name = "txtCbsCodeTop";
-			this.txtCbsCodeTop.Size = new System.Drawing.Size(188, 20);
-			this.txtCbsCodeTop.TabIndex = 13;
-			// 
 			// txtCode
 			// 
-			this.txtCode.Location = new System.Drawing.Point(12, 376);
+			this.txtCode.Location = new System.Drawing.Point(12, 298);
 			this.txtCode.Name = "txtCode";
 			this.txtCode.Size = new System.Drawing.Size(188, 20);
-			this.txtCode.TabIndex = 14;
+			this.txtCode.TabIndex = 11;
 			// 
 			// txtCodeParent
 			// 
-			this.txtCodeParent.Location = new System.Drawing.Point(12, 402);
+			this.txtCodeParent.Location = new System.Drawing.Point(12, 324);
 			this.txtCodeParent.Name = "txtCodeParent";
 			this.txtCodeParent.Size = new System.Drawing.Size(188, 20);
-			this.txtCodeParent.TabIndex = 15;
+			this.txtCodeParent.TabIndex = 12;
 			// 
 			// txtCodeTop
 			// 
-			this.txtCodeTop.Location = new System.Drawing.Point(12, 428);
+			this.txtCodeTop.Location = new System.Drawing.Point(12, 350);
 			this.txtCodeTop.Name = "txtCodeTop";
 			this.txtCodeTop.Size = new System.Drawing.Size(188, 20);
-			this.txtCodeTop.TabIndex = 16;
+			this.txtCodeTop.TabIndex = 13;
 			// 
 			// txtDescription
 			// 
-			this.txtDescription.Location = new System.Drawing.Point(12, 454);
+			this.txtDescription.Location = new System.Drawing.Point(12, 376);
 			this.txtDescription.Name = "txtDescription";
 			this.txtDescription.Size = new System.Drawing.Size(188, 20);
-			this.txtDescription.TabIndex = 17;
+			this.txtDescription.TabIndex = 14;
 			// 
 			// txtDescriptionParent
 			// 
-			this.txtDescriptionParent.Location = new System.Drawing.Point(212, 12);
+			this.txtDescriptionParent.Location = new System.Drawing.Point(12, 402);
 			this.txtDescriptionParent.Name = "txtDescriptionParent";
 			this.txtDescriptionParent.Size = new System.Drawing.Size(188, 20);
-			this.txtDescriptionParent.TabIndex = 18;
+			this.txtDescriptionParent.TabIndex = 15;
 			// 
 			// txtDescriptionTop
 			// 
-			this.txtDescriptionTop.Location = new System.Drawing.Point(212, 38);
+			this.txtDescriptionTop.Location = new System.Drawing.Point(12, 428);
 			this.txtDescriptionTop.Name = "txtDescriptionTop";
 			this.txtDescriptionTop.Size = new System.Drawing.Size(188, 20);
-			this.txtDescriptionTop.TabIndex = 19;
+			this.txtDescriptionTop.TabIndex = 16;
 			// 
 			// txtPIDescription
 			// 
-			this.txtPIDescription.Location = new System.Drawing.Point(212, 64);
+			this.txtPIDescription.Location = new System.Drawing.Point(12, 454);
 			this.txtPIDescription.Name = "txtPIDescription";
 			this.txtPIDescription.Size = new System.Drawing.Size(188, 20);
-			this.txtPIDescription.TabIndex = 20;
+			this.txtPIDescription.TabIndex = 17;
 			// 
 			// txtPILineNumber
 			// 
-			this.txtPILineNumber.Location = new System.Drawing.Point(212, 90);
+			this.txtPILineNumber.Location = new System.Drawing.Point(212, 12);
 			this.txtPILineNumber.Name = "txtPILineNumber";
 			this.txtPILineNumber.Size = new System.Drawing.Size(188, 20);
-			this.txtPILineNumber.TabIndex = 21;
+			this.txtPILineNumber.TabIndex = 18;
 			// 
 			// txtToQuantity
 			// 
-			this.txtToQuantity.Location = new System.Drawing.Point(212, 116);
+			this.txtToQuantity.Location = new System.Drawing.Point(212, 38);
 			this.txtToQuantity.Name = "txtToQuantity";
 			this.txtToQuantity.Size = new System.Drawing.Size(188, 20);
-			this.txtToQuantity.TabIndex = 22;
+			this.txtToQuantity.TabIndex = 19;
 			// 
 			// txtToQuantityParent
 			// 
-			this.txtToQuantityParent.Location = new System.Drawing.Point(212, 142);
+			this.txtToQuantityParent.Location = new System.Drawing.Point(212, 64);
 			this.txtToQuantityParent.Name = "txtToQuantityParent";
 			this.txtToQuantityParent.Size = new System.Drawing.Size(188, 20);
-			this.txtToQuantityParent.TabIndex = 23;
+			this.txtToQuantityParent.TabIndex = 20;
 			// 
 			// txtToQuantityTop
 			// 
-			this.txtToQuantityTop.Location = new System.Drawing.Point(212, 168);
+			this.txtToQuantityTop.Location = new System.Drawing.Point(212, 90);
 			this.txtToQuantityTop.Name = "txtToQuantityTop";
 			this.txtToQuantityTop.Size = new System.Drawing.Size(188, 20);
-			this.txtToQuantityTop.TabIndex = 24;
+			this.txtToQuantityTop.TabIndex = 21;
 			// 
 			// txtTotalCost
 			// 
-			this.txtTotalCost.Location = new System.Drawing.Point(212, 194);
+			this.txtTotalCost.Location = new System.Drawing.Point(212, 116);
 			this.txtTotalCost.Name = "txtTotalCost";
 			this.txtTotalCost.Size = new System.Drawing.Size(188, 20);
-			this.txtTotalCost.TabIndex = 25;
+			this.txtTotalCost.TabIndex = 22;
 			// 
 			// txtTotalCostParent
 			// 
-			this.txtTotalCostParent.Location = new System.Drawing.Point(212, 220);
+			this.txtTotalCostParent.Location = new System.Drawing.Point(212, 142);
 			this.txtTotalCostParent.Name = "txtTotalCostParent";
 			this.txtTotalCostParent.Size = new System.Drawing.Size(188, 20);
-			this.txtTotalCostParent.TabIndex = 26;
+			this.txtTotalCostParent.TabIndex = 23;
 			// 
 			// txtTotalCostTop
 			// 
-			this.txtTotalCostTop.Location = new System.Drawing.Point(212, 246);
+			this.txtTotalCostTop.Location = new System.Drawing.Point(212, 168);
 			this.txtTotalCostTop.Name = "txtTotalCostTop";
 			this.txtTotalCostTop.Size = new System.Drawing.Size(188, 20);
-			this.txtTotalCostTop.TabIndex = 27;
+			this.txtTotalCostTop.TabIndex = 24;
 			// 
 			// txtUnitCost
 			// 
-			this.txtUnitCost.Location = new System.Drawing.Point(212, 272);
+			this.txtUnitCost.Location = new System.Drawing.Point(212, 194);
 			this.txtUnitCost.Name = "txtUnitCost";
 			this.txtUnitCost.Size = new System.Drawing.Size(188, 20);
-			this.txtUnitCost.TabIndex = 28;
+			this.txtUnitCost.TabIndex = 25;
 			// 
 			// txtUnitCostParent
 			// 
-			this.txtUnitCostParent.Location = new System.Drawing.Point(212, 298);
+			this.txtUnitCostParent.Location = new System.Drawing.Point(212, 220);
 			this.txtUnitCostParent.Name = "txtUnitCostParent";
 			this.txtUnitCostParent.Size = new System.Drawing.Size(188, 20);
-			this.txtUnitCostParent.TabIndex = 29;
+			this.txtUnitCostParent.TabIndex = 26;
 			// 
 			// txtUnitCostTop
 			// 
-			this.txtUnitCostTop.Location = new System.Drawing.Point(212, 324);
+			this.txtUnitCostTop.Location = new System.Drawing.Point(212, 246);
 			this.txtUnitCostTop.Name = "txtUnitCostTop";
 			this.txtUnitCostTop.Size = new System.Drawing.Size(188, 20);
-			this.txtUnitCostTop.TabIndex = 30;
+			this.txtUnitCostTop.TabIndex = 27;
+			// 
+			// txtCbsCode
+			// 
+			this.txtCbsCode.Location = new System.Drawing.Point(212, 272);
+			this.txtCbsCode.Name = "txtCbsCode";
+			this.txtCbsCode.Size = new System.Drawing.Size(188, 20);
+			this.txtCbsCode.TabIndex = 28;
+			// 
+			// txtCbsCodeParent
+			// 
+			this.txtCbsCodeParent.Location = new System.Drawing.Point(212, 298);
+			this.txtCbsCodeParent.Name = "txtCbsCodeParent";
+			this.txtCbsCodeParent.Size = new System.Drawing.Size(188, 20);
+			this.txtCbsCodeParent.TabIndex = 29;
+			// 
+			// txtCbsCodeTop
+			// 
+			this.txtCbsCodeTop.Location = new System.Drawing.Point(212, 324);
+			this.txtCbsCodeTop.Name = "txtCbsCodeTop";
+			this.txtCbsCodeTop.Size = new System.Drawing.Size(188, 20);
+			this.txtCbsCodeTop.TabIndex = 30;
 			// 
 			// CostItemHeaderControl
 			// 
@@ -288,9 +288,6 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.lkupUM);
 			this.Controls.Add(this.lkupUMParent);
 			this.Controls.Add(this.lkupUMTop);
-			this.Controls.Add(this.txtCbsCode);
-			this.Controls.Add(this.txtCbsCodeParent);
-			this.Controls.Add(this.txtCbsCodeTop);
 			this.Controls.Add(this.txtCode);
 			this.Controls.Add(this.txtCodeParent);
 			this.Controls.Add(this.txtCodeTop);
@@ -308,6 +305,9 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.txtUnitCost);
 			this.Controls.Add(this.txtUnitCostParent);
 			this.Controls.Add(this.txtUnitCostTop);
+			this.Controls.Add(this.txtCbsCode);
+			this.Controls.Add(this.txtCbsCodeParent);
+			this.Controls.Add(this.txtCbsCodeTop);
 			this.Name = "CostItemHeaderControl";
 			this.ResumeLayout(false);
 			this.PerformLayout();
@@ -327,9 +327,6 @@ namespace TalvoNix.UserInterface {
 		public DevExpress.XtraEditors.LookUpEdit lkupUM;
 		public DevExpress.XtraEditors.LookUpEdit lkupUMParent;
 		public DevExpress.XtraEditors.LookUpEdit lkupUMTop;
-		public System.Windows.Forms.TextBox txtCbsCode;
-		public System.Windows.Forms.TextBox txtCbsCodeParent;
-		public System.Windows.Forms.TextBox txtCbsCodeTop;
 		public System.Windows.Forms.TextBox txtCode;
 		public System.Windows.Forms.TextBox txtCodeParent;
 		public System.Windows.Forms.TextBox txtCodeTop;
@@ -347,5 +344,8 @@ namespace TalvoNix.UserInterface {
 		public System.Windows.Forms.TextBox txtUnitCost;
 		public System.Windows.Forms.TextBox txtUnitCostParent;
 		public System.Windows.Forms.TextBox txtUnitCostTop;
+		public TalvoNix.UserInterface.TextBoxEx txtCbsCode;
+		public TalvoNix.UserInterface.TextBoxEx txtCbsCodeParent;
+		public TalvoNix.UserInterface.TextBoxEx txtCbsCodeTop;
 	}
 }

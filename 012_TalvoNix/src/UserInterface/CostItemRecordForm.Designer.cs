@@ -29,21 +29,21 @@ namespace TalvoNix.UserInterface {
 			this.gridEmployment = new TalvoNix.UserInterface.GridControlEx();
 			this.headerMain = new TalvoNix.UserInterface.CostItemHeaderControl();
 			this.mAllocationControl = new TalvoNix.UserInterface.CostItemAllocationControl();
-			this.mAllocationPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mAllocationPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mBenchmarkControl = new TalvoNix.UserInterface.BenchmarkChartControl();
 			this.mCaptionController = new TalvoNix.UserInterface.CaptionController(this.components);
 			this.mCostItemQuoteSummaryControl = new TalvoNix.UserInterface.CostItemQuoteSummaryControl();
-			this.mCostSummaryPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mCostSummaryPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mDockManager = new DevExpress.XtraBars.Docking.DockManager(this.components);
 			this.mDpController = this.DecimalPrecisionController;
 			this.mEmploymentSetupControl = new TalvoNix.UserInterface.EmploymentSetupControl();
-			this.mEmploymentsPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mEmploymentsPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mFactorControl = new TalvoNix.UserInterface.FactorControl();
 			this.mNotesControl = new TalvoNix.UserInterface.NotesControl();
-			this.mPlugPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mPlugPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mPreviewItemControl = new TalvoNix.UserInterface.MergePreviewItemControl();
 			this.mProductionControl = new TalvoNix.UserInterface.ProductionControl();
-			this.mQuoteSummaryPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mQuoteSummaryPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mResourceCostBreakdownControl = new TalvoNix.UserInterface.CostTreeControl();
 			this.mScheduleSetupControl = new TalvoNix.UserInterface.ScheduleSetupControl();
 			this.mSetupControl = new TalvoNix.UserInterface.CostItemSetupControl();
@@ -235,16 +235,26 @@ namespace TalvoNix.UserInterface {
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
+			this.mWorkspaceTabControl.TabPages.Add(this.mAllocationPage);
+			this.mWorkspaceTabControl.TabPages.Add(this.mCostSummaryPage);
+			this.mWorkspaceTabControl.TabPages.Add(this.mEmploymentsPage);
+			this.mWorkspaceTabControl.TabPages.Add(this.mPlugPage);
+			this.mWorkspaceTabControl.TabPages.Add(this.mQuoteSummaryPage);
+			this.mAllocationControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.tlCostSummary.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.tlPlug.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.mCostItemQuoteSummaryControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.gridEmployment.Dock = System.Windows.Forms.DockStyle.Fill;
 			// 
 			// CostItemRecordForm
 			// 
 			this.AcceptButton = this.btnOK;
 			this.ClientSize = new System.Drawing.Size(600, 3566);
-			this.Controls.Add(this.gridEmployment);
+			this.mEmploymentsPage.Controls.Add(this.gridEmployment);
 			this.Controls.Add(this.headerMain);
-			this.Controls.Add(this.mAllocationControl);
+			this.mAllocationPage.Controls.Add(this.mAllocationControl);
 			this.Controls.Add(this.mBenchmarkControl);
-			this.Controls.Add(this.mCostItemQuoteSummaryControl);
+			this.mQuoteSummaryPage.Controls.Add(this.mCostItemQuoteSummaryControl);
 			this.Controls.Add(this.mEmploymentSetupControl);
 			this.Controls.Add(this.mFactorControl);
 			this.Controls.Add(this.mNotesControl);
@@ -255,8 +265,8 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.mSetupControl);
 			this.Controls.Add(this.mUserDefinedControl);
 			this.Controls.Add(this.mWorkspaceTabControl);
-			this.Controls.Add(this.tlCostSummary);
-			this.Controls.Add(this.tlPlug);
+			this.mCostSummaryPage.Controls.Add(this.tlCostSummary);
+			this.mPlugPage.Controls.Add(this.tlPlug);
 			this.Controls.Add(this.btnNext);
 			this.Controls.Add(this.btnOK);
 			this.Controls.Add(this.btnPrev);
@@ -275,21 +285,21 @@ namespace TalvoNix.UserInterface {
 		protected TalvoNix.UserInterface.GridControlEx gridEmployment;
 		protected TalvoNix.UserInterface.CostItemHeaderControl headerMain;
 		protected TalvoNix.UserInterface.CostItemAllocationControl mAllocationControl;
-		protected DevExpress.XtraTab.XtraTabPage mAllocationPage;
+		protected TalvoNix.UserInterface.TabPageEx mAllocationPage;
 		protected TalvoNix.UserInterface.BenchmarkChartControl mBenchmarkControl;
 		protected TalvoNix.UserInterface.CaptionController mCaptionController;
 		protected TalvoNix.UserInterface.CostItemQuoteSummaryControl mCostItemQuoteSummaryControl;
-		protected DevExpress.XtraTab.XtraTabPage mCostSummaryPage;
+		protected TalvoNix.UserInterface.TabPageEx mCostSummaryPage;
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
 		protected TalvoNix.UserInterface.DecimalPrecisionController mDpController;
 		protected TalvoNix.UserInterface.EmploymentSetupControl mEmploymentSetupControl;
-		protected DevExpress.XtraTab.XtraTabPage mEmploymentsPage;
+		protected TalvoNix.UserInterface.TabPageEx mEmploymentsPage;
 		protected TalvoNix.UserInterface.FactorControl mFactorControl;
 		protected TalvoNix.UserInterface.NotesControl mNotesControl;
-		protected DevExpress.XtraTab.XtraTabPage mPlugPage;
+		protected TalvoNix.UserInterface.TabPageEx mPlugPage;
 		protected TalvoNix.UserInterface.MergePreviewItemControl mPreviewItemControl;
 		protected TalvoNix.UserInterface.ProductionControl mProductionControl;
-		protected DevExpress.XtraTab.XtraTabPage mQuoteSummaryPage;
+		protected TalvoNix.UserInterface.TabPageEx mQuoteSummaryPage;
 		protected TalvoNix.UserInterface.CostTreeControl mResourceCostBreakdownControl;
 		protected TalvoNix.UserInterface.ScheduleSetupControl mScheduleSetupControl;
 		protected TalvoNix.UserInterface.CostItemSetupControl mSetupControl;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraGrid.Columns;
@@ -29,6 +31,15 @@ namespace TalvoNix.UserInterface
 			column.Format.FormatType = FormatType.Numeric;
 			column.Format.FormatString = info.GetFormatString(out System.IFormatProvider provider);
 			column.Format.Format = provider;
+		}
+
+		/// <summary>
+		/// Shows the amounts of the currency tree list columns in the given currency.
+		/// </summary>
+		public void RefreshCurrencyFormattedTreeListColumns(ICurrency currency)
+		{
+			foreach (KeyValuePair<object, FormatInfo> entry in mFormatInfos.Where(e => e.Key is TreeListColumn && e.Value.IsCurrency).ToList())
+				AddTreeListColumn((TreeListColumn)entry.Key, entry.Value.DecimalPrecision, entry.Value.FieldFormat, currency);
 		}
 
 		public void AddLookUpColumn(LookUpColumnInfo column, DecimalPrecision decimalPrecision, FieldFormat fieldFormat, ICurrency currency = null)

@@ -8,7 +8,7 @@ namespace TalvoNix.UserInterface
 	/// <summary>
 	/// One cell of a grid (a column of a data row the grid shows), as a control a record dialog
 	/// can bind to a property: its Text is the cell's value, CellValueChanged tells when the
-	/// user changed the cell, and SetFocus moves the grid's focus to it.
+	/// owner reports a change of the cell, and SetFocus moves the grid's focus to it.
 	/// </summary>
 	public class GridCellControl : Control
 	{
@@ -22,7 +22,6 @@ namespace TalvoNix.UserInterface
 			mColumnIndex = columnIndex;
 			mRow = row;
 			Visible = false;
-			mView.CellValueChanged += HandleCellValueChanged;
 		}
 
 		public event EventHandler CellValueChanged;
@@ -58,19 +57,13 @@ namespace TalvoNix.UserInterface
 			mView.GridControl?.Focus();
 		}
 
-		private void HandleCellValueChanged(object sender, DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
+		/// <summary>
+		/// Called by the owner of the grid when the value of this cell changed; raises
+		/// CellValueChanged.
+		/// </summary>
+		public void HandleCellValueChanged()
 		{
-			if (e.Column == null || e.Column.AbsoluteIndex != mColumnIndex)
-				return;
-			if (mView.GetDataRow(e.RowHandle) == mRow)
-				CellValueChanged?.Invoke(this, EventArgs.Empty);
-		}
-
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing)
-				mView.CellValueChanged -= HandleCellValueChanged;
-			base.Dispose(disposing);
+			CellValueChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 }

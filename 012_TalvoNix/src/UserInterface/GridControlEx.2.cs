@@ -197,7 +197,7 @@ namespace TalvoNix.UserInterface
 		}
 
 		/// <summary>The handle of the row that shows the object in the view; invalid when it is not shown.</summary>
-		public int GetRowHandleByKey(GridViewEx view, object row)
+		public int GetRowHandleByKey(DevExpress.XtraGrid.Views.Grid.GridView view, object row)
 		{
 			IList list = view.DataSource as IList;
 			int index = list == null ? -1 : list.IndexOf(row);

@@ -127,7 +127,7 @@ namespace TalvoNix.UserInterface
 		/// <summary>
 		/// The views other than the primary one, in the order they were added.
 		/// </summary>
-		private List<GridViewEx> DetailViews
+		public List<GridViewEx> DetailViews
 		{
 			get { return Views.OfType<GridViewEx>().Where(v => v != MainView).ToList(); }
 		}

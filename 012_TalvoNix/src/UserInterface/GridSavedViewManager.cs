@@ -10,6 +10,17 @@ namespace TalvoNix.UserInterface
 		public GridControlEx Grid { get; private set; }
 		public bool IsViewLoaded { get; private set; }
 
+		/// <summary>The name of the view the grid shows (see <see cref="PreDefinedSpecialView"/>).</summary>
+		public string ViewName { get; private set; }
+
+		public string StandardView
+		{
+			get { return PreDefinedSpecialView.Instance.DisplayStandardView; }
+		}
+
+		/// <summary>Whether the view choice also offers printing the grid as a report.</summary>
+		public bool ShowReportOption { get; set; }
+
 		public void Init(string layoutKey, GridControlEx grid)
 		{
 			Init(layoutKey, grid, false, null, true);
@@ -23,7 +34,36 @@ namespace TalvoNix.UserInterface
 		{
 			LayoutKey = layoutKey;
 			Grid = grid;
-			IsViewLoaded = loadView && Utility.LoadGridLayout(tableName ?? layoutKey, layoutKey, grid);
+			grid.PrimaryView.IsViewLoading = true;
+			try
+			{
+				IsViewLoaded = loadView && Utility.LoadGridLayout(tableName ?? layoutKey, layoutKey, grid);
+			}
+			finally
+			{
+				grid.PrimaryView.IsViewLoading = false;
+			}
+			ViewName = IsViewLoaded ? PreDefinedSpecialView.Instance.PreviousView : StandardView;
+		}
+
+		/// <summary>
+		/// Binds the manager to the grid and key and shows the named view: the previous view puts
+		/// back the layout saved under the key, the standard view keeps the grid's own columns.
+		/// </summary>
+		public void Init(string layoutKey, GridControlEx grid, bool isReport, string viewName)
+		{
+			LayoutKey = layoutKey;
+			Grid = grid;
+			grid.PrimaryView.IsViewLoading = true;
+			try
+			{
+				IsViewLoaded = viewName == PreDefinedSpecialView.Instance.PreviousView && Utility.LoadGridLayout(layoutKey, layoutKey, grid);
+			}
+			finally
+			{
+				grid.PrimaryView.IsViewLoading = false;
+			}
+			ViewName = IsViewLoaded ? viewName : StandardView;
 		}
 
 		public void Save()

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace TalvoNix.UserInterface
@@ -242,6 +243,47 @@ namespace TalvoNix.UserInterface
 					return false;
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// Makes every editor of the window read-only: text boxes, editors and the views of
+		/// its grids.
+		/// </summary>
+		public void RecurseSetReadOnly()
+		{
+			RecurseSetReadOnly(this);
+		}
+
+		private static void RecurseSetReadOnly(Control parent)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				if (control is TextBoxBase textBox)
+					textBox.ReadOnly = true;
+				else if (control is DevExpress.XtraEditors.BaseEdit edit)
+					edit.Properties.ReadOnly = true;
+				else if (control is GridControlEx grid)
+				{
+					foreach (DevExpress.XtraGrid.Views.Grid.GridView view in grid.Views.OfType<DevExpress.XtraGrid.Views.Grid.GridView>())
+						view.OptionsBehavior.Editable = false;
+				}
+				RecurseSetReadOnly(control);
+			}
+		}
+
+		/// <summary>
+		/// Shows the numbers of every text box in the control (and its children) at the same
+		/// precision, two decimals.
+		/// </summary>
+		protected void RecurseSetDecimalPrecision(Control parent)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				if (control is TextBoxBase)
+					DecimalPrecisionController.AddControl(control, DecimalPrecision.Two, FieldFormat.Number);
+				else
+					RecurseSetDecimalPrecision(control);
+			}
 		}
 
 		/// <summary>

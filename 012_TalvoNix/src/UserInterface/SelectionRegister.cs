@@ -67,8 +67,20 @@ namespace TalvoNix.UserInterface
 			{
 				if (mGridView == null)
 					return new IEditableObject[0];
-				return mGridView.GetSelectedRows().Select(handle => mGridView.GetRow(handle)).OfType<IEditableObject>().ToArray();
+				IEditableObject[] rows = mGridView.GetSelectedRows().Select(handle => mGridView.GetRow(handle)).OfType<IEditableObject>().ToArray();
+				if (IsSelectionModeActive && ShowSelectionModeInvalidChoices && SelectionFilter != null)
+					rows = rows.Where(row => !(row is IColumnDataContainer) || SelectionFilter.Evaluate((IColumnDataContainer)row)).ToArray();
+				return rows;
 			}
+		}
+
+		/// <summary>
+		/// Whether a register opened to pick rows also lists the rows outside the selection
+		/// filter; they are shown but cannot be picked.
+		/// </summary>
+		protected virtual bool ShowSelectionModeInvalidChoices
+		{
+			get { return false; }
 		}
 
 		public virtual IEditableObject SelectedRow

@@ -13,7 +13,7 @@ namespace TalvoNix.UserInterface
 	/// columns (InitCustomCaptions), and flags telling handlers that an update or a new data
 	/// source is under way. FocusedNodeChanged can be raised again for the current node.
 	/// </summary>
-	public class TreeListEx : TreeList
+	public partial class TreeListEx : TreeList
 	{
 		private const string LayoutPreferencePrefix = "TreeLayout.";
 		private const string CaptionPreferencePrefix = "TreeCaption.";

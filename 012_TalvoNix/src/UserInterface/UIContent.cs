@@ -109,6 +109,9 @@ namespace TalvoNix.UserInterface
 		public static string AutoChangeCreateNoOptionsSelected => ResourceManager.GetString("AutoChangeCreateNoOptionsSelected", Culture);
 		public static string AutoPriceCustomDialogTreeColumnCost => ResourceManager.GetString("AutoPriceCustomDialogTreeColumnCost", Culture);
 		public static string AutoPriceCustomDialogTreeColumnDescription => ResourceManager.GetString("AutoPriceCustomDialogTreeColumnDescription", Culture);
+		public static string AutoPricePreferencesErrorNothingToDo => ResourceManager.GetString("AutoPricePreferencesErrorNothingToDo", Culture);
+		public static string AutoPricePreferencesErrorSelectPBS => ResourceManager.GetString("AutoPricePreferencesErrorSelectPBS", Culture);
+		public static string AutoPricePreferencesErrorSelectRun => ResourceManager.GetString("AutoPricePreferencesErrorSelectRun", Culture);
 		public static string AutoUpdateJobToConnectedAnalyticsFailed => ResourceManager.GetString("AutoUpdateJobToConnectedAnalyticsFailed", Culture);
 		public static string AutoupdateJobInConnectedAnalytics => ResourceManager.GetString("AutoupdateJobInConnectedAnalytics", Culture);
 		public static string BackupRestoreManagerPromptCopyJob => ResourceManager.GetString("BackupRestoreManagerPromptCopyJob", Culture);
@@ -1149,6 +1152,7 @@ namespace TalvoNix.UserInterface
 		public static string RateTableControllerGridColumnEndRange => ResourceManager.GetString("RateTableControllerGridColumnEndRange", Culture);
 		public static string RateTableControllerGridColumnRate => ResourceManager.GetString("RateTableControllerGridColumnRate", Culture);
 		public static string ReadableNameAlternateScenario => ResourceManager.GetString("ReadableNameAlternateScenario", Culture);
+		public static string ReadableNameAutoPriceCustomPreferences => ResourceManager.GetString("ReadableNameAutoPriceCustomPreferences", Culture);
 		public static string ReadableNameCostItem => ResourceManager.GetString("ReadableNameCostItem", Culture);
 		public static string ReadableNameCostItemAssembly => ResourceManager.GetString("ReadableNameCostItemAssembly", Culture);
 		public static string ReadableNameCostItemAssemblyEmployment => ResourceManager.GetString("ReadableNameCostItemAssemblyEmployment", Culture);
@@ -1253,6 +1257,7 @@ namespace TalvoNix.UserInterface
 		public static string TimesheetJobFilterDialogIncludeAll => ResourceManager.GetString("TimesheetJobFilterDialogIncludeAll", Culture);
 		public static string TimesheetJobFilterDialogValidateDateRange => ResourceManager.GetString("TimesheetJobFilterDialogValidateDateRange", Culture);
 		public static string TimesheetJobFilterDialogValidateNumber => ResourceManager.GetString("TimesheetJobFilterDialogValidateNumber", Culture);
+		public static string TimesheetRecordAddNewCostItem => ResourceManager.GetString("TimesheetRecordAddNewCostItem", Culture);
 		public static string TimesheetRecordBubbleHelpSelectItemToCreateExpense => ResourceManager.GetString("TimesheetRecordBubbleHelpSelectItemToCreateExpense", Culture);
 		public static string TimesheetRecordColumnAddOnTotal => ResourceManager.GetString("TimesheetRecordColumnAddOnTotal", Culture);
 		public static string TimesheetRecordColumnDTHours => ResourceManager.GetString("TimesheetRecordColumnDTHours", Culture);
@@ -1264,6 +1269,7 @@ namespace TalvoNix.UserInterface
 		public static string TimesheetRecordColumnSTHours => ResourceManager.GetString("TimesheetRecordColumnSTHours", Culture);
 		public static string TimesheetRecordColumnTotalExpense => ResourceManager.GetString("TimesheetRecordColumnTotalExpense", Culture);
 		public static string TimesheetRecordColumnUnitCost => ResourceManager.GetString("TimesheetRecordColumnUnitCost", Culture);
+		public static string TimesheetRecordDeleteCostItemProgressTransactions => ResourceManager.GetString("TimesheetRecordDeleteCostItemProgressTransactions", Culture);
 		public static string TimesheetRecordLabelPeriodTotalCost => ResourceManager.GetString("TimesheetRecordLabelPeriodTotalCost", Culture);
 		public static string TimesheetRecordLabelPlannedTotalCost => ResourceManager.GetString("TimesheetRecordLabelPlannedTotalCost", Culture);
 		public static string TimesheetRecordLabelTotal => ResourceManager.GetString("TimesheetRecordLabelTotal", Culture);
@@ -1277,6 +1283,7 @@ namespace TalvoNix.UserInterface
 		public static string TimesheetStatusRejected => ResourceManager.GetString("TimesheetStatusRejected", Culture);
 		public static string TimesheetStatusSubmitted => ResourceManager.GetString("TimesheetStatusSubmitted", Culture);
 		public static string TimesheetWarehouseCloseWarehouseOtherFormsOpen => ResourceManager.GetString("TimesheetWarehouseCloseWarehouseOtherFormsOpen", Culture);
+		public static string TimesheetWarehouseMaxTimesheetCountExceeded => ResourceManager.GetString("TimesheetWarehouseMaxTimesheetCountExceeded", Culture);
 		public static string ToolTipIsPercentTreeListColumn => ResourceManager.GetString("ToolTipIsPercentTreeListColumn", Culture);
 		public static string TrenchCalcCodePreviousTrench => ResourceManager.GetString("TrenchCalcCodePreviousTrench", Culture);
 		public static string TrenchCalcResourcesNotAssignedSubordinates => ResourceManager.GetString("TrenchCalcResourcesNotAssignedSubordinates", Culture);

@@ -118,6 +118,15 @@ namespace TalvoNix.UserInterface
 			UserPreferences.SaveUserPreference(GridLayoutPreferencePrefix + layoutKey, layout);
 		}
 
+		/// <summary>
+		/// Keeps the grid's column layout under the key; the table name is the key a grid
+		/// falls back to when none was kept under its own.
+		/// </summary>
+		public static void SaveGridLayout(string tableName, string layoutKey, GridControlEx grid, bool isReport)
+		{
+			SaveGridLayout(null, layoutKey ?? tableName, grid);
+		}
+
 		/// <summary>Forgets the saved column layouts of all grids and tree lists.</summary>
 		public static void ClearGridLayouts()
 		{

@@ -56,7 +56,7 @@ namespace TalvoNix.UserInterface
 		public static extern IntPtr SetWindowLongPtr(IntPtr hwnd, int index, IntPtr value);
 
 		[DllImport("user32.dll")]
-		public static extern uint GetWindowThreadProcessId(IntPtr hwnd, uint processId);
+		public static extern int GetWindowThreadProcessId(IntPtr hwnd, uint processId);
 
 		[DllImport("user32.dll")]
 		public static extern bool ReleaseCapture();

@@ -482,7 +482,7 @@ namespace TalvoNix.TimesheetServices.GUI
 			if (IsAlive && mTimesheet != null && !mTimesheet.IsPending)
 			{
 				mRecordDialogController.IsCancelSupported = false;
-				mRecordDialogController.UpdateControlGUI();
+				mRecordDialogController.UpdateControlGUI(null);
 			}
 		}
 
@@ -561,7 +561,7 @@ namespace TalvoNix.TimesheetServices.GUI
 					if (detail == null)
 					{
 						NetworkServices.Common.IRequest request = BusinessObjectFactory.GetWorkRequest(mJobArray,
-							TimesheetExpenseDetailFactory.GetFactory(), nameof(TimesheetExpenseDetailFactory.CreateTimesheetExpenseDetail), false, true, true, false, "Enter new expense row", null, mJob, FirstExpense, progress);
+							TimesheetExpenseDetailFactory.GetFactory(), nameof(TimesheetExpenseDetailFactory.CreateTimesheetExpenseDetail), false, true, true, false, "Enter new expense row", null, new object[] { mJob, FirstExpense, progress });
 						detail = (TimesheetExpenseDetail)BusinessObjectFactory.RequestWorkCommon(request);
 
 						NetworkServices.Common.IRequest undo = BusinessObjectFactory.GetWorkRequest(mJobArray,

@@ -456,7 +456,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
         private DisplayStyle HandleCustomDisplayStyle(GridColumn column, object row)
         {
-            DisplayStyle displayStyle = DisplayStyle.Data;
+            DisplayStyle displayStyle = DisplayStyle.Normal;
 
             // Read-only dialogs and the three totals grids always show data as read-only.
             if (!mIsReadOnly && 
@@ -476,7 +476,7 @@ namespace TalvoNix.TimesheetServices.GUI
                          index == 6 ||
                          index == 7 )
                     {
-                        displayStyle = DisplayStyle.Read;
+                        displayStyle = DisplayStyle.ReadOnly;
                     }
                     else
                     {
@@ -487,15 +487,15 @@ namespace TalvoNix.TimesheetServices.GUI
                             // Row 1 (the code) can be edited only when the item has a job code.
                             if (index == 1 && String.IsNullOrEmpty(costItemProgress.JobCode))
                             {
-                                displayStyle = DisplayStyle.Read;
+                                displayStyle = DisplayStyle.ReadOnly;
                             }
                             else if (index == 5 && costItemProgress.IsEmpty)
                             {
-                                displayStyle = DisplayStyle.Read;
+                                displayStyle = DisplayStyle.ReadOnly;
                             }
                             else if (costItemProgress.IsOrphan)
                             {
-                                displayStyle = DisplayStyle.Read;
+                                displayStyle = DisplayStyle.ReadOnly;
                             }
                         }
                         else
@@ -503,12 +503,12 @@ namespace TalvoNix.TimesheetServices.GUI
                             if (index == 5)
                             {
                                 // The [Unspecified] column is never editable - the value is always read
-                                displayStyle = DisplayStyle.Read;
+                                displayStyle = DisplayStyle.ReadOnly;
                             }
                             else if (index == 1 && mNewItemJobCode == null)
                             {
                                 // Without a cost item, the code is only editable once a new item code has been set.
-                                displayStyle = DisplayStyle.Read;
+                                displayStyle = DisplayStyle.ReadOnly;
                             }
                         }
                     }
@@ -518,7 +518,7 @@ namespace TalvoNix.TimesheetServices.GUI
                 {
                     if (column.FieldName.StartsWith(UnitCostColumnPrefix) || column.FieldName.StartsWith(TotalExpenseColumnPrefix))
                     {
-                        displayStyle = DisplayStyle.Read;
+                        displayStyle = DisplayStyle.ReadOnly;
                     }
                     else
                     {
@@ -528,7 +528,7 @@ namespace TalvoNix.TimesheetServices.GUI
                         // present, not empty and not an orphan.
                         if (costItemProgress == null || costItemProgress.IsEmpty || costItemProgress.IsOrphan)
                         {
-                            displayStyle = DisplayStyle.Read;
+                            displayStyle = DisplayStyle.ReadOnly;
                         }
                         else
                         {
@@ -541,12 +541,12 @@ namespace TalvoNix.TimesheetServices.GUI
                                 if (column.View.GridControl == gridEmployeeTimes &&
                                     Guid.Empty.Equals(rowView["TimesheetDetailUID"]))
                                 {
-                                    displayStyle = DisplayStyle.Read;
+                                    displayStyle = DisplayStyle.ReadOnly;
                                 }
                                 else if (column.View.GridControl == gridExpenseDetails &&
                                          !TimesheetExpenseDetailExists(costItemProgress, rowView))
                                 {
-                                    displayStyle = DisplayStyle.Read;
+                                    displayStyle = DisplayStyle.ReadOnly;
                                 }
                             }
                         }
@@ -555,7 +555,7 @@ namespace TalvoNix.TimesheetServices.GUI
             }
             else
             {
-                displayStyle = DisplayStyle.Read;
+                displayStyle = DisplayStyle.ReadOnly;
             }
 
             return displayStyle;

@@ -173,7 +173,7 @@ namespace TalvoNix.TimesheetServices.GUI
 		{
 			if (condition != null)
 			{
-				if (condition.OpType != Condition.OperatorType.IS_NULL && condition.OpType != Condition.OperatorType.IS_NOT_NULL)
+				if (condition.OpType != Condition.OperatorType.BLANK && condition.OpType != Condition.OperatorType.NOT_BLANK)
 				{
 					string fieldName = condition.FieldName;
 					ColumnInfo colInfo = TimesheetFactory.GetFactory().GetColumnInfo(fieldName);
@@ -369,7 +369,7 @@ namespace TalvoNix.TimesheetServices.GUI
 			{
 				Filter memberFilter = new Filter();
 				// Limits the foreman lookup to employee resources.
-				memberFilter.AddCondition("ActualResourceType", Condition.OperatorType.EQUALS, Employee.ResourceTypeID);
+				memberFilter.AddCondition("ActualResourceType", Condition.OperatorType.EQUAL, Employee.ResourceTypeID);
 
 				boluc.RowFilter = memberFilter;
 			}

@@ -6,6 +6,12 @@ namespace TalvoNix.JobServices.BenchmarkServices {
     /// it without affecting others.
     /// </summary>
     public class BenchmarkSettingsHelper {
+        /// <summary>The benchmark data sources a job can name (Job.BenchmarkDataSourceAsEstimated/AsBuilt).</summary>
+        public static class DataSource {
+            public const string DATA_WAREHOUSE = "Data Warehouse";
+            public const string HD_DATA_WAREHOUSE = "HD Data Warehouse";
+        }
+
         public static string[] GetXAxisFields() {
             return new[] {
                 "Date",

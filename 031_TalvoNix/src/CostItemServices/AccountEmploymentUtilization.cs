@@ -435,7 +435,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.equipment)
+                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.ResourceEmployment)
                 {
                     if (Employment.AccountUID == Guid.Empty || Employment.AccountUID == AccountUID)
                     {
@@ -453,7 +453,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.equipment)
+                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.ResourceEmployment)
                 {
                     if (Employment.AccountUID == Guid.Empty || Employment.AccountUID == AccountUID)
                     {

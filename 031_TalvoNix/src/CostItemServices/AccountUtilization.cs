@@ -19,7 +19,7 @@ using TalvoNix.PayItemServices.Budget;
 namespace TalvoNix.CostItemServices
 {
 	[Serializable]
-	public class AccountUtilization : BusinessObject, ICollapsibleItem, IBenchmarkedObject, IBenchmarkObjectSettings
+	public partial class AccountUtilization : BusinessObject, ICollapsibleItem, IBenchmarkedObject, IBenchmarkObjectSettings
 	{
 		private const int TopLevelCategoryCount = 10;
 		/// <summary>
@@ -850,7 +850,7 @@ namespace TalvoNix.CostItemServices
 
 				if (!costItem.IsSuspended)
 				{
-					if (costItem.CostItemType == CostItemType.Normal)
+					if (costItem.CostItemType == (int)CostItem.CostItemTypes.CostItem)
 					{
 						if (costItem.CostSource.IsDetail)
 						{

@@ -76,7 +76,7 @@ namespace TalvoNix.CostItemServices
 			// value of 1 and not 0.
 			mIsInitialized = false;
 			Init(costItem, false);
-			Quantity = CreateViewDependentValue("Quantity", quantity, ViewDependentValueType.Stored); //NOXLATE
+			Quantity = (Quantity)CreateViewDependentValue("Quantity", quantity, ViewDependentValueType.Stored); //NOXLATE
 			UpdateResourceUtilizationCount();
 		}
 #endregion Constructors
@@ -190,7 +190,7 @@ namespace TalvoNix.CostItemServices
 			{
 				quantityLessWaste = member.Quantity.Value * quantity;
 			}
-			employment.QuantityLessWaste = employment.CreateViewDependentValue("QuantityLessWaste", quantityLessWaste, ViewDependentValueType.Stored); //NOXLATE
+			employment.QuantityLessWaste = (Quantity)employment.CreateViewDependentValue("QuantityLessWaste", quantityLessWaste, ViewDependentValueType.Stored); //NOXLATE
 			//The following needs to be set afterward since Quantity will do a full update and create resource employments, which is currently what we need to avoid.
 			employment.SetColumnValueDirect("ResourceAssemblyUID", mResourceAssembly.UID); //NOXLATE
 		}
@@ -452,7 +452,7 @@ namespace TalvoNix.CostItemServices
 					// The stored value is copied, not the view-dependent one.
 					// Utilization-dependent items reset instead, because their quantity comes from
 					// subject utilization.
-					clonedAssemblyEmployment.Quantity = CreateViewDependentValue("Quantity", Quantity.StoredValue, ViewDependentValueType.Stored); //NOXLATE
+					clonedAssemblyEmployment.Quantity = (Quantity)CreateViewDependentValue("Quantity", Quantity.StoredValue, ViewDependentValueType.Stored); //NOXLATE
 				}
 				clonedAssemblyEmployment.UpdateResourceUtilizationCount();
 
@@ -837,7 +837,7 @@ namespace TalvoNix.CostItemServices
 						// of them are scaled here.
 						if (!mResourceAssembly.Quantity.IsCompatible(oldAssembly))
 						{
-							Quantity = CreateViewDependentValue("Quantity", oldQuantity, ViewDependentValueType.Stored); //NOXLATE
+							Quantity = (Quantity)CreateViewDependentValue("Quantity", oldQuantity, ViewDependentValueType.Stored); //NOXLATE
 						}
 
 						// Note: no need to send the callback down to the employees when keeping the quantity.  Members will have been deleted and
@@ -965,7 +965,7 @@ namespace TalvoNix.CostItemServices
 			// otherwise heavily utilized members of the assembly would be expected to be off the job after 8 hours
 			if (!memberEmployment.CostDriver.IsDuration && memberEmployment.IsHourly && employedCostItem is UtilizationDependentCostItemBase)
 			{
-				value = memberEmployment.CreateViewDependentValue("QuantityLessWaste", memberEmployment.Quantity.Value * Quantity.Value, ViewDependentValueType.Stored); //NOXLATE
+				value = (Quantity)memberEmployment.CreateViewDependentValue("QuantityLessWaste", memberEmployment.Quantity.Value * Quantity.Value, ViewDependentValueType.Stored); //NOXLATE
 			}
 			// if there's an assembly member to extract from, all good - we will be as accurate as the assembly in defining modification default member qty and qty calc
 			// otherwise our math is TERRIBLE - heuristics is all we got...
@@ -1167,8 +1167,8 @@ namespace TalvoNix.CostItemServices
 
 			// For example, members of 2 × 30 and 4 × 10 total 100. Divided by a quantity of 5,
 			// that gives a unit cost of 20.
-			UnitCost = new UnitQuantity(this, GetGoodValue(totalCost / Quantity.Value));
-			UnitCostBilling = new UnitQuantity(this, GetGoodValue(totalCostBilling / Quantity.Value));
+			UnitCost = new UnitQuantity(this, GetGoodValue(totalCost / Quantity.Value), ViewDependentValueType.Normal);
+			UnitCostBilling = new UnitQuantity(this, GetGoodValue(totalCostBilling / Quantity.Value), ViewDependentValueType.Normal);
 		}
 
 		public override void GetCostContribution(double[] costs, bool updateTotalCost, bool useBillingRates, int[] resourceTypesToExclude)
@@ -1214,7 +1214,7 @@ namespace TalvoNix.CostItemServices
 				MaintenanceLaborTotalCost = maintenanceLaborTotalCost;
 				// Only hours from members with a maintenance cost form the divisor. For example,
 				// 600 over 12 hours gives 50.
-				MaintenanceLaborUnitCost = new UnitQuantity(this, GetGoodValue(maintenanceLaborTotalCost / maintenanceLaborTotalWorkHours));
+				MaintenanceLaborUnitCost = new UnitQuantity(this, GetGoodValue(maintenanceLaborTotalCost / maintenanceLaborTotalWorkHours), ViewDependentValueType.Normal);
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace TalvoNix.CostItemServices
 				// Passing null still lets each employment run its contribution pass but adds
 				// nothing, so a zero take-off quantity leaves every category at zero.
 				double[] costs = this.IsTakeOffQuantityZero ? null : mUnadjustedBillingRateCosts;
-				foreach (Employment emp in this.ImmediateEmployments) emp.GetCostContribution(costs, true, true);
+				foreach (Employment emp in this.ImmediateEmployments) emp.GetCostContribution(costs, true, true, null);
 			}
 			else
 			{
@@ -54,7 +54,7 @@ namespace TalvoNix.CostItemServices
 
 				// Plug and quote items still call each employment with a null target, so the
 				// employments run their contribution pass without changing these costs.
-				foreach (Employment emp in this.ImmediateEmployments) emp.GetCostContribution(null, true, true);
+				foreach (Employment emp in this.ImmediateEmployments) emp.GetCostContribution(null, true, true, null);
 			}
 		}
 

@@ -123,11 +123,11 @@ namespace TalvoNix.CostItemServices
                 }
                 else
                 {
-                    canBeDeleted = (PredefinedID == (int)(TalvoNix.CostItemServices.CostItemBasePredefinedID.Quantity)
-                        || PredefinedID == (int)(TalvoNix.CostItemServices.CostItemBasePredefinedID.Loss)
+                    canBeDeleted = (PredefinedID == (int)(PredefinedItemIds.Quantity)
+                        || PredefinedID == (int)(PredefinedItemIds.Loss)
                         || PredefinedID == ValidateMaxHoursPerShift
-                        || (PredefinedID == (int)TalvoNix.CostItemServices.CostItemBasePredefinedID.CostItemAssemblyComponent && !IsRootCostItemAssemblyComponent)
-                        || ((CostItemFactory)mFactory).IsCustomDependentCostItem(this) || ((CostItemFactory)mFactory).IsPredefinedDependentCostItem(this) || PredefinedID == (int)CostItemBasePredefinedID.JobSupport || PredefinedID == (int)CostItemBasePredefinedID.ContingencyContributor);
+                        || (PredefinedID == (int)PredefinedItemIds.AssemblyComponent && !IsRootCostItemAssemblyComponent)
+                        || ((CostItemFactory)mFactory).IsCustomDependentCostItem(this) || ((CostItemFactory)mFactory).IsPredefinedDependentCostItem(this) || PredefinedID == (int)PredefinedItemIds.JobSupport || PredefinedID == (int)PredefinedItemIds.ContingencyContributor);
                 }
 
                 return canBeDeleted;

@@ -615,9 +615,9 @@ namespace TalvoNix.CostItemServices
                             CostItemPlug.SetPlugValue(i, value);
                         }
 
-                        if (CostItemPlug.BillingInfoDriver == BillingInfoDrivers.MarkupAmount)
+                        if (CostItemPlug.BillingInfoDriver == (int)BillingInfoDrivers.MarkupAmount)
                             CostItemPlug.SetBillingInfo(BillingInfoDrivers.MarkupAmount, CostItemPlug.BillingRateMarkup / ratio);
-                        else if (CostItemPlug.BillingInfoDriver == BillingInfoDrivers.Rate)
+                        else if (CostItemPlug.BillingInfoDriver == (int)BillingInfoDrivers.Rate)
                             CostItemPlug.SetBillingInfo(BillingInfoDrivers.Rate, CostItemPlug.BillingRate / ratio);
 
                         CostItemPlug.RefreshBillingInfo();

@@ -598,7 +598,7 @@ namespace TalvoNix.CostItemServices
 		{
 			// Only activity-type CBS items are benchmarked, and never an item whose WBS code is
 			// "0".
-			get { return WbsCode != "0" && IsCBSItem && CostItemType == (int)CostItemTypeEnum.Activity; }
+			get { return WbsCode != "0" && IsCBSItem && CostItemType == (int)CostItemTypes.CostItem; }
 		}
 		string IBenchmarkedObject.BenchmarkXAxisField
 		{

@@ -670,7 +670,7 @@ namespace TalvoNix.CostItemServices
             {
                 // An assignment the factory rejects is silently ignored. A real change marks the
                 // alternate status dirty.
-                if(!AlternateFactory.GetFactory().ValidateAlternateAssignment(value, this))
+                if(!AlternateFactory.GetFactory().ValidateAlternateAssignment(value, this, !BusinessObjectFactory.IsBusinessObjectThread))
                     return;
 
                 if (SetColumnValueDirect("AlternateUID", value))

@@ -65,11 +65,11 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return GetColumnGuid(ColumnName.CostItemAssemblySourceCostItemUID);
+                return GetColumnGuid(ColumnNames.CostItemAssemblySourceCostItemUID);
             }
             set
             {
-                SetColumnValueDirect(ColumnName.CostItemAssemblySourceCostItemUID, value);
+                SetColumnValueDirect(ColumnNames.CostItemAssemblySourceCostItemUID, value);
             }
         }
 
@@ -84,11 +84,11 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return GetColumnGuid(ColumnName.CostItemSubAssemblyRelationshipUID);
+                return GetColumnGuid(ColumnNames.CostItemSubAssemblyRelationshipUID);
             }
             set
             {
-                SetColumnValueDirect(ColumnName.CostItemSubAssemblyRelationshipUID, value);
+                SetColumnValueDirect(ColumnNames.CostItemSubAssemblyRelationshipUID, value);
             }
         }
 
@@ -280,7 +280,7 @@ namespace TalvoNix.CostItemServices
 
         public IEnumerable<WbsDetailAssignment> GetWbsDetailAssignments()
         {
-            return WbsDetailAssignmentFactory.GetFactory().GetBusinessObjects(mJob, ColumnName.CostItemUID, UID).Cast<WbsDetailAssignment>();
+            return WbsDetailAssignmentFactory.GetFactory().GetBusinessObjects(mJob, ColumnNames.CostItemUID, UID).Cast<WbsDetailAssignment>();
         }
 
         /// <summary>
@@ -614,7 +614,7 @@ namespace TalvoNix.CostItemServices
 				CostCategoryManager.InitializeCostsArray(ref mImmediateUnadjustedCosts);
 				if (!mCostSource.IsPlug)
 				{
-					mCostItem.CalculateImmediateUnadjustedCosts(mImmediateUnadjustedCosts, mCostSource);
+					mCostItem.CalculateImmediateUnadjustedCosts(mImmediateUnadjustedCosts, mCostSource, true, null);
 				}
                 else
                 {

@@ -47,7 +47,8 @@ namespace TalvoNix.CostItemServices
             DependentManHours,
             DependentEquipHours,
             DependentResourceUtilization,
-            DependentAssemblyUtilization
+            DependentAssemblyUtilization,
+            Actual
         }
 
         /// <summary>
@@ -113,6 +114,9 @@ namespace TalvoNix.CostItemServices
             BidVentureExpense,
             Mobilization,
             Demobilization,
+            JobSupport,
+            Loss,
+            ContingencyContributor,
         }
 
         /// <summary>

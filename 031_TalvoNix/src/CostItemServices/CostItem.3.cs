@@ -206,7 +206,7 @@ namespace TalvoNix.CostItemServices
                             {
                                 // The saved ratio is scaled by the parent's unit factor. For
                                 // example, a ratio of 0.5 with a factor of 3 gives 1.5.
-                                clonedItem.mCloningQuantityRatio = (double)SavedQuantityRatio * ParentCostItem.UnitOfMeasure.Factor;
+                                clonedItem.mCloningQuantityRatio = SavedQuantityRatio.StoredValue * ParentCostItem.UnitOfMeasure.Factor;
                             }
                             else
                             {
@@ -233,7 +233,7 @@ namespace TalvoNix.CostItemServices
                         // This rescales the ratio into the new parent's unit. For example, 2 ×
                         // 1000 / 1 gives 2000 when moving from a factor-1000 parent to a factor-1
                         // parent. Parent must be non-null whenever a ratio is saved.
-                        clonedItem.SavedQuantityRatio = (double)SavedQuantityRatio * Parent.UnitOfMeasure.Factor / newParent.UnitOfMeasure.Factor;
+                        clonedItem.SavedQuantityRatio = new Quantity(clonedItem, SavedQuantityRatio.StoredValue * Parent.UnitOfMeasure.Factor / newParent.UnitOfMeasure.Factor, ViewDependentValueType.Stored);
                     }
 
                     clonedItem.SetColumnValueDirect("PayItemCreatorUID", Guid.Empty);

@@ -3,8 +3,6 @@ using DevExpress.Utils;
 using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.DataAccess;
 using TalvoNix.DataFoundationServices;
-using TalvoNix.DataFoundationServices.MM2Import.MergeTool.BatchMerge;
-using TalvoNix.DataFoundationServices.ULib.Extensions;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.BenchmarkServices;
 using TalvoNix.JobServices.GUI;

@@ -253,7 +253,7 @@ namespace TalvoNix.CostItemServices
 			{
 				// A leaf is a dependent-subject leaf unless it is an allocation distribution whose
 				// source is not an Actual item.
-				if (!this.IsAllocationDistribution || this.AllocationSourceCostItem?.CostItemType == CostItemType.Actual)
+				if (!this.IsAllocationDistribution || this.AllocationSourceCostItem?.CostItemType == (int)CostItemTypes.Actual)
 				{
 					IsDependentSubjectItemLeaf = true;
 					return;
@@ -263,7 +263,7 @@ namespace TalvoNix.CostItemServices
 			// qualify by its own cost source and be active. No ancestor may fail the activity
 			// checks, lack a detail source, or have a zero take-off quantity while this line's
 			// quantity is non-zero.
-			IsDependentSubjectItemLeaf = IsAllocated && CostItemType != CostItemType.Actual && !IsLeaf && GetIsLeaf()
+			IsDependentSubjectItemLeaf = IsAllocated && CostItemType != (int)CostItemTypes.Actual && !IsLeaf && GetIsLeaf()
 				 && !IsSuspendedByUser && !IsPayItemSuspended && Alternate.IsActive && !IsOverriddenByAlternate && Parent != null
 				 && !AnyParentInclusive((CostItem)Parent, parent => !(!parent.IsDependentSubjectItemLeaf && !parent.IsLeaf && !parent.IsSuspendedByUser
 				 && !parent.IsPayItemSuspended && parent.Alternate.IsActive && !parent.IsOverriddenByAlternate)

@@ -709,7 +709,7 @@ namespace TalvoNix.CostItemServices
                     if (BusinessObjectRequestProcessor.IsBusinessObjectThread)
                         CalculateImmediateUnadjustedCosts();
                     else
-                        BusinessObjectRequestManager.RequestWork(new Job[] { mJob }, this, "CalculateImmediateUnadjustedCosts");
+                        BusinessObjectRequestManager.RequestWork(new Job[] { mJob }, this, "CalculateImmediateUnadjustedCosts", null);
                 }
                 return mImmediateUnadjustedCosts;
             }
@@ -943,7 +943,7 @@ namespace TalvoNix.CostItemServices
             if (BusinessObjectRequestProcessor.IsBusinessObjectThread)
                 CalculateTotalCosts();
             else if (mTotalCosts == null)
-                BusinessObjectRequestManager.RequestLocalWork(null, this, true, "CalculateTotalCosts");
+                BusinessObjectRequestManager.RequestLocalWork(null, this, true, "CalculateTotalCosts", null);
 
             // Callers get a copy by default. Passing clone as false returns the cached array
             // itself, so any write to it corrupts the cache.

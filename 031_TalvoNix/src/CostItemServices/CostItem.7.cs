@@ -317,7 +317,7 @@ namespace TalvoNix.CostItemServices
                 if (!IsTakeOffQuantityZero)
                 {
                     double[] immediateAfterExt = GetImmediateCosts();
-                    double[] adjAmounts = GetAdjustmentAmounts(false);
+                    double[] adjAmounts = GetAdjustmentAmounts();
 
                     // Only the child categories are summed, together with any adjustment amounts
                     // for each category.

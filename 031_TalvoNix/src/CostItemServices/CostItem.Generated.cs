@@ -3,6 +3,10 @@ namespace TalvoNix.CostItemServices
 	// Column names of the CostItems columns that CostItem refers to through constants (see CostItem.12.cs, CostItem.7.cs).
 	public partial class CostItem
 	{
+		public const string DefaultAccountUIDColumnName = "DefaultAccountUID";
+		public const string TakeOffQuantityColumnName = "TakeOffQuantity";
+		public const string SecondaryQuantityColumnName = "SecondaryQuantity";
+		private const string mCostItemUIDPropertyName = "CostItemUID";
 		private const string mQuantityRollUpUIDPropertyName = "QuantityRollUpUID";
 		private const string mQuantityRollUpDescriptionPropertyName = "QuantityRollUpDescription";
 		private const string mCanBeDeletedPropertyName = "CanBeDeleted";
@@ -122,6 +126,9 @@ namespace TalvoNix.CostItemServices
 
 		public static class ColumnNames
 		{
+			public const string CostItemAssemblySourceCostItemUID = "CostItemAssemblySourceCostItemUID";
+			public const string CostItemSubAssemblyRelationshipUID = "CostItemSubAssemblyRelationshipUID";
+			public const string CostItemUID = "CostItemUID";
 			public const string AllocationType = "AllocationType";
 			public const string HiddenSort = "HiddenSort";
 			public const string IsAllocated = "IsAllocated";

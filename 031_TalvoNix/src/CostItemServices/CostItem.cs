@@ -416,7 +416,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 			DefaultCostCurveUID = ResourceServices.CostCurveFactory.GetFactory().GetLinearCostCurve(mJob).UID;
 			// these are needed to update 'Cost Item Type' and 'Is Activity' before any books or predefined schedules
 			// are created
-			CostItemType = (int)CostItemTypeExtensions.Item; // Item
+			CostItemType = (int)CostItemTypes.CostItem; // Item
 			if (CostSegment == null)
 			{
 				CostSegment = CostSegmentFactory.GetFactory().GetJobOverheadSegment(mJob);
@@ -451,7 +451,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 			RevenueTimingUID = RevenueTimingFactory.GetFactory().GetPercentCompleteRevenueTiming(mJob).UID;
 			RevenuePercent = 0.0;
 
-			AllowAsBuiltChoiceId = (int)AllowAsBuiltChoice.Default;
+			AllowAsBuiltChoiceId = (int)AllowAsBuiltChoices.None;
 
 			IsAllocationPayItemInherited = true;
 

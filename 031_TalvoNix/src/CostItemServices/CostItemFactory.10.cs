@@ -377,11 +377,11 @@ namespace TalvoNix.CostItemServices
 
 			string sourceData = ToString();
 			string verb = "Explode Assembly Employment(s): ";
-			string logDescription = ConstructFormattedLogEntry(sourceData, verb + logContents, null);
+			string logDescription = ConstructFormattedLogEntry(sourceData, verb + logContents, null, null, null, null);
 
 			// The selected employments go to MoveEmploymentsWork as a single ArrayList argument,
 			// and the request is registered for undo only when one was actually created.
-			IRequest request = RequestWork(new[] { job }, this, nameof(MoveEmploymentsWork), true, false, logDescription, job, new ArrayList(assemblies));
+			IRequest request = (IRequest)RequestWork(new[] { job }, this, nameof(MoveEmploymentsWork), true, false, logDescription, job, new ArrayList(assemblies));
 			if (request != null)
 			{
 				OnUndoCustomWorkRequest(job, CurrentRequest.UID, request);
@@ -520,7 +520,7 @@ namespace TalvoNix.CostItemServices
 			// created.
 			int numberCreatedCostItems = costTypesToExcludeCount < costTypesInCostItemCount ? costTypesToExcludeCount + 1 : costTypesToExcludeCount;
 
-			return RequestWork(new[] { costItem.JobAttachedTo }, this, nameof(SplitCostItemByCostTypeWork), true, false, null, costItem, costTypesToExclude, costTypesInCostItem, numberCreatedCostItems);
+			return (bool)RequestWork(new[] { costItem.JobAttachedTo }, this, nameof(SplitCostItemByCostTypeWork), true, false, null, costItem, costTypesToExclude, costTypesInCostItem, numberCreatedCostItems);
 		}
 
 		private CostTypes GetCostTypesFromCostItem(CostItem costItem)
@@ -531,7 +531,7 @@ namespace TalvoNix.CostItemServices
 				// Members of a crew assembly are skipped here, and the assembly link is followed
 				// only when ResourceAssembly is set. The cast assumes such a member's Parent is an
 				// AssemblyEmployment.
-				foreach (ResourceEmployment re in ci.Employments.OfType<ResourceEmployment>().Where(re => re.ResourceAssembly == null || ((AssemblyEmployment)re.Parent).EmploymentType != EmploymentTypes.AssemblyEmployment))
+				foreach (ResourceEmployment re in ci.Employments.OfType<ResourceEmployment>().Where(re => re.ResourceAssembly == null || ((AssemblyEmployment)re.Parent).EmploymentType != (int)Employment.EmploymentTypes.AssemblyEmployment))
 				{
 					switch (re.ResourceTypeUID)
 					{
@@ -662,7 +662,7 @@ namespace TalvoNix.CostItemServices
 			}
 
 			string verb = "Split " + ConstructLogDescriptor(ci) + " into " + parts + " parts";
-			string logDescription = ConstructFormattedLogEntry(ToString(), verb, "WbsCode", ci.WbsCode);
+			string logDescription = ConstructFormattedLogEntry(ToString(), verb, "WbsCode", ci.WbsCode, null, null);
 			RequestWork(new[] { job }, this, nameof(SplitCostItem), true, false, logDescription, ci, parts);
 		}
 

@@ -1065,7 +1065,7 @@ namespace TalvoNix.CostItemServices
             for (int i = 1; specificColumnName == null && i <= 10; ++i) // Not FreeStaticUserColumnsFirstI
             {
                 var mhFactorName = "ManHourFactor" + (i);
-                ColumnInfo ci = GetColumnInfo(mhFactorName);
+                TalvoNix.JobServices.ColumnInfo ci = GetColumnInfo(mhFactorName);
                 ci.mCaption = TalvoNix.UserInterface.ColumnCaptionManager.GetColumnCaption(mTableName, mhFactorName, true);
             }
 

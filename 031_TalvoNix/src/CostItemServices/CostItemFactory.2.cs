@@ -13,6 +13,7 @@ using UserInterface = TalvoNix.UserInterface;
 using System.Linq;
 using System.Data.SqlTypes;
 using TalvoNix.UserInterface;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.CostItemServices
 {
@@ -433,7 +434,7 @@ namespace TalvoNix.CostItemServices
 				var depAssignments = DependentAssignmentFactory.GetFactory()
 					.GetBusinessObjects(subjectItem.JobAttachedTo, "SubjectItemUID", subjectItem.UID)
 					.OfType<DependentAssignment>()
-					.Where(da => subjectItem != da.DependentCostItem);
+					.Where(da => subjectItem != da.Dependent);
 
 				foreach (DependentAssignment depAssignment in depAssignments.ToList())
 					depAssignment.Delete(this, true);

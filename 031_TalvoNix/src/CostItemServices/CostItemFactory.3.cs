@@ -82,7 +82,7 @@ namespace TalvoNix.CostItemServices
                     {
                         if (!requiresDependentSubjectItemReconstruction)
                         {
-                            string[] keys = arg.ColumnNames;
+                            string[] keys = arg.ColumnNames.Cast<string>().ToArray();
 
                             foreach (string key in keys)
                             {
@@ -601,7 +601,7 @@ namespace TalvoNix.CostItemServices
                     {
                         // Only conditions with no boolean operator can be split by column; any
                         // other condition keeps the filter whole.
-                        if (iCondition is Condition condition && condition.BooleanOp == Condition.BooleanType.None)
+                        if (iCondition is Condition condition && condition.BooleanOp == Condition.BooleanType.AND)
                         {
                             Filter singleConditionFilter = new Filter();
                             singleConditionFilter.AddCondition(condition);

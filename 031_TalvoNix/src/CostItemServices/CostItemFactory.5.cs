@@ -132,7 +132,7 @@ namespace TalvoNix.CostItemServices
 			{
 				result = CreateDisconnectedCostItem(job, CostItem.PredefinedItemIds.Disconnected, CostItem.PredefinedItemIds.Disconnected.ToString());
 				// The root disconnected item gets a take-off quantity of 1.
-				result.TakeOffQuantity = new Quantity(result, 1);
+				result.TakeOffQuantity = new Quantity(result, 1, ViewDependentValueType.Normal);
 			}
 			return result;
 		}

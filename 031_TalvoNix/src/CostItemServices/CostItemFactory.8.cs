@@ -736,7 +736,7 @@ namespace TalvoNix.CostItemServices
                     payRules,
                     manHourFactors);
             }
-            previewItem.Notes = sb.ToString().AddEllipses(GetColumnInfo("Notes").Length);
+            previewItem.Notes = TalvoNix.UserInterface.Utility.AddEllipses(sb.ToString(), GetColumnInfo("Notes").Length);
 
             // set unit of measures
             var firstChildCostItem = childCostItems.OfType<CostItem>().FirstOrDefault();

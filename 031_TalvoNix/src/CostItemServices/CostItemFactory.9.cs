@@ -15,7 +15,6 @@ using TalvoNix.UserInterface;
 
 
 using DevExpress.Data;
-using static TalvoNix.ResourceServices.AutomaticProductivityAssignmentManager;
 
 namespace TalvoNix.CostItemServices
 {
@@ -227,7 +226,7 @@ namespace TalvoNix.CostItemServices
                     }                   
 
                     // add all the subordinate's employments that need to be unassembled
-                    employmentsContained.AddRange(subordinateCostItem.Employments.OfType<Employment>().Where(emp => emp.Resource == null && emp.ResourceAssembly != null && emp.EmploymentType != EmploymentType.EquipmentCommitment).ToList());
+                    employmentsContained.AddRange(subordinateCostItem.Employments.OfType<Employment>().Where(emp => emp.Resource == null && emp.ResourceAssembly != null && emp.EmploymentType != (int)Employment.EmploymentTypes.MaintenanceLaborAssemblyEmployment).ToList());
                     // Assembly-only employments, excluding equipment commitments, are exploded
                     // into their members before this subordinate's visible employments are read.
                     if (mergeInfo.ExplodeResourceAssemblies && employmentsContained.Count > 0)

@@ -471,11 +471,11 @@ namespace TalvoNix.CostItemServices
 			if (columnName == "Description" && !this.IsSeekingFilterValue)
 			{
 				if (this.IsDirectCost)
-					return CustomTitlesManager.GetPbsDescription(PrefixType.DirectCostItems);
+					return CustomTitlesManager.GetPbsDescription((int)PayItemServices.PBSItemFactory.PredefinedID.DirectCost);
 				else if (this.IsBusinessOverhead)
-					return CustomTitlesManager.GetPbsDescription(PrefixType.BusinessOverheadItems);
+					return CustomTitlesManager.GetPbsDescription((int)PayItemServices.PBSItemFactory.PredefinedID.BusinessOverhead);
 				else if (this.IsJobOverhead)
-					return CustomTitlesManager.GetPbsDescription(PrefixType.JobOverheadItems);
+					return CustomTitlesManager.GetPbsDescription((int)PayItemServices.PBSItemFactory.PredefinedID.JobOverhead);
 			}
 
 			return base.GetDisplayColumnValueEx(info, columnName);

@@ -432,7 +432,7 @@ namespace TalvoNix.CostItemServices
                         {
                             if (ci is DependentCostItem)
                             {
-                                if (IsAssigned(ci)) items.Add(ci);
+                                if (IsAssigned(ci, false)) items.Add(ci);
                                 else if (filter.DependenceFilter.Evaluate(ci))
                                 {
                                     items.Add(ci);

@@ -397,7 +397,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		public IRequest ResetToPredefinedFilter()
 		{
-			return BusinessObjectRequestManager.RequestWork(new Job[] {mJob}, this, "ResetToPredefinedFilterWork", "Reset Dependent Cost Item Filter to Default");
+			return (IRequest)BusinessObjectRequestManager.RequestWork(new Job[] {mJob}, this, "ResetToPredefinedFilterWork", "Reset Dependent Cost Item Filter to Default");
 		}
 
 		private IRequest ResetToPredefinedFilterWork()
@@ -522,7 +522,7 @@ namespace TalvoNix.CostItemServices
 					}
 					else
 					{
-						filter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						filter.AddCondition("PayItemUID", Condition.OperatorType.BLANK, null);
 						filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int) CostItemTypes.CostItem);
 						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 					}
@@ -549,7 +549,7 @@ namespace TalvoNix.CostItemServices
 					{
 						Filter idFilter = new Filter();
 						Filter segmentFilter = new Filter();
-						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.BLANK, null);
 						segmentFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
 						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
 						idFilter.AddFilter(segmentFilter);
@@ -587,7 +587,7 @@ namespace TalvoNix.CostItemServices
 					}
 					else
 					{
-						filter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						filter.AddCondition("PayItemUID", Condition.OperatorType.BLANK, null);
 						filter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
 						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.CollegeLabor);
@@ -629,7 +629,7 @@ namespace TalvoNix.CostItemServices
 					{
 						// Without cost segments, overhead is told apart from direct costs by
 						// PayItemUID being not null, where subcontractor and labor test for null.
-						filter.AddCondition("PayItemUID", Condition.OperatorType.NOT_BLANK);
+						filter.AddCondition("PayItemUID", Condition.OperatorType.NOT_BLANK, null);
 						filter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
 						filter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 						filter.AddCondition("PredefinedID", Condition.OperatorType.NOT_EQUAL, (int) PredefinedItemIds.SubMarkup);
@@ -664,7 +664,7 @@ namespace TalvoNix.CostItemServices
 						Filter idFilter = new Filter();
 						Filter segmentFilter = new Filter();
 						segmentFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
-						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.BLANK);
+						segmentFilter.AddCondition("PayItemUID", Condition.OperatorType.BLANK, null);
 						idFilter.AddFilter(segmentFilter);
 						idFilter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Labor);
 						filter.AddFilter(idFilter);
@@ -716,7 +716,7 @@ namespace TalvoNix.CostItemServices
 						Filter idFilter = new Filter();
 						idFilter.AddCondition(isLeafColumnName, Condition.OperatorType.EQUAL, true);
 						idFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItemTypes.CostItem);
-						idFilter.AddCondition("PayItemUID", Condition.OperatorType.NOT_BLANK);
+						idFilter.AddCondition("PayItemUID", Condition.OperatorType.NOT_BLANK, null);
 						idFilter.AddCondition("WbsCode", Condition.OperatorType.NOT_EQUAL, "0");
 						filter.AddFilter(idFilter);
 						filter.AddCondition("PredefinedID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, (int) PredefinedItemIds.Subcontractor);
@@ -759,7 +759,7 @@ namespace TalvoNix.CostItemServices
 				case (int) PredefinedItemIds.LaborExtension:
 				case (int) PredefinedItemIds.Quantity:
 					// These items only select rows whose Code is null.
-					filter.AddCondition("Code", Condition.OperatorType.BLANK);
+					filter.AddCondition("Code", Condition.OperatorType.BLANK, null);
 					break;
 					#endregion
 			}

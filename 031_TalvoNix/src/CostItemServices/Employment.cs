@@ -13,7 +13,7 @@ using System.Linq;
 
 namespace TalvoNix.CostItemServices
 {
-	public class Employment: BusinessObject, ICostItem, IDeltaCosts, IAccountUtilizationCostItem, Parametric.ICostItemAssemblyEmploymentComponent, DataFoundationServices.IQuantityRollUpItem
+	public partial class Employment: BusinessObject, ICostItem, IDeltaCosts, IAccountUtilizationCostItem, Parametric.ICostItemAssemblyEmploymentComponent, DataFoundationServices.IQuantityRollUpItem
 	{
 		protected CostItem mCostItem;
 		protected bool mIsInitialized;
@@ -163,7 +163,7 @@ namespace TalvoNix.CostItemServices
 			else if (columnName.StartsWith("Fuel", StringComparison.Ordinal) &&
 				mJob.ExcludeForecastItemFuelAccountCost &&
 				mJob.IsTrackingByAccount &&
-				CostItem.PredefinedID == (int)CostItem.Predefined.Forecast &&
+				CostItem.PredefinedID == (int)CostItem.PredefinedItemIds.ForecastDetail &&
 				GetFuelAccountUID() != CostItem.DefaultAccountUID)
 				// Forecast costs have been excluded on the Employment group setup
 				isContributing = true;
@@ -218,7 +218,7 @@ namespace TalvoNix.CostItemServices
 			}
 			else if (columnInfo.mColumnName == "CostDriverUID")
 			{
-				if (CostItem != null && CostItem.PredefinedID == (int)CostItem.Predefined.Forecast)
+				if (CostItem != null && CostItem.PredefinedID == (int)CostItem.PredefinedItemIds.ForecastDetail)
 				{
 					Filter filter = new Filter();
 					filter.AddCondition("UID", Condition.OperatorType.NOT_EQUAL, Condition.BooleanType.AND, CostDriverFactory.GetFactory().GetPeriodCostDriver(mJob).UID).IsLiteral = true;
@@ -2254,7 +2254,7 @@ namespace TalvoNix.CostItemServices
 					{
 						// Setting QuantityLessWaste writes Quantity grossed up by the waste
 						// percent.
-						QuantityLessWaste = new Quantity(this, quantity);
+						QuantityLessWaste = new Quantity(this, quantity, ViewDependentValueType.Normal);
 					}
 				}
 

@@ -5,6 +5,7 @@ using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.UtilityServices;
 using TalvoNix.CostItemServices.GUI;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 
 
 namespace TalvoNix.CostItemServices

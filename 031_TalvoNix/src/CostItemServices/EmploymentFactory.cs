@@ -13,6 +13,7 @@ using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 using Action=TalvoNix.SecurityServices.Action;
 
 namespace TalvoNix.CostItemServices 

@@ -193,7 +193,7 @@ namespace TalvoNix.CostItemServices
 		#endregion
 
 		#region public Can you Rebuild the setup?
-		public void UpdateMaintenanceLaborSetup()
+		public override void UpdateMaintenanceLaborSetup()
 		{
 			using (new BatchHelper(mJob, mFactory))
 			{

@@ -156,7 +156,7 @@ namespace TalvoNix.CostItemServices
             bool bondRateTableChanged = false;
             bool currencyChanged = false;
             // Stops early once both kinds of change have been seen.
-            foreach (var arg in args.UpdatedArgsList)
+            foreach (BusinessObjectUpdatedEventArgs arg in args.UpdatedArgsList)
             {
                 if (arg.UpdatedObject is BondCostItem)
                 {

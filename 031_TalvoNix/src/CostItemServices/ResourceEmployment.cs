@@ -2067,7 +2067,7 @@ namespace TalvoNix.CostItemServices
 			double ccCost = 0;						// cost category total cost
 			double computedUnitCost = 0;
 			double computedTotalCost = 0;
-			ArrayList costCategories = CostCategoryManager.CostCategories;
+			IList<CostCategory> costCategories = CostCategoryManager.CostCategories;
 			// Costs are added only when the caller's array covers every category; a shorter or
 			// null array still lets totals be computed.
 			bool addToCosts = (costs != null) && (costs.Length >= costCategories.Count);

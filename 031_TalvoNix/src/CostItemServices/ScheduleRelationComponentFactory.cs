@@ -98,7 +98,7 @@ namespace TalvoNix.CostItemServices
     public ScheduleRelationComponent CreateScheduleRelationComponent(Job job, ScheduleRelation relation, Guid costItemUid)
     {
       return (ScheduleRelationComponent)CreateBusinessObject(job,
-        new CreateCommand(job, relation, costItemUid));
+        new CreateCommand(job, relation, costItemUid), null);
     }
     protected override BusinessObject CreateExistingBusinessObject(Job job, object[] columnValues)
     {

@@ -69,7 +69,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		public ScheduleRelation CreateScheduleRelation(Job job, CostItem predecessor, CostItem successor)
 		{
-			return (ScheduleRelation)CreateBusinessObject(job, new CreateCommand(job, predecessor, successor));
+			return (ScheduleRelation)CreateBusinessObject(job, new CreateCommand(job, predecessor, successor), null);
 		}
 		protected override BusinessObject CreateExistingBusinessObject(Job job, object[] columnValues)
 		{

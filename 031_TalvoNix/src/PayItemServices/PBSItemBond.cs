@@ -33,8 +33,8 @@ namespace TalvoNix.PayItemServices
         {
             // Base defaults run first so the bond type and ID set below are the ones kept.
             base.SetDefaultValues();
-            PBSItemType = PBSItem.PBSItemTypes.PBSItemTypeBond;
-            PredefinedID = PBSItem.PredefinedItems.EngCommunityContractingBond;
+            PBSItemType = (int)PBSItemFactory.PBSItemType.Bond;
+            PredefinedID = (int)PBSItemFactory.PredefinedID.PrimeBond;
         }
 
         protected internal override bool IsLinkedItem(CostItem costItem)

@@ -30,8 +30,8 @@ namespace TalvoNix.PayItemServices
         {
             // Base defaults run first so the business-tax type and ID set below are the ones kept.
             base.SetDefaultValues();
-            PBSItemType = PBSItem.PBSItemTypes.PBSItemTypeBusinessTax;
-            PredefinedID = PBSItem.PredefinedItems.EngCommunityBusinessTax;
+            PBSItemType = (int)PBSItemFactory.PBSItemType.BusinessTax;
+            PredefinedID = (int)PBSItemFactory.PredefinedID.PriceAddOn;
         }
 
         /// <summary>

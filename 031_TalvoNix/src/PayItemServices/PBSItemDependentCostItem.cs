@@ -33,7 +33,7 @@ namespace TalvoNix.PayItemServices
             base.SetDefaultValues();
             // Set after the base defaults so it replaces the base type. Subclasses call this first
             // and then set their own type, so it holds only when no subclass overrides it.
-            PBSItemType = PBSItem.PBSItemTypes.PBSItemTypeDependent;
+            PBSItemType = (int)PBSItemFactory.PBSItemType.DependentCostItem;
         }
     }
 }

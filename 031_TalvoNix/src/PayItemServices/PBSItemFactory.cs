@@ -13,6 +13,7 @@ using TalvoNix.UtilityServices.Configuration;
 using TalvoNix.UserInterface;
 using TalvoNix.ResourceServices;
 using TalvoNix.DataAccess;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 
 
 namespace TalvoNix.PayItemServices
@@ -855,7 +856,7 @@ namespace TalvoNix.PayItemServices
 					try
 					{
 						double oldCost = financePbsItem.TotalCost;
-						double newCost = financeCostItem.CalculateFinanceCost(locked: true);
+						double newCost = financeCostItem.CalculateFinanceCost(converge: true);
 						// Nothing is written when the new finance cost is indistinguishable from
 						// the old.
 						if (IsDifferent(oldCost, newCost))
@@ -1563,7 +1564,7 @@ namespace TalvoNix.PayItemServices
 				// Default and list items not in the current order are leftovers from the other
 				// business overhead layout, or from removed ids.
 				var orphanedPbsItems = GetBusinessObjects(job).OfType<PBSItem>()
-											.Where(p => p.PBSItemType == PBSItemType.Default || p.PBSItemType == PBSItemType.CostItemList);
+											.Where(p => p.PBSItemType == (int)PBSItemType.Default || p.PBSItemType == (int)PBSItemType.CostItemList);
 				foreach (PBSItem orphan in orphanedPbsItems)
 				{
 					if (!predefinedPbsItems.Contains(orphan))
@@ -1615,7 +1616,7 @@ namespace TalvoNix.PayItemServices
 					foreach (PBSItem pbsItem in pbsItemsToReload)
 					{
 						Guid linkedCostItemUID = pbsItem.LinkedCostItemUID;
-						pbsItem.ResolveLinkedCostItem();
+						pbsItem.ResolveLinkedCostItem(true);
 						// A link that no longer resolves means the cost item is gone, so the PBS
 						// item is removed.
 						if (linkedCostItemUID != Guid.Empty && pbsItem.LinkedCostItem == null)
@@ -1915,7 +1916,7 @@ namespace TalvoNix.PayItemServices
 					// the cost item may have been replaced.
 					if (linkedCostItem == null && empty.Equals(pbsItem.LinkedCostItemUID) == false)
 					{
-						pbsItem.ResolveLinkedCostItem();
+						pbsItem.ResolveLinkedCostItem(true);
 						linkedCostItem = pbsItem.LinkedCostItem as T;
 					}
 				}

@@ -24,8 +24,8 @@ namespace TalvoNix.PayItemServices
             base.SetDefaultValues();
             // Base defaults run first so the type and predefined ID set here are the ones that
             // remain.
-            this.PBSItemType = enumPBSItemType.Finance;
-            this.PredefinedID = enumPayItemPredefinedID.FinanceCost;
+            this.PBSItemType = (int)PBSItemFactory.PBSItemType.Finance;
+            this.PredefinedID = (int)PBSItemFactory.PredefinedID.JobFinancing;
         }
 
         protected internal override void HandleJobReady()

@@ -21,7 +21,7 @@ namespace TalvoNix.PayItemServices
             base.SetDefaultValues();
             // Set after the base defaults so this entry reports itself as an independent cost
             // item, whatever type the base assigned.
-            this.PBSItemType = enumPBSItemType.IndependentCostItem;
+            this.PBSItemType = (int)PBSItemFactory.PBSItemType.IndependentCostItem;
         }
     }
 }

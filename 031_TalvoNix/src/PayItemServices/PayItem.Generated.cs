@@ -6,5 +6,13 @@ namespace TalvoNix.PayItemServices
 		public const string ALTERNATE_UID_COLUMN = "AlternateUID";
 		public const string ColumnName_AlternateUID = "AlternateUID";
 		public const string ColumnName_PayItemUID = "PayItemUID";
+
+		// Stems of the indexed top level category columns ("_<stem>@<index>").
+		public const string TOP_LEVEL_CATEGORY_ASSIGNED = "TopLevelCategoryAssigned";
+		public const string TOP_LEVEL_CATEGORY_DISTRIBUTED = "TopLevelCategoryDistributed";
+		public const string TOP_LEVEL_CATEGORY_MARKUP = "TopLevelCategoryMarkup";
+		public const string TOP_LEVEL_CATEGORY_MARKUP_PERCENT = "TopLevelCategoryMarkupPercent";
+		public const string TOP_LEVEL_CATEGORY_BALANCED_TOTAL_PRICE = "TopLevelCategoryBalancedTotalPrice";
+		public const string TOP_LEVEL_CATEGORY_CURRENT = "TopLevelCategoryCurrent";
 	}
 }

@@ -15,5 +15,12 @@ namespace TalvoNix.PayItemServices
 		public const string FIELD_PayItems_PriceLocked = "PriceLocked";
 		public const string FIELD_PayItems_QuantityLocked = "QuantityLocked";
 		public const string FIELD_PayItems_TotalPrice = "TotalPrice";
+
+		// Names of the auto-price methods that the pay item dialog requests as work.
+		public const string METHOD_AutoPriceUnitPricesBasedOnDirectCosts = nameof(AutoPriceUnitPricesBasedOnDirectCosts);
+		public const string METHOD_AutoPriceUnitPricesBasedOnAllCosts = nameof(AutoPriceUnitPricesBasedOnAllCosts);
+		public const string METHOD_AutoPriceUnitPricesBasedOnHighQuantity = nameof(AutoPriceUnitPricesBasedOnHighQuantity);
+		public const string METHOD_AutoPriceUnitPricesBasedOnUnbalancedMethod = nameof(AutoPriceUnitPricesBasedOnUnbalancedMethod);
+		public const string METHOD_AutoPriceUnitPricesCustom = nameof(AutoPriceUnitPricesCustom);
 	}
 }

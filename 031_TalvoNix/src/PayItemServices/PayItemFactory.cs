@@ -893,7 +893,7 @@ namespace TalvoNix.PayItemServices {
 
                     if (allowCopy) {
                         if (objects.OfType<CostItem>().Any(x => x.IsAllocationEnabled)) {
-                            allowCopy = BusinessObjectManager.Instance.GetConfirmationFromUser(UIContent.CostItemPromptAssignPayItemToAllocationItem);
+                            allowCopy = BusinessObjectManager.Instance.GetConfirmationFromUser(UIContent.CostItemPromptAssignPayItemToAllocationItem, null);
                         }
                     }
                     if (allowCopy) {
@@ -1512,7 +1512,7 @@ namespace TalvoNix.PayItemServices {
                 }
 
                 Filter templateTypeFilter = new Filter();
-                templateTypeFilter.AddCondition("CostItemType", Condition.OperatorType.BitwiseAnd, (int)CostItem.StandardOrBTType.Template);
+                templateTypeFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItem.CostItemTypes.CostItem);
                 if (copyMarkup) {
                     templateTypeFilter.AddCondition("IsLeaf", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, 1);
                 }
@@ -1573,7 +1573,7 @@ namespace TalvoNix.PayItemServices {
                                         foreach (CostItemAddOn addOn in (ArrayList)destinationDependent.AddOns.Clone()) {
                                             addOn.Delete();
                                         }
-                                    } else if (destinationCostItem.CostItemType == (int)CostItem.StandardOrBTType.Standard) {
+                                    } else if (destinationCostItem.CostItemType == (int)CostItem.CostItemTypes.CostItem) {
                                         //we are copying Standard cost item but not its details. So delete the employments and sub-employments.
                                         foreach (Employment employment in (ArrayList)destinationCostItem.Employments.Clone()) {
                                             employment.Delete();

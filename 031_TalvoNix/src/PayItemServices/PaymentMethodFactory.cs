@@ -4,6 +4,7 @@ using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.PayItemServices
 {

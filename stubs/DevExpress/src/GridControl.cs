@@ -125,7 +125,9 @@ namespace DevExpress.XtraGrid
             }
         }
         public void BeginUpdate() { updateCount++; mainView?.BeginUpdate(); }
-        public void EndUpdate() { if (updateCount > 0) updateCount--; mainView?.EndUpdate(); }
+        public void EndUpdate() { if (updateCount > 0) updateCount--; mainView?.EndUpdate(); if (updateCount == 0) OnEndUpdateCompleted(); }
+        /// <summary>Called when the last EndUpdate of a BeginUpdate/EndUpdate pair has run.</summary>
+        protected virtual void OnEndUpdateCompleted() { }
 
         public bool IsFocused => ContainsFocus;
         public BaseView GetViewAt(Point pt) => ClientRectangle.Contains(pt) ? MainView : null;

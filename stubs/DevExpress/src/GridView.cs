@@ -897,6 +897,14 @@ namespace DevExpress.XtraGrid.Views.Grid
         public void ExpandMasterRow(int rowHandle) { }
         public void CollapseMasterRow(int rowHandle) { }
         public void SetMasterRowExpanded(int rowHandle, bool expand) { }
+        public bool GetMasterRowExpandedEx(int rowHandle, int relationIndex) => GetMasterRowExpanded(rowHandle);
+        /// <summary>Whether the focused row is the last row shown.</summary>
+        public bool IsLastVisibleRow => RowCount > 0 && FocusedRowHandle == GetVisibleRowHandle(RowCount - 1);
+        /// <summary>Recalculates the footer summaries.</summary>
+        public void UpdateSummary() => GridControl?.UpdateFooter();
+        /// <summary>The layout of the view as drawn: the header cell of each column.</summary>
+        public ViewInfo.GridViewInfo GetViewInfo() => new ViewInfo.GridViewInfo(this);
+        internal System.Drawing.Rectangle GetColumnHeaderBounds(GridColumn c) { int i = DgvColumnIndex(c); return dgv == null || i < 0 ? System.Drawing.Rectangle.Empty : dgv.GetCellDisplayRectangle(i, -1, false); }
         public bool GetMasterRowExpanded(int rowHandle) => false;
 
         /// <summary>True for a row whose data source row has detail lists (IRelationList) that are not empty.</summary>
@@ -1026,5 +1034,14 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
     {
         public GridViewInfo(GridView view) { View = view; }
         public GridView View { get; }
+        /// <summary>The header cells of the columns (their bounds on the grid).</summary>
+        public GridColumnsInfo ColumnsInfo => new GridColumnsInfo(View);
+    }
+
+    public class GridColumnsInfo
+    {
+        readonly GridView view;
+        public GridColumnsInfo(GridView view) { this.view = view; }
+        public Drawing.GridColumnInfoArgs this[GridColumn column] => column == null ? null : new Drawing.GridColumnInfoArgs(column, view.GetColumnHeaderBounds(column), new Utils.AppearanceObject());
     }
 }

@@ -50,6 +50,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public virtual object DataSource => null;
         public virtual BaseEdit ActiveEditor => null;
         public virtual void CloseEditor() { }
+        public virtual bool PostEditor() => true;
         public virtual void ShowEditor() { }
         public virtual void HideEditor() { }
         public BaseView SourceView => ParentView;
@@ -221,6 +222,7 @@ namespace DevExpress.XtraGrid.Views.Base
                     if (!ok) { fits = false; break; }
                 }
                 if (fits && !ReferenceEquals(crit, null)) fits = crit.Fits(f => { var col = Columns.ColumnByFieldName(f); return col != null ? GetListValue(i, col) : GetProperty(f)?.GetValue(list[i]); });
+                if (CustomRowFilter != null) { var rf = new RowFilterEventArgs(i, fits); CustomRowFilter(this, rf); if (rf.Handled) fits = rf.Visible; }
                 if (fits) result.Add(i);
             }
             var sortCols = Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex)
@@ -542,11 +544,13 @@ namespace DevExpress.XtraGrid.Views.Base
         internal void RaiseSelectionChanged() => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
 
         // ---------------------------------------------------------------- filter & sort
+        /// <summary>The filters of the view: the column filters and the filter string.</summary>
+        public ViewFilter ActiveFilter => new ViewFilter(this);
         public string ActiveFilterString { get => activeFilterString; set { activeFilterString = value ?? ""; RebuildRows(false); ColumnFilterChanged?.Invoke(this, EventArgs.Empty); } }
         public bool ActiveFilterEnabled { get => activeFilterEnabled; set { activeFilterEnabled = value; RebuildRows(false); } }
         public Data.Filtering.CriteriaOperator ActiveFilterCriteria { get => Data.Filtering.CriteriaOperator.Parse(activeFilterString); set => ActiveFilterString = value?.ToString() ?? ""; }
         public void ClearColumnsFilter() { BeginUpdate(); foreach (var c in Columns) c.FilterInfo = ColumnFilterInfo.Empty; activeFilterString = ""; EndUpdate(); RebuildRows(false); ColumnFilterChanged?.Invoke(this, EventArgs.Empty); }
-        public GridColumn[] SortedColumns => Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex).ToArray();
+        public Grid.GridColumnReadOnlyCollection SortedColumns => new Grid.GridColumnReadOnlyCollection(Columns.Where(c => c.SortOrder != ColumnSortOrder.None).OrderBy(c => c.SortIndex));
         public void ClearSorting() { foreach (var c in Columns) c.SetSortDirect(ColumnSortOrder.None, -1); OnSortChanged(); }
 
         // ---------------------------------------------------------------- rows add/delete
@@ -574,7 +578,7 @@ namespace DevExpress.XtraGrid.Views.Base
         // ---------------------------------------------------------------- editing (implemented by GridView)
         public object EditingValue { get => ActiveEditor?.EditValue; set { if (ActiveEditor != null) ActiveEditor.EditValue = value; } }
         public bool IsEditing => ActiveEditor != null;
-        public virtual bool PostEditor() => true;
+        public override bool PostEditor() => true;
         public override void CloseEditor() { if (PostEditor()) HideEditor(); }
         public virtual bool UpdateCurrentRow() { if (!PostEditor()) return false; var row = GetFocusedRow(); (row as IEditableObject)?.EndEdit(); return true; }
         public void CancelUpdateCurrentRow() { HideEditor(); (GetFocusedRow() as IEditableObject)?.CancelEdit(); }
@@ -675,6 +679,8 @@ namespace DevExpress.XtraGrid.Views.Base
         public event RowObjectEventHandler RowUpdated;
         public event CustomColumnDisplayTextEventHandler CustomColumnDisplayText;
         public event CustomColumnDataEventHandler CustomUnboundColumnData;
+        /// <summary>Decides, row by row, whether a row of the data source is shown (set Handled to override the filters).</summary>
+        public event RowFilterEventHandler CustomRowFilter;
         public event EventHandler ColumnFilterChanged;
         public event Grid.InitNewRowEventHandler InitNewRow;
         public event ColumnEventHandler ColumnChanged;
@@ -752,6 +758,32 @@ namespace DevExpress.XtraGrid.Views.Base
         }
         public DataColumnSortInfo this[int index] => (DataColumnSortInfo)InnerList[index];
         public int GroupCount => InnerList.Count;
+    }
+}
+
+namespace DevExpress.XtraGrid.Views.Base
+{
+    using DevExpress.XtraGrid.Columns;
+
+    public delegate void RowFilterEventHandler(object sender, RowFilterEventArgs e);
+    public class RowFilterEventArgs : System.ComponentModel.HandledEventArgs
+    {
+        public RowFilterEventArgs(int listSourceRow, bool visible) { ListSourceRow = listSourceRow; Visible = visible; }
+        public int ListSourceRow { get; }
+        public bool Visible { get; set; }
+    }
+
+    /// <summary>The filters set on a view; Clear removes them all.</summary>
+    public class ViewFilter
+    {
+        readonly ColumnView view;
+        public ViewFilter(ColumnView view) { this.view = view; }
+        public int Count => view.Columns.Count(c => c.FilterInfo != null && !c.FilterInfo.IsEmpty) + (string.IsNullOrEmpty(view.ActiveFilterString) ? 0 : 1);
+        public void Clear()
+        {
+            foreach (GridColumn c in view.Columns) if (c.FilterInfo != null && !c.FilterInfo.IsEmpty) c.FilterInfo = ColumnFilterInfo.Empty;
+            view.ActiveFilterString = "";
+        }
     }
 }
 

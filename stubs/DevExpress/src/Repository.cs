@@ -47,6 +47,8 @@ namespace DevExpress.XtraEditors.Repository
         public event EventHandler Leave;
         public event EventHandler Enter;
         public event EventHandler Click;
+        public event EventHandler DoubleClick;
+        public event MouseEventHandler MouseUp;
         public event CancelEventHandler Validating;
         public event CustomDisplayTextEventHandler CustomDisplayText;
         internal event EventHandler PropertiesChanged;
@@ -70,7 +72,7 @@ namespace DevExpress.XtraEditors.Repository
             DisplayFormat.Assign(item.DisplayFormat); EditFormat.Assign(item.EditFormat);
             EditValueChanged = item.EditValueChanged; EditValueChanging = item.EditValueChanging;
             KeyDown = item.KeyDown; KeyUp = item.KeyUp; KeyPress = item.KeyPress; Leave = item.Leave; Enter = item.Enter;
-            Click = item.Click; Validating = item.Validating; CustomDisplayText = item.CustomDisplayText;
+            Click = item.Click; DoubleClick = item.DoubleClick; MouseUp = item.MouseUp; Validating = item.Validating; CustomDisplayText = item.CustomDisplayText;
             EndUpdate();
         }
 
@@ -98,6 +100,8 @@ namespace DevExpress.XtraEditors.Repository
         protected internal virtual void RaiseLeave(object sender, EventArgs e) => Leave?.Invoke(sender, e);
         protected internal virtual void RaiseEnter(object sender, EventArgs e) => Enter?.Invoke(sender, e);
         protected internal virtual void RaiseClick(object sender, EventArgs e) => Click?.Invoke(sender, e);
+        protected internal virtual void RaiseDoubleClick(object sender, EventArgs e) => DoubleClick?.Invoke(sender, e);
+        protected internal virtual void RaiseMouseUp(object sender, MouseEventArgs e) => MouseUp?.Invoke(sender, e);
         protected internal virtual void RaiseValidating(object sender, CancelEventArgs e) => Validating?.Invoke(sender, e);
 
         /// <summary>Makes the stand-alone editor for these settings (used for grid cells and by CreateEditor).</summary>

@@ -578,13 +578,23 @@ namespace DevExpress.XtraTreeList
             if (e.KeyCode == Keys.F2 || e.KeyCode == Keys.Enter) { ShowEditor(); e.Handled = true; }
         }
 
+        /// <summary>Lets a derived tree choose another editor for editing a cell than for showing it.</summary>
+        protected virtual RepositoryItem GetEditingRepositoryItem(TreeListNode node, TreeListColumn column, RepositoryItem repositoryItem) => repositoryItem;
+
+        /// <summary>The height of the rows.</summary>
+        public int RowHeight { get => tree.ItemHeight; set => tree.ItemHeight = Math.Max(1, value); }
+
+        /// <summary>Whether the vertical scroll bar shows (the rows do not fit).</summary>
+        public bool IsVScrollVisible() { int shown = 0; CountShownNodes(tree.Nodes, ref shown); return shown > tree.VisibleCount; }
+        static void CountShownNodes(TreeNodeCollection nodes, ref int count) { foreach (TreeNode t in nodes) { count++; if (t.IsExpanded) CountShownNodes(t.Nodes, ref count); } }
+
         /// <summary>Opens the focused column's editor over the focused node.</summary>
         public void ShowEditor()
         {
             var n = focusedNode; var c = FocusedColumn;
             if (n == null || c == null || activeEditor != null || !OptionsBehavior.Editable || OptionsBehavior.ReadOnly || !c.OptionsColumn.AllowEdit || c.ReadOnly) return;
             var se = new CancelEventArgs(); ShowingEditor?.Invoke(this, se); if (se.Cancel) return;
-            var ri = GetCellRepositoryItem(n, c);
+            var ri = GetEditingRepositoryItem(n, c, GetCellRepositoryItem(n, c));
             var editor = ri != null ? ri.CreateEditor() : new TextEdit();
             if (ri != null) editor.Properties.Assign(ri);
             editor.Syncing = true; try { editor.EditValue = n.GetValue(c); } finally { editor.Syncing = false; }

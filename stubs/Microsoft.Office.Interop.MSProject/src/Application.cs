@@ -89,9 +89,10 @@ namespace Microsoft.Office.Interop.MSProject
 
 	/// <summary>
 	/// What <c>new Application()</c> creates. COM would start the registered Microsoft Project
-	/// server here; none is registered on this machine, so creation fails with the error COM gives.
+	/// server here and hand back the running program's object; none is registered on this machine,
+	/// so creation fails with the error COM gives, and no instance of this class ever exists.
 	/// </summary>
-	public sealed class ApplicationClass
+	public class ApplicationClass
 	{
 		private const int REGDB_E_CLASSNOTREG = unchecked((int) 0x80040154);
 

@@ -17,6 +17,7 @@ using TalvoNix.UserInterface;
 using TalvoNix.QuoteServices;
 using System.Xml.Serialization;
 using TalvoNix.PayItemServices;
+using static TalvoNix.UserInterface.Utility;
 
 namespace TalvoNix.MiteTec.Service
 {

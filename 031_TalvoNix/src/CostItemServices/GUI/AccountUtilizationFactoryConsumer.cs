@@ -1,7 +1,6 @@
 using System;
 using DevExpress.Data.Filtering;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Tile;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;

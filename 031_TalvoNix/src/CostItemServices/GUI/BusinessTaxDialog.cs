@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraGrid.Views.Base;
-using TalvoNix.CostItemServices.GUI.UserControls;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices;
 using TalvoNix.UnitConversionServices;

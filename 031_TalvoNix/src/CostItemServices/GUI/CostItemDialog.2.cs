@@ -18,8 +18,6 @@ using TalvoNix.CostItemServices.BenchmarkServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
-using TalvoNix.JobServices.RelationshipServices;
-using TalvoNix.JobServices.QuoteServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using DataAccess;
+using TalvoNix.DataAccess;
 
 using DevExpress.XtraEditors;
-using DevExpress.XtraSplashScreen;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 
@@ -17,13 +16,10 @@ using TalvoNix.SecurityServices;
 using TalvoNix.NetworkServices;
 using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.SubscriptionService;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.JobServices.WorkbookExport;
 
 using DevExpress.XtraTreeList.Nodes.Operations;
-using TalvoNix.UtilityServices.Configuration.FrameworkConfiguration;
-using ResourceServices;
+using TalvoNix.ResourceServices;
 
 namespace TalvoNix.CostItemServices.GUI
 {

@@ -9,7 +9,6 @@ namespace TalvoNix.CostItemServices.GUI
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using DevExpress.Utils;
-    using DevExpress.Utils.Drawing;
     using DevExpress.XtraEditors;
     using DevExpress.XtraEditors.Repository;
     using DevExpress.XtraGrid.Views.Grid;

@@ -14,7 +14,6 @@ using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraTab;
 using DevExpress.XtraTreeList;
-using DevExpress.Utils.Controls;
 
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;

@@ -1038,7 +1038,7 @@ namespace TalvoNix.CostItemServices.GUI
 			{
 				filter = new Filter();
 				filter.AddCondition("UID",
-									Condition.OperatorType.Equals,
+									Condition.OperatorType.EQUAL,
 									selectedItem.CostItemAssemblyUID).IsLiteral = true;
 			}
 			SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(

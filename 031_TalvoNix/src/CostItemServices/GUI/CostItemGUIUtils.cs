@@ -25,7 +25,7 @@ namespace TalvoNix.CostItemServices.GUI
 	public static class CostItemGUIUtils
 	{
 		private const string ColumnNameWbsCode = "WbsCode";
-		private const string ColumnNameWbsDetailUID = "WbsDetailUID";
+		private const string ColumnNameWbsUID = "WbsUID";
 		private const string ColumnNameHiddenSort = "HiddenSort";
 		private const string ColumnNamePayItemUID = "PayItemUID";
 		private const int IndentPerLevel = 10;
@@ -72,21 +72,26 @@ namespace TalvoNix.CostItemServices.GUI
 		}
 
 		/// <summary>
-		/// The WBS assignment columns of a cost item: one WBS detail UID per WBS of the job.
+		/// The WBS assignment column of a cost item: the WBS detail assigned, one column per WBS
+		/// of the job (WbsUID with the WBS's index, e.g. "WbsUID1").
 		/// </summary>
 		public static IEnumerable<string> GetWbsColumns()
 		{
-			return new[] { ColumnNameWbsDetailUID };
+			return new[] { ColumnNameWbsUID };
 		}
 
 		public static bool IsWbsUIDColumn(string columnName)
 		{
-			return columnName == ColumnNameWbsDetailUID;
+			return columnName != null && columnName.StartsWith(ColumnNameWbsUID) && columnName.Substring(ColumnNameWbsUID.Length).All(char.IsDigit);
 		}
 
+		/// <summary>
+		/// A WBS column: the WBS detail column of a WBS or one of its grouping levels.
+		/// </summary>
 		public static bool IsWbsColumn(string columnName)
 		{
-			return columnName != null && GetWbsColumns().Any(wbsColumn => columnName.StartsWith(wbsColumn));
+			Tuple<string, int> levelParts = MultiLevelGroupUtil.GetParts(columnName);
+			return IsWbsUIDColumn(levelParts != null ? levelParts.Item1 : columnName);
 		}
 
 		public static void HideFilterByColumns(GridViewEx view)

@@ -12,7 +12,6 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using TalvoNix.DataAccess;
-using TalvoNix.HDFoundation;
 using TalvoNix.JobServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;

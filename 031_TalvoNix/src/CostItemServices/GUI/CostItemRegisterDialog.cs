@@ -1418,7 +1418,7 @@ namespace TalvoNix.CostItemServices.GUI
 
                             // case 1: find a "current" node, just match the wbscode
                             Filter filter1 = new Filter();
-                            filter1.AddCondition( "WbsCode", Condition.OperatorType.Equals, filter1Exp );
+                            filter1.AddCondition( "WbsCode", Condition.OperatorType.EQUAL, filter1Exp );
 
                             // case 2: others like children and grandchildren(if any), use regular expression
                             Filter filter2 = new Filter();
@@ -1937,7 +1937,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             Filter filter = new Filter();
             filter.AddCondition( "CostSourceUID",
-                Condition.OperatorType.Equals, Condition.BooleanType.AND, "Detail" );
+                Condition.OperatorType.EQUAL, Condition.BooleanType.AND, "Detail" );
             gridCostItems.PrimaryView.Columns[ "CostSourceUID" ].FilterInfo = new ColumnFilterInfoEx( filter, null );
             HDBaseForm.ShowFilterHelp( gridCostItems );
         }
@@ -1946,7 +1946,7 @@ namespace TalvoNix.CostItemServices.GUI
         {
             var filter = new Filter();
             filter.AddCondition( "HasScheduleRelations",
-                Condition.OperatorType.Equals, Condition.BooleanType.AND, true );
+                Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true );
             var dialog = DialogManager.Instance.ShowSelectionRegisterDialog( mJob, CostItemFactory.GetFactory(), true, this, filter );
             if( dialog.Cancelled || dialog.SelectedRows == null || dialog.SelectedRows.Length == 0 )
             {
@@ -2110,7 +2110,7 @@ namespace TalvoNix.CostItemServices.GUI
         {
             GridColumn fhael = gridCostItems.PrimaryView.Columns[ "HasExcelLinks" ];
             Filter filter = new Filter();
-            filter.AddCondition( fhael.FieldName, Condition.OperatorType.Equals, true );
+            filter.AddCondition( fhael.FieldName, Condition.OperatorType.EQUAL, true );
             fhael.FilterInfo = new ColumnFilterInfoEx( filter, null );
             HDBaseForm.ShowFilterHelp( gridCostItems );
         }
@@ -2313,7 +2313,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             Filter filter = new Filter();
             filter.AddCondition( "CostSegmentUID",
-                Condition.OperatorType.Equals, Condition.BooleanType.AND, GetDirectCostDisplayValue() );
+                Condition.OperatorType.EQUAL, Condition.BooleanType.AND, GetDirectCostDisplayValue() );
             gridCostItems.PrimaryView.Columns[ "CostSegmentUID" ].FilterInfo = new ColumnFilterInfoEx( filter, null );
             HDBaseForm.ShowFilterHelp( gridCostItems );
         }
@@ -2335,7 +2335,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             Filter filter = new Filter();
             filter.AddCondition( "CostSourceUID",
-                Condition.OperatorType.Equals, Condition.BooleanType.AND, "Quote" );
+                Condition.OperatorType.EQUAL, Condition.BooleanType.AND, "Quote" );
             gridCostItems.PrimaryView.Columns[ "CostSourceUID" ].FilterInfo = new ColumnFilterInfoEx( filter, null );
             HDBaseForm.ShowFilterHelp( gridCostItems );
         }
@@ -2346,7 +2346,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             Filter filter = new Filter();
             filter.AddCondition( "CostSourceUID",
-                Condition.OperatorType.Equals, Condition.BooleanType.AND, "Plug" );
+                Condition.OperatorType.EQUAL, Condition.BooleanType.AND, "Plug" );
             gridCostItems.PrimaryView.Columns[ "CostSourceUID" ].FilterInfo = new ColumnFilterInfoEx( filter, null );
             HDBaseForm.ShowFilterHelp( gridCostItems );
         }
@@ -2360,7 +2360,7 @@ namespace TalvoNix.CostItemServices.GUI
             if (column != null)
             {
                 var filter = new Filter();
-                filter.AddCondition(columnName, Condition.OperatorType.Equals, Condition.BooleanType.AND, false);
+                filter.AddCondition(columnName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, false);
 
                 column.FilterInfo = new ColumnFilterInfoEx(filter, null);
 

@@ -27,10 +27,10 @@ namespace TalvoNix.UserInterface {
 			this.gridDetails = new TalvoNix.UserInterface.GridControlEx();
 			this.gridSourceItems = new TalvoNix.UserInterface.GridControlEx();
 			this.mAllocationControl = new TalvoNix.UserInterface.CostItemAllocationControl();
-			this.mAllocationPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mAllocationPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mCaptionController = new TalvoNix.UserInterface.CaptionController(this.components);
 			this.mCategorizationControl = new TalvoNix.UserInterface.CostCategorizationControl();
-			this.mCostCategorizationPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mCostCategorizationPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mCostTreeControl = new TalvoNix.UserInterface.CostTreeControl();
 			this.mCostTreeControlBilling = new TalvoNix.UserInterface.CostTreeControl();
 			this.mDockManager = new DevExpress.XtraBars.Docking.DockManager(this.components);
@@ -162,6 +162,10 @@ namespace TalvoNix.UserInterface {
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
+			this.mWorkspaceTabControl.TabPages.Add(this.mAllocationPage);
+			this.mWorkspaceTabControl.TabPages.Add(this.mCostCategorizationPage);
+			this.mAllocationControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.mCategorizationControl.Dock = System.Windows.Forms.DockStyle.Fill;
 			// 
 			// DependentCostItemRecordForm
 			// 
@@ -170,8 +174,8 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.rbUseInclude);
 			this.Controls.Add(this.gridDetails);
 			this.Controls.Add(this.gridSourceItems);
-			this.Controls.Add(this.mAllocationControl);
-			this.Controls.Add(this.mCategorizationControl);
+			this.mAllocationPage.Controls.Add(this.mAllocationControl);
+			this.mCostCategorizationPage.Controls.Add(this.mCategorizationControl);
 			this.Controls.Add(this.mCostTreeControl);
 			this.Controls.Add(this.mCostTreeControlBilling);
 			this.Controls.Add(this.mHeaderControl);
@@ -193,10 +197,10 @@ namespace TalvoNix.UserInterface {
 		protected TalvoNix.UserInterface.GridControlEx gridDetails;
 		protected TalvoNix.UserInterface.GridControlEx gridSourceItems;
 		protected TalvoNix.UserInterface.CostItemAllocationControl mAllocationControl;
-		protected DevExpress.XtraTab.XtraTabPage mAllocationPage;
+		protected TalvoNix.UserInterface.TabPageEx mAllocationPage;
 		protected TalvoNix.UserInterface.CaptionController mCaptionController;
 		protected TalvoNix.UserInterface.CostCategorizationControl mCategorizationControl;
-		protected DevExpress.XtraTab.XtraTabPage mCostCategorizationPage;
+		protected TalvoNix.UserInterface.TabPageEx mCostCategorizationPage;
 		protected TalvoNix.UserInterface.CostTreeControl mCostTreeControl;
 		protected TalvoNix.UserInterface.CostTreeControl mCostTreeControlBilling;
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;

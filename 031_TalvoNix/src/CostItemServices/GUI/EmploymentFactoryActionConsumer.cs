@@ -10,11 +10,8 @@ using TalvoNix.UtilityServices;
 using TalvoNix.UtilityServices.Configuration;
 using System.Windows.Forms;
 using TalvoNix.NetworkServices.Common;
-using TalvoNix.NetworkServices.SecureServices;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using TalvoNix.Localization;
-using TalvoNix.NetworkServices.Storage;
 using Action = TalvoNix.SecurityServices.Action;
 
 namespace TalvoNix.CostItemServices.GUI

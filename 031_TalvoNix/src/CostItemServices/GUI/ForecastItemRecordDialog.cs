@@ -11,13 +11,11 @@ using System.Windows.Forms;
 
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 
-using Rilling.Common.UI.Forms;
 
 using TalvoNix.UserInterface;
 using TalvoNix.SecurityServices;
@@ -150,8 +148,8 @@ namespace TalvoNix.CostItemServices.GUI {
 					// Reused controllers get a filter that shows only top-level employments, with
 					// no parent and no owning employment.
 					Filter filter = new Filter();
-					filter.AddCondition("ParentUID", Condition.OperatorType.Equals, null);
-					filter.AddCondition("OwnerEmploymentUID", Condition.OperatorType.Equals, null);
+					filter.AddCondition("ParentUID", Condition.OperatorType.EQUAL, null);
+					filter.AddCondition("OwnerEmploymentUID", Condition.OperatorType.EQUAL, null);
 					mEmploymentRegisterController.SetDefaultFilter(
 						"CostItemUID", this.CostItem, filter);
 

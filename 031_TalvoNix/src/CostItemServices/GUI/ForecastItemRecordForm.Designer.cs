@@ -25,11 +25,11 @@ namespace TalvoNix.UserInterface {
 			this.components = new System.ComponentModel.Container();
 			this.gridEmployment = new TalvoNix.UserInterface.GridControlEx();
 			this.headerMain = new TalvoNix.UserInterface.CostItemHeaderControl();
-			this.mCostSummaryPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mCostSummaryPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mDockManager = new DevExpress.XtraBars.Docking.DockManager(this.components);
 			this.mDpController = this.DecimalPrecisionController;
 			this.mEmploymentSetupControl = new TalvoNix.UserInterface.EmploymentSetupControl();
-			this.mEmploymentsPage = new DevExpress.XtraTab.XtraTabPage();
+			this.mEmploymentsPage = new TalvoNix.UserInterface.TabPageEx();
 			this.mFactorControl = new TalvoNix.UserInterface.FactorControl();
 			this.mProductionControl = new TalvoNix.UserInterface.ProductionControl();
 			this.mResourceCostBreakdownControl = new TalvoNix.UserInterface.CostTreeControl();
@@ -118,11 +118,15 @@ namespace TalvoNix.UserInterface {
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
+			this.mWorkspaceTabControl.TabPages.Add(this.mCostSummaryPage);
+			this.mWorkspaceTabControl.TabPages.Add(this.mEmploymentsPage);
+			this.tlCostSummary.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.gridEmployment.Dock = System.Windows.Forms.DockStyle.Fill;
 			// 
 			// ForecastItemRecordForm
 			// 
 			this.ClientSize = new System.Drawing.Size(600, 1878);
-			this.Controls.Add(this.gridEmployment);
+			this.mEmploymentsPage.Controls.Add(this.gridEmployment);
 			this.Controls.Add(this.headerMain);
 			this.Controls.Add(this.mEmploymentSetupControl);
 			this.Controls.Add(this.mFactorControl);
@@ -130,7 +134,7 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.mResourceCostBreakdownControl);
 			this.Controls.Add(this.mSetupControl);
 			this.Controls.Add(this.mWorkspaceTabControl);
-			this.Controls.Add(this.tlCostSummary);
+			this.mCostSummaryPage.Controls.Add(this.tlCostSummary);
 			this.Name = "ForecastItemRecordForm";
 			this.Text = "Forecast item record";
 			this.ResumeLayout(false);
@@ -142,11 +146,11 @@ namespace TalvoNix.UserInterface {
 
 		protected TalvoNix.UserInterface.GridControlEx gridEmployment;
 		protected TalvoNix.UserInterface.CostItemHeaderControl headerMain;
-		protected DevExpress.XtraTab.XtraTabPage mCostSummaryPage;
+		protected TalvoNix.UserInterface.TabPageEx mCostSummaryPage;
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
 		protected TalvoNix.UserInterface.DecimalPrecisionController mDpController;
 		protected TalvoNix.UserInterface.EmploymentSetupControl mEmploymentSetupControl;
-		protected DevExpress.XtraTab.XtraTabPage mEmploymentsPage;
+		protected TalvoNix.UserInterface.TabPageEx mEmploymentsPage;
 		protected TalvoNix.UserInterface.FactorControl mFactorControl;
 		protected TalvoNix.UserInterface.ProductionControl mProductionControl;
 		protected TalvoNix.UserInterface.CostTreeControl mResourceCostBreakdownControl;

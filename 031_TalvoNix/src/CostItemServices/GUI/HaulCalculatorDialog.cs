@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using TalvoNix.JobServices;
-using TalvoNix.JobServices.BusinessObject;
+using static TalvoNix.JobServices.BusinessObject;
 using TalvoNix.UserInterface;
 
 namespace TalvoNix.CostItemServices.GUI

@@ -9,14 +9,10 @@ using System.Linq;
 using DevExpress.Data;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Base.ViewInfo;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Container;
-using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.XtraEditors.Controls;
-using DevExpress.XtraEditors.CustomHint;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraEditors.ViewInfo;
 using DevExpress.Utils.Menu;
@@ -219,7 +215,7 @@ namespace TalvoNix.CostItemServices.GUI
 			mProductionControl.gridView.OptionsClipboard.PasteMode = DevExpress.Export.PasteMode.Update;
 
 			mProductionControl.gridProduction.DisableFindControl = true;
-			mProductionControl.gridProduction.IsBlockSelectAllowed = false;
+			mProductionControl.gridProduction.IsBlockSelectEnabled = false;
 
 			mProductionControl.gridView.Columns[ColumnNameRowVisible].Visible = false;
 			mProductionControl.gridView.Columns[ColumnNameFactoredIndicators].Visible = false;

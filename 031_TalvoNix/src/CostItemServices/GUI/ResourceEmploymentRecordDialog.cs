@@ -11,8 +11,7 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraTreeList.Columns;
 
-using Common;
-using DataFoundationServices;
+using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
 using TalvoNix.NetworkServices;
 using TalvoNix.NetworkServices.Common;

@@ -42,6 +42,7 @@ namespace TalvoNix.UserInterface {
 			this.rbShowResources = new System.Windows.Forms.RadioButton();
 			this.rbUseColumnFilter = new System.Windows.Forms.RadioButton();
 			this.rbUseInclude = new System.Windows.Forms.RadioButton();
+			this.mCostCategorizationPage = new TalvoNix.UserInterface.TabPageEx();
 			this.SuspendLayout();
 			// 
 			// lblDependencyUtilizationAsterisk
@@ -163,6 +164,11 @@ namespace TalvoNix.UserInterface {
 			this.btnToggleIncludeAll.TabIndex = 15;
 			this.btnToggleIncludeAll.Text = "Toggle Include All";
 			// 
+			// mCostCategorizationPage
+			// 
+			this.mCostCategorizationPage.Name = "mCostCategorizationPage";
+			this.mCostCategorizationPage.Text = "Cost Categorization Page";
+			// 
 			// mCaptionController
 			// 
 			this.mCaptionController.Form = this;
@@ -170,6 +176,7 @@ namespace TalvoNix.UserInterface {
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
+			this.mCategorizationControl.Dock = System.Windows.Forms.DockStyle.Fill;
 			// 
 			// ResourceUtilizationDependentCostItemRecordForm
 			// 
@@ -183,7 +190,7 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.gridEmployments);
 			this.Controls.Add(this.gridSourceAssemblies);
 			this.Controls.Add(this.gridSourceResources);
-			this.Controls.Add(this.mCategorizationControl);
+			this.mCostCategorizationPage.Controls.Add(this.mCategorizationControl);
 			this.Controls.Add(this.mCostTreeControl);
 			this.Controls.Add(this.mHeaderControl);
 			this.Controls.Add(this.mNotesControl);
@@ -218,5 +225,6 @@ namespace TalvoNix.UserInterface {
 		protected System.Windows.Forms.RadioButton rbShowResources;
 		protected System.Windows.Forms.RadioButton rbUseColumnFilter;
 		protected System.Windows.Forms.RadioButton rbUseInclude;
+		protected TalvoNix.UserInterface.TabPageEx mCostCategorizationPage;
 	}
 }

@@ -36,9 +36,6 @@ namespace TalvoNix.UserInterface {
 			this.lblTotalExcavatedVolume = new System.Windows.Forms.Label();
 			this.lblTotalExcavationVolume = new System.Windows.Forms.Label();
 			this.lblTotalPipeQuantity = new System.Windows.Forms.Label();
-			this.lkupBeddingVolumeResource = new DevExpress.XtraEditors.LookUpEdit();
-			this.lkupBeddingWeightResource = new DevExpress.XtraEditors.LookUpEdit();
-			this.lkupPipeQuantityResource = new DevExpress.XtraEditors.LookUpEdit();
 			this.rbBedding1 = new System.Windows.Forms.RadioButton();
 			this.rbBedding2 = new System.Windows.Forms.RadioButton();
 			this.rbBedding3 = new System.Windows.Forms.RadioButton();
@@ -56,6 +53,9 @@ namespace TalvoNix.UserInterface {
 			this.txtTrenchSlope = new System.Windows.Forms.TextBox();
 			this.txtTrenchWidth = new System.Windows.Forms.TextBox();
 			this.txtWasteFactor = new System.Windows.Forms.TextBox();
+			this.lkupBeddingVolumeResource = new TalvoNix.UserInterface.LookUpEditEx();
+			this.lkupBeddingWeightResource = new TalvoNix.UserInterface.LookUpEditEx();
+			this.lkupPipeQuantityResource = new TalvoNix.UserInterface.LookUpEditEx();
 			this.SuspendLayout();
 			// 
 			// cbPopulateCostItemQuantity
@@ -122,142 +122,142 @@ namespace TalvoNix.UserInterface {
 			this.lblTotalPipeQuantity.TabIndex = 7;
 			this.lblTotalPipeQuantity.Text = "Total Pipe Quantity";
 			// 
-			// lkupBeddingVolumeResource
-			// 
-			this.lkupBeddingVolumeResource.Location = new System.Drawing.Point(12, 220);
-			this.lkupBeddingVolumeResource.Name = "lkupBeddingVolumeResource";
-			this.lkupBeddingVolumeResource.Size = new System.Drawing.Size(188, 20);
-			this.lkupBeddingVolumeResource.TabIndex = 8;
-			// 
-			// lkupBeddingWeightResource
-			// 
-			this.lkupBeddingWeightResource.Location = new System.Drawing.Point(12, 246);
-			this.lkupBeddingWeightResource.Name = "lkupBeddingWeightResource";
-			this.lkupBeddingWeightResource.Size = new System.Drawing.Size(188, 20);
-			this.lkupBeddingWeightResource.TabIndex = 9;
-			// 
-			// lkupPipeQuantityResource
-			// 
-			this.lkupPipeQuantityResource.Location = new System.Drawing.Point(12, 272);
-			this.lkupPipeQuantityResource.Name = "lkupPipeQuantityResource";
-			this.lkupPipeQuantityResource.Size = new System.Drawing.Size(188, 20);
-			this.lkupPipeQuantityResource.TabIndex = 10;
-			// 
 			// rbBedding1
 			// 
-			this.rbBedding1.Location = new System.Drawing.Point(12, 298);
+			this.rbBedding1.Location = new System.Drawing.Point(12, 220);
 			this.rbBedding1.Name = "rbBedding1";
 			this.rbBedding1.Size = new System.Drawing.Size(188, 20);
-			this.rbBedding1.TabIndex = 11;
+			this.rbBedding1.TabIndex = 8;
 			this.rbBedding1.Text = "Bedding1";
 			// 
 			// rbBedding2
 			// 
-			this.rbBedding2.Location = new System.Drawing.Point(12, 324);
+			this.rbBedding2.Location = new System.Drawing.Point(12, 246);
 			this.rbBedding2.Name = "rbBedding2";
 			this.rbBedding2.Size = new System.Drawing.Size(188, 20);
-			this.rbBedding2.TabIndex = 12;
+			this.rbBedding2.TabIndex = 9;
 			this.rbBedding2.Text = "Bedding2";
 			// 
 			// rbBedding3
 			// 
-			this.rbBedding3.Location = new System.Drawing.Point(12, 350);
+			this.rbBedding3.Location = new System.Drawing.Point(12, 272);
 			this.rbBedding3.Name = "rbBedding3";
 			this.rbBedding3.Size = new System.Drawing.Size(188, 20);
-			this.rbBedding3.TabIndex = 13;
+			this.rbBedding3.TabIndex = 10;
 			this.rbBedding3.Text = "Bedding3";
 			// 
 			// rbBedding4
 			// 
-			this.rbBedding4.Location = new System.Drawing.Point(12, 376);
+			this.rbBedding4.Location = new System.Drawing.Point(12, 298);
 			this.rbBedding4.Name = "rbBedding4";
 			this.rbBedding4.Size = new System.Drawing.Size(188, 20);
-			this.rbBedding4.TabIndex = 14;
+			this.rbBedding4.TabIndex = 11;
 			this.rbBedding4.Text = "Bedding4";
 			// 
 			// txtBeddingConversion
 			// 
-			this.txtBeddingConversion.Location = new System.Drawing.Point(12, 402);
+			this.txtBeddingConversion.Location = new System.Drawing.Point(12, 324);
 			this.txtBeddingConversion.Name = "txtBeddingConversion";
 			this.txtBeddingConversion.Size = new System.Drawing.Size(188, 20);
-			this.txtBeddingConversion.TabIndex = 15;
+			this.txtBeddingConversion.TabIndex = 12;
 			// 
 			// txtBeddingElevation
 			// 
-			this.txtBeddingElevation.Location = new System.Drawing.Point(12, 428);
+			this.txtBeddingElevation.Location = new System.Drawing.Point(12, 350);
 			this.txtBeddingElevation.Name = "txtBeddingElevation";
 			this.txtBeddingElevation.Size = new System.Drawing.Size(188, 20);
-			this.txtBeddingElevation.TabIndex = 16;
+			this.txtBeddingElevation.TabIndex = 13;
 			// 
 			// txtCompactionBedding
 			// 
-			this.txtCompactionBedding.Location = new System.Drawing.Point(12, 454);
+			this.txtCompactionBedding.Location = new System.Drawing.Point(12, 376);
 			this.txtCompactionBedding.Name = "txtCompactionBedding";
 			this.txtCompactionBedding.Size = new System.Drawing.Size(188, 20);
-			this.txtCompactionBedding.TabIndex = 17;
+			this.txtCompactionBedding.TabIndex = 14;
 			// 
 			// txtHingeHeight
 			// 
-			this.txtHingeHeight.Location = new System.Drawing.Point(212, 12);
+			this.txtHingeHeight.Location = new System.Drawing.Point(12, 402);
 			this.txtHingeHeight.Name = "txtHingeHeight";
 			this.txtHingeHeight.Size = new System.Drawing.Size(188, 20);
-			this.txtHingeHeight.TabIndex = 18;
+			this.txtHingeHeight.TabIndex = 15;
 			// 
 			// txtLength
 			// 
-			this.txtLength.Location = new System.Drawing.Point(212, 38);
+			this.txtLength.Location = new System.Drawing.Point(12, 428);
 			this.txtLength.Name = "txtLength";
 			this.txtLength.Size = new System.Drawing.Size(188, 20);
-			this.txtLength.TabIndex = 19;
+			this.txtLength.TabIndex = 16;
 			// 
 			// txtPipeDepth
 			// 
-			this.txtPipeDepth.Location = new System.Drawing.Point(212, 64);
+			this.txtPipeDepth.Location = new System.Drawing.Point(12, 454);
 			this.txtPipeDepth.Name = "txtPipeDepth";
 			this.txtPipeDepth.Size = new System.Drawing.Size(188, 20);
-			this.txtPipeDepth.TabIndex = 20;
+			this.txtPipeDepth.TabIndex = 17;
 			// 
 			// txtPipeDiameter
 			// 
-			this.txtPipeDiameter.Location = new System.Drawing.Point(212, 90);
+			this.txtPipeDiameter.Location = new System.Drawing.Point(212, 12);
 			this.txtPipeDiameter.Name = "txtPipeDiameter";
 			this.txtPipeDiameter.Size = new System.Drawing.Size(188, 20);
-			this.txtPipeDiameter.TabIndex = 21;
+			this.txtPipeDiameter.TabIndex = 18;
 			// 
 			// txtSwellFactor
 			// 
-			this.txtSwellFactor.Location = new System.Drawing.Point(212, 116);
+			this.txtSwellFactor.Location = new System.Drawing.Point(212, 38);
 			this.txtSwellFactor.Name = "txtSwellFactor";
 			this.txtSwellFactor.Size = new System.Drawing.Size(188, 20);
-			this.txtSwellFactor.TabIndex = 22;
+			this.txtSwellFactor.TabIndex = 19;
 			// 
 			// txtTrenchDepth
 			// 
-			this.txtTrenchDepth.Location = new System.Drawing.Point(212, 142);
+			this.txtTrenchDepth.Location = new System.Drawing.Point(212, 64);
 			this.txtTrenchDepth.Name = "txtTrenchDepth";
 			this.txtTrenchDepth.Size = new System.Drawing.Size(188, 20);
-			this.txtTrenchDepth.TabIndex = 23;
+			this.txtTrenchDepth.TabIndex = 20;
 			// 
 			// txtTrenchSlope
 			// 
-			this.txtTrenchSlope.Location = new System.Drawing.Point(212, 168);
+			this.txtTrenchSlope.Location = new System.Drawing.Point(212, 90);
 			this.txtTrenchSlope.Name = "txtTrenchSlope";
 			this.txtTrenchSlope.Size = new System.Drawing.Size(188, 20);
-			this.txtTrenchSlope.TabIndex = 24;
+			this.txtTrenchSlope.TabIndex = 21;
 			// 
 			// txtTrenchWidth
 			// 
-			this.txtTrenchWidth.Location = new System.Drawing.Point(212, 194);
+			this.txtTrenchWidth.Location = new System.Drawing.Point(212, 116);
 			this.txtTrenchWidth.Name = "txtTrenchWidth";
 			this.txtTrenchWidth.Size = new System.Drawing.Size(188, 20);
-			this.txtTrenchWidth.TabIndex = 25;
+			this.txtTrenchWidth.TabIndex = 22;
 			// 
 			// txtWasteFactor
 			// 
-			this.txtWasteFactor.Location = new System.Drawing.Point(212, 220);
+			this.txtWasteFactor.Location = new System.Drawing.Point(212, 142);
 			this.txtWasteFactor.Name = "txtWasteFactor";
 			this.txtWasteFactor.Size = new System.Drawing.Size(188, 20);
-			this.txtWasteFactor.TabIndex = 26;
+			this.txtWasteFactor.TabIndex = 23;
+			// 
+			// lkupBeddingVolumeResource
+			// 
+			this.lkupBeddingVolumeResource.Location = new System.Drawing.Point(212, 168);
+			this.lkupBeddingVolumeResource.Name = "lkupBeddingVolumeResource";
+			this.lkupBeddingVolumeResource.Size = new System.Drawing.Size(188, 20);
+			this.lkupBeddingVolumeResource.TabIndex = 24;
+			// 
+			// lkupBeddingWeightResource
+			// 
+			this.lkupBeddingWeightResource.Location = new System.Drawing.Point(212, 194);
+			this.lkupBeddingWeightResource.Name = "lkupBeddingWeightResource";
+			this.lkupBeddingWeightResource.Size = new System.Drawing.Size(188, 20);
+			this.lkupBeddingWeightResource.TabIndex = 25;
+			// 
+			// lkupPipeQuantityResource
+			// 
+			this.lkupPipeQuantityResource.Location = new System.Drawing.Point(212, 220);
+			this.lkupPipeQuantityResource.Name = "lkupPipeQuantityResource";
+			this.lkupPipeQuantityResource.Size = new System.Drawing.Size(188, 20);
+			this.lkupPipeQuantityResource.TabIndex = 26;
 			// 
 			// trenchRendererControl1
 			// 
@@ -321,9 +321,6 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.lblTotalExcavatedVolume);
 			this.Controls.Add(this.lblTotalExcavationVolume);
 			this.Controls.Add(this.lblTotalPipeQuantity);
-			this.Controls.Add(this.lkupBeddingVolumeResource);
-			this.Controls.Add(this.lkupBeddingWeightResource);
-			this.Controls.Add(this.lkupPipeQuantityResource);
 			this.Controls.Add(this.rbBedding1);
 			this.Controls.Add(this.rbBedding2);
 			this.Controls.Add(this.rbBedding3);
@@ -340,6 +337,9 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.txtTrenchSlope);
 			this.Controls.Add(this.txtTrenchWidth);
 			this.Controls.Add(this.txtWasteFactor);
+			this.Controls.Add(this.lkupBeddingVolumeResource);
+			this.Controls.Add(this.lkupBeddingWeightResource);
+			this.Controls.Add(this.lkupPipeQuantityResource);
 			this.Controls.Add(this.trenchRendererControl1);
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.btnLoadConfiguration);
@@ -368,9 +368,6 @@ namespace TalvoNix.UserInterface {
 		protected System.Windows.Forms.Label lblTotalExcavatedVolume;
 		protected System.Windows.Forms.Label lblTotalExcavationVolume;
 		protected System.Windows.Forms.Label lblTotalPipeQuantity;
-		protected DevExpress.XtraEditors.LookUpEdit lkupBeddingVolumeResource;
-		protected DevExpress.XtraEditors.LookUpEdit lkupBeddingWeightResource;
-		protected DevExpress.XtraEditors.LookUpEdit lkupPipeQuantityResource;
 		protected System.Windows.Forms.RadioButton rbBedding1;
 		protected System.Windows.Forms.RadioButton rbBedding2;
 		protected System.Windows.Forms.RadioButton rbBedding3;
@@ -388,5 +385,8 @@ namespace TalvoNix.UserInterface {
 		protected System.Windows.Forms.TextBox txtTrenchSlope;
 		protected System.Windows.Forms.TextBox txtTrenchWidth;
 		protected System.Windows.Forms.TextBox txtWasteFactor;
+		protected TalvoNix.UserInterface.LookUpEditEx lkupBeddingVolumeResource;
+		protected TalvoNix.UserInterface.LookUpEditEx lkupBeddingWeightResource;
+		protected TalvoNix.UserInterface.LookUpEditEx lkupPipeQuantityResource;
 	}
 }

@@ -54,7 +54,7 @@ namespace TalvoNix.UserInterface {
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
-			this.TreeContent.Dock = System.Windows.Forms.DockStyle.Left;
+			this.TreeContent.Dock = DevExpress.XtraBars.Docking.DockingStyle.Left;
 			this.TreeContent.Text = "CBS";
 			this.Controls.Add(this.TreeContent);
 			// 

@@ -391,7 +391,7 @@ namespace TalvoNix.CostItemServices.Parametric
                 {
                     var message = String.Format(UIContent.CostItemAssemblyWarningOverwriteEmployed, UIContent.HumanReadableNameCostItemAssemblyFactory, UIContent.ReadableNameCostItemSubAssembly, UIContent.HumanReadableNameCostItemSubAssemblyFactory, DefaultRibbonCaptions.CostItemRegisterDialog_EditCostItemAssemblyEmployment);
                     bool dummy;
-                    var proceed = BusinessObjectManager.Instance.GetConfirmationFromUser(message, null, null, false, out dummy);
+                    var proceed = BusinessObjectManager.Instance.GetConfirmationFromUser(message, null, null, false, out dummy, out _);
                     if (!proceed)
                     {
                         couldInsert = false;

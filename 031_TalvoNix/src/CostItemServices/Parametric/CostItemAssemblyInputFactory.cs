@@ -268,7 +268,7 @@ namespace TalvoNix.CostItemServices.Parametric
             if (defaultTable != null)
             {
               foreach (CostItemAssemblyTableColumn column in defaultTable.GetColumns()
-                .Where(x => x.ColumnTypeID == (int)CostItemAssemblyTableColumn.DataType.Double)
+                .Where(x => x.ColumnTypeID == (int)CostItemAssemblyTableColumn.ColumnType.Numeric)
                 .OrderBy(x => x.Name))
               {
                 // it's okay if we're not on the local job, the Dialog/Navigation refresh logic will filter the results

@@ -92,10 +92,10 @@ namespace TalvoNix.CostItemServices.Parametric
 				{
 					bool tagCouldNotBeFound = false;
 
-					Guid resourceFileUID = GetLikeInstanceUID(job, CostItemFactory.ColumnNames.ResourceFileUID, ref tagCouldNotBeFound);
-					Guid geographicAreaUID = GetLikeInstanceUID(job, CostItemFactory.ColumnNames.GeographicAreaUID, ref tagCouldNotBeFound);
-					Guid wageZoneUID = GetLikeInstanceUID(job, CostItemFactory.ColumnNames.WageZoneUID, ref tagCouldNotBeFound);
-					Guid organizationalCategoryUID = GetLikeInstanceUID(job, CostItemFactory.ColumnNames.OrganizationalCategoryUID, ref tagCouldNotBeFound);
+					Guid resourceFileUID = GetLikeInstanceUID(job, CostItemAssemblyTableFactory.ColumnNames.ResourceFileUID, ref tagCouldNotBeFound);
+					Guid geographicAreaUID = GetLikeInstanceUID(job, CostItemAssemblyTableFactory.ColumnNames.GeographicAreaUID, ref tagCouldNotBeFound);
+					Guid wageZoneUID = GetLikeInstanceUID(job, CostItemAssemblyTableFactory.ColumnNames.WageZoneUID, ref tagCouldNotBeFound);
+					Guid organizationalCategoryUID = GetLikeInstanceUID(job, CostItemAssemblyTableFactory.ColumnNames.OrganizationalCategoryUID, ref tagCouldNotBeFound);
 
 					// If any one of these tags exists here but has no counterpart in the target
 					// job, no table is matched.

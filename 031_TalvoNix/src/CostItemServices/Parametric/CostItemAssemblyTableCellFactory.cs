@@ -8,7 +8,7 @@ namespace TalvoNix.CostItemServices.Parametric
   //============================================================
   //= CostItemAssemblyTableCellFactory
   //============================================================
-  public class CostItemAssemblyTableCellFactory : BusinessObjectFactory
+  public partial class CostItemAssemblyTableCellFactory : BusinessObjectFactory
   {
     /// <summary>
     /// A single shared instance; Initialize must run before cells can be loaded or created.

@@ -203,7 +203,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		internal bool ValidateAddColumnType(CostItemAssemblyTable table, CostItemAssemblyTableColumn.ColumnType columnType)
 		{
 			bool canAdd = false;
-			List<CostItemAssemblyTableColumn> columns = table.GetColumns();
+			List<CostItemAssemblyTableColumn> columns = table.GetColumns().ToList();
 			// Only columns of the requested type are counted, so Numeric and Text each have their
 			// own limit of 1000.
 			int count = columns.Count(x => x.ColumnTypeID == (int)columnType);

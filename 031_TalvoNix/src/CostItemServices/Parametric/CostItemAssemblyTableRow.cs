@@ -415,7 +415,7 @@ namespace TalvoNix.CostItemServices.Parametric
 		}
 	}
 
-	public class CostItemAssemblyTableRowFactory : BusinessObjectFactory
+	public partial class CostItemAssemblyTableRowFactory : BusinessObjectFactory
 	{
 		private static readonly CostItemAssemblyTableRowFactory mInstance = new CostItemAssemblyTableRowFactory();
 
@@ -461,7 +461,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
 		public CostItemAssemblyTableRow CreateCostItemAssemblyTableRow(Job job, CostItemAssemblyTable table)
 		{
-			return (CostItemAssemblyTableRow)this.CreateBusinessObject(job, new CreateCommand(job, table));
+			return (CostItemAssemblyTableRow)this.CreateBusinessObject(job, new CreateCommand(job, table), null);
 		}
 
 		protected class CreateCommand : CreateBusinessObjectCommand
@@ -809,7 +809,7 @@ namespace TalvoNix.CostItemServices.Parametric
 				// The ledger is replayed newest first, so each step is undone against the state it
 				// left. Rows created by the paste are deleted only after later edits to them have
 				// been reverted.
-				foreach (var undoRequest in undoRequests.Reverse())
+				foreach (var undoRequest in undoRequests.AsEnumerable().Reverse())
 				{
 					var request = BusinessObjectRequestManager.CreateRequest("BusinessObjectWorkRequest", false, new[] { job }, new[] { job }, false);
 					request.Data = undoRequest;

@@ -24,7 +24,7 @@ using TalvoNix.UtilityServices.Configuration;
 namespace TalvoNix.PayItemServices.Alternates
 {
 	/// <summary>
-	/// Factory for the job's alternates. The base alternate (Alternate.BASE_CODE) is the one kept
+	/// Factory for the job's alternates. The base alternate (Alternate.BaseCode) is the one kept
 	/// when a job is copied bare-bones, and it is created on upgrade when an old job has no rows.
 	/// </summary>
 	public class AlternateFactory : BusinessObjectFactory, IBareBonesFactory
@@ -136,7 +136,7 @@ namespace TalvoNix.PayItemServices.Alternates
 			{
 				// A bare-bones copy carries only the base alternate. If the source job has no base
 				// row, the array holds a single null element.
-				return new BusinessObject[] { GetBusinessObject( sourceJob, Alternate.CODE_COLUMN, Alternate.BASE_CODE ) };
+				return new BusinessObject[] { GetBusinessObject( sourceJob, Alternate.CODE_COLUMN, Alternate.BaseCode ) };
 			}
 			else
 			{
@@ -561,7 +561,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		
 		public Alternate GetBaseAlternate( Job job )
 		{
-			return GetAlternate( job, Alternate.BASE_CODE );
+			return GetAlternate( job, Alternate.BaseCode );
 		}
 		
 		public Alternate GetAlternate( Job job, string code )
@@ -648,7 +648,7 @@ namespace TalvoNix.PayItemServices.Alternates
 				DataRow row = table.NewRow();
 				row["UID"] = Guid.NewGuid();
 				row[Alternate.IS_ACTIVE_COLUMN] = true;
-				row[Alternate.CODE_COLUMN] = Alternate.BASE_CODE;
+				row[Alternate.CODE_COLUMN] = Alternate.BaseCode;
 				row[Alternate.DESCRIPTION_COLUMN] = "BASE";
 				table.Rows.Add( row );
 			}

@@ -706,7 +706,7 @@ namespace TalvoNix.PayItemServices.Budget
 			private string FormatValue(Account account, ColumnInfo info, double value)
 			{
 				if (info.mIsUnitOfMeasureDependentColumn)
-					value = Quantity.GetDisplayValue(value, account, account.IsUnitValue(info), ViewDependentValueType.Stored);
+					value = JobServices.Quantity.GetDisplayValue(value, account, account.IsUnitValue(info), ViewDependentValueType.Stored);
 
 				FieldFormat format;
 				int precision = DecimalPrecisionController.FormatInfo.GetPrecision(info.DecimalPrecision, info.FieldFormat, out format);

@@ -629,8 +629,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 				// We cannot approve a budget move that has un-approved changes.
 				ColumnInfo columnInfo = mFactory.GetColumnInfo("NetBudgetChange");
-				int precision = DecimalPrecisionController.FormatInfo.GetPrecision(columnInfo.DecimalPrecision, columnInfo.FieldFormat,
-					JobServices.BusinessObjectRequestProcessor.GetCurrentDecimalPrecision(), out FieldFormat _);
+				int precision = DecimalPrecisionController.FormatInfo.GetPrecision(columnInfo.DecimalPrecision, columnInfo.FieldFormat, out FieldFormat _);
 				double net = UtilityServices.Configuration.Rounder.RegularRounder.Round(GetDisplayedTotalCostValue(NetBudgetChange), precision);
 				return IsZero(net);
 			}
@@ -661,8 +660,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 				// We cannot approve a budget move that has un-approved changes.
 				ColumnInfo columnInfo = mFactory.GetColumnInfo("NetBudgetChange");
-				int precision = DecimalPrecisionController.FormatInfo.GetPrecision(columnInfo.DecimalPrecision, columnInfo.FieldFormat,
-					BusinessObjectRequestProcessor.GetCurrentDecimalPrecision(), out var _);
+				int precision = DecimalPrecisionController.FormatInfo.GetPrecision(columnInfo.DecimalPrecision, columnInfo.FieldFormat, out var _);
 				double net = UtilityServices.Configuration.Rounder.RegularRounder.Round(GetDisplayedTotalCostValue(NetBudgetChange), precision);
 				return IsZero(net);
 			}
@@ -1000,7 +998,7 @@ namespace TalvoNix.PayItemServices.Budget
 					}
 					// Every contract budget item is recalculated, including ones where no pay item
 					// was created or removed.
-					payItemBudgetItem.RequestCalculation(forceCalculation:true);
+					payItemBudgetItem.RequestCalculation(isChangingStatus: true);
 				}
 			}
 			
@@ -1065,7 +1063,7 @@ namespace TalvoNix.PayItemServices.Budget
 		/// </summary>
 		private void ReorderChanges(int id)
 		{
-			var orderedChanges = ((ChangeFactory)mFactory).GetChanges(mJob, descending: true).ToList();
+			var orderedChanges = ((ChangeFactory)mFactory).GetChanges(mJob, sort: true).ToList();
 			orderedChanges.Remove(this);
 			// Converts the one-based ID to a list index. This is done after this change is
 			// removed, so the index counts only the other changes.
@@ -1092,7 +1090,7 @@ namespace TalvoNix.PayItemServices.Budget
 			int changeId = 1;
 			if(ChangeID <= 0)
 			{
-				var lastChange = ((ChangeFactory)mFactory).GetChanges(mJob, descending: true).LastOrDefault();
+				var lastChange = ((ChangeFactory)mFactory).GetChanges(mJob, sort: true).LastOrDefault();
 				if(lastChange != null)
 				{
 					changeId = lastChange.ChangeID + 1;

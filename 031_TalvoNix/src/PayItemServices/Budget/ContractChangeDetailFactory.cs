@@ -318,14 +318,14 @@ namespace TalvoNix.PayItemServices.Budget
 			Job job = undeleteInfo.Job;
 			object[] columnValues = undeleteInfo.ColumnValues;
 
-			Guid changeUID = (Guid)columnValues[mColumnValueIndices["ChangeUID"]];
+			Guid changeUID = (Guid)columnValues[(int)mColumnValueIndices["ChangeUID"]];
 
 			Change change = ChangeFactory.GetFactory().GetChange(job, changeUID);
 
 			Guid budgetItemUID = Guid.Empty;
 			PayItemBudgetItem budgetItem = null;
 
-			bool isPayItemOwner = (bool)columnValues[mColumnValueIndices["IsPayItemOwner"]];
+			bool isPayItemOwner = (bool)columnValues[(int)mColumnValueIndices["IsPayItemOwner"]];
 			// An owning detail with no child entries falls back to looking up the stored budget
 			// item.
 			if (isPayItemOwner && undeleteInfo.ChildUndeleteInfos != null && undeleteInfo.ChildUndeleteInfos.Length > 0)
@@ -338,7 +338,7 @@ namespace TalvoNix.PayItemServices.Budget
 			}
 			else
 			{
-				budgetItemUID = (Guid)columnValues[mColumnValueIndices["BudgetItemUID"]];
+				budgetItemUID = (Guid)columnValues[(int)mColumnValueIndices["BudgetItemUID"]];
 				budgetItem = PayItemBudgetItemFactory.GetFactory().GetBudgetItem(job, budgetItemUID);
 			}
 

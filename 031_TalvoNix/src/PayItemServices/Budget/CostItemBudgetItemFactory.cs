@@ -10,6 +10,7 @@ using TalvoNix.JobServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.PayItemServices.Budget
 {

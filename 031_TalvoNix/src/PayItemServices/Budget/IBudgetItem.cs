@@ -33,6 +33,8 @@ namespace TalvoNix.PayItemServices.Budget
 
         bool IsDeleted { get; }
 
+        BusinessObject DefaultUnitOfMeasureProvider { get; }
+
         /// <summary>
         /// Index selects one cost category value.
         /// </summary>

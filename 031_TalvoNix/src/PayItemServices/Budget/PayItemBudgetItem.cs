@@ -88,7 +88,7 @@ namespace TalvoNix.PayItemServices.Budget
             {
                 // Side effects run only when the stored value really changes; a non-empty pay item
                 // link clears the candidate link, keeping at most one of the two set.
-                if( SetColumnValueDirect( value ) )
+                if( SetColumnValueDirect(nameof(PayItemUID), value) )
 				{
                     if (!Guid.Empty.Equals(PayItemUID))
                     {
@@ -105,7 +105,7 @@ namespace TalvoNix.PayItemServices.Budget
             get { return GetColumnGuid(); }
             set
             {
-                if( SetColumnValueDirect( value ) )
+                if( SetColumnValueDirect(nameof(PayItemCandidateUID), value) )
 				{
                     // A non-empty candidate link clears the pay item link, mirroring PayItemUID,
                     // and raises IsPending because the current item changes.
@@ -122,7 +122,7 @@ namespace TalvoNix.PayItemServices.Budget
         public bool IsOriginal
         {
             get { return GetColumnBool(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(IsOriginal), value); }
         }
 
         [DatabaseColumn(nameof(UnitOfMeasureUID), SqlDbType.UniqueIdentifier, NativeForeignKey.WIDTH, IsNullAllowed = false, FactoryName = UnitConversionServices.UnitOfMeasureFactory.ASSEMBLY_AND_CLASS_NAME, IsReadOnly = true, IsDatabaseColumn = false, HumanReadableIndex = 7, IsUnitOfMeasureColumn = true)]
@@ -190,7 +190,7 @@ namespace TalvoNix.PayItemServices.Budget
         public Quantity OriginalQuantity
         {
             get { return GetColumnQuantity(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(OriginalQuantity), value); }
         }
 
         [DatabaseColumn(nameof(OriginalTakeOffQuantity), SqlDbType.Float, NativeFloat.WIDTH, DecimalPrecision = DecimalPrecision.Two)]
@@ -198,7 +198,7 @@ namespace TalvoNix.PayItemServices.Budget
         public Quantity OriginalTakeOffQuantity
         {
             get { return GetColumnQuantity(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(OriginalTakeOffQuantity), value); }
         }
 
         [DatabaseColumn(nameof(OriginalTotalPrice), SqlDbType.Float, NativeFloat.WIDTH, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
@@ -206,7 +206,7 @@ namespace TalvoNix.PayItemServices.Budget
         public double OriginalTotalPrice
         {
             get { return GetColumnDouble(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(OriginalTotalPrice), value); }
         }
 
         [DatabaseColumn(nameof(CurrentQuantity), SqlDbType.Float, NativeFloat.WIDTH, DecimalPrecision = DecimalPrecision.Two)]
@@ -214,7 +214,7 @@ namespace TalvoNix.PayItemServices.Budget
         public Quantity CurrentQuantity
         {
             get { return GetColumnQuantity(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(CurrentQuantity), value); }
         }
 
         [DatabaseColumn(nameof(CurrentTakeOffQuantity), SqlDbType.Float, NativeFloat.WIDTH, DecimalPrecision = DecimalPrecision.Two)]
@@ -222,7 +222,7 @@ namespace TalvoNix.PayItemServices.Budget
         public Quantity CurrentTakeOffQuantity
         {
             get { return GetColumnQuantity(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(CurrentTakeOffQuantity), value); }
         }
 
         [DatabaseColumn(nameof(CurrentTotalPrice), SqlDbType.Float, NativeFloat.WIDTH, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency)]
@@ -230,7 +230,7 @@ namespace TalvoNix.PayItemServices.Budget
         public double CurrentTotalPrice
         {
             get { return GetColumnDouble(); }
-            set { SetColumnValueDirect(value); }
+            set { SetColumnValueDirect(nameof(CurrentTotalPrice), value); }
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Linq;
 using TalvoNix.JobServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices;
+using Configuration = TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.PayItemServices.Budget
 {

@@ -40,7 +40,7 @@ namespace TalvoNix.UserInterface {
 			this.lkupTag3 = new DevExpress.XtraEditors.LookUpEdit();
 			this.mDpController = this.DecimalPrecisionController;
 			this.tabCosts = new TalvoNix.UserInterface.TabControlEx();
-			this.tabpgCostItem = new DevExpress.XtraTab.XtraTabPage();
+			this.tabpgCostItem = new TalvoNix.UserInterface.TabPageEx();
 			this.treeCBS = new TalvoNix.UserInterface.TreeListEx();
 			this.treeCostItem = new TalvoNix.UserInterface.TreeListEx();
 			this.treeHours = new TalvoNix.UserInterface.TreeListEx();
@@ -329,7 +329,7 @@ namespace TalvoNix.UserInterface {
 		protected DevExpress.XtraEditors.LookUpEdit lkupTag3;
 		protected TalvoNix.UserInterface.DecimalPrecisionController mDpController;
 		protected TalvoNix.UserInterface.TabControlEx tabCosts;
-		protected DevExpress.XtraTab.XtraTabPage tabpgCostItem;
+		protected TalvoNix.UserInterface.TabPageEx tabpgCostItem;
 		protected TalvoNix.UserInterface.TreeListEx treeCBS;
 		protected TalvoNix.UserInterface.TreeListEx treeCostItem;
 		protected TalvoNix.UserInterface.TreeListEx treeHours;

@@ -78,8 +78,8 @@ namespace TalvoNix.PayItemServices.GUI {
 		private Guid mDummyParentUID;
 		private object[] mPrimaryKey = new object[1];
 
-		private BusinessObjectsChangedEventHandler mPbsItemsChangedHandler;
-		private BusinessObjectsUpdatedEventHandler mCurrenciesUpdatedHandler;
+		private BusinessObjectFactory.BusinessObjectsChangedEventHandler mPbsItemsChangedHandler;
+		private BusinessObjectFactory.BusinessObjectsUpdatedEventHandler mCurrenciesUpdatedHandler;
 
 		private DirectReportPrintManager mPrintManager;
 		private ContextMenu mContextMenu;

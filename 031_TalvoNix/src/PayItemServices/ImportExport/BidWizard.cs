@@ -1492,7 +1492,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 							{
 								if ( !destinationJob.IsOriginalBudgetEstablished )
 								{
-									result = (BidWizardResult)BusinessObjectRequestManager.SendRequestCommon( BusinessObjectRequestManager.CreateWorkRequest( jobs, sourceJobs, typeof( BidWizard ), "ImportPayItemsWork", false, true, false, false, "@ImportPayItemsWork", mOptions ) );
+									result = (BidWizardResult)BusinessObjectRequestManager.SendRequestCommon( BusinessObjectRequestManager.CreateWorkRequest( jobs, sourceJobs, typeof( BidWizard ), "ImportPayItemsWork", false, true, false, false, "@ImportPayItemsWork", mOptions ), null, null );
 								}
 							}
 
@@ -2222,7 +2222,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 
 				if ( sourceForeignKey != null )
 				{
-					BusinessObject destinationForeignKey = sourceForeignKey.GetLikeInstance( destinationObject.JobAttachedTo );
+					BusinessObject destinationForeignKey = sourceForeignKey.GetLikeInstance( destinationObject.JobAttachedTo, null );
 
 					if ( destinationForeignKey == null )
 					{
@@ -2383,7 +2383,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 							}
 							else
 							{
-								result = (BidWizardResult)BusinessObjectRequestManager.SendRequestCommon( BusinessObjectRequestManager.CreateWorkRequest( jobs, sourceJobs, typeof( BidWizard ), "CopyCostItemsWork", false, true, false, false, "@CopyCostItemsWork", mOptions ) );
+								result = (BidWizardResult)BusinessObjectRequestManager.SendRequestCommon( BusinessObjectRequestManager.CreateWorkRequest( jobs, sourceJobs, typeof( BidWizard ), "CopyCostItemsWork", false, true, false, false, "@CopyCostItemsWork", mOptions ), null, null );
 							}
 
 							if ( !oldJobs.Contains( destinationJob ) )
@@ -2963,8 +2963,8 @@ namespace TalvoNix.PayItemServices.ImportExport
 
 								Job[] destinationJobs = { destinationJob };
 
-								WorkRequest request = BusinessObjectRequestManager.CreateWorkRequest( destinationJobs, sourceJobs, typeof( BidWizard ), "AddSubsToCostItemsWork", false, true, false, false, "@AddSubsToCostItemsWork", mOptions, keepTakeOffQuantity, keepPayRules, keepDefaultProperties);
-								BusinessObjectRequestManager.SendRequestCommon( request );
+								IRequest request = BusinessObjectRequestManager.CreateWorkRequest( destinationJobs, sourceJobs, typeof( BidWizard ), "AddSubsToCostItemsWork", false, true, false, false, "@AddSubsToCostItemsWork", mOptions, keepTakeOffQuantity, keepPayRules, keepDefaultProperties);
+								BusinessObjectRequestManager.SendRequestCommon( request, null, null );
 							
 								if ( !oldJobs.Contains( destinationJob ) )
 								{

@@ -7,7 +7,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using TalvoNix.DataAccess;
-using TalvoNix.DataFoundationServices.Entity;
 using TalvoNix.JobServices;
 using TalvoNix.UserInterface;
 using System;

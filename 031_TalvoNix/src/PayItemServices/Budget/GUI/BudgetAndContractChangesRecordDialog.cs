@@ -14,9 +14,6 @@ using TalvoNix.NetworkServices.Common;
 using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.GUI.Utilities.PDF.Printing;
-using TalvoNix.UserInterface.GUI.Utilities.PDF.Desercialize;
-using TalvoNix.DevExpressUtility;
 
 using DevExpress.XtraGrid.Views.Grid;
 

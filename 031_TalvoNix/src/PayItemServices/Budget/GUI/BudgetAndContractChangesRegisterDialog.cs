@@ -13,7 +13,6 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 	using TalvoNix.JobServices.GUI;
 	using TalvoNix.SecurityServices;
 	using TalvoNix.UserInterface;
-	using TalvoNix.UserInterfaceServices;
 
 	/// <summary>
 	/// Register of budget and contract changes for one job. New records are created through

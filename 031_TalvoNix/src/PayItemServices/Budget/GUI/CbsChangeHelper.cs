@@ -4,7 +4,6 @@ using TalvoNix.CostItemServices;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
-using TalvoNix.ProjectServices;
 using TalvoNix.UserInterface;
 using System.Linq;
 using System.Collections;

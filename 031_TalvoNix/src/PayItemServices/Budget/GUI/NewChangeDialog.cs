@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using TalvoNix.JobServices;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.ControlContainers;
 
 namespace TalvoNix.PayItemServices.Budget.GUI
 {

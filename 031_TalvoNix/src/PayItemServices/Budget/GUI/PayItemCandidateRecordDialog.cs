@@ -2,13 +2,11 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using TalvoNix.Contracts.Business;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
-using TalvoNix.UserInterface.ControlContainers;
 using System.Linq;
 
 namespace TalvoNix.PayItemServices.Budget.GUI

@@ -75,7 +75,7 @@ namespace TalvoNix.UserInterface {
 			this.lkupUserTag8 = new DevExpress.XtraEditors.LookUpEdit();
 			this.lkupUserTag9 = new DevExpress.XtraEditors.LookUpEdit();
 			this.tabControlPayItemRecord = new TalvoNix.UserInterface.TabControlEx();
-			this.tabPageEarningsDrivers = new DevExpress.XtraTab.XtraTabPage();
+			this.tabPageEarningsDrivers = new TalvoNix.UserInterface.TabPageEx();
 			this.txtUdf1 = new System.Windows.Forms.TextBox();
 			this.txtUdf10 = new System.Windows.Forms.TextBox();
 			this.txtUdf2 = new System.Windows.Forms.TextBox();
@@ -823,7 +823,7 @@ namespace TalvoNix.UserInterface {
 		protected DevExpress.XtraEditors.LookUpEdit lkupUserTag8;
 		protected DevExpress.XtraEditors.LookUpEdit lkupUserTag9;
 		protected TalvoNix.UserInterface.TabControlEx tabControlPayItemRecord;
-		protected DevExpress.XtraTab.XtraTabPage tabPageEarningsDrivers;
+		protected TalvoNix.UserInterface.TabPageEx tabPageEarningsDrivers;
 		protected System.Windows.Forms.TextBox txtUdf1;
 		protected System.Windows.Forms.TextBox txtUdf10;
 		protected System.Windows.Forms.TextBox txtUdf2;

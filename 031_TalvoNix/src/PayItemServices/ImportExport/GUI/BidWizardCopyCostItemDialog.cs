@@ -18,7 +18,6 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI {
     using TalvoNix.DataAccess;
     using TalvoNix.JobServices;
     using TalvoNix.JobServices.GUI;
-    using TalvoNix.NetworkServicesBidBuildCommon;
     using TalvoNix.SecurityServices;
     using TalvoNix.UnitConversionServices;
     using TalvoNix.UserInterface;

@@ -24,9 +24,7 @@ namespace TalvoNix.UserInterface {
 		private void InitializeComponent() {
 			this.components = new System.ComponentModel.Container();
 			this.chkCopyAllResources = new System.Windows.Forms.CheckBox();
-			this.chkCopyLibraryWorkbook = new System.Windows.Forms.CheckBox();
 			this.chkCopyMarkup = new System.Windows.Forms.CheckBox();
-			this.chkCopySourceJobWorkbook = new System.Windows.Forms.CheckBox();
 			this.grpResources = new System.Windows.Forms.GroupBox();
 			this.grpStandardCostItems = new System.Windows.Forms.GroupBox();
 			this.lblCopyUtilizedResources = new System.Windows.Forms.Label();
@@ -36,6 +34,8 @@ namespace TalvoNix.UserInterface {
 			this.optSourceJobCBS = new System.Windows.Forms.RadioButton();
 			this.optSourceJobFoundationData = new System.Windows.Forms.RadioButton();
 			this.optSourceJobJobProperties = new System.Windows.Forms.RadioButton();
+			this.chkCopyLibraryWorkbook = new System.Windows.Forms.RadioButton();
+			this.chkCopySourceJobWorkbook = new System.Windows.Forms.RadioButton();
 			this.SuspendLayout();
 			// 
 			// chkCopyAllResources
@@ -46,85 +46,85 @@ namespace TalvoNix.UserInterface {
 			this.chkCopyAllResources.TabIndex = 0;
 			this.chkCopyAllResources.Text = "Copy All Resources";
 			// 
-			// chkCopyLibraryWorkbook
-			// 
-			this.chkCopyLibraryWorkbook.Location = new System.Drawing.Point(12, 78);
-			this.chkCopyLibraryWorkbook.Name = "chkCopyLibraryWorkbook";
-			this.chkCopyLibraryWorkbook.Size = new System.Drawing.Size(188, 20);
-			this.chkCopyLibraryWorkbook.TabIndex = 1;
-			this.chkCopyLibraryWorkbook.Text = "Copy Library Workbook";
-			// 
 			// chkCopyMarkup
 			// 
-			this.chkCopyMarkup.Location = new System.Drawing.Point(12, 104);
+			this.chkCopyMarkup.Location = new System.Drawing.Point(12, 78);
 			this.chkCopyMarkup.Name = "chkCopyMarkup";
 			this.chkCopyMarkup.Size = new System.Drawing.Size(188, 20);
-			this.chkCopyMarkup.TabIndex = 2;
+			this.chkCopyMarkup.TabIndex = 1;
 			this.chkCopyMarkup.Text = "Copy Markup";
-			// 
-			// chkCopySourceJobWorkbook
-			// 
-			this.chkCopySourceJobWorkbook.Location = new System.Drawing.Point(12, 130);
-			this.chkCopySourceJobWorkbook.Name = "chkCopySourceJobWorkbook";
-			this.chkCopySourceJobWorkbook.Size = new System.Drawing.Size(188, 20);
-			this.chkCopySourceJobWorkbook.TabIndex = 3;
-			this.chkCopySourceJobWorkbook.Text = "Copy Source Job Workbook";
 			// 
 			// lblCopyUtilizedResources
 			// 
-			this.lblCopyUtilizedResources.Location = new System.Drawing.Point(12, 156);
+			this.lblCopyUtilizedResources.Location = new System.Drawing.Point(12, 104);
 			this.lblCopyUtilizedResources.Name = "lblCopyUtilizedResources";
 			this.lblCopyUtilizedResources.AutoSize = true;
-			this.lblCopyUtilizedResources.TabIndex = 4;
+			this.lblCopyUtilizedResources.TabIndex = 2;
 			this.lblCopyUtilizedResources.Text = "Copy Utilized Resources";
 			// 
 			// optMasterCBS
 			// 
-			this.optMasterCBS.Location = new System.Drawing.Point(12, 182);
+			this.optMasterCBS.Location = new System.Drawing.Point(12, 130);
 			this.optMasterCBS.Name = "optMasterCBS";
 			this.optMasterCBS.Size = new System.Drawing.Size(188, 20);
-			this.optMasterCBS.TabIndex = 5;
+			this.optMasterCBS.TabIndex = 3;
 			this.optMasterCBS.Text = "Master CBS";
 			// 
 			// optMasterFoundationData
 			// 
-			this.optMasterFoundationData.Location = new System.Drawing.Point(12, 208);
+			this.optMasterFoundationData.Location = new System.Drawing.Point(12, 156);
 			this.optMasterFoundationData.Name = "optMasterFoundationData";
 			this.optMasterFoundationData.Size = new System.Drawing.Size(188, 20);
-			this.optMasterFoundationData.TabIndex = 6;
+			this.optMasterFoundationData.TabIndex = 4;
 			this.optMasterFoundationData.Text = "Master Foundation Data";
 			// 
 			// optMasterJobProperties
 			// 
-			this.optMasterJobProperties.Location = new System.Drawing.Point(12, 234);
+			this.optMasterJobProperties.Location = new System.Drawing.Point(12, 182);
 			this.optMasterJobProperties.Name = "optMasterJobProperties";
 			this.optMasterJobProperties.Size = new System.Drawing.Size(188, 20);
-			this.optMasterJobProperties.TabIndex = 7;
+			this.optMasterJobProperties.TabIndex = 5;
 			this.optMasterJobProperties.Text = "Master Job Properties";
 			// 
 			// optSourceJobCBS
 			// 
-			this.optSourceJobCBS.Location = new System.Drawing.Point(12, 260);
+			this.optSourceJobCBS.Location = new System.Drawing.Point(12, 208);
 			this.optSourceJobCBS.Name = "optSourceJobCBS";
 			this.optSourceJobCBS.Size = new System.Drawing.Size(188, 20);
-			this.optSourceJobCBS.TabIndex = 8;
+			this.optSourceJobCBS.TabIndex = 6;
 			this.optSourceJobCBS.Text = "Source Job CBS";
 			// 
 			// optSourceJobFoundationData
 			// 
-			this.optSourceJobFoundationData.Location = new System.Drawing.Point(12, 286);
+			this.optSourceJobFoundationData.Location = new System.Drawing.Point(12, 234);
 			this.optSourceJobFoundationData.Name = "optSourceJobFoundationData";
 			this.optSourceJobFoundationData.Size = new System.Drawing.Size(188, 20);
-			this.optSourceJobFoundationData.TabIndex = 9;
+			this.optSourceJobFoundationData.TabIndex = 7;
 			this.optSourceJobFoundationData.Text = "Source Job Foundation Data";
 			// 
 			// optSourceJobJobProperties
 			// 
-			this.optSourceJobJobProperties.Location = new System.Drawing.Point(12, 312);
+			this.optSourceJobJobProperties.Location = new System.Drawing.Point(12, 260);
 			this.optSourceJobJobProperties.Name = "optSourceJobJobProperties";
 			this.optSourceJobJobProperties.Size = new System.Drawing.Size(188, 20);
-			this.optSourceJobJobProperties.TabIndex = 10;
+			this.optSourceJobJobProperties.TabIndex = 8;
 			this.optSourceJobJobProperties.Text = "Source Job Job Properties";
+			// 
+			// chkCopyLibraryWorkbook
+			// 
+			this.chkCopyLibraryWorkbook.Location = new System.Drawing.Point(12, 286);
+			this.chkCopyLibraryWorkbook.Name = "chkCopyLibraryWorkbook";
+			this.chkCopyLibraryWorkbook.Size = new System.Drawing.Size(188, 20);
+			this.chkCopyLibraryWorkbook.TabIndex = 9;
+			this.chkCopyLibraryWorkbook.Text = "Copy Library Workbook";
+			// 
+			// chkCopySourceJobWorkbook
+			// 
+			this.chkCopySourceJobWorkbook.Location = new System.Drawing.Point(12, 312);
+			this.chkCopySourceJobWorkbook.Name = "chkCopySourceJobWorkbook";
+			this.chkCopySourceJobWorkbook.Size = new System.Drawing.Size(188, 20);
+			this.chkCopySourceJobWorkbook.TabIndex = 10;
+			this.chkCopySourceJobWorkbook.Text = "Copy Source Job Workbook";
 			// 
 			// grpResources
 			// 
@@ -144,9 +144,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			this.ClientSize = new System.Drawing.Size(600, 762);
 			this.Controls.Add(this.chkCopyAllResources);
-			this.Controls.Add(this.chkCopyLibraryWorkbook);
 			this.Controls.Add(this.chkCopyMarkup);
-			this.Controls.Add(this.chkCopySourceJobWorkbook);
 			this.Controls.Add(this.lblCopyUtilizedResources);
 			this.Controls.Add(this.optMasterCBS);
 			this.Controls.Add(this.optMasterFoundationData);
@@ -154,6 +152,8 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.optSourceJobCBS);
 			this.Controls.Add(this.optSourceJobFoundationData);
 			this.Controls.Add(this.optSourceJobJobProperties);
+			this.Controls.Add(this.chkCopyLibraryWorkbook);
+			this.Controls.Add(this.chkCopySourceJobWorkbook);
 			this.Controls.Add(this.grpResources);
 			this.Controls.Add(this.grpStandardCostItems);
 			this.Name = "BidWizardFoundationDataForm";
@@ -166,9 +166,7 @@ namespace TalvoNix.UserInterface {
 		#endregion
 
 		protected System.Windows.Forms.CheckBox chkCopyAllResources;
-		protected System.Windows.Forms.CheckBox chkCopyLibraryWorkbook;
 		protected System.Windows.Forms.CheckBox chkCopyMarkup;
-		protected System.Windows.Forms.CheckBox chkCopySourceJobWorkbook;
 		protected System.Windows.Forms.GroupBox grpResources;
 		protected System.Windows.Forms.GroupBox grpStandardCostItems;
 		protected System.Windows.Forms.Label lblCopyUtilizedResources;
@@ -178,5 +176,7 @@ namespace TalvoNix.UserInterface {
 		protected System.Windows.Forms.RadioButton optSourceJobCBS;
 		protected System.Windows.Forms.RadioButton optSourceJobFoundationData;
 		protected System.Windows.Forms.RadioButton optSourceJobJobProperties;
+		protected System.Windows.Forms.RadioButton chkCopyLibraryWorkbook;
+		protected System.Windows.Forms.RadioButton chkCopySourceJobWorkbook;
 	}
 }

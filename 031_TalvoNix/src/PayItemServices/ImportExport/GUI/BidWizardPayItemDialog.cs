@@ -9,7 +9,6 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
   using System.Linq;
   using System.Windows.Forms;
   using TalvoNix.CostItemServices;
-  using TalvoNix.CostItemServices.ImportExport.GUI;
   using TalvoNix.DataAccess;
   using TalvoNix.JobServices;
   using TalvoNix.JobServices.GUI;

@@ -1,4 +1,4 @@
-namespace TalvoNix
+namespace TalvoNix.CostItemServices
 {
 	// Column names of CostItemFactory that its callers refer to through constants.
 	public partial class CostItemFactory
@@ -92,12 +92,11 @@ namespace TalvoNix
 			public const string WorkHoursPerShift = "WorkHoursPerShift";
 		}
 
-		public static class ColumnNames
+		// Identifiers of the cost item actions that the allocation controller lets through.
+		public static class ActionNames
 		{
-			public const string GeographicAreaUID = "GeographicAreaUID";
-			public const string OrganizationalCategoryUID = "OrganizationalCategoryUID";
-			public const string ResourceFileUID = "ResourceFileUID";
-			public const string WageZoneUID = "WageZoneUID";
+			public const string EditCopy = "EditCopy";
+			public const string ToggleIncluded = "ToggleIncluded";
 		}
 	}
 }

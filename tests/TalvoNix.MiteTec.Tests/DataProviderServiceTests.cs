@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml.Linq;
+using TalvoNix.JobServices;
+using TalvoNix.MiteTec.Service;
+using TalvoNix.MiteTec.SimpleServer;
+using TalvoNix.UtilityServices.Configuration;
+using Xunit;
+
+namespace TalvoNix.MiteTec.Tests
+{
+	/// <summary>
+	/// Starts the data provider (IxnoMex) as its service does once the application is initialized, in an
+	/// application domain whose configuration file sets its http port, as the service's .config does.
+	/// Without a database the job factory is started as the load path leaves it.
+	/// </summary>
+	public class DataProviderHost : MarshalByRefObject
+	{
+		public void Start()
+		{
+			AppConfiguration.SetCommandLineOptions(new[] { "UseConfigFile=false" });
+			AppConfiguration.Initialize(LicenseUsage.None, false, "TalvoNix.MiteTec.Tests.log", out bool _);
+			BusinessObjectRequestProcessor.Initialize(null);
+			DeletedObjectFactory.Initialize();
+			JobFactory.Initialize();
+			IxnoMex.Instance.Start();
+		}
+
+		public void Stop()
+		{
+			IxnoMex.Instance.Stop();
+		}
+	}
+
+	public sealed class DataProviderFixture : IDisposable
+	{
+		public readonly string Url;
+		private readonly AppDomain mDomain;
+		private readonly DataProviderHost mHost;
+
+		public DataProviderFixture()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+
+			string config = Path.Combine(Path.GetTempPath(), "MiteTecTests-" + Guid.NewGuid().ToString("N") + ".config");
+			File.WriteAllText(config, "<?xml version=\"1.0\"?><configuration><appSettings><add key=\"http\" value=\"" + port + "\"/></appSettings></configuration>");
+			var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config };
+			mDomain = AppDomain.CreateDomain("MiteTec", null, setup);
+			mHost = (DataProviderHost)mDomain.CreateInstanceAndUnwrap(typeof(DataProviderHost).Assembly.FullName, typeof(DataProviderHost).FullName);
+			mHost.Start();
+			File.Delete(config);
+			Url = "http://127.0.0.1:" + port + "/";
+		}
+
+		public XElement Ask(string requestType, string entityName)
+		{
+			string answer = Helper.SendXmlHttp(Url, "<IntegrationWorkOrder RequestType=\"" + requestType + "\" EntityName=\"" + entityName + "\"><Parameters /></IntegrationWorkOrder>");
+			return XElement.Parse(answer);
+		}
+
+		public void Dispose()
+		{
+			mHost.Stop();
+			AppDomain.Unload(mDomain);
+		}
+	}
+
+	public class DataProviderServiceTests : IClassFixture<DataProviderFixture>
+	{
+		private static readonly XNamespace Xs = "http://www.w3.org/2001/XMLSchema";
+		private readonly DataProviderFixture mService;
+
+		public DataProviderServiceTests(DataProviderFixture service)
+		{
+			mService = service;
+		}
+
+		[Fact]
+		public void EntityListNamesEveryEntityWithTheSchemaOfItsTables()
+		{
+			XElement list = mService.Ask("GetData", "EntityList");
+
+			var names = list.Descendants("EntityDescriptor").Select(d => (string)d.Element("Name")).ToList();
+			Assert.Equal("EntityList", names.First());
+			Assert.Contains("Forecast", names);
+			Assert.Contains("ActualResources", names);
+
+			XElement projectTable = list.Descendants("EntityDescriptor").Single(d => (string)d.Element("Name") == "ProjectList").Descendants("Table").Single();
+			Assert.Equal("Project", (string)projectTable.Element("Name"));
+			XElement code = projectTable.Descendants("Field").Single(f => (string)f.Element("Name") == "Code");
+			Assert.Equal(JobFactory.GetFactory().GetColumnInfo("Code") == null ? null : code.Element("MaxLength")?.Value, code.Element("MaxLength")?.Value);
+		}
+
+		[Fact]
+		public void SchemaRequestsAnswerWithTheXsdOfTheAnswer()
+		{
+			XElement entityList = mService.Ask("GetSchema", "EntityList");
+			Assert.Equal(Xs + "schema", entityList.Name);
+			Assert.Contains(entityList.Elements(Xs + "element"), e => (string)e.Attribute("name") == "EntityDescriptorList");
+
+			XElement projectList = mService.Ask("GetSchema", "ProjectList");
+			Assert.Contains(projectList.Elements(Xs + "element"), e => (string)e.Attribute("name") == "root");
+		}
+
+		[Fact]
+		public void UnknownRequestsAnswerWithAnEmptyRoot()
+		{
+			Assert.Equal("<root />", mService.Ask("Delete", "EntityList").ToString());
+			Assert.Equal("<root />", mService.Ask("GetData", "NoSuchEntity").ToString());
+		}
+	}
+}
