@@ -479,7 +479,7 @@ namespace TalvoNix
 					// finished.
 					if (!IsBusinessObjectThread)
 					{
-						RequestWork(new Job[] { job }, existingCostItem, "Delete", true, false, $"Delete {existingCostItem}");
+						RequestWork(new Job[] { job }, existingCostItem, "Delete", true, false, $"Delete {existingCostItem}", new object[0]);
 					}
 					else
 					{

@@ -94,7 +94,8 @@ namespace TalvoNix.MiteTec.Tests
 			XElement projectTable = list.Descendants("EntityDescriptor").Single(d => (string)d.Element("Name") == "ProjectList").Descendants("Table").Single();
 			Assert.Equal("Project", (string)projectTable.Element("Name"));
 			XElement code = projectTable.Descendants("Field").Single(f => (string)f.Element("Name") == "Code");
-			Assert.Equal(JobFactory.GetFactory().GetColumnInfo("Code") == null ? null : code.Element("MaxLength")?.Value, code.Element("MaxLength")?.Value);
+			Assert.Equal("System.String", (string)code.Element("DataType"));
+			Assert.True((int)code.Element("MaxLength") > 0);
 		}
 
 		[Fact]

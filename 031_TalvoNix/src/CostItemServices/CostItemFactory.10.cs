@@ -381,7 +381,7 @@ namespace TalvoNix.CostItemServices
 
 			// The selected employments go to MoveEmploymentsWork as a single ArrayList argument,
 			// and the request is registered for undo only when one was actually created.
-			IRequest request = (IRequest)RequestWork(new[] { job }, this, nameof(MoveEmploymentsWork), true, false, logDescription, job, new ArrayList(assemblies));
+			IRequest request = (IRequest)RequestWork(new[] { job }, this, nameof(MoveEmploymentsWork), true, false, logDescription, new object[] { job, new ArrayList(assemblies) });
 			if (request != null)
 			{
 				OnUndoCustomWorkRequest(job, CurrentRequest.UID, request);
@@ -520,7 +520,7 @@ namespace TalvoNix.CostItemServices
 			// created.
 			int numberCreatedCostItems = costTypesToExcludeCount < costTypesInCostItemCount ? costTypesToExcludeCount + 1 : costTypesToExcludeCount;
 
-			return (bool)RequestWork(new[] { costItem.JobAttachedTo }, this, nameof(SplitCostItemByCostTypeWork), true, false, null, costItem, costTypesToExclude, costTypesInCostItem, numberCreatedCostItems);
+			return (bool)RequestWork(new[] { costItem.JobAttachedTo }, this, nameof(SplitCostItemByCostTypeWork), true, false, null, new object[] { costItem, costTypesToExclude, costTypesInCostItem, numberCreatedCostItems });
 		}
 
 		private CostTypes GetCostTypesFromCostItem(CostItem costItem)
@@ -663,7 +663,7 @@ namespace TalvoNix.CostItemServices
 
 			string verb = "Split " + ConstructLogDescriptor(ci) + " into " + parts + " parts";
 			string logDescription = ConstructFormattedLogEntry(ToString(), verb, "WbsCode", ci.WbsCode, null, null);
-			RequestWork(new[] { job }, this, nameof(SplitCostItem), true, false, logDescription, ci, parts);
+			RequestWork(new[] { job }, this, nameof(SplitCostItem), true, false, logDescription, new object[] { ci, parts });
 		}
 
 		public ArrayList GetAllChildCostItems(CostItem costItem, bool addItself, bool leavesOnly)

@@ -816,7 +816,7 @@ namespace TalvoNix.CostItemServices
             }
             else
             {
-                RequestWork(new Job[] { job }, this, "SetFilterColumnNamesDirty", true, false, "", job);
+                RequestWork(new Job[] { job }, this, "SetFilterColumnNamesDirty", true, false, "", new object[] { job });
             }
         }
 
@@ -842,7 +842,7 @@ namespace TalvoNix.CostItemServices
             // and the ArrayList result is filtered to dependent items.
             return IsBusinessObjectThread ? 
                 GetDependentCostItemsByFilterColumnNameWork(job, factory, columnName).OfType<DependentCostItemBase>() :
-                ((ArrayList)RequestWork(new Job[] { job }, this, "GetDependentCostItemsByFilterColumnNameWork", true, false, "", job, factory, columnName)).OfType<DependentCostItemBase>();
+                ((ArrayList)RequestWork(new Job[] { job }, this, "GetDependentCostItemsByFilterColumnNameWork", true, false, "", new object[] { job, factory, columnName })).OfType<DependentCostItemBase>();
         }
 
         private ArrayList GetDependentCostItemsByFilterColumnNameWork(Job job, BusinessObjectFactory factory, string columnName)

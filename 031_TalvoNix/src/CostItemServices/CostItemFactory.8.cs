@@ -690,10 +690,9 @@ namespace TalvoNix.CostItemServices
         {
             //  Note:  this is a void request!
             RequestWork(new Job[] { costItem.JobAttachedTo }, this,
-                                        "PopulateMergePreviewWork", true, false, null,
-                                        previewItem, costItem, columnFieldsToCompare, 
+                                        "PopulateMergePreviewWork", true, false, null, new object[] { previewItem, costItem, columnFieldsToCompare, 
                                         (object)manHourFactorsToCompare ?? typeof(List<string>), 
-                                        (object)payRulesToCompare ?? typeof(List<string>));
+                                        (object)payRulesToCompare ?? typeof(List<string>) });
         }
         public void PopulateMergePreviewWork(CostItem previewItem, CostItem costItem, List<string> columnFieldsToCompare, List<string> manHourFactorsToCompare, List<string> payRulesToCompare)
         {
@@ -762,7 +761,7 @@ namespace TalvoNix.CostItemServices
 
             bool delayLog = false;
             string logEntry = ConstructFormattedLogEntry(ToString(), actionString, null, null, null, null);
-            RequestWork(new Job[] { job }, this, "ApplyMergePreviewWork", true, delayLog, logEntry, job, costItem, previewItem);
+            RequestWork(new Job[] { job }, this, "ApplyMergePreviewWork", true, delayLog, logEntry, new object[] { job, costItem, previewItem });
         }
         public void ApplyMergePreviewWork(Job job, CostItem costItem, CostItem previewItem)
         {

@@ -452,7 +452,7 @@ namespace TalvoNix.PayItemServices {
 
         public void SetAllPriceLock(Job job, bool locked) {
             if (!IsBusinessObjectThread) {
-                RequestWork(new Job[] { job }, this, "SetAllPriceLock", true, false, "", job, locked);
+                RequestWork(new Job[] { job }, this, "SetAllPriceLock", true, false, "", new object[] { job, locked });
                 return;
             }
 
@@ -471,7 +471,7 @@ namespace TalvoNix.PayItemServices {
 
         public void SetAllQuantityLock(Job job, bool locked) {
             if (!IsBusinessObjectThread) {
-                RequestWork(new Job[] { job }, this, "SetAllQuantityLock", true, false, "", job, locked);
+                RequestWork(new Job[] { job }, this, "SetAllQuantityLock", true, false, "", new object[] { job, locked });
                 return;
             }
 
@@ -493,7 +493,7 @@ namespace TalvoNix.PayItemServices {
         public void ResetRoundingPrecision(Job job) {
             if (!IsBusinessObjectThread) {
                 string taskName = string.Format("Reset '{0}' = '{1}' for all {2}", GetColumnInfo("RoundingPrecision").CleanCaption, job.PricePrecision, HumanReadableName);
-                RequestWork(new Job[] { job }, this, "ResetRoundingPrecision", true, false, taskName, job);
+                RequestWork(new Job[] { job }, this, "ResetRoundingPrecision", true, false, taskName, new object[] { job });
                 return;
             }
 
@@ -724,7 +724,7 @@ namespace TalvoNix.PayItemServices {
                     PayItem existingPayItem = (PayItem)GetBusinessObject(job, "PositionCode", proposedValue);
                     if (existingPayItem != null) {
                         aborted = true;
-                        PayItem insertedPayItem = (PayItem)RequestWork(new Job[] { job }, this, "InsertPayItem", true, false, "Insert Pay Item", job, existingPayItem);
+                        PayItem insertedPayItem = (PayItem)RequestWork(new Job[] { job }, this, "InsertPayItem", true, false, "Insert Pay Item", new object[] { job, existingPayItem });
                         return new List<BusinessObject> { insertedPayItem };
                     } else {
                         // A code like "3.2" splits into parent "3" and index "2"; a code without a
@@ -742,14 +742,14 @@ namespace TalvoNix.PayItemServices {
                                         PayItem otherPayItem = GetBusinessObject(job, "PositionCode", parentPositionCode + ".1") as PayItem;
                                         if (otherPayItem != null) {
                                             aborted = true;
-                                            PayItem insertedPayItem = (PayItem)RequestWork(new Job[] { job }, this, "InsertPayItem", true, false, "Insert Pay Item", job, otherPayItem);
+                                            PayItem insertedPayItem = (PayItem)RequestWork(new Job[] { job }, this, "InsertPayItem", true, false, "Insert Pay Item", new object[] { job, otherPayItem });
                                             return new List<BusinessObject> { insertedPayItem };
                                         }
                                     }
                                 }
                                 if (GetBranchDecision(new PayItem[] { parentPayItem })) {
                                     aborted = true;
-                                    return ((ArrayList)RequestWork(new Job[] { job }, this, "CreateSubordinates", true, false, null, new ArrayList { parentPayItem })).OfType<BusinessObject>().ToList();
+                                    return ((ArrayList)RequestWork(new Job[] { job }, this, "CreateSubordinates", true, false, null, new object[] { new ArrayList { parentPayItem } })).OfType<BusinessObject>().ToList();
                                 }
                             }
                         } else { //non-negative number less than 1
@@ -759,7 +759,7 @@ namespace TalvoNix.PayItemServices {
                                     PayItem otherPayItem = GetBusinessObject(job, "PositionCode", "1") as PayItem;
                                     if (otherPayItem != null) {
                                         aborted = true;
-                                        PayItem insertedPayItem = (PayItem)RequestWork(new Job[] { job }, this, "InsertPayItem", true, false, null, job, otherPayItem);
+                                        PayItem insertedPayItem = (PayItem)RequestWork(new Job[] { job }, this, "InsertPayItem", true, false, null, new object[] { job, otherPayItem });
                                         return new List<BusinessObject> { insertedPayItem };
                                     }
                                 }
