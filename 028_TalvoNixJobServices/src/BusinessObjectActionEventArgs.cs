@@ -96,6 +96,9 @@ namespace TalvoNix.JobServices
         /// <remarks>
         /// If not called from a register then will be null.
         /// </remarks>
+        /// <summary>Set by a consumer whose handling of the action was cancelled by the user.</summary>
+        public bool Cancelled { get; set; }
+
         public ActionManager ActionManager => !(ParentForm is HDBaseForm) ? null : (ActionManager)((HDBaseForm)ParentForm).ActionManager;
 
         /// <summary>

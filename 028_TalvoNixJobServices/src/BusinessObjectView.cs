@@ -64,6 +64,14 @@ namespace TalvoNix.JobServices
 		public event EventHandler FilterChanged;
 		public event ListChangedEventHandler ListChanged;
 
+		/// <summary>The object the view's records belong to (for example the one cost item whose
+		/// allocations are shown), or null.</summary>
+		public object ViewContext { get; set; }
+
+		/// <summary>When set, an update of a listed object raises ItemChanged only when one of these
+		/// columns changed.</summary>
+		public string[] ItemChangedEventFilterColumns { get; set; }
+
 		#endregion
 
 		public Job Job
@@ -300,7 +308,7 @@ namespace TalvoNix.JobServices
 					mItems.Add(businessObject);
 					OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, mItems.Count - 1));
 				}
-				else if (index >= 0)
+				else if (index >= 0 && IsItemChangeReported(args, businessObject))
 				{
 					OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index));
 				}
@@ -330,6 +338,17 @@ namespace TalvoNix.JobServices
 				}
 			}
 			BusinessObjectViewUpdated?.Invoke(this);
+		}
+
+		private bool IsItemChangeReported(BusinessObjectsUpdatedEventArgs args, BusinessObject businessObject)
+		{
+			string[] filterColumns = ItemChangedEventFilterColumns;
+			if (filterColumns == null)
+				return true;
+
+			return args.UpdatedArgsList.OfType<BusinessObjectUpdatedEventArgs>()
+				.Where(updated => updated.AffectedBusinessObject == businessObject)
+				.Any(updated => filterColumns.Any(updated.IsChanged));
 		}
 
 		private void OnListChanged(ListChangedEventArgs e)

@@ -122,5 +122,30 @@ namespace TalvoNix.UserInterface.Tests
 			Assert.Equal(DefaultForm.PayItemRegister, DefaultFormPreference.GetDefaultForm());
 			Assert.Contains(DefaultFormPreference.DefaultFormOptions, o => o.Id == DefaultForm.PayItemRegister && o.DisplayName == "Pay Item Register");
 		}
+
+		[Fact]
+		public void GroupingByALevelledColumnGroupsByOneColumnPerLevel()
+		{
+			using (Form form = new Form())
+			{
+				GridViewEx view = CreateGrid(form).PrimaryView;
+				view.MultiLevelGroupColumn += (sender, e) =>
+				{
+					if (e.ColumnName == "Code")
+					{
+						e.NumberOfLevels = 2;
+						e.Handled = true;
+					}
+				};
+				view.UnboundData += (sender, e) => e.Value = e.ColumnName.EndsWith("1") ? "L1" : "L2-" + e.RowIndex;
+
+				view.Columns["Code"].GroupIndex = 0;
+
+				Assert.Equal(-1, view.Columns["Code"].GroupIndex);
+				Assert.Equal(0, view.Columns["Code#Level1"].GroupIndex);
+				Assert.Equal(1, view.Columns["Code#Level2"].GroupIndex);
+				Assert.Equal("L2-2", view.GetListSourceRowCellValue(2, "Code#Level2"));
+			}
+		}
 	}
 }

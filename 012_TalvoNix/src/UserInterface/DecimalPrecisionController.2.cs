@@ -15,7 +15,7 @@ namespace TalvoNix.UserInterface
 	/// </summary>
 	public partial class DecimalPrecisionController
 	{
-		public void AddGridColumn(GridColumn column, DecimalPrecision decimalPrecision, FieldFormat fieldFormat, ICurrency currency = null)
+		public void AddGridColumn(GridColumn column, DecimalPrecision decimalPrecision, FieldFormat fieldFormat = FieldFormat.None, ICurrency currency = null)
 		{
 			FormatInfo info = SetColumnFormat(column, decimalPrecision, fieldFormat, currency);
 			column.DisplayFormat.FormatType = FormatType.Numeric;

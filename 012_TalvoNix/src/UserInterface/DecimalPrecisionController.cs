@@ -221,6 +221,24 @@ namespace TalvoNix.UserInterface
 			return formattable.ToString(format, formatProvider ?? CultureInfo.CurrentCulture);
 		}
 
+		/// <summary>
+		/// The value shown with the given number of decimals in the format (number, currency,
+		/// percent ...).
+		/// </summary>
+		public static string FormatValue(int decimals, FieldFormat fieldFormat, ICurrency currency, object value)
+		{
+			if (value == null || value is DBNull)
+				return string.Empty;
+			IFormattable formattable = value as IFormattable;
+			if (formattable == null || !IsNumber(value))
+				return value.ToString();
+			IFormatProvider formatProvider;
+			string format = GetFormatString(DecimalPrecision.Two, fieldFormat, currency, out formatProvider);
+			// The format of two decimals is taken and its decimal count replaced.
+			format = System.Text.RegularExpressions.Regex.Replace(format, @"^([A-Za-z])\d+$", "${1}" + Math.Max(0, decimals));
+			return formattable.ToString(format, formatProvider ?? CultureInfo.CurrentCulture);
+		}
+
 		private static bool IsNumber(object value)
 		{
 			return value is double || value is float || value is decimal || value is int || value is long ||
@@ -276,10 +294,11 @@ namespace TalvoNix.UserInterface
 		/// Keeps the control's number shown at the precision and format given. A control added
 		/// again takes the new settings.
 		/// </summary>
-		public void AddControl(Control control, DecimalPrecision decimalPrecision, FieldFormat fieldFormat = FieldFormat.None, ICurrency currency = null)
+		public FormatInfo AddControl(Control control, DecimalPrecision decimalPrecision, FieldFormat fieldFormat = FieldFormat.None, ICurrency currency = null)
 		{
 			bool known = mFormatInfos.ContainsKey(control);
-			mFormatInfos[control] = new FormatInfo(decimalPrecision, fieldFormat, currency);
+			FormatInfo formatInfo = new FormatInfo(decimalPrecision, fieldFormat, currency);
+			mFormatInfos[control] = formatInfo;
 			if (!known)
 			{
 				control.TextChanged += HandleControlTextChanged;
@@ -292,6 +311,7 @@ namespace TalvoNix.UserInterface
 			foreach (Binding binding in control.DataBindings)
 				binding.ReadValue();
 			FormatControl(control, false);
+			return formatInfo;
 		}
 
 		public void RemoveControl(Control control)

@@ -125,9 +125,9 @@ namespace TalvoNix.UserInterface
 			get { return GetEditor<RepositoryItemDateEdit>("TimeOnly", e => { e.DisplayFormat.FormatString = "t"; e.EditFormat.FormatString = "t"; e.EditMask = "t"; }); }
 		}
 
-		public RepositoryItemLookUpEdit GetLookUpEdit()
+		public RepositoryItemLookUpEditEx GetLookUpEdit()
 		{
-			RepositoryItemLookUpEdit edit = new RepositoryItemLookUpEdit();
+			RepositoryItemLookUpEditEx edit = new RepositoryItemLookUpEditEx();
 			RepositoryItems.Add(edit);
 			return edit;
 		}

@@ -17,7 +17,7 @@ namespace TalvoNix.UserInterface
 	/// inserted, print options (OptionsPrintEx, SavedPageSettings, PropertyEditorForm), and
 	/// raises FocusedCellChanged whenever the focused row or column of a view changes.
 	/// </summary>
-	public partial class GridControlEx : GridControl
+	public partial class GridControlEx : GridControl, IUpdateable
 	{
 		public delegate void ViewLoadedHandler(GridViewEx gridView);
 		public delegate void FocusedCellChangedHandler(GridControlEx sender, GridViewEx focusedView, GridColumn focusedColumn);
@@ -206,6 +206,16 @@ namespace TalvoNix.UserInterface
 			column.VisibleIndex = visibleIndex;
 			SetColumnReadOnly(column, readOnly);
 			return column;
+		}
+
+		public GridColumn AddColumn(DevExpress.XtraGrid.Views.Grid.GridView view, string fieldName, string caption)
+		{
+			return AddColumn(view, fieldName, caption, view.VisibleColumns.Count, null, false);
+		}
+
+		public GridColumn AddColumn(DevExpress.XtraGrid.Views.Grid.GridView view, string fieldName, string caption, int visibleIndex)
+		{
+			return AddColumn(view, fieldName, caption, visibleIndex, null, false);
 		}
 
 		public GridColumn AddColumn(DevExpress.XtraGrid.Views.Grid.GridView view, string fieldName, string caption, RepositoryItem editor)

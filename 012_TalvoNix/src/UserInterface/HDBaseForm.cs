@@ -251,8 +251,12 @@ namespace TalvoNix.UserInterface
 		/// </summary>
 		public void RecurseSetReadOnly()
 		{
+			IsReadOnly = true;
 			RecurseSetReadOnly(this);
 		}
+
+		/// <summary>Whether the window was made read-only (RecurseSetReadOnly).</summary>
+		public bool IsReadOnly { get; private set; }
 
 		private static void RecurseSetReadOnly(Control parent)
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using DevExpress.XtraGrid.Views.Base;
 using TalvoNix.DataAccess;
@@ -22,19 +23,30 @@ namespace TalvoNix.JobServices.GUI
 		private readonly GridControlEx mGrid;
 		private readonly GridViewEx mView;
 		private readonly HashSet<Guid> mCollapsedUIDs = new HashSet<Guid>();
+		private readonly Dictionary<object, ICollapsibleItem> mItemsByRow = new Dictionary<object, ICollapsibleItem>();
 		private string mFilterColumnName;
 		private object mFilterValue;
 		private Guid mRootParentUID = Guid.Empty;
 
-		public CollapsibleGridController(GridControlEx grid, GridViewEx view)
+		/// <summary>
+		/// For a grid of data rows (for example cost items read into a table): the outline is
+		/// built from the rows of the data view (UID and ParentUID columns); without a data view
+		/// the grid's objects are the items.
+		/// </summary>
+		public CollapsibleGridController(GridControlEx grid, DataView dataView)
 		{
 			mGrid = grid;
-			mView = view ?? grid.PrimaryView;
+			mView = grid.PrimaryView;
+			if (dataView != null)
+			{
+				foreach (CollapsibleItemRow item in CollapsibleItemRow.BuildFromCostItemsTable(dataView.Table))
+					mItemsByRow[item.Row] = item;
+			}
 			mView.CustomRowFilter += HandleCustomRowFilter;
 		}
 
 		public CollapsibleGridController(Job job, RegisterController controller, BusinessObjectFactory factory)
-			: this(controller.GridControl, null)
+			: this(controller.GridControl, (DataView)null)
 		{
 			Job = job;
 			Factory = factory;
@@ -79,7 +91,7 @@ namespace TalvoNix.JobServices.GUI
 			mCollapsedUIDs.Clear();
 			if (!expanded)
 			{
-				foreach (ICollapsibleItem item in mView.DataController.ListSource.OfType<ICollapsibleItem>())
+				foreach (ICollapsibleItem item in mView.DataController.ListSource.Cast<object>().Select(GetItem).Where(i => i != null))
 				{
 					if (item.HasChildren)
 						mCollapsedUIDs.Add(item.UID);
@@ -115,7 +127,7 @@ namespace TalvoNix.JobServices.GUI
 					return;
 				}
 			}
-			ICollapsibleItem item = row as ICollapsibleItem;
+			ICollapsibleItem item = GetItem(row);
 			if (item == null || !e.Visible)
 				return;
 			// A row is hidden when any item above it, up to the top of the outline, is collapsed.
@@ -128,6 +140,16 @@ namespace TalvoNix.JobServices.GUI
 					return;
 				}
 			}
+		}
+
+		/// <summary>The item a row of the grid shows: the row itself, or the outline item of its data row.</summary>
+		private ICollapsibleItem GetItem(object row)
+		{
+			ICollapsibleItem item = row as ICollapsibleItem;
+			if (item != null)
+				return item;
+			DataRow dataRow = (row as DataRowView)?.Row ?? row as DataRow;
+			return dataRow != null && mItemsByRow.TryGetValue(dataRow, out item) ? item : null;
 		}
 
 		#region IActionConsumer Members

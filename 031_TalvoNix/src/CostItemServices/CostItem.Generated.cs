@@ -126,6 +126,7 @@ namespace TalvoNix.CostItemServices
 
 		public static class ColumnNames
 		{
+			public const string PredefinedID = "PredefinedID";
 			public const string CostItemAssemblySourceCostItemUID = "CostItemAssemblySourceCostItemUID";
 			public const string CostItemSubAssemblyRelationshipUID = "CostItemSubAssemblyRelationshipUID";
 			public const string CostItemUID = "CostItemUID";

@@ -43,6 +43,7 @@ namespace DevExpress.XtraTreeList.Columns
         public string FieldName { get; set; } = "";
         public string Caption { get; set; } = "";
         public int Width { get; set; } = 75;
+        public int VisibleWidth => Visible ? Width : 0;
         public int MinWidth { get; set; } = 20;
         public object Tag { get; set; }
         public RepositoryItem ColumnEdit { get; set; }
@@ -110,7 +111,9 @@ namespace DevExpress.XtraTreeList.Nodes
         public int Id { get; }
         public object Tag { get; set; }
         public int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
-        public bool HasChildren => Nodes.Count > 0;
+        bool hasChildren;
+        /// <summary>Whether the node shows as having children; set it to offer expanding a node whose children are loaded later.</summary>
+        public bool HasChildren { get => hasChildren || Nodes.Count > 0; set => hasChildren = value; }
         public bool HasAsParent(TreeListNode node) { for (var p = ParentNode; p != null; p = p.ParentNode) if (p == node) return true; return false; }
         public TreeListNode FirstNode => Nodes.FirstNode;
         public TreeListNode LastNode => Nodes.LastNode;

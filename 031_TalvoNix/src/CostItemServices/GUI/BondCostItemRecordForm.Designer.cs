@@ -25,7 +25,6 @@ namespace TalvoNix.UserInterface {
 			this.components = new System.ComponentModel.Container();
 			this.label1 = new System.Windows.Forms.Label();
 			this.lblTargetPriceDependence = new System.Windows.Forms.Label();
-			this.mBondTableControl = new TalvoNix.UserInterface.BondTableControl();
 			this.mHeaderControl = new TalvoNix.UserInterface.DependentCostItemHeaderControl();
 			this.mNotesControl = new TalvoNix.UserInterface.NotesControl();
 			this.mScheduleSetupControl = new TalvoNix.UserInterface.ScheduleSetupControl();
@@ -48,47 +47,39 @@ namespace TalvoNix.UserInterface {
 			this.lblTargetPriceDependence.TabIndex = 1;
 			this.lblTargetPriceDependence.Text = "Target Price Dependence";
 			// 
-			// mBondTableControl
-			// 
-			this.mBondTableControl.Location = new System.Drawing.Point(12, 64);
-			this.mBondTableControl.Name = "mBondTableControl";
-			this.mBondTableControl.Size = new System.Drawing.Size(576, 200);
-			this.mBondTableControl.TabIndex = 2;
-			// 
 			// mHeaderControl
 			// 
-			this.mHeaderControl.Location = new System.Drawing.Point(12, 270);
+			this.mHeaderControl.Location = new System.Drawing.Point(12, 64);
 			this.mHeaderControl.Name = "mHeaderControl";
 			this.mHeaderControl.Size = new System.Drawing.Size(576, 200);
-			this.mHeaderControl.TabIndex = 3;
+			this.mHeaderControl.TabIndex = 2;
 			// 
 			// mNotesControl
 			// 
-			this.mNotesControl.Location = new System.Drawing.Point(12, 476);
+			this.mNotesControl.Location = new System.Drawing.Point(12, 270);
 			this.mNotesControl.Name = "mNotesControl";
 			this.mNotesControl.Size = new System.Drawing.Size(576, 200);
-			this.mNotesControl.TabIndex = 4;
+			this.mNotesControl.TabIndex = 3;
 			// 
 			// mScheduleSetupControl
 			// 
-			this.mScheduleSetupControl.Location = new System.Drawing.Point(12, 682);
+			this.mScheduleSetupControl.Location = new System.Drawing.Point(12, 476);
 			this.mScheduleSetupControl.Name = "mScheduleSetupControl";
 			this.mScheduleSetupControl.Size = new System.Drawing.Size(576, 200);
-			this.mScheduleSetupControl.TabIndex = 5;
+			this.mScheduleSetupControl.TabIndex = 4;
 			// 
 			// mSetupControl
 			// 
-			this.mSetupControl.Location = new System.Drawing.Point(12, 888);
+			this.mSetupControl.Location = new System.Drawing.Point(12, 682);
 			this.mSetupControl.Name = "mSetupControl";
 			this.mSetupControl.Size = new System.Drawing.Size(576, 200);
-			this.mSetupControl.TabIndex = 6;
+			this.mSetupControl.TabIndex = 5;
 			// 
 			// BondCostItemRecordForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 1106);
+			this.ClientSize = new System.Drawing.Size(600, 900);
 			this.Controls.Add(this.label1);
 			this.Controls.Add(this.lblTargetPriceDependence);
-			this.Controls.Add(this.mBondTableControl);
 			this.Controls.Add(this.mHeaderControl);
 			this.Controls.Add(this.mNotesControl);
 			this.Controls.Add(this.mScheduleSetupControl);

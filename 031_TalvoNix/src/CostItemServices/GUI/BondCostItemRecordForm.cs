@@ -6,5 +6,14 @@ namespace TalvoNix.UserInterface {
 		public BondCostItemRecordForm() {
 			InitializeComponent();
 		}
+
+		/// <summary>
+		/// Puts the bond table panel (created by the dialog) on the window, under the header.
+		/// </summary>
+		protected void InitializeDockManager() {
+			mBondTableControl.Name = "mBondTableControl";
+			mBondTableControl.Dock = System.Windows.Forms.DockStyle.Bottom;
+			Controls.Add(mBondTableControl);
+		}
 	}
 }

@@ -120,8 +120,8 @@ namespace TalvoNix.CostItemServices.GUI
                     // as separate rows in the register.
                     TalvoNix.DataAccess.Filter filter = new TalvoNix.DataAccess.Filter();
 
-                    filter.AddCondition("ParentUID", DataAccess.Condition.OperatorType.Is, null);
-                    filter.AddCondition("OwnerEmploymentUID", DataAccess.Condition.OperatorType.Is, null);
+                    filter.AddCondition("ParentUID", DataAccess.Condition.OperatorType.BLANK, null);
+                    filter.AddCondition("OwnerEmploymentUID", DataAccess.Condition.OperatorType.BLANK, null);
                     // The default filter is re-pointed at the current CostItem so the register
                     // shows this item's lines and not the previously shown item's.
                     mEmploymentRegisterController.SetDefaultFilter("CostItemUID", CostItem, filter);

@@ -30,6 +30,16 @@ namespace TalvoNix.CostItemServices.GUI {
 	/// <exclude/>
 	public partial class CostItemDialog : CostItemRecordForm, IRecordDialog, ICostChangedHandler, IQuoteableRecordDialog, INavigableRecord {
 
+		/// <summary>
+		/// Keys of the billing rows of the plug tree. They are below -1 (the root), so they
+		/// never equal the UID of a cost category.
+		/// </summary>
+		private enum CostCategoryUIDs {
+			Rate = -2,
+			RateMarkup = -3,
+			Tax = -4,
+		}
+
 		#region Create and Modify Tree List Columns
 
 		/// <summary>

@@ -1422,7 +1422,7 @@ namespace TalvoNix.CostItemServices.GUI
 
                             // case 2: others like children and grandchildren(if any), use regular expression
                             Filter filter2 = new Filter();
-                            filter2.AddCondition( "WbsCode", Condition.OperatorType.Regex, filter2Exp );
+                            filter2.AddCondition( "WbsCode", Condition.OperatorType.MATCH, filter2Exp );
                             // The OR on filter2 joins it to filter1. The grid keeps rows whose
                             // WbsCode equals the node's code or starts with it as a parent prefix.
                             filter2.BooleanOp = Condition.BooleanType.OR;
@@ -2054,7 +2054,7 @@ namespace TalvoNix.CostItemServices.GUI
                 var condition = filter.AddCondition( "FilterByResourceAccount", Condition.OperatorType.STARTS_WITH, filterResourceAccount == null ? String.Empty : filterResourceAccount.Code );
                 if( filterByBlank )
                 {
-                    condition.CustomFilterValueText = Condition.OperatorNames[ Condition.OperatorType.Blank ];
+                    condition.CustomFilterValueText = Condition.OperatorNames[ Condition.OperatorType.BLANK ];
                 }
                 fbrac.FilterInfo = new ColumnFilterInfoEx( filter, null );
             }

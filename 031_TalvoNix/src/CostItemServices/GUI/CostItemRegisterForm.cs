@@ -6,5 +6,13 @@ namespace TalvoNix.UserInterface {
 		public CostItemRegisterForm() {
 			InitializeComponent();
 		}
+
+		/// <summary>
+		/// Gives the header of the cost item tree the height of the grid's header, so the rows
+		/// of both line up.
+		/// </summary>
+		protected void AlignTreeColumnHeader() {
+			treeCostItems.ColumnPanelRowHeight = gridCostItems.PrimaryView.ColumnPanelRowHeight;
+		}
 	}
 }

@@ -1,6 +1,7 @@
 namespace TalvoNix.CostItemServices.GUI
 {
 	using System;
+using System.Drawing;
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.ComponentModel;

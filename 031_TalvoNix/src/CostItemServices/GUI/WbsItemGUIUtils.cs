@@ -88,7 +88,7 @@ namespace TalvoNix.CostItemServices.GUI
 
 			Filter filter = new Filter();
 
-			ConditionEx condition = filter.AddCondition(ColumnNameCode, Condition.OperatorType.MatchesRegexExpression, Condition.BooleanType.AND, wbsRegExPattern);
+			Condition condition = filter.AddCondition(ColumnNameCode, Condition.OperatorType.MATCH, Condition.BooleanType.AND, wbsRegExPattern);
 			
 			// Enabled so a letter-based separator is not matched in its other case.
 			condition.IsCaseSensitive = true;

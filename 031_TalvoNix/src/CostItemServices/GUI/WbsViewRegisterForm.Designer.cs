@@ -28,6 +28,7 @@ namespace TalvoNix.UserInterface {
 			this.mDockManager = new DevExpress.XtraBars.Docking.DockManager(this.components);
 			this.treeWbsDetails = new TalvoNix.UserInterface.TreeListEx();
 			this.TreeContent = new DevExpress.XtraBars.Docking.DockPanel();
+			this.SelectionControl = new TalvoNix.UserInterface.WbsSelectionControl();
 			this.SuspendLayout();
 			// 
 			// gridCostItems
@@ -51,6 +52,13 @@ namespace TalvoNix.UserInterface {
 			this.treeWbsDetails.Size = new System.Drawing.Size(576, 200);
 			this.treeWbsDetails.TabIndex = 2;
 			// 
+			// SelectionControl
+			// 
+			this.SelectionControl.Location = new System.Drawing.Point(12, 630);
+			this.SelectionControl.Name = "SelectionControl";
+			this.SelectionControl.Size = new System.Drawing.Size(576, 200);
+			this.SelectionControl.TabIndex = 3;
+			// 
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
@@ -60,10 +68,11 @@ namespace TalvoNix.UserInterface {
 			// 
 			// WbsViewRegisterForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 642);
+			this.ClientSize = new System.Drawing.Size(600, 848);
 			this.Controls.Add(this.gridCostItems);
 			this.Controls.Add(this.gridDetails);
 			this.Controls.Add(this.treeWbsDetails);
+			this.Controls.Add(this.SelectionControl);
 			this.Name = "WbsViewRegisterForm";
 			this.Text = "Wbs view register";
 			this.ResumeLayout(false);
@@ -78,5 +87,6 @@ namespace TalvoNix.UserInterface {
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
 		protected TalvoNix.UserInterface.TreeListEx treeWbsDetails;
 		protected DevExpress.XtraBars.Docking.DockPanel TreeContent;
+		protected TalvoNix.UserInterface.WbsSelectionControl SelectionControl;
 	}
 }

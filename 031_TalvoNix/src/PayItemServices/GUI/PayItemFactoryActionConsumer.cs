@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
+using TalvoNix.ResourceServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 

@@ -80,7 +80,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 		{
 			Filter filter = new Filter();
 			// Only tables not owned by an assembly are offered for copying.
-			filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.IsNull, null);
+			filter.AddCondition("CostItemAssemblyUID", Condition.OperatorType.BLANK, null);
 			return filter;
 		}
 		/// <summary>

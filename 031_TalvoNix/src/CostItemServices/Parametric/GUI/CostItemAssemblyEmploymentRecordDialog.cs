@@ -433,7 +433,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 			{
 				// Hide those not meant to be seen.
 				filter = new Filter();
-				filter.AddCondition("CostItemSubAssemblyCode", Condition.OperatorType.Is, null);
+				filter.AddCondition("CostItemSubAssemblyCode", Condition.OperatorType.BLANK, null);
 				// Both conditions must hold: only visible calculations that have no sub-assembly
 				// code are shown.
 				filter.AddCondition("IsVisible", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);

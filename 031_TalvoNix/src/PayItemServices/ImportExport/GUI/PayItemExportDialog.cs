@@ -135,7 +135,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
 			else
 			{
 				// Only show settings of this format
-				filter.AddCondition("OwnerCode", DataAccess.Condition.OperatorType.Like, formatCode);
+				filter.AddCondition("OwnerCode", DataAccess.Condition.OperatorType.LIKE, formatCode);
 			}
 			mGrid.PrimaryView.HiddenFilter = filter;
 		}
