@@ -25,7 +25,6 @@ using TalvoNix.TimesheetServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
-using TalvoNix.ServiceProviders.BidBuild.UserInterface;
 
 namespace TalvoNix.AppInitializationServices
 {

@@ -62,7 +62,7 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Creates a work request for the given member without sending it.
 		/// </summary>
-		public static IRequest GetWorkRequest(Job[] jobs, object instance, string memberName, bool isProperty, bool block, bool isLocalWork, bool useServerTime, string taskName, object unused, object[] args)
+		public static IRequest GetWorkRequest(Job[] jobs, object instance, string memberName, bool isProperty, bool block, bool isLocalWork, bool useServerTime, string taskName, object unused, params object[] args)
 		{
 			return BusinessObjectRequestManager.CreateWorkRequest(jobs, null, instance, memberName, isProperty, block, isLocalWork, useServerTime, taskName, args);
 		}

@@ -54,15 +54,16 @@ namespace TalvoNix.UserInterface
 			AllowSavedViews = visible;
 		}
 
-		/// <summary>Focuses and selects the row that shows the object in the view.</summary>
-		public void SelectRowByKey(GridView view, object row)
+		/// <summary>Focuses and selects the row that shows the object in the view; false when the view does not show it.</summary>
+		public bool SelectRowByKey(GridView view, object row)
 		{
-			int rowHandle = GetRowHandleByKey((GridViewEx)view, row);
+			int rowHandle = GetRowHandleByKey(view, row);
 			if (!view.IsValidRowHandle(rowHandle))
-				return;
+				return false;
 			view.ClearSelection();
 			view.FocusedRowHandle = rowHandle;
 			view.SelectRow(rowHandle);
+			return true;
 		}
 
 		/// <summary>Focuses and selects the row of the primary view.</summary>

@@ -150,9 +150,9 @@ namespace TalvoNix.UserInterface
 		}
 
 		/// <summary>The invisible columns that keep rows in order (see EnableHiddenSortColumn).</summary>
-		public IEnumerable<GridColumn> HiddenSortColumns
+		public ArrayList HiddenSortColumns
 		{
-			get { return Columns.Cast<GridColumn>().Where(c => !c.Visible && c.Tag is string && c.SortOrder != DevExpress.Data.ColumnSortOrder.None).ToList(); }
+			get { return new ArrayList(Columns.Cast<GridColumn>().Where(c => !c.Visible && c.Tag is string && c.SortOrder != DevExpress.Data.ColumnSortOrder.None).ToList()); }
 		}
 
 		/// <summary>The hidden sort columns of the master view this view is a detail of.</summary>
@@ -161,7 +161,7 @@ namespace TalvoNix.UserInterface
 			get
 			{
 				GridControlEx grid = GridControlEx;
-				return grid == null || grid.PrimaryView == this ? new List<GridColumn>() : grid.PrimaryView.HiddenSortColumns;
+				return grid == null || grid.PrimaryView == this ? new List<GridColumn>() : grid.PrimaryView.HiddenSortColumns.Cast<GridColumn>();
 			}
 		}
 

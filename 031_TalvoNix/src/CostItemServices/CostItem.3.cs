@@ -299,7 +299,7 @@ namespace TalvoNix.CostItemServices
                         }
 
                         // Editable assignments are deleted first.
-                        wbsDetailCache.OrderByDescending(w => w.AllowEditing).ToList().ForEach(w => w.Delete(null, false, true));
+                        wbsDetailCache.OrderByDescending(w => w.AllowEditing).ToList().ForEach(w => w.Delete(null, false));
                     }
 
                     CostItemPlug costItemPlug = CostItemPlug;

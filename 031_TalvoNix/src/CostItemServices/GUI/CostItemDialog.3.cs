@@ -238,7 +238,7 @@ namespace TalvoNix.CostItemServices.GUI
          double cost = CostItem.TotalCost - MergeSourceCostItem.TotalCost;
          string costString = DecimalPrecisionController.FormatValue( DecimalPrecision.CostSummary, FieldFormat.Currency,
             CostItem.DisplayedCurrency, CostItem.GetDisplayedTotalCostValue( cost ) );
-         DisplayStyle ds = ( cost < 0 ) ? DisplayStyle.Lesser : DisplayStyle.None;
+         DisplayStyle ds = ( cost < 0 ) ? DisplayStyle.Lesser : DisplayStyle.Normal;
          Variation.SetControlStyle( mPreviewItemControl.lblDifferenceCost, false, ds );
          mPreviewItemControl.lblDifferenceCost.Text = costString;
       }

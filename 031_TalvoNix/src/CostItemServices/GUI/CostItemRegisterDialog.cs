@@ -1736,29 +1736,29 @@ namespace TalvoNix.CostItemServices.GUI
                         // L2 and L4 together give ColorL2.
                         displayStyle &= ~DisplayStyle.Checked;
                         displayStyle &= ~DisplayStyle.Colored;
-                        displayStyle &= ~DisplayStyle.Bolded;
+                        displayStyle &= ~DisplayStyle.Bold;
                         displayStyle &= ~DisplayStyle.ReadOnly;
-                        displayStyle &= ~DisplayStyle.Italicized;
+                        displayStyle &= ~DisplayStyle.Italic;
 
                         if( displayStyle != 0 )
                         {
-                            if( CheckStyle( displayStyle, DisplayStyle.ForegroundL1 ) )
+                            if( CheckStyle( displayStyle, DisplayStyle.Level1 ) )
                             {
                                 e.Appearance.BackColor = Variation.ColorL1;
                             }
-                            else if( CheckStyle( displayStyle, DisplayStyle.ForegroundL2 ) )
+                            else if( CheckStyle( displayStyle, DisplayStyle.Level2 ) )
                             {
                                 e.Appearance.BackColor = Variation.ColorL2;
                             }
-                            else if( CheckStyle( displayStyle, DisplayStyle.ForegroundL3 ) )
+                            else if( CheckStyle( displayStyle, DisplayStyle.Level3 ) )
                             {
                                 e.Appearance.BackColor = Variation.ColorL3;
                             }
-                            else if( CheckStyle( displayStyle, DisplayStyle.ForegroundL4 ) )
+                            else if( CheckStyle( displayStyle, DisplayStyle.Level4 ) )
                             {
                                 e.Appearance.BackColor = Variation.ColorL4;
                             }
-                            else if( CheckStyle( displayStyle, DisplayStyle.ForegroundL5 ) )
+                            else if( CheckStyle( displayStyle, DisplayStyle.Level5 ) )
                             {
                                 e.Appearance.BackColor = Variation.ColorL5;
                             }

@@ -689,7 +689,7 @@ namespace TalvoNix.CostItemServices.GUI
                 {
                     object value = ((DataRowView)row)[column.FieldName];
                     if (Utility.IsValidHyperlink(value == null ? string.Empty : value.ToString()))
-                        result = result | DisplayStyle.Hyperlink;
+                        result = result | DisplayStyle.HyperLinked;
                 }
             }
             return result;

@@ -382,7 +382,7 @@ namespace TalvoNix.CostItemServices.GUI {
         }
 
         DisplayStyle HandleCustomDisplayStyle(DevExpress.XtraGrid.Columns.GridColumn column, object row) {
-            var displayStyle = DisplayStyle.None;
+            var displayStyle = DisplayStyle.Normal;
             if(column != null) {
                 DataRowView bindableRow = row as DataRowView;
                 if(bindableRow != null && bindableRow["SourceBusinessObject"] is CostItem costItem &&

@@ -176,7 +176,7 @@ namespace TalvoNix.CostItemServices.GUI
             BusinessObject bo = GetTreeObject(e.Node);
             if (bo != null)
             {
-                DisplayStyle style = DisplayStyle.None;
+                DisplayStyle style = DisplayStyle.Normal;
                 if (bo is WbsDetail && e.Column.FieldName == "Code")
                 {
                     style = bo.GetDisplayStyle(e.Column.FieldName);

@@ -27,6 +27,8 @@ namespace TalvoNix.UserInterface {
 			this.mDockManager = new DevExpress.XtraBars.Docking.DockManager(this.components);
 			this.payItemRecapControl = new TalvoNix.UserInterface.PayItemRecapControl();
 			this.proposalRecapControl = new TalvoNix.UserInterface.ProposalRecapControl();
+			this.pnlProposalRecap = new DevExpress.XtraBars.Docking.DockPanel();
+			this.pnlItemRecap = new DevExpress.XtraBars.Docking.DockPanel();
 			this.SuspendLayout();
 			// 
 			// gridPayItems
@@ -53,13 +55,22 @@ namespace TalvoNix.UserInterface {
 			// mDockManager
 			// 
 			this.mDockManager.Form = this;
+			this.gridPayItems.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.pnlProposalRecap.Name = TalvoNix.PayItemServices.GUI.Data.View.DataBlocksPanes.ProposalRecap;
+			this.pnlProposalRecap.Text = "Proposal Recap";
+			this.proposalRecapControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.mDockManager.AddPanel(DevExpress.XtraBars.Docking.DockingStyle.Right, this.pnlProposalRecap);
+			this.pnlItemRecap.Name = TalvoNix.PayItemServices.GUI.Data.View.DataBlocksPanes.Item_Recap;
+			this.pnlItemRecap.Text = "Item Recap";
+			this.payItemRecapControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.mDockManager.AddPanel(DevExpress.XtraBars.Docking.DockingStyle.Bottom, this.pnlItemRecap);
 			// 
 			// PayItemForm
 			// 
 			this.ClientSize = new System.Drawing.Size(600, 642);
 			this.Controls.Add(this.gridPayItems);
-			this.Controls.Add(this.payItemRecapControl);
-			this.Controls.Add(this.proposalRecapControl);
+			this.pnlItemRecap.Controls.Add(this.payItemRecapControl);
+			this.pnlProposalRecap.Controls.Add(this.proposalRecapControl);
 			this.Name = "PayItemForm";
 			this.Text = "Pay item";
 			this.ResumeLayout(false);
@@ -73,5 +84,7 @@ namespace TalvoNix.UserInterface {
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
 		protected TalvoNix.UserInterface.PayItemRecapControl payItemRecapControl;
 		protected TalvoNix.UserInterface.ProposalRecapControl proposalRecapControl;
+		protected DevExpress.XtraBars.Docking.DockPanel pnlProposalRecap;
+		protected DevExpress.XtraBars.Docking.DockPanel pnlItemRecap;
 	}
 }

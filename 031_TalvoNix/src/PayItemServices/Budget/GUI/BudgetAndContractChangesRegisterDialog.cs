@@ -64,7 +64,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 					if (j.IsLoaded && j.IsJobReady && this.mJob.Code == j.Code && updateArgs.IsChanged("IsOriginalBudgetEstablished")) {
 						// Closing is posted to the GUI thread and checks IsAlive, because the form
 						// may already be gone when the posted call runs.
-						GuiThreadInvoker.BeginInvoke(new Action(() => {
+						GuiThreadInvoker.BeginInvoke(new System.Action(() => {
 							if (this.IsAlive) { this.Close(); }
 						}));
 					}

@@ -53,7 +53,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardCopyCostItemForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 336);
+			this.ClientSize = new System.Drawing.Size(600, 376);
 			this.Controls.Add(this.lkupSourceJob);
 			this.Controls.Add(this.gridCostItems);
 			this.Controls.Add(this.btnToggle);

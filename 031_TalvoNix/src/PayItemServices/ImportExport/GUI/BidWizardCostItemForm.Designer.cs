@@ -44,7 +44,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardCostItemForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 296);
+			this.ClientSize = new System.Drawing.Size(600, 336);
 			this.Controls.Add(this.lkupDefaultSourceJob);
 			this.Controls.Add(this.gridCostItems);
 			this.Name = "BidWizardCostItemForm";

@@ -246,7 +246,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
 
 		private DisplayStyle HandleGridCustomDisplayStyle(GridColumn column, object row)
 		{
-			DisplayStyle displayStyle = DisplayStyle.None;
+			DisplayStyle displayStyle = DisplayStyle.Normal;
 
 			DataRowView view = (DataRowView)row;
 			DataRow dr = view.Row;

@@ -142,7 +142,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardFoundationDataForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 762);
+			this.ClientSize = new System.Drawing.Size(600, 802);
 			this.Controls.Add(this.chkCopyAllResources);
 			this.Controls.Add(this.chkCopyMarkup);
 			this.Controls.Add(this.lblCopyUtilizedResources);

@@ -175,7 +175,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardPayAndCostItemForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 776);
+			this.ClientSize = new System.Drawing.Size(600, 816);
 			this.Controls.Add(this.cboPayItemImportFormat);
 			this.Controls.Add(this.chkCopyPayItemSubtotals);
 			this.Controls.Add(this.chkReproduceCostItems);

@@ -1482,14 +1482,14 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
         // We need to store a list for each Job Code.
         Hashtable cache = new Hashtable();
         List<BidWizardCostItemImportInfo> allCostItems = new List<BidWizardCostItemImportInfo>();
-        foreach (string jobCode in BidWizard.Instance.Options.SourceJobCodesCostItems)
+        foreach (string sourceJobCode in BidWizard.Instance.Options.SourceJobCodesCostItems)
         {
           List<BidWizardCostItemImportInfo> jobList = new List<BidWizardCostItemImportInfo>();
           foreach (DataRow row in mCostItemTable.Rows)
           {
             // This is O(n) because of selections have Uid tied to the ungrouped cost items (unchained)
             // in pay items.  Extra Cost items will imported for bid item
-            if ((bool)row["Include"] && jobCode.Equals(row["JobCode"]))
+            if ((bool)row["Include"] && sourceJobCode.Equals(row["JobCode"]))
             {
               BidWizardCostItemImportInfo info = new BidWizardCostItemImportInfo(row);
               info.PayItem = (BidWizardPayItemImportInfo)selectedPayItems[row["PayItemUID"]];
@@ -1499,7 +1499,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
           if (jobList.Count > 0)
           {
             jobList.Sort();
-            cache.Add(jobCode, new ArrayList(jobList));
+            cache.Add(sourceJobCode, new ArrayList(jobList));
             allCostItems.AddRange(jobList);
           }
         }

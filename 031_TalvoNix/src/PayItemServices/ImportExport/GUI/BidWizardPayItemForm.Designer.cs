@@ -54,7 +54,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardPayItemForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 310);
+			this.ClientSize = new System.Drawing.Size(600, 350);
 			this.Controls.Add(this.gridPayItems);
 			this.Controls.Add(this.btnChangeMatchingRules);
 			this.Controls.Add(this.btnToggle);

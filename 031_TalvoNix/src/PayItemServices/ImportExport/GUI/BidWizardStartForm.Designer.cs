@@ -104,7 +104,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardStartForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 312);
+			this.ClientSize = new System.Drawing.Size(600, 352);
 			this.Controls.Add(this.chkAutoIncludeJobToConnectedAnalytics);
 			this.Controls.Add(this.linkLabelJobPath);
 			this.Controls.Add(this.lkupDestinationJob);

@@ -63,7 +63,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			// BidWizardStartNextForm
 			// 
-			this.ClientSize = new System.Drawing.Size(600, 168);
+			this.ClientSize = new System.Drawing.Size(600, 208);
 			this.Controls.Add(this.lblAddCostItems1);
 			this.Controls.Add(this.optAddCostItems);
 			this.Controls.Add(this.optSelectCostItems);

@@ -1,0 +1,54 @@
+using System;
+using TalvoNix.CostItemServices;
+using TalvoNix.JobServices;
+using Xunit;
+
+namespace TalvoNix.CostItemServices.Tests
+{
+	/// <summary>
+	/// Period quantities of an employment: stored as ';'-separated text, spread over cash-flow
+	/// periods counted from the cost item's start.
+	/// </summary>
+	public class PeriodQuantityTests
+	{
+		[Fact]
+		public void PeriodQuantityTextRoundTripsWithZerosAsEmptyEntries()
+		{
+			string text = PeriodQuantityUtil.GetPeriodQuantityText(new[] { 1.0, 0.0, 0.5 });
+
+			Assert.Equal("1;;.5", text);
+			Assert.Equal(new[] { 1.0, 0.0, 0.5 }, PeriodQuantityUtil.GetPeriodQuantityValues(text));
+			Assert.Equal(3, PeriodQuantityUtil.GetPeriodQuantityValuesCount(text));
+		}
+
+		[Fact]
+		public void PeriodQuantitiesAreRescaledToTheTotal()
+		{
+			Assert.Equal(new[] { 0.5, 1.5 }, PeriodQuantityUtil.GetPeriodQuantityValues("1;3", 2));
+			// All zero: nothing to scale.
+			Assert.Equal(new[] { 0.0, 0.0 }, PeriodQuantityUtil.GetPeriodQuantityValues(";", 5));
+		}
+
+		[Fact]
+		public void WeeksEndOnSaturdayCountedFromAMidweekStart()
+		{
+			DateTime wednesday = new DateTime(2026, 12, 9);
+
+			Assert.Equal(0, PeriodQuantityUtil.GetPeriodNumber(CashFlowPeriodType.Week, wednesday, wednesday.AddDays(3)));
+			Assert.Equal(1, PeriodQuantityUtil.GetPeriodNumber(CashFlowPeriodType.Week, wednesday, wednesday.AddDays(4)));
+			Assert.Equal(new DateTime(2026, 12, 12), PeriodQuantityUtil.GetPeriodEndDate(CashFlowPeriodType.Week, wednesday, 0));
+			Assert.Equal(new DateTime(2026, 12, 13), PeriodQuantityUtil.GetPeriodStartDate(CashFlowPeriodType.Week, wednesday, 1));
+		}
+
+		[Fact]
+		public void MonthsAndQuartersFollowTheCalendar()
+		{
+			DateTime start = new DateTime(2026, 5, 20);
+
+			Assert.Equal(new DateTime(2026, 5, 31), PeriodQuantityUtil.GetPeriodEndDate(CashFlowPeriodType.Month, start, 0));
+			Assert.Equal(2, PeriodQuantityUtil.GetPeriodNumber(CashFlowPeriodType.Month, start, new DateTime(2026, 7, 1)));
+			Assert.Equal(new DateTime(2026, 6, 30), PeriodQuantityUtil.GetPeriodEndDate(CashFlowPeriodType.Quarter, start, 0));
+			Assert.Equal(1, PeriodQuantityUtil.GetPeriodNumber(CashFlowPeriodType.Quarter, start, new DateTime(2026, 8, 1)));
+		}
+	}
+}
