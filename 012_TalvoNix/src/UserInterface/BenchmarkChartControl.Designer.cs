@@ -30,7 +30,6 @@ namespace TalvoNix.UserInterface {
 			this.btnResetZoom = new System.Windows.Forms.Button();
 			this.btnPrint = new System.Windows.Forms.Button();
 			this.lblLastUpdated = new System.Windows.Forms.Label();
-			((System.ComponentModel.ISupportInitialize)(this.chart)).BeginInit();
 			this.pnlButtons.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -92,7 +91,6 @@ namespace TalvoNix.UserInterface {
 			this.Controls.Add(this.pnlButtons);
 			this.Name = "BenchmarkChartControl";
 			this.Size = new System.Drawing.Size(500, 300);
-			((System.ComponentModel.ISupportInitialize)(this.chart)).EndInit();
 			this.pnlButtons.ResumeLayout(false);
 			this.pnlButtons.PerformLayout();
 			this.ResumeLayout(false);

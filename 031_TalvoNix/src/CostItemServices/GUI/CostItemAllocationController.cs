@@ -594,7 +594,7 @@ namespace TalvoNix.CostItemServices.GUI
                     {
                         bool valueWasModified;
                         IRequest request = AllocationAssignmentFactory.GetFactory().ProcessDataColumnEvent(allocation,
-                            columnName, newValue, InputSource.KeyboardEdit, out valueWasModified);
+                            columnName, newValue, InputSource.Normal, out valueWasModified);
                         mDialogController.UndoController.Push(request);
                     }
                 }

@@ -420,7 +420,7 @@ namespace TalvoNix.CostItemServices.GUI
                   bool impacted;
                   // The returned request is pushed so the period quantity edit can be undone from
                   // this dialog.
-                  NetworkServices.Common.IRequest request = CostItemFactory.GetFactory().ProcessDataColumnEvent( arrayList, "PeriodQuantityText", periodQuantities, InputSource.Gui, out impacted );
+                  NetworkServices.Common.IRequest request = CostItemFactory.GetFactory().ProcessDataColumnEvent( arrayList, "PeriodQuantityText", periodQuantities, InputSource.Normal, out impacted );
 
                   mDialogController.UndoController.Push( request );
                }

@@ -1474,7 +1474,7 @@ namespace TalvoNix.CostItemServices.GUI
 			{
 				includeDialog.CostItems = affectedItems;
 				includeDialog.IncludeResourceUtilizationDependentCostItem = true;
-				includeDialog.Init(job);
+				includeDialog.Init(job, CostItemFactory.GetFactory());
 
 				if (includeDialog.ShowDialog(parentForm) == DialogResult.OK)
 				{

@@ -88,7 +88,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             // Applied after the data is loaded so that the whole dialog becomes read-only when the
             // field cannot be user-edited.
-            if (costItem.IsColumnReadOnly("PeriodQuantityText", InputSource.User))
+            if (costItem.IsColumnReadOnly("PeriodQuantityText", InputSource.Normal))
                 RecurseSetReadOnly();
         }
 

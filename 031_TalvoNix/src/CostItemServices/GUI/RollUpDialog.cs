@@ -428,7 +428,7 @@ namespace TalvoNix.CostItemServices.GUI {
         static string GetUMText(UnitOfMeasure um) {
             // Returns an empty string for a null unit or a null name, so the text boxes and grid
             // cells never receive null.
-            return um?.GetDisplayColumnValue(nameof(UnitOfMeasure_Base.Name))?.ToString() ?? "";
+            return um?.GetDisplayColumnValue(nameof(UnitOfMeasure.Name))?.ToString() ?? "";
         }
 
         public static bool CanShow(CostItem costItem) {
@@ -439,18 +439,18 @@ namespace TalvoNix.CostItemServices.GUI {
                 return false;
             }
 
-            if(costItem.IsColumnReadOnly(nameof(CostItem_Base.QuantityRollUpUID), InputSource.UserInterface)) {
+            if(costItem.IsColumnReadOnly(nameof(CostItem.QuantityRollUpUID), InputSource.Normal)) {
                 return false;
             }
 
             /* If we're not showing child cost items, make sure its not possible we are
              * going to need to edit employments and risk data corruption later on. */
             if(costItem.ChildCostItems.Any(ch => ch.IsColumnReadOnly(
-                    nameof(CostItem_Base.QuantityRollUpUID), InputSource.UserInterface))) {
+                    nameof(CostItem.QuantityRollUpUID), InputSource.Normal))) {
                 return false;
             }
             if(costItem.Employments.OfType<Employment>().Any(emp => emp.CanHaveRollUp &&
-                    emp.IsColumnReadOnly(nameof(Employment_Base.QuantityRollUpUID), InputSource.UserInterface))) {
+                    emp.IsColumnReadOnly(nameof(Employment.QuantityRollUpUID), InputSource.Normal))) {
                 return false;
             }
 

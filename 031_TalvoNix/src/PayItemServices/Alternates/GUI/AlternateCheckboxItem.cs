@@ -21,7 +21,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
             this.Value = Description;
             // The base alternate can never be switched from this list, and neither can an
             // alternate whose IsActive column is read-only for user input.
-            this.Enabled = !this.Alternate.IsBase && !alternate.IsColumnReadOnly(Alternate.ColumnName_IsActive, InputSource.User);
+            this.Enabled = !this.Alternate.IsBase && !alternate.IsColumnReadOnly(Alternate.ColumnName_IsActive, InputSource.Normal);
             RefreshCheckState();
         }
 

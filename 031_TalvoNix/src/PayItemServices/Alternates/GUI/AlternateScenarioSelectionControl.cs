@@ -326,7 +326,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
                     if (isActive != alternate.IsActive)
                     {
                         // A read-only row is marked rejected but the other rows still go through.
-                        if (alternate.IsColumnReadOnly("IsActive", InputSource.User))
+                        if (alternate.IsColumnReadOnly("IsActive", InputSource.Normal))
                         {
                             valuesRejected = true;
                         }
@@ -370,7 +370,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
                 else
                 {
                     BusinessObjectRequestManager.RequestColumnChange(job, AlternateFactory.GetFactory(),
-                                                                     InputSource.User, "IsActive",
+                                                                     InputSource.Normal, "IsActive",
                                                                      -1, changeList, null);
                 }
             }

@@ -176,7 +176,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 								ValidationResult vr = null;
 								// The value is preprocessed as it would be for the total column,
 								// so the scaling uses the adjusted value.
-								detail.PreProcessDataColumnEvent(columnName, InputSource.UserInterface, ref obtainedValue, ref vr);
+								detail.PreProcessDataColumnEvent(columnName, InputSource.Normal, ref obtainedValue, ref vr);
 
 								foreach (int index in costIndices) {
 									double val = detail.GetCurrentTotalCost(index);
@@ -203,9 +203,9 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 			bool cancelRequested;
 			// A null detail applies the value to all records in the dialog.
 			IRequest request = detail != null ? BudgetChangeDetailFactory.GetFactory().ProcessDataColumnEvent(detail, totalCostValueColumnName, proposedValue,
-				InputSource.UserInterface, out cancelRequested)
+				InputSource.Normal, out cancelRequested)
 				: BudgetChangeDetailFactory.GetFactory().ProcessDataColumnEvent(this.mRecordController.GetBusinessObjects(), totalCostValueColumnName, proposedValue,
-				InputSource.UserInterface, out cancelRequested);
+				InputSource.Normal, out cancelRequested);
 			// Only a non-null request is pushed onto the undo stack.
 			if (request != null) {
 				this.mRecordController.UndoController.Push(request);
