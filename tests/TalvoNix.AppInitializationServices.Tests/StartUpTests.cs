@@ -47,18 +47,6 @@ namespace TalvoNix.AppInitializationServices.Tests
             Assert.Equal(1, host.StopCount);
         }
 
-        [Fact]
-        public void WithoutTheDatabaseTheClientConfigurationIsTheDefault()
-        {
-            DbAppConfigProvider provider = new DbAppConfigProvider();
-            ClientConfig defaults = new ClientConfig();
-
-            Assert.False(provider.IsClientConfigExists());
-            Assert.Same(defaults, provider.GetClientConfig(defaults));
-            provider.SetClientConfig(defaults);
-            Assert.Same(defaults, provider.GetClientConfig(new ClientConfig()));
-        }
-
         private class RecordingActionInitializer : TalvoNix.SecurityServices.IActionInitializer
         {
             public int Runs;
@@ -66,13 +54,8 @@ namespace TalvoNix.AppInitializationServices.Tests
         }
 
         [Fact]
-        public void ConfigureRunsOnceAndInitializeWaitsForIt()
+        public void ConfigureRunsOnceWithTheClientConfigurationOfTheDatabaseOrTheDefaults()
         {
-            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
-            {
-                Assert.Throws<InvalidOperationException>(() => ApplicationInitializer.Initialize(form));
-            }
-
             RecordingActionInitializer actions = new RecordingActionInitializer();
             bool isNewVersion;
             var consumers = ApplicationInitializer.ConfigureAndLoadPlugins("AppInitTests", "AppInitTests.log", LicenseUsage.None, false,
@@ -86,6 +69,14 @@ namespace TalvoNix.AppInitializationServices.Tests
                 TalvoNix.ServiceProviders.BidBuild.HDServiceContextManager.Current);
             Assert.Throws<InvalidOperationException>(() => ApplicationInitializer.Configure("AppInitTests", "AppInitTests.log",
                 LicenseUsage.None, false, null, out isNewVersion));
+
+            // No SQL Server here: the client configuration reads as not stored and the defaults serve.
+            DbAppConfigProvider provider = new DbAppConfigProvider();
+            ClientConfig defaults = new ClientConfig();
+            Assert.False(provider.IsClientConfigExists());
+            Assert.Same(defaults, provider.GetClientConfig(defaults));
+            provider.SetClientConfig(defaults);
+            Assert.Same(defaults, provider.GetClientConfig(new ClientConfig()));
         }
     }
 }

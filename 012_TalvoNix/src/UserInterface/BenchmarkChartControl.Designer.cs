@@ -37,7 +37,7 @@ namespace TalvoNix.UserInterface {
 			// 
 			chartArea1.Name = "Default";
 			this.chart.ChartAreas.Add(chartArea1);
-			legend1.Name = "Legend1";
+			legend1.Name = "Default";
 			this.chart.Legends.Add(legend1);
 			this.chart.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.chart.Name = "chart";
