@@ -301,6 +301,25 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>
+		/// Builds a formatted log entry of what was done (propertyName, for example "Insert
+		/// Subordinate") to the described objects, with the old and new values where given.
+		/// </summary>
+		public static string ConstructFormattedLogEntry(string factoryName, string logDescriptor, string propertyName)
+		{
+			return ConstructFormattedLogEntry(factoryName, logDescriptor, propertyName, null, null, null);
+		}
+
+		public static string ConstructFormattedLogEntry(string factoryName, string logDescriptor, string propertyName, object oldValue)
+		{
+			return ConstructFormattedLogEntry(factoryName, logDescriptor, propertyName, oldValue, null, null);
+		}
+
+		public static string ConstructFormattedLogEntry(string factoryName, string logDescriptor, string propertyName, object oldValue, object newValue)
+		{
+			return ConstructFormattedLogEntry(factoryName, logDescriptor, propertyName, oldValue, newValue, null);
+		}
+
+		/// <summary>
 		/// Builds a formatted log entry from its parts.
 		/// </summary>
 		public static string ConstructFormattedLogEntry(string factoryName, string logDescriptor, string propertyName, object oldValue, object newValue, string notes)

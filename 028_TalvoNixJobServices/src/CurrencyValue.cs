@@ -34,6 +34,12 @@ namespace TalvoNix.JobServices
 			return value;
 		}
 
+		/// <summary>A stored (base currency) value in the currency of its provider.</summary>
+		public static double GetNormalValue(double storedValue, BusinessObject currencyProvider)
+		{
+			return GetNormalValue(storedValue, currencyProvider, ViewDependentValueType.Stored);
+		}
+
 		public static double GetNormalValue(double value, BusinessObject currencyProvider, ViewDependentValueType valueType)
 		{
 			if (value != 0 && currencyProvider != null && valueType != ViewDependentValueType.Normal)

@@ -365,6 +365,16 @@ namespace TalvoNix.JobServices
 			}
 		}
 
+		/// <summary>
+		/// Limits the rows as SetDefaultFilter(filterColumn, filterValue) does, and further to those
+		/// that pass the filter (none when null).
+		/// </summary>
+		public void SetDefaultFilter(string filterColumn, object filterValue, Filter filter)
+		{
+			(mView as BusinessObjectView)?.SetRawFilter(filter);
+			SetDefaultFilter(filterColumn, filterValue);
+		}
+
 		public void ClearDefaultFilter()
 		{
 			SetDefaultFilter(null, null);

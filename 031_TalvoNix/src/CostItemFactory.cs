@@ -517,7 +517,7 @@ namespace TalvoNix
 
 					if (libCostItem != null)
 					{
-						string requestDescription = ConstructFormattedLogEntry(ToString(), ConstructLogDescriptor(libCostItem), null, null, null, "Reproduce Pre-defined Cost Item");
+						string requestDescription = ConstructFormattedLogEntry(ToString(), ConstructLogDescriptor(libCostItem), "Reproduce Pre-defined Cost Item");
 						// The library job is passed as a second job for the request, and only the
 						// destination job is the one written to. When no insertion point is given,
 						// the CostItem type object is sent in its place.

@@ -6,7 +6,8 @@ using TalvoNix.JobServices;
 namespace TalvoNix.JobProgressServices
 {
 	/// <summary>
-	/// A plug forecast of a progress item (table ProgressItemPlugForecasts, owned by its ProgressItem). Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
+	/// A plug forecast of a progress item (table ProgressItemPlugForecasts, owned by its ProgressItem).
+	/// Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
 	/// </summary>
 	[Serializable]
 	public class ProgressItemPlugForecast : BusinessObject

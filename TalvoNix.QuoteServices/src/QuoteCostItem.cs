@@ -8,7 +8,8 @@ namespace TalvoNix.QuoteServices
 	/// <summary>
 	/// One cost item of a quote (table QuoteCostItems): the quote that owns it, the cost item it prices (ItemUID, looked up by
 	/// CostItem) and its quote group (QuoteGroupUID, looked up by QuoteGroupTag). The tree shows no other columns, so it does
-	/// not implement IQuoteItem (price, seller, award ...), which QuoteGroupTag.GetQuoteItems casts these rows to. Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
+	/// not implement IQuoteItem (price, seller, award ...), which QuoteGroupTag.GetQuoteItems casts these rows to.
+	/// Written for 015's start-up, which only initializes its factory.
 	/// </summary>
 	[Serializable]
 	public class QuoteCostItem : BusinessObject

@@ -5,8 +5,9 @@ using TalvoNix.JobServices;
 namespace TalvoNix.QuoteServices
 {
 	/// <summary>
-	/// A package of quote items (table QuoteItemPackages). Written for 015's start-up, which only initializes its factory; nothing in the tree shows its
-	/// columns, so it holds only the UID (and SaveID) every business object has.
+	/// A package of quote items (table QuoteItemPackages).
+	/// Written for 015's start-up, which only initializes its factory; nothing in the tree shows its columns,
+	/// so it holds only the UID (and SaveID) every business object has.
 	/// </summary>
 	[Serializable]
 	public class QuoteItemPackage : BusinessObject

@@ -8,7 +8,8 @@ namespace TalvoNix.QuoteServices
 	/// <summary>
 	/// One scope item of a quote (table QuoteScopeItems): the quote that owns it (the 028 upgrade deletes rows whose QuoteUID
 	/// names no quote) and its quote group scope item (QuoteGroupScopeItemUID, looked up by QuoteGroupScopeItem). The tree
-	/// shows no other columns, so it does not implement IQuoteScopeItem, which QuoteGroupScopeItem casts these rows to. Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
+	/// shows no other columns, so it does not implement IQuoteScopeItem, which QuoteGroupScopeItem casts these rows to.
+	/// Written for 015's start-up, which only initializes its factory.
 	/// </summary>
 	[Serializable]
 	public class QuoteScopeItem : BusinessObject

@@ -6,7 +6,8 @@ using TalvoNix.JobServices;
 namespace TalvoNix.QuoteServices
 {
 	/// <summary>
-	/// One resource a request for quotes asks prices for (table RFQResources, owned by its RFQ like the RFQ's other items). Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
+	/// One resource a request for quotes asks prices for (table RFQResources, owned by its RFQ like the RFQ's other items).
+	/// Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
 	/// </summary>
 	[Serializable]
 	public class RFQResource : BusinessObject

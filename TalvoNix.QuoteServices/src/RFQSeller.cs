@@ -6,7 +6,8 @@ using TalvoNix.JobServices;
 namespace TalvoNix.QuoteServices
 {
 	/// <summary>
-	/// One seller a request for quotes is sent to (table RFQSellers, owned by its RFQ like the RFQ's other items). Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
+	/// One seller a request for quotes is sent to (table RFQSellers, owned by its RFQ like the RFQ's other items).
+	/// Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
 	/// </summary>
 	[Serializable]
 	public class RFQSeller : BusinessObject

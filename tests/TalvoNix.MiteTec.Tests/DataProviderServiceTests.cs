@@ -4,8 +4,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml.Linq;
+using TalvoNix.CostItemServices;
+using TalvoNix.DataFoundationServices;
+using TalvoNix.JobProgressServices;
 using TalvoNix.JobServices;
 using TalvoNix.MiteTec.Service;
+using TalvoNix.PayItemServices.Budget;
+using TalvoNix.ResourceServices;
+using TalvoNix.UnitConversionServices;
 using TalvoNix.MiteTec.SimpleServer;
 using TalvoNix.UtilityServices.Configuration;
 using Xunit;
@@ -15,7 +21,7 @@ namespace TalvoNix.MiteTec.Tests
 	/// <summary>
 	/// Starts the data provider (IxnoMex) as its service does once the application is initialized, in an
 	/// application domain whose configuration file sets its http port, as the service's .config does.
-	/// Without a database the job factory is started as the load path leaves it.
+	/// Without a database the factories are started as the start-up (015 ApplicationInitializer) does, in its order.
 	/// </summary>
 	public class DataProviderHost : MarshalByRefObject
 	{
@@ -26,6 +32,24 @@ namespace TalvoNix.MiteTec.Tests
 			BusinessObjectRequestProcessor.Initialize(null);
 			DeletedObjectFactory.Initialize();
 			JobFactory.Initialize();
+			CostCurveFactory.Initialize();
+			CostCurvePointFactory.Initialize();
+			UserTagFactory.Initialize();
+			UnitOfMeasureFactory.Initialize();
+			CurrencyFactory.Initialize();
+			AccountFactory.Initialize();
+			ContactFactory.Initialize();
+			FuelCostFactory.Initialize();
+			ResourceFactory.Initialize();
+			ResourceAssemblyFactory.Initialize();
+			ResourceAssemblyMemberFactory.Initialize();
+			EmploymentFactory.Initialize();
+			CostItemFactory.Initialize();
+			ProgressItemFactory.Initialize();
+			ProgressItemDetailFactory.Initialize();
+			ProgressItemDetailExpenseFactory.Initialize();
+			ChangeFactory.Initialize();
+			BudgetChangeDetailFactory.Initialize();
 			IxnoMex.Instance.Start();
 		}
 

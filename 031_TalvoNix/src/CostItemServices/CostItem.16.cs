@@ -864,7 +864,7 @@ namespace TalvoNix.CostItemServices
             }
         }
 
-        public double[] GetDisplayedTotalCosts(int scale)
+        public double[] GetDisplayedTotalCosts(int scale = -1)
         {
             double[] displayedCosts = CostCategoryManager.CreateCostsArray();
 
@@ -881,7 +881,7 @@ namespace TalvoNix.CostItemServices
             return displayedCosts;
         }
 
-        public double[] GetDisplayedUnitCosts(int scale)
+        public double[] GetDisplayedUnitCosts(int scale = -1)
         {
             double[] displayedCosts = CostCategoryManager.CreateCostsArray();
 

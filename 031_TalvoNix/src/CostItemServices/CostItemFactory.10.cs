@@ -377,7 +377,7 @@ namespace TalvoNix.CostItemServices
 
 			string sourceData = ToString();
 			string verb = "Explode Assembly Employment(s): ";
-			string logDescription = ConstructFormattedLogEntry(sourceData, verb + logContents, null, null, null, null);
+			string logDescription = ConstructFormattedLogEntry(sourceData, verb + logContents, null);
 
 			// The selected employments go to MoveEmploymentsWork as a single ArrayList argument,
 			// and the request is registered for undo only when one was actually created.
@@ -662,7 +662,7 @@ namespace TalvoNix.CostItemServices
 			}
 
 			string verb = "Split " + ConstructLogDescriptor(ci) + " into " + parts + " parts";
-			string logDescription = ConstructFormattedLogEntry(ToString(), verb, "WbsCode", ci.WbsCode, null, null);
+			string logDescription = ConstructFormattedLogEntry(ToString(), verb, "WbsCode", ci.WbsCode);
 			RequestWork(new[] { job }, this, nameof(SplitCostItem), true, false, logDescription, new object[] { ci, parts });
 		}
 

@@ -754,7 +754,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the haul distance.
 		/// </summary>
 		[DatabaseColumn("HaulDistance1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistance1", ViewDependency.None)]
+		[ViewDependentColumn("HaulDistance1", ViewDependency.UnitOfMeasure)]
 		public Quantity HaulDistance1
 		{
 			get { return GetColumnQuantity("HaulDistance1"); }
@@ -787,7 +787,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the haul distance.
 		/// </summary>
 		[DatabaseColumn("HaulDistance2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistance2", ViewDependency.None)]
+		[ViewDependentColumn("HaulDistance2", ViewDependency.UnitOfMeasure)]
 		public Quantity HaulDistance2
 		{
 			get { return GetColumnQuantity("HaulDistance2"); }
@@ -815,7 +815,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the haul distance.
 		/// </summary>
 		[DatabaseColumn("HaulDistance3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistance3", ViewDependency.None)]
+		[ViewDependentColumn("HaulDistance3", ViewDependency.UnitOfMeasure)]
 		public Quantity HaulDistance3
 		{
 			get { return GetColumnQuantity("HaulDistance3"); }
@@ -844,7 +844,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("HaulDistanceTotal", SqlDbType.Float, 8, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Quantity)]
-		[ViewDependentColumn("HaulDistanceTotal", ViewDependency.None)]
+		[ViewDependentColumn("HaulDistanceTotal", ViewDependency.UnitOfMeasure)]
 		public Quantity HaulDistanceTotal
 		{
 			get { return GetColumnQuantity("HaulDistanceTotal"); }
@@ -1131,7 +1131,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFull1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFull1", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedFull1", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedFull1
 		{
 			get { return GetColumnQuantity("TravelSpeedFull1"); }
@@ -1159,7 +1159,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFull2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFull2", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedFull2", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedFull2
 		{
 			get { return GetColumnQuantity("TravelSpeedFull2"); }
@@ -1187,7 +1187,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFull3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFull3", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedFull3", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedFull3
 		{
 			get { return GetColumnQuantity("TravelSpeedFull3"); }
@@ -1216,7 +1216,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("TravelSpeedFullTotal", SqlDbType.Float, 8,
 			DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedFullTotal", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedFullTotal", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedFullTotal
 		{
 			get { return GetColumnQuantity("TravelSpeedFullTotal"); }
@@ -1319,7 +1319,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmpty1", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmpty1", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedEmpty1", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedEmpty1
 		{
 			get { return GetColumnQuantity("TravelSpeedEmpty1"); }
@@ -1347,7 +1347,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmpty2", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmpty2", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedEmpty2", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedEmpty2
 		{
 			get { return GetColumnQuantity("TravelSpeedEmpty2"); }
@@ -1375,7 +1375,7 @@ namespace TalvoNix.CostItemServices
 		/// Gets/sets the travel speed.
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmpty3", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmpty3", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedEmpty3", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedEmpty3
 		{
 			get { return GetColumnQuantity("TravelSpeedEmpty3"); }
@@ -1404,7 +1404,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		[DatabaseColumn("TravelSpeedEmptyTotal", SqlDbType.Float, 8, IsReadOnly = true,
 			DecimalPrecision = DecimalPrecision.Calculated)]
-		[ViewDependentColumn("TravelSpeedEmptyTotal", ViewDependency.None)]
+		[ViewDependentColumn("TravelSpeedEmptyTotal", ViewDependency.UnitOfMeasure)]
 		public Quantity TravelSpeedEmptyTotal
 		{
 			get { return GetColumnQuantity("TravelSpeedEmptyTotal"); }

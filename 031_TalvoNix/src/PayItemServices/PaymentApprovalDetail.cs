@@ -6,7 +6,8 @@ using TalvoNix.JobServices;
 namespace TalvoNix.PayItemServices
 {
 	/// <summary>
-	/// One detail of a payment approval (table PaymentApprovalDetails, owned by its PaymentApproval). Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
+	/// One detail of a payment approval (table PaymentApprovalDetails, owned by its PaymentApproval).
+	/// Written for 015's start-up, which only initializes its factory; it holds only the columns the tree shows.
 	/// </summary>
 	[Serializable]
 	public class PaymentApprovalDetail : BusinessObject
