@@ -35,12 +35,12 @@ namespace TalvoNix.JobServices
 		}
 
 		/// <summary>A stored (base currency) value in the currency of its provider.</summary>
-		public static double GetNormalValue(double storedValue, BusinessObject currencyProvider)
+		public static double GetNormalValue(this double storedValue, BusinessObject currencyProvider)
 		{
 			return GetNormalValue(storedValue, currencyProvider, ViewDependentValueType.Stored);
 		}
 
-		public static double GetNormalValue(double value, BusinessObject currencyProvider, ViewDependentValueType valueType)
+		public static double GetNormalValue(this double value, BusinessObject currencyProvider, ViewDependentValueType valueType)
 		{
 			if (value != 0 && currencyProvider != null && valueType != ViewDependentValueType.Normal)
 			{
@@ -49,6 +49,9 @@ namespace TalvoNix.JobServices
 			}
 			return value;
 		}
+
+		/// <summary>A stored value in normal units of measure (Quantity.GetNormalValue).</summary>
+		public static double GetNormalValue(this double storedValue, BusinessObject umProvider, bool isUnitValue) { return Quantity.GetNormalValue(storedValue, umProvider, isUnitValue, ViewDependentValueType.Stored); }
 
 		public static double GetDisplayValue(double value, BusinessObject currencyProvider, ViewDependentValueType valueType)
 		{

@@ -107,6 +107,39 @@ namespace TalvoNix.JobServices
 			return fieldName != null && mSummaryInfos.TryGetValue(fieldName, out info) ? info : null;
 		}
 
+		/// <summary>
+		/// One step of a custom summary whose rows are summed through the summary object the
+		/// getter gives for each row (its value for the column as it reports it for summaries);
+		/// a row with no object, or whose value is not ready, adds nothing.
+		/// </summary>
+		public static void Calculate(GridViewEx view, Func<GridViewEx, GridViewEx.CustomSummaryValueEventArgs, ICustomSummaryObject> getSummaryObject, GridViewEx.CustomSummaryValueEventArgs e)
+		{
+			GridColumn column = e.Column;
+			if (column == null)
+				return;
+
+			switch (e.SummaryProcess)
+			{
+				case CustomSummaryProcess.Start:
+					e.TotalValue = 0.0;
+					break;
+				case CustomSummaryProcess.Calculate:
+					ICustomSummaryObject summaryObject = getSummaryObject(view, e);
+					if (summaryObject == null)
+						break;
+					ColumnInfo info = summaryObject.Factory?.GetColumnInfo(column.FieldName) ?? new ColumnInfo { mColumnName = column.FieldName };
+					if (!summaryObject.IsReadyForCustomSummary(column.FieldName, info.mIsUnitOfMeasureDependentColumn, false))
+						break;
+					object value = summaryObject.GetPropertyValueForCustomSummary(info, false);
+					if (value != null && !(value is DBNull))
+						e.TotalValue = Convert.ToDouble(e.TotalValue ?? 0.0) + (value is Quantity ? ((Quantity)value).DisplayValue : Convert.ToDouble(value));
+					break;
+				case CustomSummaryProcess.Finalize:
+					e.TotalValueReady = true;
+					break;
+			}
+		}
+
 		/// <summary>One step of a custom summary: start, add the row's value, or give the total.</summary>
 		public void Calculate(GridViewEx view, GridViewEx.CustomSummaryValueEventArgs e)
 		{

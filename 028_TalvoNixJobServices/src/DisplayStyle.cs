@@ -60,5 +60,11 @@ namespace TalvoNix.JobServices
 		NoChange = 0x0000008000000000,
 		FilterListByPresence = 0x0000010000000000,
 		OnlyRecord = 0x0000020000000000,
+		Editable = 0x0000040000000000,
+		BackColor = 0x0000080000000000,
+		CostItemDelta = 0x0000100000000000,
+		IsSuspendedByUser = 0x0000200000000000,
+		Checked = 0x0000400000000000,
+		Colored = 0x0000800000000000,
 	}
 }

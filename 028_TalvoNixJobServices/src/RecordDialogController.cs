@@ -1754,7 +1754,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		/// <param name="refreshCurrencySymbol">if set to <c>true</c> [refresh currency symbol].</param>
 		/// <param name="propertyNames">The names of the properties to update. If null, all controls are updated.</param>
-        public void UpdateControls(bool refreshCurrencySymbol, string[] propertyNames)
+        public void UpdateControls(bool refreshCurrencySymbol, params string[] propertyNames)
         {
             if (this.IsHDDisposed == false)
             {
@@ -1794,7 +1794,7 @@ namespace TalvoNix.JobServices
         /// Updates the control GUI.
         /// </summary>
         /// <param name="propertyNames">The property name.</param>
-        public void UpdateControlGUI(string[] propertyNames)
+        public void UpdateControlGUI(params string[] propertyNames)
         {
             this.UpdateControlGUI(false, propertyNames);
         }

@@ -73,6 +73,8 @@ namespace TalvoNix.DataFoundationServices
 			get { return ParentDetail; }
 		}
 
+		public bool IsVisible { get; set; } = true;
+
 		/// <summary>Sorts each detail after its parent; codes compare part by part with the WBS's separator.</summary>
 		[DatabaseColumn("HiddenSort", SqlDbType.NVarChar, 1000, IsDatabaseColumn = false)]
 		public string HiddenSort

@@ -29,6 +29,7 @@ namespace TalvoNix.JobServices.Windows.Tests
 			public bool IsDeleted => false;
 			public string HiddenSort => Code;
 			public ICollapsibleItem ParentCollapsibleItem => Parent;
+			public bool IsVisible { get; set; } = true;
 		}
 
 		[Fact]

@@ -16,5 +16,6 @@ namespace TalvoNix.JobServices.GUI
         bool IsDeleted { get; }
         string HiddenSort { get; }
         ICollapsibleItem ParentCollapsibleItem { get; }
+        bool IsVisible { get; set; }
     }
 }

@@ -1838,6 +1838,8 @@ namespace TalvoNix.CostItemServices
 			get { return Parent as ICollapsibleItem; }
 		}
 
+		public bool IsVisible { get; set; } = true;
+
 		public ArrayList Children
 		{
 			get

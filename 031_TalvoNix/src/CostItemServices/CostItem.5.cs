@@ -78,6 +78,8 @@ namespace TalvoNix.CostItemServices
 			get { return this.ParentCostItem; }
 		}
 
+		public bool IsVisible { get; set; } = true;
+
 		public override BusinessObject Parent
 		{
 			get

@@ -3803,6 +3803,8 @@ namespace TalvoNix.PayItemServices
             get { return Parent as ICollapsibleItem; }
         }
 
+        public bool IsVisible { get; set; } = true;
+
         public PayItem ParentPayItem
         {
             get { return Parent as PayItem; }

@@ -42,7 +42,7 @@ namespace TalvoNix.CostItemServices.GUI
             // handle each of the objects, but there should only be one anyways
             foreach (AccountUtilization accountUtilization in e.SelectedObjects)
             {
-                AccountCostItemUtilizationFactoryConsumer.OpenJobTrackingRecord(e.Job, accountUtilization.Account);
+                AccountCostItemUtilizationFactoryConsumer.OpenJobTrackingRecord(e.Job, (ITrackable)accountUtilization.Account);
             }
         }
     }

@@ -105,7 +105,7 @@ namespace TalvoNix.CostItemServices.GUI
                             gridDetails,
                             recordObjects,
                             false,
-                            AddOnFactory.Fields.CostItemUID,
+                            TaxAddOn.COL_CostItemUID,
                             CostItem.UID);
                         mDialogController.UndoController.AddChildController(mAddOnsRegisterController);
                     }

@@ -186,7 +186,7 @@ namespace TalvoNix.CostItemServices.GUI
                 Filter filter = new Filter();
                 // The raw filter is applied in the view, and the per-row rules in
                 // HandleAllocationViewFilterFit are applied on top of it.
-                filter.AddCondition(BusinessObject.ColumnNames.PredefinedID, Condition.OperatorType.BLANK, Condition.BooleanType.AND, 0);
+                filter.AddCondition(CostItem.ColumnNames.PredefinedID, Condition.OperatorType.BLANK, Condition.BooleanType.AND, 0);
                 filter.AddCondition(CostItem.ColumnNames.IsAllocated, Condition.OperatorType.BLANK, Condition.BooleanType.AND, false);
                 mAllocationRegisterController.View.SetRawFilter(filter);
 

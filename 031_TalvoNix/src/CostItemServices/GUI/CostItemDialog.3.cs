@@ -238,7 +238,7 @@ namespace TalvoNix.CostItemServices.GUI
          double cost = CostItem.TotalCost - MergeSourceCostItem.TotalCost;
          string costString = DecimalPrecisionController.FormatValue( DecimalPrecision.CostSummary, FieldFormat.Currency,
             CostItem.DisplayedCurrency, CostItem.GetDisplayedTotalCostValue( cost ) );
-         DisplayStyle ds = ( cost < 0 ) ? DisplayStyle.Lesser : DisplayStyle.Normal;
+         DisplayStyle ds = ( cost < 0 ) ? DisplayStyle.Negative : DisplayStyle.Normal;
          Variation.SetControlStyle( mPreviewItemControl.lblDifferenceCost, false, ds );
          mPreviewItemControl.lblDifferenceCost.Text = costString;
       }
@@ -611,7 +611,7 @@ namespace TalvoNix.CostItemServices.GUI
                resourceEmployment.PeriodQuantityOptionID = resourcePeriodValues.QuantityOption;
                // Null quantity or work hours leave the employment's existing value unchanged.
                if ( resourcePeriodValues.Quantity != null )
-                  resourceEmployment.Quantity = new Quantity( resourceEmployment, resourcePeriodValues.Quantity.Value );
+                  resourceEmployment.Quantity = new Quantity( resourceEmployment, resourcePeriodValues.Quantity.Value, ViewDependentValueType.Normal );
                if ( resourcePeriodValues.WorkHours != null )
                   resourceEmployment.ActualWorkHours = resourcePeriodValues.WorkHours.Value;
 

@@ -300,7 +300,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // The work is queued by method name, so SetEmploymentCostsWork must keep this name
                 // and a parameter list matching the trailing arguments: job, employments, scale,
                 // category index, value.
-                BusinessObjectFactory.RequestWork(mDialogController.JobArray, GetType(), nameof(SetEmploymentCostsWork), false, false, taskName, mJob, employments, scale, categoryIndex, val);
+                BusinessObjectFactory.RequestWork(mDialogController.JobArray, GetType(), nameof(SetEmploymentCostsWork), false, false, taskName, new object[] { mJob, employments, scale, categoryIndex, val });
             }
             else
             {
@@ -312,7 +312,7 @@ namespace TalvoNix.CostItemServices.GUI
                     var taskName = GenerateEmploymentBillingRatesTaskName(args.ColumnName, employments, driver, scale, args.NewCost);
                     // The arguments must match SetEmploymentBillingRatesWork's parameters in
                     // order: job, employments, scale, driver, value.
-                    BusinessObjectFactory.RequestWork(mDialogController.JobArray, GetType(), nameof(SetEmploymentBillingRatesWork), false, false, taskName, mJob, employments, scale, driver, args.NewCost);
+                    BusinessObjectFactory.RequestWork(mDialogController.JobArray, GetType(), nameof(SetEmploymentBillingRatesWork), false, false, taskName, new object[] { mJob, employments, scale, driver, args.NewCost });
                 }
             }
 
@@ -348,15 +348,15 @@ namespace TalvoNix.CostItemServices.GUI
             // Any driver not handled here reports an old value of 0.
             if (driver == BillingInfoDrivers.Rate)
             {
-                val = emp.GetBillingRate(scale).Value.GetNormalValue(emp, ViewDependentValueType.DisplayedViewType);
+                val = emp.GetBillingRate(scale).Value.GetNormalValue(emp, ViewDependentValueType.Display);
             }
             else if (driver == BillingInfoDrivers.MarkupPercent)
             {
                 val = emp.GetBillingRateMarkupPercent(scale);
             }
-            else if (driver == BillingInfoDrivers.MarkupValue)
+            else if (driver == BillingInfoDrivers.MarkupAmount)
             {
-                val = emp.GetBillingRateMarkup(scale).Value.GetNormalValue(emp, ViewDependentValueType.DisplayedViewType);
+                val = emp.GetBillingRateMarkup(scale).Value.GetNormalValue(emp, ViewDependentValueType.Display);
             }
 
             return val;
@@ -430,7 +430,7 @@ namespace TalvoNix.CostItemServices.GUI
 
         private double GetOldEmploymentCost(Employment employment, int scale, int categoryIndex)
         {
-            return employment.GetUnitCost(scale, categoryIndex).Value.GetNormalValue(employment, ViewDependentValueType.DisplayedViewType);
+            return employment.GetUnitCost(scale, categoryIndex).Value.GetNormalValue(employment, ViewDependentValueType.Display);
         }
 
         private void RefreshResourceCosts()
@@ -630,7 +630,7 @@ namespace TalvoNix.CostItemServices.GUI
 
                 if (mIsMergePreview)
                 {
-                    foreach (var obj in e.DeletedArgsList)
+                    foreach (BusinessObjectDeletedEventArgs obj in e.DeletedArgsList)
                     {
                         // Deleting the merge source ends the preview, so the dialog closes.
                         if (obj.DeletedObject is CostItem deletedCostItem &&
@@ -806,7 +806,7 @@ namespace TalvoNix.CostItemServices.GUI
                     {
                         // One deleted employment of the current item is enough to clear the
                         // selection, so the loop stops at the first match.
-                        if (((Employment)args.DeletedArgsList[i].DeletedObject).CostItem == CostItem)
+                        if (((Employment)((BusinessObjectDeletedEventArgs)args.DeletedArgsList[i]).DeletedObject).CostItem == CostItem)
                         {
                             //BID-79243 - need to clear selection
                             HandleEmploymentSelectionChanged(null, null);

@@ -453,7 +453,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             // Inactive billing drivers are ignored, so no work is queued and the record is not
             // marked dirty.
-            if (driver != BillingInfoDrivers.Inactive)
+            if (driver != BillingInfoDrivers.None)
             {
                 ArrayList list = CostItems;
                 var taskName = GeneratePlugBillingRateTaskName(fieldName, list, driver, value);
@@ -475,7 +475,7 @@ namespace TalvoNix.CostItemServices.GUI
                 }
                 else
                 {
-                    UnitQuantity rate = driver == BillingInfoDrivers.Markup
+                    UnitQuantity rate = driver == BillingInfoDrivers.MarkupAmount
                         ? costItem.CostItemPlug.BillingRateMarkup
                         : costItem.CostItemPlug.BillingRate;
 

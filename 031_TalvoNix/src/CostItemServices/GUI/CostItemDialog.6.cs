@@ -474,9 +474,9 @@ namespace TalvoNix.CostItemServices.GUI {
 				}
 				// The billing rows have no CostCategory instance (null). UpdatePlug uses that null
 				// to handle them separately.
-				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Rate, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.BillingRate ), null );
-				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.RateMarkup, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.BillingRateMarkup ), null );
-				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Tax, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.Tax ), null );
+				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Rate, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.Rate ), null );
+				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.RateMarkup, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.MarkupAmount ), null );
+				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Tax, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.MarkupPercent ), null );
 
 				mPlugTable.EndLoadData();
 				#endregion

@@ -564,8 +564,8 @@ namespace TalvoNix.CostItemServices.GUI
                     true,
                     false,
                     "Shift / Rate Calculator on Cost Item " + CostItem.ReadableWbsCode,
-                    CostItem
-                    , originalValues);
+                    new object[] { CostItem
+                    , originalValues });
 
                 mDialogController.UndoController.Push(request);
 

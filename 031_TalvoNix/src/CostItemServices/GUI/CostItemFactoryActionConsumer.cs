@@ -668,12 +668,12 @@ namespace TalvoNix.CostItemServices.GUI
 
 				if (resetSuspended.Any())
 				{
-					mFactory.ProcessDataColumnEvent(new ArrayList(resetSuspended.ToArray()), "IsSuspendedByUser", true, InputSource.Client, out processed);
+					mFactory.ProcessDataColumnEvent(new ArrayList(resetSuspended.ToArray()), "IsSuspendedByUser", true, InputSource.Normal, out processed);
 				}
 
 				if (setSuspended.Any())
 				{
-					mFactory.ProcessDataColumnEvent(new ArrayList(setSuspended.ToArray()), "IsSuspendedByUser", false, InputSource.Client, out processed);
+					mFactory.ProcessDataColumnEvent(new ArrayList(setSuspended.ToArray()), "IsSuspendedByUser", false, InputSource.Normal, out processed);
 				}
 			}
 		}
@@ -685,7 +685,7 @@ namespace TalvoNix.CostItemServices.GUI
 
 			if (item != null)
 			{
-				CostItem insertedCostItem = (CostItem)BusinessObjectFactory.RequestWork(e.JobArray, mCostItemFactory, "InsertCostItem", true, false, "Insert Cost Item", item);
+				CostItem insertedCostItem = (CostItem)BusinessObjectFactory.RequestWork(e.JobArray, mCostItemFactory, "InsertCostItem", true, false, "Insert Cost Item", new object[] { item });
 				if (insertedCostItem != null)
 				{
 					// An item inserted from a pay item dialog gets the pay item of the item it was
@@ -694,7 +694,7 @@ namespace TalvoNix.CostItemServices.GUI
 					{
 						// Pay item "locking" linking
 						bool success;
-						insertedCostItem.Factory.ProcessDataColumnEvent(insertedCostItem, "PayItemUID", item.PayItemUID, InputSource.Client, out success);
+						insertedCostItem.Factory.ProcessDataColumnEvent(insertedCostItem, "PayItemUID", item.PayItemUID, InputSource.Normal, out success);
 					}
 
 					ArrayList selectedObjects = new ArrayList();
@@ -784,7 +784,7 @@ namespace TalvoNix.CostItemServices.GUI
 
 			bool explodeResourceAssemblies = false;
 
-			var affected = CostItemFactory.GetFactory().GetAllChildCostItems(merging).Cast<CostItem>().ToList();
+			var affected = CostItemFactory.GetFactory().GetAllChildCostItems(merging, true, false).Cast<CostItem>().ToList();
 
 			// The explode prompt only applies when every affected item has a detail cost source
 			// and an assembly sits below it. A stored user response skips the prompt.
@@ -919,7 +919,7 @@ namespace TalvoNix.CostItemServices.GUI
 				string description = BusinessObjectFactory.ConstructFormattedLogEntry(mCostItemFactory.ToString(),
 																						logDescriptor.ToString(),
 																						"Insert Subordinate");
-				var createdCostItems = (ArrayList)BusinessObjectFactory.RequestWork(e.JobArray, mCostItemFactory, "CreateSubordinates", true, false, description, e.SelectedObjects);
+				var createdCostItems = (ArrayList)BusinessObjectFactory.RequestWork(e.JobArray, mCostItemFactory, "CreateSubordinates", true, false, description, new object[] { e.SelectedObjects });
 
 				if (createdCostItems != null && createdCostItems.Count > 0)
 				{
@@ -1224,7 +1224,7 @@ namespace TalvoNix.CostItemServices.GUI
 					true,
 					true))
 				{
-					BusinessObjectFactory.RequestWork(e.JobArray, typeof(CostItemFactoryActionConsumer), "UnassignCostItems", true, false, "Unassign Cost Items", e.Job, e.SelectedObjects);
+					BusinessObjectFactory.RequestWork(e.JobArray, typeof(CostItemFactoryActionConsumer), "UnassignCostItems", true, false, "Unassign Cost Items", new object[] { e.Job, e.SelectedObjects });
 				}
 			}
 		}
@@ -1296,7 +1296,7 @@ namespace TalvoNix.CostItemServices.GUI
 																									(newResource == null ? "" : newResource.Code));
 
 								BusinessObjectFactory.RequestWork(new Job[] { job }, CostItemFactory.GetFactory(), "SwapResourceEmployment",
-									true, false, work, originalResource, newResource, replaceDelta, applyDefaults, true, false, foundEmployments, (object)assembly ?? typeof(CostItemAssembly));
+									true, false, work, new object[] { originalResource, newResource, replaceDelta, applyDefaults, true, false, foundEmployments, (object)assembly ?? typeof(CostItemAssembly) });
 							}
 						}
 					}
@@ -1366,8 +1366,8 @@ namespace TalvoNix.CostItemServices.GUI
 																									newAssembly.Code);
 
 								BusinessObjectFactory.RequestWork(new Job[] { job }, CostItemFactory.GetFactory(), "SwapAssemblyEmployment",
-									true, false, work, originalAssembly, newAssembly, replaceDelta,
-									false, applyDefaults, foundEmployments, (object)assembly ?? typeof(CostItemAssembly));
+									true, false, work, new object[] { originalAssembly, newAssembly, replaceDelta,
+									false, applyDefaults, foundEmployments, (object)assembly ?? typeof(CostItemAssembly) });
 							}
 						}
 					}
@@ -1411,7 +1411,7 @@ namespace TalvoNix.CostItemServices.GUI
 																									originalResource.Code);
 
 								BusinessObjectFactory.RequestWork(new Job[] { job }, CostItemFactory.GetFactory(), "RemoveResourceEmployment", true, false, work, 
-									originalResource, replaceDelta, applyDefaults, false, foundEmployments, (object)assembly ?? typeof(CostItemAssembly));
+									new object[] { originalResource, replaceDelta, applyDefaults, false, foundEmployments, (object)assembly ?? typeof(CostItemAssembly) });
 							}
 						}
 					}
@@ -1454,7 +1454,7 @@ namespace TalvoNix.CostItemServices.GUI
 																									originalAssembly.Code);
 
 								BusinessObjectFactory.RequestWork(new Job[] { job }, CostItemFactory.GetFactory(), "RemoveAssemblyEmployment", true, false, work, 
-									originalAssembly, replaceDelta, false, foundEmployments, (object)assembly ?? typeof(CostItemAssembly));
+									new object[] { originalAssembly, replaceDelta, false, foundEmployments, (object)assembly ?? typeof(CostItemAssembly) });
 							}
 						}
 					}
@@ -1602,7 +1602,7 @@ namespace TalvoNix.CostItemServices.GUI
 
 					string subject = includeUnique ? "Update Assemblies including Unique" : "Update Assemblies";
 					string logDetails = BusinessObjectFactory.ConstructFormattedLogEntry(CostItemFactory.GetFactory().ToString(), affectedDescriptors, subject);
-					BusinessObjectFactory.RequestWork(new[] { e.Job }, mCostItemFactory, "UpdateAssemblyEmployments", true, false, logDetails, e.Job, new ArrayList(updatedEmployments), adjust);
+					BusinessObjectFactory.RequestWork(new[] { e.Job }, mCostItemFactory, "UpdateAssemblyEmployments", true, false, logDetails, new object[] { e.Job, new ArrayList(updatedEmployments), adjust });
 				}
 			}
 		}

@@ -891,13 +891,13 @@ using System.Drawing;
 			{
 				switch (this.CostItem.CostItemType)
 				{
-					case (int)TalvoNix.CostItemServices.CostItem.SystemCostItemTypeId.SubCostComponent:
+					case (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentDirectCost:
 						BubbleHelp.Show ("DependentCostItemDialogOpen", UIContent.DependentCostItemDialogCostAddOnBubbleHelpInstructions, this.gridDetails, true, true);
 						break;
-					case (int)TalvoNix.CostItemServices.CostItem.SystemCostItemTypeId.SubCostMHComponent:
+					case (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentManHours:
 						BubbleHelp.Show ("DependentCostItemDialogOpen", UIContent.DependentCostItemDialogManHourAddOnBubbleHelpInstructions, this.gridDetails, true, true);
 						break;
-					case (int)TalvoNix.CostItemServices.CostItem.SystemCostItemTypeId.SubCostEQComponent:
+					case (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentEquipHours:
 						BubbleHelp.Show ("DependentCostItemDialogOpen", UIContent.DependentCostItemDialogEquipHourAddOnBubbleHelpInstructions, this.gridDetails, true, true);
 						break;
 					default:
@@ -1227,10 +1227,10 @@ using System.Drawing;
 						double unpaid = addOnCost.GetTotalCost (args.Scale, index);
 						// The log shows old and new amounts in normalized currency, so both sides
 						// of the entry can be compared directly.
-						double unpaidNormalized = CurrencyValue.GetNormalValue (unpaid, this.CostItem, ViewDependentValueType.Unpaid);
-						double newCostNormalized = CurrencyValue.GetNormalValue (args.NewCost, this.CostItem, ViewDependentValueType.Paid);
+						double unpaidNormalized = CurrencyValue.GetNormalValue (unpaid, this.CostItem, ViewDependentValueType.Stored);
+						double newCostNormalized = CurrencyValue.GetNormalValue (args.NewCost, this.CostItem, ViewDependentValueType.Display);
 						// The new cost is in the displayed currency, so convert it to the stored value of its owner
-						double storedCost = CurrencyValue.GetStoredValue (args.NewCost, this.CostItem, ViewDependentValueType.Paid);
+						double storedCost = CurrencyValue.GetStoredValue (args.NewCost, this.CostItem, ViewDependentValueType.Display);
 						oldNewLog = BusinessObjectFactory.ConstructFormattedLogEntry ("CostItem", detail, category, unpaidNormalized, newCostNormalized, null, formatProvider, format);
 						doArgs = new object [] { this.mJob, addOnCost, false, args.Scale, index, storedCost };
 					}

@@ -24,15 +24,14 @@ namespace TalvoNix.CostItemServices.GUI
             if (costItems != null)
             {
                 setupControl.rbLayeredTable.Checked = costItems.Any(ci => ci.UsesLayeredTable);
-                setupControl.rbManHours.Checked = costItems.Any(ci => ci.CostItemType == TalvoNix.CostItemServices.CostItem.CostItemTypeEnum.MAN_HOURS);
-                setupControl.rbEquipHours.Checked = costItems.Any(ci => ci.CostItemType == TalvoNix.CostItemServices.CostItem.CostItemTypeEnum.EQUIP_HOURS);
+                setupControl.rbManHours.Checked = costItems.Any(ci => ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentManHours);
+                setupControl.rbEquipHours.Checked = costItems.Any(ci => ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentEquipHours);
                 setupControl.rbResourceUtilization.Checked = costItems.Any(ci => ci is UtilizationDependentCostItemBase);
                 // Breakdown types count here only when no layered table is used, so such an item
                 // checks the layered-table button instead.
-                setupControl.rbCostBreakdown.Checked = costItems.Any(ci => ((ci.CostItemType == TalvoNix.CostItemServices.CostItem.CostItemTypeEnum.UNION_BREAKDOWN
-                    || ci.CostItemType == TalvoNix.CostItemServices.CostItem.CostItemTypeEnum.ADDITIVE_COST_BREAKDOWN
-                    || ci.CostItemType == TalvoNix.CostItemServices.CostItem.CostItemTypeEnum.RATEED_QUANTITY_COST_BREAKDOWN
-                    || ci.CostItemType == TalvoNix.CostItemServices.CostItem.CostItemTypeEnum.CONTINGENCY_COST_BREAKDOWN)
+                setupControl.rbCostBreakdown.Checked = costItems.Any(ci => ((ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.Dependent
+                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentDirectCost
+                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentIndirectCost)
                     && !ci.UsesLayeredTable));
             }
         }

@@ -335,7 +335,7 @@ namespace TalvoNix.CostItemServices.GUI
                 {
                     // The concurrent haulers total becomes the quantity and the total duration
                     // becomes the cost item hours.
-                    resultingQty = new Quantity(emp, hc.ConcurrentHaulersTotal, ViewDependentValueType.Primary);
+                    resultingQty = new Quantity(emp, hc.ConcurrentHaulersTotal, ViewDependentValueType.Normal);
                     resultingHours = hc.TotalDurationTotal;
                 }
                 DialogManager.Instance.RefreshMainMdiWindow();

@@ -1687,7 +1687,7 @@ namespace TalvoNix.CostItemServices.GUI {
 					ShiftRateCalculatorFactory.GetFactory(),
 					"CreateShiftRateCalculator",
 					true,
-					new object[] { mJob, BusinessObjectFactory.NamePropertyValue, this.CostItem.UID });
+					new object[] { mJob, "", this.CostItem.UID });
 				calculators.Add(shiftRateCalc);
 				createdNewCalculator = true;
 			}
@@ -1722,7 +1722,7 @@ namespace TalvoNix.CostItemServices.GUI {
 
 				// The request returned by the work call is pushed onto the dialog's undo stack, so
 				// the calculator result can be undone as one step.
-				IRequest undoRequest = BusinessObjectFactory.RequestWork(new Job[] { mJob }, this.GetType(), "ApplyShiftRates", true, false, "Shift / Rate Calculator on Cost Item " + this.CostItem.WbsCode, new object[] { this.CostItem, newValues });
+				IRequest undoRequest = (IRequest)BusinessObjectFactory.RequestWork(new Job[] { mJob }, this.GetType(), "ApplyShiftRates", true, false, "Shift / Rate Calculator on Cost Item " + this.CostItem.WbsCode, new object[] { this.CostItem, newValues });
 				mDialogController.UndoController.Push(undoRequest);
 				mDialogController.UpdateControlGUI(new string[] { "DefaultWorkHours", "HoursPerShift", "DefaultPayHours", "ShiftsPerDay", "DaysPerPeriod", "DefaultScale1Composite", "DefaultScale2Composite", "DefaultScale3Composite" });
 			}

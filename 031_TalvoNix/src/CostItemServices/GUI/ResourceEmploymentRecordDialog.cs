@@ -277,7 +277,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // specific property differs.
                 if (e.BusinessObjects.Any(bo => bo.IsDelta && bo.GetFieldIsDelta(e.Binding.mPropertyInfo.Name)))
                 {
-                    e.Style = e.Style | DisplayStyle.DeltaEdit;
+                    e.Style = e.Style | DisplayStyle.CostItemDelta;
                 }
             }
         }
@@ -349,7 +349,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // wrap everything in a request so the changes are correctly tracked.
                     IRequest request = (IRequest)BusinessObjectFactory.RequestWork(
                         new Job[] { this.mJob }, this.GetType(), "ApplyShiftRates", true, false,
-                        "Shift / Rate Calculator on Cost Item " + costItem.ReadableWbsCode, costItem, newValues);
+                        "Shift / Rate Calculator on Cost Item " + costItem.ReadableWbsCode, new object[] { costItem, newValues });
 
                  mDialogController.UndoController.Push(request);
 
@@ -510,16 +510,16 @@ namespace TalvoNix.CostItemServices.GUI
                 // value still on the employment.
                 string taskName = GenerateEmploymentCostsTaskName(args.ColumnName, category, scale, newValue, false);                
                 BusinessObjectFactory.RequestWork(mDialogController.JobArray, this.GetType(),
-                    "SetEmploymentCostsWork", false, false, taskName, mJob, resourceEmployments, scale, category, newValue);
+                    "SetEmploymentCostsWork", false, false, taskName, new object[] { mJob, resourceEmployments, scale, category, newValue });
             }
             else
             {
                 BillingInfoDrivers driver = BillingRateUtil.GetDriver(args.ID);
-                if (driver != BillingInfoDrivers.Undefined)
+                if (driver != BillingInfoDrivers.None)
                 {
                     string taskName = GenerateEmploymentBillingRatesTaskName(args.ColumnName, resourceEmployments, driver, scale, (double)args.NewCost);
                     BusinessObjectFactory.RequestWork(mDialogController.JobArray, this.GetType(),
-                        "SetEmploymentBillingRatesWork", false, false, taskName, mJob, resourceEmployments, scale, driver, args.NewCost);
+                        "SetEmploymentBillingRatesWork", false, false, taskName, new object[] { mJob, resourceEmployments, scale, driver, args.NewCost });
                 }
             }
 
@@ -558,7 +558,7 @@ namespace TalvoNix.CostItemServices.GUI
             double oldValue = GetOldEmploymentBillingRateValue(employment, driver, scale);           
 
             IFormatProvider formatProvider;
-            string formatString = GetFormatString(employments, driver == BillingInfoDrivers.Percent, out formatProvider);
+            string formatString = GetFormatString(employments, driver == BillingInfoDrivers.MarkupPercent, out formatProvider);
 
             return GenerateFormattedTaskNameForOneCostItem(employment.CostItem, tabName, fieldName, BillingRateUtil.GetCaption(driver), 
                 value, oldValue, formatProvider, formatString);
@@ -569,15 +569,15 @@ namespace TalvoNix.CostItemServices.GUI
             double oldValue = 0;
             // Rates and markup amounts are currency values and are converted to normal values; the
             // markup percent is used as stored. Any other driver logs 0.
-            if(driver == BillingInfoDrivers.BillingRate)
+            if(driver == BillingInfoDrivers.Rate)
             {
                 oldValue = CurrencyValue.GetNormalValue(((Quantity)emp.GetBillingRate(scale)).Value, emp);
             }
-            else if (driver == BillingInfoDrivers.Percent)
+            else if (driver == BillingInfoDrivers.MarkupPercent)
             {
                 oldValue = emp.GetBillingRateMarkupPercent(scale);
             }
-            else if (driver == BillingInfoDrivers.Amount)
+            else if (driver == BillingInfoDrivers.MarkupAmount)
             {
                 oldValue = CurrencyValue.GetNormalValue(((Quantity)emp.GetBillingRateMarkup(scale)).Value, emp);
             }

@@ -66,7 +66,7 @@ namespace TalvoNix.CostItemServices.GUI
                 (delegate(Employment emp) { return (object)emp.EmploymentType; }),
         Condition.OperatorType.EQUAL, Employment.EmploymentTypes.ResourceEmployment);
       filter.AddCondition(StringLib.GetPropertyName
-                (delegate (Employment emp) { return emp.IsCBSItem; }),
+                (delegate (Employment emp) { return emp.CostItem.IsCBSItem; }),
         Condition.OperatorType.EQUAL, true);
       ((IBusinessObjectDataSource)mResourceEmploymentRegisterController.View).SetRawFilter(filter);
       ((IBusinessObjectDataSource)mResourceEmploymentRegisterController.View).ResetItems();
@@ -190,7 +190,7 @@ namespace TalvoNix.CostItemServices.GUI
       {
         // WBS code keeps its plain caption. Every other cost item column is prefixed with a header
         // line, so it reads apart from employment columns of the same name.
-        if (sourceColumnInfo.PropertyName == StringLib.GetPropertyName<Employment>(i => i.WbsCode))
+        if (sourceColumnInfo.PropertyName == StringLib.GetPropertyName<Employment>(i => i.CostItem.WbsCode))
         {
           column.Caption = sourceColumnInfo.mCaption;
         }
@@ -336,7 +336,7 @@ namespace TalvoNix.CostItemServices.GUI
     /// </summary>
     List<string> EmploymentColumnsToRemove = new List<string>()
       { 
-        StringLib.GetPropertyName<Employment>(x => x.Notes),
+        "Notes",
         StringLib.GetPropertyName<Employment>(x => x.SubjectUtilization),
         StringLib.GetPropertyName<Employment>(x => x.AddOnQuantity),
         StringLib.GetPropertyName<Employment>(x => x.QuantityRollUpDescription),

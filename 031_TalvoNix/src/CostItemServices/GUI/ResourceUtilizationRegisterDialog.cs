@@ -679,7 +679,7 @@ namespace TalvoNix.CostItemServices.GUI
 
         private DisplayStyle HandleCustomDisplayStyle(GridColumn column, object row)
         {
-            DisplayStyle result = DisplayStyle.Standard;
+            DisplayStyle result = DisplayStyle.Normal;
 
             if (row is DataRowView)
             {

@@ -390,7 +390,7 @@ namespace TalvoNix.CostItemServices.GUI {
                     displayStyle |= DisplayStyle.IsSuspendedByUser;
                 }
                 if(column.FieldName != ColumnNames.Include) {
-                    displayStyle |= DisplayStyle.ReadOnlyForce;
+                    displayStyle |= DisplayStyle.ReadOnly;
                 }
             }
             return displayStyle;

@@ -75,7 +75,7 @@ namespace TalvoNix.CostItemServices.GUI
             mUtilizedFilter = new Filter();
             // Only details marked as used, directly or through their children, are shown. The same
             // filter is reused for the tree data and as the grid's default filter.
-            mUtilizedFilter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.EQUAL, Condition.BooleanType.NotApplicable, true);
+            mUtilizedFilter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
             mCollapsibleGridController = new CollapsibleGridController(mJob, mWbsDetailRegisterController, WbsDetailFactory.GetFactory(), true, true);
 
             // The grid's hidden filter at this point is kept as mIsVisibleFilter.
@@ -180,23 +180,23 @@ namespace TalvoNix.CostItemServices.GUI
                 if (bo is WbsDetail && e.Column.FieldName == "Code")
                 {
                     style = bo.GetDisplayStyle(e.Column.FieldName);
-                    if (style.HasFlag(DisplayStyle.AlternativeLevel1))
+                    if (style.HasFlag(DisplayStyle.AccountLevel1))
                     {
                         e.Appearance.BackColor = Variation.ColorAL1;
                     }
-                    else if (style.HasFlag(DisplayStyle.AlternativeLevel2))
+                    else if (style.HasFlag(DisplayStyle.AccountLevel2))
                     {
                         e.Appearance.BackColor = Variation.ColorAL2;
                     }
-                    else if (style.HasFlag(DisplayStyle.AlternativeLevel3))
+                    else if (style.HasFlag(DisplayStyle.AccountLevel3))
                     {
                         e.Appearance.BackColor = Variation.ColorAL3;
                     }
-                    else if (style.HasFlag(DisplayStyle.AlternativeLevel4))
+                    else if (style.HasFlag(DisplayStyle.AccountLevel4))
                     {
                         e.Appearance.BackColor = Variation.ColorAL4;
                     }
-                    else if (style.HasFlag(DisplayStyle.AlternativeLevel5))
+                    else if (style.HasFlag(DisplayStyle.AccountLevel5))
                     {
                         e.Appearance.BackColor = Variation.ColorAL5;
                     }
@@ -496,7 +496,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // Every column is read-only except the three quantity roll-up columns. Those three
                 // are read-only too when the business object itself reports them read-only.
                 if (info.mColumnName != "Quantity" && info.mColumnName != "QuantityRollUpUID" &&
-                    info.mColumnName != "IsQuantityRolledUp" || businessObject.IsColumnReadOnly(info.mColumnName, InputSource.NotApplicable))
+                    info.mColumnName != "IsQuantityRolledUp" || businessObject.IsColumnReadOnly(info.mColumnName, InputSource.Normal))
                 {
                     readOnly = true;
                 }

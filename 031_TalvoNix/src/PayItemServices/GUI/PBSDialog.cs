@@ -726,7 +726,7 @@ namespace TalvoNix.PayItemServices.GUI {
 						// stored currency before it is sent to the work request.
 						newDispValue = item.LinkedCostItem.GetStoredTotalCostValue(newDispValue);
 						using (var wait = new WaitCursor()) {
-							BusinessObjectFactory.RequestWork(mJobArray, item.LinkedCostItem, "SetFinanceCost", true, false, taskName, newDispValue);
+							BusinessObjectFactory.RequestWork(mJobArray, item.LinkedCostItem, "SetFinanceCost", true, false, taskName, new object[] { newDispValue });
 						}
 					}
 					else {
@@ -743,7 +743,7 @@ namespace TalvoNix.PayItemServices.GUI {
 					string taskName = GetTaskName(item, newDispValue, "Plug Job Profit Amount");
 					newDispValue = item.LinkedCostItem.GetStoredTotalCostValue(newDispValue);
 					using (var wait = new WaitCursor()) {
-						BusinessObjectFactory.RequestWork(mJobArray, item.Factory, "ForceMarkupTotal", true, false, taskName, mJob, newDispValue);
+						BusinessObjectFactory.RequestWork(mJobArray, item.Factory, "ForceMarkupTotal", true, false, taskName, new object[] { mJob, newDispValue });
 						BusinessObjectFactory.RequestWork(mJobArray, item.LinkedCostItem, "SetIsCost", true, false, taskName);
 					}
 				}
@@ -760,7 +760,7 @@ namespace TalvoNix.PayItemServices.GUI {
 						return;
 					}
 
-					BusinessObjectFactory.RequestWork(mJobArray, item.Factory, "ForceMargin", true, false, "Plug Job Profit Rate", mJob, newDispValue / 100.0);
+					BusinessObjectFactory.RequestWork(mJobArray, item.Factory, "ForceMargin", true, false, "Plug Job Profit Rate", new object[] { mJob, newDispValue / 100.0 });
 				}
 
 				// Only this row is refreshed directly. Other rows change through the PBS item
@@ -781,7 +781,7 @@ namespace TalvoNix.PayItemServices.GUI {
 							using (var wait = new WaitCursor()) {
 								// ForceTargetPrice returns a bool. False, like a declined
 								// confirmation, reverts the cell below.
-								isOk = (bool)BusinessObjectFactory.RequestWork(mJobArray, PBSItemFactory.GetFactory(), "ForceTargetPrice", true, false, taskName, mJob, newDispValue);
+								isOk = (bool)BusinessObjectFactory.RequestWork(mJobArray, PBSItemFactory.GetFactory(), "ForceTargetPrice", true, false, taskName, new object[] { mJob, newDispValue });
 							}
 						}
 

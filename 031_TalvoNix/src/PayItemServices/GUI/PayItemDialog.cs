@@ -566,7 +566,7 @@ namespace TalvoNix.PayItemServices.GUI
                 AutoPriceCustomPreferencesFactory factory = AutoPriceCustomPreferencesFactory.GetFactory();
                 string createProc = "CreateAutoPriceCustomPreferences";
                 // send so that we can wait for the work to be done
-                AutoPriceCustomPreferences preferences = (AutoPriceCustomPreferences)BusinessObjectFactory.RequestWork(mJobArray, factory, createProc, true, false, null, mJob);
+                AutoPriceCustomPreferences preferences = (AutoPriceCustomPreferences)BusinessObjectFactory.RequestWork(mJobArray, factory, createProc, true, false, null, new object[] { mJob });
                 ArrayList array = new ArrayList();
                 array.Add(preferences);
 
@@ -636,7 +636,7 @@ namespace TalvoNix.PayItemServices.GUI
 
                         // get the auto price result
                         PriceCalculatorRedux.Result autoPriceResult = (PriceCalculatorRedux.Result)BusinessObjectFactory.RequestWork(mJobArray,
-                            PayItemFactory.GetFactory(), methodName, true, false, taskName, mJob, overwriteLocked);
+                            PayItemFactory.GetFactory(), methodName, true, false, taskName, new object[] { mJob, overwriteLocked });
 
                         // post processing steps
                         PostAutoPricing(autoPriceResult);
@@ -689,7 +689,7 @@ namespace TalvoNix.PayItemServices.GUI
 
                 // The work runs through RequestWork by method name, which is why SetUnitPricesWork
                 // is marked as used implicitly.
-                BusinessObjectFactory.RequestWork(mJobArray, GetType(), nameof(SetUnitPricesWork), true, false, "Undo Auto Price", mJob, payItems, unitPrices);
+                BusinessObjectFactory.RequestWork(mJobArray, GetType(), nameof(SetUnitPricesWork), true, false, "Undo Auto Price", new object[] { mJob, payItems, unitPrices });
             }
         }
 
@@ -1311,7 +1311,7 @@ namespace TalvoNix.PayItemServices.GUI
                     {
                         double qtyRatio = 1;
                         // ensure that qty is not zero
-                        if (payItem.PaymentMethod.TypeName == PayItemFactory.PAYMENT_METHOD_UNIT_PRICE)
+                        if (payItem.PaymentMethod.TypeName == PaymentMethod.UnitCostTypeName)
                         {
                             // Markup is scaled by forecast quantity over pay quantity, only for
                             // unit-price items. Example: forecast 120 over pay 100 gives 1.2, so

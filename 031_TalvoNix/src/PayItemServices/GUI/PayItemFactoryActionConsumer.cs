@@ -157,9 +157,9 @@ namespace TalvoNix.PayItemServices.GUI
         // Both queries are deferred, so they are turned into arrays before the first update
         // changes IsSuspended and shifts the second group.
         if (notSuspendedItems.Any())
-          mFactory.ProcessDataColumnEvent(new ArrayList(notSuspendedItems.ToArray()), "IsSuspendedByUser", true, InputSource.Either, out suspended);
+          mFactory.ProcessDataColumnEvent(new ArrayList(notSuspendedItems.ToArray()), "IsSuspendedByUser", true, InputSource.Normal, out suspended);
         if (suspendedItems.Any())
-          mFactory.ProcessDataColumnEvent(new ArrayList(suspendedItems.ToArray()), "IsSuspendedByUser", false, InputSource.Either, out suspended);
+          mFactory.ProcessDataColumnEvent(new ArrayList(suspendedItems.ToArray()), "IsSuspendedByUser", false, InputSource.Normal, out suspended);
       }
     }
 
@@ -171,7 +171,7 @@ namespace TalvoNix.PayItemServices.GUI
         // The new item is created through a logged work request anchored on the first selected pay
         // item, and a null result means nothing was created.
         PayItem newItem = (PayItem)BusinessObjectFactory.RequestWork(e.JobArray, PayItemFactory.GetFactory(),
-          "InsertPayItem", true, false, "Insert Pay Item", e.Job, payItem);
+          "InsertPayItem", true, false, "Insert Pay Item", new object[] { e.Job, payItem });
         if (newItem != null)
           e.Controller.SelectBusinessObjects(new ArrayList { newItem }, true, true);
       }
@@ -190,7 +190,7 @@ namespace TalvoNix.PayItemServices.GUI
                                                                           "Insert Subordinate", null, null);
         // The result is cast to ArrayList, so CreateSubordinates must return one or null.
         ArrayList createdPayItems = (ArrayList) BusinessObjectFactory.RequestWork(e.JobArray, mFactory, "CreateSubordinates", true, false, logEntryText,
-                                           e.SelectedObjects);
+                                           new object[] { e.SelectedObjects });
         if (createdPayItems != null && createdPayItems.Count > 0 && e.Controller != null)
           e.Controller.SelectBusinessObjects(createdPayItems, true, true);
       }

@@ -71,7 +71,7 @@ namespace TalvoNix.PayItemServices.GUI
 			if (payItems != null && payItems.Count == 1)
 			{
 				Filter filter = new Filter();
-				filter.AddCondition("PayItemUID", Condition.OperatorType.EQUAL, Condition.BooleanType.NULL, this.FirstPayItem.UID).IsLiteral = true;
+				filter.AddCondition("PayItemUID", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, this.FirstPayItem.UID).IsLiteral = true;
 
 				if (mEarningRulesRegisterController == null)
 				{

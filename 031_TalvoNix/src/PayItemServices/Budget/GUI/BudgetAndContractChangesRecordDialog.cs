@@ -273,7 +273,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 				IRequest undoRequest = BusinessObjectRequestManager.CreateWorkRequest(mJobArray, mJobArray,
 					Change, "Revise", false, true, false, false, "Undo Approve Budget / Contract Changes");
 
-				undoRequest.Data.UndoOfRequestUID = approveRequestToUndo.UID;
+				((IBusinessObjectRequestData)undoRequest.Data).UndoOfRequestUID = approveRequestToUndo.UID;
 
 				// The action runs before its undo is pushed, so undo only ever holds work that was
 				// requested.
@@ -292,7 +292,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 				IRequest undoRequest = BusinessObjectRequestManager.CreateWorkRequest(mJobArray, mJobArray,
 					Change, "Revise", false, true, false, false, "Undo Reject Budget / Contract Changes");
 
-				undoRequest.Data.UndoOfRequestUID = rejectRequestToUndo.UID;
+				((IBusinessObjectRequestData)undoRequest.Data).UndoOfRequestUID = rejectRequestToUndo.UID;
 
 				BusinessObjectFactory.RequestWorkCommon(rejectRequestToUndo);
 				mRecordController.UndoController.Push(undoRequest);
@@ -320,7 +320,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 					BusinessObjectRequestManager.CreateWorkRequest(mJobArray, mJobArray,
 						Change, methodName, false, true, false, false, "Approve Budget / Contract Changes", approvedDate, approvedBy);
 
-				undoRequest.Data.UndoOfRequestUID = reviseRequestToUndo.UID;
+				((IBusinessObjectRequestData)undoRequest.Data).UndoOfRequestUID = reviseRequestToUndo.UID;
 
 				BusinessObjectFactory.RequestWorkCommon(reviseRequestToUndo);
 				mRecordController.UndoController.Push(undoRequest);

@@ -84,12 +84,12 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 						(creator != null && creator.mIncludeQuantity))
 					{
 						// Quantity changes should also be allowed for SYS items, they are "unsuspended".
-						e.Filter.AddCondition(CostItem.kIsSuspendedPropertyName, Condition.OperatorType.EQUAL, Condition.BooleanType.None, false);
+						e.Filter.AddCondition(CostItem.kIsSuspendedPropertyName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, false);
 					}
 					else
 					{
 						// Only allow LEAVES to be selected.
-						e.Filter.AddCondition(CostItem.kIsLeafPropertyName, Condition.OperatorType.EQUAL, Condition.BooleanType.None, true);
+						e.Filter.AddCondition(CostItem.kIsLeafPropertyName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
 					}
 					
 					e.IsHandled = true;
