@@ -625,6 +625,12 @@ namespace TalvoNix.JobServices
 			get { return BusinessObjectRequestManager.ServerProxy; }
 		}
 
+		/// <summary>Ends this process's connection to the server (the data-provider service's stop).</summary>
+		public static void DisconnectFromServer()
+		{
+			ServerProxy.Shutdown(0);
+		}
+
 		private static IBidBuildServerProxy mServerProxy
 		{
 			get { return BusinessObjectRequestManager.ServerProxy; }

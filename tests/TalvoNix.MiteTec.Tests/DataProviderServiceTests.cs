@@ -3,11 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using TalvoNix.CostItemServices;
 using TalvoNix.DataFoundationServices;
 using TalvoNix.JobProgressServices;
 using TalvoNix.JobServices;
+using TalvoNix.JobServices.Windows.Tests;
+using TalvoNix.NetworkServices.BidBuild.Common;
+using TalvoNix.UserInterface;
 using TalvoNix.MiteTec.Service;
 using TalvoNix.PayItemServices.Budget;
 using TalvoNix.ResourceServices;
@@ -29,7 +33,15 @@ namespace TalvoNix.MiteTec.Tests
 		{
 			AppConfiguration.SetCommandLineOptions(new[] { "UseConfigFile=false" });
 			AppConfiguration.Initialize(LicenseUsage.None, false, "TalvoNix.MiteTec.Tests.log", out bool _);
+			// The service's hidden main form, and its business object thread joined to a request bus whose
+			// requests go to the local request processor (in place of the BID-BUILD server connection).
+			Form mainDialog = new Form();
+			IntPtr handle = mainDialog.Handle;
+			GuiThreadInvoker.Initialize(mainDialog);
 			BusinessObjectRequestProcessor.Initialize(null);
+			IBidBuildServerProxy proxy = LocalServerProxy.Create();
+			BusinessObjectRequestManager.Initialize(proxy);
+			proxy.RegisterConsumers(BusinessObjectRequestProcessor.Instance);
 			DeletedObjectFactory.Initialize();
 			JobFactory.Initialize();
 			CostCurveFactory.Initialize();
@@ -85,7 +97,8 @@ namespace TalvoNix.MiteTec.Tests
 		public XElement Ask(string requestType, string entityName)
 		{
 			string answer = Helper.SendXmlHttp(Url, "<IntegrationWorkOrder RequestType=\"" + requestType + "\" EntityName=\"" + entityName + "\"><Parameters /></IntegrationWorkOrder>");
-			return XElement.Parse(answer);
+			// The answer is UTF-8 with its byte order mark.
+			return XDocument.Parse(answer.TrimStart('\uFEFF')).Root;
 		}
 
 		public void Dispose()

@@ -1062,6 +1062,12 @@ namespace TalvoNix.UserInterface
 		public static string PayItemUnlocked => ResourceManager.GetString("PayItemUnlocked", Culture);
 		public static string PayItemValidateMarginMax => ResourceManager.GetString("PayItemValidateMarginMax", Culture);
 		public static string PayItemValidatePricePrecisionJobMax => ResourceManager.GetString("PayItemValidatePricePrecisionJobMax", Culture);
+		public static string PayItems_TopLevelCategoryAssigned => ResourceManager.GetString("PayItems_TopLevelCategoryAssigned", Culture);
+		public static string PayItems_TopLevelCategoryBalancedTotalPrice => ResourceManager.GetString("PayItems_TopLevelCategoryBalancedTotalPrice", Culture);
+		public static string PayItems_TopLevelCategoryCurrent => ResourceManager.GetString("PayItems_TopLevelCategoryCurrent", Culture);
+		public static string PayItems_TopLevelCategoryDistributed => ResourceManager.GetString("PayItems_TopLevelCategoryDistributed", Culture);
+		public static string PayItems_TopLevelCategoryMarkup => ResourceManager.GetString("PayItems_TopLevelCategoryMarkup", Culture);
+		public static string PayItems_TopLevelCategoryMarkupPercent => ResourceManager.GetString("PayItems_TopLevelCategoryMarkupPercent", Culture);
 		public static string PaymentMethodTypeFixedFinalPrice => ResourceManager.GetString("PaymentMethodTypeFixedFinalPrice", Culture);
 		public static string PaymentMethodTypeTimeAndExpenses => ResourceManager.GetString("PaymentMethodTypeTimeAndExpenses", Culture);
 		public static string PaymentMethodTypeUnitPrice => ResourceManager.GetString("PaymentMethodTypeUnitPrice", Culture);
