@@ -36,6 +36,14 @@ namespace TalvoNix.ResourceServices.Tests
 			new object[] { 8, 7, "OE Fuel" },
 			new object[] { 9, 6, "OE Ownership" },
 			new object[] { 10, 1, "Undefined Total" },
+			// The other top-level categories: the cost item columns are laid out for ten of them.
+			new object[] { 11, 1, "Rented Equipment" },
+			new object[] { 12, 1, "Materials" },
+			new object[] { 13, 1, "Supplies" },
+			new object[] { 14, 1, "Subcontract" },
+			new object[] { 15, 1, "Fees" },
+			new object[] { 16, 1, "Allowance" },
+			new object[] { 17, 1, "Custom Category1" },
 		};
 
 		public static int Index(string categoryName)

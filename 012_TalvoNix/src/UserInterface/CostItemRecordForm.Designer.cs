@@ -65,6 +65,8 @@ namespace TalvoNix.UserInterface {
 			this.gridEmployment.Name = "gridEmployment";
 			this.gridEmployment.Size = new System.Drawing.Size(576, 200);
 			this.gridEmployment.TabIndex = 0;
+			this.gridEmployment.MainView = new TalvoNix.UserInterface.GridViewEx();
+			this.gridEmployment.ViewCollection.Add(this.gridViewEmploymentDetail = new TalvoNix.UserInterface.GridViewEx());
 			// 
 			// headerMain
 			// 
@@ -283,6 +285,7 @@ namespace TalvoNix.UserInterface {
 		protected System.Windows.Forms.Button btnOK;
 		protected System.Windows.Forms.Button btnPrev;
 		protected TalvoNix.UserInterface.GridControlEx gridEmployment;
+		private TalvoNix.UserInterface.GridViewEx gridViewEmploymentDetail;
 		protected TalvoNix.UserInterface.CostItemHeaderControl headerMain;
 		protected TalvoNix.UserInterface.CostItemAllocationControl mAllocationControl;
 		protected TalvoNix.UserInterface.TabPageEx mAllocationPage;

@@ -53,6 +53,8 @@ namespace TalvoNix.UserInterface
 		public GridControlEx()
 		{
 			IsBlockSelectEnabled = IsDefaultBlockSelect;
+			// The context menu that ActionManager fills with the grid's actions and keeps up to date.
+			ContextMenuStrip = new ContextMenuStrip();
 			ViewRegistered += (sender, e) => HookView(e.View as ColumnView);
 		}
 

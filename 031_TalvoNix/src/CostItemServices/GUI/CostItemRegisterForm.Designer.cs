@@ -35,6 +35,8 @@ namespace TalvoNix.UserInterface {
 			this.gridCostItems.Name = "gridCostItems";
 			this.gridCostItems.Size = new System.Drawing.Size(576, 200);
 			this.gridCostItems.TabIndex = 0;
+			this.gridCostItems.MainView = new TalvoNix.UserInterface.GridViewEx();
+			this.gridCostItems.ViewCollection.Add(this.gridViewEmployments = new TalvoNix.UserInterface.GridViewEx());
 			// 
 			// treeCostItems
 			// 
@@ -65,6 +67,7 @@ namespace TalvoNix.UserInterface {
 		#endregion
 
 		protected TalvoNix.UserInterface.GridControlEx gridCostItems;
+		private TalvoNix.UserInterface.GridViewEx gridViewEmployments;
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
 		protected TalvoNix.UserInterface.TreeListEx treeCostItems;
 		protected DevExpress.XtraBars.Docking.DockPanel TreeContent;

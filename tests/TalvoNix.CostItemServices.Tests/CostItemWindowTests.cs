@@ -1,0 +1,150 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using TalvoNix.CostItemServices.GUI;
+using TalvoNix.JobServices;
+using TalvoNix.PayItemServices;
+using TalvoNix.PayItemServices.Alternates;
+using TalvoNix.ResourceServices;
+using TalvoNix.QuoteServices;
+using TalvoNix.SecurityServices;
+using TalvoNix.UnitConversionServices;
+using TalvoNix.DataFoundationServices;
+using TalvoNix.PayItemServices.Budget;
+using TalvoNix.UserInterface;
+using Xunit;
+using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
+
+namespace TalvoNix.CostItemServices.Tests
+{
+	/// <summary>
+	/// The cost item windows opened as the program opens them (DialogManager) on a job loaded from
+	/// its stored state with the start-up's factories.
+	/// </summary>
+	public class CostItemWindowTests
+	{
+		private static Job mJob;
+		private static readonly string[][] CostItems = { new[] { "10", "Excavation" }, new[] { "20", "Concrete" } };
+		private static Job LoadCostItemJob()
+		{
+			Start();
+			lock (typeof(CostItemWindowTests))
+			{
+				if (mJob != null)
+					return mJob;
+				SecondaryUnitFactory.Initialize();
+				BareDescriptionFactory.Initialize();
+				RevenueTimingFactory.Initialize();
+				AlternateFactory.Initialize();
+				QuantityDriverFactory.Initialize();
+				CostSourceFactory.Initialize();
+				CostSegmentFactory.Initialize();
+				MeasurementTypeFactory.Initialize();
+				MeasurementSystemFactory.Initialize();
+				UnitOfMeasureFactory.Initialize();
+				CurrencyFactory.Initialize();
+				EmployeeRoleFactory.Initialize();
+				QuantityRollUpFactory.Initialize();
+				AccountFactory.Initialize();
+				WbsFactory.Initialize();
+				WbsDetailFactory.Initialize();
+				WbsDetailAssignmentFactory.Initialize();
+				PriceCategoryFactory.Initialize();
+				PriceCategoryAssignmentFactory.Initialize();
+				PayrollCodeFactory.Initialize();
+				QuoteGroupTagFactory.Initialize();
+				QuoteGroupScopeItemFactory.Initialize();
+				LaborBurdenClassFactory.Initialize();
+				FuelCostFactory.Initialize();
+				CompetitorFactory.Initialize();
+				ResourceAssemblyFactory.Initialize();
+				ResourceAssemblyMemberFactory.Initialize();
+				WeatherTagFactory.Initialize();
+				OrganizationalCategoryFactory.Initialize();
+				WageZoneFactory.Initialize();
+				EmploymentCostFactory.Initialize();
+				EmploymentFactory.Initialize();
+				CostItemAdjustmentFactory.Initialize();
+				DependentCostItemFilterFactory.Initialize();
+				CostItemFactory.Initialize();
+				PayItemFactory.Initialize();
+				PayItemCandidateFactory.Initialize();
+				CompetitorPayItemFactory.Initialize();
+				PaymentMethodFactory.Initialize();
+				CostItemPlugFactory.Initialize();
+				DependentAssignmentFactory.Initialize();
+				AllocationAssignmentFactory.Initialize();
+				CostItemNotesFactory.Initialize();
+				CostItemAddOnFactory.Initialize();
+				AddOnCostFactory.Initialize();
+				PBSItemFactory.Initialize();
+				TaxAddOnFactory.Initialize();
+				AlternateOverridePayItemFactory.Initialize();
+				AlternateOverrideCostItemFactory.Initialize();
+				QuoteResourceItemFactory.Initialize();
+				QuoteCostItemFactory.Initialize();
+				TalvoNix.CostItemServices.BenchmarkServices.CostItemBenchmarkFactory.Initialize();
+				// The registers ask for the factories' "EditNew" command, which no file of the tree registers.
+				ActionRepository.Instance.Add(typeof(TalvoNix.JobServices.GUI.BusinessObjectFactoryActionConsumer), "EditNew", null, InterfaceFlags.Default,
+					InterfacePriority.None, "New", null);
+
+				// Every job holds its base alternate, its Detail cost source, Fixed quantity driver,
+				// Linear cost curve and Job Overhead segment, and its stored cost items point at them.
+				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid();
+				Hashtable rows = new Hashtable
+				{
+					{ "Alternates", new[] { Row(AlternateFactory.GetFactory(), alternate, "Code", Alternate.BaseCode) } },
+					{ "CostSources", new[] { Row(CostSourceFactory.GetFactory(), detail, "Description", CostSource.Detail) } },
+					{ "QuantityDrivers", new[] { Row(QuantityDriverFactory.GetFactory(), fixedDriver, "Description", "Fixed") } },
+					{ "CostCurves", new[] { Row(CostCurveFactory.GetFactory(), linear, "Description", CostCurveFactory.LinearDescription) } },
+					{ "CostSegments", new[] { Row(CostSegmentFactory.GetFactory(), overhead, "Description", CostSegmentFactory.JobOverheadDescription) } },
+					{ "CostItems", CostItems.Select(x => Row(CostItemFactory.GetFactory(), Guid.NewGuid(), "Code", x[0], "Description", x[1],
+						"AlternateUID", alternate, "CostSourceUID", detail, "QuantityDriverUID", fixedDriver,
+						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "IsCBSItem", true)).ToArray() },
+				};
+				// Loaded on the business object thread, as the program does.
+				return mJob = (Job)BusinessObjectRequestManager.RequestLocalWork(null, typeof(CostItemWindowTests), false, nameof(Load), null, rows);
+			}
+		}
+
+		public static Job Load(Hashtable rows)
+		{
+			return LoadJob("Cost-1", rows);
+		}
+
+		private static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
+		{
+			object[] values = NewRow(factory, uid);
+			for (int i = 0; i < nameAndValue.Length; i += 2)
+				Set(factory, values, (string)nameAndValue[i], nameAndValue[i + 1]);
+			return values;
+		}
+
+		private static T Field<T>(object owner, Type declaringType, string name)
+		{
+			return (T)declaringType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+		}
+
+		[Fact]
+		public void CostItemRegisterListsTheCostItemsOfTheJob()
+		{
+			Job job = LoadCostItemJob();
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());
+			try
+			{
+				Assert.IsType<CostItemRegisterDialog>(register);
+				GridViewEx view = Field<GridControlEx>(register, typeof(CostItemRegisterForm), "gridCostItems").PrimaryView;
+				string[] rows = Enumerable.Range(0, view.RowCount)
+					.Select(i => view.GetRowCellValue(i, "Code") + " " + view.GetRowCellValue(i, "Description")).OrderBy(x => x).ToArray();
+				Assert.Equal(new[] { "10 Excavation", "20 Concrete" }, rows);
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, register);
+			}
+		}
+	}
+}
