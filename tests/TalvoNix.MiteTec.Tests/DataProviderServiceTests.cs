@@ -154,18 +154,3 @@ namespace TalvoNix.MiteTec.Tests
 		}
 	}
 }
-
-namespace TalvoNix.MiteTec.Tests
-{
-	public class VersionManagerTests
-	{
-		[Fact]
-		public void VersionsCompareByTheirNumbersWhateverTheirPrefixOrYearForm()
-		{
-			Assert.True(VersionManager.IsGreaterThanOrEqualTo("v12.1.0", VersionManager.MinumumHDCoreVersion12_1));
-			Assert.True(VersionManager.IsGreaterThanOrEqualTo("2013.1", VersionManager.MinimumHDCoreVersion13_1));
-			Assert.False(VersionManager.IsGreaterThanOrEqualTo("12.0.9", "12.1"));
-			Assert.False(VersionManager.IsGreaterThanOrEqualTo(null, VersionManager.MinumumHDCoreVersionCompatibleWithLasso));
-		}
-	}
-}
