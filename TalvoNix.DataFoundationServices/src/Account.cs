@@ -16,7 +16,7 @@ namespace TalvoNix.DataFoundationServices
 	/// employments, child accounts) when IsQuantityCalculated/IsSecondaryQuantityCalculated is set.
 	/// </summary>
 	[Serializable]
-	public class Account : BusinessObject
+	public class Account : BusinessObject, ITrackable
 	{
 		public const string QuantityColumnName = "Quantity";
 		public const string SecondaryQuantityColumnName = "SecondaryQuantity";
@@ -52,6 +52,11 @@ namespace TalvoNix.DataFoundationServices
 		public ArrayList Children
 		{
 			get { return new ArrayList(mFactory.GetBusinessObjects(mJob, "ParentUID", UID).OfType<Account>().Where(a => !a.IsDeleted).ToArray()); }
+		}
+
+		public bool HasChildren
+		{
+			get { return Children.Count > 0; }
 		}
 
 		/// <summary>1 for a top-level account, one more for each level below.</summary>
@@ -235,6 +240,53 @@ namespace TalvoNix.DataFoundationServices
 		public bool HasTrackingProgressRecordedRecursive
 		{
 			get { return HasTrackingProgressRecorded || Children.OfType<Account>().Any(a => a.HasTrackingProgressRecordedRecursive); }
+		}
+
+		#endregion
+
+		#region Job tracking
+
+		/// <summary>
+		/// Job tracking records an account's progress (its quantities done and left) against the account itself;
+		/// as-built costs and progress are chosen on cost items (AllowAsBuiltChoiceId), which accounts do not have.
+		/// </summary>
+		public bool IsAllowedAsBuiltCosts
+		{
+			get { return false; }
+		}
+
+		public bool IsAllowedAsBuiltCostsParent
+		{
+			get { return false; }
+		}
+
+		public bool IsAllowedAsBuiltProgress
+		{
+			get { return false; }
+		}
+
+		public bool IsAllowedAsBuiltProgressParent
+		{
+			get { return false; }
+		}
+
+		/// <summary>This account, an account above it or one below it (through ParentUID), of the same job.</summary>
+		public bool IsSameLeg(ITrackable other)
+		{
+			Account account = other as Account;
+			return account != null && account.mJob == mJob && (account == this || IsAbove(account) || account.IsAbove(this));
+		}
+
+		private bool IsAbove(Account other)
+		{
+			for (Account parent = other.Parent as Account; parent != null; parent = parent.Parent as Account)
+			{
+				if (parent == this)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		#endregion

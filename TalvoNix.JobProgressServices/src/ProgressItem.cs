@@ -76,6 +76,11 @@ namespace TalvoNix.JobProgressServices
 			get { return AccountFactory.GetFactory().GetAccount(JobAttachedTo, AccountUID); }
 		}
 
+		public override Type GetRecordDialogType()
+		{
+			return typeof(GUI.CostItemTrackingRecordDialog);
+		}
+
 		/// <summary>The entries of this item in their sort order.</summary>
 		public IEnumerable<ProgressItemDetail> SortedDetails
 		{

@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 
+using TalvoNix.DataFoundationServices;
 using TalvoNix.JobServices;
 
 namespace TalvoNix.JobProgressServices
@@ -30,6 +32,19 @@ namespace TalvoNix.JobProgressServices
 		public ProgressItem GetProgressItem(Job job, Guid uid)
 		{
 			return (ProgressItem) GetBusinessObject(job, uid);
+		}
+
+		/// <summary>
+		/// The progress item that tracks the cost item or account; null when job tracking holds none for it. The cost
+		/// item register and the account utilization register look this up by name with these parameter types.
+		/// </summary>
+		public ProgressItem GetProgressItem(Job job, ITrackable trackable)
+		{
+			BusinessObject businessObject = (BusinessObject) trackable;
+			if (trackable is Account)
+				return GetBusinessObjects(job, "AccountUID", businessObject.UID).OfType<ProgressItem>()
+					.FirstOrDefault(p => !(p is CostItemProgressItem));
+			return (ProgressItem) GetBusinessObject(job, "CostItemUID", businessObject.UID);
 		}
 
 		protected override BusinessObject CreateDefaultBusinessObject(Job job)

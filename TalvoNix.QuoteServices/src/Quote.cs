@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace TalvoNix.QuoteServices
 	/// A seller's quote for items of the job (table Quotes).
 	/// </summary>
 	[Serializable]
-	public class Quote : BusinessObject
+	public class Quote : BusinessObject, IQuote
 	{
 		protected internal Quote()
 		{
@@ -68,6 +69,44 @@ namespace TalvoNix.QuoteServices
 		{
 			get { return GetColumnGuid("Tag3UID"); }
 			set { SetColumnValueDirect("Tag3UID", value); }
+		}
+
+		[DatabaseColumn("LastChanged", SqlDbType.DateTime, 8, IsReadOnly = true)]
+		public DateTime LastChanged
+		{
+			get { return GetColumnDateTime("LastChanged"); }
+			set { SetColumnValueDirect("LastChanged", value); }
+		}
+
+		/// <summary>The quote group tags of the quote's cost item and resource lines.</summary>
+		public ArrayList QuoteGroupTags
+		{
+			get
+			{
+				IEnumerable<QuoteLineItem> lines = QuoteCostItemFactory.GetFactory().GetBusinessObjects(JobAttachedTo, "QuoteUID", UID).OfType<QuoteLineItem>()
+					.Concat(QuoteResourceItemFactory.GetFactory().GetBusinessObjects(JobAttachedTo, "QuoteUID", UID).OfType<QuoteLineItem>());
+				return new ArrayList(lines.Select(l => QuoteGroupTagFactory.GetFactory().GetQuoteGroupTag(JobAttachedTo, l.QuoteGroupUID))
+					.Where(t => t != null).Distinct().ToArray());
+			}
+		}
+
+		/// <summary>Commitments have been made to the seller's contact.</summary>
+		public bool HasCommitments
+		{
+			get { return ContactUID != Guid.Empty && CommitmentFactory.GetFactory().GetBusinessObjectsCount(JobAttachedTo, "ContactUID", ContactUID) > 0; }
+		}
+
+		public string ContactName
+		{
+			get { return (GetContactValue("FirstName") + " " + GetContactValue("LastName")).Trim(); }
+		}
+
+		/// <summary>A column of the seller's contact (a ResourceServices Contact); null without a contact.</summary>
+		internal object GetContactValue(string columnName)
+		{
+			BusinessObjectFactory factory = BusinessObjectManager.Instance.GetFactoryByTypeName("TalvoNix.ResourceServices.ContactFactory");
+			BusinessObject contact = factory == null || ContactUID == Guid.Empty ? null : factory.GetBusinessObject(JobAttachedTo, ContactUID);
+			return contact == null ? null : contact.GetPropertyValue(factory.GetColumnInfo(columnName));
 		}
 
 		/// <summary>The items of this quote, in code order.</summary>

@@ -27,6 +27,11 @@ namespace TalvoNix.QuoteServices
 			return mInstance;
 		}
 
+		public Quote GetQuote(Job job, Guid uid)
+		{
+			return (Quote) GetBusinessObject(job, uid);
+		}
+
 		protected override BusinessObject CreateDefaultBusinessObject(Job job)
 		{
 			// Nothing in this service creates one without its data.

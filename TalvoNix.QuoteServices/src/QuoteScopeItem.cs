@@ -7,12 +7,11 @@ namespace TalvoNix.QuoteServices
 {
 	/// <summary>
 	/// One scope item of a quote (table QuoteScopeItems): the quote that owns it (the 028 upgrade deletes rows whose QuoteUID
-	/// names no quote) and its quote group scope item (QuoteGroupScopeItemUID, looked up by QuoteGroupScopeItem). The tree
-	/// shows no other columns, so it does not implement IQuoteScopeItem, which QuoteGroupScopeItem casts these rows to.
-	/// Written for 015's start-up, which only initializes its factory.
+	/// names no quote), its quote group scope item (QuoteGroupScopeItemUID, looked up by QuoteGroupScopeItem) and whether it
+	/// counts in the quote total. QuoteGroupScopeItem reads them through IQuoteScopeItem before it lets itself be deleted.
 	/// </summary>
 	[Serializable]
-	public class QuoteScopeItem : BusinessObject
+	public class QuoteScopeItem : BusinessObject, IQuoteScopeItem
 	{
 		protected internal QuoteScopeItem()
 		{
@@ -38,6 +37,27 @@ namespace TalvoNix.QuoteServices
 		{
 			get { return GetColumnGuid("QuoteGroupScopeItemUID"); }
 			set { SetColumnValueDirect("QuoteGroupScopeItemUID", value); }
+		}
+
+		[DatabaseColumn("ContributesToQuoteTotal", SqlDbType.Bit, 1)]
+		public bool ContributesToQuoteTotal
+		{
+			get { return GetColumnBool("ContributesToQuoteTotal"); }
+			set { SetColumnValueDirect("ContributesToQuoteTotal", value); }
+		}
+
+		public bool QuoteHasCommitments
+		{
+			get
+			{
+				Quote quote = QuoteFactory.GetFactory().GetQuote(JobAttachedTo, QuoteUID);
+				return quote != null && quote.HasCommitments;
+			}
+		}
+
+		public IQuote GetQuote()
+		{
+			return QuoteFactory.GetFactory().GetQuote(JobAttachedTo, QuoteUID);
 		}
 	}
 }
