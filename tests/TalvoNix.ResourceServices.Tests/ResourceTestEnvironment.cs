@@ -87,6 +87,7 @@ namespace TalvoNix.ResourceServices.Tests
 				CostCurveFactory.Initialize();
 				CostCurvePointFactory.Initialize();
 				CostDriverFactory.Initialize();
+				ScheduleLoginFactory.Initialize();
 				ActualResourceFactory.Initialize();
 				ContactFactory.Initialize();
 				TimesheetAddOnFactory.Initialize();

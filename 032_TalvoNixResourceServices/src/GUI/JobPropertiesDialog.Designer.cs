@@ -48,6 +48,7 @@ namespace TalvoNix.ResourceServices.GUI
 			this.btnOK.Size = new System.Drawing.Size(75, 23);
 			this.btnOK.TabIndex = 2;
 			this.btnOK.Text = "OK";
+			this.btnOK.Click += new System.EventHandler(this.HandleButtonClick);
 			// 
 			// btnCancel
 			// 
@@ -58,6 +59,7 @@ namespace TalvoNix.ResourceServices.GUI
 			this.btnCancel.Size = new System.Drawing.Size(75, 23);
 			this.btnCancel.TabIndex = 3;
 			this.btnCancel.Text = "Cancel";
+			this.btnCancel.Click += new System.EventHandler(this.HandleButtonClick);
 			// 
 			// JobPropertiesDialog
 			// 

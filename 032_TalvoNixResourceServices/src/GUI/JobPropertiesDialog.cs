@@ -39,6 +39,13 @@ namespace TalvoNix.ResourceServices.GUI
 			mIsScheduleChanged = true;
 		}
 
+		/// <summary>OK and Cancel close the window also when it is shown modeless.</summary>
+		private void HandleButtonClick(object sender, EventArgs e)
+		{
+			DialogResult = ((Button)sender).DialogResult;
+			Close();
+		}
+
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			if (mFactory != null)
