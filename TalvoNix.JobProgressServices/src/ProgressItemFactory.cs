@@ -44,7 +44,7 @@ namespace TalvoNix.JobProgressServices
 			if (trackable is Account)
 				return GetBusinessObjects(job, "AccountUID", businessObject.UID).OfType<ProgressItem>()
 					.FirstOrDefault(p => !(p is CostItemProgressItem));
-			return (ProgressItem) GetBusinessObject(job, "CostItemUID", businessObject.UID);
+			return GetBusinessObjects(job, "CostItemUID", businessObject.UID).OfType<ProgressItem>().FirstOrDefault();
 		}
 
 		protected override BusinessObject CreateDefaultBusinessObject(Job job)

@@ -12,6 +12,8 @@ using TalvoNix.QuoteServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UnitConversionServices;
 using TalvoNix.DataFoundationServices;
+using TalvoNix.JobProgressServices;
+using TalvoNix.JobProgressServices.GUI;
 using TalvoNix.PayItemServices.Budget;
 using TalvoNix.UserInterface;
 using Xunit;
@@ -27,6 +29,9 @@ namespace TalvoNix.CostItemServices.Tests
 	{
 		private static Job mJob;
 		private static readonly string[][] CostItems = { new[] { "10", "Excavation" }, new[] { "20", "Concrete" } };
+		private static readonly Guid[] CostItemUids = { Guid.NewGuid(), Guid.NewGuid() };
+		private static readonly Guid AccountUid = Guid.NewGuid(), CostItemProgressUid = Guid.NewGuid(), AccountProgressUid = Guid.NewGuid();
+		private static readonly Guid UnawardedTagUid = Guid.NewGuid(), AwardedTagUid = Guid.NewGuid();
 		private static Job LoadCostItemJob()
 		{
 			Start();
@@ -34,6 +39,7 @@ namespace TalvoNix.CostItemServices.Tests
 			{
 				if (mJob != null)
 					return mJob;
+				ExcelLinkFactory.Initialize();
 				SecondaryUnitFactory.Initialize();
 				BareDescriptionFactory.Initialize();
 				RevenueTimingFactory.Initialize();
@@ -83,16 +89,20 @@ namespace TalvoNix.CostItemServices.Tests
 				TaxAddOnFactory.Initialize();
 				AlternateOverridePayItemFactory.Initialize();
 				AlternateOverrideCostItemFactory.Initialize();
+				QuoteFactory.Initialize();
 				QuoteResourceItemFactory.Initialize();
 				QuoteCostItemFactory.Initialize();
 				TalvoNix.CostItemServices.BenchmarkServices.CostItemBenchmarkFactory.Initialize();
+				ProgressItemFactory.Initialize();
+				AccountUtilizationFactory.Initialize();
+				AccountCostItemUtilizationFactory.Initialize();
 				// The registers ask for the factories' "EditNew" command, which no file of the tree registers.
 				ActionRepository.Instance.Add(typeof(TalvoNix.JobServices.GUI.BusinessObjectFactoryActionConsumer), "EditNew", null, InterfaceFlags.Default,
 					InterfacePriority.None, "New", null);
 
 				// Every job holds its base alternate, its Detail cost source, Fixed quantity driver,
 				// Linear cost curve and Job Overhead segment, and its stored cost items point at them.
-				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid();
+				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), quote = Guid.NewGuid();
 				Hashtable rows = new Hashtable
 				{
 					{ "Alternates", new[] { Row(AlternateFactory.GetFactory(), alternate, "Code", Alternate.BaseCode) } },
@@ -100,9 +110,26 @@ namespace TalvoNix.CostItemServices.Tests
 					{ "QuantityDrivers", new[] { Row(QuantityDriverFactory.GetFactory(), fixedDriver, "Description", "Fixed") } },
 					{ "CostCurves", new[] { Row(CostCurveFactory.GetFactory(), linear, "Description", CostCurveFactory.LinearDescription) } },
 					{ "CostSegments", new[] { Row(CostSegmentFactory.GetFactory(), overhead, "Description", CostSegmentFactory.JobOverheadDescription) } },
-					{ "CostItems", CostItems.Select(x => Row(CostItemFactory.GetFactory(), Guid.NewGuid(), "Code", x[0], "Description", x[1],
+					{ "CostItems", CostItems.Select((x, i) => Row(CostItemFactory.GetFactory(), CostItemUids[i], "Code", x[0], "Description", x[1],
 						"AlternateUID", alternate, "CostSourceUID", detail, "QuantityDriverUID", fixedDriver,
 						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "IsCBSItem", true)).ToArray() },
+					// Job tracking: the progress of cost item 10 and of account 100.
+					{ "Accounts", new[] { Row(AccountFactory.GetFactory(), AccountUid, "Code", "100") } },
+					{ "AccountUtilizations", new[] { Row(AccountUtilizationFactory.GetFactory(), Guid.NewGuid(), "AccountUID", AccountUid) } },
+					{ "ProgressItems", new[]
+						{
+							Row(ProgressItemFactory.GetFactory(), CostItemProgressUid, "CostItemUID", CostItemUids[0], "AccountUID", AccountUid, "QuantityComplete", 5.0),
+							Row(ProgressItemFactory.GetFactory(), AccountProgressUid, "AccountUID", AccountUid, "QuantityComplete", 7.0),
+						}
+					},
+					// A seller's quote: cost item 10 priced and not awarded in one quote group, a resource awarded in another.
+					{ "QuoteGroupTags", new[] { Row(QuoteGroupTagFactory.GetFactory(), UnawardedTagUid, "Description", "Paving"),
+						Row(QuoteGroupTagFactory.GetFactory(), AwardedTagUid, "Description", "Cranes") } },
+					{ "Quotes", new[] { Row(QuoteFactory.GetFactory(), quote, "Seller", "Acme") } },
+					{ "QuoteCostItems", new[] { Row(QuoteCostItemFactory.GetFactory(), Guid.NewGuid(), "QuoteUID", quote, "ItemUID", CostItemUids[0],
+						"QuoteGroupUID", UnawardedTagUid, "TotalPrice", 120.0) } },
+					{ "QuoteResourceItems", new[] { Row(QuoteResourceItemFactory.GetFactory(), Guid.NewGuid(), "QuoteUID", quote, "ItemUID", Guid.NewGuid(),
+						"QuoteGroupUID", AwardedTagUid, "Awarded", true) } },
 				};
 				// Loaded on the business object thread, as the program does.
 				return mJob = (Job)BusinessObjectRequestManager.RequestLocalWork(null, typeof(CostItemWindowTests), false, nameof(Load), null, rows);
@@ -145,6 +172,70 @@ namespace TalvoNix.CostItemServices.Tests
 			{
 				DialogManager.Instance.CloseDialog(job, register);
 			}
+		}
+
+		/// <summary>The cost item register's tracking command opens the job tracking record of the cost item's progress.</summary>
+		[Fact]
+		public void TheTrackingRecordFindsTheProgressItemOfTheCostItem()
+		{
+			Job job = LoadCostItemJob();
+			ProgressItem progressItem = ProgressItemFactory.GetFactory().GetProgressItem(job, CostItemProgressUid);
+
+			AccountCostItemUtilizationFactoryConsumer.OpenJobTrackingRecord(job, CostItemFactory.GetFactory().GetCostItem(job, CostItemUids[0]));
+
+			Form dialog = RecordDialogController.GetVisibleDialog(progressItem);
+			try
+			{
+				Assert.IsType<CostItemTrackingRecordDialog>(dialog);
+				Assert.Equal(5.0, double.Parse(Field<TextBox>(dialog, typeof(CostItemTrackingRecordDialog), "txtQuantityComplete").Text));
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, dialog);
+			}
+		}
+
+		/// <summary>
+		/// The account utilization register's tracking command (its handler, as an action calls it) opens the job
+		/// tracking record of the account's own progress, not that of a cost item under the account.
+		/// </summary>
+		[Fact]
+		public void TheAccountUtilizationsTrackingRecordOpensForAnAccount()
+		{
+			Job job = LoadCostItemJob();
+			AccountUtilization accountUtilization = AccountUtilizationFactory.GetFactory().GetAccountUtilization(job, AccountFactory.GetFactory().GetAccount(job, AccountUid));
+			BusinessObjectActionEventArgs args = new BusinessObjectActionEventArgs(null, null, null, InterfaceFlags.Default, job, null, null, new ArrayList { accountUtilization }, null);
+
+			typeof(AccountUtilizationFactoryConsumer).GetMethod("HandleOpenJobTrackingRecord", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(AccountUtilizationFactory.GetFactory().ActionConsumer, new object[] { null, args });
+
+			Form dialog = RecordDialogController.GetVisibleDialog(ProgressItemFactory.GetFactory().GetProgressItem(job, AccountProgressUid));
+			try
+			{
+				Assert.IsType<CostItemTrackingRecordDialog>(dialog);
+				Assert.Equal(7.0, double.Parse(Field<TextBox>(dialog, typeof(CostItemTrackingRecordDialog), "txtQuantityComplete").Text));
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, dialog);
+			}
+		}
+
+		/// <summary>
+		/// A quote group tag reads its quote lines when the job loads: a group whose priced line is not awarded is
+		/// incomplete, a group whose line is awarded is complete, and both are used in quotes.
+		/// </summary>
+		[Fact]
+		public void AQuoteGroupTagListsItsQuoteLines()
+		{
+			Job job = LoadCostItemJob();
+			QuoteGroupTag unawarded = QuoteGroupTagFactory.GetFactory().GetQuoteGroupTag(job, UnawardedTagUid);
+			QuoteGroupTag awarded = QuoteGroupTagFactory.GetFactory().GetQuoteGroupTag(job, AwardedTagUid);
+
+			Assert.True(unawarded.IsUtilizedInQuotes);
+			Assert.False(unawarded.IsAwarded);
+			Assert.True(awarded.IsUtilizedInQuotes);
+			Assert.True(awarded.IsAwarded);
 		}
 	}
 }
