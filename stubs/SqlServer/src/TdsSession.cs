@@ -60,8 +60,11 @@ namespace SqlServer
                         return;
                 }
             }
-            catch (IOException)
+            catch (Exception ex)
             {
+                // A message it cannot read ends this connection, not the server.
+                if (!(ex is IOException))
+                    Console.Error.WriteLine("Connection closed: " + ex.Message);
             }
             finally
             {
@@ -230,7 +233,7 @@ namespace SqlServer
                 case 0x38:
                     return reader.ReadInt32().ToString();
                 default:
-                    throw new IOException("TDS type 0x" + type.ToString("X2") + " is not spoken here.");
+                    throw new InvalidDataException("TDS type 0x" + type.ToString("X2") + " is not spoken here.");
             }
         }
 
