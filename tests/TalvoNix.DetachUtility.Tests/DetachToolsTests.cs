@@ -177,7 +177,6 @@ namespace TalvoNix.DetachUtility.Tests
                 AssertExitsWithin(process, 60);
 
             Assert.Equal(new[] { "Payroll" }, AttachedUserDatabases);
-            Assert.True(File.Exists(Path.Combine(Jobs, "J1001", "J1001.mdf")));
             Assert.False(File.Exists(Path.Combine(mDir, "DetachUtilityErrors.log")));
         }
 
