@@ -9,7 +9,9 @@ using System.Text;
 using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices.GUI;
+using TalvoNix.NetworkServices.BidBuild.Client;
 using TalvoNix.NetworkServices.BidBuild.Common;
+using TalvoNix.NetworkServices.Client;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
@@ -625,10 +627,46 @@ namespace TalvoNix.JobServices
 			get { return BusinessObjectRequestManager.ServerProxy; }
 		}
 
-		/// <summary>Ends this process's connection to the server (the data-provider service's stop).</summary>
+		/// <summary>
+		/// Starts this process as a client of the server: creates the server proxy of the deployment
+		/// mode (standalone: the server runs in this process on the local database; network: the
+		/// BID-BUILD server at the configured host and port), starts the business object thread
+		/// and registers it, with the given consumers, on the proxy.
+		/// </summary>
+		public static void InitializeClient(IRequestConsumer[] consumers, ExceptionEventHandler boThreadTerminatedHandler)
+		{
+			BusinessObjectRequestProcessor.Initialize(boThreadTerminatedHandler);
+
+			IBidBuildServerProxy serverProxy;
+			if (AppConfiguration.Instance.IsNetworkDeployment)
+			{
+				serverProxy = new NetworkBidBuildServerProxy(new ConnectionString(AppConfiguration.Instance.BidServerHost,
+					int.Parse(AppConfiguration.Instance.BidServerPort)), () => UIHelper.IsUserInteractionAllowed, Job.LibraryJobCode);
+				// The standalone proxy hands itself to DataAccessManager in DatabaseServer.Initialize.
+				DataAccessManager.Initialize(serverProxy);
+			}
+			else
+			{
+				serverProxy = new StandaloneBidBuildServerProxy(BidMaster.StaticUID, jobUid => new StoredJobStateManager(jobUid));
+			}
+
+			BusinessObjectRequestManager.Initialize(serverProxy);
+
+			List<IRequestConsumer> allConsumers = new List<IRequestConsumer>();
+			allConsumers.Add(BusinessObjectRequestProcessor.Instance);
+			if (consumers != null)
+				allConsumers.AddRange(consumers);
+			serverProxy.RegisterConsumers(allConsumers.ToArray());
+		}
+
+		/// <summary>
+		/// Ends this process's connection to the server (the data-provider service's stop); nothing
+		/// to do when no proxy was made.
+		/// </summary>
 		public static void DisconnectFromServer()
 		{
-			ServerProxy.Shutdown(0);
+			if (ServerProxy != null)
+				ServerProxy.Shutdown(0);
 		}
 
 		private static IBidBuildServerProxy mServerProxy
