@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using TalvoNix.DataFoundationServices.Tests;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.JobServices.Windows.Tests;
@@ -16,6 +17,7 @@ namespace TalvoNix.MainInterface.Tests
 	/// The main window on the BidMaster loaded behind the in-process server connection of the job
 	/// window tests.
 	/// </summary>
+	[Collection(FoundationJobEnvironment.CollectionName)]
 	public class MainDialogTests
 	{
 		/// <summary>
