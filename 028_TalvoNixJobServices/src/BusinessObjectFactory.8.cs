@@ -637,13 +637,12 @@ namespace TalvoNix.JobServices
 		{
 			BusinessObjectRequestProcessor.Initialize(boThreadTerminatedHandler);
 
+			bool isNetworkDeployment = AppConfiguration.Instance.IsNetworkDeployment;
 			IBidBuildServerProxy serverProxy;
-			if (AppConfiguration.Instance.IsNetworkDeployment)
+			if (isNetworkDeployment)
 			{
 				serverProxy = new NetworkBidBuildServerProxy(new ConnectionString(AppConfiguration.Instance.BidServerHost,
 					int.Parse(AppConfiguration.Instance.BidServerPort)), () => UIHelper.IsUserInteractionAllowed, Job.LibraryJobCode);
-				// The standalone proxy hands itself to DataAccessManager in DatabaseServer.Initialize.
-				DataAccessManager.Initialize(serverProxy);
 			}
 			else
 			{
@@ -657,6 +656,12 @@ namespace TalvoNix.JobServices
 			if (consumers != null)
 				allConsumers.AddRange(consumers);
 			serverProxy.RegisterConsumers(allConsumers.ToArray());
+
+			// The standalone proxy gives itself to DataAccessManager (DatabaseServer.Initialize); the
+			// network proxy's database check is a request to the server, answered once the
+			// consumers are registered.
+			if (isNetworkDeployment)
+				DataAccessManager.Initialize(serverProxy);
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Windows.Forms;
 using TalvoNix.CommonStrings;
 using TalvoNix.CostItemServices;
 using TalvoNix.JobServices;
@@ -170,7 +169,6 @@ namespace TalvoNix.MainInterface.GUI
             this.Text = Tokens.Components.ProductNameEstimate;
             this.IsMdiContainer = true;
             this.ShowMenus = true;
-            this.StartPosition = FormStartPosition.WindowsDefaultBounds;
             this.ResumeLayout(false);
         }
     }
