@@ -9,7 +9,9 @@ using System.Text;
 using TalvoNix.ActiveDirectoryServices;
 using TalvoNix.DataAccess;
 using TalvoNix.JobServices.GUI;
+using TalvoNix.NetworkServices.BidBuild.Client;
 using TalvoNix.NetworkServices.BidBuild.Common;
+using TalvoNix.NetworkServices.Client;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
@@ -625,10 +627,51 @@ namespace TalvoNix.JobServices
 			get { return BusinessObjectRequestManager.ServerProxy; }
 		}
 
-		/// <summary>Ends this process's connection to the server (the data-provider service's stop).</summary>
+		/// <summary>
+		/// Starts this process as a client of the server: creates the server proxy of the deployment
+		/// mode (standalone: the server runs in this process on the local database; network: the
+		/// BID-BUILD server at the configured host and port), starts the business object thread
+		/// and registers it, with the given consumers, on the proxy.
+		/// </summary>
+		public static void InitializeClient(IRequestConsumer[] consumers, ExceptionEventHandler boThreadTerminatedHandler)
+		{
+			BusinessObjectRequestProcessor.Initialize(boThreadTerminatedHandler);
+
+			bool isNetworkDeployment = AppConfiguration.Instance.IsNetworkDeployment;
+			IBidBuildServerProxy serverProxy;
+			if (isNetworkDeployment)
+			{
+				serverProxy = new NetworkBidBuildServerProxy(new ConnectionString(AppConfiguration.Instance.BidServerHost,
+					int.Parse(AppConfiguration.Instance.BidServerPort)), () => UIHelper.IsUserInteractionAllowed, Job.LibraryJobCode);
+			}
+			else
+			{
+				serverProxy = new StandaloneBidBuildServerProxy(BidMaster.StaticUID, jobUid => new StoredJobStateManager(jobUid));
+			}
+
+			BusinessObjectRequestManager.Initialize(serverProxy);
+
+			List<IRequestConsumer> allConsumers = new List<IRequestConsumer>();
+			allConsumers.Add(BusinessObjectRequestProcessor.Instance);
+			if (consumers != null)
+				allConsumers.AddRange(consumers);
+			serverProxy.RegisterConsumers(allConsumers.ToArray());
+
+			// The standalone proxy gives itself to DataAccessManager (DatabaseServer.Initialize); the
+			// network proxy's database check is a request to the server, answered once the
+			// consumers are registered.
+			if (isNetworkDeployment)
+				DataAccessManager.Initialize(serverProxy);
+		}
+
+		/// <summary>
+		/// Ends this process's connection to the server (the data-provider service's stop); nothing
+		/// to do when no proxy was made.
+		/// </summary>
 		public static void DisconnectFromServer()
 		{
-			ServerProxy.Shutdown(0);
+			if (ServerProxy != null)
+				ServerProxy.Shutdown(0);
 		}
 
 		private static IBidBuildServerProxy mServerProxy
