@@ -7,6 +7,7 @@ namespace TalvoNix.UtilityServices.Configuration
 	{
 		MDF = 0,
 		Script = 1,
-		Bacpac = 2
+		Bacpac = 2,
+		Gzip = 3
 	}
 }

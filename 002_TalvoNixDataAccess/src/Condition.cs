@@ -24,7 +24,8 @@ namespace TalvoNix.DataAccess
       public enum BooleanType
       {
          AND,
-         OR
+         OR,
+         BeginConditionGroup
       }
       ;
 

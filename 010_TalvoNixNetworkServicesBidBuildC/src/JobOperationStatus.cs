@@ -93,6 +93,10 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 			/// Represents reading the stored job state for a quick open.
 			/// </summary>
 			QuickOpen = 0x20000,
+			/// <summary>
+			/// Represents exporting the job (its data written out and saved).
+			/// </summary>
+			Export = 0x40000,
 		}
 
 		/// <summary>

@@ -774,7 +774,7 @@ namespace TalvoNix.TimesheetServices
             }
         }
 
-        [ViewDependentColumn("TotalCost", ViewDependency.Currency)]
+        [ViewDependentColumn("TotalCost", ViewDependency.StandardAndAlternate)]
         [DatabaseColumn("TotalCost", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
         public double TotalCost
         {
@@ -1020,7 +1020,7 @@ namespace TalvoNix.TimesheetServices
         }
 
         [DatabaseColumn("AddOnTotal", SqlDbType.Float, 8, HumanReadableIndex = 17f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.CostSummary, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn("AddOnTotal", ViewDependency.Currency)]
+        [ViewDependentColumn("AddOnTotal", ViewDependency.StandardAndAlternate)]
         public double AddOnTotal
         {
             get

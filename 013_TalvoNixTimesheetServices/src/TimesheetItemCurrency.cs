@@ -149,7 +149,7 @@ namespace TalvoNix.TimesheetServices
 		}
 
 		[DatabaseColumn("ConversionRate", SqlDbType.Float, 8,
-			DecimalPrecision = DecimalPrecision.Quantity)]
+			DecimalPrecision = DecimalPrecision.Conversion)]
 		public double ConversionRate
 		{
 			get

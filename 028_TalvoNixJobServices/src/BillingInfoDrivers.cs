@@ -9,5 +9,10 @@ namespace TalvoNix.JobServices
 		Rate,
 		MarkupAmount,
 		MarkupPercent,
+		StoredValue,
+		Total,
+		BudgetedCost,
+		Tax,
+		EmployeeBased,
 	}
 }

@@ -28,7 +28,9 @@ namespace TalvoNix.JobServices
                     return UIContent.CostCategoryTreeControllerCaptionBillingRate;
                 case BillingInfoDrivers.MarkupAmount:
                     return UIContent.CostCategoryTreeControllerCaptionBillingRateMarkup;
+                // The plug's Tax row holds the markup percent.
                 case BillingInfoDrivers.MarkupPercent:
+                case BillingInfoDrivers.Tax:
                     return UIContent.CostCategoryTreeControllerCaptionBillingRateMarkupPercent;
                 default:
                     throw new NotImplementedException();

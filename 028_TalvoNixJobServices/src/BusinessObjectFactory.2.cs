@@ -1132,7 +1132,7 @@ namespace TalvoNix.JobServices
 				// This builds the group "RegisterUID is not null AND RegisterUID equals this
 				// factory's register UID".
 				Condition condition = new Condition(filterForRegisterUID, "RegisterUID", Condition.OperatorType.NOT_EQUAL, null);
-				condition.BooleanOp = Condition.BooleanType.AND;
+				condition.BooleanOp = Condition.BooleanType.BeginConditionGroup;
 				condition.IsLiteral = true;
 				filterForRegisterUID.AddCondition(condition);
 
@@ -1150,7 +1150,7 @@ namespace TalvoNix.JobServices
 				// The second group restricts the list to tags for this column's field, using the
 				// same not-null-and-equal pattern.
 				condition = new Condition(filter, "FieldUID", Condition.OperatorType.NOT_EQUAL, null);
-				condition.BooleanOp = Condition.BooleanType.AND;
+				condition.BooleanOp = Condition.BooleanType.BeginConditionGroup;
 				condition.IsLiteral = true;
 				filter.AddCondition(condition);
 

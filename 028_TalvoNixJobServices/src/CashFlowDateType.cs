@@ -7,6 +7,7 @@ namespace TalvoNix.JobServices
 	{
 		Early,
 		Regular,
-		Late
+		Late,
+		Actual
 	}
 }

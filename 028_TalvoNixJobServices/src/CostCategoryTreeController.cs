@@ -718,13 +718,13 @@ namespace TalvoNix.JobServices
 				if (ShowSubjectCosts)
 				{
 					mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(SubjectCostColumnName),
-						DecimalPrecision.Quantity, FieldFormat.Currency, currency);
+						DecimalPrecision.Hours, FieldFormat.Currency, currency);
 				}
 
 				if (ShowTotalCosts)
 				{
 					mDpController.AddTreeListColumn(TreeListControl.Columns.ColumnByFieldName(TotalCostColumnName),
-						DecimalPrecision.Quantity, FieldFormat.Currency, currency);
+						DecimalPrecision.Hours, FieldFormat.Currency, currency);
 				}
 
 				// load data
@@ -1174,7 +1174,7 @@ namespace TalvoNix.JobServices
 			// with the resolved currency.
 			if (fieldName == TotalCostColumnName || fieldName == SubjectCostColumnName)
 			{
-				mDpController.AddTreeListColumn(tlc, DecimalPrecision.Quantity, fType);
+				mDpController.AddTreeListColumn(tlc, DecimalPrecision.Hours, fType);
 			}
 			else if (fieldName == RateColumnName)
 			{

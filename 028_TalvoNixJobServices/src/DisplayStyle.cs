@@ -66,5 +66,7 @@ namespace TalvoNix.JobServices
 		IsSuspendedByUser = 0x0000200000000000,
 		Checked = 0x0000400000000000,
 		Colored = 0x0000800000000000,
+		// A value that does not contribute to the rolled-up costs: shown in red, as a negative.
+		NonContributingStyle = 0x0001000000000000 | Negative,
 	}
 }

@@ -13,5 +13,10 @@ namespace TalvoNix.JobServices
 		None,
 		Left,
 		Right,
+		DefaultGroup,
+		Hide,
+		OnSelectAndClear,
+		Width,
+		PrintAndExport,
 	} // enum FixedColumn
 }

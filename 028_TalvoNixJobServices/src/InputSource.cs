@@ -11,5 +11,9 @@ namespace TalvoNix.JobServices
 		InputController,
 		BlockInsert,
 		Calculation,
+		Verified,
+		Delivery,
+		Either,
+		UnknownSource,
 	}
 }

@@ -762,7 +762,7 @@ namespace TalvoNix.JobServices
                 archiveStream.CopyTo(backupStream);
             }
 
-            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Bacpac : JobArchiveType.MDF;
+            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Gzip : JobArchiveType.MDF;
             bool archived = job.Archive(archiveReference, type, true, true, true, true);
 
             writeLock.Stop();
@@ -917,7 +917,7 @@ namespace TalvoNix.JobServices
             writeLock.Start();
 
             bool rowAdded = false;
-            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Bacpac : JobArchiveType.MDF;
+            JobArchiveType type = AppConfiguration.Instance.IsCloudDeployment ? JobArchiveType.Gzip : JobArchiveType.MDF;
             bool archived = job.Archive(archiveReference, type, true, includeAttachments, true, true);
             if (archived)
             {

@@ -252,7 +252,7 @@ namespace TalvoNix.JobServices {
 						uom = umProvider.UnitOfMeasure;
 					}
 				}
-				else if (valueType == ViewDependentValueType.Display) {
+				else if (valueType == ViewDependentValueType.Display || valueType == ViewDependentValueType.Entered) {
 					if (umProvider != null) {
 						uom = umProvider.DisplayedUnitOfMeasure;
 					}
@@ -280,7 +280,7 @@ namespace TalvoNix.JobServices {
 						}
 					}
 				}
-				else if (valueType == ViewDependentValueType.Display) {
+				else if (valueType == ViewDependentValueType.Display || valueType == ViewDependentValueType.Entered) {
 					// Display is not converted to normal directly. It goes to stored units first,
 					// then from stored to normal.
 					value = GetStoredValue(value, umProvider, isUnitValue, ViewDependentValueType.Display);

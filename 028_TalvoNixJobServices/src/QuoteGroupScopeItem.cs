@@ -301,7 +301,7 @@ namespace TalvoNix.JobServices
         /// <summary>
         /// The condition percent.
         /// </summary>
-        [DatabaseColumn("ConditionPercent", SqlDbType.Float, 8, HumanReadableIndex = 4.0f, DecimalPrecision = UserInterface.DecimalPrecision.Four, FieldFormat = UserInterface.FieldFormat.Percent)]
+        [DatabaseColumn("ConditionPercent", SqlDbType.Float, 8, HumanReadableIndex = 4.0f, DecimalPrecision = UserInterface.DecimalPrecision.Four, FieldFormat = UserInterface.FieldFormat.AlwaysSignedPercent)]
         public double ConditionPercent
         {
             get { return this.GetColumnDouble("ConditionPercent"); }

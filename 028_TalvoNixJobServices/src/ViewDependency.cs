@@ -11,5 +11,19 @@ namespace TalvoNix.JobServices
 		None = 0x00,
 		UnitOfMeasure = 0x01,
 		Currency = 0x02,
+		/// <summary>
+		/// The members below each take a bit of their own and carry the bits of what they
+		/// depend on: a value per unit (Unit) and a total (Total) follow the unit of measure;
+		/// Both follows unit of measure and currency; a cost kept in the standard and alternate
+		/// currency (StandardAndAlternate) follows the currency; a value on the unit and its unit
+		/// of measure (OnUnitAndUnitOfMeasure) follows the unit of measure; an unconverted value
+		/// (UnconvertedValue) follows neither.
+		/// </summary>
+		Unit = 0x04 | UnitOfMeasure,
+		Both = 0x08 | UnitOfMeasure | Currency,
+		StandardAndAlternate = 0x10 | Currency,
+		OnUnitAndUnitOfMeasure = 0x20 | UnitOfMeasure,
+		UnconvertedValue = 0x40,
+		Total = 0x80 | UnitOfMeasure,
 	}
 }

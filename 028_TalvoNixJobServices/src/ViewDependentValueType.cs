@@ -10,5 +10,7 @@ namespace TalvoNix.JobServices
 		Display,
 		/// <summary>A per-unit rate in stored units (ResourceCost: the total unit cost a resource takes).</summary>
 		Rate,
+		/// <summary>A value as the user entered it, in the displayed unit of measure.</summary>
+		Entered,
 	}
 }

@@ -72,7 +72,7 @@ namespace TalvoNix.UserInterface
 			/// </summary>
 			public bool IsCurrency
 			{
-				get { return Currency != null || FieldFormat == FieldFormat.Currency; }
+				get { return Currency != null || FieldFormat == FieldFormat.Currency || FieldFormat == FieldFormat.Amount; }
 			}
 
 			public string FormatString
@@ -108,7 +108,8 @@ namespace TalvoNix.UserInterface
 			/// </summary>
 			public static int GetPrecision(DecimalPrecision decimalPrecision, FieldFormat fieldFormat, out FieldFormat format)
 			{
-				format = fieldFormat;
+				// An amount is written as money, a balanced value as a number.
+				format = fieldFormat == FieldFormat.Amount ? FieldFormat.Currency : fieldFormat == FieldFormat.BalancedValue ? FieldFormat.Number : fieldFormat;
 				switch (decimalPrecision)
 				{
 					case DecimalPrecision.None: return -1;
@@ -125,6 +126,27 @@ namespace TalvoNix.UserInterface
 					case DecimalPrecision.ShortPercent: return AppConfiguration.Instance.ShortPercentPrecision;
 					case DecimalPrecision.Integer: return AppConfiguration.Instance.IntegerPrecision;
 					case DecimalPrecision.CurrencyRate: return AppConfiguration.Instance.CurrencyRatePrecision;
+					// Hours, man-hours and durations (days, shifts) are shown to the hundredth.
+					case DecimalPrecision.Hours:
+					case DecimalPrecision.ManHours:
+					case DecimalPrecision.Duration: return 2;
+					// Productivity rates and factors are small numbers: four decimals.
+					case DecimalPrecision.UnitsPerManHour:
+					case DecimalPrecision.ManHoursPerUnit:
+					case DecimalPrecision.Factor: return 4;
+					// A conversion rate between currencies.
+					case DecimalPrecision.Conversion: return AppConfiguration.Instance.CurrencyRatePrecision;
+					// An average of quantities.
+					case DecimalPrecision.Average: return AppConfiguration.Instance.QuantityPrecision;
+					// Low, medium and high precision.
+					case DecimalPrecision.Low: return 0;
+					case DecimalPrecision.MED: return 2;
+					case DecimalPrecision.High: return 4;
+					// Spreads and shares of a set of values.
+					case DecimalPrecision.Variance:
+					case DecimalPrecision.StdDev:
+					case DecimalPrecision.Statistics: return AppConfiguration.Instance.LongPercentPrecision;
+					case DecimalPrecision.GrossMargin: return AppConfiguration.Instance.ShortPercentPrecision;
 					default: return CalculatedDigits;
 				}
 			}
@@ -158,6 +180,7 @@ namespace TalvoNix.UserInterface
 					case FieldFormat.Number: return "#,##" + fraction;
 					case FieldFormat.Currency: return "¤#,##" + fraction;
 					case FieldFormat.Percent: return "#,##" + fraction + "%";
+					case FieldFormat.AlwaysSignedPercent: return "+#,##" + fraction + "%;-#,##" + fraction + "%;" + fraction + "%";
 					default: return fraction;
 				}
 			}
@@ -166,6 +189,9 @@ namespace TalvoNix.UserInterface
 				case FieldFormat.Number: return "N" + digits;
 				case FieldFormat.Currency: return "C" + digits;
 				case FieldFormat.Percent: return "P" + digits;
+				case FieldFormat.AlwaysSignedPercent:
+					string percent = "#,##0" + (digits > 0 ? "." + new string('0', digits) : string.Empty) + "%";
+					return "+" + percent + ";-" + percent + ";" + percent;
 				default: return "F" + digits;
 			}
 		}
@@ -261,7 +287,7 @@ namespace TalvoNix.UserInterface
 			}
 			if (!double.TryParse(trimmed, NumberStyles.Any, info, out value))
 				return false;
-			if (percent || fieldFormat == FieldFormat.Percent)
+			if (percent || fieldFormat == FieldFormat.Percent || fieldFormat == FieldFormat.AlwaysSignedPercent)
 				value /= 100;
 			return true;
 		}

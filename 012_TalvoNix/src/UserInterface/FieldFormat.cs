@@ -2,7 +2,10 @@ namespace TalvoNix.UserInterface
 {
 	/// <summary>
 	/// How a number is written: plain (None), with digit grouping (Number), as money in the
-	/// displayed currency (Currency), as a percentage (Percent) or left as text (Text).
+	/// displayed currency (Currency), as a percentage (Percent) or left as text (Text). An amount
+	/// of money (Amount) is written in its currency's format, a percentage with its sign always
+	/// shown (AlwaysSignedPercent) with a + before a gain, and a balanced value such as a count
+	/// of plugged days (BalancedValue) as a plain grouped number.
 	/// </summary>
 	public enum FieldFormat
 	{
@@ -10,6 +13,9 @@ namespace TalvoNix.UserInterface
 		Number,
 		Currency,
 		Percent,
-		Text
+		Text,
+		Amount,
+		AlwaysSignedPercent,
+		BalancedValue
 	}
 }

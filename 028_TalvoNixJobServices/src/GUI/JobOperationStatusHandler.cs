@@ -178,7 +178,7 @@ namespace TalvoNix.JobServices.GUI
                 var titleBarVerb = UIContent.JobOperationStatusHandlerLoading;
                 // Export takes precedence over DataUpgrade for the title; with neither set the
                 // title says loading.
-                if ((operations & JobOperationStatus.OperationFlags.SaveDatabase) > 0)
+                if ((operations & JobOperationStatus.OperationFlags.Export) > 0)
                 {
                     titleBarVerb = UIContent.JobOperationStatusHandlerSaving;
                 }

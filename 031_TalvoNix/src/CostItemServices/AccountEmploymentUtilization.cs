@@ -318,7 +318,7 @@ namespace TalvoNix.CostItemServices
         /// owning cost item utilization.
         /// </summary>
         [DatabaseColumn("IsQuantityContributorPrimary", SqlDbType.Bit, 1,
-            Fixed = FixedColumn.Right,
+            Fixed = FixedColumn.DefaultGroup,
             HumanReadableIndex = 99f,
             EnablingProperty = "IsQuantityContributorPrimaryAllowed")]
         public bool IsQuantityContributorPrimary
@@ -357,7 +357,7 @@ namespace TalvoNix.CostItemServices
         /// They also exclude both secondary flags on the cost item utilization.
         /// </summary>
         [DatabaseColumn("IsQuantityContributorPrimaryToSecondary", SqlDbType.Bit, 1,
-            Fixed = FixedColumn.Right,
+            Fixed = FixedColumn.DefaultGroup,
             HumanReadableIndex = 99.1f,
             EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed")]
         public bool IsQuantityContributorPrimaryToSecondary
@@ -395,7 +395,7 @@ namespace TalvoNix.CostItemServices
         /// and both secondary flags on the cost item utilization.
         /// </summary>
         [DatabaseColumn("IsQuantityContributorSecondary", SqlDbType.Bit, 1,
-            Fixed = FixedColumn.Right,
+            Fixed = FixedColumn.DefaultGroup,
             HumanReadableIndex = 99.2f,
             IsReadOnly = true)]
         public bool IsQuantityContributorSecondary
@@ -435,7 +435,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.ResourceEmployment)
+                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.equipment)
                 {
                     if (Employment.AccountUID == Guid.Empty || Employment.AccountUID == AccountUID)
                     {
@@ -453,7 +453,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.ResourceEmployment)
+                if (Account != null && EmploymentType == (int)Employment.EmploymentTypes.equipment)
                 {
                     if (Employment.AccountUID == Guid.Empty || Employment.AccountUID == AccountUID)
                     {

@@ -1096,7 +1096,7 @@ namespace TalvoNix.CostItemServices
 			get { return Account != null && Account.IsQuantityContributorSecondaryAllowed; }
 		}
 
-		[DatabaseColumn("IsQuantityContributorPrimary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryAllowed", HumanReadableIndex = 99.0f, Fixed = FixedColumn.Right, IsDatabaseColumn = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("IsQuantityContributorPrimary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryAllowed", HumanReadableIndex = 99.0f, Fixed = FixedColumn.Hide, IsDatabaseColumn = false, IsCaptionDynamic = true)]
 		public bool IsQuantityContributorPrimary
 		{
 			get { return Account != null && Account.IsQuantityContributorPrimary; }
@@ -1109,7 +1109,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("IsQuantityContributorPrimaryToSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed", HumanReadableIndex = 99.1f, Fixed = FixedColumn.Right, IsDatabaseColumn = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("IsQuantityContributorPrimaryToSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorPrimaryToSecondaryAllowed", HumanReadableIndex = 99.1f, Fixed = FixedColumn.Hide, IsDatabaseColumn = false, IsCaptionDynamic = true)]
 		public bool IsQuantityContributorPrimaryToSecondary
 		{
 			get { return Account != null && Account.IsQuantityContributorPrimaryToSecondary; }
@@ -1122,7 +1122,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("IsQuantityContributorSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorSecondaryAllowed", HumanReadableIndex = 99.2f, Fixed = FixedColumn.Right, IsDatabaseColumn = false, IsCaptionDynamic = true)]
+		[DatabaseColumn("IsQuantityContributorSecondary", SqlDbType.Bit, 1, EnablingProperty = "IsQuantityContributorSecondaryAllowed", HumanReadableIndex = 99.2f, Fixed = FixedColumn.Hide, IsDatabaseColumn = false, IsCaptionDynamic = true)]
 		public bool IsQuantityContributorSecondary
 		{
 			get { return Account != null && Account.IsQuantityContributorSecondary; }
@@ -1694,56 +1694,56 @@ namespace TalvoNix.CostItemServices
 			SetColumnValueDirect(mPayCostNames[index], value);
 		}
 
-		[DatabaseColumn("ManHours", SqlDbType.Float, 8, HumanReadableIndex = 10.0f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("ManHours", SqlDbType.Float, 8, HumanReadableIndex = 10.0f, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double ManHours
 		{
 			get { return GetColumnDouble("ManHours"); }
 			set { SetColumnValueDirect("ManHours", value); }
 		}
 
-		[DatabaseColumn("NodeManHours", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("NodeManHours", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double NodeManHours
 		{
 			get { return GetColumnDouble("NodeManHours"); }
 			set { SetColumnValueDirect("NodeManHours", value); }
 		}
 
-		[DatabaseColumn("ManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.001f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("ManHoursMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.001f, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double ManHoursMaintenance
 		{
 			get { return GetColumnDouble("ManHoursMaintenance"); }
 			set { SetColumnValueDirect("ManHoursMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("NodeManHoursMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("NodeManHoursMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double NodeManHoursMaintenance
 		{
 			get { return GetColumnDouble("NodeManHoursMaintenance"); }
 			set { SetColumnValueDirect("NodeManHoursMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("ManHoursWithMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.021f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("ManHoursWithMaintenance", SqlDbType.Float, 8, HumanReadableIndex = 10.021f, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double ManHoursWithMaintenance
 		{
 			get { return GetColumnDouble("ManHoursWithMaintenance"); }
 			set { SetColumnValueDirect("ManHoursWithMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("NodeManHoursWithMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("NodeManHoursWithMaintenance", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double NodeManHoursWithMaintenance
 		{
 			get { return GetColumnDouble("NodeManHoursWithMaintenance"); }
 			set { SetColumnValueDirect("NodeManHoursWithMaintenance", GetGoodValue(value)); }
 		}
 
-		[DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("ManHoursPerUM", SqlDbType.Float, 8, HumanReadableIndex = 20.0f, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("ManHoursPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity ManHoursPerUM
 		{
 			// A zero quantity has its quotient passed through GetGoodValue.
 			get { return GetGoodValue(ManHours / Quantity); }
 		}
 
-		[DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("UMPerManHour", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("UMPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 15.0f, DecimalPrecision = DecimalPrecision.UnitsPerManHour, IsReadOnly = true, IsDatabaseColumn = false), ViewDependentColumn("UMPerManHour", ViewDependency.UnitOfMeasure)]
 		public Quantity UMPerManHour
 		{
 			get { return GetGoodValue(Quantity / ManHours); }
@@ -1762,7 +1762,7 @@ namespace TalvoNix.CostItemServices
 			get { return GetGoodValue(GetTopLevelCategoryTotalCost(0) / ManHours); }
 		}
 
-		[DatabaseColumn("PrimaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.0f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("PrimaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.0f, DecimalPrecision = DecimalPrecision.UnitsPerManHour, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double PrimaryQuantityRatio
 		{
 			get
@@ -1773,7 +1773,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("SecondaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.1f, DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDatabaseColumn = false)]
+		[DatabaseColumn("SecondaryQuantityRatio", SqlDbType.Float, 8, HumanReadableIndex = 95.1f, DecimalPrecision = DecimalPrecision.UnitsPerManHour, IsReadOnly = true, IsDatabaseColumn = false)]
 		public double SecondaryQuantityRatio
 		{
 			get
@@ -2169,25 +2169,25 @@ namespace TalvoNix.CostItemServices
 			return result == null ? defaultValue : result;
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.0f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, HumanReadableIndex = 80.0f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitLow", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitLow
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitLow : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.01f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, HumanReadableIndex = 80.01f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitHigh", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitHigh
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitHigh : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.02f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHoursPerUnit, HumanReadableIndex = 80.02f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkManHoursPerUnitAverage", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity BenchmarkManHoursPerUnitAverage
 		{
 			get { return ShowBenchmark ? Benchmark.ManHoursPerUnitAverage : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.03f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Variance, HumanReadableIndex = 80.03f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkManHoursPerUnitVariance
 		{
 			get
@@ -2196,7 +2196,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.StdDev, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkManHoursPerUnitStdDev
 		{
 			get
@@ -2205,25 +2205,25 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.04f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourLow", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.UnitsPerManHour, HumanReadableIndex = 80.04f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourLow", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourLow
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourLow : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.05f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourHigh", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.UnitsPerManHour, HumanReadableIndex = 80.05f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourHigh", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourHigh
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourHigh : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.06f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourAverage", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.UnitsPerManHour, HumanReadableIndex = 80.06f, IsDisplayedInLookUpEdit = false), ViewDependentColumn("BenchmarkUnitsPerManHourAverage", ViewDependency.UnitOfMeasure)]
 		public Quantity BenchmarkUnitsPerManHourAverage
 		{
 			get { return ShowBenchmark ? Benchmark.UnitsPerManHourAverage : ZeroQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.07f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Variance, HumanReadableIndex = 80.07f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitsPerManHourVariance
 		{
 			get
@@ -2232,7 +2232,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.StdDev, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitsPerManHourStdDev
 		{
 			get
@@ -2259,7 +2259,7 @@ namespace TalvoNix.CostItemServices
 			get { return ShowBenchmark ? Benchmark.UnitCostAverage : ZeroUnitQuantityObject; }
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.11f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostVariance", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Variance, HumanReadableIndex = 80.11f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitCostVariance
 		{
 			get
@@ -2268,7 +2268,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ShortPercent, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.StdDev, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitCostStdDev
 		{
 			get
@@ -2518,7 +2518,7 @@ namespace TalvoNix.CostItemServices
 			get { return UnitOfMeasureUID; }
 		}
 
-		[DatabaseColumn("CurrentBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.08f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+		[DatabaseColumn("CurrentBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.08f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true)]
 		public double CurrentBudgetManHours
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.CurrentManHours; }
@@ -2560,7 +2560,7 @@ namespace TalvoNix.CostItemServices
 			get { return BudgetItem == null ? UnitOfMeasureUID : BudgetItem.UnitOfMeasureUID; }
 		}
 
-		[DatabaseColumn("OriginalBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.02f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+		[DatabaseColumn("OriginalBudgetManHours", SqlDbType.Float, 8, HumanReadableIndex = 10000.02f, IsDisplayedInLookUpEdit = false, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.ManHours, SummaryFormat = "{0:n}", IsCustomSummary = true)]
 		public double OriginalBudgetManHours
 		{
 			get { return BudgetItem == null ? 0 : BudgetItem.OriginalManHours; }

@@ -694,7 +694,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The description.</value>
         [DatabaseColumn(mDescriptionPropertyName, System.Data.SqlDbType.NVarChar, 5000,
-        HumanReadableIndex = 2.0F, Fixed = FixedColumn.Left, UseMemoEditor = false)]
+        HumanReadableIndex = 2.0F, Fixed = FixedColumn.PrintAndExport, UseMemoEditor = false)]
         public string Description
         {
             get
@@ -718,7 +718,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours.</value>
         [DatabaseColumn(mHoursPropertyName, System.Data.SqlDbType.Float, 8, HumanReadableIndex = 7.0f,
-        DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true,
+        DecimalPrecision = DecimalPrecision.Hours, SummaryFormat = "{0:n}", IsCustomSummary = true,
         EnablingProperty = mCanHaveHoursPropertyName, IsDisplayedInLookUpEdit = false)]
         public double Hours
         {
@@ -732,7 +732,7 @@ namespace TalvoNix.CostItemServices
             {
                 SetHours(value);
                 //reset production drivers to default Qty because of update from takeoff dialog BIDBUILD-38308, BIDBUILD-38533
-                ProductionDriver = (int)ProductionDrivers.Hours;
+                ProductionDriver = (int)ProductionDrivers.TakeoffDriven;
             }
         }
 
@@ -840,7 +840,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours quantity.</value>
         [DatabaseColumn(mHoursQuantityPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 7.01f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+        HumanReadableIndex = 7.01f, DecimalPrecision = DecimalPrecision.Hours, SummaryFormat = "{0:n}",
         IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double HoursQuantity
         {
@@ -859,7 +859,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours summary.</value>
         [DatabaseColumn(mHoursSummaryPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 7.02f, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+        HumanReadableIndex = 7.02f, DecimalPrecision = DecimalPrecision.Hours, SummaryFormat = "{0:n}",
         IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double HoursSummary
         {
@@ -878,7 +878,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The hours factored.</value>
         [DatabaseColumn(mHoursFactoredPropertyName, System.Data.SqlDbType.Float, 8,
-        DecimalPrecision = DecimalPrecision.Quantity, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
+        DecimalPrecision = DecimalPrecision.Hours, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
         public double HoursFactored
         {
             get
@@ -896,7 +896,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default work hours.</value>
         [DatabaseColumn(mDefaultWorkHoursPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 29.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity)]
+        HumanReadableIndex = 29.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Hours)]
         public double DefaultWorkHours
         {
             get
@@ -946,7 +946,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         /// <value>The default pay hours.</value>
         [DatabaseColumn(mDefaultPayHoursPropertyName, System.Data.SqlDbType.Float, 8,
-        HumanReadableIndex = 30.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity)]
+        HumanReadableIndex = 30.0F, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Hours)]
         public double DefaultPayHours
         {
             get

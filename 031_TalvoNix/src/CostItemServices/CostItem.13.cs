@@ -120,7 +120,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("PayQuantity", SqlDbType.Float, 8, HumanReadableIndex = 22, IsReadOnly = true,
-            DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent, IsDisplayedInLookUpEdit = false)]
+            DecimalPrecision = UserInterface.DecimalPrecision.Average, IsDisplayedInLookUpEdit = false)]
         [ViewDependentColumn("PayQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity PayQuantity
         {
@@ -194,7 +194,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("SecondaryQuantity", SqlDbType.Float, 8, HumanReadableIndex = 90, IsDisplayedInLookUpEdit = false,
-            DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+            DecimalPrecision = UserInterface.DecimalPrecision.Average, SummaryFormat = "{0:n}", IsCustomSummary = true)]
         [ViewDependentColumn("SecondaryQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity SecondaryQuantity
         {
@@ -389,7 +389,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("DisplayedAssemblyQuantity", SqlDbType.Float, 8, IsDatabaseColumn = false, IsDisplayedInLookUpEdit = false, HumanReadableIndex = 6.9f,
-            DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent)]
+            DecimalPrecision = UserInterface.DecimalPrecision.Average)]
         public double DisplayedAssemblyQuantity
         {
             get
@@ -430,7 +430,7 @@ namespace TalvoNix.CostItemServices
         }
 
         [DatabaseColumn("TakeOffQuantity", SqlDbType.Float, 8, HumanReadableIndex = 4,
-            DecimalPrecision = UserInterface.DecimalPrecision.ShortPercent, SummaryFormat = "{0:n}", IsCustomSummary = true)]
+            DecimalPrecision = UserInterface.DecimalPrecision.Average, SummaryFormat = "{0:n}", IsCustomSummary = true)]
         [ViewDependentColumn("TakeOffQuantity", ViewDependency.UnitOfMeasure)]
         public Quantity TakeOffQuantity
         {

@@ -429,7 +429,7 @@ namespace TalvoNix.CostItemServices {
 		#region Top Level Categories
 
 		[DatabaseColumn("_TopLevelCategoryUnitCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 55,  FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("_TopLevelCategoryUnitCost@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, NumberOfIndices = 10, IsUnitValue = true)]
+		[ViewDependentColumn("_TopLevelCategoryUnitCost@", ViewDependency.Unit, NumberOfIndices = 10, IsUnitValue = true)]
 		public double GetTopLevelCategoryUnitCost( int index ) {
 			// The index is the top-level position 0 to 9 and selects the column name from
 			// mTopLevelUnitCostNames.
@@ -441,7 +441,7 @@ namespace TalvoNix.CostItemServices {
 		}
 
 		[DatabaseColumn("_TopLevelCategoryTotalCost@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, HumanReadableIndex = 60, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.Currency, NumberOfIndices = 10)]
+		[ViewDependentColumn("_TopLevelCategoryTotalCost@", ViewDependency.Both, NumberOfIndices = 10)]
 		public double GetTopLevelCategoryTotalCost(int index) {
 			// The index is the top-level position 0 to 9 and selects the column name from
 			// mTopLevelTotalCostNames.
@@ -482,7 +482,7 @@ namespace TalvoNix.CostItemServices {
 		}
 
 		[DatabaseColumn("TotalAdjustmentAmount", SqlDbType.Float, 8, IsDatabaseColumn = false, EnablingProperty = "CanEditAdjustmentAmounts", HumanReadableIndex = 61, IsVisibleByDefault = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("TotalAdjustmentAmount", ViewDependency.Currency)]
+		[ViewDependentColumn("TotalAdjustmentAmount", ViewDependency.Both)]
 		public double TotalAdjustmentAmount {
 			get { return GetColumnDouble("TotalAdjustmentAmount"); }
 			set {
@@ -505,7 +505,7 @@ namespace TalvoNix.CostItemServices {
 		}
 
 		[DatabaseColumn("_TopLevelCategoryAdjustmentAmount@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 10, EnablingProperty = "CanEditAdjustmentAmounts", HumanReadableIndex = 63, IsVisibleByDefault = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}", IsCustomSummary = true, IsDisplayedInLookUpEdit = false)]
-		[ViewDependentColumn("_TopLevelCategoryAdjustmentAmount@", ViewDependency.Currency, NumberOfIndices = 10)]
+		[ViewDependentColumn("_TopLevelCategoryAdjustmentAmount@", ViewDependency.Both, NumberOfIndices = 10)]
 		public double GetTopLevelCategoryAdjustmentAmount(int index) {
 			return GetColumnDouble(mTopLevelAdjustmentAmountsNames[index]);
 		}

@@ -453,7 +453,7 @@ namespace TalvoNix.CostItemServices
 			// benchmark the average is the zero quantity, so the variance is 0.
 			get { return GetBenchmarkVariance(ManHoursPerUM.Value, BenchmarkManHoursPerUnitAverage.Value); }
 		}
-		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkManHoursPerUnitStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Factor, HumanReadableIndex = 80.031f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkManHoursPerUnitStdDev
 		{
 			get { return GetBenchmarkStdDev(ManHoursPerUM.Value, BenchmarkManHoursPerUnitAverage.Value, ShowBenchmark ? Benchmark.ManHoursPerUnitStdDev.Value : 0.0); }
@@ -481,7 +481,7 @@ namespace TalvoNix.CostItemServices
 		{
 			get { return GetBenchmarkVariance(UMPerManHour.Value, BenchmarkUnitsPerManHourAverage.Value); }
 		}
-		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitsPerManHourStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Factor, HumanReadableIndex = 80.071f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitsPerManHourStdDev
 		{
 			get { return GetBenchmarkStdDev(UMPerManHour.Value, BenchmarkUnitsPerManHourAverage.Value, ShowBenchmark ? Benchmark.UnitsPerManHourStdDev.Value : 0.0); }
@@ -509,7 +509,7 @@ namespace TalvoNix.CostItemServices
 		{
 			get { return GetBenchmarkVariance(UnitCost.Value, BenchmarkUnitCostAverage.Value); }
 		}
-		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Quantity, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BenchmarkUnitCostStdDev", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = DecimalPrecision.Factor, HumanReadableIndex = 80.111f, IsDisplayedInLookUpEdit = false)]
 		public double BenchmarkUnitCostStdDev
 		{
 			get { return GetBenchmarkStdDev(UnitCost.Value, BenchmarkUnitCostAverage.Value, ShowBenchmark ? Benchmark.UnitCostStdDev.Value : 0.0); }

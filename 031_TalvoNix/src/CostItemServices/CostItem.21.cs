@@ -141,7 +141,9 @@ namespace TalvoNix.CostItemServices
             UMPerManHour,
             UMPerShift,
             FixedDuration,
-            FixedProduction
+            FixedProduction,
+            Manual,
+            TakeoffDriven
         }
 
         /// <summary>

@@ -518,7 +518,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("PlugDays", SqlDbType.Float, 8, HumanReadableIndex = 44.1f,
-			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity)]
+			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Duration)]
 		public double PlugDays
 		{
 			get
@@ -549,7 +549,7 @@ namespace TalvoNix.CostItemServices
 		#region Days
 
 		[DatabaseColumn("Days", SqlDbType.Float, 8, HumanReadableIndex = 8, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, EnablingProperty = "CanHaveHours")]
 		public double Days
 		{
@@ -572,7 +572,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("DaysQuantity", SqlDbType.Float, 8, HumanReadableIndex = 8.01f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double DaysQuantity
 		{
@@ -587,7 +587,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("DaysSummary", SqlDbType.Float, 8, HumanReadableIndex = 8.02f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double DaysSummary
 		{
@@ -601,7 +601,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("DaysFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
+		[DatabaseColumn("DaysFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Duration,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double DaysFactored
 		{
@@ -620,7 +620,7 @@ namespace TalvoNix.CostItemServices
 		#region Shifts
 
 		[DatabaseColumn("Shifts", SqlDbType.Float, 8, HumanReadableIndex = 9, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, EnablingProperty = "CanHaveHours")]
 		public double Shifts
 		{
@@ -642,7 +642,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("ShiftsQuantity", SqlDbType.Float, 8, HumanReadableIndex = 9.01f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double ShiftsQuantity
 		{
@@ -657,7 +657,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("ShiftsSummary", SqlDbType.Float, 8, HumanReadableIndex = 9.02f, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double ShiftsSummary
 		{
@@ -671,7 +671,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("ShiftsFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
+		[DatabaseColumn("ShiftsFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Duration,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double ShiftsFactored
 		{
@@ -791,7 +791,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedTaxes", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedTaxes", ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedTaxes", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedTaxes
 		{
 			get
@@ -806,7 +806,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedConditions", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedConditions", ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedConditions", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedConditions
 		{
 			get
@@ -821,7 +821,7 @@ namespace TalvoNix.CostItemServices
 
 		[DatabaseColumn("QuotedTotal", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.UnitCost,
 			FieldFormat = FieldFormat.Currency, IsCloneable = false)]
-		[ViewDependentColumn("QuotedTotal", ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("QuotedTotal", ViewDependency.Unit | ViewDependency.Currency, IsUnitValue = true)]
 		public UnitQuantity QuotedTotal
 		{
 			get
@@ -880,7 +880,7 @@ namespace TalvoNix.CostItemServices
 		#region DaysPerUM
 
 		[DatabaseColumn("DaysPerUM", SqlDbType.Float, 8, HumanReadableIndex = 17, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, EnablingProperty = "CanHaveHours")]
+			DecimalPrecision = DecimalPrecision.Duration, EnablingProperty = "CanHaveHours")]
 		[ViewDependentColumn("DaysPerUM", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity DaysPerUM
 		{
@@ -930,7 +930,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("DaysPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Quantity,
+		[DatabaseColumn("DaysPerUMFactored", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Duration,
 			IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		[ViewDependentColumn("DaysPerUMFactored", ViewDependency.UnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity DaysPerUMFactored
@@ -965,7 +965,7 @@ namespace TalvoNix.CostItemServices
 		#region EquipHours and EquipCount
 
 		[DatabaseColumn("EquipHours", SqlDbType.Float, 8, HumanReadableIndex = 11, IsDisplayedInLookUpEdit = false,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}", IsCustomSummary = true,
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}", IsCustomSummary = true,
 			EnablingProperty = "CanHaveHours")]
 		public double EquipHours
 		{
@@ -997,7 +997,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("EquipCountQuantity", SqlDbType.Float, 8, HumanReadableIndex = 10.9f, IsDatabaseColumn = false,
-			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true)]
 		public double EquipCountQuantity
 		{
@@ -1012,7 +1012,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("EquipHoursQuantity", SqlDbType.Float, 8, HumanReadableIndex = 11.01f,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double EquipHoursQuantity
 		{
@@ -1027,7 +1027,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		[DatabaseColumn("EquipHoursSummary", SqlDbType.Float, 8, HumanReadableIndex = 11.02f,
-			DecimalPrecision = DecimalPrecision.Quantity, SummaryFormat = "{0:n}",
+			DecimalPrecision = DecimalPrecision.Duration, SummaryFormat = "{0:n}",
 			IsCustomSummary = true, IsReadOnly = true, IsDisplayedInLookUpEdit = false)]
 		public double EquipHoursSummary
 		{

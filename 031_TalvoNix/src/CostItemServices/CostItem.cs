@@ -471,7 +471,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 
 			// The production driver is forced to manual last, after all the production columns
 			// were zeroed.
-			ProductionDriver = (int)ProductionDrivers.Hours;
+			ProductionDriver = (int)ProductionDrivers.Manual;
 		}
 	}
 

@@ -791,7 +791,7 @@ namespace TalvoNix.CostItemServices
                 costItem.CopyDetailsFromAnotherCostItem(previewItem);
 
                 if (previewItem.CostSource.IsPlug)
-                    costItem.SetPlugBillingRate(BillingInfoDrivers.MarkupAmount, ((Quantity)previewItem.CostItemPlug.BillingRateMarkup).StoredValue);
+                    costItem.SetPlugBillingRate(BillingInfoDrivers.StoredValue, ((Quantity)previewItem.CostItemPlug.BillingRateMarkup).StoredValue);
 
                 UpdateDescriptiveAttributesWork(costItem, null, previewItem);
                 double[] adjustmentAmounts = previewItem.GetAdjustmentAmounts();

@@ -133,13 +133,13 @@ namespace TalvoNix.CostItemServices
                     previewItem.SetAdjustmentAmountBilling(scale, adjustedCostsContractor[scale]);
                 }                
                 
-                // Index 0 is used as the total slot. The billing rate is the billing total minus
+                // Index 0 is used as the total slot. The billing markup is the billing total minus
                 // the cost total, spread over the quantity. For example, billing 15,000 against
-                // cost 12,000 over 400 units gives a rate of 7.5.
+                // cost 12,000 over 400 units gives a markup of 7.5.
                 double plugTotalBilling = costsContractor[0];
                 double adjustedTotalBilling = plugTotalBilling - costs[0];
                 double plugTotalRateBilling = GetGoodValue(adjustedTotalBilling / previewItem.TakeOffQuantity.StoredValue);
-                previewItem.SetPlugBillingRate(BillingInfoDrivers.Rate, plugTotalRateBilling); 
+                previewItem.SetPlugBillingRate(BillingInfoDrivers.Total, plugTotalRateBilling); 
             }
         }
 
@@ -226,7 +226,7 @@ namespace TalvoNix.CostItemServices
                     }                   
 
                     // add all the subordinate's employments that need to be unassembled
-                    employmentsContained.AddRange(subordinateCostItem.Employments.OfType<Employment>().Where(emp => emp.Resource == null && emp.ResourceAssembly != null && emp.EmploymentType != (int)Employment.EmploymentTypes.MaintenanceLaborAssemblyEmployment).ToList());
+                    employmentsContained.AddRange(subordinateCostItem.Employments.OfType<Employment>().Where(emp => emp.Resource == null && emp.ResourceAssembly != null && emp.EmploymentType != (int)Employment.EmploymentTypes.EquipmentCommitment).ToList());
                     // Assembly-only employments, excluding equipment commitments, are exploded
                     // into their members before this subordinate's visible employments are read.
                     if (mergeInfo.ExplodeResourceAssemblies && employmentsContained.Count > 0)

@@ -378,7 +378,7 @@ namespace TalvoNix.CostItemServices
 			}
 		}
 
-		[DatabaseColumn("BillingRateMarkupPercent", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, DecimalPrecision = DecimalPrecision.CostSummary, IsDisplayedInLookUpEdit = false)]
+		[DatabaseColumn("BillingRateMarkupPercent", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency, DecimalPrecision = DecimalPrecision.GrossMargin, IsDisplayedInLookUpEdit = false)]
 		public double BillingRateMarkupPercent
 		{
 			get
@@ -432,7 +432,7 @@ namespace TalvoNix.CostItemServices
 
 			switch (driver)
 			{
-				case BillingInfoDrivers.None:
+				case BillingInfoDrivers.BudgetedCost:
 				{
 					UnitQuantity newRate = (UnitQuantity)budgetedCost.Clone();				
 					UnitQuantity newMarkup = newRate - budgetedCost;
@@ -446,6 +446,9 @@ namespace TalvoNix.CostItemServices
 					break;
 				}
 				
+				// A markup given as its stored value, or worked out from the billing total.
+				case BillingInfoDrivers.StoredValue:
+				case BillingInfoDrivers.Total:
 				case BillingInfoDrivers.MarkupAmount:
 				{
 					// We're editing the markup so rate has to be computed

@@ -180,7 +180,7 @@ namespace TalvoNix.CostItemServices
 
 			// Show red text for cost items which are not contributing to rolled-up costs
 			if (IsContributing(columnName))
-				result |= DisplayStyle.Negative;
+				result |= DisplayStyle.NonContributingStyle;
 
 			if (IsAllocationDistribution)
 				result |= DisplayStyle.Distribution;
@@ -1915,7 +1915,10 @@ namespace TalvoNix.CostItemServices
 			AssemblyEmployment,
 			ResourceEmployment,
 			MaintenanceLaborAssemblyEmployment,
-			MaintenanceLaborResourceEmployment
+			MaintenanceLaborResourceEmployment,
+			equipment,
+			EquipmentCommitment,
+			Indirect
 		}
 
 		/// <summary>

@@ -146,11 +146,11 @@ namespace TalvoNix.CostItemServices
 					// The cost item unit of measure was lost, use previous
 					// values as entered values.
 					clone.SetColumnValueDirect("AveragePayload1",
-						clone.CreateViewDependentValue("AveragePayload1", quantities[0], ViewDependentValueType.Stored));
+						clone.CreateViewDependentValue("AveragePayload1", quantities[0], ViewDependentValueType.Entered));
 					clone.SetColumnValueDirect("AveragePayload2",
-						clone.CreateViewDependentValue("AveragePayload2", quantities[1], ViewDependentValueType.Stored));
+						clone.CreateViewDependentValue("AveragePayload2", quantities[1], ViewDependentValueType.Entered));
 					clone.SetColumnValueDirect("AveragePayload3",
-						clone.CreateViewDependentValue("AveragePayload3", quantities[2], ViewDependentValueType.Stored));
+						clone.CreateViewDependentValue("AveragePayload3", quantities[2], ViewDependentValueType.Entered));
 					clone.SetColumnValueDirect("AveragePayloadTotal",
 						clone.CreateViewDependentValue("AveragePayloadTotal", 0, ViewDependentValueType.Stored));
 				}

@@ -150,7 +150,7 @@ namespace TalvoNix.CostItemServices
                 {
                     // Counts only employments that come from a resource assembly rather than a
                     // single resource and are not indirect.
-                    if (subCI.Employments.OfType<Employment>().Any(emp => emp.Resource == null && emp.ResourceAssembly != null && emp.EmploymentType != (int)Employment.EmploymentTypes.MaintenanceLaborAssemblyEmployment))
+                    if (subCI.Employments.OfType<Employment>().Any(emp => emp.Resource == null && emp.ResourceAssembly != null && emp.EmploymentType != (int)Employment.EmploymentTypes.Indirect))
                     {
                         assemblyEmploymentsPresent = true;
                     }

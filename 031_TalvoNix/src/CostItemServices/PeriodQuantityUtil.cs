@@ -212,7 +212,7 @@ namespace TalvoNix.CostItemServices
         /// <param name="finishDate"></param>
         public static void GetDatesForCashFlow(CostItem costItem, out DateTime startDate, out DateTime finishDate)
         {
-            if (costItem.JobAttachedTo.CashFlowDateTypeID == (int)CashFlowDateType.Regular)
+            if (costItem.JobAttachedTo.CashFlowDateTypeID == (int)CashFlowDateType.Actual)
             {
                 startDate = costItem.Start;
                 finishDate = costItem.Finish;

@@ -2825,7 +2825,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		//-------------------------------------------------------------------
-		[DatabaseColumn("Scale2Composite", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.ShortPercent, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale2CompositeEnabled")]
+		[DatabaseColumn("Scale2Composite", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.MED, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale2CompositeEnabled")]
 		public override double Scale2Composite
 		{
 			get
@@ -2851,7 +2851,7 @@ namespace TalvoNix.CostItemServices
 		}
 
 		//-------------------------------------------------------------------
-		[DatabaseColumn("Scale3Composite", SqlDbType.Float, 8, HumanReadableIndex = 18, DecimalPrecision = DecimalPrecision.ShortPercent, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale3CompositeEnabled")]
+		[DatabaseColumn("Scale3Composite", SqlDbType.Float, 8, HumanReadableIndex = 18, DecimalPrecision = DecimalPrecision.MED, FieldFormat = FieldFormat.Percent, EnablingProperty = "IsScale3CompositeEnabled")]
 		public override double Scale3Composite
 		{
 			get
@@ -4087,7 +4087,7 @@ namespace TalvoNix.CostItemServices
 				return (BillingInfoDrivers)((EmploymentCost)mEmploymentCosts[scale - 1]).BillingInfoDriver;
 			}
 			// With no matching row the driver falls back to employee-based.
-			return BillingInfoDrivers.None;
+			return BillingInfoDrivers.EmployeeBased;
 		}
 		//------------------------------------------------	
 		public UnitQuantity GetBillingRate(int scale)

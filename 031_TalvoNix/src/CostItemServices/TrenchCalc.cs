@@ -109,14 +109,14 @@ namespace TalvoNix.CostItemServices
         /// Code must be present and unique. GetLikeInstance depends on this to find the matching
         /// record in another job.
         /// </summary>
-        [DatabaseColumn("Code", System.Data.SqlDbType.NVarChar, 50, HumanReadableIndex = 0, Fixed = FixedColumn.Left, IsNullAllowed = false, IsUnique = true, IsUniqueDescriptor = true, IsDisplayField = true, IsLocalized = true)]
+        [DatabaseColumn("Code", System.Data.SqlDbType.NVarChar, 50, HumanReadableIndex = 0, Fixed = FixedColumn.OnSelectAndClear, IsNullAllowed = false, IsUnique = true, IsUniqueDescriptor = true, IsDisplayField = true, IsLocalized = true)]
         public string Code
         {
             get { return GetColumnString("Code"); }
             set { SetColumnValueDirect("Code", value); }
         }
 
-        [DatabaseColumn("Description", System.Data.SqlDbType.NVarChar, 300, HumanReadableIndex = 1, Fixed = FixedColumn.Left)]
+        [DatabaseColumn("Description", System.Data.SqlDbType.NVarChar, 300, HumanReadableIndex = 1, Fixed = FixedColumn.OnSelectAndClear)]
         public string Description
         {
             get { return GetColumnString("Description"); }

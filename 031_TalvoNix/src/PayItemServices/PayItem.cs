@@ -948,7 +948,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The unit price.</value>
         [DatabaseColumn("UnitPrice", SqlDbType.Float, 8, HumanReadableIndex = 8, IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("UnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnitPrice", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitPrice
         {
             get { return GetColumnUnitQuantity("UnitPrice"); }
@@ -1084,7 +1084,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("AlertPriceMin", SqlDbType.Float, 8, HumanReadableIndex = 13,
                         IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One,
                         FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("AlertPriceMin", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("AlertPriceMin", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AlertPriceMin
         {
             get { return GetColumnUnitQuantity("AlertPriceMin"); }
@@ -1098,7 +1098,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("AlertPriceMax", SqlDbType.Float, 8, HumanReadableIndex = 14,
                         IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.One,
                         FieldFormat = FieldFormat.Currency)]
-        [ViewDependentColumn("AlertPriceMax", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("AlertPriceMax", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AlertPriceMax
         {
             get { return GetColumnUnitQuantity("AlertPriceMax"); }
@@ -1417,7 +1417,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The balanced unit markup.</value>
         [DatabaseColumn("BalancedUnitMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.2f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("BalancedUnitMarkup", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("BalancedUnitMarkup", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity BalancedUnitMarkup
         {
             get
@@ -1469,7 +1469,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("DirectUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.5f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("DirectUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("DirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity DirectUnitCost
         {
             get
@@ -1501,7 +1501,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("AssignedDirectUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.52f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("AssignedDirectUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("AssignedDirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedDirectUnitCost
         {
             get
@@ -1538,7 +1538,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("UnassignedDirectUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.54f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UnassignedDirectUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnassignedDirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedDirectUnitCost
         {
             get
@@ -1574,7 +1574,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The assigned job overhead unit cost.</value>
         [DatabaseColumn("AssignedJobOverheadUnitCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("AssignedJobOverheadUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("AssignedJobOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedJobOverheadUnitCost
         {
             get
@@ -1610,7 +1610,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("UnassignedJobOverheadUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.62f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UnassignedJobOverheadUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnassignedJobOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedJobOverheadUnitCost
         {
             get
@@ -1647,7 +1647,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("AssignedBusinessOverheadUnitCost", SqlDbType.Float, 8,
                         IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("AssignedBusinessOverheadUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("AssignedBusinessOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedBusinessOverheadUnitCost
         {
             get
@@ -1684,7 +1684,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("UnassignedBusinessOverheadUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.64f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UnassignedBusinessOverheadUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnassignedBusinessOverheadUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedBusinessOverheadUnitCost
         {
             get
@@ -1721,7 +1721,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("IndirectUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.65f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("IndirectUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("IndirectUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity IndirectUnitCost
         {
             get
@@ -1754,7 +1754,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The assigned unit cost.</value>
         [DatabaseColumn("AssignedUnitCost", SqlDbType.Float, 8, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("AssignedUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("AssignedUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity AssignedUnitCost
         {
             get
@@ -1785,7 +1785,7 @@ namespace TalvoNix.PayItemServices
         [DatabaseColumn("UnassignedUnitCost", SqlDbType.Float, 8,
                         HumanReadableIndex = 8.67f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UnassignedUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnassignedUnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnassignedUnitCost
         {
             get
@@ -1847,7 +1847,7 @@ namespace TalvoNix.PayItemServices
         /// </summary>
         /// <value>The total unit cost.</value>
         [DatabaseColumn("UnitCost", SqlDbType.Float, 8, HumanReadableIndex = 8.7f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnitCost", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitCost
         {
             get
@@ -1878,7 +1878,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The price variance per unit.</value>
         [DatabaseColumn("UnitPriceVariance", SqlDbType.Float, 8, HumanReadableIndex = 8.8f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("UnitPriceVariance", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("UnitPriceVariance", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity UnitPriceVariance
         {
             get { return UnitPrice - BalancedUnitPrice; }
@@ -1914,7 +1914,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The balanced unit price.</value>
         [DatabaseColumn("BalancedUnitPrice", SqlDbType.Float, 8,
                         HumanReadableIndex = 7.5f, IsReadOnly = true, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("BalancedUnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("BalancedUnitPrice", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity BalancedUnitPrice
         {
             get { return GetColumnUnitQuantity("BalancedUnitPrice"); }
@@ -2066,7 +2066,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("CalculatedBalancedPrice", SqlDbType.Float, 8)]
-        [ViewDependentColumn("CalculatedBalancedPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("CalculatedBalancedPrice", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity CalculatedBalancedPrice
         {
             get { return GetColumnUnitQuantity("CalculatedBalancedPrice"); }
@@ -2074,7 +2074,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("CalculatedUnitPrice", SqlDbType.Float, 8)]
-        [ViewDependentColumn("CalculatedUnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("CalculatedUnitPrice", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity CalculatedUnitPrice
         {
             get { return GetColumnUnitQuantity("CalculatedUnitPrice"); }
@@ -2087,7 +2087,7 @@ namespace TalvoNix.PayItemServices
         /// <value>The Projected Unit Markup.</value>
         [DatabaseColumn("CurrentUnitMarkup", SqlDbType.Float, 8, HumanReadableIndex = 8.4f, IsReadOnly = true, IsDatabaseColumn = false, DecimalPrecision = DecimalPrecision.One, FieldFormat = FieldFormat.Currency,
                         IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("CurrentUnitMarkup", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+        [ViewDependentColumn("CurrentUnitMarkup", ViewDependency.Unit, IsUnitValue = true)]
         public UnitQuantity CurrentUnitMarkup
         {
             get
@@ -3478,7 +3478,7 @@ namespace TalvoNix.PayItemServices
 
         [DatabaseColumn("_AlternateScenarioUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 1000, IsReadOnly = true,
                         HumanReadableIndex = 8.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("_AlternateScenarioUnitPrice@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 1000)]
+        [ViewDependentColumn("_AlternateScenarioUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = 1000)]
         public UnitQuantity GetAlternateScenarioUnitPrice(int index)
         {
             var sli = GetAlternateScenarioPayItemFromColumnIndex(index) ?? GetBaseScenarioPayItem();
@@ -3580,7 +3580,7 @@ namespace TalvoNix.PayItemServices
         }
 
         [DatabaseColumn("_CompetitorPayItemUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 50, HumanReadableIndex = 9.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("_CompetitorPayItemUnitPrice@", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true, NumberOfIndices = 50)]
+        [ViewDependentColumn("_CompetitorPayItemUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = 50)]
         public UnitQuantity GetCompetitorPayItemUnitPrice(int index)
         {
             CompetitorPayItem cpi = GetCompetitorPayItemFromColumnIndex(mJob, index);

@@ -507,7 +507,7 @@ namespace TalvoNix.CostItemServices.GUI
                      // response is used without prompting.
                      if ( values == null || values.Length == 0 )
                      {
-                        string msg = string.Format( UIContent.PeriodResourceQuantitySetPlugDays, DecimalPrecisionController.FormatValue( DecimalPrecision.Quantity, FieldFormat.Currency, null, calculatedPlugDays ) );
+                        string msg = string.Format( UIContent.PeriodResourceQuantitySetPlugDays, DecimalPrecisionController.FormatValue( DecimalPrecision.Hours, FieldFormat.BalancedValue, null, calculatedPlugDays ) );
 
                         using ( HDYesNoForm yesNoDlg = new HDYesNoForm( ConfirmationOptions.RememberChoice | ConfirmationOptions.AsDefault,
                            ConfirmationCode.Yes, msg, UIContent.Attention ) )

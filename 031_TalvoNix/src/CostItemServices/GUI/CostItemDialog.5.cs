@@ -258,7 +258,7 @@ namespace TalvoNix.CostItemServices.GUI
                     }
                     else
                     {
-                        string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
+                        string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Low, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
                         sb.AppendFormat("{0}    Old Value {1}\r\n", costItem, string.Format(lowFormatProvider, lowFormatString, oldValue));
                     }
                 }
@@ -372,7 +372,7 @@ namespace TalvoNix.CostItemServices.GUI
                 foreach (CostItem costItem in CostItems)
                 {
                     oldValue = GetOldPlugValue(fieldName, costItem, categoryIndex);
-                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
+                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Low, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
                     sb.AppendFormat("{0}    Old Value {1}\r\n", costItem, string.Format(lowFormatProvider, lowFormatString, oldValue));
                 }
                 GenerateTaskName = GenerateFormattedTaskNameForManyCostItems(tabName, fieldName, categoryIndex, value, sb.ToString(), formatProvider, formatString);
@@ -510,7 +510,7 @@ namespace TalvoNix.CostItemServices.GUI
                 foreach (CostItem costItem in costItems)
                 {
                     double oldValue = GetOldPlugBillingRateValue(fieldName, costItem, driver);
-                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
+                    string lowFormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Low, FieldFormat.Currency, costItem.DisplayedCurrency, out IFormatProvider lowFormatProvider);
                     sb.AppendFormat("{0}    Old Value {1}\r\n", costItem, string.Format(lowFormatProvider, lowFormatString, oldValue));
                 }
                 GenerateTaskName = GenerateFormattedTaskNameForManyCostItems(tabName, fieldName, driverDescription, value, sb.ToString(), formatProvider, formatString);
@@ -605,7 +605,7 @@ namespace TalvoNix.CostItemServices.GUI
             formatProvider = null;
             if (isRate)
             {
-                return DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Number);
+                return DecimalPrecisionController.GetFormatString(DecimalPrecision.High, FieldFormat.Number);
             }
 
             ICurrency currency = null;
@@ -631,7 +631,7 @@ namespace TalvoNix.CostItemServices.GUI
             }
 
             return DecimalPrecisionController.GetFormatString
-                (DecimalPrecision.ShortPercent, FieldFormat.Currency, currency, out formatProvider);
+                (DecimalPrecision.Low, FieldFormat.Currency, currency, out formatProvider);
         }
 
         /// <summary>

@@ -476,7 +476,7 @@ namespace TalvoNix.CostItemServices.GUI {
 				// to handle them separately.
 				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Rate, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.Rate ), null );
 				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.RateMarkup, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.MarkupAmount ), null );
-				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Tax, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.MarkupPercent ), null );
+				AddPlugRow( mPlugTable, (int)CostCategoryUIDs.Tax, -1, BillingRateUtil.GetCaption( BillingInfoDrivers.Tax ), null );
 
 				mPlugTable.EndLoadData();
 				#endregion

@@ -1520,7 +1520,7 @@ namespace TalvoNix.CostItemServices.GUI
         private void mnuItemBidWizard_Click( object sender, EventArgs e )
         {
             var wizardType = WizardType.ExistingJob;
-            var wizardSubType = mJob.IsMaintainingCBSStructure ? WizardSubType.CopyCostItems : WizardSubType.AddCostItems;
+            var wizardSubType = mJob.IsMaintainingCBSStructure ? WizardSubType.ReplaceCostItems : WizardSubType.AddCostItems;
             // When no cost items with PredefinedID 0 exist, an "add" request becomes a copy, so an
             // empty register is filled.
             if( mCostItemFactory.GetBusinessObjects( mJob, "PredefinedID", 0 ).Count == 0 &&

@@ -105,7 +105,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             GridColumn column2 = gridPoints.AddColumn(gridPoints.PrimaryView, COL_VALUE_PCT, UIContent.PeriodQuantityDialogValuePercent, edit, false);
             column2.DisplayFormat.FormatType = FormatType.Numeric;
-            column2.DisplayFormat.FormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.ShortPercent, FieldFormat.Percent);
+            column2.DisplayFormat.FormatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Statistics, FieldFormat.Percent);
 
             AddSummary(gridPoints.PrimaryView, column2);
         }

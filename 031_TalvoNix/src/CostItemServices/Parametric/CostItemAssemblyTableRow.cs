@@ -714,7 +714,7 @@ namespace TalvoNix.CostItemServices.Parametric
 								costItemAssemblyTableRow,
 								columnName,
 								columnValue,
-								InputSource.BlockInsert,
+								InputSource.Delivery,
 								out saveSuccessful,
 								out saveSuccessful,
 								ref validationResult);
@@ -767,7 +767,7 @@ namespace TalvoNix.CostItemServices.Parametric
 									costItemAssemblyTableRow,
 									columnName,
 									columnValue,
-									InputSource.BlockInsert,
+									InputSource.Delivery,
 									out saveSuccessful,
 									out saveSuccessful,
 									ref validationResult);

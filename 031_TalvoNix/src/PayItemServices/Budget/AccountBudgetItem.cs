@@ -82,7 +82,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("OriginalUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("OriginalUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("OriginalUnitCost", ViewDependency.OnUnitAndUnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity OriginalUnitCost
 		{
 			get { return GetColumnUnitQuantity("OriginalUnitCost"); }
@@ -240,7 +240,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[DatabaseColumn("CurrentUnitCost", SqlDbType.Float, 8, FieldFormat = FieldFormat.Currency)]
-		[ViewDependentColumn("CurrentUnitCost", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true)]
+		[ViewDependentColumn("CurrentUnitCost", ViewDependency.OnUnitAndUnitOfMeasure, IsUnitValue = true)]
 		public UnitQuantity CurrentUnitCost
 		{
 			get { return GetColumnUnitQuantity("CurrentUnitCost"); }

@@ -107,12 +107,12 @@ namespace TalvoNix.PayItemServices.Budget {
             set { SetColumnValueDirect("ContractChangeDetailUID", value); }
         }
 
-        [DatabaseColumn("ChangeID", SqlDbType.Int, 4, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=1.0f, Fixed=FixedColumn.Left)]
+        [DatabaseColumn("ChangeID", SqlDbType.Int, 4, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=1.0f, Fixed=FixedColumn.Width)]
         public int ChangeID {
             get { return mChange.ChangeID; }
         }
 
-        [DatabaseColumn("Description", SqlDbType.NVarChar, 300, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=2.0f, Fixed=FixedColumn.Left)]
+        [DatabaseColumn("Description", SqlDbType.NVarChar, 300, IsDatabaseColumn=false, IsReadOnly=true, HumanReadableIndex=2.0f, Fixed=FixedColumn.Width)]
         public string Description {
             get { return mChange.Description; }
         }
@@ -238,7 +238,7 @@ namespace TalvoNix.PayItemServices.Budget {
             }
         }
 
-        [ViewDependentColumn("CostItemQuantityChange", ViewDependency.UnitOfMeasure | ViewDependency.Currency)]
+        [ViewDependentColumn("CostItemQuantityChange", ViewDependency.Total)]
         [DatabaseColumn("CostItemQuantityChange", SqlDbType.Float, 8, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Two, IsReadOnly=true, HumanReadableIndex=7.5f, SummaryFormat="{0:n}", IsCustomSummary=true)]
         public Quantity CostItemQuantityChange {
             get { 
@@ -251,7 +251,7 @@ namespace TalvoNix.PayItemServices.Budget {
             }
         }
 
-        [ViewDependentColumn("PayItemQuantityChange", ViewDependency.UnitOfMeasure)]
+        [ViewDependentColumn("PayItemQuantityChange", ViewDependency.Total)]
         [DatabaseColumn("PayItemQuantityChange", SqlDbType.Float, 8, IsDatabaseColumn=false, DecimalPrecision=DecimalPrecision.Two, IsReadOnly=true, HumanReadableIndex=7.6f, SummaryFormat="{0:n}", IsCustomSummary=true)]
         public Quantity PayItemQuantityChange {
             get { 

@@ -242,7 +242,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "UnitPriceChange", SqlDbType.Float, 8, HumanReadableIndex = 3.99f, FieldFormat = FieldFormat.Currency ) ]
-		[ ViewDependentColumn( "UnitPriceChange", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true ) ]
+		[ ViewDependentColumn( "UnitPriceChange", ViewDependency.Unit, IsUnitValue = true ) ]
 		public UnitQuantity UnitPriceChange
 		{
 			get { return GetColumnUnitQuantity( "UnitPriceChange" ); }
@@ -268,11 +268,11 @@ namespace TalvoNix.PayItemServices.Budget
 
 
 		[ DatabaseColumn( "UnitPrice", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 4.0f, FieldFormat = FieldFormat.Currency ) ]
-		[ ViewDependentColumn( "UnitPrice", ViewDependency.UnitOfMeasure | ViewDependency.Currency, IsUnitValue = true ) ]
+		[ ViewDependentColumn( "UnitPrice", ViewDependency.Unit, IsUnitValue = true ) ]
 		public UnitQuantity UnitPrice => this.BudgetItem == null ? ZeroUnitQuantityObject : this.BudgetItem.UnitPrice;
 
 		[ DatabaseColumn( "TotalPriceChange", SqlDbType.Float, 8, HumanReadableIndex = 5.0f, DecimalPrecision = 0, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}" ) ]
-		[ ViewDependentColumn( "TotalPriceChange", ViewDependency.Currency ) ]
+		[ ViewDependentColumn( "TotalPriceChange", ViewDependency.UnconvertedValue ) ]
 		public double TotalPriceChange
 		{
 			get { return GetColumnDouble( "TotalPriceChange" ); }
@@ -313,7 +313,7 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		[ DatabaseColumn( "PayItemTotalPrice", SqlDbType.Float, 8, HumanReadableIndex = 5.1f, IsDatabaseColumn = false, IsReadOnly = true, DecimalPrecision = 0, FieldFormat = FieldFormat.Currency ) ]
-		[ ViewDependentColumn( "PayItemTotalPrice", ViewDependency.Currency ) ]
+		[ ViewDependentColumn( "PayItemTotalPrice", ViewDependency.UnconvertedValue ) ]
 		public double PayItemTotalPrice =>
 			this.BudgetItem == null || this.BudgetItem.IsPending ? 0 : this.BudgetItem.TotalPrice;
 

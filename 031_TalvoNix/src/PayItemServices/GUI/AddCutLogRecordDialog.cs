@@ -518,7 +518,7 @@ namespace TalvoNix.PayItemServices.GUI
 			ICurrency displayCurrency = this.DisplayCurrency;
 			// Currency trees use currency precision and the hours tree uses hours precision. Both
 			// are non-null, so AddTreeColumn always applies a format to the value columns.
-			DecimalPrecision? dp = isCurrency ? DecimalPrecision.CostSummary : DecimalPrecision.Quantity;
+			DecimalPrecision? dp = isCurrency ? DecimalPrecision.CostSummary : DecimalPrecision.Hours;
 
 			this.AddTreeColumn(tree, descriptionColumnName, descriptionColumnCaption, null, null);
 			this.AddTreeColumn(tree, TreeColumnNames.Before, isCurrency ? UIContent.AddCutLogTreeColumnBefore : UIContent.AddCutLogColumnPrefixBefore, dp, displayCurrency);
@@ -552,7 +552,7 @@ namespace TalvoNix.PayItemServices.GUI
 			{
 				this.mDpController.AddTreeListColumn(column, dp.Value, FieldFormat.Currency, currency);
 			}
-			else if(dp == DecimalPrecision.Quantity)
+			else if(dp == DecimalPrecision.Hours)
 			{
 				this.mDpController.AddTreeListColumn(column, dp.Value, FieldFormat.Number);
 			}

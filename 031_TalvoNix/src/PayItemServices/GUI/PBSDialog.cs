@@ -284,22 +284,22 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(lblAllSubcontract, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblManhour, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblEquipmentHour, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(TargetPrice, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(CurrentPrice, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(Difference, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalDbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalWbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalMbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe1Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe2Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe3Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe4Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe5Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe6Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalObe7Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblGoalTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblManhour, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblEquipmentHour, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(TargetPrice, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(CurrentPrice, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(Difference, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalDbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalWbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalMbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe1Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe2Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe3Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe4Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe5Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe6Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalObe7Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblGoalTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
 
 			if (!currencyOnly) {
 				mDpController.AddControl(lblGoalDbePercent, DecimalPrecision.Three, FieldFormat.Percent);
@@ -315,17 +315,17 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(lblGoalTotalPercent, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblCurrentDbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentWbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentMbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe1Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe2Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe3Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe4Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe5Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe6Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentObe7Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblCurrentTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblCurrentDbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentWbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentMbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe1Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe2Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe3Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe4Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe5Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe6Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentObe7Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblCurrentTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
 
 			if (!currencyOnly) {
 				mDpController.AddControl(lblCurrentDbePercent, DecimalPrecision.Three, FieldFormat.Percent);
@@ -341,17 +341,17 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(lblCurrentTotalPercent, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblVarianceDbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceWbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceMbeAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe1Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe2Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe3Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe4Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe5Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe6Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceObe7Amount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblVarianceTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblVarianceDbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceWbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceMbeAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe1Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe2Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe3Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe4Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe5Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe6Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceObe7Amount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblVarianceTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
 
 			if (!currencyOnly) {
 				mDpController.AddControl(lblVarianceDbePercent, DecimalPrecision.Three, FieldFormat.Percent);
@@ -367,12 +367,12 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(lblVarianceTotalPercent, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblTotalTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblTotalTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblTotalTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblDetailTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblDetailTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblDetailTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblTotalTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblTotalTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblTotalTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblDetailTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblDetailTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblDetailTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
 
 			if (!currencyOnly) {
 				mDpController.AddControl(lblDetailPercentOfTotalCosts, DecimalPrecision.Three, FieldFormat.Percent);
@@ -380,9 +380,9 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(lblDetailPercentOfIndirectCosts, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblPlugTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblPlugTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblPlugTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblPlugTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblPlugTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblPlugTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
 
 			if (!currencyOnly) {
 				mDpController.AddControl(lblPlugPercentOfTotalCosts, DecimalPrecision.Three, FieldFormat.Percent);
@@ -390,9 +390,9 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(lblPlugPercentOfIndirectCosts, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblQuoteTotalAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblQuoteTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblQuoteTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblQuoteTotalAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblQuoteTotalDirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblQuoteTotalIndirectCostAmount, DecimalPrecision.One, FieldFormat.Amount, displayCurrency);
 
 			if (!currencyOnly) {
 				mDpController.AddControl(lblQuotePercentOfTotalCosts, DecimalPrecision.Three, FieldFormat.Percent);
@@ -405,13 +405,13 @@ namespace TalvoNix.PayItemServices.GUI {
 				mDpController.AddControl(TotalScheduleDays, DecimalPrecision.Two, FieldFormat.None);
 			}
 
-			mDpController.AddControl(lblTotalSubAmount, DecimalPrecision.Zero, FieldFormat.Number, displayCurrency);
-			mDpController.AddControl(lblSubBond, DecimalPrecision.Zero, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblTotalSubAmount, DecimalPrecision.Zero, FieldFormat.Amount, displayCurrency);
+			mDpController.AddControl(lblSubBond, DecimalPrecision.Zero, FieldFormat.Amount, displayCurrency);
 			if (!currencyOnly) {
 				mDpController.AddControl(lblPercentSub, DecimalPrecision.Three, FieldFormat.Percent);
 			}
 
-			mDpController.AddControl(lblTotalVendorAmount, DecimalPrecision.Zero, FieldFormat.Number, displayCurrency);
+			mDpController.AddControl(lblTotalVendorAmount, DecimalPrecision.Zero, FieldFormat.Amount, displayCurrency);
 			if (!currencyOnly) {
 				mDpController.AddControl(lblPercentVendorOfTarget, DecimalPrecision.Three, FieldFormat.Percent);
 			}
@@ -472,14 +472,14 @@ namespace TalvoNix.PayItemServices.GUI {
 				// UpdateBillingViewEnabled later reassigns their visible order.
 				var firstDescriptionCol = AddColumn(PBSTreeColumns.Description, UIContent.PBSDialogTreeColumnDescription, repositoryItemReadOnly, FieldFormat.None);
 				firstDescriptionCol.Width = 225;
-				AddColumn(PBSTreeColumns.Assigned, UIContent.PBSDialogTreeColumnAssigned, repositoryItemCostEdit, FieldFormat.Number);
-				AddColumn(PBSTreeColumns.Unassigned, UIContent.PBSDialogTreeColumnUnassigned, repositoryItemCostEdit, FieldFormat.Number);
-				AddColumn(PBSTreeColumns.Cost, UIContent.PBSDialogTreeColumnCost, repositoryItemCostEdit, FieldFormat.Number);
+				AddColumn(PBSTreeColumns.Assigned, UIContent.PBSDialogTreeColumnAssigned, repositoryItemCostEdit, FieldFormat.Amount);
+				AddColumn(PBSTreeColumns.Unassigned, UIContent.PBSDialogTreeColumnUnassigned, repositoryItemCostEdit, FieldFormat.Amount);
+				AddColumn(PBSTreeColumns.Cost, UIContent.PBSDialogTreeColumnCost, repositoryItemCostEdit, FieldFormat.Amount);
 				AddColumn(PBSTreeColumns.PercentOfTarget, UIContent.PBSDialogTreeColumnPercentOfTarget, repositoryItemPercentEdit, FieldFormat.Percent);
 				AddColumn(PBSTreeColumns.PercentOfSubject, UIContent.PBSDialogTreeColumnPercentOfSubject, repositoryItemPercentEdit, FieldFormat.Percent);
-				AddColumn(PBSTreeColumns.AssignedBilling, UIContent.PBSDialogTreeColumnAssignedBilling, repositoryItemCostEdit, FieldFormat.Number);
-				AddColumn(PBSTreeColumns.UnassignedBilling, UIContent.PBSDialogTreeColumnUnassignedBilling, repositoryItemCostEdit, FieldFormat.Number);
-				AddColumn(PBSTreeColumns.CostBilling, UIContent.PBSDialogTreeColumnCostBilling, repositoryItemCostEdit, FieldFormat.Number);
+				AddColumn(PBSTreeColumns.AssignedBilling, UIContent.PBSDialogTreeColumnAssignedBilling, repositoryItemCostEdit, FieldFormat.Amount);
+				AddColumn(PBSTreeColumns.UnassignedBilling, UIContent.PBSDialogTreeColumnUnassignedBilling, repositoryItemCostEdit, FieldFormat.Amount);
+				AddColumn(PBSTreeColumns.CostBilling, UIContent.PBSDialogTreeColumnCostBilling, repositoryItemCostEdit, FieldFormat.Amount);
 				AddColumn(PBSTreeColumns.PercentOfTargetBilling, UIContent.PBSDialogTreeColumnPercentOfTargetBilling, repositoryItemPercentEdit, FieldFormat.Percent);
 				AddColumn(PBSTreeColumns.PercentOfSubjectBilling, UIContent.PBSDialogTreeColumnPercentOfSubjectBilling, repositoryItemPercentEdit, FieldFormat.Percent);
 
@@ -620,7 +620,7 @@ namespace TalvoNix.PayItemServices.GUI {
 			if (treeListEx1.ActiveEditor != null && treeListEx1.FocusedColumn.FieldName == PBSTreeColumns.Cost) {
 				if (treeListEx1.FocusedNode[PBSTreeColumns.PBSItemInstance] is PBSItem pbsItem) {
 					double dispValue = pbsItem.GetDisplayedTotalCostValue(pbsItem.TotalCost);
-					DecimalPrecisionController.GetFormatString(DecimalPrecision.Zero, FieldFormat.Number, pbsItem.DisplayedCurrency, out var formatProvider);
+					DecimalPrecisionController.GetFormatString(DecimalPrecision.Zero, FieldFormat.Amount, pbsItem.DisplayedCurrency, out var formatProvider);
 					// The "r" (round-trip) format keeps every digit of the double, in the
 					// currency's format provider. HandleCellValueChanged parses it back with the
 					// same provider.
@@ -647,7 +647,7 @@ namespace TalvoNix.PayItemServices.GUI {
 								return;
 							}
 						}
-						e.Value = DecimalPrecisionController.FormatValue(DecimalPrecision.Zero, FieldFormat.Number, pbsItem.DisplayedCurrency, e.Value);
+						e.Value = DecimalPrecisionController.FormatValue(DecimalPrecision.Zero, FieldFormat.Amount, pbsItem.DisplayedCurrency, e.Value);
 					}
 				}
 			}
@@ -687,7 +687,7 @@ namespace TalvoNix.PayItemServices.GUI {
 				// written in HandleShownEditor. Percent columns parse with the current culture
 				// because the provider is null.
 				if (args.Column.FieldName == PBSTreeColumns.Cost) {
-					DecimalPrecisionController.GetFormatString(DecimalPrecision.Zero, FieldFormat.Number, item.DisplayedCurrency, out formatProvider);
+					DecimalPrecisionController.GetFormatString(DecimalPrecision.Zero, FieldFormat.Amount, item.DisplayedCurrency, out formatProvider);
 				}
 
 				newDispValue = double.Parse(args.Value.ToString(), formatProvider);
@@ -806,7 +806,7 @@ namespace TalvoNix.PayItemServices.GUI {
 		/// </summary>
 		private string GetTaskName(PBSItem pbsItem, double newDispValue, string logDescr)
 		{
-			string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Zero, FieldFormat.Number, pbsItem.DisplayedCurrency, out var formatProvider);
+			string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Zero, FieldFormat.Amount, pbsItem.DisplayedCurrency, out var formatProvider);
 
 			if (pbsItem.IsTargetPricePBSItem) {
 				return BusinessObjectFactory.ConstructFormattedLogEntry(pbsItem.Factory.ToString(), logDescr, pbsItem.Description,
@@ -1248,7 +1248,7 @@ namespace TalvoNix.PayItemServices.GUI {
 			if (fType == FieldFormat.Percent) {
 				precision = DecimalPrecision.Four;
 			}
-			else if (fType == FieldFormat.Number) {
+			else if (fType == FieldFormat.Amount) {
 				precision = DecimalPrecision.Zero;
 			}
 
@@ -1383,9 +1383,9 @@ namespace TalvoNix.PayItemServices.GUI {
 
 			// Subcontractor and vendor amounts use their own currencies, which replace the
 			// display-currency registration made in SetDecimalPrecisionControls.
-			mDpController.AddControl(lblTotalSubAmount, DecimalPrecision.Zero, FieldFormat.Number, pbsInfoObj.SubcontractorCurrency);
-			mDpController.AddControl(lblSubBond, DecimalPrecision.Zero, FieldFormat.Number, pbsInfoObj.SubcontractorCurrency);
-			mDpController.AddControl(lblTotalVendorAmount, DecimalPrecision.Zero, FieldFormat.Number, pbsInfoObj.VendorCurrency);
+			mDpController.AddControl(lblTotalSubAmount, DecimalPrecision.Zero, FieldFormat.Amount, pbsInfoObj.SubcontractorCurrency);
+			mDpController.AddControl(lblSubBond, DecimalPrecision.Zero, FieldFormat.Amount, pbsInfoObj.SubcontractorCurrency);
+			mDpController.AddControl(lblTotalVendorAmount, DecimalPrecision.Zero, FieldFormat.Amount, pbsInfoObj.VendorCurrency);
 
 			lblAllCosts.Text = pbsInfoObj.MarkupAllCosts.ToString();
 			lblAllLabor.Text = pbsInfoObj.MarkupAllLabor.ToString();
@@ -1535,7 +1535,7 @@ namespace TalvoNix.PayItemServices.GUI {
 
 				item.SubItems.Add(info.Contact);
 				item.SubItems.Add(info.Phone);
-				item.SubItems.Add(DecimalPrecisionController.FormatValue(DecimalPrecision.Zero, FieldFormat.Number, info.DisplayCurrency, info.Amount));
+				item.SubItems.Add(DecimalPrecisionController.FormatValue(DecimalPrecision.Zero, FieldFormat.Amount, info.DisplayCurrency, info.Amount));
 				item.SubItems.Add(info.DisplayCurrency.Name);
 				item.SubItems.Add(info.Percent.ToString(formatString));
 				item.SubItems.Add(info.StreetAddress);

@@ -157,9 +157,9 @@ namespace TalvoNix.PayItemServices.GUI
         // Both queries are deferred, so they are turned into arrays before the first update
         // changes IsSuspended and shifts the second group.
         if (notSuspendedItems.Any())
-          mFactory.ProcessDataColumnEvent(new ArrayList(notSuspendedItems.ToArray()), "IsSuspendedByUser", true, InputSource.Normal, out suspended);
+          mFactory.ProcessDataColumnEvent(new ArrayList(notSuspendedItems.ToArray()), "IsSuspendedByUser", true, InputSource.Either, out suspended);
         if (suspendedItems.Any())
-          mFactory.ProcessDataColumnEvent(new ArrayList(suspendedItems.ToArray()), "IsSuspendedByUser", false, InputSource.Normal, out suspended);
+          mFactory.ProcessDataColumnEvent(new ArrayList(suspendedItems.ToArray()), "IsSuspendedByUser", false, InputSource.Either, out suspended);
       }
     }
 

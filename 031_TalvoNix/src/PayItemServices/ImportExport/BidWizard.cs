@@ -108,7 +108,16 @@ namespace TalvoNix.PayItemServices.ImportExport
 			//	Existing Job: add cost item details from a job into a job with pay items.
 			//
 
-			AddCostItems
+			AddCostItems,
+
+			//
+			//  Replace Cost Items
+			//
+			//  New Job: not available.
+			//	Existing Job that maintains its CBS structure: replace its cost items with those of a job.
+			//
+
+			ReplaceCostItems
 		}
 
 		#endregion

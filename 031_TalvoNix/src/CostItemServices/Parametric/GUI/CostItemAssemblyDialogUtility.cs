@@ -97,7 +97,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 
             if (CostItemAssemblyExpressionEditorDialog.ShowEditorDialog(container, formula, bo.Name, out string expression))
             {
-                mInputsRegisterController.Factory.ProcessDataColumnEvent(bo, "VisibilityCondition", expression, InputSource.Normal, out bool result);
+                mInputsRegisterController.Factory.ProcessDataColumnEvent(bo, "VisibilityCondition", expression, InputSource.Verified, out bool result);
             }
         }
 
@@ -114,7 +114,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
             var formula = container.Formulas.FirstOrDefault(x => x.Name == bo.Name);
             if (CostItemAssemblyExpressionEditorDialog.ShowEditorDialog(container, formula, bo.Name, out string expression))
             {
-                mCalculationsRegisterController.Factory.ProcessDataColumnEvent(bo, "Formula", expression, InputSource.Normal, out bool result);
+                mCalculationsRegisterController.Factory.ProcessDataColumnEvent(bo, "Formula", expression, InputSource.Verified, out bool result);
             }
         }
 
@@ -151,7 +151,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
             var formula = container.Formulas.FirstOrDefault(x => x.Name == ExpressionContainerHelper.GetTemporaryFormulaName(subAssembly.UID.ToString()));
             if (CostItemAssemblyExpressionEditorDialog.ShowEditorDialog(container, formula, null, out string expression))
             {
-                mSubAssembliesRegisterController.Factory.ProcessDataColumnEvent(subAssembly, "EmploymentCondition", expression, InputSource.Normal, out bool result);
+                mSubAssembliesRegisterController.Factory.ProcessDataColumnEvent(subAssembly, "EmploymentCondition", expression, InputSource.Verified, out bool result);
             }
         }
 
@@ -174,7 +174,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
             {
                 // The input's own factory is used here, since the row belongs to the detail view
                 // and not to the subassemblies register.
-                bo.Factory.ProcessDataColumnEvent(bo, "Formula", expression, InputSource.Normal, out bool result);
+                bo.Factory.ProcessDataColumnEvent(bo, "Formula", expression, InputSource.Verified, out bool result);
             }
         }
 
@@ -451,7 +451,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 
                 // A read-only focused column blocks the dialog. When no column is focused, the
                 // dialog still opens.
-                if (fieldName != null && businessObject.IsColumnReadOnly(fieldName, InputSource.Normal))
+                if (fieldName != null && businessObject.IsColumnReadOnly(fieldName, InputSource.Verified))
                 {
                     return;
                 }
