@@ -560,7 +560,8 @@ namespace TalvoNix.DataAccess
       public string ToString(ICaptionProvider captionProvider, bool convertTimeToLocal = true)
       {
          StringBuilder conditionString = new StringBuilder();
-         if (BooleanOp == BooleanType.AND)
+         // A condition that opens a group is joined with AND, as is an AND condition.
+         if (BooleanOp == BooleanType.AND || BooleanOp == BooleanType.BeginConditionGroup)
          {
             conditionString.Append(CoreContent.DataAccessConditionReadableNameAND + " ");
          }
@@ -647,7 +648,7 @@ namespace TalvoNix.DataAccess
             {
                prefixedFieldName = QuoteIdentifier(tableName) + "." + QuoteIdentifier(FieldName);
             }
-            if (BooleanOp == BooleanType.AND)
+            if (BooleanOp == BooleanType.AND || BooleanOp == BooleanType.BeginConditionGroup)
             {
                conditionString.Append("AND ");
             }

@@ -14,6 +14,5 @@ namespace TalvoNix.JobServices
 		Verified,
 		Delivery,
 		Either,
-		UnknownSource,
 	}
 }

@@ -232,7 +232,7 @@ namespace TalvoNix.CostItemServices.Parametric
                             bool isValid;
                             bool isModified;
                             var request = linkedBusinessObject.Factory.ProcessDataColumnEventOnBusinessObjectThread(linkedBusinessObject, link.FieldName,
-                                newLinkValue, InputSource.UnknownSource, out isModified, out isValid, ref allValidationResults);
+                                newLinkValue, InputSource.Calculation, out isModified, out isValid, ref allValidationResults);
 
                             // A valid set that produced no request is treated as a link that no
                             // longer applies, so the link is deleted, again except under an
