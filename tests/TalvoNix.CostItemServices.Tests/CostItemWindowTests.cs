@@ -27,7 +27,7 @@ namespace TalvoNix.CostItemServices.Tests
 	{
 		private static Job mJob;
 		private static readonly string[][] CostItems = { new[] { "10", "Excavation" }, new[] { "20", "Concrete" } };
-		private static Job LoadCostItemJob()
+		internal static Job LoadCostItemJob()
 		{
 			Start();
 			lock (typeof(CostItemWindowTests))

@@ -44,6 +44,9 @@ namespace TalvoNix.ResourceServices.Tests
 			new object[] { 15, 1, "Fees" },
 			new object[] { 16, 1, "Allowance" },
 			new object[] { 17, 1, "Custom Category1" },
+			// The rented equipment's rental and operation (the price breakdown names them).
+			new object[] { 18, 11, "RE Rental" },
+			new object[] { 19, 11, "RE Operation" },
 		};
 
 		public static int Index(string categoryName)
