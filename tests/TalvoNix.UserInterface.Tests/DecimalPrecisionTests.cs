@@ -90,5 +90,15 @@ namespace TalvoNix.UserInterface.Tests
 			Assert.True(DecimalPrecisionController.TryParse("12.5", FieldFormat.Percent, null, out value));
 			Assert.Equal(0.125, value, 10);
 		}
+
+		[Fact]
+		public void AlwaysSignedPercentShowsThePlusOfAGain()
+		{
+			Assert.Equal("+12.50%", DecimalPrecisionController.FormatValue(DecimalPrecision.Two, FieldFormat.AlwaysSignedPercent, null, 0.125));
+			Assert.Equal("-5.00%", DecimalPrecisionController.FormatValue(DecimalPrecision.Two, FieldFormat.AlwaysSignedPercent, null, -0.05));
+			double value;
+			Assert.True(DecimalPrecisionController.TryParse("+12.5", FieldFormat.AlwaysSignedPercent, null, out value));
+			Assert.Equal(0.125, value, 10);
+		}
 	}
 }
