@@ -11,5 +11,8 @@ namespace TalvoNix.JobServices
 		InputController,
 		BlockInsert,
 		Calculation,
+		Verified,
+		Delivery,
+		Either,
 	}
 }

@@ -32,7 +32,7 @@ namespace TalvoNix.CostItemServices.Tests
 		private static readonly Guid[] CostItemUids = { Guid.NewGuid(), Guid.NewGuid() };
 		private static readonly Guid AccountUid = Guid.NewGuid(), CostItemProgressUid = Guid.NewGuid(), AccountProgressUid = Guid.NewGuid();
 		private static readonly Guid UnawardedTagUid = Guid.NewGuid(), AwardedTagUid = Guid.NewGuid();
-		private static Job LoadCostItemJob()
+		internal static Job LoadCostItemJob()
 		{
 			Start();
 			lock (typeof(CostItemWindowTests))
