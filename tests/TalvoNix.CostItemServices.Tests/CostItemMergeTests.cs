@@ -15,9 +15,6 @@ namespace TalvoNix.CostItemServices.Tests
 		public void MergeFindsTheMaintenanceLaborAssemblyOfASubordinate()
 		{
 			CostItemTestJob stored = new CostItemTestJob();
-			// A cost item under progress tracking cannot be merged: the check reads its progress items.
-			TalvoNix.JobProgressServices.ProgressItemFactory.Initialize();
-			TalvoNix.JobProgressServices.ProgressItemDetailFactory.Initialize();
 			Guid assembly = Guid.NewGuid(), superior = Guid.NewGuid(), subordinate = Guid.NewGuid();
 			stored.Rows["ResourceAssemblies"] = new[] { CostItemTestJob.Row(ResourceAssemblyFactory.GetFactory(), assembly, "Code", "MAINT") };
 			stored.Rows["CostItems"] = new[]

@@ -94,6 +94,7 @@ namespace TalvoNix.CostItemServices.Tests
 				QuoteCostItemFactory.Initialize();
 				TalvoNix.CostItemServices.BenchmarkServices.CostItemBenchmarkFactory.Initialize();
 				ProgressItemFactory.Initialize();
+				ProgressItemDetailFactory.Initialize();
 				AccountUtilizationFactory.Initialize();
 				AccountCostItemUtilizationFactory.Initialize();
 				// The registers ask for the factories' "EditNew" command, which no file of the tree registers.
