@@ -1,14 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using TalvoNix.CostItemServices.GUI;
+using TalvoNix.CostItemServices.Parametric;
+using TalvoNix.CostItemServices.Parametric.GUI;
+using TalvoNix.JobServices;
+using TalvoNix.JobServices.GUI;
+using TalvoNix.PayItemServices.GUI;
 using TalvoNix.SecurityServices;
+using TalvoNix.TimesheetServices.GUI;
+using TalvoNix.UserInterface;
+using Action = TalvoNix.SecurityServices.Action;
 
 namespace TalvoNix.MainInterface
 {
     /// <summary>
-    /// Registers the program's actions with the ActionRepository at start-up.
+    /// Registers the program's actions with the ActionRepository at start-up: each command that an
+    /// action consumer handles, on the consumer type that holds the handler. An action runs the
+    /// consumer's method "Handle" + identifier unless another method is named after '='; "Edit|"
+    /// places it under the menu that the consumers' checks name (ParentIdentifier "Edit").
+    /// Captions are the identifier's words, as the ribbon makes them.
     /// </summary>
     public class ActionInitializer : IActionInitializer
     {
+        // the menu headers registered so far, by consumer type and identifier.
+        private readonly Dictionary<string, Action> mMenus = new Dictionary<string, Action>();
+
         public void Initialize()
         {
+            // JobServices (028)
+            Register(typeof(BusinessObjectFactoryActionConsumer), "Edit|EditNew=HandleActionNew", "Edit|EditOpen=HandleActionOpen",
+                "Edit|EditDelete=HandleActionDelete", "Edit|EditCut=HandleActionCut", "Edit|EditCopy=HandleActionCopy",
+                "Edit|EditPaste=HandleActionPaste", "Edit|EditFillDown=HandleActionFillDown");
+            Register(typeof(JobFactoryActionConsumer), "File|FileLoad=HandleActionLoad", "File|FileClose=HandleActionClose", "UpgradeJobs");
+            Register(typeof(TemplateJobRegisterDialog), "Edit|EditNew=HandleActionNew", "Edit|EditOpen=HandleActionOpen",
+                "Edit|EditDelete=HandleActionDelete", "File|FileLoad=HandleActionLoad", "File|FileClose=HandleActionClose",
+                "CreateTemplateFromJob=HandleActionCreateTemplateFromJob");
+            Register(typeof(JobSnapshotManagerDialog), "File|FileCreate=HandleNewSnapshot", "File|FileEdit=HandleEditSnapshot",
+                "File|FileLoad=HandleOpenSnapshot", "File|FileDelete=HandleDeleteSnapshot", "File|FileDeleteAll=HandleDeleteAllSnapshots",
+                "File|FilePrint=HandlePrintAction", "File|FilePrintPreview=HandlePrintAction",
+                "Tools|ToolsCreateNewJobFromSnapshot=HandleNewJobFromSnapshot", "Refresh");
+            Register(typeof(DirectReportPrintManager), "PrintReport=HandlePrintAction", "PreviewReport=HandlePrintAction");
+            Register(typeof(GridClipboardHelper), "Edit|EditCopy=HandleActionCopy");
+            Register(typeof(ExcelRegisterExport), "Export");
+            Register(typeof(ExpandCollapseController), "Expand", "Collapse");
+            Register(typeof(RoleFactoryActionConsumer), "AddUsersOrGroups", "ViewUsers");
+            Register(typeof(AccessibleObjectFactoryActionConsumer), "UpdateAccessControl");
+            Register(typeof(PublishedJobFactoryActionConsumer), "AddActualResources");
+            Register(typeof(ExcelGuiHelper), new[] { ModuleFlags.SpreadsheetLink }, "LinkToExcel=HandleMenuItemExcelLink_Click",
+                "LinkToExcelMany=HandleMenuItemExcelLink_Click", "UnlinkFromExcel=HandleMenuItemExcelUnLink_Click");
+
+            // CostItemServices and PayItemServices (031)
+            Register(typeof(CostItemFactoryActionConsumer), "Insert", "NavigateToAllocationItem", "AddQuote", "RollUpQuantities", "Split",
+                "SplitByCostType", "MergeCostItems", "EditCostItemAssemblyEmployment", "BreakCostItemAssemblyEmploymentLink",
+                "InsertResource", "InsertAssembly", "UpdateAssemblies", "UpdateUniqueAssemblies");
+            Register(typeof(CostItemFactoryActionConsumer), new[] { ModuleFlags.Schedule }, "Schedule", "Unschedule");
+            Register(typeof(CostItemRegisterDialog), "UpdateAssemblies", "UpdateUniqueAssemblies");
+            Register(typeof(CostItemDialog), "CostItemRecShowBilling=HandleToggleShowBilling",
+                "CostItemRecShowEmploymentDeltaInfo=HandleToggleShowEmploymentDeltaInfo",
+                "CostItemRecShowCostItemDeltaInfo=HandleToggleShowCostItemDeltaInfo", "EditResourcePeriods",
+                "ViewParentData=HandleViewParentDataClicked");
+            Register(typeof(EmploymentFactoryActionConsumer), "EditCostItem", "EditResourceRate", "ExplodeResourceAssembly",
+                "InsertResource", "InsertAssembly", "OpenHaulCalculator", "EditResourcePeriods");
+            Register(typeof(ResourceEmploymentRecordDialog), "EmploymentRecToolsOpenHaulCalculator=HandleOpenHaulCalculator",
+                "CostItemRecShowEmploymentDeltaInfo=HandleToggleShowEmploymentDeltaInfo");
+            Register(typeof(ResourceEmploymentRegisterDialog), "FilterEmploymentIsDelta", "UpdateAssemblies", "UpdateUniqueAssemblies");
+            Register(typeof(ResourceUtilizationRegisterDialog), "PrintReport=HandlePrintAction", "PreviewReport=HandlePrintAction");
+            Register(typeof(CostItemAllocationController), "ToggleIncluded");
+            Register(typeof(AccountCostItemUtilizationFactoryConsumer), "Insert", "InsertSubordinate", "OpenJobTrackingRecord");
+            Register(typeof(AccountUtilizationFactoryConsumer), "OpenJobTrackingRecord");
+            Register(typeof(CostItemAssemblyRecordDialog), "UpdateAssemblies", "UpdateUniqueAssemblies");
+            Register(typeof(CostItemAssemblyCalculationLinkActionConsumer), "LinkToAssemblyCalculation", "UnlinkFromAssemblyCalculation");
+            Register(typeof(PayItemFactoryActionConsumer), "ToggleSuspended", "Insert", "InsertSubordinate");
+            Register(typeof(PayItemDialog), "ConfigurePriceCategories");
+            Register(typeof(AddCutLogRegisterDialog), "ActivateChangesLog", "DeactivateChangesLog", "ActivateChangeRecordPrompt");
+
+            // TimesheetServices (013)
+            Register(typeof(TimesheetFactoryActionConsumer), "Publish", "RetreiveHistoricTimesheets", "SetStatus", "ApproveAndPublish",
+                "NewFromAssignments", "Print");
+            Register(typeof(TimesheetRegisterDialog), "FilterTimesheets");
+            Register(typeof(TimesheetRecordDialog), "ToggleOvertimeColumn=HandleToggleColumnView", "ToggleDoubleTimeColumn=HandleToggleColumnView",
+                "ToggleBillableColumn=HandleToggleColumnView", "Print");
+        }
+
+        private void Register(Type typeOfConsumer, params string[] actions)
+        {
+            Register(typeOfConsumer, new ModuleFlags[0], actions);
+        }
+
+        /// <summary>
+        /// Registers "[Parent|]Identifier[=Method]" entries on the consumer type; each needs the
+        /// given modules.
+        /// </summary>
+        private void Register(Type typeOfConsumer, ModuleFlags[] requiredModules, params string[] actions)
+        {
+            foreach (string entry in actions)
+            {
+                string[] parentAndAction = entry.Split('|');
+                string[] identifierAndMethod = parentAndAction[parentAndAction.Length - 1].Split('=');
+                string identifier = identifierAndMethod[0];
+                Action parent = parentAndAction.Length > 1 ? GetMenu(typeOfConsumer, parentAndAction[0]) : null;
+                ActionRepository.Instance.Add(typeOfConsumer, identifier, parent, InterfaceFlags.Menu | InterfaceFlags.ContextMenu,
+                    InterfacePriority.None, Utility.FormatWord(identifier), Keys.None, null, false, null,
+                    identifierAndMethod.Length > 1 ? identifierAndMethod[1] : null, requiredModules);
+            }
+        }
+
+        private Action GetMenu(Type typeOfConsumer, string identifier)
+        {
+            string key = typeOfConsumer.FullName + "|" + identifier;
+            Action menu;
+            if (!mMenus.TryGetValue(key, out menu))
+            {
+                menu = ActionRepository.Instance.Add(typeOfConsumer, identifier, Utility.FormatWord(identifier), InterfacePriority.None);
+                mMenus.Add(key, menu);
+            }
+
+            return menu;
         }
     }
 }
