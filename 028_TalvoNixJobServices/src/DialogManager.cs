@@ -252,6 +252,8 @@ namespace TalvoNix.JobServices
 			{
 				registerDialog.Init(job, factory);
 			}
+			// The menus are built once Init has added the register's consumers.
+			(register as HDBaseForm)?.ActionManager?.CreateInterface();
 
 			Remember(register, job, factory).IsRegister = true;
 			ShowModeless(register);

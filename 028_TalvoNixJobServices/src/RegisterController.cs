@@ -189,6 +189,14 @@ namespace TalvoNix.JobServices
 				RebuildColumns(mGridControl.GetDetailView(i - 1), mFactories[i]);
 			}
 
+			// The factory's commands act on the register's grid (TemplateJobRegisterDialog takes
+			// the job factory's out again).
+			HDBaseForm form = parentControl as HDBaseForm;
+			if (form?.ActionManager != null)
+			{
+				form.ActionManager.AddActionConsumer(Factory.ActionConsumer, mGridControl.PrimaryView, this);
+			}
+
 			mDragHelper = new DragDropHelper(job, recordBusinessObjects, mFactories.Cast<object>().ToArray());
 			mStyleController = new GridCellStyleController(mGridControl, mFactories.Cast<object>().ToArray());
 

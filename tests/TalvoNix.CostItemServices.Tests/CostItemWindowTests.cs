@@ -86,9 +86,11 @@ namespace TalvoNix.CostItemServices.Tests
 				QuoteResourceItemFactory.Initialize();
 				QuoteCostItemFactory.Initialize();
 				TalvoNix.CostItemServices.BenchmarkServices.CostItemBenchmarkFactory.Initialize();
-				// The registers ask for the factories' "EditNew" command, which no file of the tree registers.
-				ActionRepository.Instance.Add(typeof(TalvoNix.JobServices.GUI.BusinessObjectFactoryActionConsumer), "EditNew", null, InterfaceFlags.Default,
-					InterfacePriority.None, "New", null);
+				// A cost item's read-only check, which the menus' refresh asks, reads its calculation links.
+				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationFactory.Initialize();
+				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationLinkFactory.Initialize();
+				// The program's actions, as its start registers them.
+				new TalvoNix.MainInterface.ActionInitializer().Initialize();
 
 				// Every job holds its base alternate, its Detail cost source, Fixed quantity driver,
 				// Linear cost curve and Job Overhead segment, and its stored cost items point at them.
@@ -125,6 +127,26 @@ namespace TalvoNix.CostItemServices.Tests
 		private static T Field<T>(object owner, Type declaringType, string name)
 		{
 			return (T)declaringType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+		}
+
+		[Fact]
+		public void ScheduleStaysOutOfTheGridMenuWhileNoLicenceHoldsTheModule()
+		{
+			Job job = LoadCostItemJob();
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());
+			try
+			{
+				ToolStripItem[] menu = Field<GridControlEx>(register, typeof(CostItemRegisterForm), "gridCostItems").ContextMenuStrip.Items.Cast<ToolStripItem>().ToArray();
+				Assert.NotNull(ActionRepository.Instance.GetAction(typeof(CostItemFactoryActionConsumer), "Schedule"));
+				Assert.False(SecurityManager.Instance.HasModule(ModuleFlags.Schedule));
+				Assert.Contains(menu, x => x.AccessibleName == "Split");
+				Assert.DoesNotContain(menu, x => x.AccessibleName == "Schedule");
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, register);
+			}
 		}
 
 		[Fact]

@@ -64,10 +64,8 @@ namespace TalvoNix.JobServices.Windows.Tests
 			JobStatusFactory.Initialize();
 			ExcelLinkFactory.Initialize();
 			UserTagFactory.Initialize();
-			// No file of the tree registers the program's actions (its start-up is missing); the
-			// registers ask for the factories' "EditNew" command, so it is registered here.
-			ActionRepository.Instance.Add(typeof(BusinessObjectFactoryActionConsumer), "EditNew", null, InterfaceFlags.Default,
-				InterfacePriority.None, "New", null);
+			// The program's actions, as its start registers them.
+			new TalvoNix.MainInterface.ActionInitializer().Initialize();
 
 			JobFactory jobFactory = JobFactory.GetFactory();
 			object[] masterValues = NewRow(jobFactory, BidMaster.StaticUID);
