@@ -102,7 +102,7 @@ namespace TalvoNix.JobServices
 		/// <param name="modal">True to show the dialog modally; the call returns when it is closed.</param>
 		/// <param name="returnNullIfCancelled">For a modal dialog: return null unless it closed with OK.</param>
 		/// <param name="controllerArguments">Extra constructor arguments of the record dialog controller; null takes the object's own.</param>
-		/// <param name="recordSetup">Called with the dialog once it is bound, before the objects are set.</param>
+		/// <param name="recordSetup">Called with the dialog once its objects are set and it is bound.</param>
 		/// <returns>The dialog, or null when there is nothing to show.</returns>
 		public Form ShowRecordDialog(Job job, Type dialogType, IList businessObjects, INavigator navigator, bool isNew, bool modal,
 			bool returnNullIfCancelled, object[] controllerArguments, Action<IRecordDialog> recordSetup)
@@ -141,6 +141,10 @@ namespace TalvoNix.JobServices
 			RecordDialogController controller = CreateRecordDialogController(job, dialog, first, controllerArguments);
 			controller.Navigator = navigator;
 
+			// The objects are set before the dialog's Init, as the controller's own navigation
+			// does: a dialog's Init reads them.
+			controller.SetBusinessObjects(objects, isNew);
+
 			IRecordDialog recordDialog = dialog as IRecordDialog;
 			if (recordDialog != null)
 			{
@@ -148,7 +152,9 @@ namespace TalvoNix.JobServices
 			}
 			recordSetup?.Invoke(recordDialog);
 
-			controller.SetBusinessObjects(objects, isNew);
+			// The controls that Init bound after the objects were set are filled now; the
+			// controller's navigation finds them bound already.
+			controller.UpdateControls(first.Factory.IsCurrencyAware);
 
 			if (modal)
 			{
