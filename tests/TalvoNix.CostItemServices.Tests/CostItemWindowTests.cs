@@ -34,6 +34,8 @@ namespace TalvoNix.CostItemServices.Tests
 			{
 				if (mJob != null)
 					return mJob;
+				ExcelLinkFactory.Initialize();
+				InputControlFactory.Initialize();
 				SecondaryUnitFactory.Initialize();
 				BareDescriptionFactory.Initialize();
 				RevenueTimingFactory.Initialize();
@@ -83,26 +85,38 @@ namespace TalvoNix.CostItemServices.Tests
 				TaxAddOnFactory.Initialize();
 				AlternateOverridePayItemFactory.Initialize();
 				AlternateOverrideCostItemFactory.Initialize();
+				TalvoNix.PayItemServices.Budget.CostItemBudgetItemFactory.Initialize();
 				QuoteResourceItemFactory.Initialize();
 				QuoteCostItemFactory.Initialize();
 				TalvoNix.CostItemServices.BenchmarkServices.CostItemBenchmarkFactory.Initialize();
+				TalvoNix.CostItemServices.BenchmarkServices.CostItemDataPointFactory.Initialize();
+				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationLinkFactory.Initialize();
+				// As the start-up does after the factories: the manager hands a ready job to them (JobReady).
+				BusinessObjectManager.Instance.Initialize();
 				// The registers ask for the factories' "EditNew" command, which no file of the tree registers.
 				ActionRepository.Instance.Add(typeof(TalvoNix.JobServices.GUI.BusinessObjectFactoryActionConsumer), "EditNew", null, InterfaceFlags.Default,
 					InterfacePriority.None, "New", null);
 
-				// Every job holds its base alternate, its Detail cost source, Fixed quantity driver,
-				// Linear cost curve and Job Overhead segment, and its stored cost items point at them.
-				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid();
+				// Every job holds its base alternate, its Detail cost source, Fixed and Roll Up quantity drivers,
+				// predefined cost curves and cost segments, and its stored cost items (under the
+				// root item, WBS 0) point at them.
+				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), each = Guid.NewGuid(), root = Guid.NewGuid();
 				Hashtable rows = new Hashtable
 				{
 					{ "Alternates", new[] { Row(AlternateFactory.GetFactory(), alternate, "Code", Alternate.BaseCode) } },
 					{ "CostSources", new[] { Row(CostSourceFactory.GetFactory(), detail, "Description", CostSource.Detail) } },
-					{ "QuantityDrivers", new[] { Row(QuantityDriverFactory.GetFactory(), fixedDriver, "Description", "Fixed") } },
-					{ "CostCurves", new[] { Row(CostCurveFactory.GetFactory(), linear, "Description", CostCurveFactory.LinearDescription) } },
-					{ "CostSegments", new[] { Row(CostSegmentFactory.GetFactory(), overhead, "Description", CostSegmentFactory.JobOverheadDescription) } },
-					{ "CostItems", CostItems.Select(x => Row(CostItemFactory.GetFactory(), Guid.NewGuid(), "Code", x[0], "Description", x[1],
+					{ "QuantityDrivers", new[] { Row(QuantityDriverFactory.GetFactory(), fixedDriver, "Description", "Fixed"),
+						Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up") } },
+					{ "CostCurves", new[] { CostCurveFactory.LinearDescription, CostCurveFactory.CostItemPeriodsDescription, CostCurveFactory.EmployedCostItemDescription,
+						CostCurveFactory.ResourcePeriodsDescription }.Select(x => Row(CostCurveFactory.GetFactory(), x == CostCurveFactory.LinearDescription ? linear : Guid.NewGuid(), "Description", x)).ToArray() },
+					{ "CostSegments", new[] { CostSegmentFactory.DirectCostDescription, CostSegmentFactory.JobOverheadDescription, CostSegmentFactory.BusinessOverheadDescription }
+						.Select(x => Row(CostSegmentFactory.GetFactory(), x == CostSegmentFactory.JobOverheadDescription ? overhead : Guid.NewGuid(), "Description", x)).ToArray() },
+					{ "UnitsOfMeasure", new[] { Row(UnitOfMeasureFactory.GetFactory(), each, "Name", "EA") } },
+					{ "PBSItems", new[] { Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) } },
+					{ "CostItems", CostItems.Select((x, i) => new[] { x[0], x[1], (i + 1).ToString(), (object)root }).Prepend(new object[] { "", "Job", "0", Guid.Empty })
+						.Select(x => Row(CostItemFactory.GetFactory(), x[2] == (object)"0" ? root : Guid.NewGuid(), "Code", x[0], "Description", x[1], "WbsCode", x[2], "ParentUID", x[3],
 						"AlternateUID", alternate, "CostSourceUID", detail, "QuantityDriverUID", fixedDriver,
-						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "IsCBSItem", true)).ToArray() },
+						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "UnitOfMeasureUID", each, "IsCBSItem", true)).ToArray() },
 				};
 				// Loaded on the business object thread, as the program does.
 				return mJob = (Job)BusinessObjectRequestManager.RequestLocalWork(null, typeof(CostItemWindowTests), false, nameof(Load), null, rows);
@@ -111,7 +125,13 @@ namespace TalvoNix.CostItemServices.Tests
 
 		public static Job Load(Hashtable rows)
 		{
-			return LoadJob("Cost-1", rows);
+			Job job = LoadJob("Cost-1", rows);
+			// The rest of the job's load (Job.LoadWork): the job is loaded, then made ready (JobReady,
+			// where the cost items calculate their costs).
+			JobFactory jobFactory = JobFactory.GetFactory();
+			typeof(JobFactory).GetMethod("OnJobLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobFactory, new object[] { job, null });
+			typeof(JobFactory).GetMethod("OnJobReady", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobFactory, new object[] { job, null, null });
+			return job;
 		}
 
 		private static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
@@ -139,10 +159,45 @@ namespace TalvoNix.CostItemServices.Tests
 				GridViewEx view = Field<GridControlEx>(register, typeof(CostItemRegisterForm), "gridCostItems").PrimaryView;
 				string[] rows = Enumerable.Range(0, view.RowCount)
 					.Select(i => view.GetRowCellValue(i, "Code") + " " + view.GetRowCellValue(i, "Description")).OrderBy(x => x).ToArray();
-				Assert.Equal(new[] { "10 Excavation", "20 Concrete" }, rows);
+				Assert.Equal(new[] { " Job", "10 Excavation", "20 Concrete" }, rows);
 			}
 			finally
 			{
+				DialogManager.Instance.CloseDialog(job, register);
+			}
+		}
+
+		/// <summary>
+		/// A cost item opened from its register (as a double click on the register's tree opens it)
+		/// shows it, and a typed description reaches the cost item when the box is left.
+		/// </summary>
+		[Fact]
+		public void CostItemRecordDialogFromTheRegisterCommitsTheTypedDescription()
+		{
+			Job job = LoadCostItemJob();
+			CostItem costItem = CostItemFactory.GetFactory().GetBusinessObjects(job).Cast<CostItem>().Single(x => x.Code == "20");
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());
+			Form dialog = null;
+			try
+			{
+				Field<RegisterController>(register, typeof(CostItemRegisterDialog), "mCostItemRegisterController").OpenBusinessObjects(new ArrayList { costItem });
+				dialog = RecordDialogController.GetVisibleDialog(costItem);
+				Assert.IsType<CostItemDialog>(dialog);
+				TextBox description = Field<CostItemHeaderControl>(dialog, typeof(CostItemRecordForm), "headerMain").txtDescription;
+				Assert.Equal("Concrete", description.Text);
+
+				description.Select();
+				description.Text = "Concrete walls";
+				description.Modified = true; // as typing leaves it
+				((Button)dialog.AcceptButton).Select(); // leaving the box writes the value
+
+				// The value is set by a request on the business object thread.
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => costItem.Description == "Concrete walls", 5000));
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, dialog);
 				DialogManager.Instance.CloseDialog(job, register);
 			}
 		}

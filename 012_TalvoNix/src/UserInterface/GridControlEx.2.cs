@@ -201,6 +201,9 @@ namespace TalvoNix.UserInterface
 		{
 			IList list = view.DataSource as IList;
 			int index = list == null ? -1 : list.IndexOf(row);
+			// A DataView lists the views of its table's rows: a row is found through its view.
+			if (index < 0 && list is System.Data.DataView dataView && row is System.Data.DataRow)
+				index = dataView.Cast<System.Data.DataRowView>().ToList().FindIndex(x => x.Row == row);
 			return index < 0 ? DevExpress.XtraGrid.GridControl.InvalidRowHandle : view.GetRowHandle(index);
 		}
 

@@ -919,11 +919,11 @@ namespace TalvoNix.PayItemServices
 			var items = new List<CostItem>();
 
 			CostSegment segment;
-			if (PredefinedID == (int)PBSItemFactory.PredefinedID.DirectCost)
+			if (PredefinedID == (int)PBSItemFactory.PredefinedID.DirectCostList)
 				segment = CostSegmentFactory.GetFactory().GetDirectCostSegment(mJob);
-			else if (PredefinedID == (int)PBSItemFactory.PredefinedID.JobOverhead)
+			else if (PredefinedID == (int)PBSItemFactory.PredefinedID.JobOverheadList)
 				segment = CostSegmentFactory.GetFactory().GetJobOverheadSegment(mJob);
-			else if (PredefinedID == (int)PBSItemFactory.PredefinedID.BusinessOverhead)
+			else if (PredefinedID == (int)PBSItemFactory.PredefinedID.BusinessOverheadList)
 				segment = CostSegmentFactory.GetFactory().GetBusinessOverheadSegment(mJob);
 			else
 				throw new ArgumentException("GetSubjectItems unexpected PredefinedID: " + ((PBSItemFactory.PredefinedID)PredefinedID).ToString());
