@@ -113,8 +113,9 @@ namespace TalvoNix.CostItemServices.Tests
 						.Select(x => Row(CostSegmentFactory.GetFactory(), x == CostSegmentFactory.JobOverheadDescription ? overhead : Guid.NewGuid(), "Description", x)).ToArray() },
 					{ "UnitsOfMeasure", new[] { Row(UnitOfMeasureFactory.GetFactory(), each, "Name", "EA") } },
 					{ "PBSItems", new[] { Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) } },
-					{ "CostItems", CostItems.Select((x, i) => new[] { x[0], x[1], (i + 1).ToString(), (object)root }).Prepend(new object[] { "", "Job", "0", Guid.Empty })
-						.Select(x => Row(CostItemFactory.GetFactory(), x[2] == (object)"0" ? root : Guid.NewGuid(), "Code", x[0], "Description", x[1], "WbsCode", x[2], "ParentUID", x[3],
+					{ "CostItems", CostItems.Select((x, i) => new object[] { Guid.NewGuid(), x[0], x[1], (i + 1).ToString(), root })
+						.Prepend(new object[] { root, "", "Job", "0", Guid.Empty })
+						.Select(x => Row(CostItemFactory.GetFactory(), (Guid)x[0], "Code", x[1], "Description", x[2], "WbsCode", x[3], "ParentUID", x[4],
 						"AlternateUID", alternate, "CostSourceUID", detail, "QuantityDriverUID", fixedDriver,
 						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "UnitOfMeasureUID", each, "IsCBSItem", true)).ToArray() },
 				};
@@ -169,7 +170,7 @@ namespace TalvoNix.CostItemServices.Tests
 
 		/// <summary>
 		/// A cost item opened from its register (as a double click on the register's tree opens it)
-		/// shows it, and a typed description reaches the cost item when the box is left.
+		/// shows it, and OK commits a typed description to the cost item.
 		/// </summary>
 		[Fact]
 		public void CostItemRecordDialogFromTheRegisterCommitsTheTypedDescription()
@@ -190,10 +191,11 @@ namespace TalvoNix.CostItemServices.Tests
 				description.Select();
 				description.Text = "Concrete walls";
 				description.Modified = true; // as typing leaves it
-				((Button)dialog.AcceptButton).Select(); // leaving the box writes the value
+				((Button)dialog.AcceptButton).PerformClick();
 
 				// The value is set by a request on the business object thread.
 				Assert.True(System.Threading.SpinWait.SpinUntil(() => costItem.Description == "Concrete walls", 5000));
+				Assert.False(dialog.Visible);
 			}
 			finally
 			{
