@@ -40,6 +40,7 @@ namespace TalvoNix.CostItemServices.Tests
 				if (mJob != null)
 					return mJob;
 				ExcelLinkFactory.Initialize();
+				InputControlFactory.Initialize();
 				SecondaryUnitFactory.Initialize();
 				BareDescriptionFactory.Initialize();
 				RevenueTimingFactory.Initialize();
@@ -89,10 +90,12 @@ namespace TalvoNix.CostItemServices.Tests
 				TaxAddOnFactory.Initialize();
 				AlternateOverridePayItemFactory.Initialize();
 				AlternateOverrideCostItemFactory.Initialize();
+				TalvoNix.PayItemServices.Budget.CostItemBudgetItemFactory.Initialize();
 				QuoteFactory.Initialize();
 				QuoteResourceItemFactory.Initialize();
 				QuoteCostItemFactory.Initialize();
 				TalvoNix.CostItemServices.BenchmarkServices.CostItemBenchmarkFactory.Initialize();
+				TalvoNix.CostItemServices.BenchmarkServices.CostItemDataPointFactory.Initialize();
 				ProgressItemFactory.Initialize();
 				ProgressItemDetailFactory.Initialize();
 				AccountUtilizationFactory.Initialize();
@@ -100,22 +103,32 @@ namespace TalvoNix.CostItemServices.Tests
 				// A cost item's read-only check, which the menus' refresh asks, reads its calculation links.
 				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationFactory.Initialize();
 				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationLinkFactory.Initialize();
+				// As the start-up does after the factories: the manager hands a ready job to them (JobReady).
+				BusinessObjectManager.Instance.Initialize();
 				// The program's actions, as its start registers them.
 				new TalvoNix.MainInterface.ActionInitializer().Initialize();
 
-				// Every job holds its base alternate, its Detail cost source, Fixed quantity driver,
-				// Linear cost curve and Job Overhead segment, and its stored cost items point at them.
-				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), quote = Guid.NewGuid();
+				// Every job holds its base alternate, its Detail cost source, Fixed and Roll Up quantity drivers,
+				// predefined cost curves and cost segments, and its stored cost items (under the
+				// root item, WBS 0) point at them.
+				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), each = Guid.NewGuid(), root = Guid.NewGuid(), quote = Guid.NewGuid();
 				Hashtable rows = new Hashtable
 				{
 					{ "Alternates", new[] { Row(AlternateFactory.GetFactory(), alternate, "Code", Alternate.BaseCode) } },
 					{ "CostSources", new[] { Row(CostSourceFactory.GetFactory(), detail, "Description", CostSource.Detail) } },
-					{ "QuantityDrivers", new[] { Row(QuantityDriverFactory.GetFactory(), fixedDriver, "Description", "Fixed") } },
-					{ "CostCurves", new[] { Row(CostCurveFactory.GetFactory(), linear, "Description", CostCurveFactory.LinearDescription) } },
-					{ "CostSegments", new[] { Row(CostSegmentFactory.GetFactory(), overhead, "Description", CostSegmentFactory.JobOverheadDescription) } },
-					{ "CostItems", CostItems.Select((x, i) => Row(CostItemFactory.GetFactory(), CostItemUids[i], "Code", x[0], "Description", x[1],
+					{ "QuantityDrivers", new[] { Row(QuantityDriverFactory.GetFactory(), fixedDriver, "Description", "Fixed"),
+						Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up") } },
+					{ "CostCurves", new[] { CostCurveFactory.LinearDescription, CostCurveFactory.CostItemPeriodsDescription, CostCurveFactory.EmployedCostItemDescription,
+						CostCurveFactory.ResourcePeriodsDescription }.Select(x => Row(CostCurveFactory.GetFactory(), x == CostCurveFactory.LinearDescription ? linear : Guid.NewGuid(), "Description", x)).ToArray() },
+					{ "CostSegments", new[] { CostSegmentFactory.DirectCostDescription, CostSegmentFactory.JobOverheadDescription, CostSegmentFactory.BusinessOverheadDescription }
+						.Select(x => Row(CostSegmentFactory.GetFactory(), x == CostSegmentFactory.JobOverheadDescription ? overhead : Guid.NewGuid(), "Description", x)).ToArray() },
+					{ "UnitsOfMeasure", new[] { Row(UnitOfMeasureFactory.GetFactory(), each, "Name", "EA") } },
+					{ "PBSItems", new[] { Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) } },
+					{ "CostItems", CostItems.Select((x, i) => new object[] { CostItemUids[i], x[0], x[1], (i + 1).ToString(), root })
+						.Prepend(new object[] { root, "", "Job", "0", Guid.Empty })
+						.Select(x => Row(CostItemFactory.GetFactory(), (Guid)x[0], "Code", x[1], "Description", x[2], "WbsCode", x[3], "ParentUID", x[4],
 						"AlternateUID", alternate, "CostSourceUID", detail, "QuantityDriverUID", fixedDriver,
-						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "IsCBSItem", true)).ToArray() },
+						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "UnitOfMeasureUID", each, "IsCBSItem", true)).ToArray() },
 					// Job tracking: the progress of cost item 10 and of account 100.
 					{ "Accounts", new[] { Row(AccountFactory.GetFactory(), AccountUid, "Code", "100") } },
 					{ "AccountUtilizations", new[] { Row(AccountUtilizationFactory.GetFactory(), Guid.NewGuid(), "AccountUID", AccountUid) } },
@@ -141,7 +154,13 @@ namespace TalvoNix.CostItemServices.Tests
 
 		public static Job Load(Hashtable rows)
 		{
-			return LoadJob("Cost-1", rows);
+			Job job = LoadJob("Cost-1", rows);
+			// The rest of the job's load (Job.LoadWork): the job is loaded, then made ready (JobReady,
+			// where the cost items calculate their costs).
+			JobFactory jobFactory = JobFactory.GetFactory();
+			typeof(JobFactory).GetMethod("OnJobLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobFactory, new object[] { job, null });
+			typeof(JobFactory).GetMethod("OnJobReady", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobFactory, new object[] { job, null, null });
+			return job;
 		}
 
 		private static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
@@ -189,7 +208,7 @@ namespace TalvoNix.CostItemServices.Tests
 				GridViewEx view = Field<GridControlEx>(register, typeof(CostItemRegisterForm), "gridCostItems").PrimaryView;
 				string[] rows = Enumerable.Range(0, view.RowCount)
 					.Select(i => view.GetRowCellValue(i, "Code") + " " + view.GetRowCellValue(i, "Description")).OrderBy(x => x).ToArray();
-				Assert.Equal(new[] { "10 Excavation", "20 Concrete" }, rows);
+				Assert.Equal(new[] { " Job", "10 Excavation", "20 Concrete" }, rows);
 			}
 			finally
 			{
@@ -259,6 +278,42 @@ namespace TalvoNix.CostItemServices.Tests
 			Assert.False(unawarded.IsAwarded);
 			Assert.True(awarded.IsUtilizedInQuotes);
 			Assert.True(awarded.IsAwarded);
+		}
+
+		/// <summary>
+		/// A cost item opened from its register (as a double click on the register's tree opens it)
+		/// shows it, and OK commits a typed description to the cost item.
+		/// </summary>
+		[Fact]
+		public void CostItemRecordDialogFromTheRegisterCommitsTheTypedDescription()
+		{
+			Job job = LoadCostItemJob();
+			CostItem costItem = CostItemFactory.GetFactory().GetBusinessObjects(job).Cast<CostItem>().Single(x => x.Code == "20");
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());
+			Form dialog = null;
+			try
+			{
+				Field<RegisterController>(register, typeof(CostItemRegisterDialog), "mCostItemRegisterController").OpenBusinessObjects(new ArrayList { costItem });
+				dialog = RecordDialogController.GetVisibleDialog(costItem);
+				Assert.IsType<CostItemDialog>(dialog);
+				TextBox description = Field<CostItemHeaderControl>(dialog, typeof(CostItemRecordForm), "headerMain").txtDescription;
+				Assert.Equal("Concrete", description.Text);
+
+				description.Select();
+				description.Text = "Concrete walls";
+				description.Modified = true; // as typing leaves it
+				((Button)dialog.AcceptButton).PerformClick();
+
+				// The value is set by a request on the business object thread.
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => costItem.Description == "Concrete walls", 5000));
+				Assert.False(dialog.Visible);
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, dialog);
+				DialogManager.Instance.CloseDialog(job, register);
+			}
 		}
 	}
 }
