@@ -8,6 +8,8 @@ namespace TalvoNix.UtilityServices.Configuration
         Normal = 0,
         Alternate = 1,
         English = 2,
-        Metric = 3
+        Metric = 3,
+        Dual,
+        Converted
     }
 }

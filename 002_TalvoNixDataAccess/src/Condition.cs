@@ -50,7 +50,8 @@ namespace TalvoNix.DataAccess
          NOT_CONTAINS,
          Between,
          NotBetween,
-         OpenParenthesis
+         OpenParenthesis,
+         BitwiseAnd
       }
       ;
 
@@ -100,6 +101,7 @@ namespace TalvoNix.DataAccess
          // CUSTOM has no readable name, so ToString prints only the custom value text after the
          // field.
          OperatorNames[OperatorType.CUSTOM] = string.Empty;
+         OperatorNames[OperatorType.BitwiseAnd] = "&";
 
          OperatorSymbols = new Dictionary<OperatorType, string>();
          OperatorSymbols[OperatorType.EQUAL] = "=";
@@ -122,6 +124,7 @@ namespace TalvoNix.DataAccess
          // handles NOT_CONTAINS on its own branch and never reads this symbol.
          OperatorSymbols[OperatorType.NOT_CONTAINS] = " NOT CONTAINS";
          OperatorSymbols[OperatorType.CUSTOM] = string.Empty;
+         OperatorSymbols[OperatorType.BitwiseAnd] = "&";
 
          BooleanTypeNames = new Dictionary<BooleanType, string>();
          BooleanTypeNames[BooleanType.AND] = CoreContent.DataAccessConditionReadableNameAND;
@@ -332,6 +335,10 @@ namespace TalvoNix.DataAccess
                   break;
                case OperatorType.CUSTOM:
                   evaluationResult = true;
+                  break;
+               case OperatorType.BitwiseAnd:
+                  // True when the field shares at least one bit with the filter value.
+                  evaluationResult = fieldValue != null && filterValue != null && (Convert.ToInt64(fieldValue) & Convert.ToInt64(filterValue)) != 0;
                   break;
             }
 
@@ -720,6 +727,10 @@ namespace TalvoNix.DataAccess
             else if (OpType == OperatorType.NOT_CONTAINS)
             {
                conditionString.Append(String.Format("{0} NOT LIKE '%{1}%'", prefixedFieldName, EscapeQuotes(FilterValue)));
+            }
+            else if (OpType == OperatorType.BitwiseAnd)
+            {
+               conditionString.Append(String.Format("({0} & {1}) <> 0", prefixedFieldName, GetSqlFilterValueString(dataView)));
             }
             else if (FilterValue == null)
             {

@@ -295,7 +295,7 @@ namespace TalvoNix.TimesheetServices
             return base.PreDeleteBusinessObjects(job, businessObjects);
         }
 
-        public bool HandleJobIsDirty(JobIsDirtyEventArgs args)
+        public override bool HandleJobIsDirty(JobIsDirtyEventArgs args)
         {
             return args.IsDirty;
         }

@@ -46,6 +46,12 @@ namespace TalvoNix.JobServices
 		/// <summary>The length of a Notes column.</summary>
 		public const int NotesLength = 4000;
 
+		/// <summary>
+		/// The Name a new object is created with when the user names it later (in its record
+		/// dialog): empty, as the other callers of the same creation pass it.
+		/// </summary>
+		public const string NamePropertyValue = "";
+
 		/// <summary>Suffix of the report column that shows a foreign key as text.</summary>
 		public const string ReportDataTableForeignKeyDisplayColumnSuffix = "_Display";
 
@@ -331,6 +337,15 @@ namespace TalvoNix.JobServices
 		/// <summary>Called when the job is ready for use.</summary>
 		public virtual void HandleJobReady(Job job)
 		{
+		}
+
+		/// <summary>
+		/// Called when the job is asked whether it is dirty; returns the dirty state with this
+		/// factory's view of the job added to the state the earlier factories gave.
+		/// </summary>
+		public virtual bool HandleJobIsDirty(JobIsDirtyEventArgs args)
+		{
+			return args.IsDirty;
 		}
 
 		/// <summary>Called after every factory has handled <see cref="HandleJobReady"/>.</summary>

@@ -72,6 +72,7 @@ namespace TalvoNix.JobServices
 
 			JobFactory.GetFactory().JobReady += HandleJobReady;
 			JobFactory.GetFactory().JobClosing += HandleJobClosing;
+			JobFactory.GetFactory().JobIsDirty += HandleJobIsDirty;
 
 			if (Initialized != null)
 				Initialized(this, EventArgs.Empty);
@@ -228,6 +229,16 @@ namespace TalvoNix.JobServices
 
 			foreach (BusinessObjectFactory factory in factories)
 				factory.HandlePostJobReady(job);
+		}
+
+		/// <summary>Every active factory gives its view of whether the job is dirty.</summary>
+		private void HandleJobIsDirty(JobIsDirtyEventArgs args)
+		{
+			foreach (BusinessObjectFactory factory in GetAllFactories())
+			{
+				if (factory.IsActive(args.Job))
+					args.IsDirty = factory.HandleJobIsDirty(args);
+			}
 		}
 
 		/// <summary>Every active factory lets go of the closing job's objects, the last registered first.</summary>
@@ -506,6 +517,18 @@ namespace TalvoNix.JobServices
 
 				return answer;
 			}
+		}
+
+		/// <summary>
+		/// Asks the user a yes/no question about an object and puts the answer in the first of the
+		/// responses, as stored answers are kept (see UserPreferences.GetUserResponse).
+		/// </summary>
+		public bool GetConfirmationFromUser(string message, BusinessObject businessObject, bool[] responses)
+		{
+			bool answer = GetConfirmationFromUser(message, businessObject);
+			if (responses != null && responses.Length > 0)
+				responses[0] = answer;
+			return answer;
 		}
 
 		/// <summary>

@@ -64,7 +64,7 @@ namespace TalvoNix.JobServices
                 var newValueGuid = DefaultCurrencyUID;
                 // Listeners are told about DefaultCurrencyUID, not about the name column, because
                 // the UID is what currency-dependent values and bound controls follow.
-                OnBusinessObjectUpdated("DefaultCurrencyUID", oldValueGuid, newValueGuid, alwaysFireEvent: true);
+                OnBusinessObjectUpdated("DefaultCurrencyUID", oldValueGuid, newValueGuid);
             }
         }
 
@@ -196,7 +196,7 @@ namespace TalvoNix.JobServices
                         SetColumnValueDirect("Schedule", value)
                     )
                 {
-                    OnBusinessObjectUpdated("ScheduleCurrencyUID", ScheduleCurrencyUID, ScheduleCurrencyUID, alwaysFireEvent: true);
+                    OnBusinessObjectUpdated("ScheduleCurrencyUID", ScheduleCurrencyUID, ScheduleCurrencyUID);
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace TalvoNix.NetworkServices.BidBuild.Client
         /// </summary>
         private class LogOptionsChangedConsumer : BaseRequestConsumer
         {
-            public LogOptionsChangedConsumer(IBidBuildServerProxy parent) : base(ThreadingModel.MultipleThreads)
+            public LogOptionsChangedConsumer(IBidBuildServerProxy parent) : base(ThreadingModel.MultipleSeparateBackgroundThreads)
             {
                 mParent = parent;
             }

@@ -387,7 +387,7 @@ namespace TalvoNix
 					costItems.AddRange(GetBusinessObjects(job, Fields.CostItemType, (int)costItemType).OfType<DependentCostItemBase>());
 				}
 
-				costItems.AddRange(GetBusinessObjects(job, Fields.CostItemType, (int)CostItem.CostItemTypes.Markup).OfType<DependentCostItemBase>());
+				costItems.AddRange(GetBusinessObjects(job, Fields.CostItemType, (int)CostItem.CostItemTypes.Reference).OfType<DependentCostItemBase>());
 
 				costItems.Sort();
 

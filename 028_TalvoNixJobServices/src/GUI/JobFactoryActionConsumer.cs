@@ -316,8 +316,10 @@ namespace TalvoNix.JobServices.GUI
 		{
 			public static void CreateNewJob()
 			{
-				// The library job must load before a new job can be created.
-				if ( Job.LoadJob( "HDLibrary", true, false ) != null )
+				const bool throwOnError = true;
+				// The library job must load before a new job can be created; with throwOnError
+				// set, a failed load throws rather than returning null.
+				if ( ( Job.LoadJob( "HDLibrary" ) ?? ( throwOnError ? throw new InvalidOperationException( string.Format( UIContent.JobErrorCannotLoad, "HDLibrary" ) ) : (Job)null ) ) != null )
 				{
 					using ( JobRecordDialog newDialog = new JobRecordDialog() )
 					{
@@ -328,7 +330,8 @@ namespace TalvoNix.JobServices.GUI
 
 			public static void CreateTemplateJob()
 			{
-				if ( Job.LoadJob( "HDLibrary", true, false ) != null )
+				const bool throwOnError = true;
+				if ( ( Job.LoadJob( "HDLibrary" ) ?? ( throwOnError ? throw new InvalidOperationException( string.Format( UIContent.JobErrorCannotLoad, "HDLibrary" ) ) : (Job)null ) ) != null )
 				{
 					using ( TemplateJobRecordDialog newDialog = new TemplateJobRecordDialog() )
 					{

@@ -664,7 +664,7 @@ namespace TalvoNix.CostItemServices
             else if (columnName == "SecondaryUnitOfMeasureUID")
             {
                 // Secondary UOM available only in Non-Converted ViewMode
-                if (BusinessObjectFactory.CurrentViewMode != UnitOfMeasureViewMode.Normal)
+                if (BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Dual || BusinessObjectFactory.CurrentViewMode == UnitOfMeasureViewMode.Converted)
                 {
                     return true;
                 }       

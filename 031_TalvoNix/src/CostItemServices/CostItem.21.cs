@@ -30,6 +30,16 @@ namespace TalvoNix.CostItemServices
             All
         }
 
+        /// <summary>
+        /// The cost items a job takes from its template job (PayItemFactory.CopyStandardCostItems),
+        /// tested as bits of CostItemType: every bit is set, so items of any type are taken and the
+        /// copy handles each kind (dependent, business tax, bond, markup) itself.
+        /// </summary>
+        public enum StandardOrBTType
+        {
+            Template = ~0
+        }
+
         public enum CostItemTypes
         {
             /// <summary>
@@ -48,7 +58,12 @@ namespace TalvoNix.CostItemServices
             DependentEquipHours,
             DependentResourceUtilization,
             DependentAssemblyUtilization,
-            Actual
+            Actual,
+            Reference,
+            UNION_BREAKDOWN,
+            ADDITIVE_COST_BREAKDOWN,
+            RATEED_QUANTITY_COST_BREAKDOWN,
+            CONTINGENCY_COST_BREAKDOWN
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace TalvoNix.CostItemServices
 		/// </summary>
 		public bool VerifyUnschedule(ArrayList costItems)
 		{
-			return BusinessObjectManager.Instance.GetConfirmationFromUser(UIContent.ConfirmUnscheduleSelection, (CostItem)costItems[0]);
+			return BusinessObjectManager.Instance.GetConfirmationFromUser(UIContent.ConfirmUnscheduleSelection, (CostItem)costItems[0], new bool[1]);
 		}
 
 		/// <summary>

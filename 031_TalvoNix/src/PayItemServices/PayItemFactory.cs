@@ -1512,7 +1512,7 @@ namespace TalvoNix.PayItemServices {
                 }
 
                 Filter templateTypeFilter = new Filter();
-                templateTypeFilter.AddCondition("CostItemType", Condition.OperatorType.EQUAL, (int)CostItem.CostItemTypes.CostItem);
+                templateTypeFilter.AddCondition("CostItemType", Condition.OperatorType.BitwiseAnd, (int)CostItem.StandardOrBTType.Template);
                 if (copyMarkup) {
                     templateTypeFilter.AddCondition("IsLeaf", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, 1);
                 }

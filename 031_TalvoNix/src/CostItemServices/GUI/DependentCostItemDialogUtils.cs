@@ -29,9 +29,10 @@ namespace TalvoNix.CostItemServices.GUI
                 setupControl.rbResourceUtilization.Checked = costItems.Any(ci => ci is UtilizationDependentCostItemBase);
                 // Breakdown types count here only when no layered table is used, so such an item
                 // checks the layered-table button instead.
-                setupControl.rbCostBreakdown.Checked = costItems.Any(ci => ((ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.Dependent
-                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentDirectCost
-                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.DependentIndirectCost)
+                setupControl.rbCostBreakdown.Checked = costItems.Any(ci => ((ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.UNION_BREAKDOWN
+                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.ADDITIVE_COST_BREAKDOWN
+                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.RATEED_QUANTITY_COST_BREAKDOWN
+                    || ci.CostItemType == (int)TalvoNix.CostItemServices.CostItem.CostItemTypes.CONTINGENCY_COST_BREAKDOWN)
                     && !ci.UsesLayeredTable));
             }
         }

@@ -1687,7 +1687,7 @@ namespace TalvoNix.CostItemServices.GUI {
 					ShiftRateCalculatorFactory.GetFactory(),
 					"CreateShiftRateCalculator",
 					true,
-					new object[] { mJob, "", this.CostItem.UID });
+					new object[] { mJob, BusinessObjectFactory.NamePropertyValue, this.CostItem.UID });
 				calculators.Add(shiftRateCalc);
 				createdNewCalculator = true;
 			}

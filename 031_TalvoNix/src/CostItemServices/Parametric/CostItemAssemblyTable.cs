@@ -525,7 +525,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			set { SetColumnValueDirect(CostItemAssemblyTableFactory.ColumnNames.UserDefined10, value); }
 		}
 
-		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.Notes, SqlDbType.NVarChar, CostItemAssemblyTableFactory.NotesLength,
+		[DatabaseColumn(CostItemAssemblyTableFactory.ColumnNames.Notes, SqlDbType.NVarChar, BusinessObjectFactory.NotesLength,
 			HumanReadableIndex = CostItemAssemblyTableFactory.ColumnIndexes.Notes, IsDisplayedInLookUpEdit = false)]
 		public string Notes
 		{

@@ -8,7 +8,6 @@ namespace TalvoNix.CostItemServices.Parametric
 		public const int CodeLength = 50;
 		public const int DescriptionLength = 200;
 		public const int UserDefinedLength = 250;
-		public const int NotesLength = Int32.MaxValue;
 
 		public static class ColumnNames
 		{

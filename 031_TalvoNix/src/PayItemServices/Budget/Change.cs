@@ -998,7 +998,7 @@ namespace TalvoNix.PayItemServices.Budget
 					}
 					// Every contract budget item is recalculated, including ones where no pay item
 					// was created or removed.
-					payItemBudgetItem.RequestCalculation(isChangingStatus: true);
+					payItemBudgetItem.Calculate(true);
 				}
 			}
 			

@@ -191,7 +191,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 						// For accounts, only accounts used by the CBS are listed. Utilization is
 						// refreshed first so this flag is current.
 						filter.AddCondition("IsUtilizedByCbsRecursive", Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
-						AccountUtilizationFactory.GetFactory().Refresh(job, true);
+						AccountUtilizationFactory.GetFactory().Refresh(job);
 					}
 
 					SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(job, factory, true, this.mParentForm, filter);
