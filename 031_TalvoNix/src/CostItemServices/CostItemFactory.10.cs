@@ -380,16 +380,28 @@ namespace TalvoNix.CostItemServices
 			string logDescription = ConstructFormattedLogEntry(sourceData, verb + logContents, null);
 
 			// The selected employments go to MoveEmploymentsWork as a single ArrayList argument,
-			// and the request is registered for undo only when one was actually created.
+			// and the undo request it hands back is registered for the move request it undoes.
 			IRequest request = (IRequest)RequestWork(new[] { job }, this, nameof(MoveEmploymentsWork), true, false, logDescription, new object[] { job, new ArrayList(assemblies) });
 			if (request != null)
 			{
-				OnUndoCustomWorkRequest(job, CurrentRequest.UID, request);
+				OnUndoCustomWorkRequest(job, ((IBusinessObjectRequestData)request.Data).UndoOfRequestUID, request);
 			}
 		}
 
-		private void MoveEmploymentsWork(Job job, ArrayList assemblies)
+		/// <summary>
+		/// Returns the request that undoes the move: the assemblies are kept with their members as
+		/// they stand before it.
+		/// </summary>
+		private IRequest MoveEmploymentsWork(Job job, ArrayList assemblies)
 		{
+			ArrayList undeleteInfos = new ArrayList();
+			ArrayList memberEmployments = new ArrayList();
+			foreach (AssemblyEmployment assemblyEmployment in assemblies)
+			{
+				undeleteInfos.Add(assemblyEmployment.GetUndeleteInfo());
+				memberEmployments.AddRange(assemblyEmployment.MemberEmployments);
+			}
+
 			using (new BatchHelper(job, new BusinessObjectFactory[] { EmploymentFactory.GetFactory() }))
 			{
 				// Each entry is cast to AssemblyEmployment, so the list must hold only assembly
@@ -410,6 +422,24 @@ namespace TalvoNix.CostItemServices
 				// The assemblies are deleted only after all members are detached, so no member
 				// still points at a deleted parent.
 				EmploymentFactory.GetFactory().DeleteBusinessObjects(job, assemblies);
+			}
+
+			IRequest undoRequest = GetWorkRequest(new[] { job }, this, nameof(UndoMoveEmploymentsWork), false, true, IsLocalOnly, false,
+				null, null, job, undeleteInfos, memberEmployments);
+			((IBusinessObjectRequestData)undoRequest.Data).UndoOfRequestUID = CurrentRequest.UID;
+			return undoRequest;
+		}
+
+		/// <summary>
+		/// Puts exploded assemblies back: the members standing alone are deleted and the assemblies
+		/// are restored with their members.
+		/// </summary>
+		private void UndoMoveEmploymentsWork(Job job, ArrayList undeleteInfos, ArrayList memberEmployments)
+		{
+			using (new BatchHelper(job, new BusinessObjectFactory[] { EmploymentFactory.GetFactory() }))
+			{
+				EmploymentFactory.GetFactory().DeleteBusinessObjects(job, memberEmployments);
+				BusinessObjectRequestManager.RequestLocalWork(new[] { job }, EmploymentFactory.GetFactory(), false, "RestoreDeletedObjects", null, undeleteInfos);
 			}
 		}
 
