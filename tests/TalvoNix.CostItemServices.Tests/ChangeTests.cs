@@ -13,18 +13,15 @@ namespace TalvoNix.CostItemServices.Tests
 	/// </summary>
 	public class ChangeTests
 	{
-		private static bool mInitialized;
-
 		private static Job LoadChangeJob(string code, params string[] descriptions)
 		{
 			Start();
 			lock (typeof(ChangeTests))
 			{
-				if (!mInitialized)
+				if (ChangeFactory.GetFactory().TableName == null)
 				{
 					CompositeChangeDetailFactory.Initialize();
 					ChangeFactory.Initialize();
-					mInitialized = true;
 				}
 			}
 			ChangeFactory factory = ChangeFactory.GetFactory();

@@ -6,6 +6,7 @@ using System.Reflection;
 using TalvoNix.JobServices;
 using TalvoNix.NetworkServices.Common;
 using TalvoNix.PayItemServices.Alternates;
+using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.ResourceServices;
 using TalvoNix.UnitConversionServices;
 using Xunit;
@@ -19,8 +20,6 @@ namespace TalvoNix.CostItemServices.Tests
 	/// </summary>
 	public class ExplodeAssemblyTests
 	{
-		private static bool mInitialized;
-
 		private static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
 		{
 			object[] values = NewRow(factory, uid);
@@ -51,15 +50,16 @@ namespace TalvoNix.CostItemServices.Tests
 			lock (typeof(ExplodeAssemblyTests))
 			{
 				// The start-up's factories that a delete and an undelete go through.
-				if (!mInitialized)
-				{
+				if (ExcelLinkFactory.GetFactory().TableName == null)
 					ExcelLinkFactory.Initialize();
+				if (InputControlFactory.GetFactory().TableName == null)
 					InputControlFactory.Initialize();
-					TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationLinkFactory.Initialize();
+				if (CostItemAssemblyCalculationLinkFactory.GetFactory().TableName == null)
+					CostItemAssemblyCalculationLinkFactory.Initialize();
+				if (HaulCalculatorFactory.GetFactory().TableName == null)
 					HaulCalculatorFactory.Initialize();
+				if (UserTagFactory.GetFactory().TableName == null)
 					UserTagFactory.Initialize();
-					mInitialized = true;
-				}
 			}
 
 			Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), fixedCost = Guid.NewGuid(), each = Guid.NewGuid();

@@ -16,7 +16,8 @@ namespace TalvoNix.CostItemServices.Tests
 		public void RecalculateGivesCycleTimeHaulerHoursAndHaulers()
 		{
 			Start();
-			HaulCalculatorFactory.Initialize();
+			if (HaulCalculatorFactory.GetFactory().TableName == null)
+				HaulCalculatorFactory.Initialize();
 			HaulCalculatorFactory factory = HaulCalculatorFactory.GetFactory();
 			Guid uid = Guid.NewGuid();
 			object[] row = NewRow(factory, uid);
