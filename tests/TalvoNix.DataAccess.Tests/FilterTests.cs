@@ -96,6 +96,16 @@ namespace TalvoNix.DataAccess.Tests
 		}
 
 		[Fact]
+		public void Condition_BitwiseAnd_MatchesValuesSharingABit()
+		{
+			var condition = new Condition(null, "Cost", Condition.OperatorType.BitwiseAnd, 6);
+
+			Assert.True(condition.Evaluate(MakeRow("x", 2, "n"), null));
+			Assert.False(condition.Evaluate(MakeRow("x", 9, "n"), null));
+			Assert.Equal("AND (([Cost] & 6) <> 0)", condition.ToSQLString());
+		}
+
+		[Fact]
 		public void Condition_InvalidPatternOrValue_ThrowsFilterException()
 		{
 			var match = new Condition(null, "Code", Condition.OperatorType.MATCH, "([");
