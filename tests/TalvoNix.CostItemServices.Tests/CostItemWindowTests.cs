@@ -41,6 +41,11 @@ namespace TalvoNix.CostItemServices.Tests
 					return mJob;
 				ExcelLinkFactory.Initialize();
 				InputControlFactory.Initialize();
+				if (HaulCalculatorFactory.GetFactory().TableName == null)
+					HaulCalculatorFactory.Initialize();
+				FactoryFactory.Initialize();
+				FieldFactory.Initialize();
+				UserTagFactory.Initialize();
 				SecondaryUnitFactory.Initialize();
 				BareDescriptionFactory.Initialize();
 				RevenueTimingFactory.Initialize();
@@ -111,7 +116,7 @@ namespace TalvoNix.CostItemServices.Tests
 				// Every job holds its base alternate, its Detail cost source, Fixed and Roll Up quantity drivers,
 				// predefined cost curves and cost segments, and its stored cost items (under the
 				// root item, WBS 0) point at them.
-				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), each = Guid.NewGuid(), root = Guid.NewGuid(), quote = Guid.NewGuid();
+				Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), each = Guid.NewGuid(), root = Guid.NewGuid(), quote = Guid.NewGuid(), register = Guid.NewGuid();
 				Hashtable rows = new Hashtable
 				{
 					{ "Alternates", new[] { Row(AlternateFactory.GetFactory(), alternate, "Code", Alternate.BaseCode) } },
@@ -123,6 +128,10 @@ namespace TalvoNix.CostItemServices.Tests
 					{ "CostSegments", new[] { CostSegmentFactory.DirectCostDescription, CostSegmentFactory.JobOverheadDescription, CostSegmentFactory.BusinessOverheadDescription }
 						.Select(x => Row(CostSegmentFactory.GetFactory(), x == CostSegmentFactory.JobOverheadDescription ? overhead : Guid.NewGuid(), "Description", x)).ToArray() },
 					{ "UnitsOfMeasure", new[] { Row(UnitOfMeasureFactory.GetFactory(), each, "Name", "EA") } },
+					// The cost items' register in the Factories table, with a field for each of its user tag columns.
+					{ "Factories", new[] { Row(FactoryFactory.GetFactory(), register, "TableName", CostItemFactory.GetFactory().FactoryForUserTags.TableName, "HasTags", true) } },
+					{ "Fields", CostItemFactory.GetFactory().ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
+						.Select(x => Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", register, "FieldName", x.mColumnName)).ToArray() },
 					{ "PBSItems", new[] { Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) } },
 					{ "CostItems", CostItems.Select((x, i) => new object[] { CostItemUids[i], x[0], x[1], (i + 1).ToString(), root })
 						.Prepend(new object[] { root, "", "Job", "0", Guid.Empty })

@@ -56,10 +56,6 @@ namespace TalvoNix.CostItemServices.Tests
 					InputControlFactory.Initialize();
 				if (CostItemAssemblyCalculationLinkFactory.GetFactory().TableName == null)
 					CostItemAssemblyCalculationLinkFactory.Initialize();
-				if (HaulCalculatorFactory.GetFactory().TableName == null)
-					HaulCalculatorFactory.Initialize();
-				if (UserTagFactory.GetFactory().TableName == null)
-					UserTagFactory.Initialize();
 			}
 
 			Guid alternate = Guid.NewGuid(), detail = Guid.NewGuid(), fixedDriver = Guid.NewGuid(), linear = Guid.NewGuid(), overhead = Guid.NewGuid(), fixedCost = Guid.NewGuid(), each = Guid.NewGuid();
