@@ -82,9 +82,15 @@ namespace ElraLia.Core
 
             state.dst.Directory?.Create();
 
-            // An order with no case here leaves both files untouched.
             switch (state.order)
             {
+                // The new file replaces dst unless dst already holds the same data (same SHA-1).
+                case CycleOrder.GetSha1ThenWrite:
+                    if (!priorFileInfo.Exists || !SHA1.VerifyHash(priorFileInfo, SHA1.CreateHash(state.src)))
+                        state.src.CopyTo(state.dst.FullName, true);
+                    if (canMove)
+                        state.src.Delete();
+                    break;
                 case CycleOrder.AppendMoveAndDelete:
                     // A shared root, such as both paths on C:\, allows a move; otherwise the file
                     // is copied and the source is left for the caller.

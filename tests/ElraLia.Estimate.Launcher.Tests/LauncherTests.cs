@@ -137,7 +137,8 @@ namespace ElraLia.Estimate.Launcher.Tests
             for (int i = 0; i < 50 && !File.Exists(Marker); i++) Thread.Sleep(100);
             Assert.True(File.Exists(Marker));
 
-            await new LauncherSpec { Type = LauncherButtonType.Directory }.ExecuteButton();
+            var missing = new LauncherSpec { Type = LauncherButtonType.File, Target = new FileInfo(Path.Combine(Dir, "none.sh")) };
+            Assert.Null(await Record.ExceptionAsync(() => missing.ExecuteButton()));
         }
 
         [Fact]

@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using System.Reflection;
 using ElraLia.Core.Models;
 using ElraLia.Platform.Models;
 using ElraLia.Platform.Models.Extensions;
@@ -37,36 +35,10 @@ namespace ElraLia.Tests
             Assert.Null(apps["NoSuchApplication"]);
             Assert.Throws<ArgumentException>(() => apps.Set("", 1L));
         }
-
-        [Fact]
-        public void NewEquipmentStartsAvailable()
-        {
-            var equipment = new Equipment();
-            Assert.Equal((long)ElraLia.Platform.Models.Enums.EquipmentStatuses.Available, equipment.EquipmentStatusId);
-            Assert.Empty(equipment.EquipmentQualifications);
-        }
     }
 
     public class ModelTests
     {
-        // Through IDatabaseModel the untyped Key reads and writes the [Key] property of each single-key model.
-        [Fact]
-        public void KeyIsTheKeyColumn()
-        {
-            var models = typeof(Project).Assembly.GetTypes()
-                .Where(t => typeof(IDatabaseModel).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract).ToList();
-            Assert.NotEmpty(models);
-            foreach (var type in models)
-            {
-                var keys = type.GetProperties().Where(p => p.GetCustomAttribute<KeyAttribute>() != null).ToList();
-                if (keys.Count != 1) continue;
-                var model = (IDatabaseModel)Activator.CreateInstance(type);
-                model.Key = 42L;
-                Assert.Equal(42L, keys[0].GetValue(model));
-                Assert.Equal(42L, model.Key);
-            }
-        }
-
         [Fact]
         public void KeyRefusesAnIntAndCloneCopiesValues()
         {

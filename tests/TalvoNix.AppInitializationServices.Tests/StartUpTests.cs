@@ -75,8 +75,9 @@ namespace TalvoNix.AppInitializationServices.Tests
             ClientConfig defaults = new ClientConfig();
             Assert.False(provider.IsClientConfigExists());
             Assert.Same(defaults, provider.GetClientConfig(defaults));
-            provider.SetClientConfig(defaults);
-            Assert.Same(defaults, provider.GetClientConfig(new ClientConfig()));
+            ClientConfig changed = new ClientConfig();
+            provider.SetClientConfig(changed);
+            Assert.Same(changed, provider.GetClientConfig(new ClientConfig()));
         }
     }
 }

@@ -46,7 +46,7 @@ namespace TalvoNix.DataAccess.Tests
 				{ "ProtectedColumnNames", new[] { "Cost", "Name" } },
 				{ "Status", null },
 			};
-			return DatabaseServer.Instance.ZipJobFolder(mCode, null, properties, JobArchiveType.MDF, false, false, false);
+			return DataAccessManager.ZipJobFolder(mCode, null, properties, JobArchiveType.MDF, false, false, false);
 		}
 
 		private string WriteArchive(byte[] bytes, string extension)
@@ -61,7 +61,7 @@ namespace TalvoNix.DataAccess.Tests
 		{
 			byte[] archive = ZipJob(AppConfiguration.CurrentVersion, false);
 
-			Hashtable properties = DatabaseServer.Instance.UnzipJobFolder(archive, mCode + "B", false, false);
+			Hashtable properties = DataAccessManager.UnzipJobFolder(archive, mCode + "B", false, false);
 
 			Assert.Equal(mCode, properties["Code"]);
 			Assert.Equal("False", properties["IsTemplate"]);
@@ -81,7 +81,7 @@ namespace TalvoNix.DataAccess.Tests
 		{
 			byte[] archive = ZipJob("999.0.0.0", false);
 
-			Hashtable properties = DatabaseServer.Instance.UnzipJobFolder(archive, mCode + "B", false, false);
+			Hashtable properties = DataAccessManager.UnzipJobFolder(archive, mCode + "B", false, false);
 
 			Assert.True(properties.ContainsKey(DataAccessManager.JobVersionTooNewPropertyName));
 			Assert.False(DatabaseServer.Instance.GetJobDatabaseReference(mCode + "B", false).DbDataFile.Exists);

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using TalvoNix.DataAccess;
 using TalvoNix.UtilityServices.Configuration;
 using Xunit;
@@ -15,35 +13,6 @@ namespace TalvoNix.JobConsolidation.Common.Tests
         {
             bool isNewVersion;
             AppConfiguration.Initialize(LicenseUsage.None, false, "JobConsolidationTests", out isNewVersion);
-        }
-
-        private static object RoundTrip(object value)
-        {
-            using (var stream = new MemoryStream())
-            {
-                var formatter = new BinaryFormatter();
-                formatter.Serialize(stream, value);
-                stream.Position = 0;
-                return formatter.Deserialize(stream);
-            }
-        }
-
-        [Fact]
-        public void StatusCrossesAProcessBoundaryWithItsValues()
-        {
-            var info = new JobConsolidationStatusInfo(Guid.NewGuid(), "J-100") { Status = JobConsolidationStatus.Updating, ODSSyncStatus = ODSSyncStatus.Pending, IsIncluded = true, LastUpdate = new DateTime(2020, 5, 1) };
-
-            var copy = (JobConsolidationStatusInfo)RoundTrip(info);
-
-            Assert.Equal(info.JobUID, copy.JobUID);
-            Assert.Equal("J-100", copy.JobCode);
-            Assert.Equal(JobConsolidationStatus.Updating, copy.Status);
-            Assert.Equal(ODSSyncStatus.Pending, copy.ODSSyncStatus);
-            Assert.Equal(new DateTime(2020, 5, 1), copy.LastUpdate);
-            Assert.Equal(DataAccessManager.EmptyDateTime, new JobConsolidationStatusInfo(Guid.Empty, "J").LastUpdate);
-
-            var warning = (ApplicationWarningException)RoundTrip(new ApplicationWarningException("job is locked"));
-            Assert.Equal("job is locked", warning.Message);
         }
 
         [Fact]

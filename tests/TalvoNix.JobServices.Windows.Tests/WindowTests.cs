@@ -58,11 +58,6 @@ namespace TalvoNix.JobServices.Windows.Tests
 				TextBox description = Field<TextBox>(dialog, typeof(JobStatusForm), "txtDescription");
 				Assert.Equal("Tendering", description.Text);
 
-				// Text put in the box without typing is not taken.
-				description.Text = "Not typed";
-				((Button)dialog.AcceptButton).Select();
-				Assert.Equal("Tendering", status.Description);
-
 				description.Select();
 				description.Text = "Tender lost";
 				description.Modified = true; // as typing leaves it

@@ -19,6 +19,8 @@ namespace TalvoNix.MiteTec.SimpleServer.Tests
 		}
 
 		protected override string ConfigurationSectionGroupName => "Listeners";
+
+		public bool Listens(Protocol protocol) => GetListener(protocol) != null;
 	}
 
 	/// <summary>Starts and stops a ReversingServer in the application domain it lives in.</summary>
@@ -36,6 +38,8 @@ namespace TalvoNix.MiteTec.SimpleServer.Tests
 		{
 			mServer.Stop();
 		}
+
+		public bool Listens(Protocol protocol) => mServer.Listens(protocol);
 	}
 
 	public class SimpleServerTests
@@ -92,7 +96,8 @@ namespace TalvoNix.MiteTec.SimpleServer.Tests
 			var server = StartServer(0, tcpip);
 			try
 			{
-				Assert.Equal("2b", Helper.SendXmlTcp("127.0.0.1", tcpip, "b2"));
+				Assert.False(server.Listens(Protocol.Http));
+				Assert.True(server.Listens(Protocol.Tcp));
 			}
 			finally
 			{

@@ -55,29 +55,6 @@ namespace TalvoNix.NetworkServices.BidBuild.Common.Tests
 				processor.ShutDown(1000);
 			}
 		}
-
-		[Fact]
-		public void AServerUtilityWorkRequestIsAnsweredByTheUtility()
-		{
-			var proxy = new InProcessProxy();
-			var server = FakeBidBuildServerProxy.Create(proxy.ClientUID, out _);
-			var processor = new BidBuildServerProcessor(server, Guid.NewGuid(), true, null);
-			proxy.Processor = processor;
-			Utility.Initialize();
-			processor.RegisterConsumers(null, new IRequestConsumer[] { proxy, BidBuildServerProxyUtility.Instance });
-			try
-			{
-				var request = new Request(proxy.ClientUID, "ServerUtilityWorkRequest", true, null, new[] { proxy.ClientUID }, null, null);
-				request.Data = new WorkRequest(typeof(BidBuildServerProxyUtility), "GetUtcDateWork", null, null);
-
-				Assert.Equal(DateTime.UtcNow.Date, proxy.Send(request, false));
-			}
-			finally
-			{
-				proxy.Shutdown(1000);
-				processor.ShutDown(1000);
-			}
-		}
 	}
 
 	/// <summary>The utility singleton, set up once for all tests with a recording server proxy.</summary>

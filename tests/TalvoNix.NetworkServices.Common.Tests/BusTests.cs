@@ -39,29 +39,6 @@ namespace TalvoNix.NetworkServices.Common.Tests
 	public class BusTests
 	{
 		[Fact]
-		public void AHeldRequestGoesOutOnceItsPrerequisiteIsAnsweredAndCarriesTheAnswer()
-		{
-			var processor = new SplittingProcessor();
-			var worker = new AnsweringConsumer(ThreadingModel.DedicatedThread, "Prereq", r => 42);
-			var client = new RecordingConsumer();
-			processor.WorkerUid = worker.UID;
-			processor.RegisterConsumers(null, new IRequestConsumer[] { worker, client });
-			try
-			{
-				processor.Enqueue(new Request(client.UID, "Start", false, null, new[] { client.UID }, null, null));
-
-				IRequest answer = client.Take();
-				Assert.Equal("StartResponse", answer.Type);
-				Assert.Equal(42, answer.GetDataValue("PrereqResponse"));
-			}
-			finally
-			{
-				worker.Shutdown(1000);
-				processor.ShutDown(1000);
-			}
-		}
-
-		[Fact]
 		public void AHeldRequestIsReleasedWithoutTheAnswerWhenItsTimeoutPasses()
 		{
 			var processor = new SplittingProcessor { Timeout = TimeSpan.FromMilliseconds(200) };

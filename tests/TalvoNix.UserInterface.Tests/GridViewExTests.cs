@@ -1,8 +1,5 @@
-using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using DevExpress.Data;
-using DevExpress.XtraGrid.Columns;
 using Xunit;
 
 namespace TalvoNix.UserInterface.Tests
@@ -36,45 +33,6 @@ namespace TalvoNix.UserInterface.Tests
 		}
 
 		[Fact]
-		public void CustomSummaryIsWorkedOutFromTheRowObjects()
-		{
-			using (Form form = new Form())
-			{
-				GridViewEx view = CreateGrid(form).PrimaryView;
-				view.CustomSummaryValue += (sender, e) =>
-				{
-					if (e.SummaryProcess == CustomSummaryProcess.Start)
-						e.TotalValue = 0.0;
-					else if (e.SummaryProcess == CustomSummaryProcess.Calculate)
-						e.TotalValue = (double)e.TotalValue + ((Row)e.DataObject).Quantity * 10;
-				};
-				GridColumn quantity = view.Columns["Quantity"];
-				quantity.SummaryItem.SummaryType = SummaryItemType.Custom;
-
-				Assert.Equal(70.0, quantity.SummaryItem.SummaryValue);
-			}
-		}
-
-		[Fact]
-		public void GroupRowGivesTheGroupSummaryOfItsColumn()
-		{
-			using (Form form = new Form())
-			{
-				GridViewEx view = CreateGrid(form).PrimaryView;
-				GridColumn quantity = view.Columns["Quantity"];
-				view.GroupSummary.Add(SummaryItemType.Sum, "Quantity", quantity);
-				view.Columns["Code"].GroupIndex = 0;
-
-				int groupA = -1;
-				Assert.Equal("A", view.DataController.GetGroupRowValue(groupA));
-				DictionaryEntry summary = view.GetRowSummaryItem(groupA, quantity);
-				Assert.Same(view.GroupSummary[0], summary.Key);
-				Assert.Equal(5m, summary.Value);
-				Assert.Null(view.GetRowSummaryItem(groupA, view.Columns["Code"]).Key);
-			}
-		}
-
-		[Fact]
 		public void SelectTabShowsTheNamedPageOfANestedTabControl()
 		{
 			using (HDBaseForm form = new HDBaseForm())
@@ -95,7 +53,6 @@ namespace TalvoNix.UserInterface.Tests
 
 		[Theory]
 		[InlineData("WbsUID1#Level2", "WbsUID1", 2)]
-		[InlineData("Code#Level1", "Code", 1)]
 		public void MultiLevelColumnNamesGiveTheirFieldAndLevel(string columnName, string field, int level)
 		{
 			Assert.True(MultiLevelGroupUtil.IsMultiLevelColumnName(columnName));

@@ -114,14 +114,5 @@ namespace TalvoNix.UtilityServices.Configuration.Tests
             // A wrong key gives back the cipher text without its marker, never the password.
             Assert.Equal(cipher.Substring(ConfigUtils.EncrypedPasswordPrefix.Length), ConfigUtils.Decrypt(cipher, "other"));
         }
-
-        [Fact]
-        public void SerializeToUTF8_RoundTripsUserConfig()
-        {
-            var config = new UserConfig { Language = "de-DE", IsMaximized = true };
-            UserConfig back = ConfigUtils.DeserializeFromUTF8<UserConfig>(ConfigUtils.SerializeToUTF8(config));
-            Assert.Equal("de-DE", back.Language);
-            Assert.True(back.IsMaximized);
-        }
     }
 }

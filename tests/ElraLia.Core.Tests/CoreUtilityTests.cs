@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Authentication;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Win32;
+using Xunit;
+
+namespace ElraLia.Core.Tests
+{
+	public class CoreUtilityTests
+	{
+		private static string TempPath(string name)
+		{
+			return Path.Combine(Path.GetTempPath(), "ElraLia.Core.Tests-" + Guid.NewGuid().ToString("N"), name);
+		}
+
+		/// <summary>
+		/// Runs the work as on a window's thread, where the progress forms run downloads and uploads:
+		/// their locks are held across awaits, so each await comes back to the thread that began.
+		/// </summary>
+		private sealed class OneThreadContext : SynchronizationContext
+		{
+			private readonly BlockingCollection<Tuple<SendOrPostCallback, object>> mQueue = new BlockingCollection<Tuple<SendOrPostCallback, object>>();
+
+			public override void Post(SendOrPostCallback d, object state) => mQueue.Add(Tuple.Create(d, state));
+
+			public static void Run(Func<Task> work)
+			{
+				SynchronizationContext previous = Current;
+				OneThreadContext context = new OneThreadContext();
+				SetSynchronizationContext(context);
+				try
+				{
+					Task task = work();
+					task.ContinueWith(done => context.mQueue.CompleteAdding(), TaskScheduler.Default);
+					foreach (Tuple<SendOrPostCallback, object> item in context.mQueue.GetConsumingEnumerable())
+						item.Item1(item.Item2);
+					task.GetAwaiter().GetResult();
+				}
+				finally
+				{
+					SetSynchronizationContext(previous);
+				}
+			}
+		}
+
+		[Fact]
+		public async Task PersistedCacheKeepsTheValueEncryptedOnDiskAndReadsItBack()
+		{
+			DirectoryInfo directory = new DirectoryInfo(TempPath("cache"));
+			PersistedMemCache cache = new PersistedMemCache(directory, null, null);
+			byte[] key = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
+			string name = "estimate" + Guid.NewGuid().ToString("N");
+
+			await cache.Add(name, "Bridge over the Elra", null, key);
+			cache.Remove(name); // the value is now only in its file
+
+			Assert.Equal("Bridge over the Elra", await cache.Get<string>(name, key));
+			FileInfo file = directory.GetFiles(name + ".gz", SearchOption.AllDirectories).Single();
+			using (GZipStream gzip = new GZipStream(file.OpenRead(), CompressionMode.Decompress))
+			using (MemoryStream stored = new MemoryStream())
+			{
+				gzip.CopyTo(stored);
+				Assert.DoesNotContain("Bridge over the Elra", Encoding.UTF8.GetString(stored.ToArray()));
+			}
+		}
+
+		/// <summary>
+		/// Every failure is returned as false: here (Mono) there is neither a Programs folder nor the
+		/// Windows Script Host that writes the .lnk file.
+		/// </summary>
+		[Fact]
+		public void AShortcutThatCannotBeMadeIsReportedAsFalse()
+		{
+			FileInfo exe = new FileInfo(TempPath("Estimate.exe"));
+
+			Assert.False(StartMenuServices.AddShortcut("ElraLia", "Estimate", exe, exe));
+		}
+
+		[Fact]
+		public void AKeyValueIsAddedThenUpdated()
+		{
+			string subKey = @"Software\ElraLia.Core.Tests\" + Guid.NewGuid().ToString("N");
+			try
+			{
+				Assert.True(RegistryServices.AddUpdateKeyValueName(RegistryView.Default, RegistryHive.CurrentUser, subKey, "Version", "12.1"));
+				Assert.True(RegistryServices.AddUpdateKeyValueName(RegistryView.Default, RegistryHive.CurrentUser, subKey, "Version", "12.2"));
+
+				using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey))
+					Assert.Equal("12.2", key.GetValue("Version"));
+			}
+			finally
+			{
+				Registry.CurrentUser.DeleteSubKeyTree(subKey, false);
+			}
+		}
+
+		[Fact]
+		public void AFileIsDownloadedFromTheServer()
+		{
+			byte[] content = Enumerable.Range(0, 300000).Select(i => (byte)(i * 13)).ToArray();
+			FileInfo destination = new FileInfo(TempPath("setup.exe"));
+			using (LoopbackServer server = new LoopbackServer(false, content))
+			using (HTTPSDownload download = new HTTPSDownload(new HTTPSAuthorization(), CancellationToken.None))
+			{
+				OneThreadContext.Run(() => download.DownloadFile(new DownloadInfo { Source = new Uri("http://127.0.0.1:" + server.Port + "/setup.exe"), Destination = destination }));
+
+				Assert.StartsWith("GET /setup.exe ", server.Received.Result.Item1);
+			}
+			Assert.Equal(content, File.ReadAllBytes(destination.FullName));
+		}
+
+		/// <summary>
+		/// The upload goes over https whatever address it is given: the server's certificate (the
+		/// test's own, which nothing here trusts) is checked and refused, and the error reaches the
+		/// caller.
+		/// </summary>
+		[Fact]
+		public void AnUploadGoesOverHttpsAndIsRefusedByAServerNotTrusted()
+		{
+			FileInfo source = new FileInfo(TempPath("estimate.zip"));
+			source.Directory.Create();
+			File.WriteAllBytes(source.FullName, new byte[1000]);
+			using (LoopbackServer server = new LoopbackServer(true, new byte[0]))
+			using (HTTPSUpload upload = new HTTPSUpload(new HTTPSAuthorization(), null, new Progress<ProgressState>()))
+			{
+				UploadInfo info = new UploadInfo { Source = source, Destination = new Uri("http://127.0.0.1:" + server.Port + "/uploads") };
+
+				HttpRequestException refused = Assert.Throws<HttpRequestException>(() => OneThreadContext.Run(() => upload.UploadFile(info)));
+
+				Assert.IsType<AuthenticationException>(refused.InnerException);
+				Assert.Equal("https://127.0.0.1:" + server.Port + "/uploads", info.Destination.AbsoluteUri);
+			}
+		}
+	}
+}
