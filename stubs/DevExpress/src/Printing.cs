@@ -37,8 +37,8 @@ namespace DevExpress.XtraPrinting
     {
         internal event EventHandler Changed;
         PaperKind paperKind = PaperKind.Letter; bool landscape; Margins margins = new Margins(100, 100, 100, 100);
-        public PaperKind PaperKind { get => paperKind; set { paperKind = value; Changed?.Invoke(this, EventArgs.Empty); } }
-        public bool Landscape { get => landscape; set { landscape = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        public PaperKind PaperKind { get => paperKind; set { if (paperKind == value) return; paperKind = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        public bool Landscape { get => landscape; set { if (landscape == value) return; landscape = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public Margins Margins { get => margins; set { margins = value ?? new Margins(); Changed?.Invoke(this, EventArgs.Empty); } }
         public Margins MinMargins { get; set; } = new Margins(0, 0, 0, 0);
         public string PrinterName { get; set; } = "";
