@@ -146,6 +146,21 @@ namespace TalvoNix.MiteTec.Tests
 			Assert.Contains(projectList.Elements(Xs + "element"), e => (string)e.Attribute("name") == "root");
 		}
 
+		/// <summary>
+		/// No BidMaster is loaded here, so listing the jobs fails: the answer still comes as the
+		/// response document, with the error status and the error's message.
+		/// </summary>
+		[Fact]
+		public void AProjectListThatFailsIsAnsweredWithTheErrorStatus()
+		{
+			XElement answer = mService.Ask("GetData", "ProjectList");
+
+			Assert.Equal("root", answer.Name.LocalName);
+			Assert.Equal("500", (string)answer.Element("StatusCode"));
+			Assert.NotEmpty(answer.Elements("Message"));
+			Assert.Null(answer.Element("ProjectList"));
+		}
+
 		[Fact]
 		public void UnknownRequestsAnswerWithAnEmptyRoot()
 		{
