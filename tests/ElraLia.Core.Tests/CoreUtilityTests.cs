@@ -72,15 +72,21 @@ namespace ElraLia.Core.Tests
 		}
 
 		/// <summary>
-		/// Every failure is returned as false: here (Mono) there is neither a Programs folder nor the
-		/// Windows Script Host that writes the .lnk file.
+		/// True exactly when the shortcut file is written under the Programs folder; every failure
+		/// (here, under Mono: no Programs folder and no Windows Script Host) is returned as false.
 		/// </summary>
 		[Fact]
-		public void AShortcutThatCannotBeMadeIsReportedAsFalse()
+		public void AShortcutIsReportedMadeOnlyWhenItsFileIsWritten()
 		{
 			FileInfo exe = new FileInfo(TempPath("Estimate.exe"));
+			string group = "ElraLia.Core.Tests-" + Guid.NewGuid().ToString("N");
+			string programs = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
 
-			Assert.False(StartMenuServices.AddShortcut("ElraLia", "Estimate", exe, exe));
+			bool made = StartMenuServices.AddShortcut(group, "Estimate", exe, exe);
+
+			Assert.Equal(made, programs.Length > 0 && File.Exists(Path.Combine(programs, group, "Estimate", "Shortcut to Estimate.lnk")));
+			if (made)
+				Directory.Delete(Path.Combine(programs, group), true);
 		}
 
 		[Fact]
