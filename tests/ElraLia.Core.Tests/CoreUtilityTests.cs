@@ -21,8 +21,8 @@ namespace ElraLia.Core.Tests
 		}
 
 		/// <summary>
-		/// Runs the work as on a window's thread, where the progress forms run downloads and uploads:
-		/// their locks are held across awaits, so each await comes back to the thread that began.
+		/// Runs the work as a window's thread runs it (ProgressFormDownUp reports to one): downloads
+		/// and uploads hold their locks across awaits, so each await comes back to the thread that began.
 		/// </summary>
 		private sealed class OneThreadContext : SynchronizationContext
 		{
