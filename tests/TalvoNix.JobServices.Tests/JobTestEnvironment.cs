@@ -51,8 +51,8 @@ namespace TalvoNix.JobServices.Tests
 				Start();
 				if (BusinessObjectRequestManager.ServerProxy == null)
 				{
-					Form mainDialog = new Form();
-					IntPtr handle = mainDialog.Handle;
+					Form mainDialog = new TalvoNix.MainInterface.GUI.frmMainDialog();
+					mainDialog.Show(); // the program shows it (Application.Run); its windows are its MDI children
 					GuiThreadInvoker.Initialize(mainDialog);
 					IBidBuildServerProxy proxy = LocalServerProxy.Create();
 					BusinessObjectRequestManager.Initialize(proxy);

@@ -47,8 +47,8 @@ namespace TalvoNix.JobServices.Windows.Tests
 				AppConfiguration.Initialize(LicenseUsage.None, false, "TalvoNix.JobServices.Windows.Tests.log", out bool _);
 			}
 			// The main window that the start-up hands to GuiThreadInvoker (015 ApplicationInitializer).
-			Form mainDialog = new Form();
-			IntPtr handle = mainDialog.Handle;
+			Form mainDialog = new TalvoNix.MainInterface.GUI.frmMainDialog();
+			mainDialog.Show(); // the program shows it (Application.Run); its windows are its MDI children
 			GuiThreadInvoker.Initialize(mainDialog);
 			BusinessObjectRequestProcessor.Initialize(null);
 			IBidBuildServerProxy proxy = LocalServerProxy.Create();

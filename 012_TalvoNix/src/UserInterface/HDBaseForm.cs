@@ -150,11 +150,15 @@ namespace TalvoNix.UserInterface
 			base.Dispose(disposing);
 		}
 
+		/// <summary>
+		/// The layout is loaded after the Load handlers, whose state a window's LoadLayout may read
+		/// (CostItemRegisterDialog's tree filter mode preference).
+		/// </summary>
 		protected override void OnLoad(EventArgs e)
 		{
+			base.OnLoad(e);
 			LoadLayout();
 			mLayoutLoaded = true;
-			base.OnLoad(e);
 		}
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
