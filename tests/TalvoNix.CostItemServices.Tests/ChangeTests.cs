@@ -9,7 +9,8 @@ using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
 namespace TalvoNix.CostItemServices.Tests
 {
 	/// <summary>
-	/// The budget and contract changes of a job are numbered 1 to n in their list order.
+	/// The budget and contract changes of a job are numbered 1 to n, and their list runs from the
+	/// highest ID down.
 	/// </summary>
 	public class ChangeTests
 	{
@@ -40,9 +41,9 @@ namespace TalvoNix.CostItemServices.Tests
 			return job;
 		}
 
-		private static string[] DescriptionsInIdOrder(Job job)
+		private static string[] DescriptionsInListOrder(Job job)
 		{
-			return ChangeFactory.GetFactory().GetChanges(job, true).Select(c => c.ChangeID + " " + c.Description).ToArray();
+			return ChangeFactory.GetFactory().GetChanges(job, descending: true).Select(c => c.ChangeID + " " + c.Description).ToArray();
 		}
 
 		[Fact]
@@ -54,7 +55,7 @@ namespace TalvoNix.CostItemServices.Tests
 			// As the register's cell edit: the ID is set on the business object thread.
 			BusinessObjectRequestManager.RequestWork(job, paved, "set_ChangeID", null, 1);
 
-			Assert.Equal(new[] { "1 Paved", "2 Moved", "3 Widened" }, DescriptionsInIdOrder(job));
+			Assert.Equal(new[] { "3 Widened", "2 Moved", "1 Paved" }, DescriptionsInListOrder(job));
 		}
 
 		[Fact]

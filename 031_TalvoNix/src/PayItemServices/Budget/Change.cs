@@ -1056,14 +1056,15 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		/// <summary>
-		/// Moves this change to a new one-based position in the descending list and hands the whole
-		/// list back to the factory to renumber. The value is clamped to the list ends: 0 or below
-		/// goes to the front, and anything past the end goes last. For example, with four other
-		/// changes, a value of 9 becomes index 4, which is the last slot.
+		/// Moves this change to a new one-based position in the descending list, read from its end
+		/// (the lowest ID first), and hands the whole list back to the factory to renumber. The value
+		/// is clamped to the list ends: 0 or below goes to the front, and anything past the end goes
+		/// last. For example, with four other changes, a value of 9 becomes index 4, which is the
+		/// last slot.
 		/// </summary>
 		private void ReorderChanges(int id)
 		{
-			var orderedChanges = ((ChangeFactory)mFactory).GetChanges(mJob, sort: true).ToList();
+			var orderedChanges = ((ChangeFactory)mFactory).GetChanges(mJob, descending: true).Reverse().ToList();
 			orderedChanges.Remove(this);
 			// Converts the one-based ID to a list index. This is done after this change is
 			// removed, so the index counts only the other changes.
@@ -1080,8 +1081,8 @@ namespace TalvoNix.PayItemServices.Budget
 		}
 
 		/// <summary>
-		/// Gives a new change the next ID after the last entry of the descending list. Without that
-		/// list order, LastOrDefault would not be the expected change. A change with no
+		/// Gives a new change the next ID after the first entry of the descending list, the highest
+		/// ID. A change with no
 		/// predecessors gets 1. An ID that wraps to zero or below on overflow is also forced back
 		/// to 1. An ID that is already positive is left alone.
 		/// </summary>
@@ -1090,7 +1091,7 @@ namespace TalvoNix.PayItemServices.Budget
 			int changeId = 1;
 			if(ChangeID <= 0)
 			{
-				var lastChange = ((ChangeFactory)mFactory).GetChanges(mJob, sort: true).LastOrDefault();
+				var lastChange = ((ChangeFactory)mFactory).GetChanges(mJob, descending: true).FirstOrDefault();
 				if(lastChange != null)
 				{
 					changeId = lastChange.ChangeID + 1;

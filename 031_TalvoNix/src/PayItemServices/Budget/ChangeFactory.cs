@@ -124,8 +124,10 @@ namespace TalvoNix.PayItemServices.Budget {
 			return (Change)GetBusinessObject(job, uid);
 		}
 
-		public IEnumerable<Change> GetChanges(Job job, bool sort) {
+		public IEnumerable<Change> GetChanges(Job job, bool sort = false, bool descending = false) {
 			var changes = GetBusinessObjects(job).OfType<Change>();
+			if ( descending )
+				return changes.OrderByDescending(c => c.ChangeID);
 			return sort ? changes.OrderBy(c => c.ChangeID) : changes;
 		}
 
