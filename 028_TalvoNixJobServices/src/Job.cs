@@ -295,6 +295,16 @@ namespace TalvoNix.JobServices
 			return LoadJob(code, true, true);
 		}
 
+		public static Job LoadJob(string code, bool throwOnError)
+		{
+			Job result = LoadJob(code);
+			if (result == null && throwOnError)
+			{
+				throw new InvalidOperationException(string.Format(UIContent.JobErrorCannotLoad, code));
+			}
+			return result;
+		}
+
 		public static Job LoadJob(string code, bool fireJobReadyGUI, bool checkIfAuthorized, bool trash)
 		{
 			return LoadJob(code, fireJobReadyGUI, checkIfAuthorized);

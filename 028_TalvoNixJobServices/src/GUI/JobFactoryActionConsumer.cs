@@ -319,7 +319,7 @@ namespace TalvoNix.JobServices.GUI
 				const bool throwOnError = true;
 				// The library job must load before a new job can be created; with throwOnError
 				// set, a failed load throws rather than returning null.
-				if ( ( Job.LoadJob( "HDLibrary" ) ?? ( throwOnError ? throw new InvalidOperationException( string.Format( UIContent.JobErrorCannotLoad, "HDLibrary" ) ) : (Job)null ) ) != null )
+				if ( Job.LoadJob( "HDLibrary", throwOnError ) != null )
 				{
 					using ( JobRecordDialog newDialog = new JobRecordDialog() )
 					{
@@ -331,7 +331,7 @@ namespace TalvoNix.JobServices.GUI
 			public static void CreateTemplateJob()
 			{
 				const bool throwOnError = true;
-				if ( ( Job.LoadJob( "HDLibrary" ) ?? ( throwOnError ? throw new InvalidOperationException( string.Format( UIContent.JobErrorCannotLoad, "HDLibrary" ) ) : (Job)null ) ) != null )
+				if ( Job.LoadJob( "HDLibrary", throwOnError ) != null )
 				{
 					using ( TemplateJobRecordDialog newDialog = new TemplateJobRecordDialog() )
 					{
