@@ -64,7 +64,7 @@ namespace TalvoNix.JobServices
 		{
 			BusinessObject businessObject = component as BusinessObject;
 
-			return businessObject == null ? null : mColumnInfo.GetPropertyFromBusinessObject(businessObject);
+			return businessObject == null ? null : businessObject.GetPropertyValue(mColumnInfo);
 		}
 
 		public override void ResetValue(object component)

@@ -19,7 +19,7 @@ namespace TalvoNix.JobServices
 
 		public RibbonPageType PageType
 		{
-			get { return GroupInfo?.PageInfo?.PageType ?? RibbonPageType.Job; }
+			get { return GroupInfo?.PageInfo?.PageType ?? RibbonPageType.Default; }
 		}
 	}
 }

@@ -1,12 +1,17 @@
+using System.Collections.Generic;
+using TalvoNix.CostItemServices.GUI;
+using TalvoNix.JobServices;
+using TalvoNix.PayItemServices.GUI;
+using TalvoNix.SecurityServices;
 using TalvoNix.UtilityServices.Configuration;
 
 namespace TalvoNix.ServiceProviders.BidBuild
 {
 	/// <summary>
 	/// Start-up steps ApplicationInitializer runs for the service providers and consumers and for
-	/// the menu and ribbon. The tree holds no providers, consumers, menu or ribbon definitions for
-	/// these steps to load, so each one records that it ran (and whether plugins take part) and
-	/// logs it.
+	/// the menu and ribbon. The tree holds no providers, consumers or menu definitions for these
+	/// steps to load, so each one records that it ran (and whether plugins take part) and logs it;
+	/// the ribbon holds the items that the windows' code binds by ID.
 	/// </summary>
 	public static class HDServiceProviderLoader
 	{
@@ -35,8 +40,25 @@ namespace TalvoNix.ServiceProviders.BidBuild
 			LogManager.Log(Level.Debug, "Menu structure created.");
 		}
 
+		/// <summary>
+		/// Registers the windows' ribbon layouts (RibbonUtil), from which their action managers build
+		/// their ribbons: the items that each window binds on Load, on one page.
+		/// </summary>
 		public static void LoadRibbonWithPlugins()
 		{
+			RibbonGroupInfo viewOptions = new RibbonGroupInfo { ID = "ViewOptions", PageInfo = new RibbonPageInfo { ID = "View" } };
+			// The job's quantity flags and the tree's filter mode (CostItemRegisterDialog.HandleFormLoaded).
+			RibbonUtil.SetRibbonLayout(typeof(CostItemRegisterDialog), new List<RibbonLayoutInfo>
+			{
+				new RibbonActionInfo { ID = RibbonPropertyBindingController.RibbonID_IsQuantityFlagActive, GroupInfo = viewOptions, ControlOption = ControlType.CheckBox },
+				new RibbonActionInfo { ID = RibbonPropertyBindingController.RibbonID_IsTreeFilterActive, GroupInfo = viewOptions, ControlOption = ControlType.Editor },
+			});
+			// The cost, billing or both view of the price breakdown (PBSDialog.InitBillingViewModeControl).
+			RibbonUtil.SetRibbonLayout(typeof(PBSDialog), new List<RibbonLayoutInfo>
+			{
+				new RibbonActionInfo { ID = PBSDialog.RibbonID_ViewOptionsLabel, GroupInfo = viewOptions, ControlOption = ControlType.Label },
+				new RibbonActionInfo { ID = PBSDialog.RibbonID_ViewOptionsList, GroupInfo = viewOptions, ControlOption = ControlType.Editor },
+			});
 			IsRibbonLoaded = true;
 			LogManager.Log(Level.Debug, "Ribbon loaded with plugins.");
 		}

@@ -95,6 +95,8 @@ namespace TalvoNix.CostItemServices.Tests
 				TaxAddOnFactory.Initialize();
 				AlternateOverridePayItemFactory.Initialize();
 				AlternateOverrideCostItemFactory.Initialize();
+				ScheduleRelationFactory.Initialize();
+				ScheduleRelationComponentFactory.Initialize();
 				TalvoNix.PayItemServices.Budget.CostItemBudgetItemFactory.Initialize();
 				QuoteFactory.Initialize();
 				QuoteResourceItemFactory.Initialize();
@@ -110,8 +112,9 @@ namespace TalvoNix.CostItemServices.Tests
 				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationLinkFactory.Initialize();
 				// As the start-up does after the factories: the manager hands a ready job to them (JobReady).
 				BusinessObjectManager.Instance.Initialize();
-				// The program's actions, as its start registers them.
+				// The program's actions and its windows' ribbons, as its start registers them.
 				new TalvoNix.MainInterface.ActionInitializer().Initialize();
+				TalvoNix.ServiceProviders.BidBuild.HDServiceProviderLoader.LoadRibbonWithPlugins();
 
 				// Every job holds its base alternate, its Detail cost source, Fixed and Roll Up quantity drivers,
 				// predefined cost curves and cost segments, and its stored cost items (under the
@@ -138,6 +141,8 @@ namespace TalvoNix.CostItemServices.Tests
 						.Select(x => Row(CostItemFactory.GetFactory(), (Guid)x[0], "Code", x[1], "Description", x[2], "WbsCode", x[3], "ParentUID", x[4],
 						"AlternateUID", alternate, "CostSourceUID", detail, "QuantityDriverUID", fixedDriver,
 						"DefaultCostCurveUID", linear, "CostSegmentUID", overhead, "UnitOfMeasureUID", each, "IsCBSItem", true)).ToArray() },
+					// Each cost item's notes, made with it.
+					{ "CostItemNotes", CostItemUids.Append(root).Select(x => Row(CostItemNotesFactory.GetFactory(), Guid.NewGuid(), "ParentUID", x)).ToArray() },
 					// Job tracking: the progress of cost item 10 and of account 100.
 					{ "Accounts", new[] { Row(AccountFactory.GetFactory(), AccountUid, "Code", "100") } },
 					{ "AccountUtilizations", new[] { Row(AccountUtilizationFactory.GetFactory(), Guid.NewGuid(), "AccountUID", AccountUid) } },

@@ -66,8 +66,8 @@ namespace TalvoNix.ResourceServices.Tests
 					AppConfiguration.SetCommandLineOptions(new[] { "UseConfigFile=false" });
 					AppConfiguration.Initialize(LicenseUsage.None, false, "TalvoNix.ResourceServices.Tests.log", out bool _);
 				}
-				Form mainDialog = new Form();
-				IntPtr handle = mainDialog.Handle;
+				Form mainDialog = new TalvoNix.MainInterface.GUI.frmMainDialog();
+				mainDialog.Show(); // the program shows it (Application.Run); its windows are its MDI children
 				GuiThreadInvoker.Initialize(mainDialog);
 				BusinessObjectRequestProcessor.Initialize(null);
 				IBidBuildServerProxy proxy = LocalServerProxy.Create();

@@ -38,9 +38,10 @@ namespace TalvoNix.UserInterface
 		public IActionManager ActionManager { get; set; }
 
 		/// <summary>
-		/// Whether the window shows the commands of its command manager (classic menu or ribbon).
+		/// Whether the window shows the commands of its command manager (classic menu or ribbon);
+		/// every window does unless it is told otherwise (windows bind their ribbon items on Load).
 		/// </summary>
-		public bool ShowMenus { get; set; }
+		public bool ShowMenus { get; set; } = true;
 
 		/// <summary>
 		/// The classic menu, filled by the command manager; hidden until it is used.

@@ -293,19 +293,25 @@ namespace DevExpress.XtraBars
         public void EndUpdate() { }
     }
 
-    /// <summary>The items of a bar manager or ribbon, found by name.</summary>
+    /// <summary>
+    /// The items of a bar manager or ribbon, found by name: those added to it and those whose links
+    /// are on its owner (a ribbon's pages and toolbars), which DevExpress adds to the items when the
+    /// link is made.
+    /// </summary>
     public class BarManagerItems : IEnumerable<BarItem>, IEnumerable
     {
         readonly List<BarItem> items = new List<BarItem>();
         internal event EventHandler Changed;
-        public int Count => items.Count;
-        public BarItem this[int index] => items[index];
-        public BarItem this[string name] => items.FirstOrDefault(i => i.Name == name);
+        internal Func<IEnumerable<BarItem>> Linked { get; set; }
+        List<BarItem> All => (Linked == null ? items : items.Union(Linked())).ToList();
+        public int Count => All.Count;
+        public BarItem this[int index] => All[index];
+        public BarItem this[string name] => All.FirstOrDefault(i => i.Name == name);
         public int Add(BarItem item) { if (!items.Contains(item)) { item.Id = items.Count; items.Add(item); Changed?.Invoke(this, EventArgs.Empty); } return items.IndexOf(item); }
         public void AddRange(BarItem[] list) { foreach (var i in list) Add(i); }
         public void Remove(BarItem item) { if (items.Remove(item)) { foreach (var l in item.Links.ToList()) (l.Holder as BarLinksHolder)?.ItemLinks.Remove(l); Changed?.Invoke(this, EventArgs.Empty); } }
-        public bool Contains(BarItem item) => items.Contains(item);
-        public IEnumerator<BarItem> GetEnumerator() => items.ToList().GetEnumerator();
+        public bool Contains(BarItem item) => All.Contains(item);
+        public IEnumerator<BarItem> GetEnumerator() => All.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

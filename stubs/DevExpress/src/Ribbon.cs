@@ -17,8 +17,8 @@ namespace DevExpress.XtraBars.Ribbon
 
     public class RibbonPageGroup : BarLinksHolder
     {
-        public RibbonPageGroup() { }
-        public RibbonPageGroup(string text) { Text = text; }
+        public RibbonPageGroup() { ToolbarContentButtonLink = new BarItemLink(new BarButtonItem(), this); }
+        public RibbonPageGroup(string text) : this() { Text = text; }
         public string Name { get; set; } = "";
         public string Text { get; set; } = "";
         public bool Visible { get; set; } = true;
@@ -26,7 +26,8 @@ namespace DevExpress.XtraBars.Ribbon
         public bool AllowMinimize { get; set; } = true;
         public bool AllowTextClipping { get; set; } = true;
         public GroupLayoutOption ItemsLayout { get; set; }
-        public BarItemLink ToolbarContentButtonLink { get; set; }
+        /// <summary>The link of the button that stands for the group when the ribbon is too narrow for its items.</summary>
+        public BarItemLink ToolbarContentButtonLink { get; }
         public RibbonPage Page { get; internal set; }
     }
 
@@ -124,6 +125,23 @@ namespace DevExpress.XtraBars.Ribbon
             Pages.Changed += (s, e) => QueueRebuild();
             Items.Changed += (s, e) => QueueRebuild();
             Manager = new BarManager { Form = this };
+            Manager.Items.Linked = LinkedItems;
+        }
+
+        /// <summary>The items linked on the pages (with the categories' pages), the toolbars and their drop-downs.</summary>
+        IEnumerable<BarItem> LinkedItems()
+        {
+            var holders = new Stack<BarLinksHolder>(Pages.Concat(PageCategories.SelectMany(c => c.Pages)).SelectMany(p => p.Groups)
+                .Concat(new BarLinksHolder[] { QuickToolbarItemLinks, PageHeaderItemLinks }));
+            while (holders.Count > 0)
+            {
+                foreach (var l in holders.Pop().ItemLinks)
+                {
+                    yield return l.Item;
+                    if (l.Item is BarLinkContainerItem container) holders.Push(container.ItemLinks);
+                    if ((l.Item as BarButtonItem)?.DropDownControl is BarLinksHolder dropDown) holders.Push(dropDown);
+                }
+            }
         }
 
         public BarManagerItems Items => Manager?.Items ?? items;
