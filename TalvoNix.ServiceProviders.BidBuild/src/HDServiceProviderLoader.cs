@@ -56,7 +56,6 @@ namespace TalvoNix.ServiceProviders.BidBuild
 			// The cost, billing or both view of the price breakdown (PBSDialog.InitBillingViewModeControl).
 			RibbonUtil.SetRibbonLayout(typeof(PBSDialog), new List<RibbonLayoutInfo>
 			{
-				new RibbonActionInfo { ID = PBSDialog.RibbonID_ViewOptionsLabel, GroupInfo = viewOptions, ControlOption = ControlType.Label },
 				new RibbonActionInfo { ID = PBSDialog.RibbonID_ViewOptionsList, GroupInfo = viewOptions, ControlOption = ControlType.Editor },
 			});
 			IsRibbonLoaded = true;

@@ -210,6 +210,10 @@ namespace TalvoNix.CostItemServices.Tests
 			}
 		}
 
+		/// <summary>
+		/// The cost item register opens in the main window, lists the job's cost items, and its ribbon toggles the
+		/// job's quantity flags.
+		/// </summary>
 		[Fact]
 		public void CostItemRegisterListsTheCostItemsOfTheJob()
 		{
@@ -223,6 +227,15 @@ namespace TalvoNix.CostItemServices.Tests
 				string[] rows = Enumerable.Range(0, view.RowCount)
 					.Select(i => view.GetRowCellValue(i, "Code") + " " + view.GetRowCellValue(i, "Description")).OrderBy(x => x).ToArray();
 				Assert.Equal(new[] { " Job", "10 Excavation", "20 Concrete" }, rows);
+
+				// It loaded in the main window with its ribbon bound to the job: the quantity flag toggle turns the
+				// job's quantity flags on and off (set by a request on the business object thread).
+				Assert.IsType<TalvoNix.MainInterface.GUI.frmMainDialog>(register.MdiParent);
+				DevExpress.XtraBars.BarItem quantityFlag = ((HDBaseForm)register).Ribbon.Items[RibbonPropertyBindingController.RibbonID_IsQuantityFlagActive];
+				quantityFlag.PerformClick();
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => job.IsQuantityFlagActive, 5000));
+				quantityFlag.PerformClick();
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => !job.IsQuantityFlagActive, 5000));
 			}
 			finally
 			{

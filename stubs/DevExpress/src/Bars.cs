@@ -152,8 +152,9 @@ namespace DevExpress.XtraBars
         internal override ToolStripItem CreateToolStripItem(BarItemLink link)
         {
             XtraEditors.BaseEdit editor = Edit != null ? Edit.CreateEditor() : new XtraEditors.TextEdit();
-            if (Edit != null) editor.Properties.Assign(Edit);
+            // The value is set before the editor takes on the item's handlers: showing it is no change.
             editor.EditValue = editValue;
+            if (Edit != null) editor.Properties.Assign(Edit);
             editor.Width = EditWidth;
             editor.EditValueChanged += (s, e) => EditValue = editor.EditValue;
             editor.Enter += (s, e) => ShownEditor?.Invoke(this, EventArgs.Empty);
