@@ -18,8 +18,9 @@ namespace TalvoNix.MainInterface
     /// Registers the program's actions with the ActionRepository at start-up: each command that an
     /// action consumer handles, on the consumer type that holds the handler. An action runs the
     /// consumer's method "Handle" + identifier unless another method is named after '='; "Edit|"
-    /// places it under the menu that the consumers' checks name (ParentIdentifier "Edit").
-    /// Captions are the identifier's words, as the ribbon makes them.
+    /// places it under the menu that the consumers' checks name (ParentIdentifier "Edit"), and
+    /// "Tools|AutoPrice|" under a sub-menu of that menu. Captions are the identifier's words, as
+    /// the ribbon makes them.
     /// </summary>
     public class ActionInitializer : IActionInitializer
     {
@@ -81,6 +82,20 @@ namespace TalvoNix.MainInterface
             Register(typeof(TimesheetRegisterDialog), "FilterTimesheets");
             Register(typeof(TimesheetRecordDialog), "ToggleOvertimeColumn=HandleToggleColumnView", "ToggleDoubleTimeColumn=HandleToggleColumnView",
                 "ToggleBillableColumn=HandleToggleColumnView", "Print");
+
+            // The main window (frmMainDialog)
+
+            // The pay item window (031)
+
+            // The cost item commands (031)
+
+            // The cost item register's views and filters (031)
+
+            // The record windows' tools (028, 031)
+
+            // Changes, jobs and snapshots (028, 031)
+
+            // The timesheet record's tools (013)
         }
 
         private void Register(Type typeOfConsumer, params string[] actions)
@@ -88,31 +103,52 @@ namespace TalvoNix.MainInterface
             Register(typeOfConsumer, new ModuleFlags[0], actions);
         }
 
-        /// <summary>
-        /// Registers "[Parent|]Identifier[=Method]" entries on the consumer type; each needs the
-        /// given modules.
-        /// </summary>
         private void Register(Type typeOfConsumer, ModuleFlags[] requiredModules, params string[] actions)
+        {
+            Register(typeOfConsumer, InterfaceFlags.Menu | InterfaceFlags.ContextMenu, requiredModules, actions);
+        }
+
+        /// <summary>
+        /// Registers the entries on the controls given (a handler that reads its toolbar button
+        /// needs InterfaceFlags.Toolbar).
+        /// </summary>
+        private void Register(Type typeOfConsumer, InterfaceFlags autoInterface, params string[] actions)
+        {
+            Register(typeOfConsumer, autoInterface, new ModuleFlags[0], actions);
+        }
+
+        /// <summary>
+        /// Registers "[Parent|[SubMenu|]]Identifier[=Method]" entries on the consumer type; each
+        /// needs the given modules.
+        /// </summary>
+        private void Register(Type typeOfConsumer, InterfaceFlags autoInterface, ModuleFlags[] requiredModules, params string[] actions)
         {
             foreach (string entry in actions)
             {
                 string[] parentAndAction = entry.Split('|');
                 string[] identifierAndMethod = parentAndAction[parentAndAction.Length - 1].Split('=');
                 string identifier = identifierAndMethod[0];
-                Action parent = parentAndAction.Length > 1 ? GetMenu(typeOfConsumer, parentAndAction[0]) : null;
-                ActionRepository.Instance.Add(typeOfConsumer, identifier, parent, InterfaceFlags.Menu | InterfaceFlags.ContextMenu,
+                Action parent = null;
+                for (int index = 0; index < parentAndAction.Length - 1; index++)
+                {
+                    parent = GetMenu(typeOfConsumer, parent, parentAndAction[index]);
+                }
+                ActionRepository.Instance.Add(typeOfConsumer, identifier, parent, autoInterface,
                     InterfacePriority.None, Utility.FormatWord(identifier), Keys.None, null, false, null,
                     identifierAndMethod.Length > 1 ? identifierAndMethod[1] : null, requiredModules);
             }
         }
 
-        private Action GetMenu(Type typeOfConsumer, string identifier)
+        private Action GetMenu(Type typeOfConsumer, Action parent, string identifier)
         {
-            string key = typeOfConsumer.FullName + "|" + identifier;
+            string key = typeOfConsumer.FullName + "|" + parent?.FullIdentifier + "|" + identifier;
             Action menu;
             if (!mMenus.TryGetValue(key, out menu))
             {
-                menu = ActionRepository.Instance.Add(typeOfConsumer, identifier, Utility.FormatWord(identifier), InterfacePriority.None);
+                menu = parent == null
+                    ? ActionRepository.Instance.Add(typeOfConsumer, identifier, Utility.FormatWord(identifier), InterfacePriority.None)
+                    : ActionRepository.Instance.Add(typeOfConsumer, identifier, parent, InterfaceFlags.Menu, InterfacePriority.None,
+                        Utility.FormatWord(identifier), null);
                 mMenus.Add(key, menu);
             }
 
