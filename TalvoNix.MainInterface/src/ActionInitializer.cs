@@ -90,6 +90,22 @@ namespace TalvoNix.MainInterface
             // The cost item commands (031)
 
             // The cost item register's views and filters (031)
+            Register(typeof(CostItemRegisterDialog), "Tools|BidWizard=mnuItemBidWizard_Click", "Tools|EnableCostQuestion",
+                "View|DefaultTreeLayout=menuItemDefaultTreeLayout_Click", "View|ExpandTreeToLeaves=menuItemExpandTreeToLeaves_Click",
+                "View|FilterAssembly=menuItemFilterAssembly_Click", "View|FilterCBSLevel=menuItemFilterCBSLevel_Click",
+                "View|FilterClear=menuItemFilterClear_Click", "View|FilterDetails=menuItemFilterDetails_Click",
+                "View|FilterDirect=menuItemFilterDirect_Click", "View|FilterIndirect=menuItemFilterIndirect_Click",
+                "View|FilterLeaves=menuItemFilterLeaves_Click", "View|FilterPlugs=menuItemFilterPlugs_Click",
+                "View|FilterQuotes=menuItemFilterQuotes_Click", "View|FilterResource=menuItemFilterResource_Click",
+                "FilterRelations=menuItemFilterRelations_Click", "FilterResourceAccount=menuItemFilterResourceAccount_Click",
+                "FilterResourceType=menuItemFilterResourceType_Click", "FilterEmploymentIsDelta=menuItemFilterEmploymentIsDelta_Click",
+                "FilterCostItemIsDelta=menuItemFilterCostItemIsDelta_Click", "FilterFilterHasExcelLink=menuItemFilterFilterHasExcelLink_Click",
+                "ResourcesWithWastePercentage=menuResourcesWithWastePercentage_Click",
+                "FilterAllocationDistributionsSubordinates=mnuItemFilterAllocationDistributionsSubordinates_Click",
+                "OpenAccountUtilization", "OpenWbsView", "RefreshBenchmarks");
+            Register(typeof(WbsViewRegisterDialog), "ResetLayout=mnuResetLayout_Click");
+            Register(typeof(CostItemAssemblyTableRegisterDialog), "CopyToLibrary=mnuItemCopyToLibrary_Click",
+                "CopyFromJob=mnuItemCopyFromJob_Click");
 
             // The record windows' tools (028, 031)
 
