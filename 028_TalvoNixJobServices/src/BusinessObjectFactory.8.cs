@@ -824,6 +824,12 @@ namespace TalvoNix.JobServices
 			return RequestWork(jobs, instanceOrType, methodName, block, isLocalWork, taskName, ImpossibleType.Instance, args);
 		}
 
+		/// <summary>Sends a work request with a task name, for a method that takes no arguments.</summary>
+		public static object RequestWork(Job[] jobs, object instanceOrType, string methodName, bool block, bool isLocalWork, string taskName)
+		{
+			return RequestWork(jobs, instanceOrType, methodName, block, isLocalWork, taskName, ImpossibleType.Instance);
+		}
+
 		/// <summary>Sends a work request through the server.</summary>
 		public static object RequestWork(Job[] jobs, object instanceOrType, string methodName, bool block, params object[] args)
 		{

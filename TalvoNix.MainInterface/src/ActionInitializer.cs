@@ -88,6 +88,18 @@ namespace TalvoNix.MainInterface
             // The pay item window (031)
 
             // The cost item commands (031)
+            Register(typeof(CostItemFactoryActionConsumer), "Indent=IndentSelection", "Outdent=OutdentSelection",
+                "InsertSubordinate=InsertSubordinate", "InsertDependentCostItem=InsertDependentCostItem",
+                "InsertCostItemAssembly=InsertCostItemAssembly", "InsertCostItemAssemblySubordinate=InsertCostItemAssembly",
+                "Unassign=RemovePayItemAssignment", "ToggleSuspended=ToggleSuspended", "Calculate Plug Days...=CalculatePlugDays",
+                "ShowSubtotalCalculator=ShowSubtotalCalculator", "Tools|SwapResource=SwapResource", "Tools|SwapAssembly=SwapAssembly",
+                "Tools|RemoveResource=RemoveResource", "Tools|RemoveAssembly=RemoveAssembly");
+            Register(typeof(CostItemRegisterDialog), "Tools|SwapResource=SwapResource", "Tools|SwapAssembly=SwapAssembly",
+                "Tools|RemoveResource=RemoveResource", "Tools|RemoveAssembly=RemoveAssembly");
+            Register(typeof(ResourceEmploymentRegisterDialog), "Tools|SwapResource=SwapResource", "Tools|SwapAssembly=SwapAssembly",
+                "Tools|RemoveResource=RemoveResource", "Tools|RemoveAssembly=RemoveAssembly");
+            Register(typeof(CostItemAssemblyRecordDialog), "Tools|SwapResource=SwapResource", "Tools|SwapAssembly=SwapAssembly",
+                "Tools|RemoveResource=RemoveResource", "Tools|RemoveAssembly=RemoveAssembly");
 
             // The cost item register's views and filters (031)
 

@@ -1,0 +1,60 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using TalvoNix.CostItemServices.GUI;
+using TalvoNix.JobServices;
+using TalvoNix.PayItemServices;
+using TalvoNix.SecurityServices;
+using TalvoNix.UserInterface;
+using Xunit;
+
+namespace TalvoNix.CostItemServices.Tests
+{
+	/// <summary>
+	/// The cost item commands, run from the cost item register's menu.
+	/// </summary>
+	public class CostItemCommandTests
+	{
+		/// <summary>Indent makes the selected cost item the child of the item above it.</summary>
+		[Fact]
+		public void IndentMovesACostItemUnderItsPreviousSibling()
+		{
+			CostItemTestJob stored = new CostItemTestJob();
+			Guid root = Guid.NewGuid(), first = Guid.NewGuid(), second = Guid.NewGuid();
+			stored.Rows["CostItems"] = new[]
+			{
+				stored.CostItem(root, "Code", "", "Description", "Job", "WbsCode", "0"),
+				stored.CostItem(first, "Code", "10", "Description", "Clearing", "WbsCode", "1", "ParentUID", root),
+				stored.CostItem(second, "Code", "20", "Description", "Grubbing", "WbsCode", "2", "ParentUID", root),
+			};
+			// Every job holds a Roll Up quantity driver and the direct and business overhead segments, which a batch of
+			// changes reads.
+			stored.Rows["QuantityDrivers"] = ((object[][])stored.Rows["QuantityDrivers"])
+				.Append(CostItemTestJob.Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up")).ToArray();
+			stored.Rows["CostSegments"] = ((object[][])stored.Rows["CostSegments"]).Concat(new[] { CostSegmentFactory.DirectCostDescription,
+				CostSegmentFactory.BusinessOverheadDescription }.Select(x => CostItemTestJob.Row(CostSegmentFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
+			stored.Rows["CostItemNotes"] = new[] { root, first, second }.Select(x => CostItemTestJob.Row(CostItemNotesFactory.GetFactory(), Guid.NewGuid(), "ParentUID", x)).ToArray();
+			// A job's price breakdown holds its target price, which the job's readiness reads.
+			stored.Rows["PBSItems"] = new[] { CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) };
+			Job job = stored.Load("Indent-1", true);
+			CostItem item = CostItemFactory.GetFactory().GetBusinessObjects(job).Cast<CostItem>().Single(x => x.UID == second);
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());
+			try
+			{
+				((RegisterController)typeof(CostItemRegisterDialog).GetField("mCostItemRegisterController", BindingFlags.Instance | BindingFlags.NonPublic)
+					.GetValue(register)).SelectBusinessObjects(new ArrayList { item }, true, true);
+				((HDBaseForm)register).ActionManager.DoAction("Indent", InterfaceFlags.Menu);
+
+				// The move is made by a request on the business object thread.
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => item.ParentCostItem?.UID == first, 5000));
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, register);
+			}
+		}
+	}
+}
