@@ -96,6 +96,12 @@ namespace TalvoNix.MainInterface
             // Changes, jobs and snapshots (028, 031)
 
             // The timesheet record's tools (013)
+            Register(typeof(TimesheetRecordDialog), "AddEmployeesMachines", "ToggleBillable", "CopyTimesheet", "ClearTrackingCodes",
+                "ClearQuantitiesComplete", "ClearEmployeesMachines", "ClearHours", "ClearExpenses",
+                "ViewUnitCosts=mnuToggleUnitTotal_Click", "ViewTotalCosts=mnuToggleUnitTotal_Click",
+                "ToggleExpenses=mnuToggleExpensesView_Click", "ToggleTotals=mnuToggleTotalsView_Click",
+                "UseColumnView=mnuToggleTrackingCodeView_Click", "UseTabView=mnuToggleTrackingCodeView_Click", "RestoreDefaultLayout");
+
         }
 
         private void Register(Type typeOfConsumer, params string[] actions)

@@ -81,7 +81,8 @@ namespace TalvoNix.TimesheetServices.Tests
 			TestConfiguration.Start();
 			lock (mLock)
 			{
-				if (!mFactoryStarted)
+				// The record window tests may have started it already.
+				if (!mFactoryStarted && TimesheetFactory.GetFactory().TableName == null)
 				{
 					TimesheetFactory.Initialize();
 					mFactoryStarted = true;

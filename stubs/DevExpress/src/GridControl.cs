@@ -80,7 +80,8 @@ namespace DevExpress.XtraGrid
         public BaseView DefaultView => MainView;
         public BaseView FocusedView { get => focusedView ?? MainView; set => focusedView = value; }
         public ViewRepositoryCollection ViewCollection { get; }
-        public BaseViewCollection Views => new BaseViewCollection(ViewCollection.Cast<BaseView>());
+        /// <summary>The grid's views; the main view is among them (made when none is set yet).</summary>
+        public BaseViewCollection Views { get { _ = MainView; return new BaseViewCollection(ViewCollection.Cast<BaseView>()); } }
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
         public RepositoryItemCollection ExternalRepository { get; set; }
         public GridLevelNode LevelTree { get; } = new GridLevelNode();
