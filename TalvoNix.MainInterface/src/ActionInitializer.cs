@@ -6,6 +6,7 @@ using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.CostItemServices.Parametric.GUI;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
+using TalvoNix.PayItemServices.Budget.GUI;
 using TalvoNix.PayItemServices.GUI;
 using TalvoNix.SecurityServices;
 using TalvoNix.TimesheetServices.GUI;
@@ -94,6 +95,13 @@ namespace TalvoNix.MainInterface
             // The record windows' tools (028, 031)
 
             // Changes, jobs and snapshots (028, 031)
+            Register(typeof(BudgetAndContractChangesRecordDialog), "Edit|EditApprove=HandleApprove", "Edit|EditRevise=HandleRevise",
+                "Edit|EditReject=HandleReject", "Edit|EditNewPayItem=HandleNewPayItem");
+            Register(typeof(JobFactoryActionConsumer), "UpgradeAllJobs", "ShowJobStatusDialog=ShowJobStatusDialog");
+            Register(typeof(JobSnapshotManagerDialog), "View|ViewOpenAllLevels", "View|ViewCloseAllLevels", "View|FilterJobsWithSnapshots",
+                "View|FilterClear");
+            Register(typeof(AccessibleObjectRegisterDialog), "View|ViewClassicMenuObjects");
+            Register(typeof(RecordDialogController), "AttachmentNew=HandleNewAttachment");
 
             // The timesheet record's tools (013)
         }
