@@ -14,7 +14,8 @@ namespace TalvoNix.CostItemServices.Tests
 		public void QuantitiesFollowTheUnitAndAmountsTheCurrency()
 		{
 			Start();
-			BudgetChangeDetailFactory.Initialize();
+			if (BudgetChangeDetailFactory.GetFactory().TableName == null)
+				BudgetChangeDetailFactory.Initialize();
 			BudgetChangeDetailFactory factory = BudgetChangeDetailFactory.GetFactory();
 
 			foreach (string quantity in new[] { "QuantityChange", "CurrentBudgetQuantity" })
