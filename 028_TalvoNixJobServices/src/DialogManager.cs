@@ -157,8 +157,6 @@ namespace TalvoNix.JobServices
 			// The controls that Init bound after the objects were set are filled now; the
 			// controller's navigation finds them bound already.
 			controller.UpdateControls(first.Factory.IsCurrencyAware);
-			// The menus are built once Init has added the record's consumers, as a register's are.
-			(dialog as HDBaseForm)?.ActionManager?.CreateInterface();
 
 			if (modal)
 			{
