@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -20,9 +21,13 @@ namespace TalvoNix.UserInterface
 		/// </summary>
 		protected static class LocalizedStrings
 		{
+			/// <summary>
+			/// The name of the new item's column: the all-zero "N" form of Guid.Empty, the tag of
+			/// the new-item tab whose filter keeps the columns that end with it.
+			/// </summary>
 			public static string AddNewCostItem
 			{
-				get { return UIContent.TimesheetRecordAddNewCostItem; }
+				get { return Guid.Empty.ToString("N"); }
 			}
 
 			public static string DeleteCostItemProgressTransactions
@@ -151,7 +156,7 @@ namespace TalvoNix.UserInterface
 			tabControlItems = new TimesheetItemTabControl { Name = "tabControlItems", Dock = DockStyle.Top, Height = 24 };
 			tabControlItems.MouseUp += HandleItemTabsMouseUp;
 			// The last tab, chosen to add a new tracking item.
-			tabPageNewItem = new TabPageEx(LocalizedStrings.AddNewCostItem) { Name = "tabPageNewItem" };
+			tabPageNewItem = new TabPageEx(UIContent.TimesheetRecordAddNewCostItem) { Name = "tabPageNewItem" };
 			lblPlannedTotalCost = new Label { Name = "lblPlannedTotalCost", AutoSize = true, Dock = DockStyle.Left };
 			lblPeriodTotalCost = new Label { Name = "lblPeriodTotalCost", AutoSize = true, Dock = DockStyle.Right };
 			Panel costs = new Panel { Dock = DockStyle.Bottom, Height = 20 };
