@@ -151,6 +151,8 @@ namespace TalvoNix.JobServices
 				recordDialog.Init(controller);
 			}
 			recordSetup?.Invoke(recordDialog);
+			// The menus are built once Init has added the record's consumers, as for a register.
+			(dialog as HDBaseForm)?.ActionManager?.CreateInterface();
 
 			// The controls that Init bound after the objects were set are filled now; the
 			// controller's navigation finds them bound already.

@@ -22,7 +22,7 @@ namespace TalvoNix.SecurityServices
         Edit = 0x0040,
         Register = 0x0080,
         Ribbon = 0x0100,
-        MenuControl = 0x0200,
+        MenuControl = Menu,
         ClassicWinForms = 0x1000,
         WindowsInterface = ClassicWinForms,
         DevExpress = 0x2000,

@@ -92,6 +92,16 @@ namespace TalvoNix.MainInterface
             // The cost item register's views and filters (031)
 
             // The record windows' tools (028, 031)
+            Register(typeof(CostItemDialog), "Tools|ToolsBreakCostAllocationLink=HandleBreakAllocationLink",
+                "Tools|CostItemRecToolsTrenchCalculator=HandleTrenchCalculator", "View|HDSupportLayout=HandleHDSupportItemSelected");
+            Register(typeof(DependentCostItemDialog), "Tools|ToolsBreakCostAllocationLink=HandleBreakAllocationLink", "DefaultDependencies",
+                "View|HDSupportLayout=HandleHDSupportItemSelected");
+            Register(typeof(UtilizationDependentCostItemDialog), "DefaultDependencies", "View|HDSupportLayout=HandleHDSupportItemSelected");
+            Register(typeof(ForecastItemRecordDialog), "Tools|CostItemRecToolsTrenchCalculator=HandleTrenchCalculator",
+                "View|HDSupportLayout=HandleHDSupportItemSelected");
+            Register(typeof(BondCostItemDialog), "View|HDSupportLayout=HandleHDSupportItemSelected");
+            Register(typeof(BusinessTaxDialog), "View|HDSupportLayout=HandleHDSupportItemSelected");
+            Register(typeof(CostItemAssemblyEmploymentRecordDialog), "ViewHiddenInputs=HandleViewHiddenInputsAndCalculations");
 
             // Changes, jobs and snapshots (028, 031)
 
