@@ -86,6 +86,13 @@ namespace TalvoNix.MainInterface
             // The main window (frmMainDialog)
 
             // The pay item window (031)
+            Register(typeof(PayItemDialog), "Tools|AutoPrice|DirectCost=mnuDirectCost_Click", "Tools|AutoPrice|BalancedUnitPrice=mnuBalancedUnitPrice_Click",
+                "Tools|AutoPrice|BalancedHitTarget=mnuBalancedHitTarget_Click", "Tools|AutoPrice|UnBalancedHitTarget=mnuUnBalancedHitTarget_Click",
+                "Tools|AutoPrice|Custom=menuItemCustom_Click", "Tools|AutoPrice|OverwriteLockedPrices=mnuItemOverwriteLockedPrices_Click",
+                "Tools|BidWizard=mnuItemBidWizard_Click", "Tools|ResetRoundingPrecision=mnuRoundingPrecision_Click",
+                "Tools|TogglePriceLocks=TogglePriceLocks_Click", "Tools|ToggleQuantityLocks=ToggleQuantityLocks_Click",
+                "Data|DataImportDotPayItem=mnuImport_Click", "View|HDSupportLayout=mnuResetLayout_Click");
+            Register(typeof(PayItemDialog), InterfaceFlags.Toolbar, "ToggleViewAlternateScenarios=mnuToggleViewAlternateScenarios_Click");
 
             // The cost item commands (031)
 

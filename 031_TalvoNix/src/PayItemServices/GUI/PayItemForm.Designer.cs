@@ -37,6 +37,8 @@ namespace TalvoNix.UserInterface {
 			this.gridPayItems.Name = "gridPayItems";
 			this.gridPayItems.Size = new System.Drawing.Size(576, 200);
 			this.gridPayItems.TabIndex = 0;
+			this.gridPayItems.MainView = new TalvoNix.UserInterface.GridViewEx();
+			this.gridPayItems.ViewCollection.Add(this.gridViewCostItems = new TalvoNix.UserInterface.GridViewEx());
 			// 
 			// payItemRecapControl
 			// 
@@ -81,6 +83,7 @@ namespace TalvoNix.UserInterface {
 		#endregion
 
 		protected TalvoNix.UserInterface.GridControlEx gridPayItems;
+		private TalvoNix.UserInterface.GridViewEx gridViewCostItems;
 		protected DevExpress.XtraBars.Docking.DockManager mDockManager;
 		protected TalvoNix.UserInterface.PayItemRecapControl payItemRecapControl;
 		protected TalvoNix.UserInterface.ProposalRecapControl proposalRecapControl;

@@ -1,0 +1,90 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using TalvoNix.JobServices;
+using TalvoNix.PayItemServices;
+using TalvoNix.PayItemServices.Alternates;
+using TalvoNix.PayItemServices.GUI;
+using TalvoNix.SecurityServices;
+using TalvoNix.UserInterface;
+using Xunit;
+using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
+
+namespace TalvoNix.CostItemServices.Tests
+{
+	/// <summary>
+	/// The pay item window's commands, run from its menu on a job whose cost items are assigned to its pay items.
+	/// </summary>
+	public class PayItemCommandTests
+	{
+		/// <summary>
+		/// Tools, Auto Price, Direct Cost prices each pay item at its assigned direct cost over its pay quantity.
+		/// </summary>
+		[Fact]
+		public void AutoPriceDirectCostSetsTheUnitPricesFromTheDirectCosts()
+		{
+			CostItemTestJob stored = new CostItemTestJob();
+			// The start-up's payment status and alternate scenario factories, which follow the pay items' prices.
+			lock (typeof(PayItemCommandTests))
+			{
+				if (AlternateScenarioFactory.GetFactory().TableName == null)
+				{
+					PaymentStatusFactory.Initialize();
+					AlternateScenarioFactory.Initialize();
+					AlternateScenarioPayItemFactory.Initialize();
+					AlternateScenarioAssignmentFactory.Initialize();
+				}
+			}
+			Guid plug = Guid.NewGuid(), direct = Guid.NewGuid(), unitPrice = Guid.NewGuid(), root = Guid.NewGuid();
+			Guid[] payItems = { Guid.NewGuid(), Guid.NewGuid() }, costItems = { Guid.NewGuid(), Guid.NewGuid() };
+			// The job's base alternate is active (its scenario holds the prices); it has the Roll Up driver, the Plug
+			// cost source, the Direct Cost and Business Overhead segments and the Unit Price payment method.
+			Set(AlternateFactory.GetFactory(), ((object[][])stored.Rows["Alternates"])[0], Alternate.IS_ACTIVE_COLUMN, true);
+			Add(stored, "QuantityDrivers", CostItemTestJob.Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up"));
+			Add(stored, "CostSources", CostItemTestJob.Row(CostSourceFactory.GetFactory(), plug, "Description", CostSource.Plug));
+			Add(stored, "CostSegments", CostItemTestJob.Row(CostSegmentFactory.GetFactory(), direct, "Description", CostSegmentFactory.DirectCostDescription),
+				CostItemTestJob.Row(CostSegmentFactory.GetFactory(), Guid.NewGuid(), "Description", CostSegmentFactory.BusinessOverheadDescription));
+			Add(stored, PaymentMethodFactory.GetFactory().TableName, CostItemTestJob.Row(PaymentMethodFactory.GetFactory(), unitPrice, "TypeName", PaymentMethod.UnitCostTypeName));
+			// The price breakdown's target price and markup, which the window's proposal recap shows.
+			Add(stored, PBSItemFactory.GetFactory().TableName, new[] { PBSItemFactory.PredefinedID.TargetPrice, PBSItemFactory.PredefinedID.Markup }
+				.Select(x => CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)x)).ToArray());
+			// Pay items 1 and 2 (10 and 4 units), each with a plugged materials cost item: 10 units at 5 and 2 units
+			// at 30, direct costs 50 and 60.
+			Add(stored, PayItemFactory.GetFactory().TableName, payItems.Select((x, i) => CostItemTestJob.Row(PayItemFactory.GetFactory(), x, "PositionCode", (i + 1).ToString(),
+				"HiddenSort", HiddenSortHelper.GetSortableCode((i + 1).ToString()), "OriginalPayQuantity", i == 0 ? 10.0 : 4.0, "PaymentMethodUID", unitPrice)).ToArray());
+			Add(stored, "CostItems", costItems.Select((x, i) => stored.CostItem(x, "WbsCode", (i + 1).ToString(), "HiddenSort", HiddenSortHelper.GetSortableCode((i + 1).ToString()),
+				"ParentUID", root, "IsLeaf", true, "CostSourceUID", plug, "CostSegmentUID", direct, "PayItemUID", payItems[i],
+				"TakeOffQuantity", i == 0 ? 10.0 : 2.0, "PayQuantity", i == 0 ? 10.0 : 2.0))
+				.Prepend(stored.CostItem(root, "WbsCode", "0", "Description", "Job", "PredefinedID", 1)).ToArray());
+			Add(stored, CostItemPlugFactory.GetFactory().TableName, costItems.Select((x, i) => CostItemTestJob.Row(CostItemPlugFactory.GetFactory(), Guid.NewGuid(), "CostItemUID", x,
+				"_PlugValue@0", i == 0 ? 5.0 : 30.0, "_PlugValue@" + Index("Materials"), i == 0 ? 5.0 : 30.0)).ToArray());
+			Job job = stored.Load("PayItemAutoPrice-1", true);
+			// BidMaster's PBS descriptions (the titles of the window's item recap), as CustomTitlesManager reads them once the job is ready.
+			DataTable descriptions = new DataTable("PBSDescriptions");
+			descriptions.Columns.Add("PredefinedID", typeof(int));
+			descriptions.Columns.Add("Description", typeof(string));
+			descriptions.Columns.Add("DefaultDescription", typeof(string));
+			typeof(CustomTitlesManager).GetField("mPbsDescriptions", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, descriptions);
+
+			Form window = DialogManager.Instance.ShowRegisterDialog(job, PayItemFactory.GetFactory());
+			try
+			{
+				Assert.IsType<PayItemDialog>(window);
+				((HDBaseForm)window).ActionManager.DoAction("DirectCost", InterfaceFlags.Menu);
+
+				Assert.Equal(new[] { 5.0, 15.0 }, payItems.Select(x => PayItemFactory.GetFactory().GetPayItem(job, x).UnitPrice.StoredValue));
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, window);
+			}
+		}
+
+		private static void Add(CostItemTestJob stored, string table, params object[][] rows)
+		{
+			stored.Rows[table] = ((object[][])stored.Rows[table] ?? new object[0][]).Concat(rows).ToArray();
+		}
+	}
+}
