@@ -34,6 +34,12 @@ namespace TalvoNix.ResourceServices
 			return mInstance;
 		}
 
+		/// <summary>The competitors' register (the main window's Forms command opens it).</summary>
+		public override Type GetRegisterDialogType()
+		{
+			return typeof(CompetitorRegisterDialog);
+		}
+
 		public Competitor GetCompetitor(Job job, Guid UID)
 		{
 			return (Competitor) GetBusinessObject(job, UID);

@@ -6,6 +6,7 @@ using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.CostItemServices.Parametric.GUI;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
+using TalvoNix.MainInterface.GUI;
 using TalvoNix.PayItemServices.GUI;
 using TalvoNix.SecurityServices;
 using TalvoNix.TimesheetServices.GUI;
@@ -84,6 +85,13 @@ namespace TalvoNix.MainInterface
                 "ToggleBillableColumn=HandleToggleColumnView", "Print");
 
             // The main window (frmMainDialog)
+            Register(typeof(frmMainDialog), InterfaceFlags.Menu, "FileNew|FileNewJob", "FileNew|FileNewBidWizard", "OpenJob", "SaveJob", "CloseJob",
+                "CloseAllJobs", "OpenLibrary", "FileTemplateJobsRegister", "CreateJobSnapshot", "FileSnapshotManager", "Settings",
+                "ToolsMenu|Options=HandleSettings", "Exit", "Forms|FormCompetitors=HandleForm", "Forms|FormTimesheets=HandleForm",
+                "Forms|FormContacts=HandleForm", "Forms|FormResourceEmployments=HandleForm", "Forms|FormResourceUtilization=HandleForm",
+                "Forms|FormAccessControl=HandleForm", "Forms|FormUserRoles=HandleForm", "Forms|FormAttachments=HandleForm",
+                "Forms|FormBudgetAndContractChanges=HandleForm", "Forms|FormPayItemBudgetItems=HandleForm",
+                "Forms|FormShiftRateCalculators=HandleForm", "Forms|FormCostItemAssemblyTables=HandleForm", "Forms|FormQuoteGroups=HandleForm");
 
             // The pay item window (031)
 

@@ -1,13 +1,22 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using TalvoNix.CommonStrings;
 using TalvoNix.CostItemServices;
+using TalvoNix.CostItemServices.Parametric;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.PayItemServices;
+using TalvoNix.PayItemServices.Budget;
+using TalvoNix.PayItemServices.ImportExport;
+using TalvoNix.ResourceServices;
 using TalvoNix.ResourceServices.GUI;
+using TalvoNix.SecurityServices;
+using TalvoNix.TimesheetServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
+using Action = TalvoNix.SecurityServices.Action;
 
 namespace TalvoNix.MainInterface.GUI
 {
@@ -19,6 +28,21 @@ namespace TalvoNix.MainInterface.GUI
     public class frmMainDialog : frmMainForm, IManagedMainDialog
     {
         private Job mFormJob;
+
+        /// <summary>
+        /// The factories whose registers the Forms commands open for the window's job: the
+        /// register windows that no other window or command opens.
+        /// </summary>
+        private static readonly Dictionary<string, Func<BusinessObjectFactory>> mFormFactories = new Dictionary<string, Func<BusinessObjectFactory>>
+        {
+            { "FormCompetitors", CompetitorFactory.GetFactory }, { "FormTimesheets", TimesheetFactory.GetFactory },
+            { "FormContacts", ContactFactory.GetFactory }, { "FormResourceEmployments", EmploymentFactory.GetFactory },
+            { "FormResourceUtilization", EmploymentCostFactory.GetFactory }, { "FormAccessControl", AccessibleObjectFactory.GetFactory },
+            { "FormUserRoles", RoleFactory.GetFactory }, { "FormAttachments", AttachmentFactory.GetFactory },
+            { "FormBudgetAndContractChanges", CompositeChangeDetailFactory.GetFactory }, { "FormPayItemBudgetItems", PayItemBudgetItemFactory.GetFactory },
+            { "FormShiftRateCalculators", ShiftRateCalculatorFactory.GetFactory }, { "FormCostItemAssemblyTables", CostItemAssemblyTableFactory.GetFactory },
+            { "FormQuoteGroups", QuoteGroupTagFactory.GetFactory },
+        };
 
         public frmMainDialog()
         {
@@ -91,18 +115,19 @@ namespace TalvoNix.MainInterface.GUI
         /// </summary>
         public Job GetCurrentJobOrPrompt()
         {
-            Job job = this.CheckCurrentOpenJob();
-            if (job == null)
-            {
-                SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
-                    JobFactory.GetFactory(), false, this);
-                Job selected = register == null || register.Cancelled ? null : register.SelectedRow as Job;
-                if (JobFactoryActionConsumer.LoadJobWithDefaultForm(selected, this))
-                {
-                    job = selected;
-                }
-            }
-            return job;
+            return this.CheckCurrentOpenJob() ?? this.PromptForJob();
+        }
+
+        /// <summary>
+        /// The user picks a job from the job register; it is loaded and shown with its default
+        /// window. Null when the user cancels or the job does not load.
+        /// </summary>
+        private Job PromptForJob()
+        {
+            SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
+                JobFactory.GetFactory(), false, this);
+            Job selected = register == null || register.Cancelled ? null : register.SelectedRow as Job;
+            return JobFactoryActionConsumer.LoadJobWithDefaultForm(selected, this) ? selected : null;
         }
 
         #endregion
@@ -158,6 +183,107 @@ namespace TalvoNix.MainInterface.GUI
         public bool IsLibraryWindow
         {
             get { return mFormJob != null && mFormJob.IsLibraryJob; }
+        }
+
+        #endregion
+
+        #region Commands
+
+        /// <summary>The job's own commands (its windows, save and close) need the job the window shows.</summary>
+        public override bool IsActionEnabled(Action action, ActionEventArgs e)
+        {
+            return base.IsActionEnabled(action, e) && (this.CheckCurrentOpenJob() != null
+                || (action.ParentIdentifier != "Forms" && !new[] { "SaveJob", "CloseJob", "CreateJobSnapshot" }.Contains(action.Identifier)));
+        }
+
+        private void HandleOpenJob(object sender, ActionEventArgs e)
+        {
+            this.PromptForJob();
+        }
+
+        private void HandleSaveJob(object sender, ActionEventArgs e)
+        {
+            this.SaveViaGUI(false);
+        }
+
+        private void HandleCloseJob(object sender, BusinessObjectActionEventArgs e)
+        {
+            this.CloseJobs(e, this.CheckCurrentOpenJob());
+        }
+
+        /// <summary>Closes the loaded jobs; the library stays loaded, as JobFactory.CloseAllJobs leaves it.</summary>
+        private void HandleCloseAllJobs(object sender, BusinessObjectActionEventArgs e)
+        {
+            this.CloseJobs(e, JobFactory.GetFactory().GetLoadedJobs().Where(x => !x.IsLibraryJob).ToArray());
+        }
+
+        /// <summary>Runs the job actions' close (their FileClose) on the jobs.</summary>
+        private void CloseJobs(BusinessObjectActionEventArgs e, params Job[] jobs)
+        {
+            IActionConsumer jobActions = JobFactory.GetFactory().ActionConsumer;
+            Action close = ActionRepository.Instance.GetAction(jobActions, "FileClose");
+            e.SelectedObjects = new ArrayList(jobs);
+            close.Do(jobActions, new object[] { close, e });
+            this.MakeJobVisible(this.CheckCurrentOpenJob());
+        }
+
+        private void HandleOpenLibrary(object sender, ActionEventArgs e)
+        {
+            JobFactoryActionConsumer.LoadJobWithDefaultForm(JobFactory.GetFactory().GetJob("HDLibrary"), this);
+        }
+
+        private void HandleFileNewJob(object sender, ActionEventArgs e)
+        {
+            JobFactoryActionConsumer.JobCreationHelper.CreateNewJob();
+        }
+
+        private void HandleFileNewBidWizard(object sender, ActionEventArgs e)
+        {
+            BidWizard.Instance.RunWizard(this, this.CheckCurrentOpenJob(), BidWizard.WizardType.Any, BidWizard.WizardSubType.Any);
+        }
+
+        private void HandleCreateJobSnapshot(object sender, ActionEventArgs e)
+        {
+            JobSnapshotManager.Instance.CreateJobSnapshot(this.CheckCurrentOpenJob());
+        }
+
+        private void HandleFileTemplateJobsRegister(object sender, ActionEventArgs e)
+        {
+            TemplateJobRegisterDialog register = new TemplateJobRegisterDialog();
+            register.Init(BidMaster.Instance, JobFactory.GetFactory());
+            this.ShowChild(register);
+        }
+
+        private void HandleFileSnapshotManager(object sender, ActionEventArgs e)
+        {
+            this.ShowChild(new JobSnapshotManagerDialog());
+        }
+
+        /// <summary>Shows a window of the BidMaster with its commands, inside this window.</summary>
+        private void ShowChild(HDBaseForm form)
+        {
+            form.ActionManager.CreateInterface();
+            form.MdiParent = this;
+            form.Show();
+        }
+
+        private void HandleSettings(object sender, ActionEventArgs e)
+        {
+            using (OptionsDialogEx dialog = new OptionsDialogEx())
+            {
+                dialog.ShowDialog(this);
+            }
+        }
+
+        /// <summary>Opens the register that the Forms command names for the window's job.</summary>
+        private void HandleForm(object sender, ActionEventArgs e)
+        {
+            DialogManager.Instance.ShowRegisterDialog(this.CheckCurrentOpenJob(), mFormFactories[e.Action.Identifier]());
+        }
+
+        private void HandleExit(object sender, ActionEventArgs e)
+        {
+            this.Close();
         }
 
         #endregion
