@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Windows.Forms;
 using TalvoNix.JobServices;
-using TalvoNix.PayItemServices;
 using TalvoNix.PayItemServices.Budget;
 using TalvoNix.PayItemServices.Budget.GUI;
 using TalvoNix.SecurityServices;
@@ -45,12 +44,8 @@ namespace TalvoNix.CostItemServices.Tests
 			stored.Rows["Factories"] = new[] { CostItemTestJob.Row(FactoryFactory.GetFactory(), register, "TableName", factory.FactoryForUserTags.TableName, "HasTags", true) };
 			stored.Rows["Fields"] = factory.ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
 				.Select(x => CostItemTestJob.Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", register, "FieldName", x.mColumnName)).ToArray();
-			// Every job holds a Roll Up quantity driver (a batch of a ready job reads it), its root cost item and
-			// its target price, which a ready job prices.
-			stored.Rows["QuantityDrivers"] = ((object[][])stored.Rows["QuantityDrivers"])
-				.Append(CostItemTestJob.Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up")).ToArray();
+			// Every job holds its root cost item, which a ready job prices.
 			stored.Rows["CostItems"] = new[] { stored.CostItem(Guid.NewGuid(), "WbsCode", "0", "Code", "0", "Description", "Job", "PredefinedID", 1) };
-			stored.Rows["PBSItems"] = new[] { CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) };
 			Job job = stored.Load("Approve-1", true);
 			Change change = factory.GetChange(job, 1);
 

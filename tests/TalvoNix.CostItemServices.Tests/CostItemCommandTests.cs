@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using TalvoNix.CostItemServices.GUI;
 using TalvoNix.JobServices;
-using TalvoNix.PayItemServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using Xunit;
@@ -29,15 +28,7 @@ namespace TalvoNix.CostItemServices.Tests
 				stored.CostItem(first, "Code", "10", "Description", "Clearing", "WbsCode", "1", "ParentUID", root),
 				stored.CostItem(second, "Code", "20", "Description", "Grubbing", "WbsCode", "2", "ParentUID", root),
 			};
-			// Every job holds a Roll Up quantity driver and the direct and business overhead segments, which a batch of
-			// changes reads.
-			stored.Rows["QuantityDrivers"] = ((object[][])stored.Rows["QuantityDrivers"])
-				.Append(CostItemTestJob.Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up")).ToArray();
-			stored.Rows["CostSegments"] = ((object[][])stored.Rows["CostSegments"]).Concat(new[] { CostSegmentFactory.DirectCostDescription,
-				CostSegmentFactory.BusinessOverheadDescription }.Select(x => CostItemTestJob.Row(CostSegmentFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
-			stored.Rows["CostItemNotes"] = new[] { root, first, second }.Select(x => CostItemTestJob.Row(CostItemNotesFactory.GetFactory(), Guid.NewGuid(), "ParentUID", x)).ToArray();
-			// A job's price breakdown holds its target price, which the job's readiness reads.
-			stored.Rows["PBSItems"] = new[] { CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) };
+			stored.AddNotes(root, first, second);
 			Job job = stored.Load("Indent-1", true);
 			CostItem item = CostItemFactory.GetFactory().GetBusinessObjects(job).Cast<CostItem>().Single(x => x.UID == second);
 

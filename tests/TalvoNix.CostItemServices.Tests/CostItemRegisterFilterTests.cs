@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using TalvoNix.JobServices;
-using TalvoNix.PayItemServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using Xunit;
@@ -30,9 +29,7 @@ namespace TalvoNix.CostItemServices.Tests
 				stored.CostItem(forms, "WbsCode", "1.1", "Code", "11", "Description", "Forms", "ParentUID", walls, "IsLeaf", true),
 				stored.CostItem(slab, "WbsCode", "2", "Code", "20", "Description", "Slab", "ParentUID", root, "IsLeaf", true),
 			};
-			// Each cost item's notes, and the price breakdown's target price that a ready job reads.
-			stored.Rows["CostItemNotes"] = new[] { root, walls, forms, slab }.Select(x => CostItemTestJob.Row(CostItemNotesFactory.GetFactory(), Guid.NewGuid(), "ParentUID", x)).ToArray();
-			stored.Rows["PBSItems"] = new[] { CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) };
+			stored.AddNotes(root, walls, forms, slab);
 			Job job = stored.Load("Filter-1", true);
 
 			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());

@@ -37,25 +37,21 @@ namespace TalvoNix.CostItemServices.Tests
 					AlternateScenarioAssignmentFactory.Initialize();
 				}
 			}
-			Guid plug = Guid.NewGuid(), direct = Guid.NewGuid(), unitPrice = Guid.NewGuid(), root = Guid.NewGuid();
+			Guid plug = Guid.NewGuid(), unitPrice = Guid.NewGuid(), root = Guid.NewGuid();
 			Guid[] payItems = { Guid.NewGuid(), Guid.NewGuid() }, costItems = { Guid.NewGuid(), Guid.NewGuid() };
-			// The job's base alternate is active (its scenario holds the prices); it has the Roll Up driver, the Plug
-			// cost source, the Direct Cost and Business Overhead segments and the Unit Price payment method.
+			// The job's base alternate is active (its scenario holds the prices); it has the Plug cost source and the
+			// Unit Price payment method.
 			Set(AlternateFactory.GetFactory(), ((object[][])stored.Rows["Alternates"])[0], Alternate.IS_ACTIVE_COLUMN, true);
-			Add(stored, "QuantityDrivers", CostItemTestJob.Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up"));
 			Add(stored, "CostSources", CostItemTestJob.Row(CostSourceFactory.GetFactory(), plug, "Description", CostSource.Plug));
-			Add(stored, "CostSegments", CostItemTestJob.Row(CostSegmentFactory.GetFactory(), direct, "Description", CostSegmentFactory.DirectCostDescription),
-				CostItemTestJob.Row(CostSegmentFactory.GetFactory(), Guid.NewGuid(), "Description", CostSegmentFactory.BusinessOverheadDescription));
 			Add(stored, PaymentMethodFactory.GetFactory().TableName, CostItemTestJob.Row(PaymentMethodFactory.GetFactory(), unitPrice, "TypeName", PaymentMethod.UnitCostTypeName));
-			// The price breakdown's target price and markup, which the window's proposal recap shows.
-			Add(stored, PBSItemFactory.GetFactory().TableName, new[] { PBSItemFactory.PredefinedID.TargetPrice, PBSItemFactory.PredefinedID.Markup }
-				.Select(x => CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)x)).ToArray());
+			// The price breakdown's markup (beside the job's target price), which the window's proposal recap shows.
+			Add(stored, PBSItemFactory.GetFactory().TableName, CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.Markup));
 			// Pay items 1 and 2 (10 and 4 units), each with a plugged materials cost item: 10 units at 5 and 2 units
 			// at 30, direct costs 50 and 60.
 			Add(stored, PayItemFactory.GetFactory().TableName, payItems.Select((x, i) => CostItemTestJob.Row(PayItemFactory.GetFactory(), x, "PositionCode", (i + 1).ToString(),
 				"HiddenSort", HiddenSortHelper.GetSortableCode((i + 1).ToString()), "OriginalPayQuantity", i == 0 ? 10.0 : 4.0, "PaymentMethodUID", unitPrice)).ToArray());
 			Add(stored, "CostItems", costItems.Select((x, i) => stored.CostItem(x, "WbsCode", (i + 1).ToString(), "HiddenSort", HiddenSortHelper.GetSortableCode((i + 1).ToString()),
-				"ParentUID", root, "IsLeaf", true, "CostSourceUID", plug, "CostSegmentUID", direct, "PayItemUID", payItems[i],
+				"ParentUID", root, "IsLeaf", true, "CostSourceUID", plug, "CostSegmentUID", stored.DirectCostSegment, "PayItemUID", payItems[i],
 				"TakeOffQuantity", i == 0 ? 10.0 : 2.0, "PayQuantity", i == 0 ? 10.0 : 2.0))
 				.Prepend(stored.CostItem(root, "WbsCode", "0", "Description", "Job", "PredefinedID", 1)).ToArray());
 			Add(stored, CostItemPlugFactory.GetFactory().TableName, costItems.Select((x, i) => CostItemTestJob.Row(CostItemPlugFactory.GetFactory(), Guid.NewGuid(), "CostItemUID", x,

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using TalvoNix.CostItemServices.GUI;
 using TalvoNix.JobServices;
-using TalvoNix.PayItemServices;
 using TalvoNix.ResourceServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
@@ -38,17 +37,11 @@ namespace TalvoNix.CostItemServices.Tests
 			stored.Rows[DependentCostItemFilterFactory.GetFactory().TableName] = new[] { CostItemTestJob.Row(DependentCostItemFilterFactory.GetFactory(), Guid.NewGuid(),
 				"DependentCostItemUID", dependentUid, "TableName", CostItemFactory.GetFactory().TableName) };
 			// Each cost item's notes, made with it.
-			stored.Rows["CostItemNotes"] = new[] { root, dependentUid }.Select(x => CostItemTestJob.Row(CostItemNotesFactory.GetFactory(), Guid.NewGuid(), "ParentUID", x)).ToArray();
+			stored.AddNotes(root, dependentUid);
 			// The predefined cost curves, which the record's look-ups offer.
 			stored.Rows["CostCurves"] = ((object[][])stored.Rows["CostCurves"]).Concat(new[] { CostCurveFactory.CostItemPeriodsDescription,
 				CostCurveFactory.EmployedCostItemDescription, CostCurveFactory.ResourcePeriodsDescription }
 				.Select(x => CostItemTestJob.Row(CostCurveFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
-			// The job's Roll Up quantity driver, which a batch of cost item changes reads.
-			stored.Rows["QuantityDrivers"] = ((object[][])stored.Rows["QuantityDrivers"])
-				.Append(CostItemTestJob.Row(QuantityDriverFactory.GetFactory(), Guid.NewGuid(), "Description", "Roll Up")).ToArray();
-			// The other predefined cost segments, which the price breakdown's lists read.
-			stored.Rows["CostSegments"] = ((object[][])stored.Rows["CostSegments"]).Concat(new[] { CostSegmentFactory.DirectCostDescription,
-				CostSegmentFactory.BusinessOverheadDescription }.Select(x => CostItemTestJob.Row(CostSegmentFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
 			// The Plug and Quote cost sources, by which a dependent item splits its cost.
 			stored.Rows["CostSources"] = ((object[][])stored.Rows["CostSources"]).Concat(new[] { CostSource.Plug, CostSource.Quote }
 				.Select(x => CostItemTestJob.Row(CostSourceFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
@@ -57,8 +50,6 @@ namespace TalvoNix.CostItemServices.Tests
 			stored.Rows["Factories"] = new[] { CostItemTestJob.Row(FactoryFactory.GetFactory(), factoryUid, "TableName", CostItemFactory.GetFactory().FactoryForUserTags.TableName, "HasTags", true) };
 			stored.Rows["Fields"] = CostItemFactory.GetFactory().ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
 				.Select(x => CostItemTestJob.Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", factoryUid, "FieldName", x.mColumnName)).ToArray();
-			// The price breakdown's target price, which a ready job's bond update reads.
-			stored.Rows["PBSItems"] = new[] { CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.TargetPrice) };
 			Job job = stored.Load("RecordTools-1", true);
 			DependentCostItem dependent = CostItemFactory.GetFactory().GetBusinessObjects(job).OfType<DependentCostItem>().Single();
 			Assert.False(dependent.UseFilter);
