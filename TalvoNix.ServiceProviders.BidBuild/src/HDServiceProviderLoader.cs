@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using TalvoNix.CommonStrings;
 using TalvoNix.CostItemServices.GUI;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices.GUI;
@@ -11,7 +13,7 @@ namespace TalvoNix.ServiceProviders.BidBuild
 	/// Start-up steps ApplicationInitializer runs for the service providers and consumers and for
 	/// the menu and ribbon. The tree holds no providers, consumers or menu definitions for these
 	/// steps to load, so each one records that it ran (and whether plugins take part) and logs it;
-	/// the ribbon holds the items that the windows' code binds by ID.
+	/// the ribbon holds the items that the windows' code binds by ID and the main window's commands.
 	/// </summary>
 	public static class HDServiceProviderLoader
 	{
@@ -42,7 +44,7 @@ namespace TalvoNix.ServiceProviders.BidBuild
 
 		/// <summary>
 		/// Registers the windows' ribbon layouts (RibbonUtil), from which their action managers build
-		/// their ribbons: the items that each window binds on Load, on one page.
+		/// their ribbons: the items that each window binds on Load, on one page, and the main window's commands.
 		/// </summary>
 		public static void LoadRibbonWithPlugins()
 		{
@@ -58,8 +60,42 @@ namespace TalvoNix.ServiceProviders.BidBuild
 			{
 				new RibbonActionInfo { ID = PBSDialog.RibbonID_ViewOptionsList, GroupInfo = viewOptions, ControlOption = ControlType.Editor },
 			});
+			// The main window's File (backstage) view, Forms and Tools pages: its commands where the access-control
+			// captions place them (AccessibleObject.Customize). The window is the estimating program's, which this
+			// step cannot reference; other programs run the step without it.
+			Type mainDialog = Type.GetType("TalvoNix.MainInterface.GUI.frmMainDialog, " + Tokens.FoldersAndFiles.EstimateAssemblyName);
+			if (mainDialog != null)
+			{
+				RibbonPageInfo file = new RibbonPageInfo { ID = "rpFile", PageType = RibbonPageType.File };
+				RibbonGroupInfo others = new RibbonGroupInfo { ID = "grpOthers", PageInfo = file };
+				RibbonGroupInfo templates = new RibbonGroupInfo { ID = "templatesManage", PageInfo = file };
+				RibbonGroupInfo snapshots = new RibbonGroupInfo { ID = "snapshotsManage", PageInfo = file };
+				RibbonGroupInfo forms = new RibbonGroupInfo { ID = "Forms", PageInfo = new RibbonPageInfo { ID = "Forms" } };
+				RibbonGroupInfo tools = new RibbonGroupInfo { ID = "ToolsMenu", PageInfo = new RibbonPageInfo { ID = "rpTools" } };
+				RibbonActionInfo fileNew = Button("FileNew", others);
+				List<RibbonLayoutInfo> layout = new List<RibbonLayoutInfo>
+				{
+					fileNew, Button("FileNewJob", others, fileNew), Button("FileNewBidWizard", others, fileNew), Button("OpenJob", others),
+					Button("SaveJob", others), Button("CloseJob", others), Button("CloseAllJobs", others), Button("OpenLibrary", others),
+					Button("FileTemplateJobsRegister", templates), Button("CreateJobSnapshot", snapshots),
+					Button("FileSnapshotManager", snapshots), Button("Settings", others), Button("Exit", others), Button("Options", tools),
+				};
+				foreach (string form in new[] { "FormCompetitors", "FormTimesheets", "FormContacts", "FormResourceEmployments",
+					"FormResourceUtilization", "FormAccessControl", "FormUserRoles", "FormAttachments", "FormBudgetAndContractChanges",
+					"FormPayItemBudgetItems", "FormShiftRateCalculators", "FormCostItemAssemblyTables", "FormQuoteGroups" })
+				{
+					layout.Add(Button(form, forms));
+				}
+				RibbonUtil.SetRibbonLayout(mainDialog, layout);
+			}
 			IsRibbonLoaded = true;
 			LogManager.Log(Level.Debug, "Ribbon loaded with plugins.");
+		}
+
+		/// <summary>A button of the action of the same ID, in the group (or dropping down from the parent).</summary>
+		private static RibbonActionInfo Button(string id, RibbonGroupInfo group, RibbonActionInfo parent = null)
+		{
+			return new RibbonActionInfo { ID = id, ActionID = id, GroupInfo = group, ParentItemInfo = parent };
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DevExpress.XtraBars.Ribbon;
 using TalvoNix.DataFoundationServices.Tests;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
@@ -78,8 +79,9 @@ namespace TalvoNix.MainInterface.Tests
 		}
 
 		/// <summary>
-		/// OpenJob shows the job register modally; the job chosen there and accepted is loaded and
-		/// shown in the main window with the user's default window of the job.
+		/// OpenJob, pressed in the main window's File (backstage) view, shows the job register modally;
+		/// the job chosen there and accepted is loaded and shown in the main window with the user's
+		/// default window of the job.
 		/// </summary>
 		[Fact]
 		public void OpenJobLoadsTheChosenJobIntoItsDefaultWindow()
@@ -97,12 +99,17 @@ namespace TalvoNix.MainInterface.Tests
 				register.GridView.FocusedRowHandle = Enumerable.Range(0, register.GridView.RowCount).Single(i => (string)register.GridView.GetRowCellValue(i, "Code") == job.Code);
 				register.Controls.Find("btnOk", true).OfType<Button>().Single().PerformClick();
 			};
-			Application.Idle += choose;
+			// A timer, not Application.Idle: the register's modal loop runs inside DoEvents, which raises no Idle.
+			Timer chooser = new Timer { Interval = 50 };
+			chooser.Tick += choose;
+			chooser.Start();
 			frmMainDialog mainDialog = mMainDialog.Value;
 			try
 			{
 				mainDialog.MakeJobVisible(null);
-				mainDialog.ActionManager.DoAction("OpenJob", InterfaceFlags.Menu);
+				BackstageViewControl fileView = (BackstageViewControl)mainDialog.Ribbon.ApplicationButtonDropDownControl;
+				fileView.Items.OfType<BackstageViewButtonItem>().Single(i => i.Name == "OpenJob").PerformClick();
+				Application.DoEvents(); // the File view runs its command once it has closed
 
 				Assert.True(chosen);
 				Assert.Same(job, mainDialog.CheckCurrentOpenJob());
@@ -112,7 +119,7 @@ namespace TalvoNix.MainInterface.Tests
 			}
 			finally
 			{
-				Application.Idle -= choose;
+				chooser.Dispose();
 				DialogManager.Instance.CloseAllForms(job);
 				mainDialog.MakeJobVisible(null);
 				File.Delete(UserPreferences.FilePath);

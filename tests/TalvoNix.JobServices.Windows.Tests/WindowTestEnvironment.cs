@@ -64,8 +64,9 @@ namespace TalvoNix.JobServices.Windows.Tests
 			JobStatusFactory.Initialize();
 			ExcelLinkFactory.Initialize();
 			UserTagFactory.Initialize();
-			// The program's actions, as its start registers them.
+			// The program's actions and its windows' ribbons, as its start registers them.
 			new TalvoNix.MainInterface.ActionInitializer().Initialize();
+			TalvoNix.ServiceProviders.BidBuild.HDServiceProviderLoader.LoadRibbonWithPlugins();
 
 			JobFactory jobFactory = JobFactory.GetFactory();
 			object[] masterValues = NewRow(jobFactory, BidMaster.StaticUID);

@@ -1,3 +1,5 @@
+using DevExpress.XtraBars.Ribbon;
+
 namespace TalvoNix.UserInterface
 {
 	/// <summary>
@@ -6,5 +8,10 @@ namespace TalvoNix.UserInterface
 	/// </summary>
 	public partial class frmMainForm : HDBaseForm
 	{
+		public frmMainForm()
+		{
+			// The File (backstage) view that the ribbon's application button shows.
+			Ribbon.ApplicationButtonDropDownControl = new BackstageViewControl { Ribbon = Ribbon };
+		}
 	}
 }
