@@ -78,7 +78,7 @@ namespace TalvoNix.ServiceProviders.BidBuild
 					fileNew, Button("FileNewJob", others, fileNew), Button("FileNewBidWizard", others, fileNew), Button("OpenJob", others),
 					Button("SaveJob", others), Button("CloseJob", others), Button("CloseAllJobs", others), Button("OpenLibrary", others),
 					Button("FileTemplateJobsRegister", templates), Button("CreateJobSnapshot", snapshots),
-					Button("FileSnapshotManager", snapshots), Button("Settings", others), Button("Exit", others), Button("Options", tools),
+					Button("FileSnapshotManager", snapshots), Button("Settings", others), Button("Exit", others),
 				};
 				foreach (string form in new[] { "FormCompetitors", "FormTimesheets", "FormContacts", "FormResourceEmployments",
 					"FormResourceUtilization", "FormAccessControl", "FormUserRoles", "FormAttachments", "FormBudgetAndContractChanges",
@@ -86,6 +86,7 @@ namespace TalvoNix.ServiceProviders.BidBuild
 				{
 					layout.Add(Button(form, forms));
 				}
+				layout.Add(Button("Options", tools));
 				RibbonUtil.SetRibbonLayout(mainDialog, layout);
 			}
 			IsRibbonLoaded = true;
