@@ -355,6 +355,8 @@ namespace TalvoNix.JobServices
 			{
 				form = (Form)Activator.CreateInstance(formType);
 				entry = Remember(form, job, null);
+				// A new window builds its menus, as a register's and a record's are built.
+				(form as HDBaseForm)?.ActionManager?.CreateInterface();
 			}
 
 			if (modal)

@@ -162,7 +162,6 @@ namespace TalvoNix.MainInterface
                 "ViewUnitCosts=mnuToggleUnitTotal_Click", "ViewTotalCosts=mnuToggleUnitTotal_Click",
                 "ToggleExpenses=mnuToggleExpensesView_Click", "ToggleTotals=mnuToggleTotalsView_Click",
                 "UseColumnView=mnuToggleTrackingCodeView_Click", "UseTabView=mnuToggleTrackingCodeView_Click", "RestoreDefaultLayout");
-
         }
 
         private void Register(Type typeOfConsumer, params string[] actions)

@@ -53,7 +53,7 @@ namespace TalvoNix.MainInterface.Tests
 			CompetitorFactory.Initialize();
 			JobFactory jobs = JobFactory.GetFactory();
 			typeof(BusinessObjectFactory).GetMethod("LoadBusinessObjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobs,
-				new object[] { bidMaster, Rows(jobs, "Code", "Main-303", "UniqueIdentifier", Guid.NewGuid(), "AppVersion", AppConfiguration.CurrentVersion, "IsTempJob", false, "IsTemplate", false) });
+				new object[] { bidMaster, Rows(jobs, "Code", "Main-303", "AppVersion", AppConfiguration.CurrentVersion, "IsTempJob", false, "IsTemplate", false) });
 			Job job = jobs.GetJob("Main-303");
 			Guid contact = Guid.NewGuid();
 			StoredJobState stored = new StoredJobState(job.Code, false, false);
@@ -68,11 +68,7 @@ namespace TalvoNix.MainInterface.Tests
 		/// <summary>One stored row with a new UID: a column not given holds its default.</summary>
 		private static ArrayList Rows(BusinessObjectFactory factory, params object[] namesAndValues)
 		{
-			object[] values = new object[factory.mColumnValueIndices.Count];
-			foreach (ColumnInfo info in factory.ColumnInfos)
-				if (info.mColumnIndex >= 0 && info.mColumnIndex < values.Length)
-					values[info.mColumnIndex] = info.DefaultValue;
-			values[factory.GetColumnInfo("UID").mColumnIndex] = Guid.NewGuid();
+			object[] values = WindowTestEnvironment.NewRow(factory, Guid.NewGuid());
 			for (int i = 0; i < namesAndValues.Length; i += 2)
 				values[factory.GetColumnInfo((string)namesAndValues[i]).mColumnIndex] = namesAndValues[i + 1];
 			return new ArrayList { new BusinessObjectDataState(values, BusinessObjectState.Unchanged, null) };

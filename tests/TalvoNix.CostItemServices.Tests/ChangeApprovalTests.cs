@@ -10,6 +10,7 @@ using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 using Xunit;
+using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
 
 namespace TalvoNix.CostItemServices.Tests
 {
@@ -37,13 +38,13 @@ namespace TalvoNix.CostItemServices.Tests
 			ChangeFactory factory = ChangeFactory.GetFactory();
 			// A pending budget move with no details (its net is zero, so it can be approved), shown in dollars.
 			AppConfiguration.Instance.SetDisplayCurrencyName("Approve-1", "Dollar");
-			stored.Rows["Currencies"] = new[] { CostItemTestJob.Row(CurrencyFactory.GetFactory(), Guid.NewGuid(), "Name", "Dollar", "Code", "USD") };
-			stored.Rows["Changes"] = new[] { CostItemTestJob.Row(factory, Guid.NewGuid(), "ChangeID", 1, "Description", "Moved") };
+			stored.Rows["Currencies"] = new[] { Row(CurrencyFactory.GetFactory(), Guid.NewGuid(), "Name", "Dollar", "Code", "USD") };
+			stored.Rows["Changes"] = new[] { Row(factory, Guid.NewGuid(), "ChangeID", 1, "Description", "Moved") };
 			// The changes' register in the Factories table, with a field for each of its user tag columns (the record binds them).
 			Guid register = Guid.NewGuid();
-			stored.Rows["Factories"] = new[] { CostItemTestJob.Row(FactoryFactory.GetFactory(), register, "TableName", factory.FactoryForUserTags.TableName, "HasTags", true) };
+			stored.Rows["Factories"] = new[] { Row(FactoryFactory.GetFactory(), register, "TableName", factory.FactoryForUserTags.TableName, "HasTags", true) };
 			stored.Rows["Fields"] = factory.ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
-				.Select(x => CostItemTestJob.Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", register, "FieldName", x.mColumnName)).ToArray();
+				.Select(x => Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", register, "FieldName", x.mColumnName)).ToArray();
 			// Every job holds its root cost item, which a ready job prices.
 			stored.Rows["CostItems"] = new[] { stored.CostItem(Guid.NewGuid(), "WbsCode", "0", "Code", "0", "Description", "Job", "PredefinedID", 1) };
 			Job job = stored.Load("Approve-1", true);

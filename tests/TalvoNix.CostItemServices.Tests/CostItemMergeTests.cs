@@ -2,6 +2,7 @@ using System;
 using TalvoNix.JobServices;
 using TalvoNix.ResourceServices;
 using Xunit;
+using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
 
 namespace TalvoNix.CostItemServices.Tests
 {
@@ -16,13 +17,13 @@ namespace TalvoNix.CostItemServices.Tests
 		{
 			CostItemTestJob stored = new CostItemTestJob();
 			Guid assembly = Guid.NewGuid(), superior = Guid.NewGuid(), subordinate = Guid.NewGuid();
-			stored.Rows["ResourceAssemblies"] = new[] { CostItemTestJob.Row(ResourceAssemblyFactory.GetFactory(), assembly, "Code", "MAINT") };
+			stored.Rows["ResourceAssemblies"] = new[] { Row(ResourceAssemblyFactory.GetFactory(), assembly, "Code", "MAINT") };
 			stored.Rows["CostItems"] = new[]
 			{
 				stored.CostItem(superior, "Code", "100", "Description", "Haul road"),
 				stored.CostItem(subordinate, "Code", "110", "Description", "Grader upkeep", "ParentUID", superior),
 			};
-			stored.Rows["ResourceEmployments"] = new[] { CostItemTestJob.Row(EmploymentFactory.GetFactory(), Guid.NewGuid(), "CostItemUID", subordinate,
+			stored.Rows["ResourceEmployments"] = new[] { Row(EmploymentFactory.GetFactory(), Guid.NewGuid(), "CostItemUID", subordinate,
 				"ResourceAssemblyUID", assembly, "EmploymentType", (int)Employment.EmploymentTypes.MaintenanceLaborAssemblyEmployment) };
 			Job job = stored.Load("Merge-1");
 

@@ -68,13 +68,6 @@ namespace TalvoNix.CostItemServices.Tests
 			return values;
 		}
 
-		public static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
-		{
-			object[] values = NewRow(factory, uid);
-			for (int i = 0; i < nameAndValue.Length; i += 2)
-				Set(factory, values, (string)nameAndValue[i], nameAndValue[i + 1]);
-			return values;
-		}
 
 		/// <summary>
 		/// The job loaded on the business object thread, as the program loads it; made ready (its

@@ -20,13 +20,6 @@ namespace TalvoNix.CostItemServices.Tests
 	/// </summary>
 	public class ExplodeAssemblyTests
 	{
-		private static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
-		{
-			object[] values = NewRow(factory, uid);
-			for (int i = 0; i < nameAndValue.Length; i += 2)
-				Set(factory, values, (string)nameAndValue[i], nameAndValue[i + 1]);
-			return values;
-		}
 
 		private static object[] Resource(Guid uid, Guid unitOfMeasure, Guid costDriver)
 		{

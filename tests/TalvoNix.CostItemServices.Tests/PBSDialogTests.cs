@@ -9,6 +9,7 @@ using TalvoNix.UnitConversionServices;
 using TalvoNix.UserInterface;
 using TalvoNix.UtilityServices.Configuration;
 using Xunit;
+using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
 
 namespace TalvoNix.CostItemServices.Tests
 {
@@ -22,7 +23,7 @@ namespace TalvoNix.CostItemServices.Tests
 		{
 			CostItemTestJob stored = new CostItemTestJob();
 			AppConfiguration.Instance.SetDisplayCurrencyName("PBS-1", "Euro");
-			stored.Rows["Currencies"] = new[] { CostItemTestJob.Row(CurrencyFactory.GetFactory(), Guid.NewGuid(), "Name", "Euro", "Code", "EUR") };
+			stored.Rows["Currencies"] = new[] { Row(CurrencyFactory.GetFactory(), Guid.NewGuid(), "Name", "Euro", "Code", "EUR") };
 			// The job's root cost item, which holds its totals, and the price breakdown's items.
 			stored.Rows["CostItems"] = new[] { stored.CostItem(Guid.NewGuid(), "WbsCode", "0", "Code", "0", "Description", "Job", "PredefinedID", 1) };
 			stored.Rows["PBSItems"] = new[]
@@ -31,7 +32,7 @@ namespace TalvoNix.CostItemServices.Tests
 				PBSItemFactory.PredefinedID.DirectCostMarkup, PBSItemFactory.PredefinedID.IndirectCostMarkup, PBSItemFactory.PredefinedID.Cost,
 				PBSItemFactory.PredefinedID.DirectCost, PBSItemFactory.PredefinedID.IndirectCost, PBSItemFactory.PredefinedID.JobOverhead,
 				PBSItemFactory.PredefinedID.BusinessOverhead,
-			}.Select(id => CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "Description", id.ToString(), "PredefinedID", (int)id)).ToArray();
+			}.Select(id => Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "Description", id.ToString(), "PredefinedID", (int)id)).ToArray();
 			Job job = stored.Load("PBS-1", true);
 
 			// The dialog manager gives each window its command manager.

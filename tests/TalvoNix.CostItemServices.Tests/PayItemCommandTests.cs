@@ -42,19 +42,19 @@ namespace TalvoNix.CostItemServices.Tests
 			// The job's base alternate is active (its scenario holds the prices); it has the Plug cost source and the
 			// Unit Price payment method.
 			Set(AlternateFactory.GetFactory(), ((object[][])stored.Rows["Alternates"])[0], Alternate.IS_ACTIVE_COLUMN, true);
-			Add(stored, "CostSources", CostItemTestJob.Row(CostSourceFactory.GetFactory(), plug, "Description", CostSource.Plug));
-			Add(stored, PaymentMethodFactory.GetFactory().TableName, CostItemTestJob.Row(PaymentMethodFactory.GetFactory(), unitPrice, "TypeName", PaymentMethod.UnitCostTypeName));
+			Add(stored, "CostSources", Row(CostSourceFactory.GetFactory(), plug, "Description", CostSource.Plug));
+			Add(stored, PaymentMethodFactory.GetFactory().TableName, Row(PaymentMethodFactory.GetFactory(), unitPrice, "TypeName", PaymentMethod.UnitCostTypeName));
 			// The price breakdown's markup (beside the job's target price), which the window's proposal recap shows.
-			Add(stored, PBSItemFactory.GetFactory().TableName, CostItemTestJob.Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.Markup));
+			Add(stored, PBSItemFactory.GetFactory().TableName, Row(PBSItemFactory.GetFactory(), Guid.NewGuid(), "PredefinedID", (int)PBSItemFactory.PredefinedID.Markup));
 			// Pay items 1 and 2 (10 and 4 units), each with a plugged materials cost item: 10 units at 5 and 2 units
 			// at 30, direct costs 50 and 60.
-			Add(stored, PayItemFactory.GetFactory().TableName, payItems.Select((x, i) => CostItemTestJob.Row(PayItemFactory.GetFactory(), x, "PositionCode", (i + 1).ToString(),
+			Add(stored, PayItemFactory.GetFactory().TableName, payItems.Select((x, i) => Row(PayItemFactory.GetFactory(), x, "PositionCode", (i + 1).ToString(),
 				"HiddenSort", HiddenSortHelper.GetSortableCode((i + 1).ToString()), "OriginalPayQuantity", i == 0 ? 10.0 : 4.0, "PaymentMethodUID", unitPrice)).ToArray());
 			Add(stored, "CostItems", costItems.Select((x, i) => stored.CostItem(x, "WbsCode", (i + 1).ToString(), "HiddenSort", HiddenSortHelper.GetSortableCode((i + 1).ToString()),
 				"ParentUID", root, "IsLeaf", true, "CostSourceUID", plug, "CostSegmentUID", stored.DirectCostSegment, "PayItemUID", payItems[i],
 				"TakeOffQuantity", i == 0 ? 10.0 : 2.0, "PayQuantity", i == 0 ? 10.0 : 2.0))
 				.Prepend(stored.CostItem(root, "WbsCode", "0", "Description", "Job", "PredefinedID", 1)).ToArray());
-			Add(stored, CostItemPlugFactory.GetFactory().TableName, costItems.Select((x, i) => CostItemTestJob.Row(CostItemPlugFactory.GetFactory(), Guid.NewGuid(), "CostItemUID", x,
+			Add(stored, CostItemPlugFactory.GetFactory().TableName, costItems.Select((x, i) => Row(CostItemPlugFactory.GetFactory(), Guid.NewGuid(), "CostItemUID", x,
 				"_PlugValue@0", i == 0 ? 5.0 : 30.0, "_PlugValue@" + Index("Materials"), i == 0 ? 5.0 : 30.0)).ToArray());
 			Job job = stored.Load("PayItemAutoPrice-1", true);
 			// BidMaster's PBS descriptions (the titles of the window's item recap), as CustomTitlesManager reads them once the job is ready.

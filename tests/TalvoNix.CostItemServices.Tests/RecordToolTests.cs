@@ -10,6 +10,7 @@ using TalvoNix.ResourceServices;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
 using Xunit;
+using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
 
 namespace TalvoNix.CostItemServices.Tests
 {
@@ -34,22 +35,22 @@ namespace TalvoNix.CostItemServices.Tests
 					"CostItemType", (int)CostItem.CostItemTypes.Dependent, "UseFilter", false, "IsLeaf", true),
 			};
 			// The dependent item's filter on the cost items.
-			stored.Rows[DependentCostItemFilterFactory.GetFactory().TableName] = new[] { CostItemTestJob.Row(DependentCostItemFilterFactory.GetFactory(), Guid.NewGuid(),
+			stored.Rows[DependentCostItemFilterFactory.GetFactory().TableName] = new[] { Row(DependentCostItemFilterFactory.GetFactory(), Guid.NewGuid(),
 				"DependentCostItemUID", dependentUid, "TableName", CostItemFactory.GetFactory().TableName) };
 			// Each cost item's notes, made with it.
 			stored.AddNotes(root, dependentUid);
 			// The predefined cost curves, which the record's look-ups offer.
 			stored.Rows["CostCurves"] = ((object[][])stored.Rows["CostCurves"]).Concat(new[] { CostCurveFactory.CostItemPeriodsDescription,
 				CostCurveFactory.EmployedCostItemDescription, CostCurveFactory.ResourcePeriodsDescription }
-				.Select(x => CostItemTestJob.Row(CostCurveFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
+				.Select(x => Row(CostCurveFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
 			// The Plug and Quote cost sources, by which a dependent item splits its cost.
 			stored.Rows["CostSources"] = ((object[][])stored.Rows["CostSources"]).Concat(new[] { CostSource.Plug, CostSource.Quote }
-				.Select(x => CostItemTestJob.Row(CostSourceFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
+				.Select(x => Row(CostSourceFactory.GetFactory(), Guid.NewGuid(), "Description", x))).ToArray();
 			// The cost items' register in the Factories table, with a field for each of its user tag columns.
 			Guid factoryUid = Guid.NewGuid();
-			stored.Rows["Factories"] = new[] { CostItemTestJob.Row(FactoryFactory.GetFactory(), factoryUid, "TableName", CostItemFactory.GetFactory().FactoryForUserTags.TableName, "HasTags", true) };
+			stored.Rows["Factories"] = new[] { Row(FactoryFactory.GetFactory(), factoryUid, "TableName", CostItemFactory.GetFactory().FactoryForUserTags.TableName, "HasTags", true) };
 			stored.Rows["Fields"] = CostItemFactory.GetFactory().ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
-				.Select(x => CostItemTestJob.Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", factoryUid, "FieldName", x.mColumnName)).ToArray();
+				.Select(x => Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", factoryUid, "FieldName", x.mColumnName)).ToArray();
 			Job job = stored.Load("RecordTools-1", true);
 			DependentCostItem dependent = CostItemFactory.GetFactory().GetBusinessObjects(job).OfType<DependentCostItem>().Single();
 			Assert.False(dependent.UseFilter);

@@ -110,7 +110,7 @@ namespace TalvoNix.JobServices.Windows.Tests
 		/// A stored row as StoredJobStateManager reads it: a column not given holds its default
 		/// (the load path puts ColumnInfo.DefaultValue in place of DBNull).
 		/// </summary>
-		private static object[] NewRow(BusinessObjectFactory factory, Guid uid)
+		internal static object[] NewRow(BusinessObjectFactory factory, Guid uid)
 		{
 			object[] values = new object[factory.mColumnValueIndices.Count];
 			foreach (ColumnInfo info in factory.ColumnInfos)

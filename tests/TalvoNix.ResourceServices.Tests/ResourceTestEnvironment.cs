@@ -158,6 +158,15 @@ namespace TalvoNix.ResourceServices.Tests
 			values[factory.GetColumnInfo(columnName).mColumnIndex] = value;
 		}
 
+		/// <summary>A stored row with the given column values.</summary>
+		public static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
+		{
+			object[] values = NewRow(factory, uid);
+			for (int i = 0; i < nameAndValue.Length; i += 2)
+				Set(factory, values, (string)nameAndValue[i], nameAndValue[i + 1]);
+			return values;
+		}
+
 		/// <summary>A stored Resources row.</summary>
 		public static object[] ResourceRow(Guid uid, string code, int resourceType, int numberOfScales)
 		{

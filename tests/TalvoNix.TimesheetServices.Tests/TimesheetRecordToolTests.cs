@@ -55,13 +55,6 @@ namespace TalvoNix.TimesheetServices.Tests
 			}
 		}
 
-		private static object[] Row(BusinessObjectFactory factory, Guid uid, params object[] nameAndValue)
-		{
-			object[] values = NewRow(factory, uid);
-			for (int i = 0; i < nameAndValue.Length; i += 2)
-				Set(factory, values, (string)nameAndValue[i], nameAndValue[i + 1]);
-			return values;
-		}
 
 		public static Job LoadWork(Hashtable rows)
 		{

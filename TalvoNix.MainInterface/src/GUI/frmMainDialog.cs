@@ -229,7 +229,7 @@ namespace TalvoNix.MainInterface.GUI
 
         private void HandleOpenLibrary(object sender, ActionEventArgs e)
         {
-            JobFactoryActionConsumer.LoadJobWithDefaultForm(JobFactory.GetFactory().GetJob("HDLibrary"), this);
+            JobFactoryActionConsumer.LoadJobWithDefaultForm(JobFactory.GetFactory().GetJob(Job.LibraryJobCode), this);
         }
 
         private void HandleFileNewJob(object sender, ActionEventArgs e)
@@ -251,20 +251,14 @@ namespace TalvoNix.MainInterface.GUI
         {
             TemplateJobRegisterDialog register = new TemplateJobRegisterDialog();
             register.Init(BidMaster.Instance, JobFactory.GetFactory());
-            this.ShowChild(register);
+            register.ActionManager.CreateInterface();
+            register.MdiParent = this;
+            register.Show();
         }
 
         private void HandleFileSnapshotManager(object sender, ActionEventArgs e)
         {
-            this.ShowChild(new JobSnapshotManagerDialog());
-        }
-
-        /// <summary>Shows a window of the BidMaster with its commands, inside this window.</summary>
-        private void ShowChild(HDBaseForm form)
-        {
-            form.ActionManager.CreateInterface();
-            form.MdiParent = this;
-            form.Show();
+            DialogManager.Instance.ShowFormAndCache(BidMaster.Instance, typeof(JobSnapshotManagerDialog), false);
         }
 
         private void HandleSettings(object sender, ActionEventArgs e)
