@@ -86,7 +86,8 @@ namespace TalvoNix.MainInterface
                 "ToggleBillableColumn=HandleToggleColumnView", "Print");
 
             // The main window (frmMainDialog)
-            Register(typeof(frmMainDialog), InterfaceFlags.Menu, "FileNew|FileNewJob", "FileNew|FileNewBidWizard", "OpenJob", "SaveJob", "CloseJob",
+            Register(typeof(frmMainDialog), InterfaceFlags.Menu, "FileNew|FileNewJob", "FileNew|FileNewJobFromTemplate", "FileNew|FileNewCopyAll",
+                "FileNew|FileNewBidWizard", "OpenJob", "SaveJob", "CloseJob",
                 "CloseAllJobs", "OpenLibrary", "FileTemplateJobsRegister", "CreateJobSnapshot", "FileSnapshotManager", "Settings",
                 "ToolsMenu|Options=HandleSettings", "Exit", "Forms|FormCompetitors=HandleForm", "Forms|FormTimesheets=HandleForm",
                 "Forms|FormContacts=HandleForm", "Forms|FormResourceEmployments=HandleForm", "Forms|FormResourceUtilization=HandleForm",

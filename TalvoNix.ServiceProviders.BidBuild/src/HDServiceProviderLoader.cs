@@ -75,7 +75,8 @@ namespace TalvoNix.ServiceProviders.BidBuild
 				RibbonActionInfo fileNew = Button("FileNew", others);
 				List<RibbonLayoutInfo> layout = new List<RibbonLayoutInfo>
 				{
-					fileNew, Button("FileNewJob", others, fileNew), Button("FileNewBidWizard", others, fileNew), Button("OpenJob", others),
+					fileNew, Button("FileNewJob", others, fileNew), Button("FileNewJobFromTemplate", others, fileNew),
+					Button("FileNewCopyAll", others, fileNew), Button("FileNewBidWizard", others, fileNew), Button("OpenJob", others),
 					Button("SaveJob", others), Button("CloseJob", others), Button("CloseAllJobs", others), Button("OpenLibrary", others),
 					Button("FileTemplateJobsRegister", templates), Button("CreateJobSnapshot", snapshots),
 					Button("FileSnapshotManager", snapshots), Button("Settings", others), Button("Exit", others),

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -42,9 +43,9 @@ namespace TalvoNix.MainInterface.Tests
 		}
 
 		/// <summary>
-		/// A job of its own, Main-303, added to the BidMaster's jobs, with one competitor; the stored
-		/// states handed in as the server does (the start-up's contact and competitor factories made
-		/// first).
+		/// A job of its own, Main-303, added to the BidMaster's jobs, with one competitor, and a
+		/// template job, Tmpl-404; the stored states handed in as the server does (the start-up's
+		/// contact and competitor factories made first).
 		/// </summary>
 		private static Job LoadJob()
 		{
@@ -52,8 +53,11 @@ namespace TalvoNix.MainInterface.Tests
 			ContactFactory.Initialize();
 			CompetitorFactory.Initialize();
 			JobFactory jobs = JobFactory.GetFactory();
+			ArrayList rows = Rows(jobs, "Code", "Main-303", "AppVersion", AppConfiguration.CurrentVersion, "IsTempJob", false, "IsTemplate", false);
+			rows.AddRange(Rows(jobs, "Code", "Tmpl-404", "Description", "Paving template", "AppVersion", AppConfiguration.CurrentVersion,
+				"IsTempJob", false, "IsTemplate", true));
 			typeof(BusinessObjectFactory).GetMethod("LoadBusinessObjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobs,
-				new object[] { bidMaster, Rows(jobs, "Code", "Main-303", "AppVersion", AppConfiguration.CurrentVersion, "IsTempJob", false, "IsTemplate", false) });
+				new object[] { bidMaster, rows });
 			Job job = jobs.GetJob("Main-303");
 			Guid contact = Guid.NewGuid();
 			StoredJobState stored = new StoredJobState(job.Code, false, false);
@@ -119,6 +123,113 @@ namespace TalvoNix.MainInterface.Tests
 				DialogManager.Instance.CloseAllForms(job);
 				mainDialog.MakeJobVisible(null);
 				File.Delete(UserPreferences.FilePath);
+			}
+		}
+
+		/// <summary>
+		/// Presses the button of the main window's File view, File New page, and acts on the modal
+		/// windows its command opens until it returns: a message box is closed (its caption kept in
+		/// the list returned), the others are handed to act (after the tick, as Mono's timer does
+		/// not tick again inside its own Tick).
+		/// </summary>
+		private static List<string> PressFileNew(frmMainDialog mainDialog, string identifier, Action<Form> act)
+		{
+			List<string> messages = new List<string>();
+			// A timer, not Application.Idle: the modal loops run inside DoEvents, which raises no Idle.
+			using (Timer timer = new Timer { Interval = 50 })
+			{
+				timer.Tick += (sender, e) =>
+				{
+					Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
+					if (modal != null && modal.GetType().Name == "MessageBoxForm")
+					{
+						messages.Add(modal.Text);
+						modal.Close();
+					}
+					else if (modal != null)
+						modal.BeginInvoke((MethodInvoker)(() => act(modal)));
+				};
+				timer.Start();
+				BackstageViewControl fileView = (BackstageViewControl)mainDialog.Ribbon.ApplicationButtonDropDownControl;
+				BackstageViewContentPanel fileNew = (BackstageViewContentPanel)fileView.Items.OfType<BackstageViewTabItem>()
+					.Single(i => i.Name == "FileNew").ContentControl.Controls[0];
+				((Button)fileNew.GetButtons().Single(x => x.Name == identifier)).PerformClick();
+				Application.DoEvents(); // the File view runs its command once it has closed
+			}
+			return messages;
+		}
+
+		private static void Press(Form form, string button)
+		{
+			form.Controls.Find(button, true).OfType<Button>().Single().PerformClick();
+		}
+
+		/// <summary>
+		/// New Job From Template lists the template jobs only; for the one chosen it shows
+		/// JobRestoreFromTemplateDialog with the template's description, and OK with no code is
+		/// refused with the code's validation message (Attention), no job made. On .NET the dialog
+		/// stays open (Cancel then); Mono closes it as OK sets its DialogResult, before the dialog's
+		/// OK handler runs, so the factory's own code check refuses it (JobFactory.CreateJob).
+		/// </summary>
+		[Fact]
+		public void NewJobFromTemplateAsksForTheNewJobOfTheChosenTemplate()
+		{
+			frmMainDialog mainDialog = mMainDialog.Value;
+			Job template = JobFactory.GetFactory().GetJob("Tmpl-404");
+			string[] listed = null;
+			string description = null;
+			List<string> messages = PressFileNew(mainDialog, "FileNewJobFromTemplate", modal =>
+			{
+				if (modal is JobRegisterDialog register)
+				{
+					listed = Enumerable.Range(0, register.GridView.RowCount).Select(i => (string)register.GridView.GetRowCellValue(i, "Code")).ToArray();
+					register.GridView.FocusedRowHandle = Array.IndexOf(listed, template.Code);
+					Press(register, "btnOk");
+				}
+				else if (modal is JobRestoreFromTemplateDialog && description == null)
+				{
+					description = modal.Controls.Find("txtDescription", true).Single().Text;
+					Press(modal, "btnOk");
+				}
+				else
+					Press(modal, "btnCancel");
+			});
+
+			Assert.Equal(new[] { template.Code }, listed);
+			Assert.Equal(template.Description, description);
+			Assert.Contains(UIContent.Attention, messages);
+			Assert.Null(mainDialog.CheckCurrentOpenJob());
+		}
+
+		/// <summary>
+		/// With a job shown, File New Copy All shows JobRestoreAsDialog for a copy of that job (its
+		/// code in the caption); OK with a new code reaches JobFactory.CreateJobAsCopy, whose copy of
+		/// the job's database (the database server, through SMO) fails here with the factory's
+		/// error, and the main window still shows the job.
+		/// </summary>
+		[Fact]
+		public void CopyAllAsksForTheCopyOfTheJobShown()
+		{
+			Job job = mJob.Value;
+			frmMainDialog mainDialog = mMainDialog.Value;
+			string caption = null;
+			try
+			{
+				mainDialog.MakeJobVisible(job);
+				List<string> messages = PressFileNew(mainDialog, "FileNewCopyAll", modal =>
+				{
+					caption = modal is JobRestoreAsDialog ? modal.Text : modal.GetType().Name;
+					modal.Controls.Find("txtCode", true).Single().Text = "Copy-505";
+					Press(modal, "btnOk");
+				});
+
+				Assert.Contains(job.ReadableCode, caption);
+				Assert.Equal(new[] { UIContent.Error }, messages);
+				Assert.Same(job, mainDialog.CheckCurrentOpenJob());
+			}
+			finally
+			{
+				mainDialog.MakeJobVisible(null);
 			}
 		}
 

@@ -135,7 +135,8 @@ namespace TalvoNix.UserInterface
 
 		/// <summary>
 		/// A filter the user does not see: given to the view's business object data source as
-		/// its raw filter, so the rows outside it are not listed.
+		/// its row filter, so the rows outside it are not listed; the raw filter stays the
+		/// window's own (a register's SetRawFilter).
 		/// </summary>
 		public TalvoNix.DataAccess.Filter HiddenFilter
 		{
@@ -144,8 +145,11 @@ namespace TalvoNix.UserInterface
 			{
 				mHiddenFilter = value;
 				TalvoNix.DataAccess.IBusinessObjectDataSource dataSource = DataSource as TalvoNix.DataAccess.IBusinessObjectDataSource;
-				if (dataSource != null && dataSource.SetRawFilter(value))
+				if (dataSource != null && !TalvoNix.DataAccess.Filter.SameFilter(value, dataSource.RowFilter))
+				{
+					dataSource.RowFilter = value;
 					RefreshData();
+				}
 			}
 		}
 

@@ -2,9 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using TalvoNix.CommonStrings;
 using TalvoNix.CostItemServices;
 using TalvoNix.CostItemServices.Parametric;
+using TalvoNix.DataAccess;
 using TalvoNix.JobServices;
 using TalvoNix.JobServices.GUI;
 using TalvoNix.PayItemServices;
@@ -235,6 +237,132 @@ namespace TalvoNix.MainInterface.GUI
         private void HandleFileNewJob(object sender, ActionEventArgs e)
         {
             JobFactoryActionConsumer.JobCreationHelper.CreateNewJob();
+        }
+
+        /// <summary>
+        /// A new job from a template job that the user picks from the job register (its template
+        /// jobs): the dialog asks for the new job's code and description, and the job is created
+        /// from the template with that description.
+        /// </summary>
+        private void HandleFileNewJobFromTemplate(object sender, ActionEventArgs e)
+        {
+            Filter templates = new Filter();
+            templates.AddCondition("IsTemplate", Condition.OperatorType.EQUAL, true);
+            Job template = null;
+            bool showTemplateJobs = JobRegisterDialog.ShowTemplateJobs;
+            try
+            {
+                JobRegisterDialog.ShowTemplateJobs = true;
+                SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
+                    JobFactory.GetFactory(), false, this, templates);
+                if (!register.Cancelled)
+                {
+                    template = (Job)register.SelectedRow;
+                }
+            }
+            finally
+            {
+                JobRegisterDialog.ShowTemplateJobs = showTemplateJobs;
+            }
+            if (template == null)
+            {
+                return;
+            }
+
+            using (JobRestoreFromTemplateDialog dialog = new JobRestoreFromTemplateDialog(
+                CaptionController.AddJobInfoToCaption(e.Action.CleanCaption, template.ReadableCode, template.Description), template.Description))
+            {
+                this.CreateJobFrom(template, dialog, () =>
+                {
+                    Job job = JobFactory.GetFactory().CreateJob(dialog.JobCode, template, !dialog.CopyCostDetails, false, true,
+                        dialog.AutoUpdateJobInConnectedAnalytics);
+                    if (job != null)
+                    {
+                        bool autoApply;
+                        JobFactory.GetFactory().ProcessDataColumnEvent(job, "Description", dialog.JobDescription, InputSource.Normal, out autoApply);
+                        job.Save(true);
+                    }
+                    return job;
+                });
+            }
+        }
+
+        /// <summary>
+        /// A copy of the job the window shows, else of one that the user picks from the job
+        /// register: the dialog asks for the new job's code and what to copy.
+        /// </summary>
+        private void HandleFileNewCopyAll(object sender, ActionEventArgs e)
+        {
+            Job source = this.CheckCurrentOpenJob();
+            if (source == null)
+            {
+                try
+                {
+                    JobRegisterDialog.SummaryOfPurpose = UIContent.BackupRestoreManagerPromptCopyJob;
+                    SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
+                        JobFactory.GetFactory(), false, this);
+                    if (!register.Cancelled)
+                    {
+                        source = (Job)register.SelectedRow;
+                    }
+                }
+                finally
+                {
+                    JobRegisterDialog.SummaryOfPurpose = string.Empty;
+                }
+            }
+            if (source == null)
+            {
+                return;
+            }
+
+            using (JobRestoreAsDialog dialog = new JobRestoreAsDialog(
+                CaptionController.AddJobInfoToCaption(e.Action.CleanCaption, source.ReadableCode, source.Description)))
+            {
+                this.CreateJobFrom(source, dialog, () => JobFactory.GetFactory().CreateJobAsCopy(dialog.JobCode, source,
+                    dialog.CopyCostDetails, dialog.CopyPriceChanges, dialog.CopyQuoteRelated, false, dialog.AutoIncludeJobToConnectedAnalytics));
+            }
+        }
+
+        /// <summary>
+        /// Makes a job from the source job in the order of TemplateJobRegisterDialog's
+        /// CreateNewTemplateFromExistingJob: a dirty loaded source is offered a save, the dialog
+        /// asks for the new job, and on OK the job is created; a new job that the user may not
+        /// access is closed, else it opens with its default window.
+        /// </summary>
+        private void CreateJobFrom(Job source, Form dialog, Func<Job> create)
+        {
+            try
+            {
+                if (source.IsLoaded && source.IsJobDirty)
+                {
+                    string message = string.Format(UIContent.BackupRestoreManagerPromptSaveSourceBeforeCopy, source.Code);
+                    if (DialogResult.Yes == Utility.MessageBoxShow(this, message, string.Format(UIContent.BackupRestoreManagerPromptSaveTitle, source.Code),
+                        MessageBoxButtons.YesNo, MessageBoxIcon.Question))
+                    {
+                        source.Save();
+                    }
+                }
+
+                if (DialogResult.OK == dialog.ShowDialog(this))
+                {
+                    Job job = create();
+                    if (job != null && !job.IsUserAuthorized)
+                    {
+                        ErrorHandler.Instance.ShowError(UIContent.AccessDeniedTitle, UIContent.AccessDenied, UIContent.AccessDeniedDetails);
+                        job.Close();
+                    }
+                    else
+                    {
+                        JobFactoryActionConsumer.LoadJobWithDefaultForm(job, this);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Log(ex);
+                ErrorHandler.Instance.HandleException(ex);
+            }
         }
 
         private void HandleFileNewBidWizard(object sender, ActionEventArgs e)
