@@ -117,7 +117,7 @@ namespace TalvoNix.MainInterface
             Register(typeof(CostItemAssemblyRecordDialog), "Tools|SwapResource=SwapResource", "Tools|SwapAssembly=SwapAssembly",
                 "Tools|RemoveResource=RemoveResource", "Tools|RemoveAssembly=RemoveAssembly");
 
-            // The cost item register's views and filters (031)
+            // The cost item and resource registers' views and filters (031)
             Register(typeof(CostItemRegisterDialog), "Tools|BidWizard=mnuItemBidWizard_Click", "Tools|EnableCostQuestion",
                 "View|DefaultTreeLayout=menuItemDefaultTreeLayout_Click", "View|ExpandTreeToLeaves=menuItemExpandTreeToLeaves_Click",
                 "View|FilterAssembly=menuItemFilterAssembly_Click", "View|FilterCBSLevel=menuItemFilterCBSLevel_Click",
@@ -131,7 +131,9 @@ namespace TalvoNix.MainInterface
                 "ResourcesWithWastePercentage=menuResourcesWithWastePercentage_Click",
                 "FilterAllocationDistributionsSubordinates=mnuItemFilterAllocationDistributionsSubordinates_Click",
                 "OpenAccountUtilization", "OpenWbsView", "RefreshBenchmarks");
-            Register(typeof(WbsViewRegisterDialog), "ResetLayout=mnuResetLayout_Click");
+            Register(typeof(WbsViewRegisterDialog), "ResetLayout=mnuResetLayout_Click", "FilterWBSLevel");
+            Register(typeof(ResourceEmploymentRegisterDialog), "FilterClear");
+            Register(typeof(ResourceUtilizationRegisterDialog), "Tools|Refresh");
             Register(typeof(CostItemAssemblyTableRegisterDialog), "CopyToLibrary=mnuItemCopyToLibrary_Click",
                 "CopyFromJob=mnuItemCopyFromJob_Click");
 
@@ -146,6 +148,10 @@ namespace TalvoNix.MainInterface
             Register(typeof(BondCostItemDialog), "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(BusinessTaxDialog), "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(CostItemAssemblyEmploymentRecordDialog), "ViewHiddenInputs=HandleViewHiddenInputsAndCalculations");
+            Register(typeof(ResourceEmploymentRecordDialog), "View|ViewDefaultDataBlocks");
+            Register(typeof(CostItemAssemblyEmploymentRecordDialog), "View|ViewDefaultDataBlocks");
+            Register(typeof(CostItemAssemblyRecordDialog), "View|ViewDefaultDataBlocks");
+            Register(typeof(CostItemAssemblyTableRecordDialog), "View|ViewDefaultDataBlocks");
 
             // Changes, jobs and snapshots (028, 031)
             Register(typeof(BudgetAndContractChangesRecordDialog), "Edit|EditApprove=HandleApprove", "Edit|EditRevise=HandleRevise",
