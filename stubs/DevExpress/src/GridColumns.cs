@@ -82,7 +82,7 @@ namespace DevExpress.XtraGrid.Columns
 
         public string Name { get; set; } = "";
         public string FieldName { get => fieldName; set { fieldName = value ?? ""; Changed(true); } }
-        public string Caption { get => caption; set { caption = value ?? ""; Changed(false); } }
+        public string Caption { get => caption; set { if (caption == (value ?? "")) return; caption = value ?? ""; Changed(false); } }
         public string CustomizationCaption { get; set; } = "";
         public string ToolTip { get; set; } = "";
         public object Tag { get; set; }

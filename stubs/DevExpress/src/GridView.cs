@@ -316,7 +316,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (dgv == null) return;
             dgv.RowHeadersVisible = OptionsView.ShowIndicator;
             dgv.ColumnHeadersVisible = OptionsView.ShowColumnHeaders;
-            dgv.AutoSizeColumnsMode = OptionsView.ColumnAutoWidth ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
+            // The DataGridView takes no Fill while a column is frozen (a fixed GridColumn).
+            dgv.AutoSizeColumnsMode = OptionsView.ColumnAutoWidth && !dgv.Columns.Cast<DataGridViewColumn>().Any(x => x.Frozen) ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
             dgv.AllowUserToOrderColumns = OptionsCustomization.AllowColumnMoving;
             dgv.AllowUserToResizeRows = OptionsCustomization.AllowRowSizing;
             dgv.MultiSelect = OptionsSelection.MultiSelect;

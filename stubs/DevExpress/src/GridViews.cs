@@ -268,7 +268,8 @@ namespace DevExpress.XtraGrid.Views.Base
         internal virtual void OnRowsChanged(bool structure) { }
         internal virtual void OnSortChanged() { if (!IsLoading) { StartSorting?.Invoke(this, EventArgs.Empty); RebuildRows(false); EndSorting?.Invoke(this, EventArgs.Empty); } }
         internal void OnColumnFilterChanged(GridColumn c) { RebuildRows(false); ColumnFilterChanged?.Invoke(this, EventArgs.Empty); }
-        internal virtual void OnColumnChanged(GridColumn c, bool structural) { if (structural && !IsLoading && !IsLockUpdate) LayoutChanged(); ColumnChanged?.Invoke(this, new ColumnEventArgs(c)); }
+        /// <summary>Lays the columns out again when needed; ColumnChanged's sender is the column that changed.</summary>
+        internal virtual void OnColumnChanged(GridColumn c, bool structural) { if (structural && !IsLoading && !IsLockUpdate) LayoutChanged(); ColumnChanged?.Invoke((object)c ?? this, new ColumnEventArgs(c)); }
         internal void RaiseColumnAdded(GridColumn c) { }
         internal virtual void BestFitColumn(GridColumn c) { }
         internal virtual int CalcBestWidth(GridColumn c) => c.Width;
