@@ -79,9 +79,16 @@ namespace TalvoNix.MainInterface
             Register(typeof(AddCutLogRegisterDialog), "ActivateChangesLog", "DeactivateChangesLog", "ActivateChangeRecordPrompt");
 
             // TimesheetServices (013)
-            Register(typeof(TimesheetFactoryActionConsumer), "Publish", "RetreiveHistoricTimesheets", "SetStatus", "ApproveAndPublish",
-                "NewFromAssignments", "Print");
-            Register(typeof(TimesheetRegisterDialog), "FilterTimesheets");
+            Register(typeof(TimesheetFactoryActionConsumer), "PublishNow=HandlePublish",
+                "Data|PublishFromCurrentlyLoadedTimesheets|DataPublishAllApproved=HandlePublish",
+                "Data|PublishFromCurrentlyLoadedTimesheets|DataPublishAllFlagged=HandlePublish",
+                "Data|PublishFromCurrentlyLoadedTimesheets|DataPublishAllSelected=HandlePublish",
+                "Data|PublishFromCurrentlyLoadedTimesheets|DataPublishApproved=HandlePublish",
+                "Data|PublishFromCurrentlyLoadedTimesheets|DataPublishSelected=HandlePublish", "RetreiveHistoricTimesheets",
+                "SetStatus|SetStatusSubmit=HandleSetStatus", "SetStatus|SetStatusApprove=HandleSetStatus",
+                "SetStatus|SetStatusReject=HandleSetStatus", "CreateRevision", "ApproveAndPublish", "NewFromAssignments", "Print");
+            Register(typeof(TimesheetRegisterDialog), "FilterTimesheets", "View|EmployeeTime=menuItemEmployeeTime_Click",
+                "View|TimesheetExpenses=menuItemTimesheetExpenses_Click", "View|Refresh");
             Register(typeof(TimesheetRecordDialog), "ToggleOvertimeColumn=HandleToggleColumnView", "ToggleDoubleTimeColumn=HandleToggleColumnView",
                 "ToggleBillableColumn=HandleToggleColumnView", "Print");
 
@@ -161,7 +168,8 @@ namespace TalvoNix.MainInterface
                 "ClearQuantitiesComplete", "ClearEmployeesMachines", "ClearHours", "ClearExpenses",
                 "ViewUnitCosts=mnuToggleUnitTotal_Click", "ViewTotalCosts=mnuToggleUnitTotal_Click",
                 "ToggleExpenses=mnuToggleExpensesView_Click", "ToggleTotals=mnuToggleTotalsView_Click",
-                "UseColumnView=mnuToggleTrackingCodeView_Click", "UseTabView=mnuToggleTrackingCodeView_Click", "RestoreDefaultLayout");
+                "UseColumnView=mnuToggleTrackingCodeView_Click", "UseTabView=mnuToggleTrackingCodeView_Click", "RestoreDefaultLayout",
+                "AddExpense", "AddItems");
         }
 
         private void Register(Type typeOfConsumer, params string[] actions)

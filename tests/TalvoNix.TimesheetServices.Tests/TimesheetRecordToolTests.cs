@@ -62,6 +62,17 @@ namespace TalvoNix.TimesheetServices.Tests
 		}
 
 		/// <summary>
+		/// The timesheets' register in the Factories table, with a field for each of its user tag columns.
+		/// </summary>
+		private static void AddRegisterRows(Hashtable rows)
+		{
+			Guid register = Guid.NewGuid();
+			rows.Add(FactoryFactory.GetFactory().TableName, new[] { Row(FactoryFactory.GetFactory(), register, "TableName", TimesheetFactory.GetFactory().FactoryForUserTags.TableName, "HasTags", true) });
+			rows.Add(FieldFactory.GetFactory().TableName, TimesheetFactory.GetFactory().ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
+				.Select(x => Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", register, "FieldName", x.mColumnName)).ToArray());
+		}
+
+		/// <summary>
 		/// Clear Hours, from the record window's menu, sets the standard, overtime and double time
 		/// hours of every employee time of the timesheet to zero.
 		/// </summary>
@@ -69,13 +80,9 @@ namespace TalvoNix.TimesheetServices.Tests
 		public void ClearHoursFromTheMenuZeroesTheTimesheetsHours()
 		{
 			StartFactories();
-			Guid timesheet = Guid.NewGuid(), detail = Guid.NewGuid(), progress = Guid.NewGuid(), employee = Guid.NewGuid(), time = Guid.NewGuid(), register = Guid.NewGuid();
+			Guid timesheet = Guid.NewGuid(), detail = Guid.NewGuid(), progress = Guid.NewGuid(), employee = Guid.NewGuid(), time = Guid.NewGuid();
 			Hashtable rows = new Hashtable
 			{
-				// The timesheets' register in the Factories table, with a field for each of its user tag columns.
-				{ FactoryFactory.GetFactory().TableName, new[] { Row(FactoryFactory.GetFactory(), register, "TableName", TimesheetFactory.GetFactory().FactoryForUserTags.TableName, "HasTags", true) } },
-				{ FieldFactory.GetFactory().TableName, TimesheetFactory.GetFactory().ColumnInfos.Cast<ColumnInfo>().Where(x => x.Factory is UserTagFactory)
-					.Select(x => Row(FieldFactory.GetFactory(), Guid.NewGuid(), "FactoryUID", register, "FieldName", x.mColumnName)).ToArray() },
 				// A timesheet with one employee, who worked 8 + 2 + 1 hours on one cost item.
 				{ ActualResourceFactory.GetFactory().TableName, new[] { Row(ActualResourceFactory.GetFactory(), employee, "Name", "Ann Lee", "ActualResourceType", (int)ActualResourceTypes.Employee) } },
 				{ TimesheetFactory.GetFactory().TableName, new[] { Row(TimesheetFactory.GetFactory(), timesheet, "TimesheetNumber", 1.0, "PeriodStart", new DateTime(2026, 5, 4), "PeriodEnd", new DateTime(2026, 5, 4)) } },
@@ -85,6 +92,7 @@ namespace TalvoNix.TimesheetServices.Tests
 				{ EmployeeTimeFactory.GetFactory().TableName, new[] { Row(EmployeeTimeFactory.GetFactory(), time, "TimesheetUID", timesheet,
 					"TimesheetDetailUID", detail, "CostItemProgressUID", progress, "Hours", 8.0, "Hours2", 2.0, "Hours3", 1.0) } },
 			};
+			AddRegisterRows(rows);
 			// Loaded on the business object thread, as the program does.
 			Job job = (Job)BusinessObjectRequestManager.RequestLocalWork(null, typeof(TimesheetRecordToolTests), false, nameof(LoadWork), null, rows);
 			Timesheet sheet = TimesheetFactory.GetFactory().GetTimesheet(job, timesheet);
@@ -103,6 +111,40 @@ namespace TalvoNix.TimesheetServices.Tests
 				Assert.True(System.Threading.SpinWait.SpinUntil(() => employeeTime.Hours == 0.0, 5000));
 				Assert.Equal(0.0, employeeTime.Hours2);
 				Assert.Equal(0.0, employeeTime.Hours3);
+			}
+			finally
+			{
+				DialogManager.Instance.CloseDialog(job, dialog);
+			}
+		}
+
+		/// <summary>
+		/// Set Status Submit, from the record window's menu, gives the timesheet the Submitted status.
+		/// </summary>
+		[Fact]
+		public void SetStatusSubmitFromTheMenuSubmitsTheTimesheet()
+		{
+			StartFactories();
+			Guid timesheet = Guid.NewGuid(), submitted = Guid.NewGuid();
+			Hashtable rows = new Hashtable
+			{
+				{ TimesheetStatusFactory.GetFactory().TableName, new[] { Row(TimesheetStatusFactory.GetFactory(), submitted, "Description", TimesheetStatus.Submitted) } },
+				{ TimesheetFactory.GetFactory().TableName, new[] { Row(TimesheetFactory.GetFactory(), timesheet, "TimesheetNumber", 2.0, "PeriodStart", new DateTime(2026, 5, 4), "PeriodEnd", new DateTime(2026, 5, 4)) } },
+			};
+			AddRegisterRows(rows);
+			Job job = (Job)BusinessObjectRequestManager.RequestLocalWork(null, typeof(TimesheetRecordToolTests), false, nameof(LoadWork), null, rows);
+			Timesheet sheet = TimesheetFactory.GetFactory().GetTimesheet(job, timesheet);
+			typeof(Timesheet).GetProperty("AreChildrenLoaded").SetValue(sheet, true);
+
+			Form dialog = DialogManager.Instance.ShowRecordDialog(job, new ArrayList { sheet });
+			try
+			{
+				((HDBaseForm)dialog).ActionManager.DoAction("SetStatusSubmit", InterfaceFlags.Menu);
+
+				// The status is set by a request on the business object thread. The request then saves
+				// the timesheet to the library database, which is not here: that save fails after the
+				// status is set and stops the business object thread for the rest of this process.
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => sheet.TimesheetStatusUID == submitted, 5000));
 			}
 			finally
 			{

@@ -27,7 +27,7 @@ namespace TalvoNix.TimesheetServices.GUI
 	/// makes timesheets shown in a record read-only, and closes all related timesheet windows
 	/// together.
 	/// </summary>
-	public class TimesheetRegisterDialog : TimesheetRegisterForm
+	public class TimesheetRegisterDialog : TimesheetRegisterForm, IRegisterDialog
 	{
 	
 		private Job mJob;
@@ -96,6 +96,14 @@ namespace TalvoNix.TimesheetServices.GUI
 			{
 				gridTimesheets.PrimaryView.Columns["TimesheetNumber"].SortOrder = ColumnSortOrder.Ascending;
 			}
+		}
+
+		/// <summary>
+		/// The register is opened for a job (DialogManager); the factory is always the timesheets'.
+		/// </summary>
+		void IRegisterDialog.Init(Job job, BusinessObjectFactory factory)
+		{
+			Init(job);
 		}
 
 		#region ActivateSelectionMode
