@@ -55,7 +55,7 @@ namespace TalvoNix.MainInterface
 
             // CostItemServices and PayItemServices (031)
             Register(typeof(CostItemFactoryActionConsumer), "Insert", "NavigateToAllocationItem", "AddQuote", "RollUpQuantities", "Split",
-                "SplitByCostType", "MergeCostItems", "EditCostItemAssemblyEmployment", "BreakCostItemAssemblyEmploymentLink",
+                "SplitByCostType", "MergeCostItems", "EditCostItemAssemblyEmployment", "BreakCostItemAssemblyLink=HandleBreakCostItemAssemblyEmploymentLink",
                 "InsertResource", "InsertAssembly", "UpdateAssemblies", "UpdateUniqueAssemblies");
             Register(typeof(CostItemFactoryActionConsumer), new[] { ModuleFlags.Schedule }, "Schedule", "Unschedule");
             Register(typeof(CostItemRegisterDialog), "UpdateAssemblies", "UpdateUniqueAssemblies");
@@ -71,7 +71,7 @@ namespace TalvoNix.MainInterface
             Register(typeof(ResourceUtilizationRegisterDialog), "PrintReport=HandlePrintAction", "PreviewReport=HandlePrintAction");
             Register(typeof(CostItemAllocationController), "ToggleIncluded");
             Register(typeof(AccountCostItemUtilizationFactoryConsumer), "Insert", "InsertSubordinate", "OpenJobTrackingRecord");
-            Register(typeof(AccountUtilizationFactoryConsumer), "OpenJobTrackingRecord");
+            Register(typeof(AccountUtilizationFactoryConsumer), "OpenJobTrackingRecordAccount=HandleOpenJobTrackingRecord");
             Register(typeof(CostItemAssemblyRecordDialog), "UpdateAssemblies", "UpdateUniqueAssemblies");
             Register(typeof(CostItemAssemblyCalculationLinkActionConsumer), "LinkToAssemblyCalculation", "UnlinkFromAssemblyCalculation");
             Register(typeof(PayItemFactoryActionConsumer), "ToggleSuspended", "Insert", "InsertSubordinate");
@@ -137,15 +137,17 @@ namespace TalvoNix.MainInterface
 
             // The record windows' tools (028, 031)
             Register(typeof(CostItemDialog), "Tools|ToolsBreakCostAllocationLink=HandleBreakAllocationLink",
-                "Tools|CostItemRecToolsTrenchCalculator=HandleTrenchCalculator", "View|HDSupportLayout=HandleHDSupportItemSelected");
+                "Tools|CostItemRecToolsTrenchCalculator=HandleTrenchCalculator",
+                "Tools|CostItemRecToolsShiftRateCalculator=HandleShiftRateCalculator", "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(DependentCostItemDialog), "Tools|ToolsBreakCostAllocationLink=HandleBreakAllocationLink", "DefaultDependencies",
                 "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(UtilizationDependentCostItemDialog), "DefaultDependencies", "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(ForecastItemRecordDialog), "Tools|CostItemRecToolsTrenchCalculator=HandleTrenchCalculator",
-                "View|HDSupportLayout=HandleHDSupportItemSelected");
+                "Tools|CostItemRecToolsShiftRateCalculator=HandleShiftRateCalculator", "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(BondCostItemDialog), "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(BusinessTaxDialog), "View|HDSupportLayout=HandleHDSupportItemSelected");
             Register(typeof(CostItemAssemblyEmploymentRecordDialog), "ViewHiddenInputs=HandleViewHiddenInputsAndCalculations");
+            Register(typeof(ResourceEmploymentRecordDialog), "Tools|ShiftRateCalculator");
 
             // Changes, jobs and snapshots (028, 031)
             Register(typeof(BudgetAndContractChangesRecordDialog), "Edit|EditApprove=HandleApprove", "Edit|EditRevise=HandleRevise",

@@ -107,6 +107,7 @@ namespace TalvoNix.CostItemServices.Tests
 				ProgressItemDetailFactory.Initialize();
 				AccountUtilizationFactory.Initialize();
 				AccountCostItemUtilizationFactory.Initialize();
+				ShiftRateCalculatorFactory.Initialize();
 				// A cost item's read-only check, which the menus' refresh asks, reads its calculation links.
 				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationFactory.Initialize();
 				TalvoNix.CostItemServices.Parametric.CostItemAssemblyCalculationLinkFactory.Initialize();
@@ -160,6 +161,10 @@ namespace TalvoNix.CostItemServices.Tests
 						"QuoteGroupUID", UnawardedTagUid, "TotalPrice", 120.0) } },
 					{ "QuoteResourceItems", new[] { Row(QuoteResourceItemFactory.GetFactory(), Guid.NewGuid(), "QuoteUID", quote, "ItemUID", Guid.NewGuid(),
 						"QuoteGroupUID", AwardedTagUid, "Awarded", true) } },
+					// Cost item 20's shift/rate calculator: one 10 hour shift, on Sunday, paid 12 hours at scale 1.
+					{ "ShiftRateCalculators", new[] { Row(ShiftRateCalculatorFactory.GetFactory(), Guid.NewGuid(), "Name", "Day shift", "CostItemUID", CostItemUids[1],
+						"Shift1Day0WorkHours", 10.0, "Shift1Day0Scale1", 12.0, "WorkHoursPerShift", 10.0, "PayHoursPerShift", 12.0, "ShiftsPerDay", 1.0,
+						"DaysPerWeek", 1.0, "Scale1", 100.0) } },
 				};
 				// Loaded on the business object thread, as the program does.
 				return mJob = (Job)BusinessObjectRequestManager.RequestLocalWork(null, typeof(CostItemWindowTests), false, nameof(Load), null, rows);
@@ -331,6 +336,41 @@ namespace TalvoNix.CostItemServices.Tests
 			}
 			finally
 			{
+				DialogManager.Instance.CloseDialog(job, dialog);
+				DialogManager.Instance.CloseDialog(job, register);
+			}
+		}
+
+		/// <summary>
+		/// The Shift / Rate Calculator on a cost item's record, closed with OK, gives the cost item
+		/// its calculator's hours per shift, pay hours and days.
+		/// </summary>
+		[Fact]
+		public void ShiftRateCalculatorOkGivesTheCostItemItsCalculatorsShift()
+		{
+			Job job = LoadCostItemJob();
+			CostItem costItem = CostItemFactory.GetFactory().GetCostItem(job, CostItemUids[1]);
+
+			Form register = DialogManager.Instance.ShowRegisterDialog(job, CostItemFactory.GetFactory());
+			Form dialog = null;
+			// The command shows the calculator modally: OK as soon as it is shown.
+			Timer ok = new Timer { Interval = 50 };
+			ok.Tick += (sender, e) => Application.OpenForms.OfType<ShiftRateCalculatorDialog>().FirstOrDefault(x => x.Visible)?.AcceptButton.PerformClick();
+			ok.Start();
+			try
+			{
+				Field<RegisterController>(register, typeof(CostItemRegisterDialog), "mCostItemRegisterController").OpenBusinessObjects(new ArrayList { costItem });
+				dialog = RecordDialogController.GetVisibleDialog(costItem);
+
+				((HDBaseForm)dialog).ActionManager.DoAction("CostItemRecToolsShiftRateCalculator", InterfaceFlags.Menu);
+
+				Assert.Equal(10.0, costItem.HoursPerShift);
+				Assert.Equal(12.0, costItem.DefaultPayHours);
+				Assert.Equal(1.0, costItem.DaysPerPeriod);
+			}
+			finally
+			{
+				ok.Dispose();
 				DialogManager.Instance.CloseDialog(job, dialog);
 				DialogManager.Instance.CloseDialog(job, register);
 			}

@@ -192,6 +192,7 @@ namespace TalvoNix.CostItemServices.GUI {
 			this.btnOk.Size = new System.Drawing.Size(75, 23);
 			this.btnOk.TabIndex = 17;
 			this.btnOk.Text = "OK";
+			this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOk.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			// 
 			// btnCancel

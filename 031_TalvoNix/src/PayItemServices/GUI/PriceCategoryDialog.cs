@@ -59,6 +59,7 @@ namespace TalvoNix.PayItemServices.GUI
             TreeListEx.SetColumnReadOnly(categoryColumn, true);
 
             mLookUpEdit = new RepositoryItemLookUpEdit();
+            mLookUpEdit.KeyDown += HandleLookUpKeyDown;
             mBoluc = new BusinessObjectLookUpController(mJob, PriceCategoryFactory.GetFactory(), treeListEx1,
                 mLookUpEdit, true, null, null);
             mBoluc.Sort = "DisplayOrder";
