@@ -15,10 +15,18 @@ using DevExpress.XtraGrid.Views.Base;
 
 namespace TalvoNix.JobServices.GUI
 {
-	public class PublishedCostItemRegisterDialog : PublishedCostItemRegisterForm
+	public class PublishedCostItemRegisterDialog : PublishedCostItemRegisterForm, IRegisterDialog
 	{
 		public PublishedCostItemRegisterDialog()
 		{
+		}
+
+		/// <summary>
+		/// The register is opened for a job (DialogManager); the factory is always the published cost items'.
+		/// </summary>
+		void IRegisterDialog.Init(Job job, BusinessObjectFactory factory)
+		{
+			Init(job);
 		}
 
 		public void Init(Job job)
