@@ -90,26 +90,18 @@ namespace TalvoNix.MainInterface.Tests
 			UserPreferences.FilePath = Path.Combine(Path.GetTempPath(), "EstimateTests-" + Guid.NewGuid().ToString("N") + ".xml");
 			DefaultFormPreference.SetDefaultForm(DefaultForm.JobProperties);
 			bool chosen = false;
-			EventHandler choose = (sender, e) =>
-			{
-				JobRegisterDialog register = Application.OpenForms.OfType<JobRegisterDialog>().FirstOrDefault(x => x.Modal && x.Visible);
-				if (register == null || chosen)
-					return;
-				chosen = true;
-				register.GridView.FocusedRowHandle = Enumerable.Range(0, register.GridView.RowCount).Single(i => (string)register.GridView.GetRowCellValue(i, "Code") == job.Code);
-				register.Controls.Find("btnOk", true).OfType<Button>().Single().PerformClick();
-			};
-			// A timer, not Application.Idle: the register's modal loop runs inside DoEvents, which raises no Idle.
-			Timer chooser = new Timer { Interval = 50 };
-			chooser.Tick += choose;
-			chooser.Start();
 			frmMainDialog mainDialog = mMainDialog.Value;
 			try
 			{
 				mainDialog.MakeJobVisible(null);
-				BackstageViewControl fileView = (BackstageViewControl)mainDialog.Ribbon.ApplicationButtonDropDownControl;
-				fileView.Items.OfType<BackstageViewButtonItem>().Single(i => i.Name == "OpenJob").PerformClick();
-				Application.DoEvents(); // the File view runs its command once it has closed
+				PressFileView(mainDialog, null, "OpenJob", modal =>
+				{
+					if (chosen || !(modal is JobRegisterDialog register))
+						return;
+					chosen = true;
+					register.GridView.FocusedRowHandle = Enumerable.Range(0, register.GridView.RowCount).Single(i => (string)register.GridView.GetRowCellValue(i, "Code") == job.Code);
+					Press(register, "btnOk");
+				});
 
 				Assert.True(chosen);
 				Assert.Same(job, mainDialog.CheckCurrentOpenJob());
@@ -119,7 +111,6 @@ namespace TalvoNix.MainInterface.Tests
 			}
 			finally
 			{
-				chooser.Dispose();
 				DialogManager.Instance.CloseAllForms(job);
 				mainDialog.MakeJobVisible(null);
 				File.Delete(UserPreferences.FilePath);
@@ -127,12 +118,13 @@ namespace TalvoNix.MainInterface.Tests
 		}
 
 		/// <summary>
-		/// Presses the button of the main window's File view, File New page, and acts on the modal
-		/// windows its command opens until it returns: a message box is closed (its caption kept in
+		/// Presses the button of the main window's File view (on its page, File New for instance, or
+		/// the view's own when no page is given), and acts on the modal windows its command opens
+		/// until it returns: a message box is closed (its caption kept in
 		/// the list returned), the others are handed to act (after the tick, as Mono's timer does
 		/// not tick again inside its own Tick).
 		/// </summary>
-		private static List<string> PressFileNew(frmMainDialog mainDialog, string identifier, Action<Form> act)
+		private static List<string> PressFileView(frmMainDialog mainDialog, string page, string identifier, Action<Form> act)
 		{
 			List<string> messages = new List<string>();
 			// A timer, not Application.Idle: the modal loops run inside DoEvents, which raises no Idle.
@@ -151,9 +143,11 @@ namespace TalvoNix.MainInterface.Tests
 				};
 				timer.Start();
 				BackstageViewControl fileView = (BackstageViewControl)mainDialog.Ribbon.ApplicationButtonDropDownControl;
-				BackstageViewContentPanel fileNew = (BackstageViewContentPanel)fileView.Items.OfType<BackstageViewTabItem>()
-					.Single(i => i.Name == "FileNew").ContentControl.Controls[0];
-				((Button)fileNew.GetButtons().Single(x => x.Name == identifier)).PerformClick();
+				if (page == null)
+					fileView.Items.OfType<BackstageViewButtonItem>().Single(i => i.Name == identifier).PerformClick();
+				else
+					((Button)((BackstageViewContentPanel)fileView.Items.OfType<BackstageViewTabItem>().Single(i => i.Name == page)
+						.ContentControl.Controls[0]).GetButtons().Single(x => x.Name == identifier)).PerformClick();
 				Application.DoEvents(); // the File view runs its command once it has closed
 			}
 			return messages;
@@ -178,7 +172,7 @@ namespace TalvoNix.MainInterface.Tests
 			Job template = JobFactory.GetFactory().GetJob("Tmpl-404");
 			string[] listed = null;
 			string description = null;
-			List<string> messages = PressFileNew(mainDialog, "FileNewJobFromTemplate", modal =>
+			List<string> messages = PressFileView(mainDialog, "FileNew", "FileNewJobFromTemplate", modal =>
 			{
 				if (modal is JobRegisterDialog register)
 				{
@@ -216,7 +210,7 @@ namespace TalvoNix.MainInterface.Tests
 			try
 			{
 				mainDialog.MakeJobVisible(job);
-				List<string> messages = PressFileNew(mainDialog, "FileNewCopyAll", modal =>
+				List<string> messages = PressFileView(mainDialog, "FileNew", "FileNewCopyAll", modal =>
 				{
 					caption = modal is JobRestoreAsDialog ? modal.Text : modal.GetType().Name;
 					modal.Controls.Find("txtCode", true).Single().Text = "Copy-505";

@@ -126,10 +126,16 @@ namespace TalvoNix.MainInterface.GUI
         /// </summary>
         private Job PromptForJob()
         {
-            SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
-                JobFactory.GetFactory(), false, this);
-            Job selected = register == null || register.Cancelled ? null : register.SelectedRow as Job;
+            Job selected = this.ChooseJob(null);
             return JobFactoryActionConsumer.LoadJobWithDefaultForm(selected, this) ? selected : null;
+        }
+
+        /// <summary>The job the user picks from the job register (within the filter); null when cancelled.</summary>
+        private Job ChooseJob(Filter filter)
+        {
+            SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
+                JobFactory.GetFactory(), false, this, filter);
+            return register == null || register.Cancelled ? null : register.SelectedRow as Job;
         }
 
         #endregion
@@ -253,12 +259,7 @@ namespace TalvoNix.MainInterface.GUI
             try
             {
                 JobRegisterDialog.ShowTemplateJobs = true;
-                SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
-                    JobFactory.GetFactory(), false, this, templates);
-                if (!register.Cancelled)
-                {
-                    template = (Job)register.SelectedRow;
-                }
+                template = this.ChooseJob(templates);
             }
             finally
             {
@@ -299,12 +300,7 @@ namespace TalvoNix.MainInterface.GUI
                 try
                 {
                     JobRegisterDialog.SummaryOfPurpose = UIContent.BackupRestoreManagerPromptCopyJob;
-                    SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(BidMaster.Instance,
-                        JobFactory.GetFactory(), false, this);
-                    if (!register.Cancelled)
-                    {
-                        source = (Job)register.SelectedRow;
-                    }
+                    source = this.ChooseJob(null);
                 }
                 finally
                 {
