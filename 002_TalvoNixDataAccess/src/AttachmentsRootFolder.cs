@@ -69,7 +69,7 @@ namespace TalvoNix.DataAccess
 		{
 			return Exists ? Directory.GetDirectories(mLocalPath).Where(subDir => 
 				!Path.GetFileName(subDir).Equals(DatabaseServer.FolderNameTempDatabases, StringComparison.InvariantCultureIgnoreCase))
-				.ToArray() : new string[0];
+				.Select(subDir => Path.GetFileName(subDir)).ToArray() : new string[0];
 		}
 	}
 }

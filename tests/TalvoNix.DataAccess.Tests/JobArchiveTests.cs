@@ -77,6 +77,21 @@ namespace TalvoNix.DataAccess.Tests
 		}
 
 		[Fact]
+		public void AttachmentsRootFolder_CopiesEachJobFolderToTheOtherRoot()
+		{
+			string source = Path.Combine(mTempDir, "From");
+			string destination = Path.Combine(mTempDir, "To");
+			Directory.CreateDirectory(Path.Combine(source, mCode));
+			Directory.CreateDirectory(destination);
+			File.WriteAllBytes(Path.Combine(source, mCode, "a.txt"), mWorkbook);
+
+			AttachmentsRootFolder.Create(source).CopyTo(AttachmentsRootFolder.Create(destination));
+
+			Assert.Equal(mWorkbook, File.ReadAllBytes(Path.Combine(destination, mCode, "a.txt")));
+			Assert.Equal(mWorkbook, File.ReadAllBytes(Path.Combine(source, mCode, "a.txt")));
+		}
+
+		[Fact]
 		public void JobArchive_FromNewerVersion_IsNotUnpacked()
 		{
 			byte[] archive = ZipJob("999.0.0.0", false);
