@@ -743,6 +743,12 @@ namespace TalvoNix.DataAccess
                   conditionString.Append(prefixedFieldName + " IS NULL");
                else if (OpType == OperatorType.GREATER_THAN || OpType == OperatorType.GREATER_THAN_EQUAL || OpType == OperatorType.NOT_EQUAL || OpType == OperatorType.NOT_LIKE || OpType == OperatorType.NOT_MATCH)
                   conditionString.Append(prefixedFieldName + " IS NOT NULL");
+               else if (OpType == OperatorType.LESS_THAN_EQUAL)
+                  conditionString.Append(prefixedFieldName + " IS NULL");
+               else if (OpType == OperatorType.CUSTOM)
+                  conditionString.Append("1=1");
+               else
+                  conditionString.Append("1=0");
             }
             else
             {
