@@ -251,10 +251,12 @@ namespace TalvoNix.DataAccess
                         // boolean here instead, so the reader may need to come back and re-read
                         // these bytes.
                         var lOldPosition = lStream.Position;
-                        lResult.DecimalSeparator = lIn.ReadString();
-                        // A non-empty decimal separator means the current layout. In the older
-                        // layout the boolean's byte gets read as a string length; false is a
-                        // zero-length string, so it comes back empty and lands in the else branch.
+                        // The older layout is detected from the raw bytes: its boolean is a zero
+                        // byte, or a one followed by a zero byte or the end of the data.
+                        var lIsOldLayout = lStream.Length - lOldPosition < 2 || buffer[lOldPosition] == 0 || buffer[lOldPosition + 1] == 0;
+                        lResult.DecimalSeparator = lIsOldLayout ? String.Empty : lIn.ReadString();
+                        // A non-empty decimal separator means the current layout; the older
+                        // layout leaves it empty and lands in the else branch.
                         if (!string.IsNullOrEmpty(lResult.DecimalSeparator))
                         {
                             lResult.DigitGroupingSeparator = lIn.ReadString();
