@@ -413,9 +413,13 @@ namespace TalvoNix.DataAccess
 
             if ((currencyGroupSizes != null) && (currencyGroupSizes.Length > 0))
             {
-                // Only the last group size is kept. For example, { 3, 2 } gives 2 and { 3 } gives
-                // 3. A null or empty array gives 0.
+                // The last group size is kept, except that { 3, 0 } gives 1. For example, { 3, 2 }
+                // gives 2 and { 3 } gives 3. A null or empty array gives 0.
                 retVal = currencyGroupSizes[currencyGroupSizes.Length - 1];
+                if ((retVal == 0) && (currencyGroupSizes.Length > 1))
+                {
+                    retVal = 1;
+                }
             }
 
             return retVal;
@@ -812,6 +816,7 @@ namespace TalvoNix.DataAccess
                     names.TryGetValue(info.Code, out info.DisplayName);
                 }
 
+                mCurrencySymbolInfos.Clear();
                 mCurrencySymbolInfos.AddRange(currencySymbolInfos);
 
                 // Populate the dictionaries from code/symbol to currency

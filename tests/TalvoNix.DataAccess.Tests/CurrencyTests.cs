@@ -49,6 +49,17 @@ namespace TalvoNix.DataAccess.Tests
 		}
 
 		[Fact]
+		public void FormatProvider_GroupingOnlyTheLastThreeDigits_RoundTripsThroughItsText()
+		{
+			var custom = new CurrencyInfo("Test", "ZZZ", 1.0, ".", ",", 0, 0, 1);
+			IFormatProvider provider = CurrencyUtils.CreateCurrencyFormatProvider(custom);
+
+			IFormatProvider parsed = CurrencyUtils.FormatProviderFromString(CurrencyUtils.FormatProviderToString(provider));
+
+			Assert.Equal(new[] { 3, 0 }, ((NumberFormatInfo)parsed).CurrencyGroupSizes);
+		}
+
+		[Fact]
 		public void DigitGroupSizes_MapBothWays()
 		{
 			Assert.Equal(new[] { 0 }, CurrencyUtils.GetCurrencyGroupSizes(0));
