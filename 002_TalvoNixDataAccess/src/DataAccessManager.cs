@@ -127,7 +127,7 @@ namespace TalvoNix.DataAccess
             { SqlDbType.Text, v => GetSafeDbString(v) },
             { SqlDbType.Float, v => GetSafeDbDouble(v) },
             { SqlDbType.DateTime, v => GetSafeDbDateTime(v, true) },
-            { SqlDbType.Decimal, v => GetSafeDbDouble(v) },
+            { SqlDbType.Decimal, v => IsNullValue(v) ? EmptyDouble : Convert.ToDouble(v, CultureInfo.InvariantCulture) },
             { SqlDbType.Int, v => GetSafeDbInt(v) },
             { SqlDbType.UniqueIdentifier, v => GetSafeDbGuid(v) },
             { SqlDbType.Image, v => GetSafeDbImage(v) },
@@ -267,9 +267,9 @@ namespace TalvoNix.DataAccess
         {
             if (milliseconds)
             {
-                // Uses the current culture and a colon before the fraction. FFF drops trailing
-                // zeros, so .500 becomes .5.
-                return string.Format("'{0}'", val.ToString("M/d/yyyy h:mm:ss:FFF tt"));
+                // Uses the invariant culture and a colon before a three-digit fraction, so 500 ms
+                // is written as :500.
+                return string.Format("'{0}'", val.ToString("M/d/yyyy h:mm:ss:fff tt", CultureInfo.InvariantCulture));
             }
             else
             {
