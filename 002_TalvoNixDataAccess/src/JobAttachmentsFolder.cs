@@ -26,7 +26,7 @@ namespace TalvoNix.DataAccess
 		}
 		
 		public override bool Exists => !string.IsNullOrEmpty(mLocalPath) && Directory.Exists(mLocalPath);
-		public override bool AttachmentsExist => Directory.GetFileSystemEntries(mLocalPath).Any();
+		public override bool AttachmentsExist => Exists && Directory.GetFileSystemEntries(mLocalPath).Any();
 
 		public override void AddToZipFile(AbstractFolder folder)
 		{
