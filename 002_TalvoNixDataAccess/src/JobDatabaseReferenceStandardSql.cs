@@ -219,10 +219,14 @@ namespace TalvoNix.DataAccess
 			if (includeDb)
 				DeleteDataFile();
 
-			// Both the job folder and the data file's folder are removed, because for regular jobs
-			// they lie under different roots.
-			DatabaseServer.RemoveDirectory(PhysicalPath);
-			DatabaseServer.RemoveDirectory(Path.GetDirectoryName(DbDataFile.PhysicalPath));
+			// The job folder is removed when it is the job's own, and the data file's folder too when
+			// the database is removed and sits in its own subfolder, because for regular jobs they lie
+			// under different roots.
+			if (IsBidMaster || IsLibrary || IsTempJob || OnIsDatabaseInSubfolder(JobCode))
+				DatabaseServer.RemoveDirectory(PhysicalPath);
+			if (includeDb && !IsBidMaster && !IsTemplateJob && !IsUpgradeTemplateJob
+				&& (IsLibrary || (!IsTemplateVersionJob && (IsTempJob || OnIsDatabaseInSubfolder(JobCode)))))
+				DatabaseServer.RemoveDirectory(Path.GetDirectoryName(DbDataFile.PhysicalPath));
 		}
 
 

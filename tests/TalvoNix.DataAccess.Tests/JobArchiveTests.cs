@@ -77,6 +77,22 @@ namespace TalvoNix.DataAccess.Tests
 		}
 
 		[Fact]
+		public void RemoveJobDirectory_OfATemplateVersionJob_KeepsTheOtherJobsDatabases()
+		{
+			JobDatabaseReference job = DatabaseServer.Instance.GetJobDatabaseReference(mCode, false);
+			Directory.CreateDirectory(Path.GetDirectoryName(job.DbDataFile.PhysicalPath));
+			using (Stream s = job.DbDataFile.OpenWrite()) s.Write(mMdf, 0, mMdf.Length);
+			string versionCode = DatabaseServer.TemplateJobDataFileName + mCode;
+			JobDatabaseReference version = DatabaseServer.Instance.GetJobDatabaseReference(versionCode, false);
+			using (Stream s = version.DbDataFile.OpenWrite()) s.Write(mMdf, 0, mMdf.Length);
+
+			DatabaseServer.Instance.RemoveJobDirectory(versionCode, false);
+
+			Assert.False(version.DbDataFile.Exists);
+			Assert.True(job.DbDataFile.Exists);
+		}
+
+		[Fact]
 		public void AttachmentsRootFolder_CopiesEachJobFolderToTheOtherRoot()
 		{
 			string source = Path.Combine(mTempDir, "From");
