@@ -1099,7 +1099,10 @@ namespace TalvoNix.DataAccessStandardSql
                             {
                                 // Move backupLocalLdfPath back to actualLocalLdfPath in case SQL Server
                                 // did actually attach using the original LDF_NUM
-                                MoveFile(backupLocalLdfPath, actualLocalLdfPath);
+                                if (!File.Exists(actualLocalLdfPath))
+                                {
+                                    MoveFile(backupLocalLdfPath, actualLocalLdfPath);
+                                }
                             }
                         }
                     }
@@ -1645,6 +1648,7 @@ namespace TalvoNix.DataAccessStandardSql
                     ldf.Size = 1024;
                     ldf.GrowthType = FileGrowthType.Percent;
                     ldf.Growth = 10;
+                    db.LogFiles.Add(ldf);
 
                     db.Create();
 
