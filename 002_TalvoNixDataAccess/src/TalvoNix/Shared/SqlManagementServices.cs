@@ -284,13 +284,14 @@ namespace TalvoNix.Shared
                         // runs second, so a table named in both lists ends up recreated without
                         // its data.
                         var transferDataContent = CreateTransfer(fromDatabase, toDatabaseName, tablesWithData, copyData: true);
-                        // A null or empty list in either call copies all tables, so an empty
-                        // schemaOnlyTables recreates every table without data after the data
-                        // transfer.
-                        var transferExcludeData = CreateTransfer(fromDatabase, toDatabaseName, schemaOnlyTables, copyData: false);
+                        // A null or empty list copies all tables, so the schema-only transfer is
+                        // created and run only when schemaOnlyTables names at least one table.
+                        var transferExcludeData = schemaOnlyTables?.Any() == true
+                            ? CreateTransfer(fromDatabase, toDatabaseName, schemaOnlyTables, copyData: false)
+                            : null;
 
                         transferDataContent.TransferData();
-                        transferExcludeData.TransferData();
+                        transferExcludeData?.TransferData();
 
                         return true;
                     }
