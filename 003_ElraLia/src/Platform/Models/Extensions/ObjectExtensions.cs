@@ -15,15 +15,15 @@ namespace ElraLia.Platform.Models.Extensions
         /// <returns></returns>
         public static T Clone<T>(this T obj)
         {
-            // The members come from the runtime type, but the instance is created from T. T must
-            // have a public parameterless constructor. A null obj throws here before anything is
+            // The members and the instance both come from the runtime type, which must have a
+            // public parameterless constructor. A null obj throws here before anything is
             // created.
             var type = obj.GetType();
             var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
             // Only the top-level members are copied. Reference-typed members end up shared between
             // the source and the copy.
-            var result = System.Activator.CreateInstance<T>();
+            var result = (T)System.Activator.CreateInstance(type);
 
             foreach (var property in properties)
             {
