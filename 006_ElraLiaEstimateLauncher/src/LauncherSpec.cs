@@ -197,7 +197,7 @@ namespace ElraLia.Estimate.Launcher
                     if (TargetArgs.Contains(kShowProgress))
                     {
                         progress = pf.Progress;
-                        pf.Parent = mParent;
+                        pf.Owner = mParent;
                         pf.TopMost = true;
                         pf.Show(mParent);
                     }
@@ -412,7 +412,7 @@ namespace ElraLia.Estimate.Launcher
             mContactForm = null;
 
             var newForm = new ContactForm(mParent);
-            newForm.Parent = mParent;
+            newForm.Owner = mParent;
             newForm.TopMost = true;
             newForm.Show(mParent);
 
@@ -440,7 +440,7 @@ namespace ElraLia.Estimate.Launcher
                     // The progress form appears only when there is something to download.
                     if (downloads.Count > 0)
                     {
-                        pf.Parent = mParent;
+                        pf.Owner = mParent;
                         pf.TopMost = true;
                         pf.Show(mParent);
                         await DownloadUpdates (downloads, cancel, progress);
