@@ -147,8 +147,8 @@ namespace TalvoNix.UtilityServices.Configuration
         /// <param name="registryKey">The name key for the flag that enables logging.</param>
         public static bool IsLoggingEnabled(string registryKey)
         {
-            // Hashtable allows concurrent readers with a single writer; a lost race here only
-            // costs a second registry read.
+            // The table is synchronized, so writers on several threads are safe; a lost race here
+            // only costs a second registry read.
             object isLogging = mIsLoggingByKey[registryKey];
             if (isLogging == null)
             {
@@ -413,7 +413,7 @@ namespace TalvoNix.UtilityServices.Configuration
         /// Maps a registry value name to a boxed bool; this is static and shared by every caller
         /// thread and by the watcher thread.
         /// </summary>
-        private static System.Collections.Hashtable mIsLoggingByKey = new System.Collections.Hashtable();
+        private static System.Collections.Hashtable mIsLoggingByKey = System.Collections.Hashtable.Synchronized(new System.Collections.Hashtable());
 
         /// <summary>
         /// Levels named after the part of the program that logs.
