@@ -50,7 +50,7 @@ namespace TalvoNix.UtilityServices.Configuration
 
         protected const int UNIVERSAL_NAME_INFO_LEVEL = 0X00000001;
 
-        [DllImport("mpr.dll", EntryPoint="WNetGetUniversalName")]
+        [DllImport("mpr.dll", EntryPoint="WNetGetUniversalName", CharSet = CharSet.Auto)]
         private static extern int WNetGetUniversalName(string lpLocalPath, 
           int dwInfoLevel, ref UNIVERSAL_NAME_INFO lpBuffer, ref int lpBufferSize);
 
@@ -245,7 +245,7 @@ namespace TalvoNix.UtilityServices.Configuration
 
         public static string GetShareName(string aServer, string aPath)
         {
-            int pSize = Marshal.SizeOf(typeof(int));
+            int pSize = Marshal.SizeOf(typeof(IntPtr));
 
             if (aServer.Length == 0)
                 aServer = null;
