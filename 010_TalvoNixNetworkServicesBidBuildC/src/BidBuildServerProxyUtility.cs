@@ -682,6 +682,10 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 				{
 					// don't return fewer than GuidChunkSize or the client will come back for
 					// more too soon and the Guids will become stale
+					while (result.Count - index < GuidChunkSize)
+					{
+						result.Add(Guid.NewGuid());
+					}
 					return result.GetRange(index, GuidChunkSize).ToArray();
 				}
 				var guids = new Guid[GuidChunkSize];
@@ -879,6 +883,13 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 
 			try
 			{
+				FileReference jobFileReference = jobDatabaseRef.GetJobFileReference(fileName);
+				using (var jobFileWriteStream = jobFileReference.OpenWrite())
+				using (var memrawFile = new MemoryStream(rawFile))
+				{
+					memrawFile.CopyTo(jobFileWriteStream);
+				}
+
 				// If this is a spreadsheet file, mark all other clients as dirty
 				// and mark the client as not dirty after the file uploads
 				if (Path.GetExtension(fileName.ToLower()).StartsWith(".xls"))
@@ -911,17 +922,11 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 						mWorkbookDirtyFlags[workbookKey] = false;
 					}
 				}
-
-				FileReference jobFileReference = jobDatabaseRef.GetJobFileReference(fileName);
-				using (var jobFileWriteStream = jobFileReference.OpenWrite())
-				using (var memrawFile = new MemoryStream(rawFile))
-				{
-					memrawFile.CopyTo(jobFileWriteStream);
-				}
 			}
 			catch (Exception ex)
 			{
 				LogManager.Log(ex);
+				throw;
 			}
 		}
 		#endregion Remote File Methods

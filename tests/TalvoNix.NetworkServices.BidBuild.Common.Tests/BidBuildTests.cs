@@ -57,6 +57,22 @@ namespace TalvoNix.NetworkServices.BidBuild.Common.Tests
 		}
 	}
 
+	public class WorkRequestGuidTests
+	{
+		[Fact]
+		public void GuidsAskedForAgainFromInsideTheCachedListComeAsAFullChunk()
+		{
+			Guid request = Guid.NewGuid();
+			Guid job = Guid.NewGuid();
+			Guid[] first = BidBuildServerProxyUtility.GetGuidsForWorkRequest(request, 0, job);
+
+			Guid[] again = BidBuildServerProxyUtility.GetGuidsForWorkRequest(request, 100, job);
+
+			Assert.Equal(first.Length, again.Length);
+			Assert.Equal(first.Skip(100), again.Take(first.Length - 100));
+		}
+	}
+
 	/// <summary>The utility singleton, set up once for all tests with a recording server proxy.</summary>
 	static class Utility
 	{
