@@ -164,7 +164,7 @@ namespace TalvoNix.TimesheetServices
 								// of the employee is kept; otherwise the day must fall inside the
 								// row's Start..Finish, both ends inclusive.
 								if (day == DateTime.MinValue ||
-									(day >= Convert.ToDateTime(dr["Start"]) &&
+									(day >= Convert.ToDateTime(dr["Start"]).Date &&
 									day <= Convert.ToDateTime(dr["Finish"])))
 								{
 									employeeRows.Add(dr);
