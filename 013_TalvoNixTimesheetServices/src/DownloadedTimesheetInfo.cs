@@ -108,9 +108,9 @@ namespace TalvoNix.TimesheetServices
 				// matching type passes.
 				if (  (  options.IncludeLabor  &&  options.IncludeEquipment  )  ||
 				    (  options.IncludeLabor  &&
-				    timesheetDetail.ActualResource.ActualResourceType == ActualResourceTypes.Labor  )  ||
+				    timesheetDetail.ActualResource?.ActualResourceType == ActualResourceTypes.Labor  )  ||
 				    (  options.IncludeEquipment  &&
-				    timesheetDetail.ActualResource.ActualResourceType == ActualResourceTypes.Equipment  )  )
+				    timesheetDetail.ActualResource?.ActualResourceType == ActualResourceTypes.Equipment  )  )
 				{
 					EmployeeTime employeeTime= EmployeeTimeFactory.GetFactory().GetEmployeeTime (
 					    costItemProgress,timesheetDetail ) ;
