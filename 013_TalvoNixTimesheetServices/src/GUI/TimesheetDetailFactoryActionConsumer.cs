@@ -75,7 +75,7 @@ namespace TalvoNix.TimesheetServices.GUI
             IEnumerable<Timesheet> timesheets = e.SelectedObjects
                 .OfType<TimesheetDetail>()
                 .Select(d => d.Timesheet)
-                .Where(t => !t.IsDeleted)
+                .Where(t => t != null && !t.IsDeleted)
                 .Distinct();
 
             base.HandleActionDelete(sender, e);
