@@ -371,7 +371,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
 					// Only non-empty progress rows of this timesheet affect the tabs. One match of
 					// each kind is enough, so each loop stops early.
-					if (e.Factory.Equals(CostItemProgressFactory.GetFactory()))
+					if (mTimesheet != null && e.Factory.Equals(CostItemProgressFactory.GetFactory()))
 					{
 						foreach (object obj in e.CreatedArgsList)
 						{
