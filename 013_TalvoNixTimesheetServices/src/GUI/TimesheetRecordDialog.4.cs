@@ -650,7 +650,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
                         // A request is made only when the code or the resolved job actually
                         // changes. This avoids undo entries that change nothing.
-                        if (!object.Equals(proposedVal, progress.JobCode) || !object.Equals(publishedJob.JobUID, progress.JobUID))
+                        if (!object.Equals(proposedVal, progress.JobCode) || !object.Equals((publishedJob == null ? Guid.Empty : publishedJob.JobUID), progress.JobUID))
                         {
                             // The undo snapshot is taken before the request runs, so it holds the
                             // values from before the change.
