@@ -404,7 +404,7 @@ namespace TalvoNix.TimesheetServices.GUI
                         // Zero and null cells are skipped. The remaining values go through the
                         // expense's stored total cost conversion, so each row is added in the
                         // currency it was stored in.
-                        if (rowValue != null && ! object.Equals(rowValue, (double)0))
+                        if (rowValue != null && rowValue != DBNull.Value && ! object.Equals(rowValue, (double)0))
                         {
                             e.TotalValue = (double)e.TotalValue + expense.GetStoredTotalCostValue((double)rowValue);
                         }
