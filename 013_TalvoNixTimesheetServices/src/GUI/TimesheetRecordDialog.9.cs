@@ -456,6 +456,7 @@ namespace TalvoNix.TimesheetServices.GUI
 				totalsGrid.SetDataSource(totalsTable);
 				totalsGrid.EndUpdate();
 				// update styles
+				totalsGrid.PrimaryView.CustomDrawCell -= customDrawCellHandler;
 				totalsGrid.PrimaryView.CustomDrawCell += customDrawCellHandler;
 				totalsGrid.PrimaryView.InvalidateRows();
 			}
