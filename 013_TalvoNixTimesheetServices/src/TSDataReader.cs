@@ -83,8 +83,7 @@ namespace TalvoNix.TimesheetServices
 			if (count > 0)
 			{
 				// Raw state values are copied first, then each slot i is replaced with the
-				// converted value read from the mapped state index; the mapping must not read a
-				// slot already overwritten.
+				// converted value of column i as returned by GetValue.
 				Array.Copy(GetCurrentObjectState().ColumnValues, values, count);
 
 				if (count == this.mFieldCount)
@@ -96,7 +95,7 @@ namespace TalvoNix.TimesheetServices
 
 				for (int i = 0; i < count; i++)
 				{
-					values[i] = GetSqlValue(this.Columns[i], values[GetStateColumnIndex(i)]);
+					values[i] = GetValue(i);
 				}
 			}
 
