@@ -184,7 +184,7 @@ namespace TalvoNix.TimesheetServices
 
 		bool IList.IsReadOnly
 		{
-			get { return (this.mVisibleList == null) ? false : this.mVisibleList.IsReadOnly; }
+			get { return true; }
 		}
 
 		void IList.Remove(object value)
