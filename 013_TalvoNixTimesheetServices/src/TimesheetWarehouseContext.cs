@@ -265,8 +265,8 @@ namespace TalvoNix.TimesheetServices
 
 		/// <summary>
 		/// Removed from the stack before Restore so the static properties already see the previous
-		/// context. If Restore is queued to another thread, it runs after the fields below are
-		/// nulled.
+		/// context. If Restore is queued to another thread, the fields below are left for it to
+		/// use.
 		/// </summary>
 		public void Dispose()
 		{
@@ -275,10 +275,13 @@ namespace TalvoNix.TimesheetServices
 				mContexts.Remove(this);
 			}
 			this.Restore();
-			this.mRecordTimesheetUids = null;
-			this.mFilterInfo = null;
-			this.mViewFilter = null;
-			this.mJob = null;
+			if (!GuiThreadInvoker.InvokeRequired)
+			{
+				this.mRecordTimesheetUids = null;
+				this.mFilterInfo = null;
+				this.mViewFilter = null;
+				this.mJob = null;
+			}
 		}
 
 		#endregion
