@@ -92,9 +92,10 @@ namespace TalvoNix.DrarotroIntegration.Common
         }
         public void Clear()
         {
-            // The relation list is not emptied here, so relation data outlives Clear.
+            // The relation list is emptied along with the cost item list.
             mReasonForFailure = null;
             mDrarotroCostItemDataList.Clear();
+            mDrarotroCostItemRelationDataList.Clear();
             mWarnings = null;
         }
         public void Merge(DrarotroServerResult other)
