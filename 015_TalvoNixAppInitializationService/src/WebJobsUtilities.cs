@@ -13,9 +13,13 @@ namespace TalvoNix.AppInitializationServices
     {
         static WebJobsUtilities()
         {
-            // The static constructor runs on first use. If WEBJOBS_SHUTDOWN_FILE is not set, the
-            // path lookup fails and the type cannot be initialized.
+            // The static constructor runs on first use. If WEBJOBS_SHUTDOWN_FILE is not set, no
+            // watcher is created and registered handlers are never run.
             string shutdownFile = Environment.GetEnvironmentVariable("WEBJOBS_SHUTDOWN_FILE");
+            if (string.IsNullOrEmpty(shutdownFile))
+            {
+                return;
+            }
             FileSystemWatcher fileWatcher = new FileSystemWatcher(Path.GetDirectoryName(shutdownFile)) { EnableRaisingEvents = true, IncludeSubdirectories = false };
             fileWatcher.Created += (object o, FileSystemEventArgs a) =>
             {
