@@ -129,21 +129,36 @@ namespace TalvoNix.LormeZa.Service
                     // Retrieve response from binary reader
                     using (var br = new BinaryReader(responseStream))
                     {
-                        // This relies on the server sending Content-Length. With chunked or
-                        // unknown length the value is -1, and allocating an array of that size
-                        // throws.
+                        // Content-Length sizes the buffer when the server sends it. With chunked
+                        // or unknown length the value is -1, so the body is read to its end.
                         var length = (int)response.ContentLength;
 
-                        result = new byte[length];
-
-                        int offset = 0;
-
-                        // Read may return fewer bytes than asked for, so the loop keeps going
-                        // until the buffer is full. If the stream ends early, Read returns 0 and
-                        // the loop never ends.
-                        while (offset < length)
+                        if (length < 0)
                         {
-                            offset += br.Read(result, offset, length - offset);
+                            using (var ms = new MemoryStream())
+                            {
+                                responseStream.CopyTo(ms);
+                                result = ms.ToArray();
+                            }
+                        }
+                        else
+                        {
+                            result = new byte[length];
+
+                            int offset = 0;
+
+                            // Read may return fewer bytes than asked for, so the loop keeps going
+                            // until the buffer is full. If the stream ends early, Read returns 0
+                            // and an exception is thrown.
+                            while (offset < length)
+                            {
+                                int read = br.Read(result, offset, length - offset);
+                                if (read == 0)
+                                {
+                                    throw new EndOfStreamException("Response ended before the declared content length.");
+                                }
+                                offset += read;
+                            }
                         }
                     }
                 }

@@ -108,6 +108,20 @@ namespace TalvoNix.LormeZa.Service.Tests
 		}
 
 		[Fact]
+		public void JobDataSentWithoutAContentLengthIsReadToItsEnd()
+		{
+			string jobCode = "J" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			mCloud.Chunked = true;
+			mCloud.Routes["/mitetec"] = hit => "<Job Code=\"" + jobCode + "\" />";
+			mCloud.Routes["/core/upload"] = hit => "{\"FileSuccessCount\":1,\"CorrelationId\":\"c-1\"}";
+
+			Assert.Equal(true, Service.Call("PublishJobDataToCore", jobCode, Bearer));
+
+			foreach (string file in Directory.GetFiles(Path.GetTempPath(), jobCode + "_*.xml.gz"))
+				File.Delete(file);
+		}
+
+		[Fact]
 		public void AnUploadToControlTheCloudDoesNotCountFails()
 		{
 			string jobCode = "J" + Guid.NewGuid().ToString("N").Substring(0, 8);

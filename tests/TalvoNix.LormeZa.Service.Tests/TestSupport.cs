@@ -34,6 +34,8 @@ namespace TalvoNix.LormeZa.Service.Tests
 		public readonly ConcurrentQueue<Hit> Hits = new ConcurrentQueue<Hit>();
 		public readonly ConcurrentDictionary<string, Func<Hit, string>> Routes = new ConcurrentDictionary<string, Func<Hit, string>>();
 		public readonly FakeApi Api = new FakeApi();
+		/// <summary>Answers with chunked transfer, without a Content-Length.</summary>
+		public bool Chunked;
 		private readonly HttpListener mListener = new HttpListener();
 		private readonly ServiceHost mHost;
 
@@ -52,6 +54,7 @@ namespace TalvoNix.LormeZa.Service.Tests
 		{
 			while (Hits.TryDequeue(out _)) { }
 			Routes.Clear();
+			Chunked = false;
 			Api.Reset();
 		}
 
@@ -92,7 +95,10 @@ namespace TalvoNix.LormeZa.Service.Tests
 				string answer = Routes.TryGetValue(hit.Path, out var route) ? route(hit) : null;
 				context.Response.StatusCode = answer == null ? 500 : 200;
 				byte[] bytes = Encoding.UTF8.GetBytes(answer ?? "failed");
-				context.Response.ContentLength64 = bytes.Length;
+				if (Chunked)
+					context.Response.SendChunked = true;
+				else
+					context.Response.ContentLength64 = bytes.Length;
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				context.Response.Close();
 			}
