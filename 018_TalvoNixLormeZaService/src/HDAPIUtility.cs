@@ -118,7 +118,7 @@ namespace TalvoNix.LormeZa.Service
 
                     var detailUIDProbs = GetJobExistErrors(apiException.Response);
 
-                    if (detailUIDProbs.Any())
+                    if (detailUIDProbs != null && detailUIDProbs.Any())
                     {
                         errors = detailUIDProbs;
 
@@ -141,9 +141,13 @@ namespace TalvoNix.LormeZa.Service
                 return;
             }
 
-            // A response body that is not XML throws here, and that exception escapes the insert
-            // method's catch block.
-            var doc = XDocument.Parse(apiResponse);
+            // A response body that is not XML yields no document, and nothing is rolled back.
+            var doc = TryParseResponse(apiResponse);
+
+            if (doc == null)
+            {
+                return;
+            }
 
             var insert = doc.Root?.Descendants("Insert").FirstOrDefault();
 
@@ -209,7 +213,7 @@ namespace TalvoNix.LormeZa.Service
         {
             // Returns null, not an empty array, when there is no Insert/Records element. Callers
             // that iterate the errors must check for null.
-            var root = XDocument.Parse(apiResponse).Root;
+            var root = TryParseResponse(apiResponse)?.Root;
 
             var records = root?.Descendants("Insert").FirstOrDefault()?.Element("Records");
 
@@ -225,9 +229,26 @@ namespace TalvoNix.LormeZa.Service
             return elemProbs?.Select(element => element.Element("Error")).Where(element => element != null).Select(element => element.Value).ToArray();
         }
 
+        private static XDocument TryParseResponse(string apiResponse)
+        {
+            if (string.IsNullOrEmpty(apiResponse))
+            {
+                return null;
+            }
+
+            try
+            {
+                return XDocument.Parse(apiResponse);
+            }
+            catch (XmlException)
+            {
+                return null;
+            }
+        }
+
         private static string[] GetJobExistErrors(string apiResponse)
         {
-            var root = XDocument.Parse(apiResponse).Root;
+            var root = TryParseResponse(apiResponse)?.Root;
 
             // Each CDATA section yields its parent element's trimmed text. Because DescendantNodes
             // excludes the root itself, root-level CDATA is not counted.
@@ -236,7 +257,7 @@ namespace TalvoNix.LormeZa.Service
 
         private static string[] GetUpdateErrors(string apiResponse)
         {
-            var root = XDocument.Parse(apiResponse).Root;
+            var root = TryParseResponse(apiResponse)?.Root;
 
             var records = root?.Descendants("Update").FirstOrDefault()?.Element("Records");
 
