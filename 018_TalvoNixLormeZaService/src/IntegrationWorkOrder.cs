@@ -188,7 +188,7 @@ namespace TalvoNix.LormeZa.Service
                     stream.Seek(0, SeekOrigin.Begin);
                 }
                 
-                using (var reader = new StreamReader(stream))
+                using (var reader = new StreamReader(new MemoryStream(stream.ToArray())))
                 {
                     return reader.ReadToEnd();
                 }
