@@ -730,10 +730,8 @@ namespace TalvoNix.LormeZa.Service
                 {
                     string projInfo = string.Empty;
                     IntegrationLogger.LogErrorMessage(projInfo, string.Format("Unable to use date provided by Daily Plan:{0}. Value supplied: {1}", suitePlan.Id, suitePlanApiObject.PlanDate), bearer);
-                    // This return leaves the whole method, not only this plan. Plans already added
-                    // to the dictionary stay there, and every later plan in the response is never
-                    // read.
-                    return;
+                    // Only this plan is skipped. Every later plan in the response is still read.
+                    continue;
                 }
 
                 foreach (var dailyPlanNoteApiObject in suitePlanApiObject.DailyPlanNote)
@@ -830,23 +828,20 @@ namespace TalvoNix.LormeZa.Service
         {
             List<SuitePlan> suitePlans = new List<SuitePlan>();
 
-            // DailyPlanId is read from the decoded top-level object, not from each item. If it is
-            // null or empty, the method returns an empty array and none of the items are
-            // processed.
-            if (string.IsNullOrEmpty(Convert.ToString(hdSuiteClaimedQuantitiesApiObject.DailyPlanId)))
-            {
-                // DailyPlanId should have a value. Return blank set of suitePlans
-                return suitePlans.ToArray();
-            }
-
             foreach (var hdSuiteClaimedQuantityApiObject in hdSuiteClaimedQuantitiesApiObject) // Claimed Quantity
             {
+                // DailyPlanId is read from each item. If it is null or empty, that item is
+                // skipped.
+                if (string.IsNullOrEmpty(Convert.ToString(hdSuiteClaimedQuantityApiObject.DailyPlanId)))
+                {
+                    // DailyPlanId should have a value. Skip this item
+                    continue;
+                }
                 var suitePlan = new SuitePlan();
 
                 DateTime installDate;
-                // When InstallDate cannot be parsed, the loop stops at this item. Plans built from
-                // earlier items are still returned, and every later item is dropped, not just the
-                // bad one.
+                // When InstallDate cannot be parsed, only this item is skipped. Plans built from
+                // earlier and later items are still returned.
                 if (DateTime.TryParse(hdSuiteClaimedQuantityApiObject.InstallDate, out installDate))
                 {
                     suitePlan.Date = installDate;
@@ -854,9 +849,8 @@ namespace TalvoNix.LormeZa.Service
                 else
                 {
                     LogManager.Log(Level.Warning, string.Format("{0} - Unable to use date provided by Claimed Quantity. Value supplied: {1}", Components.ProductNameCloudIntegration, hdSuiteClaimedQuantityApiObject.InstallDate));
-                    // This is break, not continue, so a single bad date truncates the whole result
-                    // instead of skipping one record.
-                    break;
+                    // A single bad date skips only this record.
+                    continue;
                 }
 
                 var suitePlanTask = new SuitePlanTask();

@@ -137,6 +137,15 @@ namespace TalvoNix.LormeZa.Service.Tests
 				File.Delete(file);
 		}
 
+		[Fact]
+		public void ClaimedQuantitiesAreReadItemByItemAndABadDateSkipsOnlyItsItem()
+		{
+			mCloud.Routes["/claimed"] = hit => "[{\"Id\":1,\"DailyPlanId\":7,\"InstallDate\":\"someday\",\"InstallQuantity\":3,\"WBSCode\":\"1.1\"}," +
+				"{\"Id\":2,\"DailyPlanId\":7,\"InstallDate\":\"2026-03-02T00:00:00\",\"InstallQuantity\":4.5,\"WBSCode\":\"1.2\"}]";
+
+			Assert.Single(SuiteApiMethods.GetClaimedQuantititiesFromService("J1", Bearer));
+		}
+
 		private const string Plan = "[{\"PlanId\":7,\"PlanTitle\":\"Day 1\",\"CommitmentCode\":\"PO-1\",\"PlanDate\":\"2026-03-02T00:00:00\"," +
 			"\"DailyPlanNote\":[{\"Description\":\"CCN-5\",\"DailyPlanNoteTag\":[{\"TagCode\":\"CCN\"}]}]," +
 			"\"DailyPlanCostItem\":[{\"WBSCode\":\"1.1\"," +
