@@ -326,10 +326,10 @@ namespace ElraLia.Core
                         byte[] hmac = provider.Hash;
                         if (hmac.Length != expected.Length)
                             return false;
+                        int diff = 0;
                         for (int ii = 0; ii < Math.Min(hmac.Length, expected.Length); ++ii)
-                            if (hmac[ii] != expected[ii])
-                                return false;
-                        return true;
+                            diff |= hmac[ii] ^ expected[ii];
+                        return diff == 0;
                     }
                     finally
                     {
