@@ -56,8 +56,9 @@ namespace ElraLia.Core
 
         public static void MoveFile(PromoteFileState state)
         {
+            var srcPath = state.src.FullName;
             PromoteFile(state);
-            try { File.Delete(state.src.FullName); } catch { }
+            try { File.Delete(srcPath); } catch { }
         }
 
         public static void CopyFile(PromoteFileState state)
@@ -127,7 +128,10 @@ namespace ElraLia.Core
                     if (canMove && (string.Compare(state.src.Directory?.Root.Name, state.dst.Directory?.Root.Name, System.StringComparison.InvariantCultureIgnoreCase) == 0))
                     {
                         if (priorFileInfo.Exists)
+                        {
+                            File.Delete(Path.Combine(priorFileInfo.DirectoryName, $@"{priorFileInfo.Name}.bak"));
                             priorFileInfo.MoveTo(Path.Combine(priorFileInfo.DirectoryName, $@"{priorFileInfo.Name}.bak"));
+                        }
                         state.src.MoveTo(state.dst.FullName);
                     }
                     else
@@ -135,7 +139,7 @@ namespace ElraLia.Core
                         if (priorFileInfo.Exists)
                         {
                             var oldFileRef = new FileInfo(priorFileInfo.FullName);
-                            priorFileInfo.CopyTo(Path.Combine(priorFileInfo.DirectoryName, $@"{priorFileInfo.Name}.bak"));
+                            priorFileInfo.CopyTo(Path.Combine(priorFileInfo.DirectoryName, $@"{priorFileInfo.Name}.bak"), true);
                             try { oldFileRef.Delete(); } catch { }
                         }
 
@@ -167,7 +171,7 @@ namespace ElraLia.Core
                     }
 
                     if (wasMoved)
-                        try { priorFileInfo.Delete(); } catch { }
+                        try { newBackupFileInfo.Delete(); } catch { }
                     break;
             }
         }

@@ -71,6 +71,19 @@ namespace ElraLia.Core.Tests
 			}
 		}
 
+		[Fact]
+		public void AMovedFileStaysAtItsDestination()
+		{
+			FileInfo source = new FileInfo(TempPath("estimate.dat"));
+			source.Directory.Create();
+			File.WriteAllText(source.FullName, "job data");
+			FileInfo destination = new FileInfo(TempPath("estimate.dat"));
+
+			FileSystem.MoveFile(new PromoteFileState { src = source, dst = destination });
+
+			Assert.Equal("job data", File.ReadAllText(destination.FullName));
+		}
+
 		/// <summary>
 		/// True exactly when the shortcut file is written under the Programs folder; every failure
 		/// (here, under Mono: no Programs folder and no Windows Script Host) is returned as false.
