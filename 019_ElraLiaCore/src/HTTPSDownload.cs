@@ -47,14 +47,13 @@ namespace ElraLia.Core
 
         /// <summary>
         /// Called after every chunk. With 3 MB received out of 12 MB expected overall, the overall
-        /// value is 0.25. Before any length is known the divisor is 0, and double division gives
-        /// NaN or Infinity instead of throwing.
+        /// value is 0.25. Before any length is known the overall value is 0.
         /// </summary>
         public void DownloadProgressChanged(DownloadInfo downloadInfo, Int64 bytesReceived, Int64 totalBytesToReceive)
         {
             if (mProgress == null) { return; }
 
-            var overallPercent = mTotalBytesReceivedAllThreads / mTotalBytesToReceiveAllThreads;
+            var overallPercent = mTotalBytesToReceiveAllThreads > 0 ? mTotalBytesReceivedAllThreads / mTotalBytesToReceiveAllThreads : 0;
 
             var progress = new ProgressStateDownUp()
             {
@@ -72,7 +71,7 @@ namespace ElraLia.Core
             // total gives Infinity.
             var downloadSpeed = (double)bytesReceived / totalBytesToReceive;
             // Elapsed seconds divided by the fraction done is the projected total duration. After
-            // 10 s at 0.25 that is 40 s, and it is added to the current time below.
+            // 10 s at 0.25 that is 40 s, and it is added to the start time below.
             var estEndTime = (currentTime - downloadInfo.Start).TotalSeconds / downloadSpeed;
 
             // Four slots are reused in turn, so downloads 0, 4 and 8 share slot 1. A negative
@@ -81,7 +80,7 @@ namespace ElraLia.Core
             {
                 case 1:
                     progress.DownUp1Prompt          = String.Format(Localization.DownloadingFormat, downloadInfo.Destination.Name);
-                    progress.DownUp1ExpectedFinish  = currentTime.AddSeconds(estEndTime);
+                    progress.DownUp1ExpectedFinish  = downloadInfo.Start.AddSeconds(estEndTime);
                     progress.DownUp1Min             = 0;
                     progress.DownUp1Max             = 100;
                     progress.DownUp1Percent         = downloadSpeed;
@@ -89,7 +88,7 @@ namespace ElraLia.Core
                     break;
                 case 2:
                     progress.DownUp2Prompt          = String.Format(Localization.DownloadingFormat, downloadInfo.Destination.Name);
-                    progress.DownUp2ExpectedFinish  = currentTime.AddSeconds(estEndTime);
+                    progress.DownUp2ExpectedFinish  = downloadInfo.Start.AddSeconds(estEndTime);
                     progress.DownUp2Min             = 0;
                     progress.DownUp2Max             = 100;
                     progress.DownUp2Percent         = downloadSpeed;
@@ -97,7 +96,7 @@ namespace ElraLia.Core
                     break;
                 case 3:
                     progress.DownUp3Prompt          = String.Format(Localization.DownloadingFormat, downloadInfo.Destination.Name);
-                    progress.DownUp3ExpectedFinish  = currentTime.AddSeconds(estEndTime);
+                    progress.DownUp3ExpectedFinish  = downloadInfo.Start.AddSeconds(estEndTime);
                     progress.DownUp3Min             = 0;
                     progress.DownUp3Max             = 100;
                     progress.DownUp3Percent         = downloadSpeed;
@@ -105,7 +104,7 @@ namespace ElraLia.Core
                     break;
                 case 4:
                     progress.DownUp4Prompt          = String.Format(Localization.DownloadingFormat, downloadInfo.Destination.Name);
-                    progress.DownUp4ExpectedFinish  = currentTime.AddSeconds(estEndTime);
+                    progress.DownUp4ExpectedFinish  = downloadInfo.Start.AddSeconds(estEndTime);
                     progress.DownUp4Min             = 0;
                     progress.DownUp4Max             = 100;
                     progress.DownUp4Percent         = downloadSpeed;
@@ -219,6 +218,7 @@ namespace ElraLia.Core
                 {
                     using (var response = await mClient.GetAsync(url, HttpCompletionOption.ResponseContentRead, mCancel))
                     {
+                        response.EnsureSuccessStatusCode();
                         return await response.Content.ReadAsStringAsync();
                     }
                 }
