@@ -48,10 +48,11 @@ namespace ElraLia.Core
         /// Static, so it is shared by every upload instance.
         /// </summary>
         static readonly ReaderWriterLockSlim ClientLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+        static readonly SemaphoreSlim ClientGate = new SemaphoreSlim(1, 1);
 
         /// <summary>
-        /// All uploads are started before the await, so they run concurrently. WhenAll rethrows
-        /// after every one has finished.
+        /// All uploads are started before the await; ClientGate lets them post one at a time.
+        /// WhenAll rethrows after every one has finished.
         /// </summary>
         public async Task UploadFiles(ConcurrentBag<UploadInfo> infos)
         {
@@ -64,7 +65,7 @@ namespace ElraLia.Core
         {
             // The rewritten https address is stored back into the caller's UploadInfo.
             if (info.Destination.Scheme != "https") { info.Destination = new Uri(info.Destination.AbsoluteUri.Replace(info.Destination.Scheme, "https")); }
-            ClientLock.EnterUpgradeableReadLock();
+            await ClientGate.WaitAsync();
             try
             {
                 if (!String.IsNullOrWhiteSpace(mAuthorization.Token))
@@ -102,7 +103,7 @@ namespace ElraLia.Core
                     }
                 }
             }
-            finally { ClientLock.ExitUpgradeableReadLock(); }
+            finally { ClientGate.Release(); }
         }
 
         public void Dispose() => mClient?.Dispose();
