@@ -157,7 +157,7 @@ namespace ElraLia.Core
         {
             // The memory copy is written before the file. If the disk write fails, the memory
             // entry remains.
-            MemCache.Add(key, value, expiration ?? mDefaultExpiration);
+            MemoryCache.Default.Set(key, value, expiration ?? mDefaultExpiration);
             await PersistCacheValueAsync(key, value, encryptionKey);
         }
 

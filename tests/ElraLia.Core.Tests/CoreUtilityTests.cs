@@ -72,6 +72,18 @@ namespace ElraLia.Core.Tests
 		}
 
 		[Fact]
+		public async Task AValueAddedAgainReplacesTheOldOne()
+		{
+			PersistedMemCache cache = new PersistedMemCache(new DirectoryInfo(TempPath("cache")), null, null);
+			string name = "estimate" + Guid.NewGuid().ToString("N");
+
+			await cache.Add(name, "Rev 1", null);
+			await cache.Add(name, "Rev 2", null);
+
+			Assert.Equal("Rev 2", await cache.Get<string>(name));
+		}
+
+		[Fact]
 		public void AMovedFileStaysAtItsDestination()
 		{
 			FileInfo source = new FileInfo(TempPath("estimate.dat"));
