@@ -17,6 +17,8 @@ namespace ElraLia.Core
             }
             catch
             {
+                base.Dispose(false);
+                throw;
             }
 
             // Passing false skips closing the wrapped stream, so the destination stays readable
