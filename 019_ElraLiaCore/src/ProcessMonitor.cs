@@ -246,6 +246,9 @@ namespace ElraLia.Core
                      // general progress information every second
                      while (!pid.WaitForExit(kProgressRefreshInterval))
                      {
+                        if (cancellation?.IsCancellationRequested == true)
+                           throw new TaskCanceledException();
+
                         // Report elapsed time
                         timeCounter += 1;
 
@@ -434,6 +437,9 @@ namespace ElraLia.Core
                      // general progress information every second
                      while (!pid.WaitForExit(kProgressRefreshInterval))
                      {
+                        if (cancel?.IsCancellationRequested == true)
+                           throw new TaskCanceledException();
+
                         // Report elapsed time
                         timeCounter += 1;
 
