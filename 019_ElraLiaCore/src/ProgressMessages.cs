@@ -84,14 +84,14 @@ namespace ElraLia.Core
          // of 200 bytes gives 0.25.
          double percent = (double)bytesSent / totalBytesToSend;
          // Seconds is the projected total duration from the start: 0.25 done after 30 s gives 120
-         // s. It is added to now, so the expected finish lands one elapsed span late.
+         // s. It is added to the start time to give the expected finish.
          double seconds = percent > 0 ? (now - uploadInfo.Start).TotalSeconds / percent : 0;
 
          ProgressState report = new ProgressState()
          {
             ProgressTitle = Localization.UploadProgress,
             OverallPrompt = string.Format(Localization.UploadingFormat, uploadInfo.Source.Name),
-            OverallExpectedFinish = now.AddSeconds(seconds),
+            OverallExpectedFinish = uploadInfo.Start.AddSeconds(seconds),
             OverallMin = 0,
             OverallMax = 100,
             OverallPercent = percent,
