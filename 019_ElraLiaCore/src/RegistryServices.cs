@@ -303,10 +303,11 @@ public static class RegistryServices
             object? refetch = key.GetValue( keyValueName );
             return refetch != null  &&  ((string[])refetch).LongLength == strArray.LongLength;
          }
-         // Any other type is written as binary, and success only means something reads back.
+         // Byte arrays are written as binary; any other type lets the registry infer the kind, and
+         // success only means something reads back.
          default:
          {
-            key.SetValue( keyValueName, value, RegistryValueKind.Binary );
+            key.SetValue( keyValueName, value, value is byte[] ? RegistryValueKind.Binary : RegistryValueKind.Unknown );
             object? refetch = key.GetValue( keyValueName );
             return refetch != null;
          }
