@@ -16,11 +16,10 @@ namespace ElraLia.Core
          try
          {
             DirectoryInfo pgm = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Programs));
-            // group is joined as if it were a file name, so Directory is the Programs folder
-            // itself and the group folder is not created.
+            // group is joined as if it were a file name; its full path names the group folder.
             FileInfo finfo = new FileInfo(Path.Combine(pgm.FullName, group));
             // Create does nothing when the folder already exists.
-            finfo.Directory?.Create();
+            new DirectoryInfo(finfo.FullName).Create();
             return true;
          }
          catch
@@ -37,7 +36,7 @@ namespace ElraLia.Core
             DirectoryInfo pgm = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Programs));
             // The shortcut goes in a folder named after the shortcut, inside the group.
             FileInfo parentInfo = new FileInfo(Path.Combine(pgm.FullName, group, name));
-            parentInfo.Directory?.Create();
+            new DirectoryInfo(parentInfo.FullName).Create();
 
             // The .lnk file is named "Shortcut to " plus the name.
             FileInfo shortcutInfo = new FileInfo(Path.Combine(parentInfo.FullName, "Shortcut to " + name + ".lnk"));
