@@ -91,8 +91,14 @@ namespace TalvoNix.MsProjectIntegration.GUI
 		
 		private void SaveJob()
 		{
-			((IMainDialog)(object)GuiThreadInvoker.ActiveMainDialog).SaveViaGUI(false);
-			mSaveInvoked = false;
+			try
+			{
+				((IMainDialog)(object)GuiThreadInvoker.ActiveMainDialog).SaveViaGUI(false);
+			}
+			finally
+			{
+				mSaveInvoked = false;
+			}
 		}
 
 		#region Public Properties
