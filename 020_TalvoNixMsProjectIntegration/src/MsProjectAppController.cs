@@ -954,8 +954,9 @@ namespace TalvoNix.MsProjectIntegration
 					// open the MS project, wait if this process is busy opening an MS project
 					mProjectApp.FileOpen(projectFile.PhysicalPath, readOnly, mEmpty, mEmpty, mEmpty, mEmpty, mEmpty, mEmpty, mEmpty, mEmpty, mEmpty, Msp.PjPoolOpen.pjDoNotOpenPool, mEmpty, mEmpty, mEmpty, mEmpty);
 
-					// Spins without delay until the opened project shows up in the collection; it
-					// never ends if the open did not take effect.
+					// Polls until the opened project shows up in the collection; it gives up with
+					// an exception if the open did not take effect within MaxInputIdleWaitTime.
+					Stopwatch openTimer = Stopwatch.StartNew();
 					while (true)
 					{
 						try
@@ -969,6 +970,11 @@ namespace TalvoNix.MsProjectIntegration
 						catch
 						{
 						}
+						if (openTimer.ElapsedMilliseconds > MaxInputIdleWaitTime)
+						{
+							throw new TimeoutException("MS Project did not list the opened project in time.");
+						}
+						Thread.Sleep(1);
 					}
 
 					// apply the filter and sorter to the current project view
