@@ -2806,16 +2806,24 @@ namespace TalvoNix.MsProjectIntegration
 		{
 			while(task.OutlineChildren.Count > 0)
 			{
+				bool outdented = false;
+
 				foreach(Microsoft.Office.Interop.MSProject.Task t in task.OutlineChildren)
 				{
 					try
 					{
 						t.OutlineOutdent();
+						outdented = true;
 					}
 					catch(Exception e)
 					{
 						LogManager.Log(Level.Warning, e.Message);
 					}
+				}
+
+				if( !outdented )
+				{
+					break;
 				}
 			}
 		}
