@@ -989,6 +989,9 @@ namespace TalvoNix.MiteTec.Service
             // DataSource is read through the column path, so a lookup Guid resolves to its display
             // text.
             var p = GetBusinessObjectPropertyValue(detail, detail.Factory.GetColumnInfo("DataSource"));
+            // A Guid whose lookup failed is sent in "N" format, and an empty one is omitted.
+            if (p is Guid)
+                p = Guid.Empty.Equals(p) ? null : ((Guid) p).ToString("N");
             if (p != null)
                 data.DataSource = (string)p;
 
@@ -1302,7 +1305,7 @@ namespace TalvoNix.MiteTec.Service
             data.Tag7 = CreateUserTagData(account.JobAttachedTo, account.UserTag7UID);
             data.Tag8 = CreateUserTagData(account.JobAttachedTo, account.UserTag8UID);
             data.Tag9 = CreateUserTagData(account.JobAttachedTo, account.UserTag9UID);
-            data.Tag10 = CreateUserTagData(account.JobAttachedTo, account.UserTag11UID);
+            data.Tag10 = CreateUserTagData(account.JobAttachedTo, account.UserTag10UID);
             data.Tag11 = CreateUserTagData(account.JobAttachedTo, account.UserTag11UID);
             data.Tag12 = CreateUserTagData(account.JobAttachedTo, account.UserTag12UID);
             data.Tag13 = CreateUserTagData(account.JobAttachedTo, account.UserTag13UID);
@@ -1339,7 +1342,7 @@ namespace TalvoNix.MiteTec.Service
             accountUtilizationData.Tag7 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag7UID);
             accountUtilizationData.Tag8 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag8UID);
             accountUtilizationData.Tag9 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag9UID);
-            accountUtilizationData.Tag10 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag11UID);
+            accountUtilizationData.Tag10 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag10UID);
             accountUtilizationData.Tag11 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag11UID);
             accountUtilizationData.Tag12 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag12UID);
             accountUtilizationData.Tag13 = CreateUserTagData(accountUtilization.JobAttachedTo, accountUtilization.UserTag13UID);
