@@ -1050,8 +1050,12 @@ namespace TalvoNix.MiteTec.Service
 					}
 
 					// Locked jobs are retried here. The result is null when loading gives up, and
-					// CreateJobResponseInternal then runs the processor with no library job.
+					// the request then ends with a conflict status.
 					job = this.LoadJobWithRetry(job);
+					if (job == null)
+					{
+						throw new DataProviderException(HttpStatusCode.Conflict, "Could not load job '{0}'. See the log file for more details.", jobCode);
+					}
 				}
 
 				return this.CreateJobResponseInternal<TContext, TResponse>(job, processor);
