@@ -26,9 +26,9 @@ namespace TalvoNix.MiteTec.Service
         #region Format Strings
 
         /// <summary>
-        /// "hh" is the 12-hour clock, so 14:30 is written as 02:30 with no AM/PM marker.
+        /// "HH" is the 24-hour clock, so 14:30 is written as 14:30.
         /// </summary>
-        private const string DateTimeFormat = @"yyyy-MM-ddThh:mm:ss";
+        private const string DateTimeFormat = @"yyyy-MM-ddTHH:mm:ss";
         private const string DateFormat = @"yyyy-MM-dd";
 
         #endregion
@@ -252,8 +252,8 @@ namespace TalvoNix.MiteTec.Service
         }
         public static XAttribute AsXmlAttribute(this string value, string name, bool skipIfEmpty)
         {
-            // With skipIfEmpty false, null still reaches new XAttribute, which rejects a null
-            // value.
+            // With skipIfEmpty false, null is written as an empty attribute, since new
+            // XAttribute rejects a null value.
             if (!skipIfEmpty || !string.IsNullOrEmpty(value))
             {
                 if (value != null)
@@ -264,7 +264,7 @@ namespace TalvoNix.MiteTec.Service
                     value = value.Replace("&", "&amp;amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                 }
 
-                return new XAttribute(name, value);
+                return new XAttribute(name, value ?? string.Empty);
             }
 
             return null;
