@@ -84,6 +84,7 @@ namespace TalvoNix.MiteTec.SimpleServer
             // set the event to signal state
             mAllDone.Set();
 
+            HttpListenerResponse response = null;
             try
             {
                 HttpListener listener = (HttpListener)ar.AsyncState;
@@ -92,7 +93,7 @@ namespace TalvoNix.MiteTec.SimpleServer
                 HttpListenerContext context = listener.EndGetContext(ar);
 
                 HttpListenerRequest request = context.Request;
-                HttpListenerResponse response = context.Response;
+                response = context.Response;
 
                 int contentLength = 0;
                 string headerSignature = request.Headers[Constants.REQUEST_SIGNATURE_STR];
@@ -126,10 +127,18 @@ namespace TalvoNix.MiteTec.SimpleServer
                 {
                     ReceiveComplete(this, listener, response, buffer);
                 }
+                else
+                {
+                    response.Close();
+                }
             }
             catch (Exception ex)
             {
                 Log(ex);
+                if (response != null)
+                {
+                    response.Abort();
+                }
             }
         }
 
