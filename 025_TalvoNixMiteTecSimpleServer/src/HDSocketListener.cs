@@ -161,68 +161,80 @@ namespace TalvoNix.MiteTec.SimpleServer
             StateObject state = (StateObject)ar.AsyncState;
             Socket handler = state.WorkSocket;
 
-            // Read data from the client socket. 
-            int bytesRead = handler.EndReceive(ar);
-
-            if (bytesRead > 0)
+            try
             {
-                if (state.Signature.Equals(Guid.Empty))
+                // Read data from the client socket. 
+                int bytesRead = handler.EndReceive(ar);
+
+                if (bytesRead > 0)
                 {
-                    // get guid
-                    while (bytesRead < Constants.HeaderSize)
+                    if (state.Signature.Equals(Guid.Empty))
                     {
-                        int received = handler.Receive(state.Buffer, bytesRead, Constants.HeaderSize - bytesRead, SocketFlags.None);
-                        if (received <= 0)
+                        // get guid
+                        while (bytesRead < Constants.HeaderSize)
                         {
-                            handler.Close();
-                            return;
-                        }
-                        bytesRead += received;
-                    }
-
-                    using (MemoryStream stream = new MemoryStream(state.Buffer))
-                    {
-                        using (BinaryReader reader = new BinaryReader(stream))
-                        {
-                            state.Signature = new Guid(reader.ReadBytes(16));
-                            state.DataLength = reader.ReadInt32();
-                        }
-                    }
-
-                    if (state.DataLength < 0 || (!state.Signature.Equals(Constants.REQUEST_SIGNATURE)))
-                    {
-                        state.DataLength = 0;
-                    }
-
-                    state.Buffer = new byte[Math.Min(state.DataLength, ReceiveBufferSize)];
-                    handler.BeginReceive(state.Buffer, 0, state.Buffer.Length,
-                        SocketFlags.None, ReadCallback, state);
-                }
-                else
-                {
-                    byte[] data;
-                    using (MemoryStream stream = new MemoryStream())
-                    {
-                        stream.Write(state.Buffer, 0, bytesRead);
-                        while (bytesRead < state.DataLength)
-                        {
-                            int received = handler.Receive(state.Buffer, 0, Math.Min(state.Buffer.Length, state.DataLength - bytesRead), SocketFlags.None);
+                            int received = handler.Receive(state.Buffer, bytesRead, Constants.HeaderSize - bytesRead, SocketFlags.None);
                             if (received <= 0)
                             {
                                 handler.Close();
                                 return;
                             }
-                            stream.Write(state.Buffer, 0, received);
                             bytesRead += received;
                         }
-                        data = stream.ToArray();
-                    }
 
-                    if (ReceiveComplete != null)
+                        using (MemoryStream stream = new MemoryStream(state.Buffer))
+                        {
+                            using (BinaryReader reader = new BinaryReader(stream))
+                            {
+                                state.Signature = new Guid(reader.ReadBytes(16));
+                                state.DataLength = reader.ReadInt32();
+                            }
+                        }
+
+                        if (state.DataLength < 0 || (!state.Signature.Equals(Constants.REQUEST_SIGNATURE)))
+                        {
+                            state.DataLength = 0;
+                        }
+
+                        state.Buffer = new byte[Math.Min(state.DataLength, ReceiveBufferSize)];
+                        handler.BeginReceive(state.Buffer, 0, state.Buffer.Length,
+                            SocketFlags.None, ReadCallback, state);
+                    }
+                    else
                     {
-                        ReceiveComplete(this, handler, null, data);
+                        byte[] data;
+                        using (MemoryStream stream = new MemoryStream())
+                        {
+                            stream.Write(state.Buffer, 0, bytesRead);
+                            while (bytesRead < state.DataLength)
+                            {
+                                int received = handler.Receive(state.Buffer, 0, Math.Min(state.Buffer.Length, state.DataLength - bytesRead), SocketFlags.None);
+                                if (received <= 0)
+                                {
+                                    handler.Close();
+                                    return;
+                                }
+                                stream.Write(state.Buffer, 0, received);
+                                bytesRead += received;
+                            }
+                            data = stream.ToArray();
+                        }
+
+                        if (ReceiveComplete != null)
+                        {
+                            ReceiveComplete(this, handler, null, data);
+                        }
                     }
                 }
+                else
+                {
+                    handler.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log(ex);
+                handler.Close();
             }
         }
 
@@ -253,10 +265,20 @@ namespace TalvoNix.MiteTec.SimpleServer
         private void SendCallback(IAsyncResult ar)
         {
             Socket handler = (Socket)ar.AsyncState;
-            handler.EndSend(ar);
+            try
+            {
+                handler.EndSend(ar);
 
-            handler.Shutdown(SocketShutdown.Both);
-            handler.Close();
+                handler.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception ex)
+            {
+                Log(ex);
+            }
+            finally
+            {
+                handler.Close();
+            }
         }
 
         private void Log(Exception ex)
