@@ -48,7 +48,12 @@ namespace TalvoNix.MiteTec.SimpleServer
                 int read = 0;
                 while (read < length)
                 {
-                    read += reader.Read(readBuffer, read, length - read);
+                    int n = reader.Read(readBuffer, read, length - read);
+                    if (n == 0)
+                    {
+                        throw new EndOfStreamException("Response: Unexpected end of data.");
+                    }
+                    read += n;
                 }
                 strRet = Encoding.UTF8.GetString(readBuffer, 0, read);
             }
@@ -96,7 +101,12 @@ namespace TalvoNix.MiteTec.SimpleServer
                     {
                         while (read < Constants.HeaderSize)
                         {
-                            read += ns.Read(readBuffer, read, Constants.HeaderSize - read);
+                            int n = ns.Read(readBuffer, read, Constants.HeaderSize - read);
+                            if (n == 0)
+                            {
+                                throw new EndOfStreamException("Response: Unexpected end of header.");
+                            }
+                            read += n;
                         }
 
                         int length = -1;
@@ -133,7 +143,12 @@ namespace TalvoNix.MiteTec.SimpleServer
                             {
                                 while (read < length)
                                 {
-                                    read += ns.Read(readBuffer, read, length - read);
+                                    int n = ns.Read(readBuffer, read, length - read);
+                                    if (n == 0)
+                                    {
+                                        throw new EndOfStreamException("Response: Unexpected end of data.");
+                                    }
+                                    read += n;
                                 }
                                 strRet = Encoding.UTF8.GetString(readBuffer, 0, read);
                             }

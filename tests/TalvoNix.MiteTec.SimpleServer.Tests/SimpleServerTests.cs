@@ -90,6 +90,31 @@ namespace TalvoNix.MiteTec.SimpleServer.Tests
 		}
 
 		[Fact]
+		public void AnAnswerCutShortInItsHeaderEndsInAnError()
+		{
+			var peer = new TcpListener(IPAddress.Loopback, 0);
+			peer.Start();
+			int port = ((IPEndPoint)peer.LocalEndpoint).Port;
+			var answer = System.Threading.Tasks.Task.Run(() =>
+			{
+				using (Socket socket = peer.AcceptSocket())
+				{
+					socket.Receive(new byte[64]);
+					socket.Send(new byte[4]);
+				}
+			});
+			try
+			{
+				var ask = System.Threading.Tasks.Task.Run(() => Assert.Throws<EndOfStreamException>(() => Helper.SendXmlTcp("127.0.0.1", port, "tcp")));
+				Assert.True(ask.Wait(10000));
+			}
+			finally
+			{
+				peer.Stop();
+			}
+		}
+
+		[Fact]
 		public void OnlyTheConfiguredListenersStart()
 		{
 			int tcpip = FreePort();
