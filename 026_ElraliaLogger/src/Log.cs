@@ -102,20 +102,25 @@ namespace Elralia.Logger
             }
         }
 
+        private static string EscapeValue(string value)
+        {
+            return string.IsNullOrEmpty(value) ? value : value.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n");
+        }
+
         public static void LogMessageAsync(string uri, string applicationId, string userId, Guid? logUid, string messageType, string message)
         {
             if (string.IsNullOrEmpty(uri)) return;
             StringBuilder logData = new StringBuilder();
             logData.Append("{");
             logData.AppendFormat("'ApplicationId' : '{0}',", applicationId);
-            // Only backslashes are doubled. Quotes in values are written unchanged, and the fields
-            // are wrapped in single quotes, so the receiving service must accept that form.
-            logData.AppendFormat("'UserId'          : '{0}',", string.IsNullOrEmpty(userId) ? userId : userId.Replace("\\", "\\\\"));
+            // Backslashes, quotes and line breaks in values are escaped, and the fields are wrapped
+            // in single quotes, so the receiving service must accept that form.
+            logData.AppendFormat("'UserId'          : '{0}',", EscapeValue(userId));
             if (logUid.HasValue) logData.AppendFormat("'LogUid'          : '{0}',", logUid);
             // The local time is written using the current culture's default format.
             logData.AppendFormat("'MessageTime'     : '{0}',", DateTime.Now.ToString());
             logData.AppendFormat("'MessageType'     : '{0}',", messageType);
-            logData.AppendFormat("'Message'         : '{0}'", string.IsNullOrEmpty(message) ? message : message.Replace("\\", "\\\\"));
+            logData.AppendFormat("'Message'         : '{0}'", EscapeValue(message));
             logData.Append("}");
 
             if (IsFileLog) LogFile(applicationId, userId, messageType, message);
@@ -131,10 +136,10 @@ namespace Elralia.Logger
             StringBuilder logData = new StringBuilder();
             logData.Append("{");
             logData.AppendFormat("'ApplicationId' : '{0}',", applicationId);
-            logData.AppendFormat("'UserId'          : '{0}',", string.IsNullOrEmpty(userId) ? userId : userId.Replace("\\", "\\\\"));
+            logData.AppendFormat("'UserId'          : '{0}',", EscapeValue(userId));
             if (logUid.HasValue) logData.AppendFormat("'LogUid'          : '{0}',", logUid);
-            logData.AppendFormat("'RequestHeaders'  : '{0}',", headers);
-            logData.AppendFormat("'RequestContent' : '{0}',", content);
+            logData.AppendFormat("'RequestHeaders'  : '{0}',", EscapeValue(headers));
+            logData.AppendFormat("'RequestContent' : '{0}',", EscapeValue(content));
             logData.AppendFormat("'RequestIP'       : '{0}',", requestIP);
             logData.AppendFormat("'RequestUri'      : '{0}',", requestURI);
             logData.AppendFormat("'RequestMethod'   : '{0}'", requestMethod);
@@ -151,12 +156,12 @@ namespace Elralia.Logger
             StringBuilder logData = new StringBuilder();
             logData.Append("{");
             logData.AppendFormat("'ApplicationId' : '{0}',", applicationId);
-            logData.AppendFormat("'UserId'          : '{0}',", string.IsNullOrEmpty(userId) ? userId : userId.Replace("\\", "\\\\"));
+            logData.AppendFormat("'UserId'          : '{0}',", EscapeValue(userId));
             if (logUid.HasValue) logData.AppendFormat("'LogUid'          : '{0}',", logUid);
             logData.AppendFormat("'StatusCode'      : '{0}',", statusCode);
             logData.AppendFormat("'StatusMessage'   : '{0}',", statusMessage);
-            logData.AppendFormat("'ResponseHeaders'  : '{0}',", headers);
-            logData.AppendFormat("'ResponseContent' : '{0}'", content);
+            logData.AppendFormat("'ResponseHeaders'  : '{0}',", EscapeValue(headers));
+            logData.AppendFormat("'ResponseContent' : '{0}'", EscapeValue(content));
             logData.Append("}");
 
             if (IsFileLog) LogFile(applicationId, userId, statusCode, statusMessage, headers, content);
