@@ -88,7 +88,7 @@ namespace PM
             try {
                 // This count covers sinks for every event kind, not just OnTabChange. The
                 // connection stays open while a handler for any other event remains.
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     // Sinks that belong to other events have a null delegate here and are skipped.
@@ -147,7 +147,7 @@ namespace PM
         public void remove_OnTerminate(IApplicationEvents_OnTerminateEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnTerminateDelegate != null) && 
@@ -195,7 +195,7 @@ namespace PM
         public void remove_OnTabExit(IApplicationEvents_OnTabExitEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnTabExitDelegate != null) && 
@@ -243,7 +243,7 @@ namespace PM
         public void remove_OnTabEnter(IApplicationEvents_OnTabEnterEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnTabEnterDelegate != null) && 
@@ -291,7 +291,7 @@ namespace PM
         public void remove_OnSchedulingEnd(IApplicationEvents_OnSchedulingEndEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnSchedulingEndDelegate != null) && 
@@ -339,7 +339,7 @@ namespace PM
         public void remove_OnSchedulingStart(IApplicationEvents_OnSchedulingStartEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnSchedulingStartDelegate != null) && 
@@ -387,7 +387,7 @@ namespace PM
         public void remove_OnRowDeleteRequest(IApplicationEvents_OnRowDeleteRequestEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnRowDeleteRequestDelegate != null) && 
@@ -435,7 +435,7 @@ namespace PM
         public void remove_OnRowChange(IApplicationEvents_OnRowChangeEventHandler handler) {
             Monitor.Enter(this);
             try {
-                int count = this.m_aEventSinkHelpers.Count;
+                int count = (this.m_aEventSinkHelpers == null) ? 0 : this.m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; index++) {
                     IApplicationEvents_SinkHelper iApplicationEvents_SinkHelper = ((IApplicationEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                     if ((iApplicationEvents_SinkHelper.m_OnRowChangeDelegate != null) && 

@@ -76,5 +76,16 @@ namespace Interop.PM.Tests
 				sink.OnRowChange();
 			Assert.Equal(2, rowChanges);
 		}
+
+		[Fact]
+		public void RemovingAHandlerBeforeAnyAddIsIgnored()
+		{
+			var server = new ConnectionPoint();
+			IApplicationEvents_Event events = NewProvider(server);
+
+			events.OnRowChange -= () => { };
+
+			Assert.Empty(server.Sinks);
+		}
 	}
 }
