@@ -385,7 +385,7 @@ namespace TalvoNix.JobServices
 			string frmMainDialog_mainGrp = DefaultRibbonCaptions.frmMainDialog_grpOthers ?? "";
 
 			// Everything in the Others group needs to go to a new group - #4114
-			if (caption.Contains(frmMainDialog_mainGrp))
+			if (caption != null && caption.Contains(frmMainDialog_mainGrp))
 			{
 				switch (action.Identifier)
 				{
@@ -520,7 +520,7 @@ namespace TalvoNix.JobServices
 			{
 				BusinessObjectFactory factory;
 				Action action = GetAction(out factory);
-				if (action != null)
+				if (action != null && (factory != null || AccessibleType != TypeRegisterCommand))
 				{
 					// SECFIX #7597
 					if (AccessibleType == TypeRegisterCommand)
