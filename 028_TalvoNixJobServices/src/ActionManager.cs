@@ -1179,7 +1179,7 @@ namespace TalvoNix.JobServices
                 // Final: Assign visibility based on the type of job
                 if(formJob != null && !formJob.IsBidMaster)
                 {
-                    isHiddenDueToPageType = ((formJob.IsLibraryJob && isLibraryPageType) || (!formJob.IsLibraryJob && isJobPageType));
+                    isHiddenDueToPageType = !((formJob.IsLibraryJob && isLibraryPageType) || (!formJob.IsLibraryJob && isJobPageType));
                 }
             }
             
