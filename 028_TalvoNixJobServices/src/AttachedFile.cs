@@ -440,12 +440,10 @@ namespace TalvoNix.JobServices
                     {
                         throw new BusinessObjectDeleteException(true);
                     }
-                    else
-                    {
-                        base.VerifyCanBeDeleted();
-                    }
                 }
             }
+
+            base.VerifyCanBeDeleted();
         }
 
         /// <summary>
