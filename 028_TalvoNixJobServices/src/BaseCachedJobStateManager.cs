@@ -221,9 +221,16 @@ namespace TalvoNix.JobServices
 					// and release.
 					jobCacheMutex = Mutex.OpenExisting(mutexName, MutexRights.Modify | MutexRights.Synchronize);
 				}
-				// An abandoned mutex makes WaitOne throw. The catch below then leaves acquired
-				// false, and the caller treats that as a failed lock.
-				acquired = jobCacheMutex.WaitOne(timeOut, false);
+				// An abandoned mutex makes WaitOne throw, but this thread then owns it, so it
+				// counts as acquired.
+				try
+				{
+					acquired = jobCacheMutex.WaitOne(timeOut, false);
+				}
+				catch (AbandonedMutexException)
+				{
+					acquired = true;
+				}
 			}
 			catch (Exception ex)
 			{
@@ -553,10 +560,10 @@ namespace TalvoNix.JobServices
 					DirectoryInfo dirInfo = Directory.CreateDirectory(jobCachePath);
 
 					ArrayList tablesToUpdate = dirtyTableNames ?? new ArrayList(state.TableNames);
-					// For a partial update, the existing cache must be readable. A SaveID below -1
-					// (lock timeout or invalid cache) means the dirty tables alone can't form a
+					// For a partial update, the existing cache must be readable. A SaveID below 0
+					// (no cache, lock timeout or invalid cache) means the dirty tables alone can't form a
 					// complete cache, so nothing is written.
-					if (dirtyTableNames != null && GetCacheStateId(jobUniqueIdentifier, state.JobDescriptor) < -1)
+					if (dirtyTableNames != null && GetCacheStateId(jobUniqueIdentifier, state.JobDescriptor) < 0)
 					{
 						tablesToUpdate.Clear();
 					}
