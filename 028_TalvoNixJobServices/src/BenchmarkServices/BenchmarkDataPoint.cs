@@ -109,12 +109,12 @@ namespace TalvoNix.JobServices.BenchmarkServices
 		}
 
 		/// <summary>
-		/// Only the raw totals are exported. The ratios are rebuilt by Update when this info is
-		/// applied again.
+		/// The raw totals are exported, plus the precomputed ratios for Average points. Other
+		/// ratios are rebuilt by Update when this info is applied again.
 		/// </summary>
 		internal BenchmarkDataPointInfo GetBenchmarkDataPointInfo()
 		{
-			return new BenchmarkDataPointInfo {
+			BenchmarkDataPointInfo info = new BenchmarkDataPointInfo {
 				BenchmarkedObjectUID = BenchmarkedObjectUID,
 				DataPointKey = DataPointKey,
 				DataPointType = ( BenchmarkDataPointType ) DataPointType,
@@ -125,6 +125,18 @@ namespace TalvoNix.JobServices.BenchmarkServices
 				TotalCost = TotalCost,
 				JobColumnValues = new Dictionary<string, object>( mJobColumnValues )
 			};
+			if ( info.DataPointType == BenchmarkDataPointType.Average )
+			{
+				info.UnitCost = GetColumnUnitQuantity( "UnitCost" ).StoredValue;
+				info.SecondaryUnitCost = GetColumnUnitQuantity( "SecondaryUnitCost" ).StoredValue;
+				Dictionary<string, double> tag = new Dictionary<string, double>();
+				tag[ "ManHoursPerUnit" ] = GetColumnUnitQuantity( "ManHoursPerUnit" ).StoredValue;
+				tag[ "UnitsPerManHour" ] = GetColumnQuantity( "UnitsPerManHour" ).StoredValue;
+				tag[ "ManHoursPerSecondaryUnit" ] = GetColumnUnitQuantity( "ManHoursPerSecondaryUnit" ).StoredValue;
+				tag[ "SecondaryUnitsPerManHour" ] = GetColumnQuantity( "SecondaryUnitsPerManHour" ).StoredValue;
+				info.Tag = tag;
+			}
+			return info;
 		}
 
 		/// <summary>
@@ -553,7 +565,7 @@ namespace TalvoNix.JobServices.BenchmarkServices
 		}
 
 		[DatabaseColumn( "SecondaryUnitsPerManHour", SqlDbType.Float, 8, HumanReadableIndex = 2.4f )]
-		[ViewDependentColumn( "SecondaryUnitsPerManHour", ViewDependency.UnitOfMeasure, IsUnitValue=true )]
+		[ViewDependentColumn( "SecondaryUnitsPerManHour", ViewDependency.UnitOfMeasure )]
 		public Quantity SecondaryUnitsPerManHour
 		{
 			get
