@@ -84,6 +84,7 @@ namespace TalvoNix.JobServices
             catch
             {
                 // cannot parse the string => it cannot be the clipboard magic
+                result = null;
             }
             // Input that parsed to no rows is treated like unparsable input.
             if (result != null && result.Count == 0)
