@@ -821,7 +821,7 @@ namespace TalvoNix.JobServices
                         // This notes whether the source's alternate unit was only the default. If
                         // so, after the relations are re-pointed it is taken again from the target
                         // job's unit.
-                        UnitOfMeasure um = UnitOfMeasureFactory.GetFactory().GetUnitOfMeasure(mJob, GetColumnGuid(mFactory.AlternateUnitOfMeasureColumnName));
+                        UnitOfMeasure um = UnitOfMeasureFactory.GetFactory().GetUnitOfMeasure(mJob, GetColumnGuid(mFactory.UnitOfMeasureColumnName));
 
                         if (um != null && this.GetColumnGuid(mFactory.AlternateUnitOfMeasureColumnName) == um.DefaultAlternateUID)
                         {
@@ -2002,9 +2002,8 @@ namespace TalvoNix.JobServices
                     UnitOfMeasure altum = UnitOfMeasureFactory.GetFactory().GetUnitOfMeasure(mJob, altUmUID);
                     UnitOfMeasure altUm = UnitOfMeasureFactory.GetFactory().GetUnitOfMeasure(mJob, (Guid)proposedValue);
 
-                    // altum and altUm are only null-checked as far as the lookups return them; a
-                    // missing unit here would throw.
-                    if (!Object.Equals(altum.MeasurementTypeUID, altUm.MeasurementTypeUID))
+                    // If either unit is missing, the measurement type check is skipped.
+                    if (altum != null && altUm != null && !Object.Equals(altum.MeasurementTypeUID, altUm.MeasurementTypeUID))
                     {
                         return false;
                     }
