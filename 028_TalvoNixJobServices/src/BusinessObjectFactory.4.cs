@@ -226,7 +226,7 @@ namespace TalvoNix.JobServices
                 else if ((viewMode == UnitOfMeasureViewMode.English) || (viewMode == UnitOfMeasureViewMode.Metric))
                 {
                     // Find the measurement system associated with the unit of measure
-                    DataRow measurementSystemRow = measurementSystemTable.Rows.Find(foundRow["MeasurementSystemUID"]);
+                    DataRow measurementSystemRow = (foundRow != null) ? measurementSystemTable.Rows.Find(foundRow["MeasurementSystemUID"]) : null;
                     // If the unit has no known measurement system, the base unit is returned
                     // unchanged.
                     if (measurementSystemRow != null)
