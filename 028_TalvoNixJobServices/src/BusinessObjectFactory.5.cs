@@ -627,10 +627,14 @@ namespace TalvoNix.JobServices
                     }
 
                     string[] columnValue = columnValues[i];
+                    if (columnValue.Length < gridColumnNames.Count)
+                    {
+                        columnValue = columnValue.Concat(Enumerable.Repeat(string.Empty, gridColumnNames.Count - columnValue.Length)).ToArray();
+                    }
                     object[] mappedColumnValues = new object[columnValue.Length];
 
                     // Columns are walked by gridColumnNames. A row with fewer cells than there are
-                    // grid columns makes columnValue[j] go out of range.
+                    // grid columns is padded with empty cells.
                     for (int j = 0; j < gridColumnNames.Count && errorMessage == null; j++)
                     {
                         string columnName = gridColumnNames[j][0];
@@ -758,17 +762,22 @@ namespace TalvoNix.JobServices
                             // include one, so unit-of-measure columns start at slot 1; without a
                             // descriptor they start at 0.
                             int unitOfMeasureIndex = gridColumnNames.Select(x => x[0]).Any(x => { ColumnInfo columnInfo = GetColumnInfo(x); return columnInfo != null && columnInfo.IsUniqueDescriptor; }) ? 1 : 0;
+                            int firstUnitOfMeasureIndex = unitOfMeasureIndex;
                             bool hasUnitOfMeasureWork = false;
 
                             if (gridColumnNames.Count > 1)
                             {
-                                // The last column is never the one moved, though it can be the
-                                // swap target. Each swap must move the cell values of every row
+                                // Every column, the last included, can be moved or be the swap
+                                // target. Each swap must move the cell values of every row
                                 // too, or the values would go under the wrong column names.
-                                for (int i = 0; i < (gridColumnNames.Count - 1); i++)
+                                // The descriptor goes to slot 0 in a first pass and the unit
+                                // columns follow it in a second, so a unit column left of the
+                                // descriptor is not moved twice or past the last column.
+                                for (int pass = 0; pass < 2; pass++)
+                                for (int i = 0; i < gridColumnNames.Count; i++)
                                 {
                                     ColumnInfo columnInfo = this.GetColumnInfo(gridColumnNames[i][0]);
-                                    if (columnInfo.IsUniqueDescriptor ||
+                                    if (pass == 0 ? columnInfo.IsUniqueDescriptor :
                                         columnInfo.Factory == UnitConversionServices.UnitOfMeasureFactory.GetFactory())
                                     {
                                         int needSwapIndex = 0;
@@ -822,7 +831,7 @@ namespace TalvoNix.JobServices
                                     {
                                         for (int j = 0; j < gridColumnNames.Count; j++)
                                         {
-                                            if (hasUnitOfMeasureWork && j == unitOfMeasureIndex)
+                                            if (hasUnitOfMeasureWork && j == firstUnitOfMeasureIndex)
                                             {
                                                 // Unit columns come right after the descriptor.
                                                 // Pending requests are flushed once, before the
@@ -876,7 +885,7 @@ namespace TalvoNix.JobServices
                                             // object.
                                             for (int j = 1; j < gridColumnNames.Count; j++)
                                             {
-                                                if (hasUnitOfMeasureWork && j == unitOfMeasureIndex)
+                                                if (hasUnitOfMeasureWork && j == firstUnitOfMeasureIndex)
                                                 {
                                                     CompletePendingRequests(); // UnitOfMeasures cache needs to be primed before we edit units
                                                 }
