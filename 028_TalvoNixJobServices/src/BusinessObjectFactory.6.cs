@@ -209,6 +209,7 @@ namespace TalvoNix.JobServices
         {
             BusinessObject businessObject = null;
             ArrayList currentBuildParentObjects = DefaultParentBusinessObjects;
+            bool batchOperationInProgress = false;
 
             try
             {
@@ -216,13 +217,18 @@ namespace TalvoNix.JobServices
                 // Creation runs in a batch with constraints disabled, so the constraint checks and
                 // cached events take effect when the batch ends.
                 BeginBatchOperation(job, true);
+                batchOperationInProgress = true;
                 object args = PreCreateDefaultBusinessObject(job);
                 businessObject = CreateDefaultBusinessObject(job);
                 PostCreateDefaultBusinessObject(job, args);
+                batchOperationInProgress = false;
                 EndBatchOperation(job);
             }
             finally
             {
+                if (batchOperationInProgress)
+                    EndBatchOperation(job);
+
                 this.mDefaultParentBusinessObjects = currentBuildParentObjects;
             }
 
