@@ -92,7 +92,7 @@ namespace TalvoNix.JobServices
 
 			// Only job-table requests can reach other jobs; any other factory affects just the
 			// request's own job.
-			if(mFactory != JobFactory.GetFactory())
+			if(Factory != JobFactory.GetFactory())
 				return new Job[] { mainJob };
 
 			JobFactory factory = (JobFactory)mFactory;
@@ -169,19 +169,21 @@ namespace TalvoNix.JobServices
 				object currentValue = info.mCurrentValue;
 
 				//	Get original value
-				ColumnInfo columnInfo = Factory.GetColumnInfo(mColumnName);
+				ColumnInfo columnInfo = Factory.GetColumnInfo(GetColumnName(info));
 				// Map the localized value
 				if(columnInfo != null && columnInfo.IsLocalized && currentValue is string)
 				{
 					// For localized columns the current value is mapped before it is restored;
 					// when the mapping returns null the value is kept as it is.
-					string localizedValue = Factory.MapLocalizedValue(mColumnName, (string)currentValue, true);
+					string localizedValue = Factory.MapLocalizedValue(GetColumnName(info), (string)currentValue, true);
 					if(localizedValue != null)
 					{
 						currentValue = localizedValue;
 					}
 				}
-				columnChangeInfos.Add(new ColumnChangeInfo(info.mBusinessObjectUID, proposedValue, currentValue));
+				ColumnChangeInfo undoInfo = new ColumnChangeInfo(info.mBusinessObjectUID, proposedValue, currentValue);
+				undoInfo.mColumnName = info.mColumnName;
+				columnChangeInfos.Add(undoInfo);
 			}
 
 			// The undo request keeps the view mode and precision of the original, so restored

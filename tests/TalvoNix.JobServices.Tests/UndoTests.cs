@@ -39,5 +39,18 @@ namespace TalvoNix.JobServices.Tests
 			Assert.Equal("Old text", redoInfo.mCurrentValue);
 			Assert.Equal("New text", redoInfo.mProposedValue);
 		}
+
+		[Fact]
+		public void UndoOfAChangeWithItsOwnColumnNamePutsTheOldValueBackInThatColumn()
+		{
+			Job job = JobTestEnvironment.BidMasterJob;
+			ColumnChangeRequest change = CreateColumnChange(job, "Description", "Old text", "New text");
+			change.ModifyRequest(job.UID, "City", "Old city", "New city");
+
+			ColumnChangeRequest undo = GetUndo(change);
+			ColumnChangeInfo undoInfo = (ColumnChangeInfo)undo.mColumnChangeInfos[0];
+			Assert.Equal("City", undo.GetColumnName(undoInfo));
+			Assert.Equal("Old city", undoInfo.mProposedValue);
+		}
 	}
 }
