@@ -604,7 +604,7 @@ namespace TalvoNix.JobServices
 						// The parsed double is cast to int, so any fraction is dropped toward
 						// zero: "3.7" becomes 3 and "-3.7" becomes -3. If parsing failed, the
 						// parser's error is still returned next to this value.
-						return (int)doubleValue;
+						return checked((int)doubleValue);
 					}
 					catch (OverflowException)
 					{

@@ -32,5 +32,18 @@ namespace TalvoNix.JobServices.Tests
 			Assert.Equal(false, isTemplate.ConvertColumnValue(CultureInfo.InvariantCulture, "maybe", out error));
 			Assert.NotNull(error);
 		}
+
+		[Fact]
+		public void ANumberPastTheIntRangeGivesAnErrorInAnIntColumn()
+		{
+			JobFactory factory = JobTestEnvironment.Start();
+			string error;
+
+			ColumnInfo pricePrecision = factory.GetColumnInfo("PricePrecision");
+			Assert.Equal(3, pricePrecision.ConvertColumnValue(CultureInfo.InvariantCulture, "3", out error));
+			Assert.Null(error);
+			pricePrecision.ConvertColumnValue(CultureInfo.InvariantCulture, "3000000000", out error);
+			Assert.NotNull(error);
+		}
 	}
 }
