@@ -14,7 +14,8 @@ namespace TalvoNix.JobServices
 			mAdditionalData = storedState.AdditionalData;
 			if (storedState.IsAdditionalDataOnly)
 			{
-				modifiedState.CopyTo(this, true);
+				if (modifiedState != null)
+					modifiedState.CopyTo(this, true);
 				return;
 			}
 			mSaveID = storedState.SaveID;
