@@ -306,7 +306,7 @@ namespace TalvoNix.JobServices
 				// we have entered a new state
 				if (TreeListControl.ActiveEditor != null && TreeListControl.ActiveEditor.IsModified)
 				{
-					TreeListControl.HideEditor();
+					TreeListControl.CloseEditor();
 				}
 
 				// set the current cost item
@@ -911,6 +911,7 @@ namespace TalvoNix.JobServices
 						{
 							bool isRateSame = breakOut;
 							double? actualValue = null;
+							row[fieldNames[scale - 1]] = Convert.DBNull;
 							for (int k = 0; k < datum.Count && isRateSame; k++)
 							{
 								CostItemData current = datum[k];
