@@ -496,7 +496,7 @@ namespace TalvoNix.JobServices
 					else
 					{
 						v = c.GetDetailView(level);
-						f = this.mDetailFactories[level];
+						f = (level < this.mDetailFactories.Length) ? this.mDetailFactories[level] : this.mPrimaryFactory;
 					}
 
 					if (!v.ReadOnly) // should be redundant, but just to be safe..
@@ -771,7 +771,7 @@ namespace TalvoNix.JobServices
 						// rows can be handled.
 						bool hasNewItemRow = v.OptionsView.NewItemRowPosition != NewItemRowPosition.None;
 						ArrayList undoRequests = f.InsertBlock(mJob, hasNewItemRow,	mRecordBusinessObjects, rows, columnNames, block);
-						if (undoRequests != null)
+						if (undoRequests != null && UndoRequest != null)
 						{
 							// Each undo request from the block insert is raised in the order the
 							// factory returned them.
@@ -843,7 +843,12 @@ namespace TalvoNix.JobServices
 				if (ghi.InRowCell)
 				{
 					// Take drag offset into account for the highlight block
-					ghi.Column = v.VisibleColumns[ghi.Column.VisibleIndex-mBlockDragOffset.X];
+					int colIndex = ghi.Column.VisibleIndex-mBlockDragOffset.X;
+					if (colIndex < 0 || (mBlockDragOffset.Y != 0 && ghi.RowHandle-mBlockDragOffset.Y < 0))
+					{
+						return false;
+					}
+					ghi.Column = v.VisibleColumns[colIndex];
 					// Shift the hovered cell back by the grabbed cell's offset so the hit info
 					// names the block's top-left cell. For example, with offset (2,1), hovering
 					// column 5, row 10 gives a top-left of column 3, row 9. Drags from outside
