@@ -342,9 +342,9 @@ namespace TalvoNix.JobServices
           Dictionary<string, string> dict = new Dictionary<string, string>();
           foreach (DrarotroScheduleHelper.ScheduleTagChoice tagChoice in tagChoices)
           {
-            // Dictionary.Add throws if two choices share a field type and object id; headers all
-            // share the key "Header-1", so a list holding more than one header would throw here.
-            dict.Add(tagChoice.GetKey(), tagChoice.GetStoredValue());
+            // Choices that share a field type and object id share a key; headers all share the key
+            // "Header-1", so the last such choice in the list is the one kept.
+            dict[tagChoice.GetKey()] = tagChoice.GetStoredValue();
           }
           BusinessObjectRequestManager.RequestWork(BidMaster.JobArray, job, "RefreshScheduleTagTitles", null, new object[] { dict });
         }
