@@ -100,9 +100,10 @@ namespace TalvoNix.JobServices {
                 // switched workbooks. The handler is switched off only around this call.
                 SetWorkbookActivateHandlerEnabled(false);
                 ((Excel._Workbook)workbook).Activate();
-                SetWorkbookActivateHandlerEnabled(true);
             } catch {
                 workbook = null;
+            } finally {
+                SetWorkbookActivateHandlerEnabled(true);
             }
         }
 
@@ -317,14 +318,19 @@ namespace TalvoNix.JobServices {
         }
 
         protected override string GetRangeCellName(Job job, string cellName, bool throwException) {
-            return GetRangeAt(job, cellName, throwException).ToString();
+            Excel.Range range = GetRangeAt(job, cellName, throwException);
+            return range == null ? string.Empty : range.get_Address(Missing.Value, Missing.Value, Excel.XlReferenceStyle.xlA1, Missing.Value, Missing.Value);
         }
 
         protected override bool ValidateExcelCellName(Excel.Workbook workbook, string cellName) {
-            Excel.Name name = workbook.Names.Item(cellName, Missing.Value, Missing.Value);
-            // A name whose reference contains "#REF" points at cells that no longer exist, so it
-            // counts as invalid.
-            return name != null && name.RefersToRange != null && name.RefersTo.ToString().IndexOf("#REF") < 0;
+            try {
+                Excel.Name name = workbook.Names.Item(cellName, Missing.Value, Missing.Value);
+                // A name whose reference contains "#REF" points at cells that no longer exist, so it
+                // counts as invalid.
+                return name != null && name.RefersToRange != null && name.RefersTo.ToString().IndexOf("#REF") < 0;
+            } catch {
+                return false;
+            }
         }
 
         protected override bool ValidateExcelCellName(Job job, string excelCellName) {

@@ -15,6 +15,7 @@ namespace Microsoft.Office.Interop.Excel
 	public enum XlSaveConflictResolution { xlUserResolution = 1, xlLocalSessionChanges = 2, xlOtherSessionChanges = 3 }
 	public enum XlSaveAsAccessMode { xlNoChange = 1, xlShared = 2, xlExclusive = 3 }
 	public enum XlPlatform { xlMacintosh = 1, xlWindows = 2, xlMSDOS = 3 }
+	public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
 
 	public delegate void AppEvents_WorkbookActivateEventHandler(Workbook Wb);
 	public delegate void AppEvents_WorkbookBeforeCloseEventHandler(Workbook Wb, ref bool Cancel);
@@ -399,6 +400,12 @@ namespace Microsoft.Office.Interop.Excel
 		internal string Address
 		{
 			get { return Worksheet.Name + "!" + XLRange.RangeAddress.ToStringFixed(); }
+		}
+
+		/// <summary>The absolute A1 address without the sheet name, such as "$B$3" (the other arguments are not used).</summary>
+		public string get_Address(object RowAbsolute, object ColumnAbsolute, XlReferenceStyle ReferenceStyle, object External, object RelativeTo)
+		{
+			return XLRange.RangeAddress.ToStringFixed();
 		}
 
 		public void Activate()
