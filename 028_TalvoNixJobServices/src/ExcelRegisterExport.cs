@@ -212,7 +212,7 @@ namespace TalvoNix.JobServices
                     // written.
                     stream = new FileStream(dialog.FileName, FileMode.Create, FileAccess.ReadWrite);
                 }
-                catch (IOException)
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
                     mView.OptionsBehavior.AlignGroupSummaryInGroupRow = defaultAlign;
 
@@ -441,8 +441,8 @@ namespace TalvoNix.JobServices
         private void AddGroupedDataRows(IXlSheet sheet, int groupRowHandle)
         {
             int childRowsCount = mView.GetChildRowCount(groupRowHandle); //получаем количество строк в данной группировке
-            // The outer outline group opens here. A nested group row opens one more group around
-            // its recursive call, so each level sits one outline step deeper than its caller.
+            // The outline group for this level opens here. A nested group row's recursive call
+            // opens its own group, so each level sits one outline step deeper than its caller.
             sheet.BeginGroup(false); //начинаем группировку (билд-в функция)
 
             for (int i = 0; i < childRowsCount; i++)
@@ -451,9 +451,7 @@ namespace TalvoNix.JobServices
 
                 if (mView.IsGroupRow(childRowHandle)) //если запись - это семейство построчно сгруппированной записи
                 {
-                    sheet.BeginGroup(false); //начинаем новую группировку
                     AddGroupedDataRows(sheet, childRowHandle); //рекурсивно построчно добавляем записи для текущей
-                    sheet.EndGroup(); //заканчиваем группировку
                     // A nested subtotal row goes after its group closes, so it is not folded away
                     // with the detail rows.
                     CreateSubTotalRow(sheet, childRowHandle,
@@ -606,32 +604,31 @@ namespace TalvoNix.JobServices
                         {
                             GridGroupSummaryItem groupItem = (GridGroupSummaryItem) summaryItem.Key;
 
-                            // If a summary text cannot be parsed as a number, the catch writes a
-                            // new cell holding the display text. The cell from the failed try has
-                            // already been created and disposed, so one extra cell is added in
-                            // that row.
-                            try
+                            // If a summary text cannot be parsed as a number, the catch writes
+                            // the display text into the same cell.
+                            var summaryCellFormat = new XlCellFormatting();
+                            summaryCellFormat.Font = XlFont.BodyFont();
+                            summaryCellFormat.Font.Bold = true;
+                            ApplySubTotalCellBackColor(summaryCellFormat, rowLevel);
+                            using (IXlCell groupValueCell = subTotalRow.CreateCell())
                             {
-                                using (IXlCell groupValueCell = subTotalRow.CreateCell())
+                                try
                                 {
                                     if (summaryItem.Value != null)
                                     {
-                                        UpdateSummaryCell(groupValueCell, boldTotalCellFormat, rowHandle,
+                                        UpdateSummaryCell(groupValueCell, summaryCellFormat, rowHandle,
                                             groupItem.GetDisplayText(summaryItem.Value, true), column, true);
                                     }
 
                                     // UpdateSummaryCell only sets the number format, so the level
                                     // fill is applied again before formatting.
-                                    ApplySubTotalCellBackColor(boldTotalCellFormat, rowLevel);
-                                    groupValueCell.ApplyFormatting(boldTotalCellFormat);
+                                    ApplySubTotalCellBackColor(summaryCellFormat, rowLevel);
+                                    groupValueCell.ApplyFormatting(summaryCellFormat);
                                 }
-                            }
-                            catch
-                            {
-                                using (IXlCell groupValueCell = subTotalRow.CreateCell())
+                                catch
                                 {
                                     groupValueCell.Value = groupItem.GetDisplayText(summaryItem.Value, true);
-                                    groupValueCell.ApplyFormatting(boldTotalCellFormat);
+                                    groupValueCell.ApplyFormatting(summaryCellFormat);
                                 }
                             }
                         }
