@@ -68,10 +68,9 @@ namespace TalvoNix.JobServices
 			{
 				string columnCaption = null;
 
-				// Throws when no factory record exists for FactoryUID, because factory is used
-				// without a null check.
+				// When no factory record exists for FactoryUID, only the dictionary is used.
 				Factory factory = FactoryFactory.GetFactory().GetFactory( mJob, FactoryUID );
-				BusinessObjectFactory bof = BusinessObjectManager.Instance.GetFactory(
+				BusinessObjectFactory bof = factory == null ? null : BusinessObjectManager.Instance.GetFactory(
 					factory.TableName );
 				if (bof != null)
 				{
@@ -86,7 +85,7 @@ namespace TalvoNix.JobServices
 				if (columnCaption == null) // try the dictionary
 				{
 					columnCaption = UserInterface.ColumnCaptionManager.GetColumnCaption(
-						factory.TableName, this.FieldName, true);
+						factory != null ? factory.TableName : String.Empty, this.FieldName, true);
 				}
 				// Line breaks become spaces so the caption fits on one line in lists.
 				if (columnCaption.IndexOf("\n") > -1)
