@@ -190,17 +190,16 @@ namespace TalvoNix.JobServices.GUI
                                                                             !info.IsCut);
                             }
                             
-                            // A link is accepted for cut or copied data, but a move or copy result
+                            // A link or move is accepted for cut or copied data, but a copy result
                             // only enables Paste when the clipboard was filled by Copy; cut data
-                            // that allows only move or copy leaves Paste disabled unless plain
+                            // that allows only copy leaves Paste disabled unless plain
                             // text is available.
                             if ((args.Controller.mPasteAction &
                                 BusinessObjectFactory.InsertActionFlags.Link) > 0)
                             {
                                 enabled = true;
                             }
-                            else if (!info.IsCut &&
-                                (args.Controller.mPasteAction &
+                            else if ((args.Controller.mPasteAction &
                                 BusinessObjectFactory.InsertActionFlags.Move) > 0)
                             {
                                 enabled = true;
