@@ -51,6 +51,7 @@ namespace TalvoNix.JobServices.GUI
         public static void ShowInstance(IntPtr mainDialogHwnd, bool wasExcelVisible, IEnumerable<BusinessObject> linkToBusinessObjects,
             IEnumerable<string> linkToColumnNames, bool isPushOnly, bool prorate)
         {
+            ExcelLinkDialog dialog;
             lock (mInstanceLock)
             {
                 // Any earlier dialog is closed on its own thread through BeginInvoke, because it
@@ -59,11 +60,11 @@ namespace TalvoNix.JobServices.GUI
                 {
                     mInstance.BeginInvoke(new MethodInvoker(mInstance.Close));
                 }
-                mInstance = new ExcelLinkDialog(mainDialogHwnd, wasExcelVisible, linkToBusinessObjects, linkToColumnNames, isPushOnly, prorate);
+                dialog = mInstance = new ExcelLinkDialog(mainDialogHwnd, wasExcelVisible, linkToBusinessObjects, linkToColumnNames, isPushOnly, prorate);
             }
             // The dialog runs its own message loop on a background thread, so it stays responsive
             // while the spreadsheet is used and does not keep the process alive.
-            mThread = new Thread(ShowInstance);
+            mThread = new Thread(() => Application.Run(dialog));
             mThread.IsBackground = true;
             mThread.Name = "ExcelLinkDialogThread";
             ThreadCultureHelper.AssignCulture(mThread);
@@ -90,11 +91,6 @@ namespace TalvoNix.JobServices.GUI
             {
                 LogManager.Log(ex);
             }
-        }
-
-        private static void ShowInstance()
-        {
-            Application.Run(mInstance);
         }
 
         #endregion
