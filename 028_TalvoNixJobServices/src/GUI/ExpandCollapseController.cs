@@ -88,7 +88,7 @@ namespace TalvoNix.JobServices.GUI
 				const string NeverAskAgainIdentifier = "ConfirmExpandMultipleDetails";
 				bool[] answer = UserPreferences.GetUserResponse( NeverAskAgainIdentifier );
 				// No stored answer means the user has not chosen "don't ask again", so the prompt
-				// is shown; a stored answer skips the prompt and proceeds.
+				// is shown; a stored answer skips the prompt and is used as the choice.
 				if ( answer == null || answer.Length == 0 )
 				{
 					proceed = BusinessObjectManager.Instance.GetConfirmationFromUser( NeverAskAgainIdentifier,
@@ -96,6 +96,10 @@ namespace TalvoNix.JobServices.GUI
 													null,
 													true, // Allow 'Don't ask me again?'
 													true ); // Yes/No prompt, not OK/Cancel prompt
+				}
+				else
+				{
+					proceed = answer[0];
 				}
 			}
 
