@@ -268,7 +268,7 @@ namespace TalvoNix.JobServices.GUI
 		{
 			if ( rbUseUSD.Checked )
 			{
-				return CurrencyUtils.USDollar;
+				return BaseCurrencyInfo;
 			}
 			else if ( rbUseLibrary.Checked )
 			{
