@@ -142,11 +142,21 @@ namespace TalvoNix.JobServices.GUI
             /// </summary>
             public static void Run(JobOperationStatus status)
             {
-                var dialog = new JobOperationStatusDialog(status.JobUID, status.Operations);
-                lock (mDialogsLockObject)
+                JobOperationStatusDialog dialog;
+                try
                 {
-                    mDialogsByJobUID.Add(status.JobUID, dialog);
-                    System.Threading.Monitor.Pulse(mDialogsLockObject);
+                    dialog = new JobOperationStatusDialog(status.JobUID, status.Operations);
+                    lock (mDialogsLockObject)
+                    {
+                        mDialogsByJobUID.Add(status.JobUID, dialog);
+                    }
+                }
+                finally
+                {
+                    lock (mDialogsLockObject)
+                    {
+                        System.Threading.Monitor.Pulse(mDialogsLockObject);
+                    }
                 }
 
                 // Blocks this thread in the dialog's own message loop until the dialog closes.
@@ -269,6 +279,14 @@ namespace TalvoNix.JobServices.GUI
                         Controls.Add(connectionControl);
                     }
 
+                    if (isLastOperation && prevOp == 0)
+                    {
+                        current.BeginAnimation();
+                        ControlsByOperation.Add(op, (current, null, null));
+                        Height = current.Bottom + spacing;
+                        return;
+                    }
+
                     if (prevOp != 0)
                     {
                         // The first recorded step begins animating at once, since it is already in
@@ -283,8 +301,7 @@ namespace TalvoNix.JobServices.GUI
 
                         // The last step maps to itself with no next spinner, which FinishOperation
                         // treats as the end. The height is set here; with exactly one operation
-                        // this point is never reached, no step is recorded and the height is left
-                        // unchanged.
+                        // this point is never reached and the single step is recorded above.
                         if (isLastOperation)
                         {
                             ControlsByOperation.Add(op, (current, null, null));
