@@ -218,14 +218,14 @@ namespace TalvoNix.JobServices.GUI
             if (txtCustomPath.Text != null && txtCustomPath.Text.Trim().Length > 0)
             {
                 result = txtCustomPath.Text.Trim();
-                if (!result.EndsWith(@"\"))
+                if (!result.EndsWith(@"\") && result.LastIndexOf('.') <= result.LastIndexOf('\\'))
                 {
                     result += @"\";
                 }
 
                 // A dot after the last backslash means a file name was already given, so nothing
-                // is appended. The trailing backslash was added just before this check, so this
-                // branch always appends.
+                // is appended. The trailing backslash was added just before this check only when
+                // no file name was given.
                 if (result.LastIndexOf('.') < result.LastIndexOf('\\'))
                 {
                     result += jobCode +
