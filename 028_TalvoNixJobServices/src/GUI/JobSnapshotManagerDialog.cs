@@ -701,6 +701,10 @@ namespace TalvoNix.JobServices.GUI
             for (var i = 0; i < GridControl.PrimaryView.RowCount; i++)
             {
                 var dataRow = ((ColumnView)GridControl.PrimaryView).GetDataRow(i);
+                if (dataRow == null)
+                {
+                    continue;
+                }
                 bool expanded;
                 // Rows whose code was not recorded, such as jobs added during the sort, stay
                 // collapsed.
