@@ -137,5 +137,21 @@ namespace TalvoNix.JobServices.Windows.Tests
 				Assert.True(precision.Visible);
 			}
 		}
+
+		[Fact]
+		public void OptionsDialogReportsATooLargePrecisionAsAnError()
+		{
+			WindowTestEnvironment.BidMasterJob.ToString();
+
+			using (OptionsDialogEx dialog = new OptionsDialogEx())
+			{
+				ValidationResult result = new ValidationResult();
+				object value = typeof(OptionsDialogEx).GetMethod("ParseValue", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(dialog, new object[] { "99999999999", result, "QuantityPrecision", "Quantity" });
+
+				Assert.Equal(0, value);
+				Assert.True(result.ContainsErrors);
+			}
+		}
 	}
 }

@@ -757,7 +757,13 @@ namespace TalvoNix.JobServices.GUI
 			}
 
 			// no changes
-			string originalBaseCurrencyName = Utility.BaseCurrencyInfo.Name;
+			CurrencyInfo originalBaseCurrency = Utility.BaseCurrencyInfo;
+			if (originalBaseCurrency == null)
+			{
+				return false;
+			}
+
+			string originalBaseCurrencyName = originalBaseCurrency.Name;
 			if ((string)this.mCurrencyControl.cboBaseCurrency.SelectedItem == originalBaseCurrencyName)
 			{
 				return true;
@@ -1206,7 +1212,7 @@ namespace TalvoNix.JobServices.GUI
 			{
 				value = int.Parse(textValue);
 			}
-			catch (FormatException)
+			catch (Exception ex) when (ex is FormatException || ex is OverflowException)
 			{
 				result.AddError(propertyName, humanReadablePropertyName, string.Format(UIContent.ValidateNumericNegative));
 			}
@@ -2489,7 +2495,11 @@ namespace TalvoNix.JobServices.GUI
 		private void ProcessTimesheets()
 		{
 			this.WeekStartDay = (DayOfWeek)this.mTimesheetWarehouseSettingsControl.cboWeekStartDay.SelectedIndex;
-			this.DateFormat = ((DateFormatInfo)this.mTimesheetWarehouseSettingsControl.cboDateFormat.SelectedItem).Format;
+			var selectedDateFormat = this.mTimesheetWarehouseSettingsControl.cboDateFormat.SelectedItem as DateFormatInfo;
+			if (selectedDateFormat != null)
+			{
+				this.DateFormat = selectedDateFormat.Format;
+			}
 		}
 
 		/// <summary>
