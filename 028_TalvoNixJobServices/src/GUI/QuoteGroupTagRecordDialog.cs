@@ -77,6 +77,8 @@ namespace TalvoNix.JobServices.GUI
 				{
 					mScopeRegisterController.SetDefaultFilter("QuoteGroupUID", quoteGroup);
 					mScopeRegisterController.RecordBusinessObjects = selection;
+					mScopeRegisterController.GridControl.Enabled = true;
+					UpdateNewItemRow();
 				}
 			}
 		}
