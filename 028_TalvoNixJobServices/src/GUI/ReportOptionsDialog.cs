@@ -416,7 +416,10 @@ namespace TalvoNix.JobServices.GUI
 				CopySomeColumns(mSourceGrid.PrimaryView, gridPreview.PrimaryView);
 
 				if (mHasDetails)
-					CopySomeColumns(mSourceGrid.GetDetailView(0), gridPreview.GetDetailView(0));
+				{
+					if (mSourceGrid.DetailViewCount > 0)
+						CopySomeColumns(mSourceGrid.GetDetailView(0), gridPreview.GetDetailView(0));
+				}
 				else
 					SetControlsEnabled(false, new Control[] { chkIncludeDetails, chkExpandDetails });
 
