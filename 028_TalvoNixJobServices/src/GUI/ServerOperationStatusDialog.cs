@@ -194,7 +194,7 @@ namespace TalvoNix.JobServices.GUI
         {
             // The item data is taken once, before any ping, so hiding items during the loop works
             // on a fixed list.
-            var infoItems = lvwStatus.Items.OfType<StatusInfoListViewItem>().Select(x => x.Info).ToArray();
+            var infoItems = lvwStatus.Items.OfType<StatusInfoListViewItem>().Where(x => !x.IsCompleted).Select(x => x.Info).ToArray();
             // Guid.Empty marks a task that depends on no client. Distinct makes each client get
             // pinged only once per tick.
             var pingUids = infoItems.Select(x => x.DependentOnClientUid).Where(x => x != Guid.Empty).Distinct().ToArray();
