@@ -23,6 +23,7 @@ namespace TalvoNix.JobServices
 		private static Dictionary<string, GeographicName[]> _StatesByCountryID;
 		private static Dictionary<string, GeographicName> _GeographicNamesByID;
 		private static GeographicName[] _Empty = new GeographicName[0];
+		private static readonly object _LoadLock = new object();
 		
 		public string ID { get; private set; }
 		public string Caption { get; private set; }
@@ -102,6 +103,10 @@ namespace TalvoNix.JobServices
 			// flag.
 			if(_Countries != null)
 				return;
+			lock(_LoadLock)
+			{
+			if(_Countries != null)
+				return;
 				
 			try
 			{
@@ -142,10 +147,6 @@ namespace TalvoNix.JobServices
 						childIds.Add(new GeographicName(cnu.ID, cnu.Caption));
 					}
 				}
-				_Countries = (from GeographicName x in _GeographicNamesByID.Values
-							 	where x.Parent == null
-								orderby x.Caption
-								select x).ToArray();
 				_States = (from GeographicName x in _GeographicNamesByID.Values
 							  where x.Parent != null
 								orderby string.Format("{0}   {1}", x.Parent.Caption, x.Caption)
@@ -156,16 +157,21 @@ namespace TalvoNix.JobServices
 												select s
 								select new { x, stateItr })
 									.ToDictionary(x => x.x.Key, x => x.stateItr.ToArray());
+				_Countries = (from GeographicName x in _GeographicNamesByID.Values
+							 	where x.Parent == null
+								orderby x.Caption
+								select x).ToArray();
 						
 			}
 			catch(Exception ex)
 			{
 				// On any failure every list is empty rather than null; _GeographicNamesByID may be
 				// partly built.
-				_Countries = _Empty;
 				_States = _Empty;
 				_StatesByCountryID = new Dictionary<string, GeographicName[]>();
+				_Countries = _Empty;
 				UtilityServices.Configuration.LogManager.Log(ex);
+			}
 			}
 		}
 	}
