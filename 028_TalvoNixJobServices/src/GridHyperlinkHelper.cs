@@ -42,8 +42,18 @@ namespace TalvoNix.JobServices
 				return;
 			}
 
-			// Detail-view handlers are removed only through ViewRemoved; grid events subscribed in
-			// the constructor stay attached.
+			// Grid events subscribed in the constructor and handlers of all registered views are
+			// detached here.
+			mGrid.ViewRegistered -= new DevExpress.XtraGrid.ViewOperationEventHandler(HandleGridViewRegistered);
+			mGrid.ViewRemoved -= new DevExpress.XtraGrid.ViewOperationEventHandler(HandleGridViewRemoved);
+			mGrid.GetCustomToolTip -= new GridControlEx.GetCustomToolTipHandler(HandleGetCustomToolTip);
+			foreach (DevExpress.XtraGrid.Views.Base.BaseView registeredView in mGrid.Views)
+			{
+				if (registeredView.IsDetailView)
+				{
+					RemoveViewHandlers((GridViewEx)registeredView);
+				}
+			}
 			RemoveViewHandlers(mGrid.PrimaryView);
 			mGrid = null;
 		}
