@@ -202,7 +202,7 @@ namespace TalvoNix.JobServices
 
 		private int GetRowHandle(int currentRowHandle, bool next)
 		{
-			int rowHandle = currentRowHandle;
+			int rowHandle = int.MinValue;
 			try
 			{
 				if (mOK)
