@@ -19,7 +19,7 @@ namespace TalvoNix.JobServices
 			if (code == null)
 			{
 				// A null code sorts after all codes up to 99999.
-				sortableCode = MaxSortableCode.ToString();
+				sortableCode = GetSortableCode(MaxSortableCode.ToString());
 			}
 			else
 			{
@@ -50,7 +50,7 @@ namespace TalvoNix.JobServices
 			{
 				if (deprecatedPaddedSortString == null)
 				{
-					deprecatedSortableCode = MaxSortableCode.ToString();
+					deprecatedSortableCode = GetSortableCode(null);
 				}
 				else
 				{
