@@ -530,6 +530,7 @@ namespace TalvoNix.JobServices
 			else
 			{
 				mIsCopyingBareBonesData = sourceJob.mIsCopyingBareBonesData = bareBones;
+				bool batchEnded = false;
 				try
 				{
 					//Prepare the factories to recieve the insert and update statements.
@@ -582,9 +583,23 @@ namespace TalvoNix.JobServices
 							factory.ForceLikeInstance = false;
 						}
 					}
+					batchEnded = true;
 				}
 				finally
 				{
+					if (!batchEnded)
+					{
+						ArrayList openFactories = new ArrayList(BusinessObjectManager.Instance.GetAllFactories());
+						openFactories.Reverse();
+						foreach (BusinessObjectFactory factory in openFactories)
+						{
+							if (factory.IsDataCopiedToNewJobs && !(bareBones && !(factory is IBareBonesFactory)))
+							{
+								factory.ForceLikeInstance = false;
+								factory.EndBatchOperation(this);
+							}
+						}
+					}
 					mIsCopyingBareBonesData = sourceJob.mIsCopyingBareBonesData = false;
 				}
 			}
