@@ -962,7 +962,8 @@ namespace TalvoNix.JobServices
 				{
 					if (uidTable.ContainsKey(inputControl.UID))
 					{
-						//remove input controls that have an original state (and restore them later)
+						//restore input controls that have an original state and remove them from the table
+						inputControl.RestoreSavedColumnValues(((BusinessObjectDataState)uidTable[inputControl.UID]).ColumnValues);
 						uidTable.Remove(inputControl.UID);
 					}
 					else
@@ -973,8 +974,8 @@ namespace TalvoNix.JobServices
 				}
 
 				// After the loop, only the saved controls with no live counterpart remain in the
-				// table, and these get recreated. Live controls that were matched are not reverted
-				// here.
+				// table, and these get recreated. Live controls that were matched were reverted
+				// in the loop above.
 				foreach (BusinessObjectDataState icData in uidTable.Values)
 				{
 					//this will recreate the existing object without setting its dirty flag.
