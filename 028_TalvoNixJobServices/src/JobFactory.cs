@@ -1345,7 +1345,7 @@ namespace TalvoNix.JobServices
 			bool isSnapshot,
 			bool isTemplate)
 		{
-			return CreateJob(code, archiveReference, overwriteExistingJob, isLibraryJob, isTempJob, sendSavedNotification, includeCostDetails, includePriceChanges, includeQuoteRelated, isSnapshot, false, isTemplate, false);
+			return CreateJob(code, archiveReference, overwriteExistingJob, isLibraryJob, isTempJob, sendSavedNotification, includeCostDetails, includePriceChanges, includeQuoteRelated, isSnapshot, isTemplate, false, false);
 		}
 
 		/// <summary>
