@@ -111,7 +111,7 @@ namespace TalvoNix.JobServices
 
 		public void InsertOrUpdateMultipleJobSettings(Job job, string category, System.Collections.Specialized.NameValueCollection nameValues)
 		{
-			// Failures are logged and not rethrown, so callers cannot tell that the batch failed.
+			// Failures are logged and then rethrown, so callers can tell that the batch failed.
 			try
 			{
 				//This is basically a transaction commit, if all the items saved it will succeed, if not it will do an undo/abort
@@ -135,6 +135,7 @@ namespace TalvoNix.JobServices
 					ex.Message,
 					ex.StackTrace
 				);
+				throw;
 			}
 		}
 	}
