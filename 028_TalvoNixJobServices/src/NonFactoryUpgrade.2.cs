@@ -478,7 +478,12 @@ namespace TalvoNix.JobServices
 					{
 						//We must get rows one at a time as the validation can fail when a few jobs are renumbered at a time
 						bmCommand.CommandText = "SELECT UID, Code FROM "+bmContext.TablePrefix+"Jobs";
+						List<object[]> jobRows = new List<object[]>();
 						using( SqlDataReader reader = bmCommand.ExecuteReader() )
+						{
+							while( reader.Read() )
+								jobRows.Add( new object[] { reader.GetSqlGuid(0), reader.GetString(1) } );
+						}
 						{
 							// The parameters are added once and reused for every row. Only their
 							// values and CommandText change inside the loop.
@@ -486,11 +491,11 @@ namespace TalvoNix.JobServices
 							jobCommand.Parameters.Add("@uid", SqlDbType.UniqueIdentifier);
 							jobCommand.Parameters.Add("@code", SqlDbType.NVarChar, 200);
 
-							while( reader.Read() )
+							foreach( object[] row in jobRows )
 							{
 
-								jobCommand.Parameters["@uid"].Value = reader.GetSqlGuid(0);
-								jobCommand.Parameters["@code"].Value = reader.GetString(1);
+								jobCommand.Parameters["@uid"].Value = row[0];
+								jobCommand.Parameters["@code"].Value = row[1];
 
 								jobCommand.CommandText = "UPDATE PublishedJobs SET Code=@code WHERE JobUID=@uid";
 								jobCommand.ExecuteNonQuery();
