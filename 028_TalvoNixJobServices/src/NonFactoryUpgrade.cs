@@ -246,10 +246,18 @@ namespace TalvoNix.JobServices
       /// </summary>
       private static int[] CreateDeterminantMap(string[] stringMap)
       {
-         // The map is sized by the number of entries, not by the largest index. Every new index
-         // must therefore be below the entry count, or the assignment throws
-         // IndexOutOfRangeException. Any slot that no entry names keeps the value 0.
-         int[] map = new int[stringMap.Length];
+         // The map is sized by the largest new index. Any slot that no entry names maps to
+         // itself.
+         int size = 0;
+         foreach (string value in stringMap)
+         {
+            size = Math.Max(size, int.Parse(value.Split('-')[1]) + 1);
+         }
+         int[] map = new int[size];
+         for (int slot = 0; slot < size; slot++)
+         {
+            map[slot] = slot;
+         }
 
          foreach (string value in stringMap)
          {
