@@ -51,8 +51,10 @@ namespace TalvoNix.JobServices {
 		protected Quantity(SerializationInfo info, StreamingContext context) {
 			mValue = info.GetDouble("value");
 			mBusinessObject = null;
+			string jobCode = info.GetString("jobCode");
+			if (jobCode == null) return;
 			mSerializedBusinessObject = new ListDictionary();
-			mSerializedBusinessObject["jobCode"] = info.GetString("jobCode");
+			mSerializedBusinessObject["jobCode"] = jobCode;
 			mSerializedBusinessObject["tableName"] = info.GetString("tableName");
 			mSerializedBusinessObject["businessObjectUID"] = info.GetString("businessObjectUID");
 		}
@@ -77,6 +79,9 @@ namespace TalvoNix.JobServices {
 			}
 			else {
 				LogManager.Log(Level.Critical, "mBusinessObject is null and mSerializedBusinessObject is null");
+				info.AddValue("jobCode", (string)null);
+				info.AddValue("tableName", (string)null);
+				info.AddValue("businessObjectUID", (string)null);
 			}
 		}
 

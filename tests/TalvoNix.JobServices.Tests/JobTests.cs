@@ -1,3 +1,5 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using TalvoNix.UtilityServices.Configuration;
 using Xunit;
 
@@ -29,6 +31,20 @@ namespace TalvoNix.JobServices.Tests
 
 			Assert.True(job.IsDirty);
 			Assert.False(job.IsNew);
+		}
+
+		[Fact]
+		public void QuantityWithoutOwnerSurvivesSerialization()
+		{
+			JobTestEnvironment.Start();
+			BinaryFormatter formatter = new BinaryFormatter();
+			using (MemoryStream stream = new MemoryStream())
+			{
+				formatter.Serialize(stream, new Quantity(null, 12.5, ViewDependentValueType.Stored));
+				stream.Position = 0;
+
+				Assert.Equal(12.5, ((Quantity)formatter.Deserialize(stream)).StoredValue);
+			}
 		}
 	}
 }
