@@ -38,7 +38,7 @@ namespace TalvoNix.JobServices
                 // set the checked state to the opposite of the button we have, since
                 // binary radio buttons are really a checkbox in disguise
                 foreach( Control control in mRadioButton.Parent.Controls ){
-                    if( control is RadioButton && control != mRadioButton ){
+                    if( control is RadioButton && control != mRadioButton && !mRecordDialogController.IsControlBound( control ) ){
                         ((RadioButton) control).Checked = !mRadioButton.Checked;
                     }
                 }
