@@ -2400,7 +2400,10 @@ namespace TalvoNix.JobServices
             {
                 // Cancel the event so that the focus stays put (if this comes from a value
                 // being Validating).
-                args.Cancel = true;
+                if (args != null)
+                {
+                    args.Cancel = true;
+                }
             }
             catch (TargetInvocationException e)
             {
@@ -2613,10 +2616,13 @@ namespace TalvoNix.JobServices
                 Cache cache = (Cache)mOpenBusinessObjects[businessObject];
                 if (cache != null)
                 {
-                    // Disposing a Cache shared with other objects unhooks its Activated handler
-                    // for them too. The entry is removed only for this object.
-                    cache.HDDispose();
+                    // A Cache shared with other objects stays alive until its last object is
+                    // removed. The entry is removed only for this object.
                     mOpenBusinessObjects.Remove(businessObject);
+                    if (mOpenBusinessObjects.ContainsValue(cache) == false)
+                    {
+                        cache.HDDispose();
+                    }
                 }
 
                 mOpenObjects.Remove(businessObject);
@@ -2712,7 +2718,10 @@ namespace TalvoNix.JobServices
 						objects.Add(businessObject);
 						// The old objects are released from the open-object tables before the new
 						// one is set. SetBusinessObjects then drops the old snapshots.
-						this.RemoveBusinessObject((Form)mParentControl, false);
+						if (mParentIsForm)
+						{
+							this.RemoveBusinessObject((Form)mParentControl, false);
+						}
 						this.SetBusinessObjects(objects, true, true);
 					}
 				}
@@ -3428,10 +3437,13 @@ namespace TalvoNix.JobServices
             if (this.mParentIsForm)
             {
                 // The active control is saved before focus moves to OK, whose Validating pushes
-                // the pending edit, and it is reselected in finally. This requires an OK button on
-                // form parents.
+                // the pending edit, and it is reselected in finally. Without an OK button, focus
+                // is not moved.
                 control = ((Form)this.mParentControl).ActiveControl;
-                mOkButton.Select();
+                if (mOkButton != null)
+                {
+                    mOkButton.Select();
+                }
             }
 
             try
