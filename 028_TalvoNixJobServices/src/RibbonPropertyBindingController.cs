@@ -136,9 +136,8 @@ namespace TalvoNix.JobServices
 
 		private void HandleRepositoryItemSelectedIndexChanged(object sender, EventArgs e)
 		{
-			// Invoke is called without a null check, so a selection change throws
-			// NullReferenceException when no subscriber is attached to ComboBoxUpdated.
-			ComboBoxUpdated.Invoke(sender, e);
+			// A selection change is ignored when no subscriber is attached to ComboBoxUpdated.
+			ComboBoxUpdated?.Invoke(sender, e);
 		}
 
 		public void SetBusinessObject(BusinessObject bo)
