@@ -428,7 +428,7 @@ namespace TalvoNix.JobServices {
             mWorkbooksByJob.TryGetValue(job, out var spreadsheetform);
             // The save dialog returns false on cancel, and in that case the window stays open
             // because its close was already cancelled.
-            if (spreadsheetform.Workbook != null) {
+            if (spreadsheetform?.Workbook != null) {
                 bool save = true;
                 if (spreadsheetform.Workbook.Modified && !spreadsheetform.SpreadsheetControl.ReadOnly) {
                     //prompt the user to save
