@@ -448,15 +448,18 @@ namespace TalvoNix.UnitConversionServices
 						string unitName = DataAccessManager.GetSafeDbString(row["Name"]);
 						DataRow[] rowsWithMatchingName = table.Select("Name=" + DataAccessManager.PrepForSql(unitName));
 
-						// Rows are deleted only after this scan. A pass over the surviving row
-						// maps the already flagged duplicate onto it, so each key appears at most
+						// Rows are deleted only after this scan. A pass over the first matching row
+						// maps every other duplicate onto it, so each key appears at most
 						// once in the map.
-						if (rowsWithMatchingName.Length > 1)
+						if (rowsWithMatchingName.Length > 1 && rowsWithMatchingName[0] == row)
 						{
 							//always keep the first one, mark subsequent ones for deletion
-							DataRow deletedRow = rowsWithMatchingName[0] == row ? rowsWithMatchingName[1] : rowsWithMatchingName[0];
-							deletedRows.Add(deletedRow);
-							duplicateKeyMap.Add(deletedRow[this.KeyColumnName], row[this.KeyColumnName]);
+							for (int i = 1; i < rowsWithMatchingName.Length; i++)
+							{
+								DataRow deletedRow = rowsWithMatchingName[i];
+								deletedRows.Add(deletedRow);
+								duplicateKeyMap.Add(deletedRow[this.KeyColumnName], row[this.KeyColumnName]);
+							}
 						}
 					}
 				}
