@@ -647,7 +647,7 @@ namespace TalvoNix.JobServices
 
 		/// <summary>
 		/// This fills the shared caches with directory lookups, done off the business object
-		/// thread. A null entry means not found, or no change for a SID row.
+		/// thread. A null entry means not found.
 		/// </summary>
 		private static void GetRefreshInfo( Job job, BusinessObjectFactory factory, string domain, bool missingEntriesOnly, Dictionary<string, DirectoryEntryInfo> entriesByName, Dictionary<string, DirectoryEntryInfo> entriesBySid )
 		{
@@ -677,9 +677,6 @@ namespace TalvoNix.JobServices
 						try
 						{
 							entry = ActiveDirectoryUtility.CreateDirectoryEntryInfo( objSid );
-							//See if the found user name has changed.
-							if( entry != null && string.Compare( entry.Name, objName, true ) == 0 )
-								entry = null;
 						}
 						catch
 						{
@@ -737,11 +734,12 @@ namespace TalvoNix.JobServices
 
 				if (hasSid)
 				{
-					// A SID row only has an entry when its name changed, so a hit here means a
-					// rename.
+					// The cached entry is compared against this row's name, so each job's row is
+					// renamed only when its own name differs.
 					entriesBySid.TryGetValue(objSid, out entry);
 
-					if( entry != null )
+					//See if the found user name has changed.
+					if( entry != null && string.Compare( entry.Name, objName, true ) != 0 )
 					{
 						//SID already existed but the name is reporting a different name.
 						bo.SetColumnValueDirect( "Name", entry.Name );
