@@ -119,7 +119,7 @@ namespace TalvoNix.CostItemServices {
 
         public ArrayList GetDisplayedAccountUtilizations(Job job) {
             return new ArrayList(GetBusinessObjects(job).OfType<AccountUtilization>()
-                .Where(au => au.Account.IsUtilizedByCbsRecursive).ToList());
+                .Where(au => au.Account == null || au.Account.IsUtilizedByCbsRecursive).ToList());
         }
 
         protected override void BeginBatchOperationEx(Job job) {
