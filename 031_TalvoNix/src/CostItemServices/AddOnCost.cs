@@ -53,17 +53,17 @@ namespace TalvoNix.CostItemServices
 			: base(job, columnValues, factory)
 		{
 			var addon = CostItemAddOn;
-			if (CostItem == null)
+			if (addon == null && IsNew && mFactory.DefaultParentBusinessObjects != null)
+			{
+				addon = (CostItemAddOn) mFactory.DefaultParentBusinessObjects[0];
+				Init(addon, false);
+			}
+			else if (CostItem == null)
 			{
 				if (addon != null)
 					addon.Delete(this);
 				else
 					Delete();
-			}
-			else if (addon == null && IsNew && mFactory.DefaultParentBusinessObjects != null)
-			{
-				addon = (CostItemAddOn) mFactory.DefaultParentBusinessObjects[0];
-				Init(addon, false);
 			}
 		}
 
