@@ -174,8 +174,8 @@ namespace TalvoNix.CostItemServices.BenchmarkServices
         public IBenchmarkedObject GetBenchmarkedObject()
         {
             // The cast goes through object because BusinessObject and the interface are unrelated
-            // types. It throws if the object does not implement IBenchmarkedObject.
-            return (IBenchmarkedObject)(object)mBenchmarkedObject;
+            // types. It yields null if the object does not implement IBenchmarkedObject.
+            return (object)mBenchmarkedObject as IBenchmarkedObject;
         }
 
         public BenchmarkChartStatus GetChartStatus()
