@@ -403,7 +403,8 @@ namespace TalvoNix.CostItemServices.BenchmarkServices.GUI
             if (gridView.IsDetailView)
                 return;
 
-            var benchmark = this.mRecordDialogController.GetBusinessObjects()[0] as IBenchmarkedObject;
+            var businessObjects = this.mRecordDialogController.GetBusinessObjects();
+            var benchmark = ((businessObjects != null) && (businessObjects.Count > 0)) ? businessObjects[0] as IBenchmarkedObject : null;
             if (benchmark == null)
                 return;
 
