@@ -482,7 +482,7 @@ namespace TalvoNix.CostItemServices
 				BondCostItem bondCostItem = GetBondCostItem();
 
 				// Rate ranges are covered by the master stamp check below. Masters deleted since
-				// the snapshot are not looked for here.
+				// the snapshot are looked for after it.
 				if (bondCostItem.DefaultBondRateTable != mBondRateMasterUID)
 				{
 					return true;
@@ -503,6 +503,14 @@ namespace TalvoNix.CostItemServices
 						return true;
 					}
 					if (!Equals(((object[])mRateMasters[rateMaster.UID])[(int)RateMasterFactory.GetFactory().mColumnValueIndices[RateMasterFactory.COL_TableName]], rateMaster.TableName))
+					{
+						return true;
+					}
+				}
+
+				foreach (Guid rateMasterUID in mRateMasters.Keys)
+				{
+					if (RateMasterFactory.GetFactory().GetRateMaster(GetJob(), rateMasterUID) == null)
 					{
 						return true;
 					}
