@@ -497,7 +497,7 @@ namespace TalvoNix.CostItemServices
                     keepSubordinateQuantitiesWhenUnitCostChanges = true;
                 }
 
-                if (newValue.StoredValue == 0 || IsTakeOffQuantityZero)
+                if (newValue.StoredValue == 0 || oldTakeOffQuantity.StoredValue == 0)
                 {
                     //always change cost when changing to or from zero quantity
                     //otherwise the costs will appear seriously broken
