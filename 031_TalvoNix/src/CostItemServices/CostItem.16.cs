@@ -68,7 +68,7 @@ namespace TalvoNix.CostItemServices
             {
                 // The setter does nothing while the parent is suspended, so a child's user flag
                 // cannot be changed under a suspended parent; the assignment is silently dropped.
-                if (!((CostItem)Parent).IsSuspended)
+                if (Parent == null || !((CostItem)Parent).IsSuspended)
                 {
                     using (new BatchHelper(mJob, PayItemFactory.GetFactory(), EmploymentFactory.GetFactory()))
                     {
