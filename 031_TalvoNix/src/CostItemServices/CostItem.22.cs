@@ -354,9 +354,9 @@ namespace TalvoNix.CostItemServices
 						}
 
 						// The UID list is sorted once above so each note row costs one binary
-						// search; a null or orphan ParentUID gives a negative result and the row
-						// is dropped.
-						if (sortedCostItemUIDs.BinarySearch(row["ParentUID"]) < 0)
+						// search; a null ParentUID, or an orphan one that gives a negative result,
+						// has its row dropped.
+						if (row.IsNull("ParentUID") || sortedCostItemUIDs.BinarySearch(row["ParentUID"]) < 0)
 						{
 							// CostItemNotes with ParentUID that is either null or does not point
 							// to a valid CostItem.
