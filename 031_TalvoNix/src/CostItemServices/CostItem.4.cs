@@ -68,7 +68,7 @@ namespace TalvoNix.CostItemServices
 				// When moving between jobs the item must be the cloned before move because of the possibility of scheduling or Pay Rules violations.
 				bool descendantsClonedToOtherJob;
 				clonedCostItem = (CostItem) CloneTo(mJob, false, out descendantsClonedToOtherJob, "ParentUID", allocationAssignment.AllocationTarget);
-				clonedCostItem.MoveTo(allocationAssignment.AllocationTarget, likeIndex, false);
+				clonedCostItem = clonedCostItem.MoveTo(allocationAssignment.AllocationTarget, likeIndex, false);
 
 				if (copyChildren)
 				{
