@@ -47,5 +47,32 @@ namespace TalvoNix.CostItemServices.Tests
 				DialogManager.Instance.CloseDialog(job, register);
 			}
 		}
+
+		/// <summary>
+		/// Production of an item with a take-off quantity but no hours keeps its saved units per hour, which
+		/// rebuild the hours when the quantity comes back from zero.
+		/// </summary>
+		[Fact]
+		public void ProductionWithoutHoursKeepsTheSavedUnitsPerHour()
+		{
+			CostItemTestJob stored = new CostItemTestJob();
+			Guid root = Guid.NewGuid(), item = Guid.NewGuid();
+			stored.Rows["CostItems"] = new[]
+			{
+				stored.CostItem(root, "Code", "", "Description", "Job", "WbsCode", "0"),
+				stored.CostItem(item, "Code", "10", "Description", "Clearing", "WbsCode", "1", "ParentUID", root, "TakeOffQuantity", 200.0, "SavedUMPerHour", 25.0),
+			};
+			stored.AddNotes(root, item);
+			Job job = stored.Load("Production-1", true);
+
+			Assert.Equal(25.0, (double)BusinessObjectRequestManager.RequestLocalWork(null, typeof(CostItemCommandTests), false, nameof(UpdateProduction), null,
+				CostItemFactory.GetFactory().GetBusinessObject(job, item)));
+		}
+
+		public static double UpdateProduction(CostItem item)
+		{
+			item.RequestUpdateProduction(false);
+			return item.SavedUMPerHour.StoredValue;
+		}
 	}
 }

@@ -807,7 +807,7 @@ namespace TalvoNix.CostItemServices
                 hours = Hours;
 
                 // The saved rate is taken from the hours before any reset for CanHaveHours.
-                if (hours != 0 || !IsTakeOffQuantityZero)
+                if (hours != 0 && !IsTakeOffQuantityZero)
                 {
                     SavedUMPerHour = GetGoodValue(
                         TakeOffQuantity / hours
