@@ -145,7 +145,7 @@ namespace TalvoNix.CostItemServices
 			CostItemAdjustment costItemAdjustment = null;
 
 			// Returns null when the target job has no matching cost item.
-			CostItem costItem = (CostItem)CostItem.GetLikeInstance(job, parent);
+			CostItem costItem = CostItem == null ? null : (CostItem)CostItem.GetLikeInstance(job, parent);
 
 			if (costItem != null)
 				costItemAdjustment = ((CostItemAdjustmentFactory)mFactory).GetCostItemAdjustment(job, costItem);

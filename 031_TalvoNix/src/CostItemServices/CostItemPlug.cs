@@ -125,7 +125,7 @@ namespace TalvoNix.CostItemServices
 		{
 			CostItemPlug costItemPlug = null;
 			// Returns null when the parent has no matching cost item.
-			CostItem costItem = (CostItem)CostItem.GetLikeInstance(job, parent);
+			CostItem costItem = CostItem == null ? null : (CostItem)CostItem.GetLikeInstance(job, parent);
 			
 			if(costItem != null)
 			{
