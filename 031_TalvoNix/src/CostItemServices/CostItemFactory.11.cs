@@ -117,12 +117,12 @@ namespace TalvoNix.CostItemServices
 
                     // List of all CostTypes I need to exclude from the new CI.
                     int[] filtersToExcludeFromNew = (from f in ((CostItemFactory.CostTypes[])Enum.GetValues(typeof(CostItemFactory.CostTypes)))
-                                                     where ((f & costTypesToExclude) == f)
+                                                     where f != CostTypes.None && ((f & costTypesToExclude) == f)
                                                      select (int)f).ToArray();
 
                     // List of CostTypes I need to exclude from the new CI, that are also in the original.
                     int[] filtersToExclude = (from f in ((CostItemFactory.CostTypes[])Enum.GetValues(typeof(CostItemFactory.CostTypes)))
-                                              where ((f & (costTypesInCostItem & ~costTypesToExclude)) == f)
+                                              where f != CostTypes.None && ((f & (costTypesInCostItem & ~costTypesToExclude)) == f)
                                               select (int)f).ToArray();
 
                     using (var batch = new TalvoNix.JobServices.BatchHelper(job, EmploymentFactory.GetFactory()))
