@@ -27,7 +27,7 @@ namespace TalvoNix.CostItemServices
             {
                 // Only deletions of connected items can change the subjects of dependent items;
                 // deleting only disconnected items leaves both flags false.
-                requiresDependentSubjectItemReconstruction = args.DeletedArgsList.OfType<CostItem>().Any(x => !x.IsDisconnected);
+                requiresDependentSubjectItemReconstruction = args.DeletedArgsList.OfType<BusinessObjectDeletedEventArgs>().Select(arg => arg.DeletedObject).OfType<CostItem>().Any(x => !x.IsDisconnected);
                 // Finance costs are recalculated exactly when dependent subjects must be rebuilt
                 // because of a deletion.
                 requiresFinanceCostRecalc = requiresDependentSubjectItemReconstruction;
@@ -483,6 +483,9 @@ namespace TalvoNix.CostItemServices
                 {
                     foreach (DataRow row in table.Rows)
                     {
+                        if (row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Detached)
+                            continue;
+
                         if (wasUsingDWToSetEstimatedGeneralConditions)
                             row["BenchmarkJobFilterOverrideAsEstimated"] = row["BenchmarkJobFilterOverride"];
 
