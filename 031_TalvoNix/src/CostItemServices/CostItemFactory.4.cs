@@ -185,7 +185,7 @@ namespace TalvoNix.CostItemServices
 
                         //Sort by WBS Code and call needs update for CostItem's that have to update their children (like resource rate)
                         ArrayList changedItemsForRetroGrowthPlugDays = new ArrayList();
-                        for (int i = 0; i < changedItems.Count; i++)
+                        for (int i = 0; changedItems != null && i < changedItems.Count; i++)
                         {
                             CachedCostItemStateChange costItemStateChange = (CachedCostItemStateChange)changedItems[i];
                             if (!costItemStateChange.CostItem.IsDeleted)
