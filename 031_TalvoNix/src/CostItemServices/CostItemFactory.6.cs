@@ -387,7 +387,10 @@ namespace TalvoNix.CostItemServices
 						}
 						predefinedUnknownCategoryWbsCode = $"{parentCostItem.WbsCode}.{predefinedUnknownCategoryWbsCode}";
 					}
-					costItem = GetFactory().GetCostItem(job, predefinedUnknownCategoryWbsCode);
+					if (predefinedUnknownCategoryWbsCode != "99999")
+					{
+						costItem = GetFactory().GetCostItem(job, predefinedUnknownCategoryWbsCode);
+					}
 					if (costItem == null)
 					{
 						costItem = GetFactory().CreateCostItem(job, predefinedUnknownCategoryWbsCode);
