@@ -348,12 +348,11 @@ namespace TalvoNix.CostItemServices
                                             moveFromCostItem = realTargetCostItem;
                                             realTargetCostItem = null;
                                         }
-
-                                        // This unconditionally overwrites the value set in the
-                                        // job-item branch above.
+                                        else
+                                        // Otherwise the item moves under the target's parent.
                                         moveFromCostItem = realTargetCostItem.ParentCostItem;
 
-                                        if (!anySibling)
+                                        if (!anySibling && realTargetCostItem != null)
                                         {
                                             siblingIndex = realTargetCostItem.Index;
 
@@ -785,8 +784,8 @@ namespace TalvoNix.CostItemServices
                 costItem.SetTakeOffQuantity(previewItem.TakeOffQuantity, false);
                 costItem.SecondaryQuantity = previewItem.SecondaryQuantity;
                 costItem.UnitOfMeasure = previewItem.UnitOfMeasure;
-                // The secondary unit takes the preview's primary unit UID.
-                costItem.SecondaryUnitOfMeasureUID = previewItem.UnitOfMeasureUID;
+                // The secondary unit takes the preview's secondary unit UID.
+                costItem.SecondaryUnitOfMeasureUID = previewItem.SecondaryUnitOfMeasureUID;
 
                 costItem.CopyDetailsFromAnotherCostItem(previewItem);
 
