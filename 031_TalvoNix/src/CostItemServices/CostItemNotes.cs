@@ -68,7 +68,7 @@ namespace TalvoNix.CostItemServices
 			CostItemNotes costItemNotes = null;
 
 			// Get the parent CostItem.
-			CostItem costItem = (CostItem)this.CostItem.GetLikeInstance(job, parent);
+			CostItem costItem = (this.CostItem != null) ? (CostItem)this.CostItem.GetLikeInstance(job, parent) : null;
 
 			// Check for a valid operation.
 			if (costItem != null) {
