@@ -273,7 +273,7 @@ namespace TalvoNix.CostItemServices
                 }
             }
 
-            // In library jobs only, the filters of predefined items 9 and 10 are reset to the
+            // In library jobs only, the cost item filters of predefined items 9 and 10 are reset to the
             // current predefined filter. Any edits to them are overwritten.
             if (job.IsLibraryJob && BidBuildVersion.IsVersionOlder(originalVersionNumber, "20.2.0.4"))
             {
@@ -285,7 +285,8 @@ namespace TalvoNix.CostItemServices
                     if (costItemRow != null)
                     {
                         int predefinedId = DataAccessManager.GetSafeDbInt(costItemRow["PredefinedID"]);
-                        if (predefinedId == 9 || predefinedId == 10)
+                        if ((predefinedId == 9 || predefinedId == 10) &&
+                            DataAccessManager.GetSafeDbString(row["TableName"]) == CostItemFactory.GetFactory().TableName)
                         {
                             FilterComposite newFilter =
                                  new FilterComposite(DependentCostItemBase.GetPredefinedFilter(predefinedId, true, false, true, true));
