@@ -635,7 +635,9 @@ namespace TalvoNix.CostItemServices
 				}
 				else
 				{
-					result = UID.CompareTo(employment.UID);
+					result = CostItemUID.CompareTo(employment.CostItemUID);
+					if (result == 0)
+						result = ParentUID.CompareTo(employment.ParentUID);
 				}
 			}
 
