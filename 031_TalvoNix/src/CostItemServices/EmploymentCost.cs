@@ -65,7 +65,7 @@ namespace TalvoNix.CostItemServices
 
 				if (employment != null)
 				{
-					answer = EmploymentCostFactory.GetFactory().GetEmploymentCosts(this.mJob, employment).OfType<EmploymentCost>().Where(x => x.Scale == this.Scale).FirstOrDefault();
+					answer = EmploymentCostFactory.GetFactory().GetEmploymentCosts(job, employment).OfType<EmploymentCost>().Where(x => x.Scale == this.Scale).FirstOrDefault();
 				}
 			}
 			return answer;
@@ -154,6 +154,7 @@ namespace TalvoNix.CostItemServices
 			set
 			{
 				// Only the UID is stored; null is kept as Guid.Empty.
+				mResourceEmployment = value;
 				if (value == null)
 				{
 					this.ResourceEmploymentUID = Guid.Empty;
