@@ -1838,7 +1838,7 @@ namespace TalvoNix.CostItemServices
 		{
 			// The affected cost items are gathered before the delete, while the employments still
 			// have them, and are renumbered afterwards.
-			return businessObjects.OfType<Employment>().Select(e => e.CostItem).Distinct();
+			return businessObjects.OfType<Employment>().Select(e => e.CostItem).Distinct().ToList();
 		}
 
 		protected override void PostDeleteBusinessObjects(Job job, Object args)
