@@ -141,7 +141,7 @@ namespace TalvoNix.CostItemServices
 			mNeedsRecalc = false;
 			// Plugged items keep their fixed amount; only detail items are recalculated.
 			if (CostSource.IsDetail)
-				mFinanceCost = CalculateFinanceCost(false);
+				SetFinanceCost(CalculateFinanceCost(false));
 		}
 
 		internal double CalculateFinanceCost(bool converge)
