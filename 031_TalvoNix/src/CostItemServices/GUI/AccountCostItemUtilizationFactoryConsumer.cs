@@ -132,6 +132,10 @@ namespace TalvoNix.CostItemServices.GUI
 
                 string actionName = BusinessObjectFactory.ConstructFormattedLogEntry(CostItemFactory.GetFactory().ToString(), sb.ToString(), "Insert Subordinate");
                 var newCostItems = (ArrayList)BusinessObjectFactory.RequestWork(e.JobArray, CostItemFactory.GetFactory(), "CreateSubordinates", true, false, actionName, new object[] { costItems });
+                if (newCostItems == null)
+                {
+                    return;
+                }
                 foreach (CostItem newCostItem in newCostItems)
                 {
                     // CR315 - default the account uid to the parent's account uid
