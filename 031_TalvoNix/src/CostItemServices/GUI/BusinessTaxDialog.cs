@@ -55,7 +55,14 @@ namespace TalvoNix.CostItemServices.GUI
                 // job.
                 var resetTabs = controller.Job != mJob;
                 if (resetTabs)
+                {
+                    if (mJob != null)
+                    {
+                        CostItemFactory.GetFactory().RemoveBusinessObjectsUpdatedEventHandler(mJob, HandleCostItemsUpdated);
+                        CurrencyFactory.GetFactory().RemoveBusinessObjectsUpdatedEventHandler(mJob, HandleCurrenciesUpdated);
+                    }
                     mJob = controller.Job;
+                }
                 ArrayList recordObjects = controller.GetBusinessObjects();
                 // With no records there is nothing to bind, so the method returns before any
                 // handler is attached and before mIsFirstTime is cleared.
@@ -135,6 +142,8 @@ namespace TalvoNix.CostItemServices.GUI
 
                 // Fetched again for the current job on each Init; the update handler is attached
                 // at the line below to whatever item this returns.
+                if (mPBSItemTargetPrice != null)
+                    mPBSItemTargetPrice.BusinessObjectUpdated -= HandlePBSItemTargetPriceUpdated;
                 mPBSItemTargetPrice = PBSItemFactory.GetFactory().GetPBSItem(mJob, PBSItemFactory.PredefinedID.TargetPrice);
                
                 // Control bindings and the job subscription are made only once per dialog
@@ -181,8 +190,8 @@ namespace TalvoNix.CostItemServices.GUI
                     lblTargetPriceDependence.TextAlign = System.Drawing.ContentAlignment.TopLeft;
                 }
 
-                // Attached on every Init, while close detaches it only from the item held at that
-                // moment.
+                // Attached on every Init; the earlier item was detached above, so close detaches
+                // the only subscription.
                 mPBSItemTargetPrice.BusinessObjectUpdated += HandlePBSItemTargetPriceUpdated;
 
                 CurrencyFactory.GetFactory().AddBusinessObjectsUpdatedEventHandler(mJob, HandleCurrenciesUpdated);
