@@ -417,8 +417,7 @@ namespace TalvoNix.CostItemServices.GUI
                         // is the stored total divided by this item's take-off quantity. For
                         // example, a total of 500 over a take-off quantity of 20 gives a unit plug
                         // of 25.
-                        value = ci.GetStoredTotalCostValue(value);
-                        unitValue = ci.GetGoodValue(value / ci.TakeOffQuantity.StoredValue);
+                        unitValue = ci.GetGoodValue(ci.GetStoredTotalCostValue(value) / ci.TakeOffQuantity.StoredValue);
                     }
 
                     // The third argument is true only for "Unit Cost", so the plug records whether
