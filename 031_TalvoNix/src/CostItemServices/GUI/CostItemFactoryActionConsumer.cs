@@ -663,8 +663,8 @@ namespace TalvoNix.CostItemServices.GUI
 				var selectedObjects = e.SelectedObjects.OfType<CostItem>();
 				// Each item is toggled on its own. Unsuspended items that may be suspended are
 				// set, and suspended items are cleared, in two batched events.
-				var resetSuspended = selectedObjects.Where(x => !x.IsSuspended && x.CanSuspend);
-				var setSuspended = selectedObjects.Where(x => x.IsSuspended);
+				var resetSuspended = selectedObjects.Where(x => !x.IsSuspended && x.CanSuspend).ToList();
+				var setSuspended = selectedObjects.Where(x => x.IsSuspended).ToList();
 
 				if (resetSuspended.Any())
 				{
