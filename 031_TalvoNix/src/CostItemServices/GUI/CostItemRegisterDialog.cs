@@ -1052,7 +1052,7 @@ namespace TalvoNix.CostItemServices.GUI
                 // Handlers stay attached to the previous mTreeData. They are detached before the
                 // view is replaced and attached again afterwards, so the flag in
                 // AttachTreeListEventHandlers matches the handlers that are really attached.
-                DetachTreeListEventHandlers();
+                UnloadTree();
 
                 mTreeData = new BusinessObjectView( mJob, mCostItemFactory, true, "IsCBSItem", true );
 
