@@ -250,7 +250,9 @@ namespace TalvoNix.CostItemServices.GUI {
 				repositoryItemIndicator.ImageOptions.ImageGrayed = new Bitmap(1, 1); // Some version of DevExpress don't like  null to be returned. This is the easiest work around
 				repositoryItemIndicator.CheckBoxOptions.Style = DevExpress.XtraEditors.Controls.CheckBoxStyle.Custom;
 				tlCostSummary.RepositoryItems.Add(repositoryItemIndicator);
-				tlCostSummary.Columns["Is Percent"].ColumnEdit = repositoryItemIndicator;
+				if (tlCostSummary.Columns["Is Percent"] != null) {
+					tlCostSummary.Columns["Is Percent"].ColumnEdit = repositoryItemIndicator;
+				}
 
 
 				tlCostSummary.GetNodeDisplayValue += NodeDisplayHandler;
@@ -590,9 +592,9 @@ namespace TalvoNix.CostItemServices.GUI {
 				double cost = args.NewCost;
 
 				string taskName = GenerateEmploymentCostsTaskName(args.ColumnName, categoryIndex, scale, cost, false);
-				// The cost change runs as a work request over the selected resource employments
-				// only, and marks the record dirty.
-				BusinessObjectFactory.RequestWork(mDialogController.JobArray, this.GetType(), "SetEmploymentCostsWork", false, false, taskName, new object[] { mJob, GetSelectedResourceEmployments(false), scale, categoryIndex, cost });
+				// The cost change runs as a work request over the selected resource employments,
+				// or the focused ones when none are selected, and marks the record dirty.
+				BusinessObjectFactory.RequestWork(mDialogController.JobArray, this.GetType(), "SetEmploymentCostsWork", false, false, taskName, new object[] { mJob, GetSelectedResourceEmployments(true), scale, categoryIndex, cost });
 				mDialogController.SetRecordDirty();
 			}
 		}
@@ -1485,7 +1487,7 @@ namespace TalvoNix.CostItemServices.GUI {
 			}
 
 			HandleViewModeChanged();
-			mResourceBreakdownController.DisplayCosts();
+			mResourceBreakdownController?.DisplayCosts();
 		}
 
 		private void HandleUnitOfMeasureViewModeUpdated(object sender, UnitOfMeasureViewModeUpdatedEventArgs e) {
