@@ -37,7 +37,7 @@ namespace TalvoNix.CostItemServices.GUI
 			// the old controller first; otherwise it would be attached twice and fire twice.
 			if (this.mDialogController != null)
 			{
-				this.mDialogController.FormAboutToClose -= this.mFormAboutToCloseHandler;
+				this.HandleFormAboutToClose(this, EventArgs.Empty);
 			}
 
 			this.mDialogController = controller;
