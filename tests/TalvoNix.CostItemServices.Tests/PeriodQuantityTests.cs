@@ -1,4 +1,7 @@
 using System;
+using System.Data;
+using System.Reflection;
+using TalvoNix.CostItemServices.GUI;
 using TalvoNix.CostItemServices;
 using TalvoNix.JobServices;
 using Xunit;
@@ -49,6 +52,24 @@ namespace TalvoNix.CostItemServices.Tests
 			Assert.Equal(2, PeriodQuantityUtil.GetPeriodNumber(CashFlowPeriodType.Month, start, new DateTime(2026, 7, 1)));
 			Assert.Equal(new DateTime(2026, 6, 30), PeriodQuantityUtil.GetPeriodEndDate(CashFlowPeriodType.Quarter, start, 0));
 			Assert.Equal(1, PeriodQuantityUtil.GetPeriodNumber(CashFlowPeriodType.Quarter, start, new DateTime(2026, 8, 1)));
+		}
+
+		/// <summary>A quantity cell the user cleared in the dialog counts as zero when OK reads the quantities.</summary>
+		[Fact]
+		public void AClearedQuantityCellReadsAsZero()
+		{
+			CostItemWindowTests.LoadCostItemJob();
+			using (PeriodQuantityDialog dialog = new PeriodQuantityDialog())
+			{
+				DataTable points = new DataTable();
+				points.Columns.Add("RowNumber", typeof(int));
+				points.Columns.Add("Quantity", typeof(double));
+				points.Rows.Add(1, 2.0);
+				points.Rows.Add(2, DBNull.Value);
+				typeof(PeriodQuantityDialog).GetField("mPointsTable", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dialog, points);
+
+				Assert.Equal(new[] { 2.0, 0.0 }, dialog.GetQuantities());
+			}
 		}
 	}
 }
