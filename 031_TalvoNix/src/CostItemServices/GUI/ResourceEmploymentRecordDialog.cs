@@ -242,9 +242,9 @@ namespace TalvoNix.CostItemServices.GUI
 
         private void UpdateEmploymentsReadOnly()
         {
-            // With one selection, First assumes that employment has a cost item; an empty
-            // CostItems sequence throws here.
-            CostItem costItem = mIsMultiselect ? null : CostItems.First();
+            // With one selection, the first cost item is used; an empty CostItems sequence
+            // gives null here.
+            CostItem costItem = mIsMultiselect ? null : CostItems.FirstOrDefault();
 
             // Null-conditional comparisons make a missing cost item count as editable rather than
             // throwing.
