@@ -185,6 +185,7 @@ namespace TalvoNix.CostItemServices.GUI
             mHyperlinkHelper.Dispose();
             mResourceCostFactory.RemoveUpdateable(mJob, gridResources);
             CurrencyFactory.GetFactory().JobDefaultCurrencyChanged -= HandleJobDefaultCurrencyChanged;
+            AppConfiguration.Instance.CurrentDisplayCurrencyChanged -= HandleCurrentDisplayCurrencyChanged;
             base.HDDispose();
         }
 
