@@ -300,8 +300,8 @@ namespace TalvoNix.CostItemServices.GUI
 
         /// <summary>
         /// When reloadTrench is true, values are copied from mTrenchCalc into the renderer and the
-        /// cached bedding fields. After that, the text boxes are always rebuilt from the renderer,
-        /// which is the working copy for the whole dialog.
+        /// cached bedding fields. After that, the text boxes are rebuilt from the renderer, which
+        /// is the working copy for the whole dialog; swell and waste are reloaded only with it.
         /// </summary>
         private void UpdateControls(bool reloadTrench)
         {
@@ -353,12 +353,18 @@ namespace TalvoNix.CostItemServices.GUI
             txtTrenchSlope.Text = this.trenchRendererControl1.TrenchSlope.ToString("n");
 
             // With no trench loaded, swell and waste show zero.
-            txtSwellFactor.Text = mTrenchCalc == null ? 0.0.ToString("n") : mTrenchCalc.SwellFactor.ToString("n");
+            if (reloadTrench)
+            {
+                txtSwellFactor.Text = mTrenchCalc == null ? 0.0.ToString("n") : mTrenchCalc.SwellFactor.ToString("n");
+            }
 
             txtPipeDiameter.Text = NumberToString(Measure.ShortLength, this.trenchRendererControl1.PipeDiameter);
             txtPipeDepth.Text = NumberToString(Measure.ShortLength, this.trenchRendererControl1.PipeElevation);
 
-            txtWasteFactor.Text = mTrenchCalc == null ? 0.0.ToString("n") : mTrenchCalc.WasteFactor.ToString("n");
+            if (reloadTrench)
+            {
+                txtWasteFactor.Text = mTrenchCalc == null ? 0.0.ToString("n") : mTrenchCalc.WasteFactor.ToString("n");
+            }
 
             UpdateBeddingControls();
 
