@@ -308,6 +308,8 @@ namespace TalvoNix.CostItemServices.GUI
 				{
 					foreach (GridViewEx view in new[] { DetailEmploymentView, gridEmployments.PrimaryView })
 					{
+						if (view == null) continue;
+
 						// A default RowNumber sort is applied only when a saved layout set no
 						// sort.
 						if (view.SortedColumns.Count == 0)
@@ -319,6 +321,8 @@ namespace TalvoNix.CostItemServices.GUI
 					// Assembly cost items also sort the assembly detail view.
 					foreach (GridViewEx view in new[] { DetailEmploymentView, gridEmployments.PrimaryView, DetailAssemblyView })
 					{
+						if (view == null) continue;
+
 						if (view.SortedColumns.Count == 0)
 							CostItemGUIUtils.SetupGridSort(view, "RowNumber", false);
 					}
@@ -340,6 +344,8 @@ namespace TalvoNix.CostItemServices.GUI
 				{
 					foreach (GridViewEx view in new[] { DetailEmploymentView, gridEmployments.PrimaryView })
 					{
+						if (view == null) continue;
+
 						view.ClearSelection();
 						if (GridControlEx.IsValidRow(view, 0))
 							view.SelectRow(0);
@@ -351,6 +357,8 @@ namespace TalvoNix.CostItemServices.GUI
 					// selection.
 					foreach (GridViewEx view in new[] { DetailEmploymentView, gridEmployments.PrimaryView, DetailAssemblyView, gridSourceAssemblies.PrimaryView })
 					{
+						if (view == null) continue;
+
 						view.ClearSelection();
 						if (GridControlEx.IsValidRow(view, 0))
 							view.SelectRow(0);
@@ -934,6 +942,7 @@ namespace TalvoNix.CostItemServices.GUI
 				new object[] { mSourceItemsFactory, oldValue, true });
 			((IBusinessObjectRequestData)undoRequest.Data).UndoOfRequestUID = request.UID;
 			BusinessObjectFactory.RequestWorkCommon(request);
+			mDialogController.UndoController.Push(undoRequest);
 		}
 
 		private void HandleHDSupportItemSelected(object sender, EventArgs e)
