@@ -110,7 +110,7 @@ namespace TalvoNix.CostItemServices
 		public HaulCalculator GetHaulCalculator(Job job, Employment employment)
 		{
 			return (HaulCalculator) GetBusinessObject(job, "ResourceEmploymentUID", 
-				employment == null ? null : (object) employment.UID);
+				employment == null ? (object) Guid.Empty : (object) employment.UID);
 		}
 
 		public HaulCalculator GetHaulCalculator(Job job, Guid UID)
