@@ -252,6 +252,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					}
 				}
 
+				var ownUndoRequest = value == Guid.Empty ? GetUndoTableRowRequest() : null;
 				var tableRowChanged = SetColumnValueDirect("TableRowUID", value);
 
 				if (tableRowChanged && value == Guid.Empty)
@@ -261,7 +262,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					// records the row that is current at that moment. Dependent requests are
 					// queued in reverse dependency order and this input's request is added last.
 					var requests = dependentInputs.Select(dependentInput => dependentInput.GetUndoTableRowRequest()).Reverse().ToList();
-					requests.Add(GetUndoTableRowRequest());
+					requests.Add(ownUndoRequest);
 					foreach (var request in requests)
 					{
 						if (request != null)
