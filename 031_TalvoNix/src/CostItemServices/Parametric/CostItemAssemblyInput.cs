@@ -1446,6 +1446,15 @@ namespace TalvoNix.CostItemServices.Parametric
         /// <returns>The assemblies in this assembly with a possible table dependency.</returns>
         internal IEnumerable<CostItemAssemblyInput> GetDependentInputs()
         {
+            return GetDependentInputs(new HashSet<CostItemAssemblyInput> { this });
+        }
+
+
+        /// <summary>
+        /// Gets the dependent inputs, skipping inputs already in the visited set.
+        /// </summary>
+        private IEnumerable<CostItemAssemblyInput> GetDependentInputs(HashSet<CostItemAssemblyInput> visited)
+        {
             // Finds other table inputs whose reference names this input in its first part; names
             // are compared without case.
             var dependentInputs = GetCostItemAssembly().GetInputs()
@@ -1457,11 +1466,12 @@ namespace TalvoNix.CostItemServices.Parametric
                                                                otherInput.ParseTableReference(otherInput.TableReference, out inputName, out tableColumnName);
                                                                return String.Compare(inputName, Name, true) == 0;
                                                            })
-                                                       .OrderBy(input => input.DisplayOrder);
+                                                       .OrderBy(input => input.DisplayOrder)
+                                                       .Where(input => visited.Add(input))
+                                                       .ToList();
 
             // Direct dependents come first in display order, then each one's own dependents, depth
-            // first, so a dependent reachable by two paths is yielded more than once; a reference
-            // cycle would recurse without end.
+            // first; each input is yielded only once, so a reference cycle ends.
             foreach (CostItemAssemblyInput input in dependentInputs)
             {
                 yield return input;
@@ -1469,7 +1479,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
             foreach (CostItemAssemblyInput input in dependentInputs)
             {
-                foreach (CostItemAssemblyInput dependentInput in input.GetDependentInputs())
+                foreach (CostItemAssemblyInput dependentInput in input.GetDependentInputs(visited))
                 {
                     yield return dependentInput;
                 }
