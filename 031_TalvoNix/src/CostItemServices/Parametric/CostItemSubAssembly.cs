@@ -34,7 +34,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			// default initializations
 			this.DefaultIsEmployed = true;
 			// int.MaxValue puts a new record after every existing sibling. SetDisplayOrder then
-			// clamps it to the sibling count, so with 3 siblings it becomes 3.
+			// clamps it to one past the existing siblings, so with 3 siblings it becomes 4.
 			this.DisplayOrder = int.MaxValue;
 		}
 
@@ -343,9 +343,10 @@ namespace TalvoNix.CostItemServices.Parametric
 				return;
 			}
 			
-			if (order > siblings.Count)
+			int maxOrder = siblings.Contains(this) ? siblings.Count : siblings.Count + 1;
+			if (order > maxOrder)
             {
-				order = siblings.Count;
+				order = maxOrder;
             }
 			else if (order < 1)
             {
