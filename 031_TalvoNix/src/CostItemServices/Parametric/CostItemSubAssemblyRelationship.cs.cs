@@ -111,7 +111,7 @@ namespace TalvoNix.CostItemServices.Parametric
         /// <summary>
         /// The UID of the <see cref="CostItemAssembly"/> referenced by this instance.
         /// </summary>
-        [DatabaseColumn("CostItemSubAssemblyUID", SqlDbType.UniqueIdentifier, 16, FactoryName = "TalvoNix.CostItemServices.Parametric.CostItemAssemblyFactory", IsOwner = true)]
+        [DatabaseColumn("CostItemSubAssemblyUID", SqlDbType.UniqueIdentifier, 16, FactoryName = "TalvoNix.CostItemServices.Parametric.CostItemSubAssemblyFactory", IsOwner = true)]
         public Guid CostItemSubAssemblyUID
         {
             get { return GetColumnGuid("CostItemSubAssemblyUID"); }
