@@ -82,17 +82,7 @@ namespace TalvoNix.TimesheetServices
 
 			if (count > 0)
 			{
-				// Raw state values are copied first, then each slot i is replaced with the
-				// converted value of column i as returned by GetValue.
-				Array.Copy(GetCurrentObjectState().ColumnValues, values, count);
-
-				if (count == this.mFieldCount)
-				{
-					// Only when the caller's buffer holds every column is the trailing transaction
-					// uid written.
-					values[count - 1] = this.mTransactionUid;
-				}
-
+				// Each slot i gets the converted value of column i as returned by GetValue.
 				for (int i = 0; i < count; i++)
 				{
 					values[i] = GetValue(i);
