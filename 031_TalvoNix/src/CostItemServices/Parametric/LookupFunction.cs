@@ -37,7 +37,10 @@ namespace TalvoNix.CostItemServices.Parametric
 		/// </summary>
 		internal void SetAssemblyToEvaluate(ICostItemAssembly assembly)
 		{
-			this.mAssemblyToEvaluateByThread[Thread.CurrentThread] = assembly;
+			lock (this.mAssemblyToEvaluateByThread)
+			{
+				this.mAssemblyToEvaluateByThread[Thread.CurrentThread] = assembly;
+			}
 		}
 
 		/// <summary>
@@ -46,7 +49,10 @@ namespace TalvoNix.CostItemServices.Parametric
 		/// </summary>
 		internal void ClearAssemblyToEvaluate()
 		{
-			this.mAssemblyToEvaluateByThread.Remove(Thread.CurrentThread);
+			lock (this.mAssemblyToEvaluateByThread)
+			{
+				this.mAssemblyToEvaluateByThread.Remove(Thread.CurrentThread);
+			}
 		}
 
 		#region ICustomFunctionOperatorBrowsable Members
@@ -108,7 +114,12 @@ namespace TalvoNix.CostItemServices.Parametric
 			string columnNameResult = operands[OperandIndexReturnColumnName] as string;
 
 			ICostItemAssembly item;
-			if (this.mAssemblyToEvaluateByThread.TryGetValue(Thread.CurrentThread, out item) && tableCode != null && columnNameResult != null && keyValue != null)
+			bool found;
+			lock (this.mAssemblyToEvaluateByThread)
+			{
+				found = this.mAssemblyToEvaluateByThread.TryGetValue(Thread.CurrentThread, out item);
+			}
+			if (found && tableCode != null && columnNameResult != null && keyValue != null)
 			{
 				// The table code is upper-cased before lookup, so "abc" and "ABC" find the same
 				// table.
