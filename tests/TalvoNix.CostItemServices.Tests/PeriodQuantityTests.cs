@@ -71,5 +71,13 @@ namespace TalvoNix.CostItemServices.Tests
 				Assert.Equal(new[] { 2.0, 0.0 }, dialog.GetQuantities());
 			}
 		}
+
+		[Fact]
+		public void AMonthFromAStartWithATimeOfDayEndsOnTheMonthsLastDay()
+		{
+			DateTime start = new DateTime(2026, 5, 20, 8, 0, 0);
+
+			Assert.Equal(new DateTime(2026, 5, 31, 8, 0, 0), PeriodQuantityUtil.GetPeriodEndDate(CashFlowPeriodType.Month, start, 0));
+		}
 	}
 }

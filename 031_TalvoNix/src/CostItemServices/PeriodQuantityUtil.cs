@@ -36,7 +36,7 @@ namespace TalvoNix.CostItemServices
             if (periodType == CashFlowPeriodType.Month)
             {
                 DateTime date = new DateTime(referenceDate.Year, referenceDate.Month, 1).AddMonths(periodNumber + 1);
-                return date.Subtract(referenceDate).Days - 1;
+                return date.Subtract(referenceDate.Date).Days - 1;
             }
             if (periodType == CashFlowPeriodType.Quarter)
             {
@@ -45,12 +45,12 @@ namespace TalvoNix.CostItemServices
                 return
                     new DateTime(referenceDate.Year, 3*((referenceDate.Month - 1)/3) + 1, 1).AddMonths(3*
                                                                                                         (periodNumber + 1)).
-                        Subtract(referenceDate).Days - 1;
+                        Subtract(referenceDate.Date).Days - 1;
             }
             if (periodType == CashFlowPeriodType.Year)
             {
                 DateTime date = new DateTime(referenceDate.Year + periodNumber + 1, 1, 1);
-                return date.Subtract(referenceDate).Days - 1;
+                return date.Subtract(referenceDate.Date).Days - 1;
             }
             return periodNumber;
         }
@@ -233,6 +233,11 @@ namespace TalvoNix.CostItemServices
         {
             // One slot per period between start and finish. Stored values beyond that count are
             // dropped, and missing periods stay 0 before renormalizing to 1.
+            if (start > finish)
+            {
+                // if the dates are reversed then use the start value to make it zero length
+                finish = start;
+            }
             double[] results = new double[GetPeriodNumber((CashFlowPeriodType)employment.JobAttachedTo.CashFlowPeriodID,
                                                           start, finish) + 1];
             if (!string.IsNullOrEmpty(employment.PeriodQuantityText))
