@@ -209,7 +209,7 @@ namespace TalvoNix.CostItemServices
             ScheduleRelation relation = (ScheduleRelation)BusinessObjectRequestManager.RequestWork(new Job[] { job }, ScheduleRelationFactory.GetFactory(), "CreateScheduleRelation", null, job, cbsItem2, cbsItem1);
             if (relation != null)
             {
-              List<BusinessObject> proposedPredecessors = new List<BusinessObject> { (BusinessObject)relation.Predecessor };
+              List<BusinessObject> proposedPredecessors = new List<BusinessObject> { (BusinessObject)relation.Successor };
               aborted = false;
               return proposedPredecessors;
             }
