@@ -297,12 +297,15 @@ namespace TalvoNix.CostItemServices
         public TrenchData GetCostItemTrenchData(Job job, Guid CostItemUID)
         {
             TrenchCalc trenchCalc = null;
-            // With an empty UID no lookup is done and trenchCalc stays null. The initializer below
-            // dereferences it without a check, so callers must pass the UID of a cost item that
-            // has a saved calc.
+            // With an empty UID no lookup is done and trenchCalc stays null. When no saved calc is
+            // found, no trench data is returned.
             if (CostItemUID != Guid.Empty)
             {
                 trenchCalc = GetTrenchCalcForCostItem(job, CostItemUID);
+            }
+            if (trenchCalc == null)
+            {
+                return default(TrenchData);
             }
                       
             TrenchData retVal = new TrenchData
