@@ -166,6 +166,11 @@ namespace TalvoNix.CostItemServices
                 filters = GetFilters();
             }
 
+            lock (mSubjectItemsLock)
+            {
+                mSubjectItems.Clear();
+            }
+
             foreach (DependentCostItemFilter fil in filters)
             {
                 BusinessObjectFactory factory = JobServices.BusinessObjectManager.Instance.GetFactory(fil.TableName);
@@ -228,16 +233,18 @@ namespace TalvoNix.CostItemServices
                     }
                 }
 
-                // The list is replaced on every pass of the loop, so with several filters only the
-                // last filter's items remain. Sorting restores the order that binary search needs.
+                // Each pass adds its items to the list, so the items of all filters remain. Items
+                // are inserted at their sorted position, keeping the order that binary search needs.
                 lock (mSubjectItemsLock)
                 {
-                    mSubjectItems.Clear();
                     foreach (BusinessObject item in list)
                     {
-                        mSubjectItems.Add(item);
+                        int index = mSubjectItems.BinarySearch(item, ItemComparer);
+                        if (index < 0)
+                        {
+                            mSubjectItems.Insert(~index, item);
+                        }
                     }
-                    mSubjectItems.Sort(ItemComparer);
                 }
             }
 
