@@ -427,11 +427,10 @@ namespace TalvoNix.PayItemServices.Alternates
 			if ( UIHelper.IsUserInteractionAllowed && !GuiThreadInvoker.InvokeRequired && PayItemFactory.GetFactory().GetBusinessObjectsCount( job ) > 0 )
 			{
 				bool[] responseCodeResponse = UserPreferences.GetUserResponse( PromptActivateAlternateScenarioResponseCode );
-				// A stored response for this code skips the prompt and is treated as consent,
-				// whatever the stored values are.
+				// A stored response for this code skips the prompt, and the stored answer is used.
 				if ( ( responseCodeResponse != null ) && responseCodeResponse.Length > 0 )
 				{
-					shouldActivate = true;
+					shouldActivate = responseCodeResponse[0];
 				}
 				else
 				{
