@@ -393,8 +393,8 @@ namespace TalvoNix.PayItemServices.Alternates
 			var alternate = dest as Alternate;
 			ArrayList arrayList = source as ArrayList;
 			// An insert is allowed only when every business object in the list is a TItemType from
-			// the alternate's job. Non-business objects in the list are ignored by OfType.
-			if (alternate != null && arrayList != null && arrayList.Count > 0 && arrayList.OfType<BusinessObject>().All(x => x is TItemType && x.JobAttachedTo == alternate.JobAttachedTo))
+			// the alternate's job. Any other object in the list blocks the insert.
+			if (alternate != null && arrayList != null && arrayList.Count > 0 && arrayList.Cast<object>().All(x => x is TItemType item && item.JobAttachedTo == alternate.JobAttachedTo))
 			{
 				action = InsertActionFlags.RequiredAction;
 			}
