@@ -147,7 +147,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
 
                     // With no saved view loaded, the required columns are added at once instead of
                     // waiting for ViewLoaded.
-                    if (!controller.IsSavedViewLoaded)
+                    if (!isAssignedItems && !controller.IsSavedViewLoaded)
                     {
                         HandleViewLoaded(grid.PrimaryView);
                     }
@@ -253,7 +253,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
             {
                 // Column info is looked up in the source object's factory, because the override
                 // record holds no currency settings of its own.
-                ColumnInfo info = bof.GetColumnInfo(columnName);
+                ColumnInfo info = bof.GetColumnInfo(pDescriptor.SourcePropertyName);
                 
                 if (bof.IsCurrencyFormatColumn(info))
                 {
@@ -263,7 +263,7 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
 
                     if (bObject != null)
                     {
-                        currency = bObject.GetDisplayedCurrency(columnName);
+                        currency = bObject.GetDisplayedCurrency(pDescriptor.SourcePropertyName);
                     }
                 }
             }
