@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using TalvoNix.JobServices;
 using TalvoNix.PayItemServices.Budget;
 using Xunit;
 using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
@@ -28,6 +31,33 @@ namespace TalvoNix.CostItemServices.Tests
 				Assert.True(factory.IsCurrencyDependentColumn(amount), amount);
 				Assert.False(factory.IsUnitOfMeasureDependentColumn(amount), amount);
 			}
+		}
+
+		[Fact]
+		public void ALoadedDetailWithNoItemTellsWhichKeyColumnIsOpen()
+		{
+			Start();
+			lock (typeof(ChangeTests))
+			{
+				if (ChangeFactory.GetFactory().TableName == null)
+				{
+					CompositeChangeDetailFactory.Initialize();
+					ChangeFactory.Initialize();
+				}
+				if (BudgetChangeDetailFactory.GetFactory().TableName == null)
+					BudgetChangeDetailFactory.Initialize();
+			}
+			// A cost item change with one detail whose item is not chosen yet; nothing has read the detail's change.
+			Guid change = Guid.NewGuid(), detail = Guid.NewGuid();
+			Job job = LoadJob("ChangeDetail-1", new Hashtable
+			{
+				{ "Changes", new[] { Row(ChangeFactory.GetFactory(), change, "ChangeID", 1, "Description", "Moved") } },
+				{ BudgetChangeDetailFactory.GetFactory().TableName, new[] { Row(BudgetChangeDetailFactory.GetFactory(), detail, "ChangeUID", change) } },
+			});
+			BudgetChangeDetail loaded = BudgetChangeDetailFactory.GetFactory().GetBudgetChangeDetail(job, detail);
+
+			Assert.True(loaded.IsColumnReadOnly("AccountUID", InputSource.Either));
+			Assert.False(loaded.IsColumnReadOnly("CostItemUID", InputSource.Either));
 		}
 	}
 }

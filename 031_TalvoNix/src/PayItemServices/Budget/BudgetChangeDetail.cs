@@ -653,14 +653,14 @@ namespace TalvoNix.PayItemServices.Budget
 		/// </summary>
 		public override bool IsColumnReadOnly(string columnName, InputSource inputSource)
 		{
-			// This reads mChange directly rather than Change, so it relies on the field having
-			// been loaded already.
-			if ((columnName == "CostItemUID") && (Guid.Empty.Equals(CostItemUID) == false || mChange.BudgetItemsAreAccounts))
+			// This reads the change through the Change property, so the cached field is loaded
+			// first when needed.
+			if ((columnName == "CostItemUID") && (Guid.Empty.Equals(CostItemUID) == false || Change.BudgetItemsAreAccounts))
 			{
 				return true;
 			}
 
-			if ((columnName == "AccountUID") && (Guid.Empty.Equals(AccountUID) == false || mChange.BudgetItemsAreAccounts == false))
+			if ((columnName == "AccountUID") && (Guid.Empty.Equals(AccountUID) == false || Change.BudgetItemsAreAccounts == false))
 			{
 				return true;
 			}
