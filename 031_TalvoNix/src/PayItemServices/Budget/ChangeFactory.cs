@@ -143,6 +143,7 @@ namespace TalvoNix.PayItemServices.Budget {
 
 			ArrayList changes;
 			if ( mChangesToCalculate.TryGetValue(job, out changes) && changes != null ) {
+				mChangesToCalculate.Remove(job);
 				// Pending changes are calculated inside one batch so their updates are grouped.
 				using ( BatchHelper b = new BatchHelper(job, this) ) {
 					foreach ( Change change in changes )
