@@ -33,6 +33,10 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 
 		public void Init(RecordDialogController controller)
 		{
+			if (mJob != null)
+			{
+				ChangeFactory.GetFactory().RemoveBusinessObjectsUpdatedEventHandler(mJob, HandleChangesUpdated);
+			}
 			mJob = controller.Job;
 			mJobArray = new[] { mJob };
 			mRecordController = controller;
