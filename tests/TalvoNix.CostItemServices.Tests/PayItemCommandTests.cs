@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using TalvoNix.JobServices;
 using TalvoNix.PayItemServices;
 using TalvoNix.PayItemServices.Alternates;
+using TalvoNix.PayItemServices.Budget;
 using TalvoNix.PayItemServices.GUI;
 using TalvoNix.SecurityServices;
 using TalvoNix.UserInterface;
@@ -81,6 +82,25 @@ namespace TalvoNix.CostItemServices.Tests
 		private static void Add(CostItemTestJob stored, string table, params object[][] rows)
 		{
 			stored.Rows[table] = ((object[][])stored.Rows[table] ?? new object[0][]).Concat(rows).ToArray();
+		}
+
+		/// <summary>
+		/// A total typed on a pay item candidate of zero pay quantity keeps the total the quantity times the unit price.
+		/// </summary>
+		[Fact]
+		public void ATotalOnACandidateOfZeroQuantityLeavesNoBrokenPrice()
+		{
+			CostItemTestJob stored = new CostItemTestJob();
+			Guid uid = Guid.NewGuid();
+			Add(stored, PayItemCandidateFactory.GetFactory().TableName, Row(PayItemCandidateFactory.GetFactory(), uid, "PositionCode", "1", "OriginalPayQuantity", 0.0));
+			stored.Rows["CostItems"] = new[] { stored.CostItem(Guid.NewGuid(), "WbsCode", "0", "Description", "Job", "PredefinedID", 1) };
+			Job job = stored.Load("PayItemCandidate-1", true);
+			PayItemCandidate candidate = PayItemCandidateFactory.GetFactory().GetPayItemCandidate(job, uid);
+
+			BusinessObjectRequestManager.RequestWork(job, candidate, "set_TotalPrice", null, 100.0);
+
+			Assert.Equal(0.0, candidate.UnitPrice.StoredValue);
+			Assert.Equal(0.0, candidate.TotalPrice);
 		}
 	}
 }

@@ -2077,7 +2077,7 @@ namespace TalvoNix.PayItemServices.Budget
 						else if (fieldName.Equals("TotalPrice"))
 						{
 							//default back the unit price based on the total price
-							this.UnitPrice = (double)newValue / this.OriginalPayQuantity;
+							this.UnitPrice = mFactory.GetGoodValue((double)newValue / this.OriginalPayQuantity);
 							// For a typed total, the unit price is derived first through the
 							// UnitPrice setter, which rounds it with RoundingPrecision. The total
 							// is then rebuilt from that rounded price, so the stored total can
