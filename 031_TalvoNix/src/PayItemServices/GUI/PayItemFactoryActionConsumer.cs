@@ -150,8 +150,8 @@ namespace TalvoNix.PayItemServices.GUI
       {
         // Each selected item flips its own state: unsuspended items become suspended and suspended
         // ones become active, so a mixed selection swaps both groups.
-        var notSuspendedItems = e.SelectedObjects.OfType<PayItem>().Where(x => !x.IsSuspended);
-        var suspendedItems= e.SelectedObjects.OfType<PayItem>().Where(x => x.IsSuspended);
+        var notSuspendedItems = e.SelectedObjects.OfType<PayItem>().Where(x => !x.IsSuspended).ToArray();
+        var suspendedItems= e.SelectedObjects.OfType<PayItem>().Where(x => x.IsSuspended).ToArray();
 
         bool suspended;
         // Both queries are deferred, so they are turned into arrays before the first update
