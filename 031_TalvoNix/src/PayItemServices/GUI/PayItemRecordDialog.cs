@@ -107,12 +107,15 @@ namespace TalvoNix.PayItemServices.GUI
 
 			SetupEarningsRulesTab();
 
-			// These subscriptions run on every Init, not just the first pass, and HDDispose
-			// removes each handler only once.
-			PayItemFactory.GetFactory().AddBusinessObjectsUpdatedEventHandler(mJob, HandlePayItemsUpdated);
-			PayItemBudgetItemFactory.GetFactory().AddBusinessObjectsChangedEventHandler(mJob, HandleBudgetItemsChanged);
-			ContractChangeDetailFactory.GetFactory().AddBusinessObjectsChangedEventHandler(mJob, HandleContractChangeDetailsChanged);
-			JobFactory.GetFactory().BusinessObjectsUpdated += HandleJobsUpdated;
+			// These subscriptions run only on the first pass, and HDDispose
+			// removes each handler once.
+			if (mFirstPass)
+			{
+				PayItemFactory.GetFactory().AddBusinessObjectsUpdatedEventHandler(mJob, HandlePayItemsUpdated);
+				PayItemBudgetItemFactory.GetFactory().AddBusinessObjectsChangedEventHandler(mJob, HandleBudgetItemsChanged);
+				ContractChangeDetailFactory.GetFactory().AddBusinessObjectsChangedEventHandler(mJob, HandleContractChangeDetailsChanged);
+				JobFactory.GetFactory().BusinessObjectsUpdated += HandleJobsUpdated;
+			}
 
 			RefreshNewButtonEnabled();
 		}
