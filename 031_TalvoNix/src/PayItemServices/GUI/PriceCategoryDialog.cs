@@ -194,6 +194,7 @@ namespace TalvoNix.PayItemServices.GUI
 
             bool variations = false;
             string tempValue = null;
+            object sharedValue = null;
 
             foreach (TreeListNode child in node.Nodes)
             {
@@ -202,7 +203,10 @@ namespace TalvoNix.PayItemServices.GUI
                 string value = Convert.ToString(child[field]) ?? "";
 
                 if (tempValue == null)
+                {
                     tempValue = value;
+                    sharedValue = child[field];
+                }
                 else if (tempValue != value)
                 {
                     variations = true;
@@ -211,10 +215,10 @@ namespace TalvoNix.PayItemServices.GUI
             }
 
             // A parent takes its children's shared value, or the variation marker if any two
-            // children differ. The shared value is written in its string form, and a node with no
+            // children differ. The shared value is written as the first child holds it, and a node with no
             // children gets null. The recursion then continues up to the root, so one edit can
             // change every ancestor.
-            node[field] = variations ? mVariationGuid : (object)tempValue;
+            node[field] = variations ? mVariationGuid : sharedValue;
             SetParentValues(node.ParentNode, field);
         }
 
