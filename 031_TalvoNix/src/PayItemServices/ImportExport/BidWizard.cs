@@ -983,8 +983,8 @@ namespace TalvoNix.PayItemServices.ImportExport
 					//
 					if ( this.mOptions.CopySourceJobWorkbook )
 					{
-						// The flag is reset only after a workbook is copied. If no source workbook
-						// exists it stays set.
+						// The flag is reset after a workbook is copied, and in any case when this
+						// method ends.
 						spreadsheetLinkProvider.IsCreatingNewJob = true;
 					}
 
@@ -1106,6 +1106,11 @@ namespace TalvoNix.PayItemServices.ImportExport
 			finally
 			{
                 mOptions.ReproducedCostItemUidMap = null;
+
+				if ( this.mOptions.CopySourceJobWorkbook )
+				{
+					spreadsheetLinkProvider.IsCreatingNewJob = false;
+				}
 
 				// A failure or exception deletes the new job. A failure to delete is logged and
 				// swallowed, so the original exception still reaches the caller.
