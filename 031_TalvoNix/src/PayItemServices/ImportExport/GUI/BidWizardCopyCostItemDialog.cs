@@ -250,9 +250,9 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI {
             // used instead.
             bool included = includeObj != null && includeObj is bool ? (bool) includeObj : (bool)parentRow["Include"];
             // The filter compares Include as text against the bool's string form, so rows already
-            // holding the target value are skipped. Rows whose Include is still DBNull are not
-            // matched by a comparison.
-            DataRow[] rows = mCostItemTable.Select(String.Format("ParentUID='{0}' and Include <> '{1}'", parentRow["UID"], included));
+            // holding the target value are skipped. Rows whose Include is still DBNull are
+            // matched as well.
+            DataRow[] rows = mCostItemTable.Select(String.Format("ParentUID='{0}' and (Include <> '{1}' or Include is null)", parentRow["UID"], included));
             foreach (DataRow row in rows) {
                 row["Include"] = included;
                 // Recursion carries the new state down every level of descendants, not only direct
@@ -305,7 +305,8 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI {
                 SetColumnChangeHandlersEnabled(false);
                 for (int rowHandle = 0; rowHandle < v.DataRowCount; rowHandle++) {
                     int rowVisibleIndex = v.GetVisibleRowHandle(rowHandle);
-                    DataRow row = ((DataRowView) v.GetRow(rowVisibleIndex)).Row;
+                    DataRowView rowView = v.GetRow(rowVisibleIndex) as DataRowView;
+                    DataRow row = rowView != null ? rowView.Row : null;
                     if (row != null) {
                         row["Include"] = include;
                         CascadeCheckStatus(row, include);
