@@ -586,7 +586,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
 
 			costItems.Sort();
 
-			BidWizard.Instance.Options.SourceDefaultJobCodeCostItemSubs = (string)lkupDefaultSourceJob.EditValue;
+			BidWizard.Instance.Options.SourceDefaultJobCodeCostItemSubs = lkupDefaultSourceJob.EditValue as string;
 		}
 
 
