@@ -1507,8 +1507,8 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI
         bool isNewJob = (BidWizard.Instance.Options.WizardType == BidWizard.WizardType.NewJob);
         String jobCode = isNewJob ? BidWizard.Instance.Options.SourceJobCodeJobProperties : BidWizard.Instance.Options.DestinationJobCode;
         Job destination = JobFactory.GetFactory().GetJob(jobCode);
-        // Unlike in Match, a missing destination job makes this line throw.
-        bool payItemsLocked = destination.PayItemLocked;
+        // As in Match, a missing destination job counts as not locked.
+        bool payItemsLocked = (destination != null) && destination.PayItemLocked;
         if (payItemsLocked)
         {
           List<BidWizardPayItemImportInfo> badPositionCodes = new List<BidWizardPayItemImportInfo>();
