@@ -182,8 +182,11 @@ namespace TalvoNix.PayItemServices
                         addCost(LinkedCostItem);
                     }
 
-                    // Read without mSubjectItemsLock.
-                    foreach (CostItem ci in mSubjectItems)
+                    // Copied under mSubjectItemsLock. A disposed item has no subject items.
+                    List<CostItem> subjectItems;
+                    lock (mSubjectItemsLock)
+                        subjectItems = (mSubjectItems == null) ? new List<CostItem>() : new List<CostItem>(mSubjectItems);
+                    foreach (CostItem ci in subjectItems)
                     {
                         if (ci != LinkedCostItem)
                         {
