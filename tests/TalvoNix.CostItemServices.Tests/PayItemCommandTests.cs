@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Linq;
 using System.Reflection;
@@ -101,6 +102,46 @@ namespace TalvoNix.CostItemServices.Tests
 
 			Assert.Equal(0.0, candidate.UnitPrice.StoredValue);
 			Assert.Equal(0.0, candidate.TotalPrice);
+		}
+
+		/// <summary>
+		/// A pay item cut from an unlocked job into a pay-item-locked one may move once the warning (its cost items stay
+		/// behind) is accepted: only its setup data goes, and the copy options are not asked again.
+		/// </summary>
+		[Fact]
+		public void CutIntoALockedJobIsAllowedOnceTheWarningIsAccepted()
+		{
+			CostItemTestJob source = new CostItemTestJob(), destination = new CostItemTestJob();
+			Guid payItem = Guid.NewGuid();
+			Add(source, PayItemFactory.GetFactory().TableName, Row(PayItemFactory.GetFactory(), payItem, "PositionCode", "1",
+				"HiddenSort", HiddenSortHelper.GetSortableCode("1")));
+			Job sourceJob = source.Load("PayItemCut-1", true), destinationJob = destination.Load("PayItemCut-2", true);
+			BusinessObjectRequestManager.RequestLocalWork(null, typeof(PayItemCommandTests), false, nameof(LockPayItems), null, destinationJob);
+
+			// The insert's first step, which asks the user; each window it opens is answered with OK.
+			object[] arguments = { destinationJob, null, new ArrayList { PayItemFactory.GetFactory().GetPayItem(sourceJob, payItem) },
+				BusinessObjectFactory.InsertActionFlags.Cut, new Hashtable() };
+			object allowed;
+			using (Timer timer = new Timer { Interval = 50 })
+			{
+				timer.Tick += (sender, e) =>
+				{
+					Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
+					if (modal != null)
+						modal.DialogResult = DialogResult.OK;
+				};
+				timer.Start();
+				allowed = typeof(PayItemFactory).GetMethod("PreInsertBusinessObjects", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(PayItemFactory.GetFactory(), arguments);
+			}
+
+			Assert.True((bool)allowed);
+			Assert.Equal(PayItemCopyConfirmationDialog.CopyOptions.SetupDataOnly, ((Hashtable)arguments[4])["CopyPayItemDialog"]);
+		}
+
+		public static void LockPayItems(Job job)
+		{
+			job.PayItemLocked = true;
 		}
 	}
 }

@@ -877,7 +877,7 @@ namespace TalvoNix.PayItemServices {
                         message.AppendFormat("{0}.", UIContent.VerbMoved);
                         message.Append(UIContent.IsContinue);
                         allowCopy = GetInsertionConfirmation(PayItemInsertionResponseCode, message.ToString(), objects, null);
-                    } else {
+                    } else if (!displayedMessage) {
                         allowCopy = GetPayItemCopyResponse(job, objects, userResponses, PayItemCopyConfirmationDialog.MessageStyle.Move);
                     }
                 } else if (!displayedMessage) {
