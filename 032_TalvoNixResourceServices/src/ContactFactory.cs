@@ -671,7 +671,7 @@ namespace TalvoNix.ResourceServices
 			// Only then are other factories' objects that point at this contact told to refresh.
 			if (dstObject.SetColumnValueDirect(LikeInstanceField, ConvertToLikeInstanceValue(uid)))
 			{
-				var referencedUid = dstObject.JobAttachedTo.UID;
+				var referencedUid = dstObject.UID;
 
 				foreach (BusinessObjectFactory factory in BusinessObjectManager.Instance.GetAllFactories())
 					if (!(factory is JobFactory))
@@ -684,7 +684,11 @@ namespace TalvoNix.ResourceServices
 							{
 								foreach (var columnInfo in columnInfos)
 								{
-									foreach (BusinessObject businessObject in factory.GetBusinessObjects(dstObject.JobAttachedTo, columnInfo.mColumnName, referencedUid))
+									// A unique column (a competitor's contact) maps a value to one object, not to a list.
+									var referencingObjects = columnInfo.GetIsUnique(dstObject.JobAttachedTo)
+										? new[] { factory.GetBusinessObject(dstObject.JobAttachedTo, columnInfo.mColumnName, referencedUid) }.Where(bo => bo != null)
+										: factory.GetBusinessObjects(dstObject.JobAttachedTo, columnInfo.mColumnName, referencedUid).OfType<BusinessObject>();
+									foreach (BusinessObject businessObject in referencingObjects)
 									{
 										businessObject.OnBusinessObjectUpdated(columnInfo.mColumnName, referencedUid);
 									}

@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using TalvoNix.JobServices;
 using Xunit;
 using static TalvoNix.ResourceServices.Tests.ResourceTestEnvironment;
@@ -80,6 +83,40 @@ namespace TalvoNix.ResourceServices.Tests
 			Assert.Equal(12.5, carpenters.GetRate(iowa.UID), 6);
 			Assert.Equal(0.0, carpenters.GetRate(ohio.UID), 6);
 			Assert.Equal(0.0, carpenters.GetRate(Guid.Empty), 6);
+		}
+
+		/// <summary>
+		/// A job contact linked anew to an address book contact by a synchronization tells the job's competitors that
+		/// name it to refresh.
+		/// </summary>
+		[Fact]
+		public void SynchronizedContactRefreshesTheCompetitorsThatNameIt()
+		{
+			Start();
+			lock (mLock)
+			{
+				if (CompetitorFactory.GetFactory().TableName == null)
+					CompetitorFactory.Initialize();
+			}
+			Guid contact = Guid.NewGuid(), competitor = Guid.NewGuid(), libraryContact = Guid.NewGuid();
+			Job job = LoadJob("Bid-707", new Hashtable
+			{
+				{ "Contacts", new[] { Row(ContactFactory.GetFactory(), contact, "OutlookEntryID", "OL-7", "CompanyName", "Acme Paving") } },
+				{ "Competitors", new[] { Row(CompetitorFactory.GetFactory(), competitor, "ContactUID", contact) } },
+			});
+			var refreshed = new List<Guid>();
+			CompetitorFactory.GetFactory().AddBusinessObjectsUpdatedEventHandler(job, args =>
+			{
+				lock (refreshed)
+					refreshed.AddRange(args.UpdatedArgsList.OfType<BusinessObjectUpdatedEventArgs>().Select(x => x.UpdatedObject.UID));
+			});
+
+			// The address book's values for the job contact, as ContactFactory sends them to the job.
+			BusinessObjectRequestManager.RequestWork(job, ContactFactory.GetFactory(), "UpdateObjectsWork", null, job,
+				new[] { new Dictionary<string, object> { { "UID", libraryContact }, { "JobObjectUid", contact }, { "CompanyName", "Acme Paving Ltd" } } },
+				false, new Dictionary<Guid, Guid>());
+
+			Assert.True(SpinWait.SpinUntil(() => { lock (refreshed) return refreshed.Contains(competitor); }, 5000));
 		}
 	}
 }
