@@ -684,11 +684,10 @@ namespace TalvoNix.ResourceServices
 							{
 								foreach (var columnInfo in columnInfos)
 								{
-									// A unique column (a competitor's contact) maps a value to one object, not to a list.
-									var referencingObjects = columnInfo.GetIsUnique(dstObject.JobAttachedTo)
-										? new[] { factory.GetBusinessObject(dstObject.JobAttachedTo, columnInfo.mColumnName, referencedUid) }.Where(bo => bo != null)
-										: factory.GetBusinessObjects(dstObject.JobAttachedTo, columnInfo.mColumnName, referencedUid).OfType<BusinessObject>();
-									foreach (BusinessObject businessObject in referencingObjects)
+									// The filter lookup reads unique columns (a competitor's contact) and lists alike.
+									var referencingFilter = new Filter();
+									referencingFilter.AddCondition(columnInfo.mColumnName, Condition.OperatorType.EQUAL, referencedUid);
+									foreach (BusinessObject businessObject in factory.GetBusinessObjects(dstObject.JobAttachedTo, referencingFilter))
 									{
 										businessObject.OnBusinessObjectUpdated(columnInfo.mColumnName, referencedUid);
 									}
