@@ -41,7 +41,7 @@ namespace PM
             // The GUID built above is the IID of the application's event interface.
             // FindConnectionPoint matches on it, so changing any byte breaks every subscription.
             this.m_ConnectionPointContainer.FindConnectionPoint(ref iIDApplicationEvents, out connectionPoint);
-            this.m_ConnectionPoint = ((UCOMIConnectionPoint)(connectionPoint));
+            this.m_ConnectionPoint = connectionPoint;
             this.m_aEventSinkHelpers = new ArrayList();
             return;
         }

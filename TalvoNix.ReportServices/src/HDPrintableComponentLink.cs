@@ -130,7 +130,7 @@ namespace TalvoNix.ReportServices
                     }
                 }
 
-                ((IPrintable)Component).HasPropertyEditor();
+                Component.HasPropertyEditor();
             }
             else
             {
