@@ -192,8 +192,7 @@ namespace ElraLia.Estimate.Launcher
                 {
                     // The Uri constructor with a single string needs an absolute URI. A relative
                     // or malformed value throws, which leaves Url null.
-                    var uri = new Uri(url);
-                    result.Url = uri;
+                    result.Url = new Uri(url);
                 }
                 catch { }
             }
