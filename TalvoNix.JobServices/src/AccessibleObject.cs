@@ -352,7 +352,7 @@ namespace TalvoNix.JobServices
 						consumerType = factory.GetRegisterDialogTypeForEditing();
 						if (consumerType == null)
 						{
-							// SECFIX - #7599 - fix possible NPE here when working with exception dialog
+							// fix possible NPE here when working with exception dialog
 							if (factory.MainRelationColumn?.Factory.GetRegisterDialogType() != null)
 							{
 								consumerType = factory.MainRelationColumn.Factory.GetRegisterDialogType();
@@ -384,7 +384,7 @@ namespace TalvoNix.JobServices
 			// below.
 			string frmMainDialog_mainGrp = DefaultRibbonCaptions.frmMainDialog_grpOthers ?? "";
 
-			// Everything in the Others group needs to go to a new group - #4114
+			// Everything in the Others group needs to go to a new group
 			if (caption != null && caption.Contains(frmMainDialog_mainGrp))
 			{
 				switch (action.Identifier)
@@ -413,7 +413,7 @@ namespace TalvoNix.JobServices
 				}
 			}
 
-			// Things that need to be moved to a different tab - #4171 - #5332
+			// Things that need to be moved to a different tab
 			if (action.TypeOfConsumer.Name == "frmMainDialog")
 			{
 				switch (action.Identifier)
@@ -449,7 +449,7 @@ namespace TalvoNix.JobServices
 				}
 			}
 
-			// Everything in the Estimate Reports menu needs to go to Estimate Reports group - #4114
+			// Everything in the Estimate Reports menu needs to go to Estimate Reports group
 			string menuCaption = GetMenuCaption();
 			// Reports under the report menu get their ribbon caption rebuilt from the menu path,
 			// with the report root replaced by the Estimate Reports group.
@@ -522,7 +522,6 @@ namespace TalvoNix.JobServices
 				Action action = GetAction(out factory);
 				if (action != null && (factory != null || AccessibleType != TypeRegisterCommand))
 				{
-					// SECFIX #7597
 					if (AccessibleType == TypeRegisterCommand)
 					{
 						Type type = factory.GetRegisterDialogType();
@@ -575,7 +574,6 @@ namespace TalvoNix.JobServices
 
 			if (AccessibleType == AccessibleObject.TypeRegisterCommand)
 			{
-				// SECFIX #7596
 				BusinessObjectFactory factory;
 				Action action = GetAction(out factory);
 

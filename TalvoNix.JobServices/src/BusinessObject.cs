@@ -1728,7 +1728,7 @@ namespace TalvoNix.JobServices
                 }
             }
 
-            // Bug 4876 moved these lines of code down a bit as they were
+            // These lines of code were moved down a bit as they were
             // causing problems that caused the object not to be
             // removed/cached correctly
             if (info.mIsFastLookup)
@@ -4091,7 +4091,7 @@ namespace TalvoNix.JobServices
                     // ulongs.
                     mColumnStates = new ulong[(int)Math.Ceiling(mFactory.mColumnValueIndices.Count / 64.0)];
 
-                    // Bug 3900: Speed up the auto save process
+                    // Speed up the auto save process
                     // Only the dirty columns are sent over the wire, so the save id
                     // column is always marked dirty.
                     SetColumnStateDirty(mFactory.mSaveIdColumnIndex);
@@ -4115,7 +4115,7 @@ namespace TalvoNix.JobServices
                 {
                     mColumnStates = new ulong[(int)Math.Ceiling(mFactory.mColumnValueIndices.Count / 64.0)];
 
-                    // Bug 3900: Speed up the auto save process
+                    // Speed up the auto save process
                     // Only the dirty columns are sent over the wire, so the save id
                     // column is always marked dirty.
                     SetColumnStateDirty(mFactory.mSaveIdColumnIndex);
@@ -4383,7 +4383,6 @@ namespace TalvoNix.JobServices
                     {
                         if (link.IsPushToExcel)
                         {
-                            //Bug 4427
                             linkedColumns.Add(Utility.RemoveLineFeedCarriageReturn(this.mFactory.GetCaption(link.FieldName)));
                         }
                     }

@@ -157,8 +157,8 @@ namespace TalvoNix.JobServices
 		// so that they can be re-established at flush time via method invocation,
 		// their arguments are first marshalled when invoked immediately (if not local)
 		// and a UID change involves a string, a simple Guid, or an IBOR*Data object.
-		// Failure to carry out this marshalling results in QA defect #16001 which
-		// involves UID change failures at flush time due to repeated request merges
+		// Failure to carry out this marshalling results in
+		// UID change failures at flush time due to repeated request merges
 		// from the main grid in Budget Prep.
 		public void UpdateBusinessObjectUID(Guid oldUID, Guid newUID)
 		{

@@ -292,7 +292,7 @@ namespace TalvoNix.JobServices
 		// queue have been expunged (due to merging) or undone (due to failure).
 		// The queue then keeps an active cache of proposed changes that are made
 		// so that they can be re-established at flush time.  Failure to carry out
-		// this type of update will result in QA defect #16001 which involves UID
+		// this type of update will result in UID
 		// change failures at flush time due to repeated request merges from the
 		// main grid in Budget Prep.
 		public void UpdateBusinessObjectUID(Guid oldUID, Guid newUID)

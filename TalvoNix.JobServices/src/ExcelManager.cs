@@ -107,7 +107,7 @@ namespace TalvoNix.JobServices {
             }
         }
 
-        // PBI 1297: This is a temporary fix to solve an issue where the active Excel window would get lost after the
+        // This is a temporary fix to solve an issue where the active Excel window would get lost after the
         // window is hidden and shown again, either by switching jobs or by unminimizing the Main window.
         protected override void AfterMakeWorkbookVisible(Excel.Workbook workbook) {
             // A workbook with no windows has nothing to bring forward.
@@ -223,7 +223,7 @@ namespace TalvoNix.JobServices {
         protected override bool SaveBeforeHiding(Form saveDialogParent) {
             // Once processing has stopped, Excel is not touched at all, and the method reports
             // success.
-            if (!mStopProcessing) { // PBI 1117
+            if (!mStopProcessing) {
                 ArrayList jobsToSave = null;
                 ArrayList allOpenJobs = null;
                 // Only writable workbooks that belong to a job are collected. Workbooks the user

@@ -194,7 +194,6 @@ namespace TalvoNix.JobServices
 		/// <summary>
 		/// Gets or sets the forecast duration for the Job.
 		/// </summary>
-		/// DEFECTS FIXED: 516730
 		[DatabaseColumn("Duration", SqlDbType.Float, 8, HumanReadableIndex = 17, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double Duration
 		{
@@ -310,7 +309,6 @@ namespace TalvoNix.JobServices
 
 		/// <summary>
 		/// Unemployment/Government charges for the Job.
-		/// DEFECTS FIXED: #335258
 		/// </summary>
 		[DatabaseColumn("StandardTax", SqlDbType.Float, 8, DecimalPrecision = DecimalPrecision.Calculated)]
 		public double StandardTax
@@ -742,7 +740,6 @@ namespace TalvoNix.JobServices
 		/// Indicates whether or not this job is tracking changes
 		/// WARNING!  Removing the SetColumnValueDirect method on the TrackingChanges
 		/// Property would be a very bad thing and would cause several more bugs!
-		/// Defects fixed: 341886, 341019, 341895, 342738, 341009, 341021
 		/// </summary>
 		public bool IsTrackingChanges
 		{
@@ -881,7 +878,6 @@ namespace TalvoNix.JobServices
 
 		/// <summary>
 		/// Gets job's IsProtectionEnabled
-		/// DEFECTS FIXED: 000258
 		/// </summary>
 		/// <param name="code">The job's code.</param>
 		public static bool GetIsProtectionEnabled(string code)
@@ -964,7 +960,6 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		public override bool CanUndoColumnChangeRequest(ColumnChangeRequest request, ColumnChangeInfo changeInfo)
 		{
-			// DEFECTS FIXED: 322496
 			
 			string columnName = request.GetColumnName(changeInfo);
 			// An undo that would put back a currency is refused when that currency UID no longer
@@ -999,7 +994,6 @@ namespace TalvoNix.JobServices
 		/// Get/Set the DefaultCurrencyUID from database.
 		/// </summary>
 		/// <value><see cref="Guid"/> of Currency used as default.</value>
-		/// DEFECTS FIXED: #314903
 		[DatabaseColumn("DefaultCurrencyUID", SqlDbType.UniqueIdentifier, 16, IsDatabaseColumn = false, FactoryName = "TalvoNix.UnitConversionServices.CurrencyFactory",IsNullAllowed = false,IsCurrencyColumn = true)]
 		public Guid DefaultCurrencyUID
 		{
@@ -1017,7 +1011,7 @@ namespace TalvoNix.JobServices
 
 		/// <summary>
 		/// Gets the currency UID given the name of the currency
-		/// DEFECTS FIXED:506684: Allow multiple CurrencyName to be available to UnitConversion so as to avoid wrong conversion
+		/// Allow multiple CurrencyName to be available to UnitConversion so as to avoid wrong conversion
 		/// </summary>
 		private Guid GetCurrencyUid(string currencyName)
 		{

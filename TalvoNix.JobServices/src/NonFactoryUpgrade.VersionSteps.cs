@@ -446,7 +446,7 @@ namespace TalvoNix.JobServices
 						{
 							// remove any EMP records with a parent to another EMP that has been deleted
 							// this can clean up millions of resource emps in some libraries.
-							// this needs to be a surrogate fix until a permanent fix in identified in ticket #726
+							// this needs to be a surrogate fix until a permanent fix is identified
 							ExecuteNonQuery( jobCommand, "DELETE FROM ResourceEmployments WHERE ParentUID IS NOT NULL AND ParentUID NOT IN (Select UID FROM ResourceEmployments)" );
 							// This has to follow the ResourceEmployments delete so that costs of
 							// the employments just removed are cleaned up too.
