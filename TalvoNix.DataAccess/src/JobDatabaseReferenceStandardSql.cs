@@ -96,40 +96,33 @@ namespace TalvoNix.DataAccess
 			// matching branch, and the log file name below follows the same order.
 			if (IsBidMaster)
 			{
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(rootFolder, DatabaseServer.BidMasterDatabaseName + "_Data.mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(rootFolder, DatabaseServer.BidMasterDatabaseName + "_Data.mdf"));
 			}
 			else if (IsTemplateJob)
 			{
 				// Template jobs ignore the chosen root and always resolve under the install
 				// folder, so both perspectives give the same path.
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(AppConfiguration.Instance.InstallPath, FolderNameTemplates, DatabaseServer.TemplateJobDataFileName + ".mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(AppConfiguration.Instance.InstallPath, FolderNameTemplates, DatabaseServer.TemplateJobDataFileName + ".mdf"));
 			}
 			else if (IsUpgradeTemplateJob)
 			{
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(rootFolder, "_UpgradeTemplateJob.mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(rootFolder, "_UpgradeTemplateJob.mdf"));
 			}		
 			else if (IsLibrary)
 			{
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(rootFolder, DatabaseServer.LibraryDatabaseName, DatabaseServer.LibraryDatabaseName + "_Data.mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(rootFolder, DatabaseServer.LibraryDatabaseName, DatabaseServer.LibraryDatabaseName + "_Data.mdf"));
 			}
 			else if (IsTemplateVersionJob)
 			{
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(rootFolder, JobCode + ".mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(rootFolder, JobCode + ".mdf"));
 			}
 			else if (IsTempJob)
 			{
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(rootFolder, DatabaseServer.FolderNameTempDatabases, JobCode, JobCode + ".mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(rootFolder, DatabaseServer.FolderNameTempDatabases, JobCode, JobCode + ".mdf"));
 			}
 			else
 			{
-				FileReference fileRef = new FileReferenceLocalPath(Path.Combine(GetDatabaseFolder(rootFolder, JobCode), JobCode + ".mdf"));
-				return fileRef;
+				return new FileReferenceLocalPath(Path.Combine(GetDatabaseFolder(rootFolder, JobCode), JobCode + ".mdf"));
 			}
 		}
 		
@@ -200,8 +193,7 @@ namespace TalvoNix.DataAccess
 
 		public override FileReference GetJobFileReference(string fileName)
 		{
-			FileReference writtenFileRef = new FileReferenceLocalPath(Path.Combine(PhysicalPath, fileName));
-			return writtenFileRef;
+			return new FileReferenceLocalPath(Path.Combine(PhysicalPath, fileName));
 		}
 
 		public override FileReference GetJobFileReferenceByExtension(string fileExtension)
@@ -233,9 +225,8 @@ namespace TalvoNix.DataAccess
 		public override IEnumerable<FileReference> GetJobFiles(string pattern)
 		{
 			// Only the job folder's top level is searched, not its subfolders.
-			var returnValue = Directory.GetFiles(PhysicalPath, pattern, SearchOption.TopDirectoryOnly)
+			return Directory.GetFiles(PhysicalPath, pattern, SearchOption.TopDirectoryOnly)
 				.Select(fullPath => new FileReferenceLocalPath(Path.Combine(fullPath)));
-			return returnValue;
 		}
 
 		#endregion

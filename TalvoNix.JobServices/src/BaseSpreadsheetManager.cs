@@ -587,8 +587,7 @@ namespace TalvoNix.JobServices
 
 		public string GetExcelFileNameNoPath(string jobCode, string extension)
 		{
-			string fileName = jobCode.Trim() + extension;
-			return fileName;
+			return jobCode.Trim() + extension;
 		}
 
 		public string GetExistingExcelFileNameNoPath(string jobCode)

@@ -1028,8 +1028,7 @@ namespace TalvoNix.JobServices
             List<string> tableUnitColumns;
             List<string> tableCurrencyColumns;
             Dictionary<string, string> displayColumnNames;
-            DataTable emptyReportTable = this.CreateEmptyReportTable(specificColumns, out varbinaryColumns, out displayColumnNames, out oneTransactionalUnitColumns, out tableUnitColumns, out tableCurrencyColumns);
-            return emptyReportTable;
+            return this.CreateEmptyReportTable(specificColumns, out varbinaryColumns, out displayColumnNames, out oneTransactionalUnitColumns, out tableUnitColumns, out tableCurrencyColumns);
         }
     }
 }

@@ -889,8 +889,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		protected virtual object[] GetPredefinedValuesInternal(string columnName)
 		{
-			object[] values = mEmptyStringArray;
-			return values;
+			return mEmptyStringArray;
 		}
 
 		/// <summary>
@@ -912,8 +911,7 @@ namespace TalvoNix.JobServices
 		/// </summary>
 		protected virtual object[] GetPredefinedValuesInternal(string columnName, ArrayList businessObjects)
 		{
-			object[] values = mEmptyStringArray;
-			return values;
+			return mEmptyStringArray;
 		}
 
 		/// <summary>

@@ -19,8 +19,7 @@ namespace TalvoNix.JobServices {
     /// </summary>
     /// <returns>New XLWorkbook</returns>
     public XLWorkbook CreateNewWorkbook() {
-      XLWorkbook result = new XLWorkbook();
-      return result;
+      return new XLWorkbook();
     }
 
     /// <summary>
@@ -30,8 +29,7 @@ namespace TalvoNix.JobServices {
     /// <param name="worksheetName">Name of the worksheet</param>
     /// <returns>New IXLWorksheet</returns>
     public IXLWorksheet CreateNewWorksheet(XLWorkbook workbook, string worksheetName) {
-      IXLWorksheet worksheet = workbook.AddWorksheet(worksheetName);
-      return worksheet;
+      return workbook.AddWorksheet(worksheetName);
     }
     #endregion
 

@@ -237,8 +237,7 @@ namespace TalvoNix.JobServices
 		{
 			if (columnName == "Type")
 			{
-				object[] choices = PredefinedStatusTypeChoices;
-				return choices;
+				return PredefinedStatusTypeChoices;
 			}
 
 			return null;

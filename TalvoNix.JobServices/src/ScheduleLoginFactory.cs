@@ -79,8 +79,7 @@ namespace TalvoNix.JobServices
 			{
 				// Server instance choices are read from the helper each time the pick list is
 				// requested.
-				object[] values = DrarotroScheduleHelper.GetScheduleServerInstanceNames();
-				return values;
+				return DrarotroScheduleHelper.GetScheduleServerInstanceNames();
 			}
 			return base.GetPredefinedValuesInternal(columnName);
 		}
@@ -109,8 +108,7 @@ namespace TalvoNix.JobServices
 					if (!serverName.Equals(scheduleLogins[i].GetColumnValueOrProposedValue("ScheduleServerInstanceName")))
 						serverName = null;
 				}
-				object[] values = DrarotroScheduleHelper.GetScheduleDatabaseChoices(serverName);
-				return values;
+				return DrarotroScheduleHelper.GetScheduleDatabaseChoices(serverName);
 			}
 			return base.GetPredefinedValuesInternal(columnName, businessObjects);
 		}

@@ -56,8 +56,7 @@ namespace TalvoNix.JobServices
         public DirectoryEntryInfo GetDirectoryEntryInfo()
         {
             // Built only from this record's stored Name, ObjectType, ObjectGuid and ObjectSID.
-            DirectoryEntryInfo info = new DirectoryEntryInfo(1, this.Name, null, null, null, this.ObjectType, this.ObjectGuid, this.ObjectSID);
-            return info;
+            return new DirectoryEntryInfo(1, this.Name, null, null, null, this.ObjectType, this.ObjectGuid, this.ObjectSID);
         }
 
         [DatabaseColumn("Name", SqlDbType.NVarChar, 100, IsReadOnly=true, IsDisplayField=true)]

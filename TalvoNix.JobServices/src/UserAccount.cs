@@ -58,8 +58,7 @@ namespace TalvoNix.JobServices
 
         public DirectoryEntryInfo GetDirectoryEntryInfo()
         {
-            DirectoryEntryInfo info = new DirectoryEntryInfo(1, this.Name, null, null, null, this.ObjectType, this.ObjectGuid, this.ObjectSID);
-            return info;
+            return new DirectoryEntryInfo(1, this.Name, null, null, null, this.ObjectType, this.ObjectGuid, this.ObjectSID);
         }
 
         /// <summary>

@@ -134,8 +134,7 @@ namespace TalvoNix.JobServices.GUI
 			{
 				// The start page counts as visible only while an open MDI child of exactly the
 				// registered type exists; subclasses do not match.
-				bool visible = ( FindStartDialog() != null );
-				return visible;
+				return ( FindStartDialog() != null );
 			}
 		}
 
@@ -291,8 +290,7 @@ public class TemplateJobRegisterDialog : JobRegisterDialog
 				JobFactoryActionConsumer jobFactoryActionConsumer = (JobFactoryActionConsumer)JobFactory.GetFactory().ActionConsumer;
 				// An action is visible only if both the base dialog and the job factory consumer
 				// allow it.
-				bool isVisible = base.IsActionVisible( action, e ) && jobFactoryActionConsumer.IsActionVisible( action, e );
-				return isVisible;
+				return base.IsActionVisible( action, e ) && jobFactoryActionConsumer.IsActionVisible( action, e );
 			}
 
 
