@@ -4134,7 +4134,7 @@ namespace TalvoNix.JobServices
             // The column states are packed as bits into an array of ulongs.
             int index1 = (int)(columnIndex / 64.0);
             // Example: column 70 sets bit 6 of word 1.
-            mColumnStates[index1] = ((ulong)mColumnStates[index1]) | (1UL << (columnIndex % 64));
+            mColumnStates[index1] = mColumnStates[index1] | (1UL << (columnIndex % 64));
 
             OnRecordDirtied();
         }
@@ -4191,7 +4191,7 @@ namespace TalvoNix.JobServices
                 int columnIndex = (int)mFactory.mColumnValueIndices[columnName];
 
                 int index1 = (int)(columnIndex / 64.0);
-                columnState = ((ulong)mColumnStates[index1] & (1UL << (columnIndex % 64))) != 0;
+                columnState = (mColumnStates[index1] & (1UL << (columnIndex % 64))) != 0;
             }
 
             return columnState;
@@ -4220,7 +4220,7 @@ namespace TalvoNix.JobServices
                     // colIndex stops at columnCount, so unused bits in the last word are ignored.
                     for (int j = 0; j < 64 && colIndex < columnStates.Length; j++, colIndex++)
                     {
-                        columnStates[colIndex] = ((ulong)compressedColumnStates[i] & (1UL << j)) != 0;
+                        columnStates[colIndex] = (compressedColumnStates[i] & (1UL << j)) != 0;
                     }
                 }
             }

@@ -284,7 +284,7 @@ namespace TalvoNix.JobServices
                 this.AddFastLookup(this.GetColumnInfo(columnName));
             }
             Hashtable hashtable = (Hashtable) ((Hashtable) this.mFastInstances[columnName])[job];
-            ArrayList list = new ArrayList((ICollection) hashtable.Keys);
+            ArrayList list = new ArrayList(hashtable.Keys);
             // The null sentinel is an internal key, not a real column value, so it is removed from
             // the returned list.
             if (hashtable.ContainsKey(mNullObject))

@@ -698,7 +698,7 @@ namespace TalvoNix.JobServices
                                     }
                                     else if (columnInfo.Factory.GetColumnInfo(columnInfo.LookupDisplayMember).GetIsUnique(searchJob))
                                     {
-                                        reference = (BusinessObject)columnInfo.Factory.GetBusinessObject(searchJob, columnInfo.LookupDisplayMember, columnValue[j]);
+                                        reference = columnInfo.Factory.GetBusinessObject(searchJob, columnInfo.LookupDisplayMember, columnValue[j]);
                                     }
                                     else
                                     {

@@ -138,7 +138,7 @@ namespace TalvoNix.JobServices
 
 			StringBuilder argsString = new StringBuilder();
 
-			object[] args = (mArgs == null) ? (object[])mMarshalledArgs : (object[])mArgs;
+			object[] args = (mArgs == null) ? mMarshalledArgs : mArgs;
 
 			if(args != null)
 			{
@@ -164,9 +164,9 @@ namespace TalvoNix.JobServices
 		{
 			if(mMarshalledArgs != null)
 			{
-				for(int i = 0; i < ((object[])mMarshalledArgs).Length; i++)
+				for(int i = 0; i < mMarshalledArgs.Length; i++)
 				{
-					object arg = ((object[])mMarshalledArgs)[i];
+					object arg = mMarshalledArgs[i];
 
 					if(arg != null)
 					{
@@ -175,7 +175,7 @@ namespace TalvoNix.JobServices
 						// being remapped.
 						if(arg is string)
 						{
-							((object[])mMarshalledArgs)[i] = UpdateMarshalledBusinessObjectString((string)arg, oldUID, newUID);
+							mMarshalledArgs[i] = UpdateMarshalledBusinessObjectString((string)arg, oldUID, newUID);
 						}
 						else if(arg is MarshalledBusinessObjectArrayList)
 						{
@@ -187,7 +187,7 @@ namespace TalvoNix.JobServices
 						}
 						else if(arg is Guid && object.Equals(arg, oldUID))
 						{
-							((object[])mMarshalledArgs)[i] = newUID;
+							mMarshalledArgs[i] = newUID;
 						}
 						else if(arg is IBusinessObjectRequestData)
 						{

@@ -253,7 +253,7 @@ namespace TalvoNix.JobServices
 
 			public override BusinessObject NewBusinessObject(BusinessObjectFactory factory)
 			{
-				return new ExcelLink((Job) mJob, 
+				return new ExcelLink(mJob, 
 					(ExcelLinkFactory) factory, mLinkFactoryFullName, mLinkFieldName,
 					mLinkBusinessObjectUID, mIsPushToExcel, mProrate, mExcelCellName, 
 					mCellNameExists, mExcelValue);

@@ -627,7 +627,7 @@ namespace TalvoNix.JobServices {
                 // The save prompt appears only for a workbook that is both unsaved and writable.
                 // If the user cancels, the job stays open.
                 if (!workbook.Saved && !workbook.ReadOnly) {
-                    saveSuccessful = CheckListBoxController.Instance.SaveJob((Form)DialogManager.Instance.GetMainDialog(job), new Job[] { job }, UIContent.SavingDirtyWorkbooksMessage, false);
+                    saveSuccessful = CheckListBoxController.Instance.SaveJob(DialogManager.Instance.GetMainDialog(job), new Job[] { job }, UIContent.SavingDirtyWorkbooksMessage, false);
                 }
 
                 if (saveSuccessful) {

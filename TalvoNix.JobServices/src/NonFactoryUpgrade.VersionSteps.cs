@@ -100,7 +100,7 @@ namespace TalvoNix.JobServices
 									// The bulk copy has to join the open BidMaster transaction. If
 									// it did not, it could block on the locks that transaction
 									// holds and would not roll back with it.
-									using( SqlBulkCopy bcp = new SqlBulkCopy( bmContext.Connection, SqlBulkCopyOptions.Default, bmContext.Transaction.GetExplicitTransaction() as SqlTransaction ) ) {
+									using( SqlBulkCopy bcp = new SqlBulkCopy( bmContext.Connection, SqlBulkCopyOptions.Default, bmContext.Transaction.GetExplicitTransaction() ) ) {
 										bcp.DestinationTableName = bmContext.TablePrefix + "PBSDescriptions";
 										bcp.WriteToServer( reader );
 									}

@@ -122,7 +122,7 @@ namespace TalvoNix.JobServices
 			QuoteGroupScopeItem dropPath = parentObjects[0] as QuoteGroupScopeItem;
 
 			// Dropping onto a scope item inserts into that item's own quote group.
-			if (dropPath != null) groupTag = (QuoteGroupTag)dropPath.QuoteGroup;
+			if (dropPath != null) groupTag = dropPath.QuoteGroup;
 
 			int rowNumber = -1;
 

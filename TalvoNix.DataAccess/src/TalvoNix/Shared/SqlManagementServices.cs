@@ -235,7 +235,7 @@ namespace TalvoNix.Shared
                     {
                         foreach (var index in table.Indexes)
                         {
-                            allUserObjects.Add((Index)index);
+                            allUserObjects.Add(index);
                         }
                     }
 

@@ -178,7 +178,7 @@ namespace TalvoNix.JobServices.BenchmarkServices.GUI
             {
                 ArrayList businessObjects = new ArrayList();
                 businessObjects.Add(job);
-                Form recordDialog = (Form)DialogManager.Instance.ShowRecordDialog(BidMaster.Instance,
+                Form recordDialog = DialogManager.Instance.ShowRecordDialog(BidMaster.Instance,
 					businessObjects, false, false);
                 if (recordDialog != null)
                 {
