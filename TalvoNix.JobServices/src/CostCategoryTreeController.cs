@@ -607,9 +607,9 @@ namespace TalvoNix.JobServices
 
 			if (ShowBillingRates)
 			{
-				AddRow(mCostTable, 350, -1, BillingRateUtil.GetCaption(BillingInfoDrivers.Rate), null);
-				AddRow(mCostTable, 351, -1, BillingRateUtil.GetCaption(BillingInfoDrivers.MarkupAmount), null);
-				AddRow(mCostTable, 352, -1, BillingRateUtil.GetCaption(BillingInfoDrivers.MarkupPercent), null);
+				AddRow(mCostTable, BillingRateUtil.CategoryID_BillingRate, -1, BillingRateUtil.GetCaption(BillingInfoDrivers.Rate), null);
+				AddRow(mCostTable, BillingRateUtil.CategoryID_BillingRateMarkup, -1, BillingRateUtil.GetCaption(BillingInfoDrivers.MarkupAmount), null);
+				AddRow(mCostTable, BillingRateUtil.CategoryID_BillingRateMarkupPercent, -1, BillingRateUtil.GetCaption(BillingInfoDrivers.MarkupPercent), null);
 			}
 		}
 
@@ -918,15 +918,15 @@ namespace TalvoNix.JobServices
 								double val;
 								switch (brCatUid)
 								{
-									case 350:
+									case BillingRateUtil.CategoryID_BillingRate:
 										val = current.BillingRates[scale - 1];
 										break;
 
-									case 351:
+									case BillingRateUtil.CategoryID_BillingRateMarkup:
 										val = current.BillingRateMarkups[scale - 1];
 										break;
 
-									case 352:
+									case BillingRateUtil.CategoryID_BillingRateMarkupPercent:
 										val = current.BillingRateMarkupPercents[scale - 1];
 										break;
 
@@ -978,17 +978,17 @@ namespace TalvoNix.JobServices
 							// The billing uids are added to the same per-scale sets.
 							if (datum.Any(d => d.BillingRatesAreDelta[scale - 1]))
 							{
-								mIsDeltaRowIDs[scale - 1].Add(350);
+								mIsDeltaRowIDs[scale - 1].Add(BillingRateUtil.CategoryID_BillingRate);
 							}
 
 							if (datum.Any(d => d.BillingRateMarkupsAreDelta[scale - 1]))
 							{
-								mIsDeltaRowIDs[scale - 1].Add(351);
+								mIsDeltaRowIDs[scale - 1].Add(BillingRateUtil.CategoryID_BillingRateMarkup);
 							}
 
 							if (datum.Any(d => d.BillingRateMarkupPercentsAreDelta[scale - 1]))
 							{
-								mIsDeltaRowIDs[scale - 1].Add(352);
+								mIsDeltaRowIDs[scale - 1].Add(BillingRateUtil.CategoryID_BillingRateMarkupPercent);
 							}
 						}
 					}
@@ -1458,7 +1458,7 @@ namespace TalvoNix.JobServices
 							e.Value = (0d).ToString("F2");
 						}
 						// format for percentage-based markups in billing rates
-						else if (ShowBillingRates && (int)e.Node["CostCategoryUID"] == 352)
+						else if (ShowBillingRates && (int)e.Node["CostCategoryUID"] == BillingRateUtil.CategoryID_BillingRateMarkupPercent)
 						{
 							e.Value = DecimalPrecisionController.FormatValue(DecimalPrecision.ShortPercent, FieldFormat.Percent, (ICurrency)null, val);
 						}
