@@ -633,7 +633,7 @@ namespace TalvoNix.JobServices
 								dt = IsDateOnly ? dt.Date : dt.ToUniversalTime();
 
 								// throw exception when outside the min / max range
-								if (dt.Year < 1753 || 9999 < dt.Year)
+								if (dt.Year < DataAccessManager.DatabaseServerMinYear || DataAccessManager.DatabaseServerMaxYear < dt.Year)
 								{
 									throw new FormatException();
 								}
@@ -696,7 +696,7 @@ namespace TalvoNix.JobServices
 
 							dt = IsDateOnly ? dt.Date : dt.ToUniversalTime();
 
-							if (dt.Year < 1753 || 9999 < dt.Year)
+							if (dt.Year < DataAccessManager.DatabaseServerMinYear || DataAccessManager.DatabaseServerMaxYear < dt.Year)
 							{
 								conversionError = string.Format(UIContent.InvalidColumnValue, proposedValue, UIContent.ColumnInfoValidationDescriptionDateTime);
 
