@@ -5091,7 +5091,7 @@ namespace TalvoNix.JobServices
             foreach (double value in values)
             {
                 // Values above 15 digits (MaxPreciseNumber) cannot be held exactly as doubles.
-                if (Math.Abs(value) > 999999999999999.0)
+                if (Math.Abs(value) > MaxPreciseNumber)
                 {
                     return false;
                 }
