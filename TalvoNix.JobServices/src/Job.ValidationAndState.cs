@@ -361,7 +361,7 @@ namespace TalvoNix.JobServices
 				{
 					// This column is cast to int, not double, before the range check of 0 to
 					// 1,000,000,000.
-					isValid = ValidateNumericValue(columnName, (int)proposedValue, validationResult, false, 0.0, 1000000000.0);
+					isValid = ValidateNumericValue(columnName, (int)proposedValue, validationResult, false, 0.0, MaxPhaseCodeStartingNumber);
 				}
 				else if (columnName == "BorrowRate" || columnName == "EarnRate")
 				{

@@ -37,9 +37,9 @@ namespace TalvoNix.JobServices.GUI
 
 			if (!int.TryParse(txtStartingPhaseCode.Text, out number)
 				|| number < 0
-				|| number > 1000000000)
+				|| number > Job.MaxPhaseCodeStartingNumber)
 			{
-				string message = string.Format(UIContent.ValidateNumericRange, 0, 1000000000);
+				string message = string.Format(UIContent.ValidateNumericRange, 0, Job.MaxPhaseCodeStartingNumber);
 				ErrorHandler.Instance.ShowError(message, null);
 
 				e.Cancel = true;
