@@ -23,7 +23,7 @@ using Xunit;
 namespace TalvoNix.MiteTec.Tests
 {
 	/// <summary>
-	/// Starts the data provider (IxnoMex) as its service does once the application is initialized, in an
+	/// Starts the data provider (DataProviderServer) as its service does once the application is initialized, in an
 	/// application domain whose configuration file sets its http port, as the service's .config does.
 	/// Without a database the factories are started as the start-up (015 ApplicationInitializer) does, in its order.
 	/// </summary>
@@ -62,12 +62,12 @@ namespace TalvoNix.MiteTec.Tests
 			ProgressItemDetailExpenseFactory.Initialize();
 			ChangeFactory.Initialize();
 			BudgetChangeDetailFactory.Initialize();
-			IxnoMex.Instance.Start();
+			DataProviderServer.Instance.Start();
 		}
 
 		public void Stop()
 		{
-			IxnoMex.Instance.Stop();
+			DataProviderServer.Instance.Stop();
 		}
 	}
 

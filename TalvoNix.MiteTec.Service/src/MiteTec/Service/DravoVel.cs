@@ -136,7 +136,7 @@ namespace TalvoNix.MiteTec.Service
         {
             try
             {
-                IxnoMex.Instance.Stop();
+                DataProviderServer.Instance.Stop();
             }
             catch (Exception ex)
             {

@@ -52,7 +52,7 @@ namespace TalvoNix.MiteTec.Service.GUI
                 throw new ApplicationException("Failed to load BidMaster.");
             }
 
-            IxnoMex.Instance.Start();
+            DataProviderServer.Instance.Start();
         }
 
         #region IMainDialog Members

@@ -2,15 +2,15 @@ using TalvoNix.MiteTec.SimpleServer;
 
 namespace TalvoNix.MiteTec.Service
 {
-    public class IxnoMex : SimpleServer.SimpleServer
+    public class DataProviderServer : SimpleServer.SimpleServer
     {
         /// <summary>
         /// Single shared listener and worker; every request goes through the same worker instance.
         /// </summary>
-        public static readonly IxnoMex Instance = new IxnoMex();
+        public static readonly DataProviderServer Instance = new DataProviderServer();
         public static readonly MiteTecWorker Worker = new MiteTecWorker();
 
-        private IxnoMex()
+        private DataProviderServer()
         {
         }
 
@@ -24,7 +24,7 @@ namespace TalvoNix.MiteTec.Service
 
         protected override byte[] ProcessData(byte[] input)
         {
-            return IxnoMex.Worker.ProcessData(input);
+            return DataProviderServer.Worker.ProcessData(input);
         }
     }
 }
