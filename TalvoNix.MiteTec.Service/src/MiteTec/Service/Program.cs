@@ -10,7 +10,7 @@ namespace TalvoNix.MiteTec.Service
         static void Main()
         {
             // Hands the service to the service control manager and blocks until it stops.
-            ServiceBase.Run(new DravoVel());
+            ServiceBase.Run(new DataProviderService());
         }
     }
 }

@@ -8,13 +8,13 @@ namespace TalvoNix.MiteTec.Service
     /// RunInstaller(true) lets the install tool find this installer in the assembly.
     /// </summary>
     [RunInstaller(true)]
-    public class DravoVelInstaller : Installer
+    public class DataProviderServiceInstaller : Installer
     {
         private ServiceProcessInstaller mServiceProcessInstaller;
         private ServiceInstaller mServiceInstaller;
         private System.ComponentModel.IContainer components;
 
-        public DravoVelInstaller()
+        public DataProviderServiceInstaller()
         {
             this.InitializeComponent();
 
@@ -26,10 +26,10 @@ namespace TalvoNix.MiteTec.Service
             this.mServiceProcessInstaller.Username = null;
 
             this.mServiceInstaller = new ServiceInstaller();
-            this.mServiceInstaller.DisplayName = DravoVel.ServiceDisplayName;
-            // This must match DravoVel.ServiceName, because both come from ServiceFullName.
-            this.mServiceInstaller.ServiceName = DravoVel.ServiceFullName;
-            this.mServiceInstaller.Description = DravoVel.ServiceDescription;
+            this.mServiceInstaller.DisplayName = DataProviderService.ServiceDisplayName;
+            // This must match DataProviderService.ServiceName, because both come from ServiceFullName.
+            this.mServiceInstaller.ServiceName = DataProviderService.ServiceFullName;
+            this.mServiceInstaller.Description = DataProviderService.ServiceDescription;
             this.mServiceInstaller.StartType = ServiceStartMode.Automatic;
 
             this.Installers.AddRange(new Installer[] { this.mServiceProcessInstaller, this.mServiceInstaller });
@@ -42,7 +42,7 @@ namespace TalvoNix.MiteTec.Service
         /// </summary>
         private void HandleAfterInstall(object sender, InstallEventArgs e)
         {
-            ServiceController myController = new ServiceController(DravoVel.ServiceFullName);
+            ServiceController myController = new ServiceController(DataProviderService.ServiceFullName);
             myController.Start();
 
         }

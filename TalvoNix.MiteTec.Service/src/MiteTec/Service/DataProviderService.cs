@@ -19,7 +19,7 @@ namespace TalvoNix.MiteTec.Service
     /// Windows service that connects to the central server, then hosts the data provider on a
     /// hidden form that runs on its own GUI thread.
     /// </summary>
-    public class DravoVel : ServiceBase
+    public class DataProviderService : ServiceBase
     {
         /// <summary>
         /// The installer reads these same fields, so renaming one also changes the registered
@@ -32,7 +32,7 @@ namespace TalvoNix.MiteTec.Service
         private Thread mGuiThread = null;
         private Form mGuiForm = null;
 
-        public DravoVel()
+        public DataProviderService()
         {
             this.InitializeComponent();
             this.ServiceName = ServiceFullName;
