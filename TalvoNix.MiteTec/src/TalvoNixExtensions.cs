@@ -161,8 +161,7 @@ namespace TalvoNix
         /// </summary>
         public static bool IsEmpty(this DateTime dt)
         {
-            var empltyDateTime = DataAccessManager.EmptyDateTime;
-            return empltyDateTime.Equals(dt);
+            return DataAccessManager.EmptyDateTime.Equals(dt);
         }
 
         /// <summary>

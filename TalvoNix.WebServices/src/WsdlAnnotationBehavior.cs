@@ -79,8 +79,7 @@ namespace TalvoNix.WebServices
         private static XmlNode[] TextToNodeArray(string text)
         {
             var document = new XmlDocument();
-            XmlNode[] nodes = new XmlNode[] { document.CreateTextNode(text) };
-            return nodes;
+            return new XmlNode[] { document.CreateTextNode(text) };
         }
 
         /// <summary>

@@ -318,8 +318,7 @@ namespace TalvoNix.MiteTec.Service
                         }
                         else if (value is Guid)
                         {
-                            var emptyGuid = Guid.Empty;
-                            if (emptyGuid.Equals(value))
+                            if (Guid.Empty.Equals(value))
                                 value = null;
                             else
                                 value = ((Guid)value).ToString("N");
@@ -1552,8 +1551,7 @@ namespace TalvoNix.MiteTec.Service
             {
                 foreach (var child in children)
                 {
-                    var child1 = child;
-                    var descendants = sourceArray.Concat(new[] { child1 });
+                    var descendants = sourceArray.Concat(new[] { child });
 
                     foreach (var item in descendants.GetBranch(getChildren))
                         yield return item;

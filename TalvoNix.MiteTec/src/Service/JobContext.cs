@@ -379,8 +379,7 @@ namespace TalvoNix.MiteTec.Service
             {
                 if (filter(child))
                 {
-                    var childData = CreateCostItem(child, filter, entities);
-                    yield return childData;
+                    yield return CreateCostItem(child, filter, entities);
                 }
             }
         }
@@ -474,8 +473,7 @@ namespace TalvoNix.MiteTec.Service
         {
             foreach (PayItemServices.PayItem payItem in parent.ChildPayItems)
             {
-                var payItemData = CreatePayItem(payItem, entities);
-                yield return payItemData;
+                yield return CreatePayItem(payItem, entities);
             }
         }
 

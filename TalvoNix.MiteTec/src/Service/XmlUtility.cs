@@ -304,10 +304,9 @@ namespace TalvoNix.MiteTec.Service
         {
             using (MemoryStream memStr = new MemoryStream())
             {
-                MemoryStream stream = memStr;
                 // CloseOutput false keeps the MemoryStream open after the writer is disposed, so
                 // it can still be read afterwards.
-                using (XmlWriter xmlWriter = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
+                using (XmlWriter xmlWriter = XmlWriter.Create(memStr, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
                 {
                     doc.Save(xmlWriter);
 
@@ -342,8 +341,7 @@ namespace TalvoNix.MiteTec.Service
         {
             using (MemoryStream memStr = new MemoryStream())
             {
-                MemoryStream stream = memStr;
-                using (XmlWriter xmlWriter = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
+                using (XmlWriter xmlWriter = XmlWriter.Create(memStr, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
                 {
                     doc.Save(xmlWriter);
 
@@ -390,8 +388,7 @@ namespace TalvoNix.MiteTec.Service
 
                 using (MemoryStream memStr = new MemoryStream())
                 {
-                    MemoryStream stream = memStr;
-                    using (XmlWriter xmlWriter = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
+                    using (XmlWriter xmlWriter = XmlWriter.Create(memStr, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
                     {
                         serializer.Serialize(xmlWriter, obj, ns);
 
@@ -454,8 +451,7 @@ namespace TalvoNix.MiteTec.Service
 
                 using (MemoryStream memStr = new MemoryStream())
                 {
-                    MemoryStream stream = memStr;
-                    using (XmlWriter xmlWriter = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
+                    using (XmlWriter xmlWriter = XmlWriter.Create(memStr, new XmlWriterSettings { Encoding = Encoding.UTF8, Indent = true, CloseOutput = false, OmitXmlDeclaration = false }))
                     {
                         serializer.Serialize(xmlWriter, obj, ns);
 
@@ -488,10 +484,9 @@ namespace TalvoNix.MiteTec.Service
             XmlSerializer serializer = new XmlSerializer(typeof(T), string.Empty);
             using (MemoryStream memStr = new MemoryStream(buffer))
             {
-                MemoryStream stream = memStr;
                 // XmlReader reads the byte order mark and encoding declaration, so the byte arrays
                 // made above can be read back directly.
-                using (XmlReader xmlReader = XmlReader.Create(stream, new XmlReaderSettings { CloseInput = false }))
+                using (XmlReader xmlReader = XmlReader.Create(memStr, new XmlReaderSettings { CloseInput = false }))
                 {
                     return serializer.Deserialize(xmlReader) as T;
                 }
