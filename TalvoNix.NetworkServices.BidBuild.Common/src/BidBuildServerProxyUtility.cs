@@ -806,7 +806,7 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 			string[] fileArray = new string[files.Count];
 			for (int fileCount = 0; fileCount < files.Count; ++fileCount)
 			{
-				fileArray[fileCount] = (string)files[fileCount];
+				fileArray[fileCount] = files[fileCount];
 			}
 
 			return fileArray;
