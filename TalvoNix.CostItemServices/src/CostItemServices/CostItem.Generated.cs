@@ -1,6 +1,6 @@
 namespace TalvoNix.CostItemServices
 {
-	// Column names of the CostItems columns that CostItem refers to through constants (see CostItem.12.cs, CostItem.7.cs).
+	// Column names of the CostItems columns that CostItem refers to through constants (see CostItem.WbsCodeAndHours.cs, CostItem.CostsProductionAndScheduling.cs).
 	public partial class CostItem
 	{
 		public const string DefaultAccountUIDColumnName = "DefaultAccountUID";
