@@ -136,7 +136,7 @@ namespace TalvoNix.CostItemServices
 					bool hasMoveAction = isMoveAction;
 
 					bool isDeltaCopy = false;
-					bool hasAnCppy = false;
+					bool hasQuantityToAdjust = false;
 					bool includesdifferentjob = false;
 					bool hasDifferentDefaultProperties = false;
 
@@ -476,21 +476,21 @@ namespace TalvoNix.CostItemServices
 											}
 										}
 
-										if (!(hasAnCppy == true) && (oldParent.Parent != null))
+										if (!(hasQuantityToAdjust == true) && (oldParent.Parent != null))
 										{
 											if (!newChild.QuantityDriver.IsFixed)
 											{
 												if (oldParent.JobAttachedTo != newChild.JobAttachedTo || oldParent.JobAttachedTo.PayItemLocked
 													|| !newChild.QuantityDriver.IsPayItem)
 												{
-													// hasAnCppy is set only for a non-fixed quantity
+													// hasQuantityToAdjust is set only for a non-fixed quantity
 													// driver when the jobs differ, the pay items are
 													// locked or the driver is not pay item, and either
 													// the jobs match or the parent job does not maintain
 													// CBS.
 													if (oldParent.JobAttachedTo == newChild.JobAttachedTo || !oldParent.JobAttachedTo.IsMaintainingCBSStructure)
 													{
-														hasAnCppy = true;
+														hasQuantityToAdjust = true;
 													}
 												}
 											}
@@ -508,14 +508,14 @@ namespace TalvoNix.CostItemServices
 											}
 										}
 
-										if (includesdifferentjob & hasAnCppy & hasDifferentDefaultProperties)
+										if (includesdifferentjob & hasQuantityToAdjust & hasDifferentDefaultProperties)
 										{
 											break;
 										}
 									}
 								}
 
-								if (includesdifferentjob & hasAnCppy & hasDifferentDefaultProperties)
+								if (includesdifferentjob & hasQuantityToAdjust & hasDifferentDefaultProperties)
 								{
 									break;
 								}
@@ -528,11 +528,11 @@ namespace TalvoNix.CostItemServices
 					{
 						// The copy dialog appears only for delta copies that raised a flag;
 						// otherwise quantities, pay rules and default properties are all kept.
-						if (isDeltaCopy && (hasAnCppy | includesdifferentjob | hasDifferentDefaultProperties))
+						if (isDeltaCopy && (hasQuantityToAdjust | includesdifferentjob | hasDifferentDefaultProperties))
 						{
 							using (CostItemCopyInformationDialog dialog =
 								new CostItemCopyInformationDialog((CostItem)objects[0], isMoveAction ? constProposedParent : proposedParent,
-									action, hasAnCppy, includesdifferentjob, hasDifferentDefaultProperties, keepDefaultProperties))
+									action, hasQuantityToAdjust, includesdifferentjob, hasDifferentDefaultProperties, keepDefaultProperties))
 							{
 								string prefName = dialog.Name;
 
