@@ -541,7 +541,7 @@ namespace TalvoNix
 
 			public override void RestoreSnapshots(Job job, ArrayList businessObjects, Guid[] snapshotIds)
 			{
-				using (new BatchHelper(job, EmploymentFactory.GetFactory())) // Bug#21408 Assignments must be Dirty for CBS to calculate Man Hours
+				using (new BatchHelper(job, EmploymentFactory.GetFactory())) // Assignments must be Dirty for CBS to calculate Man Hours
 				{
 					base.RestoreSnapshots(job, businessObjects, snapshotIds);
 				}

@@ -632,7 +632,7 @@ namespace TalvoNix.CostItemServices
 
         #endregion
 
-        #region as-built related properties - TKT960
+        #region as-built related properties
 
 
         /// <summary>

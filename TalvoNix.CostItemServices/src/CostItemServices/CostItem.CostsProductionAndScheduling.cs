@@ -194,7 +194,6 @@ namespace TalvoNix.CostItemServices
                     #region Fixed Resource Pay Quantity logic
 
                     //Let's see if any of my resources are fixed and prorated costs for pay quantities accordingly
-                    //This addresses issue #0003259
                     //We will need the Cost Contributions for resource from the pass above, meanwhile,
                     //we will sum total the cost contributions and the pay billing cost contributions
                     double[] findFixedSums = null;
@@ -217,7 +216,7 @@ namespace TalvoNix.CostItemServices
                                     findFixedSumsBilling = CostCategoryManager.CreateCostsArray();
                                 }
 
-                                //only calc cost contributions if pay and take off quantities are not zero (bug #4408)
+                                //only calc cost contributions if pay and take off quantities are not zero
                                 if (!IsPayQuantityZero && !IsTakeOffQuantityZero)
                                 {
                                     employment.GetCostContribution(findFixedSums, true, false, null); //resources have cost drivers, percent of quantity category is passed in as true, percent of quantity is calculated in resource empl calcs
@@ -237,7 +236,7 @@ namespace TalvoNix.CostItemServices
                             UpdateMaintenanceLaborEmploymentCosts();
                         }
                     }
-                    //Finished with the Fixed Resource Pay Quantity logic for issue #0003259
+                    //Finished with the Fixed Resource Pay Quantity logic
 
                     for (int i = 0; i < MaxNumberOfCategories; ++i)
                     {
@@ -1052,7 +1051,7 @@ namespace TalvoNix.CostItemServices
                 //default to false in rolled up state
                 int level = Level;
 
-                //#3843 isRootInSchedule is only TRUE when this level is the same as the scheduleAtLevel
+                //isRootInSchedule is only TRUE when this level is the same as the scheduleAtLevel
                 //otherwise, this item was selected in the schedule and rolled up, so after toggling to
                 //manual, all the items would never be reset for scheduling and we wouldn't know which items to return
                 //The root (where the toggle takes place) is the only item that will be not rolled up after the toggle

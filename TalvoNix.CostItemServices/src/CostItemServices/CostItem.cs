@@ -597,7 +597,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 			differenceFound = this.GetColumnGuid(columnName) != costItem.GetColumnGuid(columnName);
 		}
 
-		// deliberately exclude UserDefined per bug 10518: The WBS UserDefined columns are not included in the Propagate> Filter Attributes options.
+		// deliberately exclude UserDefined: The WBS UserDefined columns are not included in the Propagate> Filter Attributes options.
 
 		return differenceFound;
 	}
@@ -611,7 +611,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 			DefaultAccountUID = costItem.DefaultAccountUID;
 			DefaultCostCurveUID = costItem.DefaultCostCurveUID;
 
-			// bug# 4376:  we can no longer assume this is settable
+			// we can no longer assume this is settable
 			QuantityDriverUID = costItem.QuantityDriverUID;
 
 			QuoteGroupUID = costItem.QuoteGroupUID;
@@ -627,7 +627,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 
 			SetUserTagsBasedOnAnotherCostItem(costItem);
 
-			// deliberately exclude UserDefined per bug 10518: The WBS UserDefined columns are not included in the Propagate> Filter Attributes options.
+			// deliberately exclude UserDefined: The WBS UserDefined columns are not included in the Propagate> Filter Attributes options.
 
 			return true;
 		}
@@ -785,7 +785,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 
 		if (!keepDefaultProperties)
 		{
-			//18.0 for 37.0 - bug 2739: QuoteItems copied into jobs only use first group default values
+			//18.0 for 37.0 - QuoteItems copied into jobs only use first group default values
 			SetDefaultPropertiesBasedOnAnotherCostItem((CostItem)Parent);
 		}
 

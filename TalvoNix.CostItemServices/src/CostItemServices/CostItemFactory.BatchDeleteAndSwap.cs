@@ -22,7 +22,7 @@ namespace TalvoNix.CostItemServices
 {
     public partial class CostItemFactory : BusinessObjectFactory, IBareBonesFactory, IDirtyManager, IQuoteableFactory
     {
-        //Do this work to make sure all CostItems are in order before doing work on them.  QC 4157
+        //Do this work to make sure all CostItems are in order before doing work on them.
         protected override void EndBatchOperationEx(Job job)
         {
             //so we know if the CostItem has pay costs to remove them.

@@ -522,7 +522,7 @@ namespace TalvoNix.CostItemServices
 				}
 			}
 
-			// #433 - Suspended Items can't be on the Schedule, warn user (only if previous checks are passing)
+			// Suspended Items can't be on the Schedule, warn user (only if previous checks are passing)
 			if (result && showPromptsAndErrors)
 			{
 				// The prompt's answer becomes the result. Declining it cancels the suspend even

@@ -394,7 +394,7 @@ namespace TalvoNix.CostItemServices
 						if (isDeltaCalc)
 							ci.CostItemPlug?.SummarizePlugs();
 
-						//(#3240) need to set before setting isLeaf or isDelta (when setting isleaf it checks isSuspended)
+						//need to set before setting isLeaf or isDelta (when setting isleaf it checks isSuspended)
 						ci.UpdateIsSuspended(false);
 
 						if (job.IsLibraryJob && !ci.IsPredefined && !(ci is DependentCostItemBase))

@@ -432,7 +432,7 @@ namespace TalvoNix.CostItemServices
 									}
 								}
 
-								// look for a bid-qty level ci that has no child ci and no budget and not prelogable  -- issue #360769
+								// look for a bid-qty level ci that has no child ci and no budget and not prelogable
 								// dont display this error if it is the bid qty ci itself that is being copied
 								if (proposedParent is UtilizationDependentCostItemBase || proposedParent.ChildCostItems.Length > 0)
 								{

@@ -666,7 +666,7 @@ namespace TalvoNix.CostItemServices
 		{
 			ArrayList dependents = base.GetDependentObjects(job, columnName, parentObject);
 
-			// fix for bug #12043: special handeling for when you want to get the AssemblyEmployments
+			// special handeling for when you want to get the AssemblyEmployments
 			// of a ResourceAssembly. Because of the way MaintenanceLaborEmployments work, not all 
 			// resources refering to a ResourceAssembly have that ResourceAssembby as the source of their
 			// cost, so they can't be returned here as an dependent AssemblyEmploymemnt - they are of a 
@@ -2190,14 +2190,14 @@ namespace TalvoNix.CostItemServices
 				{
 					if (emp.CostItem is UtilizationDependentCostItemBase)
 					{
-						// Per bug 8532, when replacing the assembly of an assembly employment on a take off, the quantity 
+						// When replacing the assembly of an assembly employment on a take off, the quantity 
 						// of the replacement assembly should not "inherrit" the assembly it replaces.
 						request.SetUserResponse("KeepQuantityWhenReplacingAssembly", false);
 						request.SetUserResponse(CostItem.AdjustEmployedAssemblyMemberQuantityCode, false);
 					}
 					else
 					{
-						// Per bug 8088, we remember the setting of the "Keep Quantity" check box as it was during some prior use of the "replace" button, 
+						// We remember the setting of the "Keep Quantity" check box as it was during some prior use of the "replace" button, 
 						// rather than force it to reset prior to each replacement, which required additional user interaction.  This allows a series of 
 						// assemblies to be replaced without the user having to disable the Keep setting prior to each replacement.
 						bool[] response;

@@ -1335,7 +1335,6 @@ namespace TalvoNix.CostItemServices
 			// yet created the dependent employment costs yet, so we should
 			// postpone this effort until we do, because we've blown past
 			// the normal check code in the OverridesResourceCost setter.
-			// This is part of an effort to mitigate TM #2393.
 			EmploymentCost ec = null;
 			// Looks up the cost row before the new value is applied, so billing info can be
 			// refreshed from the same row afterwards.
@@ -1744,7 +1743,6 @@ namespace TalvoNix.CostItemServices
 				HaulCalculator.Delete(this);
 			}
 
-			// TM #3655
             List<Employment> deps = DependentEmployments.ToList();
             // Dependents are deleted one at a time from a copied list.
             while (deps.Count > 0)
@@ -2638,7 +2636,7 @@ namespace TalvoNix.CostItemServices
 					// Follow-on work runs only when the value actually changes.
 					if (SetColumnValueDirect("Quantity", value))
 					{
-						// QW70672 - Included the new resource employment waste and quantity
+						// Included the new resource employment waste and quantity
 						// compatibility check on Resource loading and Quantity update
 						if (!IsWasteEnabled)
 						{
@@ -2690,12 +2688,12 @@ namespace TalvoNix.CostItemServices
 						// a non-lump-sum cost driver
 						if (forceCalc)
 						{
-							// only call CanHaveHours if CostItem Hours has not been set (as appropriate for CostCodeSetup i.e. when Hours == 0  - TM 4077)
+							// only call CanHaveHours if CostItem Hours has not been set (as appropriate for CostCodeSetup i.e. when Hours == 0)
 							if (CostItem.Hours == 0)
 							{
 								CostItem.CalculateCanHaveHours();
 							}
-							// TM 4048 - Forman is a hourly employment, so its actual hours must be updated when his quantity changes.
+							// Forman is a hourly employment, so its actual hours must be updated when his quantity changes.
 							SetActualWorkHours();
 						}
 						else if (forceUpdate)
@@ -3241,7 +3239,6 @@ namespace TalvoNix.CostItemServices
 		[DatabaseColumn("ResourceAccountUID", SqlDbType.UniqueIdentifier, 16, IsDatabaseColumn = false, IsReadOnly = true, FactoryName = "TalvoNix.DataFoundationServices.AccountFactory")]
 		public override Guid ResourceAccountUID
 		{
-			// TM #5179
 			// set to ResourceAccountUID instead of AccountUID, so creating a new system code does not set employments
 			// to the previous default system code via resource employment accountuid issue in AccountingPostProcessor
 			get
@@ -3327,7 +3324,7 @@ namespace TalvoNix.CostItemServices
 		/// <summary>
 		/// Determine whether we use the calculated worker's compensation.
 		/// </summary>
-		[DatabaseColumn("UsesWorkersCompRate", SqlDbType.Bit, 1, IsReadOnly = true, IsDatabaseColumn = false)] // TM 1924, IsReadOnly was false. This should be a derived field.
+		[DatabaseColumn("UsesWorkersCompRate", SqlDbType.Bit, 1, IsReadOnly = true, IsDatabaseColumn = false)] // IsReadOnly was false. This should be a derived field.
 		public override bool UsesWorkersCompRate
 		{
 			get 
@@ -3406,10 +3403,10 @@ namespace TalvoNix.CostItemServices
 				using (new BatchHelper(mJob, mFactory))
 				{
 					// require forcing of delta replacment, because sometimes only the PGF column's 
-					// setter gets called, like with JE Clone with Overwrite. - TM #2622
+					// setter gets called, like with JE Clone with Overwrite.
 					if (SetColumnValueDirect("CostDriverUID", ConvertGuid(value)))
 					{
-						// TM #2947 - we have to save this and pass it, because IsHourly may change before we are finished
+						// we have to save this and pass it, because IsHourly may change before we are finished
 						CostDriver originalCostDriver = CostDriver;
 
 						HandleManEquipmentCounts(true, false);
@@ -3423,7 +3420,7 @@ namespace TalvoNix.CostItemServices
 
 						if (Parent is AssemblyEmployment)
 						{
-							// must do this here not in of IsDelta get - TM #2573
+							// must do this here not in of IsDelta get
 							((AssemblyEmployment)Parent).UpdateIsDelta();
 						}
 						// wait until we have finished fixing this up to DoUpdateIsDelta, because it'll
@@ -3466,7 +3463,7 @@ namespace TalvoNix.CostItemServices
 		[DatabaseColumn("FuelCostUID", SqlDbType.UniqueIdentifier, 16, IsDatabaseColumn = false, IsReadOnly = true, HumanReadableIndex = 14.1f, FactoryName = "TalvoNix.ResourceServices.FuelCostFactory")]
 		public override Guid FuelCostUID
 		{
-			// don't use mFuelCost here because we don't want to create an fuel cost employment object just to get this:  TM1995			
+			// don't use mFuelCost here because we don't want to create an fuel cost employment object just to get this
 			get { return GetColumnGuid("FuelCostUID"); }
 			set { SetColumnValueDirect("FuelCostUID", value); }
 		}
@@ -3907,7 +3904,7 @@ namespace TalvoNix.CostItemServices
 			else if (mResource != null)
 			{
 				WastePercent = mResource.WastePercent;
-				// Quantity QW63730 - introduce new control in Quantity Clone to set default ViewDependentValueType
+				// Quantity - introduce new control in Quantity Clone to set default ViewDependentValueType
 				QuantityLessWaste = (Quantity)mResource.DefaultQuantity.Clone(this, true);
 			}
 			else

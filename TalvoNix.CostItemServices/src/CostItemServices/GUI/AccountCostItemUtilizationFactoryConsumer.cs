@@ -138,7 +138,7 @@ namespace TalvoNix.CostItemServices.GUI
                 }
                 foreach (CostItem newCostItem in newCostItems)
                 {
-                    // CR315 - default the account uid to the parent's account uid
+                    // default the account uid to the parent's account uid
                     BusinessObjectRequestManager.RequestWorkOnProperty(e.JobArray, newCostItem, "DefaultAccountUID", accountCostItems.First().AccountUID);
                 }
 

@@ -65,7 +65,7 @@ namespace TalvoNix.CostItemServices.GUI
                 filter.AddCondition(colName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
                 column.FilterInfo = new ColumnFilterInfoEx(filter, null);
 
-				// DE3280 CR 5279: Show a message when the user clicks the Filter by UOM Mismatch action if there are no entries resulting from the filter
+				// Show a message when the user clicks the Filter by UOM Mismatch action if there are no entries resulting from the filter
 				HDBaseForm.ShowFilterHelp(gridControl);
 			}
         }
@@ -83,7 +83,7 @@ namespace TalvoNix.CostItemServices.GUI
                 filter.AddCondition(colName, Condition.OperatorType.EQUAL, Condition.BooleanType.AND, true);
                 column.FilterInfo = new ColumnFilterInfoEx(filter, null);
 
-                // DE3280 CR 5279: Show a message when the user clicks the Filter by UOM Mismatch action if there are no entries resulting from the filter
+                // Show a message when the user clicks the Filter by UOM Mismatch action if there are no entries resulting from the filter
                 HDBaseForm.ShowFilterHelp(gridControl);
             }
         }

@@ -441,7 +441,7 @@ namespace TalvoNix.CostItemServices.GUI
 
         private void InvalidateEmploymentGrid()
         {
-            // BID-76909: if the form is not alive, there's no need to refresh
+            // if the form is not alive, there's no need to refresh
             if (IsAlive && !gridEmployment.IsDisposed)
             {
                 // On the GUI thread the grid is invalidated directly.
@@ -493,7 +493,7 @@ namespace TalvoNix.CostItemServices.GUI
 
         private void HandleCostItemsChanged(BusinessObjectsChangedEventArgs e)
         {
-            // BID-76909: if the form is not alive, there's no need to refresh
+            // if the form is not alive, there's no need to refresh
             if (IsAlive)
             {
                 if (GuiThreadInvoker.InvokeRequired)
@@ -504,7 +504,7 @@ namespace TalvoNix.CostItemServices.GUI
                     return;
                 }
 
-                // BID-94894: in some cases the dialog is not completely closed yet but its content (e.g. tlCostSummary) are already disposed
+                // in some cases the dialog is not completely closed yet but its content (e.g. tlCostSummary) are already disposed
                 if (tlCostSummary.IsDisposed)
                 {
                     return;
@@ -729,7 +729,7 @@ namespace TalvoNix.CostItemServices.GUI
                     return;
                 }
 
-                // BID-94894: in some cases the dialog is not completely closed yet but its content (e.g. tlCostSummary) are already disposed
+                // in some cases the dialog is not completely closed yet but its content (e.g. tlCostSummary) are already disposed
                 if (tlCostSummary.IsDisposed)
                 {
                     return;
@@ -778,7 +778,7 @@ namespace TalvoNix.CostItemServices.GUI
                     return;
                 }
 
-                //BID-77532: if the form is not alive, there's no need to refresh
+                //if the form is not alive, there's no need to refresh
                 if (!gridEmployment.IsDisposed)
                 {
                     // we need to know if any assembly employments were added so we can expand them after the 
@@ -808,7 +808,7 @@ namespace TalvoNix.CostItemServices.GUI
                         // selection, so the loop stops at the first match.
                         if (((Employment)((BusinessObjectDeletedEventArgs)args.DeletedArgsList[i]).DeletedObject).CostItem == CostItem)
                         {
-                            //BID-79243 - need to clear selection
+                            //need to clear selection
                             HandleEmploymentSelectionChanged(null, null);
                             break;
                         }
@@ -856,7 +856,7 @@ namespace TalvoNix.CostItemServices.GUI
                 mIsSuperior = curIsSuperior;
                 UpdateCostSummaryColumns();
 
-                // BID-58193: if the cost item is becoming superior, we need to disable the register and breakdown
+                // if the cost item is becoming superior, we need to disable the register and breakdown
                 mEmploymentSetupControl.Enabled = !mIsMultiselect && !mIsSuperior;
                 mResourceCostBreakdownControl.Enabled = !mIsMultiselect && !mIsSuperior;
             }

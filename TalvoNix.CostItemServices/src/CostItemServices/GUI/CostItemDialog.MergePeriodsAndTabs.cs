@@ -487,7 +487,7 @@ namespace TalvoNix.CostItemServices.GUI
                      undoList.Add( undoValues );
                   }
 
-                  // HD78026 - Support Plug Days
+                  // Support Plug Days
                   bool changePlugDays = false;
                   double countedPlugDays = -1;
                   double originalPlugDays = -1;
@@ -621,10 +621,10 @@ namespace TalvoNix.CostItemServices.GUI
                }
             }
 
-            // HD26788 - Need to update attributes like PeriodCount
+            // Need to update attributes like PeriodCount
             costItem.UpdateEmploymentPeriodDerivedValues();
 
-            // HD78026 - Have to validate that plug days is different or else we don't know when
+            // Have to validate that plug days is different or else we don't know when
             // to convert
             if ( plugDays >= 0 )
             {
@@ -635,7 +635,7 @@ namespace TalvoNix.CostItemServices.GUI
       }
 
       #endregion
-      #region HD117387: Cost Item Record dialog tabs need to show indicators icons
+      #region Cost Item Record dialog tabs need to show indicators icons
 
       /// <summary>
       /// Returns the relevant <see cref="CostItem.CostSource"/> index from <see cref="mWorkspaceTabControl"/>.
@@ -845,8 +845,8 @@ namespace TalvoNix.CostItemServices.GUI
          HandleSuspendedChanged();
       }
 
-      // HD40681 - Disable Employment Resource Cost Code for Allocation Distribution (All AD Employments)
-      // HD113881 - Except for "Load In" processing.
+      // Disable Employment Resource Cost Code for Allocation Distribution (All AD Employments)
+      // Except for "Load In" processing.
       private void UpdateEmploymentsEnabledForAllocationDistribution()
       {
          // Multiselect treats the items as neither allocation distribution nor assembly, leaving
@@ -879,7 +879,7 @@ namespace TalvoNix.CostItemServices.GUI
       {
          if ( Visible )
          {
-            // HD30463 - Need to save this state into User Preference
+            // Need to save this state into User Preference
             var parentDataVisible = UserPreferences.GetUserPreference( "CostItemRecordParentDataVisible" );
             // Parent data defaults to visible when no preference has been saved.
             if ( parentDataVisible == null )
@@ -893,7 +893,7 @@ namespace TalvoNix.CostItemServices.GUI
             ActionManager.SetCheckStatus( "CostItemRecShowEmploymentDeltaInfo", GetIsEmploymentDeltaInfoVisible() );
             ActionManager.SetCheckStatus( "CostItemRecShowCostItemDeltaInfo", GetIsCostItemDeltaInfoVisible() );
 
-            // HD85448 - Override for billing visibility
+            // Override for billing visibility
             ActionManager.SetCheckStatus( "CostItemRecShowBilling", GetIsBillingViewEnabled() );
 
             // The parent lists depend on visibility, so they are rebuilt each time the dialog is

@@ -1188,7 +1188,7 @@ namespace TalvoNix.CostItemServices.GUI
         private void mTreeData_BusinessObjectViewUpdated( IHDObjectView view )
         {
             // Unfortunately, the first time we click on the grid, and the view is updated, we will lose our
-            // focusednode settings (the tree expands to a certain point and we focus on the first expanded node it comes across. (Bug #3870 and DMC #14239 and #14126)
+            // focusednode settings (the tree expands to a certain point and we focus on the first expanded node it comes across.
 
             object[] restoreFocusState = ( object[] )treeCostItems.Tag;
             if( restoreFocusState == null )

@@ -203,7 +203,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
 
             try
             {
-                // DE3063 CR 5170: Added recreating the grid columns as a more reliable way of updating the display order and IsVisible settings
+                // Added recreating the grid columns as a more reliable way of updating the display order and IsVisible settings
                 grid.PrimaryView.Columns.Clear();
 
                 foreach (CostItemAssemblyTableColumn column in table.GetColumns())

@@ -52,7 +52,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
                 }
                 finally
                 {
-                    // DE3291 - CR5295 ensure the source job is only closed if we opened it.
+                    // ensure the source job is only closed if we opened it.
                     if (!isOpenJob)
                     {
                         // Closed only if the prompt opened it, so a job the user already has open

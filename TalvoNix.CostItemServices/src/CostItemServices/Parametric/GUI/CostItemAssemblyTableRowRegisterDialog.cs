@@ -35,7 +35,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
             mFactory = factory;
             mRegisterController = new RegisterController(mJob, this, mFactory, gridControl, null, IsRegisterReadOnly, "CostItemAssemblyTableUID", Guid.Empty);
 
-            // DL235-1: Add event binding for updating register dialog grid columns when a column changes.
+            // Add event binding for updating register dialog grid columns when a column changes.
             CostItemAssemblyTableColumnFactory.GetFactory().AddBusinessObjectsChangedEventHandler(mJob, HandleColumnsChanged);
         }
 
@@ -65,7 +65,7 @@ namespace TalvoNix.CostItemServices.Parametric.GUI
                 }
             }
 
-            // DL235-1: Set those bindings that are otherwise set by the base method, SetRegisterControllerParentObjects.
+            // Set those bindings that are otherwise set by the base method, SetRegisterControllerParentObjects.
             mRegisterController.View.SetDefaultFilter(null, null);
             // Set here because the base method, SetRegisterControllerParentObjects, is not used in
             // this dialog.
