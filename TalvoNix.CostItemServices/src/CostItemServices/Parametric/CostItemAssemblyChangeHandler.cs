@@ -470,20 +470,20 @@ namespace TalvoNix.CostItemServices.Parametric
             // The two arrays are passed straight to GetAffectedBusinessObjects. For calculations,
             // a DefaultResultText change qualifies. For sub-templates, an empty array is passed in
             // the first position. For inputs, both stay null.
-            string[] blah2 = null;
-            string[] blah = null;
+            string[] includeIfUpdated = null;
+            string[] ignoreIfUpdated = null;
 
             if (args.Factory == CostItemAssemblyCalculationFactory.GetFactory())
             {
-                blah = new[] { "DefaultResultText" };
+                ignoreIfUpdated = new[] { "DefaultResultText" };
             }
             else if (args.Factory == CostItemSubAssemblyFactory.GetFactory())
             {
-                blah2 = new string[] { };
+                includeIfUpdated = new string[] { };
             }
 
             var affectedAssemblies =
-                args.GetAffectedBusinessObjects(blah2, blah)
+                args.GetAffectedBusinessObjects(includeIfUpdated, ignoreIfUpdated)
                     .OfType<ICostItemAssemblyComponent>()
                     .Select(component => component.GetCostItemAssembly())
                     .Distinct()
