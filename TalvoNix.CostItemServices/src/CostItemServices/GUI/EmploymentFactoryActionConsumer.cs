@@ -232,10 +232,10 @@ namespace TalvoNix.CostItemServices.GUI
                     }
                 }
             }
-            catch (Exception eeeee)
+            catch (Exception ex)
             {
                 Cursor.Current = defaultCursor;
-                LogManager.Log(eeeee);
+                LogManager.Log(ex);
             }
             finally
             {
