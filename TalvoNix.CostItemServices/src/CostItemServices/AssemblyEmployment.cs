@@ -601,8 +601,8 @@ namespace TalvoNix.CostItemServices
                                     using (EmployedAssemblyReplacementForm dlg = new EmployedAssemblyReplacementForm(originalAssembly.Code, newResourceAssembly.Code))
 									{
                                         //Next time, we won't ask if...
-                                        string botlskey = dlg.Name;
-                                        bool[] cachedResponse = UserPreferences.GetUserResponse(botlskey);
+                                        string prefName = dlg.Name;
+                                        bool[] cachedResponse = UserPreferences.GetUserResponse(prefName);
                                         bool gotoHandler = true;
                                         // The dialog appears unless the first stored response is
                                         // true. A missing or empty response counts as asking
@@ -621,7 +621,7 @@ namespace TalvoNix.CostItemServices
                                             }
                                             else
                                             {
-                                                UserPreferences.SaveUserResponse(botlskey, dlg.NeverAskAgain);
+                                                UserPreferences.SaveUserResponse(prefName, dlg.NeverAskAgain);
                                             }
                                         }
                                         // The keep-quantity choice is saved whenever the change
