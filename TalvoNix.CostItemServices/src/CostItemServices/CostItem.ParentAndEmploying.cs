@@ -650,10 +650,9 @@ namespace TalvoNix.CostItemServices
 				bool includeSuspendedChildren = IsSuspended;
 				// Children suspended by the user are always left out. Suspended or disconnected
 				// children are kept only when this line is itself suspended or disconnected.
-				var childCosts = CostItemFactory.GetFactory().GetBusinessObjects(mJob, "ParentUID", UID).OfType<CostItem>().Where(child =>
+				return CostItemFactory.GetFactory().GetBusinessObjects(mJob, "ParentUID", UID).OfType<CostItem>().Where(child =>
 					 !child.IsSuspendedByUser && (includeSuspendedChildren || !child.IsSuspended) &&
 					 (includeDisconnectedChildren || !child.IsDisconnected));
-				return childCosts;
 			}
 		}
 

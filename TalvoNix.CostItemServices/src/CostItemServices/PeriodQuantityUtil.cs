@@ -93,15 +93,13 @@ namespace TalvoNix.CostItemServices
             // A period starts on the day after the previous period's end, so period 0 starts at
             // offset GetPeriodEnd(-1)+1.
             int lastDayHourNumber = GetPeriodEnd(periodType, startDate, periodNumber - 1) + 1;
-            DateTime lastDayHourDate = startDate.AddDays(lastDayHourNumber);
-            return lastDayHourDate;
+            return startDate.AddDays(lastDayHourNumber);
         }
 
         public static DateTime GetPeriodEndDate(CashFlowPeriodType periodType, DateTime startDate, int periodNumber)
         {
             int lastDayHourNumber = GetPeriodEnd(periodType, startDate, periodNumber);
-            DateTime lastDayHourDate = startDate.AddDays(lastDayHourNumber);
-            return lastDayHourDate;
+            return startDate.AddDays(lastDayHourNumber);
         }
 
         public static double[] GetPeriodQuantityValues(string text)

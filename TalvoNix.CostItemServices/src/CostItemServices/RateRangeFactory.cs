@@ -133,9 +133,8 @@ namespace TalvoNix.CostItemServices
 		public RateRange [] GetRateRanges(Job job, CostItem bondCostItem) 
 		{
 			Guid rateMasterUid = bondCostItem.DefaultBondRateTable;
-			RateRange [] rateRanges = (RateRange [])
+			return (RateRange [])
 				GetBusinessObjects(job, "RateMasterUID", rateMasterUid).ToArray(typeof(RateRange));
-			return rateRanges;
 		}
 
 		/// <summary>

@@ -600,8 +600,7 @@ namespace TalvoNix.CostItemServices.GUI {
 		}
 
 		private string GenerateEmploymentCostsTaskName(string fieldName, int categoryIndex, int scale, double value, bool isRate) {
-			string taskName = "Set Employed Resource Cost";
-			return taskName;
+			return "Set Employed Resource Cost";
 		}
 
 		private void RefreshResourceCosts() {
@@ -975,8 +974,7 @@ namespace TalvoNix.CostItemServices.GUI {
 		}
 
 		private string GenerateAdjustmentTaskName(string fieldName, int categoryIndex, double val, bool isRate) {
-			string taskName = "Set Cost Item Adjustment";
-			return taskName;
+			return "Set Cost Item Adjustment";
 		}
 
 		protected static void SetAdjustmentValueWork(Job job, ArrayList costItems, string fieldName, int categoryIndex, double value) {

@@ -345,8 +345,7 @@ namespace TalvoNix.CostItemServices.GUI
 
         public double[] GetQuantities()
         {
-            double[] returnValue = mPointsTable.AsEnumerable().OrderBy(r => r[COL_ROW_NUMBER]).Select(r => DataAccessManager.GetSafeDbDouble(r[COL_QTY])).ToArray();
-            return returnValue;
+            return mPointsTable.AsEnumerable().OrderBy(r => r[COL_ROW_NUMBER]).Select(r => DataAccessManager.GetSafeDbDouble(r[COL_QTY])).ToArray();
         }
 
 

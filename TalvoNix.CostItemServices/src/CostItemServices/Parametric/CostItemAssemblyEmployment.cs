@@ -619,8 +619,7 @@ namespace TalvoNix.CostItemServices.Parametric
         {
             string taskName = GetEmploymentTaskName(parentOrSibling, insertBefore);
 
-            bool result = (bool)BusinessObjectRequestManager.RequestWork(new Job[] {JobAttachedTo}, this, nameof(EmployAssemblyWork), taskName, new object[] { parentOrSibling, insertBefore, false });
-            return result;
+            return (bool)BusinessObjectRequestManager.RequestWork(new Job[] {JobAttachedTo}, this, nameof(EmployAssemblyWork), taskName, new object[] { parentOrSibling, insertBefore, false });
         }
 
         private string GetEmploymentTaskName(CostItem parentOrSibling, bool insertBefore)
@@ -1065,8 +1064,7 @@ namespace TalvoNix.CostItemServices.Parametric
 
         private bool DeleteExistingEmployedCostItems(bool isPreview)
         {
-            bool result = DeleteExistingEmployedCostItems(isPreview, out _, out _);
-            return result;
+            return DeleteExistingEmployedCostItems(isPreview, out _, out _);
         }
 
         private bool DeleteExistingEmployedCostItems(bool isPreview, out bool wasExistingCostItemDeleted, out CostItem nextSiblingToRoot)

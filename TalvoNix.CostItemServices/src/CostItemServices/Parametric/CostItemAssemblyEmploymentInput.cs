@@ -81,8 +81,7 @@ namespace TalvoNix.CostItemServices.Parametric
 			get
 			{
 				var subAssemblyRelationship = GetCostItemSubAssemblyRelationship();
-				var code = subAssemblyRelationship?.GetSubAssemblyHierarchyCode();
-				return code;
+				return subAssemblyRelationship?.GetSubAssemblyHierarchyCode();
 			}
 		}
 
@@ -98,8 +97,7 @@ namespace TalvoNix.CostItemServices.Parametric
 					?.Select(x => x).Where(x => x == '.' || char.IsNumber(x)).ToArray();
 				if (result != null)
 				{
-					var displayOrder = new string(result);
-					return displayOrder;
+					return new string(result);
 				}
 
 				return null;
@@ -304,10 +302,9 @@ namespace TalvoNix.CostItemServices.Parametric
 		{
 			var dependentCostItemAssemblyInputs = GetInput().GetDependentInputs().ToArray();
 			var employmentInputs = GetCostItemAssemblyEmployment().GetInputs().ToList();
-			var dependentEmploymentInputs = dependentCostItemAssemblyInputs
+			return dependentCostItemAssemblyInputs
 				.Select(input => employmentInputs.FirstOrDefault(employmentInput => employmentInput.CostItemAssemblyInputUID == input.UID))
 				.Where(employmentInput => employmentInput != null).ToArray();
-			return dependentEmploymentInputs;
 		}
 
 		private TalvoNix.NetworkServices.Common.IRequest GetUndoTableRowRequest()
