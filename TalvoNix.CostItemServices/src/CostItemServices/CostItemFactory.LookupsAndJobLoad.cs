@@ -376,7 +376,7 @@ namespace TalvoNix.CostItemServices
 				{
 					//New IsDRP logic relies on the state of this calculation before DownRollDirtyCostItems;
 					InitializeDependentSubjectItems(job);
-					mUpgradeOldIsDependentSubjectItemLeaf = costItems.ToDictionary(ci => ci, ci => ((CostItem)ci).IsDependentSubjectItemLeaf);
+					mUpgradeOldIsDependentSubjectItemLeaf = costItems.ToDictionary(ci => ci, ci => ci.IsDependentSubjectItemLeaf);
 					mUpgradeOldDependencies = new Dictionary<DependentCostItemBase, (double, HashSet<CostItem>)>();
 					foreach (var dependent in this.GetDependentCostItems(job))
 					{

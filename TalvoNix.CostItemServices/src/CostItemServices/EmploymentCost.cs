@@ -273,7 +273,7 @@ namespace TalvoNix.CostItemServices
 					}
 					UnitQuantity tempMarkup = base.GetColumnUnitQuantity(markupColumn);
 
-					UnitQuantity tempRate = (tempMarkup + (UnitQuantity)unitCost);
+					UnitQuantity tempRate = (tempMarkup + unitCost);
 					// With cost 40 and markup 10, the rate is 50 and the percent 25. A zero cost
 					// gives a percent of 0 instead of dividing by zero.
 					double tempMarkupPercent = (unitCost.StoredValue == 0d) ? 0d : (Quantity)tempMarkup / (Quantity)unitCost * 100d;
