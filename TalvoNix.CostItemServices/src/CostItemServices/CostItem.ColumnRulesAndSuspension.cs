@@ -1042,7 +1042,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return PredefinedID == 20 || PredefinedID == 21 || PredefinedID == 22 || PredefinedID == 23 || PredefinedID == ValidateMaxHoursPerShift;
+                return PredefinedID == 20 || PredefinedID == 21 || PredefinedID == 22 || PredefinedID == 23 || PredefinedID == (int)PredefinedItemIds.MergePreview;
             }
         }
         public bool IsDisconnectedRoot

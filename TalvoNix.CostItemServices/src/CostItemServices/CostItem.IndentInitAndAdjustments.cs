@@ -312,7 +312,7 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         public virtual bool CanInsertResource => ChildCostItems.Length == 0 && !IsAllocationDistribution && !IsCostItemAssemblyEmployment
             && (!IsPredefined || PredefinedID == 7 || PredefinedID == 6 ||
-                                 PredefinedID == 21 || PredefinedID == ValidateMaxHoursPerShift);
+                                 PredefinedID == 21 || PredefinedID == (int)PredefinedItemIds.MergePreview);
 
         #endregion
 

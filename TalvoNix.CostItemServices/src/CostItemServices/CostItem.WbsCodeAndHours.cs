@@ -125,7 +125,7 @@ namespace TalvoNix.CostItemServices
                 {
                     canBeDeleted = (PredefinedID == (int)(PredefinedItemIds.Quantity)
                         || PredefinedID == (int)(PredefinedItemIds.Loss)
-                        || PredefinedID == ValidateMaxHoursPerShift
+                        || PredefinedID == (int)PredefinedItemIds.MergePreview
                         || (PredefinedID == (int)PredefinedItemIds.AssemblyComponent && !IsRootCostItemAssemblyComponent)
                         || ((CostItemFactory)mFactory).IsCustomDependentCostItem(this) || ((CostItemFactory)mFactory).IsPredefinedDependentCostItem(this) || PredefinedID == (int)PredefinedItemIds.JobSupport || PredefinedID == (int)PredefinedItemIds.ContingencyContributor);
                 }
