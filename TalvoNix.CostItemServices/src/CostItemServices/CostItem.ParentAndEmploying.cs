@@ -759,12 +759,12 @@ namespace TalvoNix.CostItemServices
 
 				// The valid ranges are 1 to 7 days per period and 1 to 5 shifts per day. The ends
 				// of each range are allowed.
-				if (daysPerPeriod < 1
-				    || daysPerPeriod > 7)
+				if (daysPerPeriod < ValidateMinDaysPerPeriod
+				    || daysPerPeriod > ValidateMaxDaysPerPeriod)
 				{
 					validationResult.AddError("DaysPerPeriod",
 						mFactory.GetColumnInfo("DaysPerPeriod").CleanCaption,
-						String.Format(UIContent.ValidateNumericRange, 1, 7));
+						String.Format(UIContent.ValidateNumericRange, ValidateMinDaysPerPeriod, ValidateMaxDaysPerPeriod));
 					return false;
 				}
 			}
@@ -772,13 +772,13 @@ namespace TalvoNix.CostItemServices
 			{
 				double shiftsPerDay = (double)proposedValue;
 
-				if (shiftsPerDay < 1
-				    || shiftsPerDay > 5)
+				if (shiftsPerDay < ValidateMinShiftsPerDay
+				    || shiftsPerDay > ValidateMaxShiftsPerDay)
 				{
 					validationResult.AddError("ShiftsPerDay",
 						mFactory.GetColumnInfo("ShiftsPerDay").CleanCaption,
 						String.Format(UIContent.ValidateNumericRange,
-						1, 5));
+						ValidateMinShiftsPerDay, ValidateMaxShiftsPerDay));
 					return false;
 				}
 			}
@@ -788,11 +788,11 @@ namespace TalvoNix.CostItemServices
 
 				// The check allows 0 to 24 hours, but the message shows ValidateMaxHoursPerShift
 				// as the upper bound.
-				if (hoursPerShift < 0 || hoursPerShift > 24)
+				if (hoursPerShift < ValidateMinHoursPerShift || hoursPerShift > ValidateMaxHoursPerShift)
 				{
 					validationResult.AddError("HoursPerShift",
 						mFactory.GetColumnInfo("HoursPerShift").CleanCaption,
-							String.Format(UIContent.ValidateNumericRange, 0, ValidateMaxHoursPerShift));
+							String.Format(UIContent.ValidateNumericRange, ValidateMinHoursPerShift, ValidateMaxHoursPerShift));
 					return false;
 				}
 			}
