@@ -121,7 +121,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return PredefinedID == 22;
+                return PredefinedID == (int)PredefinedItemIds.AssemblyComponent;
             }
         }
 
@@ -147,7 +147,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return PredefinedID == 23;
+                return PredefinedID == (int)PredefinedItemIds.AssemblyEmploymentPreview;
             }
         }
 
@@ -155,7 +155,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return PredefinedID == 24;
+                return PredefinedID == (int)PredefinedItemIds.MergePreview;
             }
         }
 

@@ -53,8 +53,8 @@ namespace TalvoNix.CostItemServices
                 // with job cost items as the roots, so do these now...
                 if (CurrentAllocationAssignment != null)
                 {
-                    clonedItem.CostItemType = 1;
-                    clonedItem.PredefinedID = 0;
+                    clonedItem.CostItemType = (int)CostItemTypes.CostItem;
+                    clonedItem.PredefinedID = (int)PredefinedItemIds.None;
                     // The clone becomes a plain distribution item under the allocation assignment,
                     // with this item's UID as its distribution source, and is never a predefined
                     // or PBS item.
@@ -91,7 +91,7 @@ namespace TalvoNix.CostItemServices
                     }
                     else if (CurrentCostItemAssemblyEmployment.GetCostItemSubAssembly() == null)
                     {
-                        clonedItem.PredefinedID = 0;
+                        clonedItem.PredefinedID = (int)PredefinedItemIds.None;
                         clonedItem.IsCBSItem = true;
                     }
                 }
@@ -175,7 +175,7 @@ namespace TalvoNix.CostItemServices
                         }
                     }
 
-                    clonedItem.AllowAsBuiltChoiceId = 0;
+                    clonedItem.AllowAsBuiltChoiceId = (int)AllowAsBuiltChoices.None;
 
                     if (this.QuantityDriver.IsPayItem == true && 
                         newParent != null && 

@@ -1042,7 +1042,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return PredefinedID == 20 || PredefinedID == 21 || PredefinedID == 22 || PredefinedID == 23 || PredefinedID == (int)PredefinedItemIds.MergePreview;
+                return PredefinedID == (int)PredefinedItemIds.Disconnected || PredefinedID == (int)PredefinedItemIds.ForecastDetail || PredefinedID == (int)PredefinedItemIds.AssemblyComponent || PredefinedID == (int)PredefinedItemIds.AssemblyEmploymentPreview || PredefinedID == (int)PredefinedItemIds.MergePreview;
             }
         }
         public bool IsDisconnectedRoot

@@ -337,11 +337,11 @@ namespace TalvoNix.CostItemServices
 						IsCBSItem = parent.IsCBSItem;
 					}
 					else if (IsCostItemAssemblyComponent && PredefinedItemId != PredefinedItemIds.AssemblyComponent
-						&& parent.PredefinedID != 20)
+						&& parent.PredefinedID != (int)PredefinedItemIds.Disconnected)
 					{
 						// Copying a CI Assembly Component outside of a CI Assembly.
 						CostItemAssemblyUID = Guid.Empty;
-						PredefinedID = 0;
+						PredefinedID = (int)PredefinedItemIds.None;
 						IsCBSItem = true;
 						// We are in an add, copy, move, or merge operation
 						AssignAutoPhaseCode();

@@ -763,7 +763,7 @@ namespace TalvoNix.CostItemServices
             if (mJob.ExcludeForecastItemFuelAccountCost)
             {
                 // Check Cost Item is Forecast Item & Job is Tracking By Account & Source is Detail.
-                if (PredefinedID == 21
+                if (PredefinedID == (int)PredefinedItemIds.ForecastDetail
                     && mJob.IsTrackingByAccount
                     && CostSource.IsDetail)
                 {
@@ -811,8 +811,8 @@ namespace TalvoNix.CostItemServices
             // Dirtying does not spread up to the parent when this item or its parent has
             // PredefinedID 20.
             if (updateParent
-                && (PredefinedID == 20
-                    || ParentCostItem?.PredefinedID == 20))
+                && (PredefinedID == (int)PredefinedItemIds.Disconnected
+                    || ParentCostItem?.PredefinedID == (int)PredefinedItemIds.Disconnected))
             {
                 updateParent = false;
             }

@@ -311,8 +311,8 @@ namespace TalvoNix.CostItemServices
         /// Gets a value indicating whether this CI can contain additional resources.
         /// </summary>
         public virtual bool CanInsertResource => ChildCostItems.Length == 0 && !IsAllocationDistribution && !IsCostItemAssemblyEmployment
-            && (!IsPredefined || PredefinedID == 7 || PredefinedID == 6 ||
-                                 PredefinedID == 21 || PredefinedID == (int)PredefinedItemIds.MergePreview);
+            && (!IsPredefined || PredefinedID == (int)PredefinedItemIds.JobManagement || PredefinedID == (int)PredefinedItemIds.GeneralExpense ||
+                                 PredefinedID == (int)PredefinedItemIds.ForecastDetail || PredefinedID == (int)PredefinedItemIds.MergePreview);
 
         #endregion
 
@@ -490,7 +490,7 @@ namespace TalvoNix.CostItemServices
                     // Only while creating new items, not loading: a child under a disconnected
                     // predefined parent (other than ID 20) inherits its predefined ID and CBS
                     // flag. This must precede payer setup.
-                    if (parentByChildWbsCode?.IsDisconnected == true && parentByChildWbsCode.PredefinedID != 20)
+                    if (parentByChildWbsCode?.IsDisconnected == true && parentByChildWbsCode.PredefinedID != (int)PredefinedItemIds.Disconnected)
                     {
                         PredefinedID = parentByChildWbsCode.PredefinedID;
                         IsCBSItem = parentByChildWbsCode.IsCBSItem;

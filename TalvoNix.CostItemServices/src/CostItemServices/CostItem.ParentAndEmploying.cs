@@ -108,7 +108,7 @@ namespace TalvoNix.CostItemServices
 				}
 				// Only PredefinedID 20 or 8 passes true as MoveTo's third argument; every other
 				// line passes false.
-				bool predefinedLine = PredefinedID == 20 || PredefinedID == 8;
+				bool predefinedLine = PredefinedID == (int)PredefinedItemIds.Disconnected || PredefinedID == (int)PredefinedItemIds.Markup;
 				MoveTo(newParent, null, predefinedLine);
 				// Unit of measure, take-off quantity and currency are copied from the new parent
 				// only the first time the line is placed. Later moves keep the line's own values.

@@ -43,17 +43,17 @@ namespace TalvoNix.CostItemServices
                 return !IsAllocationDistribution && !IsMergePreview &&
                     (!IsCostItemAssemblyEmployment || (BusinessObjectFactory.IsBusinessObjectThread && IsCostItemAssemblyEmploymentInProgress)) &&
                     (!IsPredefined ||
-                     CostItemType == 1 ||
-                     CostItemType == 2 ||
-                     CostItemType == 4 ||
-                     CostItemType == 5 ||
-                     CostItemType == 6 ||
-                     CostItemType == 7 ||
-                     CostItemType == 8 ||
-                     CostItemType == 9 ||
-                     CostItemType == 10 ||
-                     CostItemType == 11 ||
-                     CostItemType == 12);
+                     CostItemType == (int)CostItemTypes.CostItem ||
+                     CostItemType == (int)CostItemTypes.Dependent ||
+                     CostItemType == (int)CostItemTypes.BusinessTax ||
+                     CostItemType == (int)CostItemTypes.Bond ||
+                     CostItemType == (int)CostItemTypes.Finance ||
+                     CostItemType == (int)CostItemTypes.DependentDirectCost ||
+                     CostItemType == (int)CostItemTypes.DependentIndirectCost ||
+                     CostItemType == (int)CostItemTypes.DependentManHours ||
+                     CostItemType == (int)CostItemTypes.DependentEquipHours ||
+                     CostItemType == (int)CostItemTypes.DependentResourceUtilization ||
+                     CostItemType == (int)CostItemTypes.DependentAssemblyUtilization);
             }
         }
 

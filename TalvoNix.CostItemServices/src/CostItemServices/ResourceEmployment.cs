@@ -2922,7 +2922,7 @@ namespace TalvoNix.CostItemServices
 			get
 			{
 				// Productivity applies only to cost item type 1 with a duration cost driver.
-				if (CostItem?.CostItemType != 1)
+				if (CostItem?.CostItemType != (int)CostItem.CostItemTypes.CostItem)
 				{
 					return false;
 				}

@@ -220,7 +220,7 @@ namespace TalvoNix.CostItemServices.GUI
 				// Only control items whose PredefinedID isn't 1 get a row, plus
 				// utilization-dependent items when that option is set.
 				if ((IncludeResourceUtilizationDependentCostItem && i is UtilizationDependentCostItemBase) ||
-					i.CostItemType == (int)CostItem.CostItemTypes.CostItem && i.PredefinedID != 1)
+					i.CostItemType == (int)CostItem.CostItemTypes.CostItem && i.PredefinedID != (int)CostItem.PredefinedItemIds.Job)
 
 				{
 					//Copy rows from the data table that is returned from the database to the new table we are making.

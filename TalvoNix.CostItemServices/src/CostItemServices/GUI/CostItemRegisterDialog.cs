@@ -1256,7 +1256,7 @@ namespace TalvoNix.CostItemServices.GUI
                     imageIndex = 0;
                     return imageIndex;
                 }
-                else if( costItem != null && ( costItem is DependentCostItemBase || costItem.PredefinedID == 11 || costItem.PredefinedID == 12 ))
+                else if( costItem != null && ( costItem is DependentCostItemBase || costItem.PredefinedID == (int)CostItem.PredefinedItemIds.BusinessTax || costItem.PredefinedID == (int)CostItem.PredefinedItemIds.Bond ))
                 {
                     imageIndex = 2;
                     return imageIndex;
