@@ -56,7 +56,7 @@ namespace TalvoNix.CostItemServices
                 // Assigning the EquipHours property runs its own recalculation before this driver
                 // code is recorded.
                 this.EquipHours = unitQuantity * this.TakeOffQuantity;
-                this.ProductionDriver = 4;
+                this.ProductionDriver = (int)ProductionDrivers.EquipHoursPerUM;
 
             }
         }
@@ -115,7 +115,7 @@ namespace TalvoNix.CostItemServices
                 // change flag lets SetHours tell a real edit from a re-entry of the same value.
                 SetHours(unitQuantity * this.TakeOffQuantity, hasChanged);
 
-                this.ProductionDriver = 6;
+                this.ProductionDriver = (int)ProductionDrivers.HoursPerUM;
 
             }
         }
@@ -360,7 +360,7 @@ namespace TalvoNix.CostItemServices
                 }
                 // The driver code is set even when the value did not change, which records this
                 // field as the one the user entered. Each driver setter uses its own code.
-                this.ProductionDriver = 7;
+                this.ProductionDriver = (int)ProductionDrivers.ManHours;
             }
         }
 
@@ -437,7 +437,7 @@ namespace TalvoNix.CostItemServices
                 // to 8 here.
                 this.ManHours = unitQuantity * this.TakeOffQuantity;
 
-                this.ProductionDriver = 8;
+                this.ProductionDriver = (int)ProductionDrivers.ManHoursPerUM;
             }
         }
 
@@ -499,7 +499,7 @@ namespace TalvoNix.CostItemServices
                     // Shifts are the rate times the quantity, for example 0.05 × 200 gives 10.
                     this.Shifts = patchedValue * this.TakeOffQuantity;
                 }
-                this.ProductionDriver = 10;
+                this.ProductionDriver = (int)ProductionDrivers.ShiftsPerUM;
                 
             }
         }
@@ -560,7 +560,7 @@ namespace TalvoNix.CostItemServices
                 // an infinite or undefined result.
                 this.Days = GetGoodValue(this.TakeOffQuantity / quantity);
 
-                this.ProductionDriver = 11;
+                this.ProductionDriver = (int)ProductionDrivers.UMPerDay;
             }
         }
 
@@ -617,7 +617,7 @@ namespace TalvoNix.CostItemServices
                 // 20. A rate of 0 would divide by zero, which GetGoodValue on the quotient is
                 // relied on to handle.
                 this.EquipHours = GetGoodValue(this.TakeOffQuantity / quantity);
-                this.ProductionDriver = 2;
+                this.ProductionDriver = (int)ProductionDrivers.UMPerEquipHour;
 
             }
         }
@@ -678,7 +678,7 @@ namespace TalvoNix.CostItemServices
                 // changed.
                 SetHours(GetGoodValue(this.TakeOffQuantity / quantity), hasChanged);
 
-                this.ProductionDriver = 12;
+                this.ProductionDriver = (int)ProductionDrivers.UMPerHour;
 
             }
         }
@@ -737,7 +737,7 @@ namespace TalvoNix.CostItemServices
                 // would otherwise yield an infinite or undefined result. Going through the
                 // ManHours setter also recomputes hours, and the driver then ends at 13.
                 this.ManHours = GetGoodValue(this.TakeOffQuantity / quantity);
-                this.ProductionDriver = 13;
+                this.ProductionDriver = (int)ProductionDrivers.UMPerManHour;
 
             }
         }

@@ -43,7 +43,7 @@ namespace TalvoNix.CostItemServices
                 Shifts = GetGoodValue(TakeOffQuantity / umPerShift);
                 // Records UMPerShift as the last entered production input, so recalculation keeps
                 // this rate and derives the others from it.
-                ProductionDriver = 14;
+                ProductionDriver = (int)ProductionDrivers.UMPerShift;
             }
         }
 

@@ -567,7 +567,7 @@ namespace TalvoNix.CostItemServices
 				SetHours(value2*ShiftsPerDay*HoursPerShift, isHoursDirty);
 
 				// Records that days drive production for this item.
-				ProductionDriver = 5;
+				ProductionDriver = (int)ProductionDrivers.Days;
 			}
 		}
 
@@ -637,7 +637,7 @@ namespace TalvoNix.CostItemServices
 				SetHours(value2*HoursPerShift, isHoursDirty);
 
 				// Records that shifts drive production.
-				ProductionDriver = 9;
+				ProductionDriver = (int)ProductionDrivers.Shifts;
 			}
 		}
 
@@ -898,7 +898,7 @@ namespace TalvoNix.CostItemServices
 					Days = value2*TakeOffQuantity;
 				}
 
-				ProductionDriver = 1;
+				ProductionDriver = (int)ProductionDrivers.DaysPerUM;
 			}
 		}
 
@@ -992,7 +992,7 @@ namespace TalvoNix.CostItemServices
 				}
 
 				// Records that equipment hours drive production.
-				ProductionDriver = 3;
+				ProductionDriver = (int)ProductionDrivers.EquipHours;
 			}
 		}
 
