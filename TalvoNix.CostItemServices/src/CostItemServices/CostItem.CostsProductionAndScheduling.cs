@@ -1223,8 +1223,7 @@ namespace TalvoNix.CostItemServices
             }
             else
             {
-                string levelOneWbsCode = WbsCode.Substring(0, firstDotIndex);
-                return CostItemFactory.GetFactory().GetCostItem(mJob, levelOneWbsCode);
+                return CostItemFactory.GetFactory().GetCostItem(mJob, WbsCode.Substring(0, firstDotIndex));
             }
         }
 

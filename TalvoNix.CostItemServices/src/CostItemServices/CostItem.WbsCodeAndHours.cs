@@ -1121,8 +1121,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                DataFoundationServices.Account acct = DefaultAccount;
-                return acct?.Description;
+                return DefaultAccount?.Description;
             }
         }
         /// <summary>

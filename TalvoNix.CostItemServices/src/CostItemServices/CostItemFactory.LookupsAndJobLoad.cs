@@ -263,8 +263,7 @@ namespace TalvoNix.CostItemServices
 
 			// Clones are produced in HiddenSort order so that parents are created before the
 			// children that refer to them.
-			FastBusinessObjectFieldComparer comparer = new FastBusinessObjectFieldComparer(this, "HiddenSort");
-			objects.Sort(comparer);
+			objects.Sort(new FastBusinessObjectFieldComparer(this, "HiddenSort"));
 
 			return objects.OfType<BusinessObject>();
 		}

@@ -555,8 +555,7 @@ namespace TalvoNix.CostItemServices
                 {
                     // Only hourly duration employments switch to the Fixed driver. Non-hourly ones
                     // keep their driver and get a note instead.
-                    CostDriver costDriver = CostDriverFactory.GetFactory().GetCostDriver(job, "Fixed");
-                    newEmployment.CostDriver = costDriver;
+                    newEmployment.CostDriver = CostDriverFactory.GetFactory().GetCostDriver(job, "Fixed");
                 }
             }
 

@@ -1054,8 +1054,7 @@ namespace TalvoNix.CostItemServices
         {
             // Just call some code in here after all categories are loaded, or if a job connect is in process
             // so they are about to be loaded.
-            CostItemFactory costItemFactory = GetFactory();
-            costItemFactory.ReloadCaptions();
+            GetFactory().ReloadCaptions();
         }
 
         public override void ReloadCaptions(TalvoNix.JobServices.BusinessObjectFactory providerFactory, string specificColumnName)

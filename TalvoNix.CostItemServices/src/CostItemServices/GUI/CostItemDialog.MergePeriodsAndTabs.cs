@@ -264,8 +264,7 @@ namespace TalvoNix.CostItemServices.GUI
             return;
          }
 
-         string wbsCode = MergeSourceCostItem.WbsCode;
-         mPreviewItemControl.lblCBSCode.Text = wbsCode;
+         mPreviewItemControl.lblCBSCode.Text = MergeSourceCostItem.WbsCode;
       }
 
       /// <summary>

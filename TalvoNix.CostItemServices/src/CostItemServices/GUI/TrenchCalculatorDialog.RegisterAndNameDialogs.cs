@@ -129,8 +129,7 @@ namespace TalvoNix.CostItemServices.GUI
 				{
 					using (TrenchCalculatorDialog dialog = new TrenchCalculatorDialog())
 					{
-						TrenchCalc trenchCalc = (TrenchCalc)businessObjects[0];
-						dialog.Init(trenchCalc, isNew);
+						dialog.Init((TrenchCalc)businessObjects[0], isNew);
 						dialog.ShowDialog(this);
 					} //dispose of dialog
 				}
