@@ -153,10 +153,10 @@ namespace TalvoNix.CostItemServices
         /// </summary>
         [DatabaseColumn("CanAllocate", SqlDbType.Bit, 1, IsDatabaseColumn = false)]
         public bool CanAllocate => this.Level == 1 &&
-                                   (this.CostItemType == 1 ||
-                                    this.CostItemType == 7 ||
-                                    this.CostItemType == 8 ||
-                                    this.CostItemType == 2);
+                                   (this.CostItemType == (int)CostItemTypes.CostItem ||
+                                    this.CostItemType == (int)CostItemTypes.DependentDirectCost ||
+                                    this.CostItemType == (int)CostItemTypes.DependentIndirectCost ||
+                                    this.CostItemType == (int)CostItemTypes.Dependent);
 
         [DatabaseColumn("IsAllocationEnabled", SqlDbType.Bit, 1,
                         EnablingProperty = "CanAllocate", IsCloneable = false)]
@@ -207,7 +207,7 @@ namespace TalvoNix.CostItemServices
                 // UnitCost is allowed only for CostItemType 1, and Proportionately only when the
                 // factory accepts this item as a proportional source. Otherwise the set is ignored
                 // without any notice.
-                if (value == AllocationTypes.UnitCost && CostItemType != 1)
+                if (value == AllocationTypes.UnitCost && CostItemType != (int)CostItemTypes.CostItem)
                     return;
 
                 if (value == AllocationTypes.Proportionately && !AllocationAssignmentFactory.GetFactory().ValidateProportionalAllocationSource(this))
@@ -529,7 +529,7 @@ namespace TalvoNix.CostItemServices
 
         public bool HasAllocationDistributionsRecursive => AnyChildrenInclusive(this, x => x.IsAllocationDistribution);
 
-        public bool HasDependentCostItemAllocationDistributionsRecursive => AnyChildrenInclusive(this, x => x.IsAllocationDistribution && x.AllocationSourceCostItem?.CostItemType != 1);
+        public bool HasDependentCostItemAllocationDistributionsRecursive => AnyChildrenInclusive(this, x => x.IsAllocationDistribution && x.AllocationSourceCostItem?.CostItemType != (int)CostItemTypes.CostItem);
 
         #endregion
 

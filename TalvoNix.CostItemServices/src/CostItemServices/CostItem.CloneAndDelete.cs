@@ -505,7 +505,7 @@ namespace TalvoNix.CostItemServices
             {
                 retVal = ((CostItemFactory)mFactory).GetCostItemFromPredefinedId(job, (CostItem.PredefinedItemIds)PredefinedID);
                 // A predefined lookup that returns a non-predefined item is treated as no match.
-                if (retVal != null && retVal.PredefinedID == 0) { retVal = null; }
+                if (retVal != null && retVal.PredefinedID == (int)PredefinedItemIds.None) { retVal = null; }
             }
             else if (mFactory.ForceLikeInstance == true)
             {
@@ -532,14 +532,14 @@ namespace TalvoNix.CostItemServices
         internal CostItem GetLikeCostItem(Job job)
         {
             CostItem retVal = null;
-            if (job.IsMaintainingCBSStructure && PredefinedID == 0)
+            if (job.IsMaintainingCBSStructure && PredefinedID == (int)PredefinedItemIds.None)
             {
                 retVal = (CostItem)mFactory.GetBusinessObject(job, "UniqueIdentifier", UniqueIdentifier);
             }
             else if (PredefinedID > 0 && !IsCostItemAssemblyComponent && ((CostItemFactory)mFactory).IsUniqueDependentCostItem(job, (CostItem.PredefinedItemIds)PredefinedID))
             {
                 retVal = ((CostItemFactory)mFactory).GetCostItemFromPredefinedId(job, (CostItem.PredefinedItemIds)PredefinedID);
-                if (retVal != null && retVal.PredefinedID == 0) { retVal = null; }
+                if (retVal != null && retVal.PredefinedID == (int)PredefinedItemIds.None) { retVal = null; }
             }
 
             return retVal;

@@ -1049,7 +1049,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                return PredefinedID == 20;
+                return PredefinedID == (int)PredefinedItemIds.Disconnected;
             }
         }
 

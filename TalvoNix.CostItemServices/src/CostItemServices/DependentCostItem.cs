@@ -831,7 +831,7 @@ namespace TalvoNix.CostItemServices
                 columnName == "DependentSubjectCostRate")
             {
                 // Predefined items 16 and 17, and NaN values, are shown as empty in these columns.
-                if (this.PredefinedID == 16 || this.PredefinedID == 17 || double.NaN.Equals(value))
+                if (this.PredefinedID == (int)PredefinedItemIds.DependentManHours || this.PredefinedID == (int)PredefinedItemIds.DependentEquipHours || double.NaN.Equals(value))
                     return null;
             }
 
