@@ -28,7 +28,7 @@ namespace TalvoNix.CostItemServices
 
             QuantityDriver newQuantityDriver = QuantityDriverFactory.GetFactory().GetQuantityDriver(mJob, value);
 
-            // BIDBUILD-33172 ignore rules on EQPROD copy
+            // ignore rules on EQPROD copy
 
             bool canHaveQD = ignoreRules || this.CanHaveQuantityDriver(newQuantityDriver);
 
@@ -115,7 +115,7 @@ namespace TalvoNix.CostItemServices
                 // On library jobs the stored CanBeDeleted flag is not used; only the listed
                 // predefined kinds, non-root assembly components and dependent items can be
                 // deleted there.
-                if (!mJob.IsLibraryJob) //BIDBUILD-37358: There is no point to check cost items if it is a library job because alloace and base rates can always be deleted on libraries.
+                if (!mJob.IsLibraryJob) //There is no point to check cost items if it is a library job because alloace and base rates can always be deleted on libraries.
                 {
                     // A root assembly component can never be deleted, whatever the stored flag
                     // says.
@@ -184,7 +184,7 @@ namespace TalvoNix.CostItemServices
         {
             get
             {
-                // bid-34008 - clix preview merge
+                // clix preview merge
                 // must check mJob.GetIsScheduleSuspendedItems() here 
                 // because scrubbing code syncs IsSuspended with IsScheduleTerminal, so that if ShowSuspendedWBSItems is false,
                 // we always treat the scheduling as in a Rolled-up state, becaue all the suspended items are rolled up. 
@@ -224,7 +224,7 @@ namespace TalvoNix.CostItemServices
             // used for the purposes of determining whether we should blow away the scheduleID, 
             // as called out by the IsCBSItem condition
 
-            // the concern to blow it away is JGBLL-3791 in that when we are creating a new item 
+            // the concern to blow it away is that when we are creating a new item 
             // we hit the setter code a few times without an actual CBS... this fix 
             // results in the truth that the schedule ID is cleared/requeried until parentage is properly determined
             // during task creation
@@ -392,7 +392,7 @@ namespace TalvoNix.CostItemServices
             {
                 return;
             }
-            //BIDBUILD-15537: when schedule ID starts with HD, there is no hope of making it unique, so we invoke MakeScheduleID
+            //when schedule ID starts with HD, there is no hope of making it unique, so we invoke MakeScheduleID
             if (scheduleId.StartsWith("HD."))
             {
                 SetColumnValueDirect(mScheduleIDPropertyName, ((CostItemFactory)mFactory).GetNextDefaultScheduleID(mJob, this));
@@ -408,7 +408,7 @@ namespace TalvoNix.CostItemServices
 
             int scheduleIdAllowedLength = this.mFactory.GetColumnInfo(mScheduleIDPropertyName).Length;
 
-            //BIDBUILD-15536: need to trunate the existing value before making again unique
+            //need to trunate the existing value before making again unique
             string truncatedValue = scheduleId;
             // The suffix counts up from "-1" until no sorted peer has the same ID. Example with a
             // limit of 20 and ID "ABCDEFGHIJKLMNOPQRST": "-1" needs 2 characters, so the tries are
@@ -731,7 +731,7 @@ namespace TalvoNix.CostItemServices
             set
             {
                 SetHours(value);
-                //reset production drivers to default Qty because of update from takeoff dialog BIDBUILD-38308, BIDBUILD-38533
+                //reset production drivers to default Qty because of update from takeoff dialog
                 ProductionDriver = (int)ProductionDrivers.TakeoffDriven;
             }
         }
@@ -781,7 +781,7 @@ namespace TalvoNix.CostItemServices
 
             // Only resource employments get their work hours recomputed; other employment kinds
             // are skipped.
-            foreach (ResourceEmployment ce in emps.OfType<ResourceEmployment>()) //BIDBUILD-32314: Allow to update HoursDriven Custom Cost items
+            foreach (ResourceEmployment ce in emps.OfType<ResourceEmployment>()) //Allow to update HoursDriven Custom Cost items
             {
                 //----- Setter code before rule enforcement : set work hours on employment, too
 
@@ -908,7 +908,7 @@ namespace TalvoNix.CostItemServices
                 // The employment list is taken before the set, since the set itself can change
                 // which employments count as delta.
                 List<Employment> employmentList = Employments.OfType<Employment>().Where(e => !e.IsDelta && e.IsPayRulesFromCostItem).ToList();
-                //BIDBUILD-33125 - When we changing the default hours, we need to warn the user about the consequestions. 
+                //When we changing the default hours, we need to warn the user about the consequestions. 
                 //This has to happen before the property set.
                 //Once we have set the default hours, the work hours of the related employment items will be change and this will skip the
                 //existing logics to present a warning bubble.We cost item for work hours and pay hours as they are equal by default.
@@ -955,7 +955,7 @@ namespace TalvoNix.CostItemServices
             }
             set
             {
-                //BIDBUILD-33125 - When we changing the default hours, we need to warn the user about the consequestions. 
+                //When we changing the default hours, we need to warn the user about the consequestions. 
                 //This has to happen before the property set.
                 //Once we have set the default hours, the work hours of the related employment items will be change and this will skip the
                 //existing logics to present a warning bubble.We cost item for work hours and pay hours as they are equal by default.
@@ -1159,7 +1159,7 @@ namespace TalvoNix.CostItemServices
                     //-----Setter code before rule enforcement
                     // If employment was delta condition, reset to default.
                     //Must make copy of employment collection to prevent collection being updated by GetDefaultWorkHoursDelta()
-                    //BIDBUILD-42124: risk is too esoteric and the xds needed regressions - avoid the delta employment copy and 
+                    //risk is too esoteric and the xds needed regressions - avoid the delta employment copy and 
                     // the switch to skip when this uid & resource uid match
                     foreach (Employment employment in Employments)
                     {

@@ -210,7 +210,7 @@ namespace TalvoNix.CostItemServices
 						CostItem markupItem = GetCostItemFromPredefinedId(job, CostItem.PredefinedItemIds.Markup); //May be null for projects
 						if (markupItem != null)
 						{
-							//BIDBUIL-3041:  This is only applicable during the JobFactory.LoadAllJobBusinessObjects when currency is set on a job after the job is initially created.                            
+							//This is only applicable during the JobFactory.LoadAllJobBusinessObjects when currency is set on a job after the job is initially created.                            
 							bool ignored;
 							//Give me the right currency
 							var markupCurrencyuid = MarkupCostItem.GetMarkupCurrencyUid(job, out ignored);
@@ -266,7 +266,7 @@ namespace TalvoNix.CostItemServices
 
 		protected override string[] GetUnavailableColumnNames()
 		{
-			// BIDBUIL-6710: Internal budget options are no longer made available to users eIS, in the same way that the internal budget is skinned behind the current budget for these users.
+			// Internal budget options are no longer made available to users eIS, in the same way that the internal budget is skinned behind the current budget for these users.
 			// But we want to keep Original and Current budget columns/values, as they are used for communication between eIS and BIDBUILD, such as fetching the internal budget's total or
 			// migrating from an Originalbudget value.
 			if (AppConfiguration.Instance.IsCloudDeployment == false) return null;
@@ -578,7 +578,7 @@ namespace TalvoNix.CostItemServices
 										newItem.CopySetupFromAnotherCostItem(superior);
 									}
 
-									//BIDBUIL-1253: Ensure the sorted order.
+									//Ensure the sorted order.
 									var insertAt = newCostItems.BinarySearch(newItem, mUidComparer);
 									if (insertAt < 0)
 									{
