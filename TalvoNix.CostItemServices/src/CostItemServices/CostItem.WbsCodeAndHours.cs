@@ -785,8 +785,8 @@ namespace TalvoNix.CostItemServices
             {
                 //----- Setter code before rule enforcement : set work hours on employment, too
 
-                // 27995 - if takeoff qty is changed, must force the recalc hours so that equipment cost drivers can see this
-                // also 28042 - changing throughput can affect pay and work hours
+                // if takeoff qty is changed, must force the recalc hours so that equipment cost drivers can see this
+                // also changing throughput can affect pay and work hours
 
                 ce.SetActualWorkHours();
             }

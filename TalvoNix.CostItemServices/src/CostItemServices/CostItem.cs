@@ -880,7 +880,7 @@ public partial class CostItem : BusinessObject, ICostItem, IQuoteable, ITrackabl
 			CostCategory conditions = CostCategoryManager.GetCostCategory("Subcontract Conditions");
 			CostCategory taxes = CostCategoryManager.GetCostCategory("Subcontract Taxes");
 
-			//16.15.3 2710: fixed dropping the price from the subsequent baseline
+			//16.15.3: fixed dropping the price from the subsequent baseline
 			SetPluggedValue(price.Index, sourceCostItem.QuotedPrice.StoredValue);
 			SetPluggedValue(bond.Index, sourceCostItem.QuotedBond.StoredValue);
 			SetPluggedValue(conditions.Index, sourceCostItem.QuotedConditions.StoredValue);

@@ -396,7 +396,7 @@ namespace TalvoNix.CostItemServices
 
 			if (!IsBusinessObjectThread && columnName == "IsScheduleSuspendedItems")
 			{
-				// ref 9005, db 22277. Prompt to not schedule suspended items, and bail if they say cancel
+				// Prompt to not schedule suspended items, and bail if they say cancel
 				bool preventChange = false;
 				foreach (ColumnChangeInfo info in columnChangeInfos)
 				{

@@ -780,7 +780,6 @@ namespace TalvoNix.CostItemServices
 			}
 			else if (columnName == "ResourceAssemblyUID")
 			{
-				//TM - 3208
 				//Work Platform Managed spreadsheet doesn't respect required columns
 				//so make this readonly all the time, because we shouldn't be able to change it
 				return true;
