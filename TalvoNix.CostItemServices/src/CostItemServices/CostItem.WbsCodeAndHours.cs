@@ -393,7 +393,7 @@ namespace TalvoNix.CostItemServices
                 return;
             }
             //when schedule ID starts with HD, there is no hope of making it unique, so we invoke MakeScheduleID
-            if (scheduleId.StartsWith("HD."))
+            if (scheduleId.StartsWith(CostItemFactory.ScheduleIdPrefix))
             {
                 SetColumnValueDirect(mScheduleIDPropertyName, ((CostItemFactory)mFactory).GetNextDefaultScheduleID(mJob, this));
                 return;

@@ -272,7 +272,7 @@ namespace TalvoNix.CostItemServices
                 if (passCount > -1)
                 {
                     passCount++;
-                    if (passCount > 100)
+                    if (passCount > DependentCostItemCircularThreshold)
                     {
                         //may be circular dependencies - stop cause exception will stop
                         if (GetCircularDependencyDescriptions(costItems).Count > 0)
