@@ -926,8 +926,8 @@ namespace TalvoNix.CostItemServices
 						{
 							// The earliest non-empty child start must not be before the proposed
 							// parent start.
-							var universalIL = Children.OfType<CostItem>().Select(ci => ci.GetColumnDateTime(startColumnName)).Where(dt => !dt.Equals(TalvoNix.DataAccess.DataAccessManager.EmptyDateTime));
-							if (universalIL.Any() && universalIL.Min() < start)
+							var childStarts = Children.OfType<CostItem>().Select(ci => ci.GetColumnDateTime(startColumnName)).Where(dt => !dt.Equals(TalvoNix.DataAccess.DataAccessManager.EmptyDateTime));
+							if (childStarts.Any() && childStarts.Min() < start)
 							{
 								errorMessage = String.Format(TalvoNix.UserInterface.UIContent.CostItemManualScheduleParentStartValidationErrorFormat, GetHumanReadableName(startColumnName), mFactory);
 							}
@@ -937,8 +937,8 @@ namespace TalvoNix.CostItemServices
 						{
 							// The latest non-empty child finish must not be after the proposed
 							// parent finish.
-							var universalIL = Children.OfType<CostItem>().Select(ci => ci.GetColumnDateTime(finishColumnName)).Where(dt => !dt.Equals(TalvoNix.DataAccess.DataAccessManager.EmptyDateTime));
-							if (universalIL.Any() && universalIL.Max() > finish)
+							var childFinishes = Children.OfType<CostItem>().Select(ci => ci.GetColumnDateTime(finishColumnName)).Where(dt => !dt.Equals(TalvoNix.DataAccess.DataAccessManager.EmptyDateTime));
+							if (childFinishes.Any() && childFinishes.Max() > finish)
 							{
 								errorMessage = String.Format(TalvoNix.UserInterface.UIContent.CostItemManualScheduleParentFinishValidationErrorFormat, GetHumanReadableName(finishColumnName), mFactory);
 							}
