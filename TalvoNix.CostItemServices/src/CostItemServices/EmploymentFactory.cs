@@ -727,7 +727,7 @@ namespace TalvoNix.CostItemServices
 			Object[] columnValues = undeleteInfo.ColumnValues;
 
 			// get the cost item
-			CostItem costItem = (CostItem)CostItemFactory.GetFactory().GetCostItem(job, (Guid)columnValues[(int)mColumnValueIndices["CostItemUID"]]);
+			CostItem costItem = CostItemFactory.GetFactory().GetCostItem(job, (Guid)columnValues[(int)mColumnValueIndices["CostItemUID"]]);
 
 			// get the resource assembly
 			Guid assemblyUID = (Guid)columnValues[(int)mColumnValueIndices["ResourceAssemblyUID"]];
