@@ -342,7 +342,7 @@ namespace TalvoNix.TimesheetServices
 			}
 			foreach (BusinessObjectUpdatedEventArgs args in e.UpdatedArgsList)
 			{
-				//bug BB-6020 - Added CurrencyUID and modified if staments to use Contains method
+				//Added CurrencyUID and modified if staments to use Contains method
 				if (args.Contains("PhaseCode") ||
 					args.Contains("Description") ||
 					args.Contains("PlannedQuantity") ||

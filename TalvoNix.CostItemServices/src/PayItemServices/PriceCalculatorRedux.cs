@@ -1051,7 +1051,7 @@ namespace TalvoNix.PayItemServices
 				// This is new so that we don't effect the incoming array list, just a subset
 				ArrayList processPayItemsClone = new ArrayList(processPayItems);
 
-				//Bug# 2870, refresh the MarginMin and MarginMax for each spread
+				//refresh the MarginMin and MarginMax for each spread
 				bool removed = true;
 				while (removed)
 				{
@@ -1073,7 +1073,7 @@ namespace TalvoNix.PayItemServices
 						double unitPriceMinValue = minUnitPricesByPayItem[payItem];
 
 						double newValue = ((UnitQuantity)mPayItemFactory.Round(CalculateSafeDivision(variance, payItem.OriginalPayQuantity), payItem.RoundingPrecision)).StoredValue;
-						//Bug# 3870:  price could have changed slightly during rounding, so double-check to make sure the original order still stands.
+						//price could have changed slightly during rounding, so double-check to make sure the original order still stands.
 						if (newValue > unitPriceMaxValue)
 						{
 							newValue = unitPriceMaxValue;

@@ -603,7 +603,7 @@ namespace TalvoNix.TimesheetServices.GUI
 			}
 		}
 
-		// IE-374 - Fix column panel heights as they change
+		// Fix column panel heights as they change
 		private void HandleColumnPanelRowHeightChanged(object sender, System.EventArgs e)
 		{
 			GridViewEx view = sender as GridViewEx;
@@ -660,10 +660,10 @@ namespace TalvoNix.TimesheetServices.GUI
 				mTempLookUp.QueryPopUp -= mQueryPopUpHandler;
             }
 
-			//IE-RMC 2014tr1-002 also happens on deletion of a column.
+			//also happens on deletion of a column.
 			if (sender == gridCostItems.PrimaryView)
 			{
-				// IE-374 - Realize that the horizontal scrolling has changed.
+				// Realize that the horizontal scrolling has changed.
 				GuiThreadInvoker.BeginInvoke(new System.Windows.Forms.MethodInvoker(ScrollOtherPanelsInSyncWithCostItems));
 			}
 		}
@@ -676,7 +676,7 @@ namespace TalvoNix.TimesheetServices.GUI
             }
 		}
 
-		// IE-374 - Synchronize panel scrolling programmatically
+		// Synchronize panel scrolling programmatically
 		private void ScrollOtherPanelsInSyncWithCostItems()
 		{
 			// The check stops the sync from feeding back into itself while a forced scroll is

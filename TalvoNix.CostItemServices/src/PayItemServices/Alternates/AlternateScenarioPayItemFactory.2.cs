@@ -91,7 +91,7 @@ namespace TalvoNix.PayItemServices.Alternates
                             spi.Delete(this, true);
                         }
 
-                        //fixes 38712 by updating Scenario's IsPriced and IsScenarioDirty columns
+                        //updates Scenario's IsPriced and IsScenarioDirty columns
                         List<AlternateScenario> pricedScenarios = AlternateScenarioFactory.GetFactory().GetPricedAlternateScenarios(arg.Job);                        
                         // Scenarios are only marked dirty when a deleted record carried a nonzero
                         // price and its scenario either is not among the priced scenarios or now

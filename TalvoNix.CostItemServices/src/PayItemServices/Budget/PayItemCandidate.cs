@@ -464,7 +464,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		/// <summary>
 		/// Whether or not we want the user to be asked if they are sure before changing
-		/// our unit of measure. Added for bug #2201.
+		/// our unit of measure.
 		/// </summary>
 		/// <returns>boolean value indicating whether or not we want to ask</returns>
 		//*******************************************************************************
@@ -481,7 +481,7 @@ namespace TalvoNix.PayItemServices.Budget
 		//*******************************************************************************
 		/// <summary>
 		/// Whether or not we want the user to be asked if they are sure before changing
-		/// our currency. Added for bug #2201.
+		/// our currency.
 		/// </summary>
 		/// <returns>boolean value indicating whether or not we want to ask</returns>
 		//*******************************************************************************
@@ -1391,7 +1391,6 @@ namespace TalvoNix.PayItemServices.Budget
 			}
 			set
 			{
-				// Note: FB tickets 1663 and 1691
 				// we need to round the pay item's cost... adjust it based on the round precision value...
 				using (new BatchHelper(mJob, mFactory))
 				{

@@ -1810,7 +1810,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 				{
 					// In CopyCostItems a locked destination adds no pay items, so the list is
 					// emptied and the later loops do nothing.
-					options.PayItemsToImport.Clear(); /* Bug 1371: nothing to do */
+					options.PayItemsToImport.Clear(); /* nothing to do */
 				}
 				else
 				{
@@ -1957,7 +1957,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 						}
 
                         //
-                        //  Round the Pay Item to the Job Level if Needed according to RQ0000112239.
+                        //  Round the Pay Item to the Job Level if Needed.
                         //
                         if ( destPayItem.RoundingPrecision > destinationJob.PricePrecision )
                         {
@@ -2065,7 +2065,6 @@ namespace TalvoNix.PayItemServices.ImportExport
                             //  Internal global variable used to bypass the LockedCostItem Creation process. We only want to
                             //  do this process for PayItems that do not have a Cost Item Detail USE the FILTERED Cost Item Import information.
                             //  if an item is in the Cost Item Import filtered list then the Cost Item for the PayItem should not be created.
-                            //  Bug 1643
                             //
                             PayItem.SkipLockedCostItemCreation = false;
                             if (options.ReproduceCostItems)

@@ -188,7 +188,7 @@ namespace TalvoNix.PayItemServices.Budget.GUI
 
 			if (relevantChangedArgs.Any(y => y.IsRefreshReadOnlyColumns))
 			{
-				// BeginInvoke in case we're on a background thread (VSP-33142)
+				// BeginInvoke in case we're on a background thread
 				GuiThreadInvoker.BeginInvoke(new MethodInvoker(RefreshReadOnlyColumns));
 			}
 
