@@ -70,7 +70,7 @@ namespace TalvoNix.TimesheetServices.GUI
                     // Special case for the notes row, which displays a notes image
                     // depending on whether a note is set.
                     if (columnCostItem != null &&
-                        e.RowHandle == 8 )
+                        e.RowHandle == RowComment )
                     {
                         emptyCell = true;
                         CostItemProgress item = GetCostItemProgress(columnCostItem);
@@ -83,7 +83,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
                     // In gridCostItems every row except row 0 is outlined, so the row-0 header row
                     // shows its text plainly unless the column is billable.
-                    outlinedCell = isBillable || (e.RowHandle != 0);
+                    outlinedCell = isBillable || (e.RowHandle != RowJobCode);
                 }
 
                 #endregion // CostItems
@@ -151,7 +151,7 @@ namespace TalvoNix.TimesheetServices.GUI
                         string text = e.DisplayText ;
                         // Row 1 of gridCostItems shows the item's phase code in place of the bound
                         // display text.
-                        if (view == gridCostItems.PrimaryView && e.RowHandle == 1)
+                        if (view == gridCostItems.PrimaryView && e.RowHandle == RowPhaseCode)
                         {
                             CostItemProgress costItemProgress = GetCostItemProgress(e.Column);
                             if (costItemProgress != null)

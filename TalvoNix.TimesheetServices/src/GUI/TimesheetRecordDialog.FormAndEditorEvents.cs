@@ -211,8 +211,8 @@ namespace TalvoNix.TimesheetServices.GUI
 			{
 				// A new item column holds user input only in rows 0 and 8, so clearing those two
 				// cells resets it; the column stays in place and nothing is sent for deletion.
-				mCostItemsTable.Rows[0][NewItemColumnName] = null;
-				mCostItemsTable.Rows[8][NewItemColumnName] = null;
+				mCostItemsTable.Rows[RowJobCode][NewItemColumnName] = null;
+				mCostItemsTable.Rows[RowComment][NewItemColumnName] = null;
 				return;
 			}
 
@@ -480,16 +480,16 @@ namespace TalvoNix.TimesheetServices.GUI
                 {
                     // Rows 3 and 5 hold planned and used quantities as text; a cell that is empty
                     // or not a number stays as it is.
-                    double planned = double.Parse((string)mCostItemsTable.Rows[3][fieldName]);
-                    mCostItemsTable.Rows[3][fieldName] = planned.ToString(this.mQuantityFormatString);
+                    double planned = double.Parse((string)mCostItemsTable.Rows[RowPlannedQuantity][fieldName]);
+                    mCostItemsTable.Rows[RowPlannedQuantity][fieldName] = planned.ToString(this.mQuantityFormatString);
                 }
                 catch
                 {
                 }
                 try
                 {
-                    double used = double.Parse((string)mCostItemsTable.Rows[5][fieldName]);
-                    mCostItemsTable.Rows[5][fieldName] = used.ToString(this.mQuantityFormatString);
+                    double used = double.Parse((string)mCostItemsTable.Rows[RowPeriodQuantity][fieldName]);
+                    mCostItemsTable.Rows[RowPeriodQuantity][fieldName] = used.ToString(this.mQuantityFormatString);
                 }
                 catch
                 {
@@ -507,14 +507,14 @@ namespace TalvoNix.TimesheetServices.GUI
                     if (mIsDisplayTotalCosts)
                     {
                         string format = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Number, currency, out IFormatProvider provider);
-                        mCostItemsTable.Rows[6][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, currency));
-                        mCostItemsTable.Rows[7][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.ActualTotalCost, currency));
+                        mCostItemsTable.Rows[RowPlannedTotalCost][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, currency));
+                        mCostItemsTable.Rows[RowPeriodTotalCost][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.ActualTotalCost, currency));
                     }
                     else
                     {
                         string format = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Number, currency, out IFormatProvider provider);
-                        mCostItemsTable.Rows[6][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, currency));
-                        mCostItemsTable.Rows[7][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.ActualUnitCost, currency));
+                        mCostItemsTable.Rows[RowPlannedTotalCost][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, currency));
+                        mCostItemsTable.Rows[RowPeriodTotalCost][fieldName] = string.Format(provider, format, CurrencyValue.GetDisplayValue(progress.ActualUnitCost, currency));
                     }
                 }
                 else
@@ -522,16 +522,16 @@ namespace TalvoNix.TimesheetServices.GUI
                     string costFormat = DecimalPrecisionController.GetFormatString(mIsDisplayTotalCosts ? DecimalPrecision.CostSummary : DecimalPrecision.CostSummary, FieldFormat.Number);
                     try
                     {
-                        double plannedCost = double.Parse((string)mCostItemsTable.Rows[6][fieldName]);
-                        mCostItemsTable.Rows[6][fieldName] = plannedCost.ToString(costFormat);
+                        double plannedCost = double.Parse((string)mCostItemsTable.Rows[RowPlannedTotalCost][fieldName]);
+                        mCostItemsTable.Rows[RowPlannedTotalCost][fieldName] = plannedCost.ToString(costFormat);
                     }
                     catch
                     {
                     }
                     try
                     {
-                        double actualCost = double.Parse((string)mCostItemsTable.Rows[7][fieldName]);
-                        mCostItemsTable.Rows[7][fieldName] = actualCost.ToString(costFormat);
+                        double actualCost = double.Parse((string)mCostItemsTable.Rows[RowPeriodTotalCost][fieldName]);
+                        mCostItemsTable.Rows[RowPeriodTotalCost][fieldName] = actualCost.ToString(costFormat);
                     }
                     catch
                     {
@@ -620,18 +620,18 @@ namespace TalvoNix.TimesheetServices.GUI
 			// Don't allow the calculated rows to be edited
 			GridViewEx view = sender as GridViewEx;
 			// Rows 2, 3, 4, 6 and 7 are calculated, so editing never starts on them in any column.
-			if (view.FocusedRowHandle == 2 ||
-                view.FocusedRowHandle == 3 ||
-                view.FocusedRowHandle == 6 ||
-                view.FocusedRowHandle == 4 ||
-                view.FocusedRowHandle == 7)
+			if (view.FocusedRowHandle == RowPhaseDescription ||
+                view.FocusedRowHandle == RowPlannedQuantity ||
+                view.FocusedRowHandle == RowPlannedTotalCost ||
+                view.FocusedRowHandle == RowPlannedUM ||
+                view.FocusedRowHandle == RowPeriodTotalCost)
 			{
 				e.Cancel = true;
 				return;
 			}
 
             // Only the label rows of the new item column can be edited.
-            if ((view.FocusedColumn != null) && (view.FocusedColumn.FieldName == NewItemColumnName) && (view.FocusedRowHandle != 0) && (view.FocusedRowHandle != 1))
+            if ((view.FocusedColumn != null) && (view.FocusedColumn.FieldName == NewItemColumnName) && (view.FocusedRowHandle != RowJobCode) && (view.FocusedRowHandle != RowPhaseCode))
             {
                 e.Cancel = true;
             }

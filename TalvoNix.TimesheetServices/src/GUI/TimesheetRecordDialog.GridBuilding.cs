@@ -137,15 +137,15 @@ namespace TalvoNix.TimesheetServices.GUI
                 {
                     string columnName = progress.UID.ToString("N");
 
-                    this.mCostItemsTable.Rows[0][columnName] = progress.JobCode;
-                    this.mCostItemsTable.Rows[1][columnName] = progress.PhaseCode;
-                    this.mCostItemsTable.Rows[2][columnName] = progress.Description;
-                    this.mCostItemsTable.Rows[3][columnName] = progress.PlannedQuantity.ToString(this.mQuantityFormatString);
+                    this.mCostItemsTable.Rows[RowJobCode][columnName] = progress.JobCode;
+                    this.mCostItemsTable.Rows[RowPhaseCode][columnName] = progress.PhaseCode;
+                    this.mCostItemsTable.Rows[RowPhaseDescription][columnName] = progress.Description;
+                    this.mCostItemsTable.Rows[RowPlannedQuantity][columnName] = progress.PlannedQuantity.ToString(this.mQuantityFormatString);
                     if (progress.PlannedUM != null)
                     {
-                        this.mCostItemsTable.Rows[4][columnName] = progress.PlannedUM.ToString();
+                        this.mCostItemsTable.Rows[RowPlannedUM][columnName] = progress.PlannedUM.ToString();
                     }
-                    this.mCostItemsTable.Rows[5][columnName] = progress.PeriodQuantity.ToString(this.mQuantityFormatString);
+                    this.mCostItemsTable.Rows[RowPeriodQuantity][columnName] = progress.PeriodQuantity.ToString(this.mQuantityFormatString);
 
                     ICurrency displayedCurrency = progress.DisplayedCurrency;
                     // The total-cost mode uses DecimalPrecision.Two, and the unit-cost mode
@@ -156,9 +156,9 @@ namespace TalvoNix.TimesheetServices.GUI
                         IFormatProvider formatProvider;
                         string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.Two, FieldFormat.Currency, displayedCurrency, out formatProvider);
 
-                        this.mCostItemsTable.Rows[6][columnName] = String.Format(formatProvider, formatString,
+                        this.mCostItemsTable.Rows[RowPlannedTotalCost][columnName] = String.Format(formatProvider, formatString,
                             CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, displayedCurrency));
-                        this.mCostItemsTable.Rows[7][columnName] = String.Format(formatProvider, formatString,
+                        this.mCostItemsTable.Rows[RowPeriodTotalCost][columnName] = String.Format(formatProvider, formatString,
                             CurrencyValue.GetDisplayValue(progress.ActualTotalCost, displayedCurrency));
                     }
                     else
@@ -166,17 +166,17 @@ namespace TalvoNix.TimesheetServices.GUI
                         IFormatProvider formatProvider;
 						string formatString = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Currency, displayedCurrency, out formatProvider);
 
-						this.mCostItemsTable.Rows[6][columnName] = String.Format(formatProvider, formatString,
+						this.mCostItemsTable.Rows[RowPlannedTotalCost][columnName] = String.Format(formatProvider, formatString,
                             CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, displayedCurrency));
-                        this.mCostItemsTable.Rows[7][columnName] = String.Format(formatProvider, formatString,
+                        this.mCostItemsTable.Rows[RowPeriodTotalCost][columnName] = String.Format(formatProvider, formatString,
                             CurrencyValue.GetDisplayValue(progress.ActualUnitCost, displayedCurrency));
                     }
                     
-                    this.mCostItemsTable.Rows[8][columnName] = progress.Comment;
+                    this.mCostItemsTable.Rows[RowComment][columnName] = progress.Comment;
                 }
             }
 
-            this.mCostItemsTable.Rows[0][NewItemColumnName] = this.mNewItemJobCode;
+            this.mCostItemsTable.Rows[RowJobCode][NewItemColumnName] = this.mNewItemJobCode;
             #endregion
 
             #region INITIALIZE COLUMNS IN VIEW ON FIRST BUILD
@@ -337,9 +337,9 @@ namespace TalvoNix.TimesheetServices.GUI
                 {
                     // Editors are set up for the first column on rows 0, 1 and 5, which are the
                     // job, phase and period-quantity rows.
-                    this.UpdateColumnEditors(this.gridCostItems.PrimaryView.Columns[0], 0);
-                    this.UpdateColumnEditors(this.gridCostItems.PrimaryView.Columns[0], 1);
-                    this.UpdateColumnEditors(this.gridCostItems.PrimaryView.Columns[0], 5);
+                    this.UpdateColumnEditors(this.gridCostItems.PrimaryView.Columns[0], RowJobCode);
+                    this.UpdateColumnEditors(this.gridCostItems.PrimaryView.Columns[0], RowPhaseCode);
+                    this.UpdateColumnEditors(this.gridCostItems.PrimaryView.Columns[0], RowPeriodQuantity);
 
                     // Focus restoration is posted to run after the current layout pass has
                     // finished.

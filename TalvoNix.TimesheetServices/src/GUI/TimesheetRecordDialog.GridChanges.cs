@@ -36,11 +36,11 @@ namespace TalvoNix.TimesheetServices.GUI
                 // it.
                 if (focusedColumn.FieldName == NewItemColumnName)
                 {
-                    if (focusedRowHandle == 0)
+                    if (focusedRowHandle == RowJobCode)
                     {
                         GridControlEx.SetColumnReadOnly(focusedColumn, mIsReadOnly);
                     }
-                    else if (focusedRowHandle == 1)
+                    else if (focusedRowHandle == RowPhaseCode)
                     {
                         // The phase code stays locked until a job code has been stored for the new
                         // item, since the published cost item lookup needs both codes.
@@ -68,7 +68,7 @@ namespace TalvoNix.TimesheetServices.GUI
                             }
                         }
                     }
-                    else if (focusedRowHandle == 8)
+                    else if (focusedRowHandle == RowComment)
                     {
                         GridControlEx.SetColumnReadOnly(focusedColumn, true);
                     }
@@ -83,13 +83,13 @@ namespace TalvoNix.TimesheetServices.GUI
                     // The job code can be edited only while the item is empty or its current code
                     // still resolves to a published job for mJob. Any other case falls through to
                     // the read-only branch.
-                    if (focusedRowHandle == 0 &&
+                    if (focusedRowHandle == RowJobCode &&
                         (progress == null || progress.IsEmpty || PublishedJobFactory.GetFactory().GetBusinessObject(mJob, "Code", progress.JobCode) != null))
                     {
                         // Job Code
                         GridControlEx.SetColumnReadOnly(focusedColumn, mIsReadOnly);
                     }
-                    else if (focusedRowHandle == 1)
+                    else if (focusedRowHandle == RowPhaseCode)
                     {
                         // Phase Code
                         bool readOnly = mIsReadOnly || progressInvalid || progress.IsOrphan;
@@ -109,7 +109,7 @@ namespace TalvoNix.TimesheetServices.GUI
                             }
                         }
                     }
-                    else if (focusedRowHandle == 5)
+                    else if (focusedRowHandle == RowPeriodQuantity)
                     {
                         // Frequency Quantity
                         bool readOnly = mIsReadOnly || progressInvalid || string.IsNullOrEmpty(progress.PhaseCode) || progress.IsOrphan;
@@ -119,7 +119,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
                         mQuantityEditor.ReadOnly = readOnly;
                     }
-                    else if (focusedRowHandle == 8)
+                    else if (focusedRowHandle == RowComment)
                     {
                         // The comment can be edited whenever the item has a job code, even if it
                         // is an orphan.
@@ -571,12 +571,12 @@ namespace TalvoNix.TimesheetServices.GUI
 
                     // Each row index must match the row layout that UpdateColumnEditors and
                     // HandleCostItemsColumnChanged expect.
-                    mCostItemsTable.Rows[0][ordinal] = progress.JobCode;
-                    mCostItemsTable.Rows[1][ordinal] = progress.PhaseCode;
-                    mCostItemsTable.Rows[2][ordinal] = progress.Description;
-                    mCostItemsTable.Rows[3][ordinal] = progress.PlannedQuantity.ToString(mQuantityFormatString);
-                    mCostItemsTable.Rows[4][ordinal] = progress.PlannedUM;
-                    mCostItemsTable.Rows[5][ordinal] = progress.PeriodQuantity.ToString(mQuantityFormatString);
+                    mCostItemsTable.Rows[RowJobCode][ordinal] = progress.JobCode;
+                    mCostItemsTable.Rows[RowPhaseCode][ordinal] = progress.PhaseCode;
+                    mCostItemsTable.Rows[RowPhaseDescription][ordinal] = progress.Description;
+                    mCostItemsTable.Rows[RowPlannedQuantity][ordinal] = progress.PlannedQuantity.ToString(mQuantityFormatString);
+                    mCostItemsTable.Rows[RowPlannedUM][ordinal] = progress.PlannedUM;
+                    mCostItemsTable.Rows[RowPeriodQuantity][ordinal] = progress.PeriodQuantity.ToString(mQuantityFormatString);
 
                     ICurrency currency = progress.DisplayedCurrency;
 
@@ -587,18 +587,18 @@ namespace TalvoNix.TimesheetServices.GUI
                     {
                         IFormatProvider provider;
                         string fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Currency, currency, out provider);
-                        mCostItemsTable.Rows[6][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, currency));
-                        mCostItemsTable.Rows[7][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.ActualTotalCost, currency));
+                        mCostItemsTable.Rows[RowPlannedTotalCost][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.PlannedToDateTotalCost, currency));
+                        mCostItemsTable.Rows[RowPeriodTotalCost][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.ActualTotalCost, currency));
                     }
                     else
                     {
                         IFormatProvider provider;
                         string fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Currency, currency, out provider);
-                        mCostItemsTable.Rows[6][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, currency));
-                        mCostItemsTable.Rows[7][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.ActualUnitCost, currency));
+                        mCostItemsTable.Rows[RowPlannedTotalCost][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.PlannedUnitCost, currency));
+                        mCostItemsTable.Rows[RowPeriodTotalCost][ordinal] = String.Format(provider, fmt, CurrencyValue.GetDisplayValue(progress.ActualUnitCost, currency));
                     }
 
-                    mCostItemsTable.Rows[8][ordinal] = progress.Comment;
+                    mCostItemsTable.Rows[RowComment][ordinal] = progress.Comment;
 
                     UpdateTrackingItemTab(progress);
                 }
@@ -644,7 +644,7 @@ namespace TalvoNix.TimesheetServices.GUI
                 if (progress != null)
                 {
                     // We are modifying a column corresponding to a tracking item.
-                    if (e.Row == mCostItemsTable.Rows[0])
+                    if (e.Row == mCostItemsTable.Rows[RowJobCode])
                     {
                         PublishedJob publishedJob = (PublishedJob)PublishedJobFactory.GetFactory().GetBusinessObject(mJob, "Code", proposedVal);
 
@@ -661,7 +661,7 @@ namespace TalvoNix.TimesheetServices.GUI
                             RequestWork(request, undoRequest, true);
                         }
                     }
-                    else if (e.Row == mCostItemsTable.Rows[1])
+                    else if (e.Row == mCostItemsTable.Rows[RowPhaseCode])
                     {
                         IRequest undoRequest = GetRestoreCostItemProgressWorkRequest(progress);
                         IRequest request = GetWorkRequest(progress, "ResetPhaseCode", "Selected new phase code",
@@ -669,7 +669,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
                         RequestWork(request, undoRequest, true);
                     }
-                    else if (e.Row == mCostItemsTable.Rows[5])
+                    else if (e.Row == mCostItemsTable.Rows[RowPeriodQuantity])
                     {
                         // Frequency Quantity
                         double doubleVal = 0;
@@ -684,7 +684,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
                         mRecordDialogController.UndoController.Push(BusinessObjectRequestManager.RequestLocalWorkOnProperty(mJobArray, false, progress, "PeriodQuantity", doubleVal));
                     }
-                    else if (e.Row == mCostItemsTable.Rows[8])
+                    else if (e.Row == mCostItemsTable.Rows[RowComment])
                     {
                         // Comment
                         string val = DataAccessManager.GetSafeDbString(e.ProposedValue);
@@ -694,13 +694,13 @@ namespace TalvoNix.TimesheetServices.GUI
                 else if (columnName == NewItemColumnName)
                 {
                     // This is the 'New Item' column.
-                    if (e.Row == mCostItemsTable.Rows[0])
+                    if (e.Row == mCostItemsTable.Rows[RowJobCode])
                     {
                         // The user set a value for the 'New Item' Job Code row.
                         // Store it off for later.
                         mNewItemJobCode = proposedVal as string;
                     }
-                    else if (e.Row == mCostItemsTable.Rows[1])
+                    else if (e.Row == mCostItemsTable.Rows[RowPhaseCode])
                     {
                         PublishedCostItem publishedCostItem = PublishedCostItemFactory.GetFactory().GetPublishedCostItem(mJob, mNewItemJobCode, proposedVal as string);
                         if (publishedCostItem != null)

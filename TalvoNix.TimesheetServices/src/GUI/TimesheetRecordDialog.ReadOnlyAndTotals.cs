@@ -391,35 +391,35 @@ namespace TalvoNix.TimesheetServices.GUI
 			// least eight rows.
 			if (hasAccountInfo)
 			{
-				mCostItemTotalsTable.Rows[0][0] = accountNumber;
-				mCostItemTotalsTable.Rows[1][0] = subAccountNumber;
-				mCostItemTotalsTable.Rows[2][0] = subAccountDescription;
-				mCostItemTotalsTable.Rows[3][0] = canShowPeriodQuantity ? subAccountPlannedQuantity.ToString(mQuantityFormatString) : emptyText;
-				mCostItemTotalsTable.Rows[4][0] = subAccountPlannedQuantityUM ?? string.Empty;
-				mCostItemTotalsTable.Rows[5][0] = canShowPeriodQuantity ? subAccountPeriodQuantity.ToString(mQuantityFormatString) : emptyText;
+				mCostItemTotalsTable.Rows[RowJobCode][0] = accountNumber;
+				mCostItemTotalsTable.Rows[RowPhaseCode][0] = subAccountNumber;
+				mCostItemTotalsTable.Rows[RowPhaseDescription][0] = subAccountDescription;
+				mCostItemTotalsTable.Rows[RowPlannedQuantity][0] = canShowPeriodQuantity ? subAccountPlannedQuantity.ToString(mQuantityFormatString) : emptyText;
+				mCostItemTotalsTable.Rows[RowPlannedUM][0] = subAccountPlannedQuantityUM ?? string.Empty;
+				mCostItemTotalsTable.Rows[RowPeriodQuantity][0] = canShowPeriodQuantity ? subAccountPeriodQuantity.ToString(mQuantityFormatString) : emptyText;
 				if (mIsDisplayTotalCosts)
 				{
 					IFormatProvider fmtP;
 					var fmt = DecimalPrecisionController.GetFormatString(DecimalPrecision.CostSummary, FieldFormat.Number, subCurrency, out fmtP);
-					mCostItemTotalsTable.Rows[6][0] = canShowTotalCosts ? string.Format(fmtP, fmt, subAccountPlannedToDateTotalCost) : emptyText;
-					mCostItemTotalsTable.Rows[7][0] = canShowTotalCosts ? string.Format(fmtP, fmt, subAccountActualTotalCost) : emptyText;
+					mCostItemTotalsTable.Rows[RowPlannedTotalCost][0] = canShowTotalCosts ? string.Format(fmtP, fmt, subAccountPlannedToDateTotalCost) : emptyText;
+					mCostItemTotalsTable.Rows[RowPeriodTotalCost][0] = canShowTotalCosts ? string.Format(fmtP, fmt, subAccountActualTotalCost) : emptyText;
 				}
 				else
 				{
-					mCostItemTotalsTable.Rows[6][0] = string.Empty;
-					mCostItemTotalsTable.Rows[7][0] = string.Empty;
+					mCostItemTotalsTable.Rows[RowPlannedTotalCost][0] = string.Empty;
+					mCostItemTotalsTable.Rows[RowPeriodTotalCost][0] = string.Empty;
 				}
 			}
 			else
 			{
-				mCostItemTotalsTable.Rows[0][0] =
-				mCostItemTotalsTable.Rows[1][0] =
-				mCostItemTotalsTable.Rows[2][0] =
-				mCostItemTotalsTable.Rows[3][0] =
-				mCostItemTotalsTable.Rows[4][0] =
-				mCostItemTotalsTable.Rows[5][0] =
-				mCostItemTotalsTable.Rows[6][0] =
-				mCostItemTotalsTable.Rows[7][0] = string.Empty;
+				mCostItemTotalsTable.Rows[RowJobCode][0] =
+				mCostItemTotalsTable.Rows[RowPhaseCode][0] =
+				mCostItemTotalsTable.Rows[RowPhaseDescription][0] =
+				mCostItemTotalsTable.Rows[RowPlannedQuantity][0] =
+				mCostItemTotalsTable.Rows[RowPlannedUM][0] =
+				mCostItemTotalsTable.Rows[RowPeriodQuantity][0] =
+				mCostItemTotalsTable.Rows[RowPlannedTotalCost][0] =
+				mCostItemTotalsTable.Rows[RowPeriodTotalCost][0] = string.Empty;
 			}
 
 			mCostItemTotalsTable.EndLoadData();

@@ -523,14 +523,14 @@ namespace TalvoNix.TimesheetServices.GUI
             // Row handles are fixed row positions in the transposed cost-item grid. Row 8, the
             // comment row, is the only row excluded from the read-only editor. Its ReadOnly flag
             // is set below.
-            if (mIsReadOnly && e.RowHandle != 8)
+            if (mIsReadOnly && e.RowHandle != RowComment)
             {
                 mPhaseDescriptionEditor.ReadOnly = true;
                 e.RepositoryItem = mPhaseDescriptionEditor;
             }
             else
             {
-                if (e.RowHandle == 0)
+                if (e.RowHandle == RowJobCode)
                 {
                     CostItemProgress progress = GetCostItemProgress(e.Column);
 
@@ -546,7 +546,7 @@ namespace TalvoNix.TimesheetServices.GUI
                         e.RepositoryItem = mJobCodeEditor;
                     }
                 }
-                else if (e.RowHandle == 1)
+                else if (e.RowHandle == RowPhaseCode)
                 {
                     CostItemProgress progress = GetCostItemProgress(e.Column);
 
@@ -559,11 +559,11 @@ namespace TalvoNix.TimesheetServices.GUI
                         e.RepositoryItem = mPhaseCodeEditor;
                     }
                 }
-                else if (e.RowHandle == 5)
+                else if (e.RowHandle == RowPeriodQuantity)
                 {
                     e.RepositoryItem = mQuantityEditor;
                 }
-                else if (e.RowHandle == 8)
+                else if (e.RowHandle == RowComment)
                 {
                     mCommentEditor.ReadOnly = mIsReadOnly;
                     e.RepositoryItem = mCommentEditor;
@@ -581,7 +581,7 @@ namespace TalvoNix.TimesheetServices.GUI
             if (focusedColumn != null)
             {
                 // Row 0 of the cost-item table holds the job code for each cost-item column.
-                FilterPhaseCodes((string)DataAccessManager.GetSafeDbString(mCostItemsTable.Rows[0][focusedColumn.FieldName]));
+                FilterPhaseCodes((string)DataAccessManager.GetSafeDbString(mCostItemsTable.Rows[RowJobCode][focusedColumn.FieldName]));
             }
         }
 
