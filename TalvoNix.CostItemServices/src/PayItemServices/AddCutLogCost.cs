@@ -620,7 +620,7 @@ namespace TalvoNix.PayItemServices
         {
           // This applies to one indexed column group at a time and is handed the matching get and
           // set methods for that group.
-          Action<Func<int, double>, Action<int, double>> irtlSummarize = ((getCost, setCost) =>
+          Action<Func<int, double>, Action<int, double>> summarizeGroup = ((getCost, setCost) =>
           {
             // Index 0 holds the summary total and indexes 1 to 10 hold the per-level amounts. A
             // nonzero total is never overwritten, so running this twice leaves the values
@@ -643,15 +643,15 @@ namespace TalvoNix.PayItemServices
 
           // The summary is applied to the old and new values of all four groups: job charge, job
           // billing, cost item charge and cost item billing.
-          irtlSummarize(lAddCutLogCost.GetJobOldTotalCost, lAddCutLogCost.SetJobOldTotalCost);
-          irtlSummarize(lAddCutLogCost.GetJobOldTotalCostBilling, lAddCutLogCost.SetJobOldTotalCostBilling);
-          irtlSummarize(lAddCutLogCost.GetCostItemOldChargeRateTotalCost, lAddCutLogCost.SetCostItemOldChargeRateTotalCost);
-          irtlSummarize(lAddCutLogCost.GetCostItemOldBillingRateTotalCost, lAddCutLogCost.SetCostItemOldBillingRateTotalCost);
+          summarizeGroup(lAddCutLogCost.GetJobOldTotalCost, lAddCutLogCost.SetJobOldTotalCost);
+          summarizeGroup(lAddCutLogCost.GetJobOldTotalCostBilling, lAddCutLogCost.SetJobOldTotalCostBilling);
+          summarizeGroup(lAddCutLogCost.GetCostItemOldChargeRateTotalCost, lAddCutLogCost.SetCostItemOldChargeRateTotalCost);
+          summarizeGroup(lAddCutLogCost.GetCostItemOldBillingRateTotalCost, lAddCutLogCost.SetCostItemOldBillingRateTotalCost);
 
-          irtlSummarize(lAddCutLogCost.GetJobNewTotalCost, lAddCutLogCost.SetJobNewTotalCost);
-          irtlSummarize(lAddCutLogCost.GetJobNewTotalCostBilling, lAddCutLogCost.SetJobNewTotalCostBilling);
-          irtlSummarize(lAddCutLogCost.GetCostItemNewChargeRateTotalCost, lAddCutLogCost.SetCostItemNewChargeRateTotalCost);
-          irtlSummarize(lAddCutLogCost.GetCostItemNewBillingRateTotalCost, lAddCutLogCost.SetCostItemNewBillingRateTotalCost);
+          summarizeGroup(lAddCutLogCost.GetJobNewTotalCost, lAddCutLogCost.SetJobNewTotalCost);
+          summarizeGroup(lAddCutLogCost.GetJobNewTotalCostBilling, lAddCutLogCost.SetJobNewTotalCostBilling);
+          summarizeGroup(lAddCutLogCost.GetCostItemNewChargeRateTotalCost, lAddCutLogCost.SetCostItemNewChargeRateTotalCost);
+          summarizeGroup(lAddCutLogCost.GetCostItemNewBillingRateTotalCost, lAddCutLogCost.SetCostItemNewBillingRateTotalCost);
         }
       }
     }

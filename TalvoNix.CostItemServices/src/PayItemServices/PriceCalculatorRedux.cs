@@ -1262,13 +1262,13 @@ namespace TalvoNix.PayItemServices
 				// ordered by rounding precision, and items with the smaller precision come first.
 				processPayItems.Sort(BalancedTotalPriceComparer.Instance);
 
-				double balancedMritMax = 0;
+				double balancedMarginMax = 0;
 				foreach (PayItem pi in processPayItems)
 				{
 					double margin = this.GetBalancedMargin(pi);
-					if (margin > balancedMritMax)
+					if (margin > balancedMarginMax)
 					{
-						balancedMritMax = margin;
+						balancedMarginMax = margin;
 					}
 					overridenMinMarginBy100[pi] = margin;
 				}
@@ -1276,7 +1276,7 @@ namespace TalvoNix.PayItemServices
 				double minStdDev = double.MaxValue;
 				double minStdDevVariance = double.MaxValue;
 				double maxMargin = 99.9;
-				double minStdDevSpread = maxMargin - balancedMritMax;
+				double minStdDevSpread = maxMargin - balancedMarginMax;
 				double lastSpread = 0;
 				double marginSpread = minStdDevSpread;
 				bool stopIterating = true;

@@ -62,7 +62,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		/// </summary>
 		private void HandleAlternatesUpdated(BusinessObjectsUpdatedEventArgs arg)
 		{
-			using (var optimizedChangeCara = new BatchHelper(arg.Job, true, this))
+			using (var batchHelper = new BatchHelper(arg.Job, true, this))
 			{
 				foreach (var alternate in arg.UpdatedArgsList.OfType<BusinessObjectUpdatedEventArgs>()
 					.Where(x => x.IsChanged("IsActive")).Select(x => (Alternate)x.UpdatedObject))
@@ -71,7 +71,7 @@ namespace TalvoNix.PayItemServices.Alternates
 					{
 						// A batch operation is opened only when there is an override to touch, so
 						// alternates without overrides start no batch.
-						optimizedChangeCara.BeginBatchOperation();
+						batchHelper.BeginBatchOperation();
 						overrideItem.OnBusinessObjectUpdated("ItemUID", overrideItem.ItemUID);
 					}
 				}
@@ -132,7 +132,7 @@ namespace TalvoNix.PayItemServices.Alternates
 		/// <param name="arg">Event argument parameter</param>
 		private void HandleAlternateItemsDeleted(BusinessObjectsDeletedEventArgs arg)
 		{
-			using (BatchHelper optimizedChangeCara = new BatchHelper(arg.Job, true, this))
+			using (BatchHelper batchHelper = new BatchHelper(arg.Job, true, this))
 			{
 				// The cast assumes the item factory deletes only objects of type TItemType.
 				foreach (BusinessObject deletedItem in arg.DeletedArgsList.OfType<BusinessObjectEventArgs>().Select(x => x.AffectedBusinessObject))
@@ -141,7 +141,7 @@ namespace TalvoNix.PayItemServices.Alternates
 					IEnumerable<TBusinessObjectType> overrideItems = GetAlternateOverrideItems(item);
 					if (overrideItems.Any())
 					{
-						optimizedChangeCara.BeginBatchOperation();
+						batchHelper.BeginBatchOperation();
 						// The list is copied first because each Delete changes the set being
 						// enumerated.
 						foreach (TBusinessObjectType overrideItem in overrideItems.ToList())

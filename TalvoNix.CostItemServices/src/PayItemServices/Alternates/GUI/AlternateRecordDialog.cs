@@ -91,13 +91,13 @@ namespace TalvoNix.PayItemServices.Alternates.GUI
                 this.gridSuspendedPayItems.PrimaryView.EnableHiddenSortColumn("HiddenSort", AlternateOverridePayItem.ColumnName_PositionCode);
                 this.gridAssignedPayItems.PrimaryView.EnableHiddenSortColumn("HiddenSort", AlternateOverridePayItem.ColumnName_PositionCode, ColumnSortOrder.Ascending, false);
 
-                var daitemFactory = AlternateOverrideCostItemFactory.GetFactory();
-                var itemUIDColumn = mSuspendedCostItemsController?.GetBoluc(this.gridSuspendedCostItems.PrimaryView, daitemFactory, AlternateOverrideCostItem.ColumnName_ItemUID);
+                var overrideCostItemFactory = AlternateOverrideCostItemFactory.GetFactory();
+                var itemUIDColumn = mSuspendedCostItemsController?.GetBoluc(this.gridSuspendedCostItems.PrimaryView, overrideCostItemFactory, AlternateOverrideCostItem.ColumnName_ItemUID);
                 if (itemUIDColumn != null)
                 {
                     // Narrows the item picker in the suspended cost item grid to the choices this
                     // factory accepts for the job.
-                    itemUIDColumn.RowFilter = daitemFactory.GetValidChoicesFilter(mDialogController.Job, daitemFactory.GetColumnInfo(AlternateOverrideCostItem.ColumnName_ItemUID));
+                    itemUIDColumn.RowFilter = overrideCostItemFactory.GetValidChoicesFilter(mDialogController.Job, overrideCostItemFactory.GetColumnInfo(AlternateOverrideCostItem.ColumnName_ItemUID));
                 }
             }
         }
