@@ -212,7 +212,7 @@ namespace TalvoNix.TimesheetServices.GUI
                 this.gridCostItems.EndUpdate();
 
                 // The pending new-item state is consumed here on a rebuild. On a first build it
-                // stays set for AnotherUglyHack, which is posted below and reads it.
+                // stays set for RestoreCostItemGridFocus, which is posted below and reads it.
                 this.mNewItemColumnName = null;
                 this.mNewItemFocusedRowHandle = Int32.MinValue;
             }
@@ -343,7 +343,7 @@ namespace TalvoNix.TimesheetServices.GUI
 
                     // Focus restoration is posted to run after the current layout pass has
                     // finished.
-                    GuiThreadInvoker.BeginInvoke(new MethodInvoker(AnotherUglyHack));
+                    GuiThreadInvoker.BeginInvoke(new MethodInvoker(RestoreCostItemGridFocus));
                 }
 
                 ((GridView)this.gridCostItemTotals.PrimaryView).TopRowChanged += this.mTopCoordChangedHandler;
@@ -559,7 +559,7 @@ namespace TalvoNix.TimesheetServices.GUI
         }
 
 		// some ugliness for focus and active editor stuff
-        private void AnotherUglyHack()
+        private void RestoreCostItemGridFocus()
         {
             if (this.IsAlive)
             {
