@@ -152,8 +152,7 @@ namespace TalvoNix.PayItemServices
 		protected override System.Collections.ArrayList GetCurrencyLinkedObjects()
 		{
 			// The cost record is the only linked object.
-			var aLinkedObjects = new System.Collections.ArrayList(new BusinessObject[] { Cost });
-			return aLinkedObjects;
+			return new System.Collections.ArrayList(new BusinessObject[] { Cost });
 		}
 
 		/// <summary>

@@ -2452,8 +2452,7 @@ namespace TalvoNix.PayItemServices.ImportExport
             if (job==null)
                 return null;
 
-			Job[] jobs = { job };
-			return jobs;
+			return new Job[] { job };
 		}
 
 		#endregion
