@@ -639,7 +639,7 @@ namespace TalvoNix.ResourceServices
 						if (updateReferencedObjects)
 						{
 							var libraryJob = JobFactory.GetFactory().GetJob("HDLibrary");
-							var libraryObject = (BusinessObject)columnInfo.Factory.GetBusinessObject(libraryJob, targetGuid);
+							var libraryObject = columnInfo.Factory.GetBusinessObject(libraryJob, targetGuid);
 							if (libraryObject != null)
 							{
 								var jobObject = libraryObject.GetLikeInstance(dstObject.JobAttachedTo, null);
@@ -711,7 +711,7 @@ namespace TalvoNix.ResourceServices
 				var refUID = libraryObject.GetColumnGuid(columnInfo.mColumnName);
 				if (refUID != Guid.Empty)
 				{
-					var libraryReferencedObject = (BusinessObject)columnInfo.Factory.GetBusinessObject(libraryObject.JobAttachedTo, refUID);
+					var libraryReferencedObject = columnInfo.Factory.GetBusinessObject(libraryObject.JobAttachedTo, refUID);
 					if (libraryReferencedObject != null)
 					{
 						var jobReferencedObject = libraryReferencedObject.GetLikeInstance(jobObject.JobAttachedTo, null);

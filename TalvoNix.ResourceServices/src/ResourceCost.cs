@@ -181,7 +181,7 @@ namespace TalvoNix.ResourceServices
 					// applied.
 					for (int i = 0; i < CostCategoryManager.NumberOfCostCategories; ++i)
 					{
-						SetColumnValueDirect("_UnitCost@" + i.ToString(), (double) 0.0);
+						SetColumnValueDirect("_UnitCost@" + i.ToString(), 0.0);
 					}
 					base.SetDefaultValues();
 				}
@@ -235,10 +235,10 @@ namespace TalvoNix.ResourceServices
 			{
 				// The new parent's UID is treated as a resource UID, and it is looked up in the
 				// job the parent is attached to.
-				Resource resource = (Resource) ResourceFactory.GetFactory().GetResource(newParent.JobAttachedTo, newParent.UID);
+				Resource resource = ResourceFactory.GetFactory().GetResource(newParent.JobAttachedTo, newParent.UID);
 				if (resource != null)
 				{
-					likeRate = (ResourceCost) ((ResourceCostFactory) mFactory).GetResourceCost(job, resource, Scale);
+					likeRate = ((ResourceCostFactory) mFactory).GetResourceCost(job, resource, Scale);
 				}
 			}
 
@@ -337,7 +337,7 @@ namespace TalvoNix.ResourceServices
 			}
 			set
 			{
-				((ResourceFactory) ResourceFactory.GetFactory()).GetColumnInfo("ChargeRate" + Scale).SetPropertyOnBusinessObject(Resource, value);
+				ResourceFactory.GetFactory().GetColumnInfo("ChargeRate" + Scale).SetPropertyOnBusinessObject(Resource, value);
 			}
 		}
 
@@ -351,7 +351,7 @@ namespace TalvoNix.ResourceServices
 			}
 			set
 			{
-				((ResourceFactory) ResourceFactory.GetFactory()).GetColumnInfo("BillingRate" + Scale).SetPropertyOnBusinessObject(Resource, value);
+				ResourceFactory.GetFactory().GetColumnInfo("BillingRate" + Scale).SetPropertyOnBusinessObject(Resource, value);
 			}
 		}
 
@@ -365,7 +365,7 @@ namespace TalvoNix.ResourceServices
 			}
 			set
 			{
-				((ResourceFactory) ResourceFactory.GetFactory()).GetColumnInfo("BillingRateMarkup" + Scale).SetPropertyOnBusinessObject(Resource, value);
+				ResourceFactory.GetFactory().GetColumnInfo("BillingRateMarkup" + Scale).SetPropertyOnBusinessObject(Resource, value);
 			}
 		}
 
@@ -378,7 +378,7 @@ namespace TalvoNix.ResourceServices
 			}
 			set
 			{
-				((ResourceFactory)ResourceFactory.GetFactory()).GetColumnInfo($"BillingRateMarkupPercent{Scale}").SetPropertyOnBusinessObject(Resource, value);
+				ResourceFactory.GetFactory().GetColumnInfo($"BillingRateMarkupPercent{Scale}").SetPropertyOnBusinessObject(Resource, value);
 			}
 		}
 
@@ -999,7 +999,7 @@ namespace TalvoNix.ResourceServices
 					if ((mResource == null && uid != Guid.Empty) ||
 						(mResource != null && !mResource.UID.Equals(uid)))
 					{
-						mResource = (Resource) ResourceFactory.GetFactory().GetResource(mJob, uid);
+						mResource = ResourceFactory.GetFactory().GetResource(mJob, uid);
 					}
 				}
 

@@ -259,7 +259,7 @@ namespace TalvoNix.TimesheetServices
 		private static PublishedCostItem GetPublishedCostItem(Job job, DataRow row)
 		{
 			Guid itemUID = GetGuid(row, "CostItemUID");
-			ArrayList pcis = (ArrayList)PublishedCostItemFactory.GetFactory().GetBusinessObjects(job, "ItemUID", itemUID);
+			ArrayList pcis = PublishedCostItemFactory.GetFactory().GetBusinessObjects(job, "ItemUID", itemUID);
 
 			Guid jobUID = GetGuid(row, "jobuid");
 			PublishedCostItem pciMatch = null;
@@ -295,13 +295,13 @@ namespace TalvoNix.TimesheetServices
 			// are skipped there.
 			if (pci == null)
 			{	// create unknown cost code progress record
-				cip = (CostItemProgress)CostItemProgressFactory.GetFactory().CreateCostItemProgress(timesheet.JobAttachedTo, timesheet);
+				cip = CostItemProgressFactory.GetFactory().CreateCostItemProgress(timesheet.JobAttachedTo, timesheet);
 				cip.JobCode = UIContent.AssignmentUtilCodeUnknown;
 				cip.PhaseCode = UIContent.AssignmentUtilCodeUnknown;
 			}
 			else
 			{	// create the record using the published cost item provided
-				cip = (CostItemProgress)CostItemProgressFactory.GetFactory().CreateCostItemProgress(timesheet.JobAttachedTo, timesheet,
+				cip = CostItemProgressFactory.GetFactory().CreateCostItemProgress(timesheet.JobAttachedTo, timesheet,
 					pci);
 			}
 

@@ -355,7 +355,7 @@ namespace TalvoNix.TimesheetServices
                             TimesheetDetail sourceDetail = ((TimesheetDetail)source);
                             if (doNotClone && lastTimesheet == sourceDetail.Timesheet)
                             {
-                                bo = (TimesheetDetail)sourceDetail;
+                                bo = sourceDetail;
                             }
                             else
                             {

@@ -366,7 +366,7 @@ namespace TalvoNix.TimesheetServices
                     instance.TimesheetNumber);
             }
 
-            return (Timesheet)instance;
+            return instance;
         }
 
         /// <summary>

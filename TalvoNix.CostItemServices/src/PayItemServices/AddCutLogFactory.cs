@@ -980,14 +980,14 @@ public class AddCutLogFactory : BusinessObjectFactory, ILockedFactory
     {
       // Args[1] is read as the list of inserted or deleted objects; the first one stands in for
       // the whole batch.
-      if (workRequest.MethodName == "InsertBusinessObjectsWork" && (object[]) workRequest.Args != null && ((object[]) workRequest.Args)[1] is ArrayList args1)
+      if (workRequest.MethodName == "InsertBusinessObjectsWork" && workRequest.Args != null && workRequest.Args[1] is ArrayList args1)
       {
         if (args1 is { Count: > 0 })
         {
           ci = args1[0] as CostItem;
         }
       }
-      else if (workRequest.MethodName == "DeleteBusinessObjects" && (object[]) workRequest.Args != null && ((object[]) workRequest.Args)[1] is ArrayList objects)
+      else if (workRequest.MethodName == "DeleteBusinessObjects" && workRequest.Args != null && workRequest.Args[1] is ArrayList objects)
       {
         if (objects is { Count: > 0 })
         {
@@ -1000,7 +1000,7 @@ public class AddCutLogFactory : BusinessObjectFactory, ILockedFactory
         if (workRequest.MethodName == "SetEmploymentCostsWork"
           || workRequest.MethodName == "SetEmploymentBillingRatesWork")
         {
-          if ((object[])workRequest.Args != null && ((object[])workRequest.Args)[1] is ArrayList employmentArgs)
+          if (workRequest.Args != null && workRequest.Args[1] is ArrayList employmentArgs)
           {
             if (employmentArgs is { Count: > 0 })
             {
@@ -1012,7 +1012,7 @@ public class AddCutLogFactory : BusinessObjectFactory, ILockedFactory
         }
 
         // Fallback: the first argument that is a cost item, or a list that begins with one.
-        foreach (object workRequestArg in (object[]) workRequest.Args)
+        foreach (object workRequestArg in workRequest.Args)
         {
           if (workRequestArg is CostItem item)
           {

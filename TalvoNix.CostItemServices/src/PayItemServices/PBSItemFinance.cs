@@ -15,7 +15,7 @@ namespace TalvoNix.PayItemServices
     {
         protected internal PBSItemFinance() { }
         protected internal PBSItemFinance(Job job, PBSItem parent, CostItem costItem, PBSItemFactory factory)
-            : base((Job)job, (PBSItem)parent, costItem, factory) { }
+            : base(job, parent, costItem, factory) { }
         protected internal PBSItemFinance(Job job, object[] columnValues, PBSItemFactory factory) : base(job, columnValues, factory) { }
 
 

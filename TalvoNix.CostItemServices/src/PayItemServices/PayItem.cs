@@ -367,7 +367,7 @@ namespace TalvoNix.PayItemServices
             SetColumnValueDirect("TotalPrice", 0);
             SetColumnValueDirect("RoundingPrecision", mJob.PricePrecision);
             SetColumnValueDirect("Margin", 0);
-            UnitOfMeasure = UnitOfMeasureFactory.GetFactory().GetEachUM(mJob) ?? ((UnitOfMeasureFactory)UnitOfMeasureFactory.GetFactory()).GetLumpSumUM(mJob);
+            UnitOfMeasure = UnitOfMeasureFactory.GetFactory().GetEachUM(mJob) ?? UnitOfMeasureFactory.GetFactory().GetLumpSumUM(mJob);
             Currency = CurrencyFactory.GetFactory().GetDefaultCurrency(mJob);
 
             Alternate = AlternateFactory.GetFactory().GetBaseAlternate(mJob);
@@ -1125,10 +1125,10 @@ namespace TalvoNix.PayItemServices
                 // Both the old and the new account are told about the change, so each updates its
                 // utilization.
                 if (origAccountUID != Guid.Empty)
-                    ((Account)AccountFactory.GetFactory().GetAccount(mJob, origAccountUID)).OnUtilizationUpdated(false, true);
+                    AccountFactory.GetFactory().GetAccount(mJob, origAccountUID).OnUtilizationUpdated(false, true);
 
                 if (newAccountUID != Guid.Empty)
-                    ((Account)AccountFactory.GetFactory().GetAccount(mJob, newAccountUID)).OnUtilizationUpdated(false, true);
+                    AccountFactory.GetFactory().GetAccount(mJob, newAccountUID).OnUtilizationUpdated(false, true);
             }
         }
 
@@ -1353,7 +1353,7 @@ namespace TalvoNix.PayItemServices
                     for (int competitorIndex = 0; competitorIndex < competitors.Count; ++competitorIndex)
                     {
                         UnitQuantity unitPrice = GetCompetitorPayItemUnitPrice(competitorIndex);
-                        if (unitPrice != (UnitQuantity)UnitQuantity.Zero)
+                        if (unitPrice != UnitQuantity.Zero)
                         {
                             SetCompetitorPayItemUnitPrice(competitorIndex, unitPrice);
                         }
@@ -2968,7 +2968,7 @@ namespace TalvoNix.PayItemServices
             Guid accountUID = AccountUID;
 
             if (accountUID != Guid.Empty)
-                ((Account)AccountFactory.GetFactory().GetAccount(mJob, accountUID)).OnUtilizationUpdated(false, true);
+                AccountFactory.GetFactory().GetAccount(mJob, accountUID).OnUtilizationUpdated(false, true);
         }
 
         /// <summary>

@@ -1072,7 +1072,7 @@ namespace TalvoNix.PayItemServices
 						double unitPriceMaxValue = maxUnitPricesByPayItem[payItem];
 						double unitPriceMinValue = minUnitPricesByPayItem[payItem];
 
-						double newValue = ((UnitQuantity)mPayItemFactory.Round(CalculateSafeDivision(variance, payItem.OriginalPayQuantity), payItem.RoundingPrecision)).StoredValue;
+						double newValue = mPayItemFactory.Round(CalculateSafeDivision(variance, payItem.OriginalPayQuantity), payItem.RoundingPrecision).StoredValue;
 						//price could have changed slightly during rounding, so double-check to make sure the original order still stands.
 						if (newValue > unitPriceMaxValue)
 						{
@@ -1086,7 +1086,7 @@ namespace TalvoNix.PayItemServices
 						// An item whose rounded and clamped price would not move drops out of this
 						// pass. Its balanced total also leaves the working denominator, so the
 						// remaining items absorb the whole variance between them.
-						if (BusinessObject.IsZero(newValue - ((UnitQuantity)payItem.UnitPrice).StoredValue))
+						if (BusinessObject.IsZero(newValue - payItem.UnitPrice.StoredValue))
 						{
 							payItemsBalancedTotalPriceWorkingValue -= payItem.BalancedTotalPrice;
 							processPayItemsClone.RemoveAt(index);
@@ -1120,16 +1120,16 @@ namespace TalvoNix.PayItemServices
 
 						payItem.CalculatedUnitPrice = CalculateSafeDivision(variance, payItem.OriginalPayQuantity);
 						var unitPrice = mPayItemFactory.Round(payItem.CalculatedUnitPrice, payItem.RoundingPrecision);
-						if (((UnitQuantity)unitPrice).StoredValue > unitPriceMaxValue)
+						if (unitPrice.StoredValue > unitPriceMaxValue)
 						{
 							unitPrice = new UnitQuantity(payItem, unitPriceMaxValue, ViewDependentValueType.Stored);
 						}
-						if (((UnitQuantity)unitPrice).StoredValue < unitPriceMinValue)
+						if (unitPrice.StoredValue < unitPriceMinValue)
 						{
 							unitPrice = new UnitQuantity(payItem, unitPriceMinValue, ViewDependentValueType.Stored);
 						}
 
-						double modifiedVariantUnitPrice = ((UnitQuantity)unitPrice).StoredValue * payItem.OriginalPayQuantity.StoredValue;
+						double modifiedVariantUnitPrice = unitPrice.StoredValue * payItem.OriginalPayQuantity.StoredValue;
 
 						payItem.UnitPrice = unitPrice;
 					}

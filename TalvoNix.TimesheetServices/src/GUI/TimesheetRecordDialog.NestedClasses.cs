@@ -299,7 +299,7 @@ namespace TalvoNix.TimesheetServices.GUI
 					foreach (string colPrefix in AllColumnPrefixes)
 					{
 						string colName = colPrefix + column.FieldName;
-						GridColumn detailColumn = (GridColumn)grid.PrimaryView.Columns.ColumnByFieldName(colName);
+						GridColumn detailColumn = grid.PrimaryView.Columns.ColumnByFieldName(colName);
 						// Not every prefix has a column in every grid (for example, optional
 						// overtime or billable columns), so missing columns are skipped.
 						if (detailColumn != null)
@@ -374,7 +374,7 @@ namespace TalvoNix.TimesheetServices.GUI
 						// the cost item column even when detail grids are rebuilt in a different
 						// column order.
 						GridColumn mainColumn =
-							(GridColumn)mGridCostItems.PrimaryView.Columns.ColumnByFieldName(column.FieldName.Substring(2));
+							mGridCostItems.PrimaryView.Columns.ColumnByFieldName(column.FieldName.Substring(2));
 						if (mainColumn != null)
 						{
 							visibleIndex = mainColumn.VisibleIndex;

@@ -581,7 +581,7 @@ namespace TalvoNix.TimesheetServices.GUI
             if (focusedColumn != null)
             {
                 // Row 0 of the cost-item table holds the job code for each cost-item column.
-                FilterPhaseCodes((string)DataAccessManager.GetSafeDbString(mCostItemsTable.Rows[RowJobCode][focusedColumn.FieldName]));
+                FilterPhaseCodes(DataAccessManager.GetSafeDbString(mCostItemsTable.Rows[RowJobCode][focusedColumn.FieldName]));
             }
         }
 

@@ -619,7 +619,7 @@ namespace TalvoNix.PayItemServices.Alternates
 					// Set foreign keys on children
 					foreach ( UndeleteInfo childUndeleteInfo in undeleteInfo.ChildUndeleteInfos )
 					{
-						( (object[]) childUndeleteInfo.ColumnValues )[childUndeleteInfo.Factory.GetColumnInfo( CostItem.ALTERNATE_UID_COLUMN ).mColumnIndex] = alternate.UID;
+						childUndeleteInfo.ColumnValues[childUndeleteInfo.Factory.GetColumnInfo( CostItem.ALTERNATE_UID_COLUMN ).mColumnIndex] = alternate.UID;
 					}
 
 					// Children are restored only after the parent exists, and each factory

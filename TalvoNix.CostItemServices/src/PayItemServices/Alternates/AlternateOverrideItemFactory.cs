@@ -538,11 +538,11 @@ namespace TalvoNix.PayItemServices.Alternates
 					// The override is created again through CreateAlternateOverrideItem, so
 					// validation applies again. An entry whose alternate or item no longer exists
 					// is dropped.
-					Guid alternateUID = (Guid)((object[])info.ColumnValues)[GetColumnInfo("AlternateUID").mColumnIndex];
+					Guid alternateUID = (Guid)info.ColumnValues[GetColumnInfo("AlternateUID").mColumnIndex];
 					Alternate alternate = AlternateFactory.GetFactory().GetAlternate(job, alternateUID);
 					if (alternate != null)
 					{
-						Guid itemUID = (Guid)((object[])info.ColumnValues)[GetColumnInfo("ItemUID").mColumnIndex];
+						Guid itemUID = (Guid)info.ColumnValues[GetColumnInfo("ItemUID").mColumnIndex];
 						TItemType item = (TItemType)ItemFactory.GetBusinessObject(job, itemUID);
 						if (item != null)
 						{

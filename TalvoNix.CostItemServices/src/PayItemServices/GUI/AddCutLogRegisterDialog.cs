@@ -101,7 +101,7 @@ namespace TalvoNix.PayItemServices.GUI
             gridAddCutLogs.BeginUpdate();
 
             // those columns are not part of the Change Management Infrastructure
-            GridViewEx view = (GridViewEx)gridView;
+            GridViewEx view = gridView;
 
             if (view.OptionsBehavior.Editable != true)
             {

@@ -572,7 +572,7 @@ namespace TalvoNix.PayItemServices.GUI
 
 
                 // show the AutoPriceCustomPreferences to allow the estimator to set guidelines
-                Form dialog = DialogManager.Instance.ShowRecordDialog(mJob, array, false, true) as Form;
+                Form dialog = DialogManager.Instance.ShowRecordDialog(mJob, array, false, true);
 
                 // if the estimator accepts our assumptions, then continue as expected
                 if (dialog != null)
@@ -1451,7 +1451,7 @@ namespace TalvoNix.PayItemServices.GUI
                 return;
 
             var payItemLockStates = PayItemFactory.GetFactory().GetBusinessObjects(mJob).OfType<PayItem>()
-                .Select(pi => (bool)pi.GetColumnBool(payItemProperty)).Distinct();
+                .Select(pi => pi.GetColumnBool(payItemProperty)).Distinct();
 
             // Two distinct values mean mixed locks, and mixed counts as checked. With none, or
             // only unlocked items, the checkbox clears.

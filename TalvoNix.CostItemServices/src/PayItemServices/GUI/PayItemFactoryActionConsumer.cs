@@ -55,7 +55,7 @@ namespace TalvoNix.PayItemServices.GUI
           // focused column the paste rule does not apply here.
           if (action.Identifier == Actions.EditOpen.Identifier ||
               action.Identifier == Actions.EditDelete.Identifier ||
-              (action.Identifier == Actions.EditPaste.Identifier && ((GridViewEx)boae.View)?.FocusedColumn != null && !PayItem.IsCompetitorPayItemColumn(((GridViewEx)boae.View)?.FocusedColumn.FieldName)))
+              (action.Identifier == Actions.EditPaste.Identifier && boae.View?.FocusedColumn != null && !PayItem.IsCompetitorPayItemColumn(boae.View?.FocusedColumn.FieldName)))
             enabled = false;
         }
 

@@ -3371,7 +3371,7 @@ namespace TalvoNix.PayItemServices.ImportExport
 			{
 				JobRegisterDialog.ShowTemplateJobs = true;
 				SelectionRegister register = DialogManager.Instance.ShowSelectionRegisterDialog(
-					BidMaster.Instance, JobFactory.GetFactory(), false,(Form)((Control)sender).FindForm(), oldFilter );
+					BidMaster.Instance, JobFactory.GetFactory(), false,((Control)sender).FindForm(), oldFilter );
 
 				if ( register.Cancelled )
 				{

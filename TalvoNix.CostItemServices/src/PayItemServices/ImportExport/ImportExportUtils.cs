@@ -63,16 +63,16 @@ namespace TalvoNix.PayItemServices.ImportExport
                     if (underHundreds < 20)
                     {
                         if (underHundreds > 0)
-                            words.Append(singleWords[(int)underHundreds]).Append(" ");
+                            words.Append(singleWords[underHundreds]).Append(" ");
                     }
                     else
                     {
                         int tens = underHundreds / 10;
                         int ones = underHundreds % 10;
 
-                        words.Append(tensWords[(int)tens]).Append(" ");
+                        words.Append(tensWords[tens]).Append(" ");
                         if (ones > 0)
-                            words.Append(singleWords[(int)ones]).Append(" ");
+                            words.Append(singleWords[ones]).Append(" ");
                     }
 
                     if (groupExp > 0)

@@ -276,7 +276,7 @@ namespace TalvoNix.PayItemServices.ImportExport.GUI {
             if (mCostItemTable != null) {
                 bool toggleStatus = false;
 
-                GridViewEx v = (GridViewEx)gridCostItems.PrimaryView;
+                GridViewEx v = gridCostItems.PrimaryView;
                 // Looks for any visible row that is unticked; if one exists, the button ticks
                 // everything, otherwise it unticks everything. Rows whose Include is still DBNull
                 // do not count as unticked.
