@@ -3462,10 +3462,10 @@ namespace TalvoNix.PayItemServices
             return AlternateScenarioPayItemFactory.GetFactory().GetBaseScenarioPayItem(mJob, this);
         }
 
-        [DatabaseColumn("_AlternateScenarioTotalPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 1000, IsReadOnly = true,
+        [DatabaseColumn("_AlternateScenarioTotalPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = MaxNumberOfAlternatesToCompare, IsReadOnly = true,
                         HumanReadableIndex = 8.102f, IsDisplayedInLookUpEdit = false,
                         DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn("_AlternateScenarioTotalPrice@", ViewDependency.Currency, NumberOfIndices = 1000)]
+        [ViewDependentColumn("_AlternateScenarioTotalPrice@", ViewDependency.Currency, NumberOfIndices = MaxNumberOfAlternatesToCompare)]
         public double GetAlternateScenarioTotalPrice(int index)
         {
             var sli = GetAlternateScenarioPayItemFromColumnIndex(index) ?? GetBaseScenarioPayItem();
@@ -3476,9 +3476,9 @@ namespace TalvoNix.PayItemServices
             return 0;
         }
 
-        [DatabaseColumn("_AlternateScenarioUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 1000, IsReadOnly = true,
+        [DatabaseColumn("_AlternateScenarioUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = MaxNumberOfAlternatesToCompare, IsReadOnly = true,
                         HumanReadableIndex = 8.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("_AlternateScenarioUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = 1000)]
+        [ViewDependentColumn("_AlternateScenarioUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = MaxNumberOfAlternatesToCompare)]
         public UnitQuantity GetAlternateScenarioUnitPrice(int index)
         {
             var sli = GetAlternateScenarioPayItemFromColumnIndex(index) ?? GetBaseScenarioPayItem();
@@ -3579,8 +3579,8 @@ namespace TalvoNix.PayItemServices
             return null;
         }
 
-        [DatabaseColumn("_CompetitorPayItemUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 50, HumanReadableIndex = 9.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
-        [ViewDependentColumn("_CompetitorPayItemUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = 50)]
+        [DatabaseColumn("_CompetitorPayItemUnitPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = MaxNumberOfCompetitors, HumanReadableIndex = 9.101f, FieldFormat = FieldFormat.Currency, IsDisplayedInLookUpEdit = false)]
+        [ViewDependentColumn("_CompetitorPayItemUnitPrice@", ViewDependency.Unit, IsUnitValue = true, NumberOfIndices = MaxNumberOfCompetitors)]
         public UnitQuantity GetCompetitorPayItemUnitPrice(int index)
         {
             CompetitorPayItem cpi = GetCompetitorPayItemFromColumnIndex(mJob, index);
@@ -3605,9 +3605,9 @@ namespace TalvoNix.PayItemServices
             }
         }
 
-        [DatabaseColumn("_CompetitorPayItemTotalPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = 50, HumanReadableIndex = 9.102f,
+        [DatabaseColumn("_CompetitorPayItemTotalPrice@", SqlDbType.Float, 8, IsDatabaseColumn = false, NumberOfIndices = MaxNumberOfCompetitors, HumanReadableIndex = 9.102f,
                         IsDisplayedInLookUpEdit = false, DecimalPrecision = DecimalPrecision.Zero, FieldFormat = FieldFormat.Currency, SummaryFormat = "{0:C}")]
-        [ViewDependentColumn("_CompetitorPayItemTotalPrice@", ViewDependency.Currency, NumberOfIndices = 50)]
+        [ViewDependentColumn("_CompetitorPayItemTotalPrice@", ViewDependency.Currency, NumberOfIndices = MaxNumberOfCompetitors)]
         public double GetCompetitorPayItemTotalPrice(int index)
         {
             CompetitorPayItem cpi = GetCompetitorPayItemFromColumnIndex(mJob, index);
@@ -3634,10 +3634,10 @@ namespace TalvoNix.PayItemServices
             }
         }
 
-        [DatabaseColumn("_CompetitorPayItemVariance@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = 50,
+        [DatabaseColumn("_CompetitorPayItemVariance@", SqlDbType.Float, 8, IsDatabaseColumn = false, IsReadOnly = true, NumberOfIndices = MaxNumberOfCompetitors,
                         HumanReadableIndex = 9.103f, IsDisplayedInLookUpEdit = false,
                         DecimalPrecision = DecimalPrecision.Four, FieldFormat = FieldFormat.Percent)]
-        [ViewDependentColumn("_CompetitorPayItemVariance@", ViewDependency.None, NumberOfIndices = 50)]
+        [ViewDependentColumn("_CompetitorPayItemVariance@", ViewDependency.None, NumberOfIndices = MaxNumberOfCompetitors)]
         public double GetCompetitorPayItemVariance(int index)
         {
             CompetitorPayItem cpi = GetCompetitorPayItemFromColumnIndex(mJob, index);

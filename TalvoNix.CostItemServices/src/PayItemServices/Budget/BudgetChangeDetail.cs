@@ -115,8 +115,8 @@ namespace TalvoNix.PayItemServices.Budget
 		{
 			if (mTotalCostColumnNames == null)
 			{
-				mTotalCostColumnNames = new string[103];
-				for (int i = 0; i < 103; i++)
+				mTotalCostColumnNames = new string[NumberOfCategories];
+				for (int i = 0; i < NumberOfCategories; i++)
 				{
 					mTotalCostColumnNames[i] = BudgetChangeDetail.TotalCostValueColumnNamePrefix + i;
 				}
@@ -140,7 +140,7 @@ namespace TalvoNix.PayItemServices.Budget
 		protected override void SetDefaultValues()
 		{
 			base.SetDefaultValues();
-			for (int i = 0; i < 103; i++)
+			for (int i = 0; i < NumberOfCategories; i++)
 			{
 				SetColumnValueDirect(mTotalCostColumnNames[i], 0);
 			}
@@ -948,7 +948,7 @@ namespace TalvoNix.PayItemServices.Budget
 
 			if (BudgetItem != null)
 			{
-				for (int i = 0; i < 103; ++i)
+				for (int i = 0; i < NumberOfCategories; ++i)
 				{
 					mSubjectCosts[i] = GetDisplayedTotalCostValue(BudgetItem.GetCurrentTotalCostValue(i));
 				}
