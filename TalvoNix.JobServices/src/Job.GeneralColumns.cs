@@ -844,7 +844,7 @@ namespace TalvoNix.JobServices
 		
 		/// <summary>
 		/// Gets or sets the user id of the job creator so that we can consider it in changelog
-		/// even if restricted. "fix for HD00005630".
+		/// even if restricted.
 		/// </summary>
 		[DatabaseColumn("CreatorUserName", SqlDbType.NVarChar, 50, HumanReadableIndex = 99.1f, IsReadOnly = true)]
 		public string CreatorUserName

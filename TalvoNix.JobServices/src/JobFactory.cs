@@ -1828,7 +1828,7 @@ namespace TalvoNix.JobServices
 						ProgressBarDialog.InitOnBusinessObjectThread( jobsToSave.Count, UIContent.JobFactoryProgressSavingMultipleJobsTitle );
 
 					// We need to save each job one by one.  If we don't, we are prone to
-					// deadlocks like the one seen in ITEMP-1991.
+					// deadlocks.
 					// 
 					// Each job should still save any impacted global data but the critical
 					// pieces such as the job resource itself are all saved to separate 
@@ -2925,7 +2925,7 @@ namespace TalvoNix.JobServices
 			// Upgrades that are relevent to all business objects.
 			if ( job.IsBidMaster )
 			{
-				// ITEMP-3302: Added Tag1-3 Email fields.
+				// Added Tag1-3 Email fields.
 				// This needs to be performed here so that it will execute for libary as well as loaded jobs.
 				if ( BidBuildVersion.IsVersionOlder( originalVersionNumber, "2004.3" ) && table.Columns.Contains( "Tag1" ) )
 				{
@@ -3385,14 +3385,14 @@ namespace TalvoNix.JobServices
 				row[ DatabaseTableColumnNames.Jobs.ShowMaintenanceLaborManHoursOnCbs ] = true;
 			}
 
-			// ITEMP-6118 & ITEMP-9349: These upgrades were screwed up when ITFix(56930,2018.1) was merged, at least in part due to the fix not being in
+			// These upgrades were screwed up when a fix was merged, at least in part due to the fix not being in
 			// the right order in DpUpgradeJobs.Run() in trunk to execute w.r.t. the legacy SQL-script upgrades.
-			// ITFix(56930,2018.2) and ITFix(56930,19.1) initially added SQL upgrades rather than in DpUpgradeJobs.cs C# method, and the new BBFactory
-			// based upgrade for the 18.1 release line was merged to trunk and hitting this section last week for ITEMP-13486, discovered a separate
+			// Its later versions initially added SQL upgrades rather than in DpUpgradeJobs.cs C# method, and the new BBFactory
+			// based upgrade for the 18.1 release line was merged to trunk; hitting this section discovered a separate
 			// and unrelated failure reading SavedSet data.
 			if ( toVersion == "16.0.0.39" )
 			{
-				// ITEMP-9023: Removed "The 5-to-3 Rule" so this upgrade should happen in all older jobs.
+				// Removed "The 5-to-3 Rule" so this upgrade should happen in all older jobs.
 				// This value used to have a default value of true and in all cases both values are
 				// transposed to match the underlying default flag color scheme.
 				if ( (int) row[ DatabaseTableColumnNames.Jobs.BenchmarkFlagColorLow ] == Color.Green.ToArgb()
@@ -3716,7 +3716,7 @@ namespace TalvoNix.JobServices
 
 				if ( BidBuildVersion.IsVersionOlder( job.OriginalVersionNumber, "16.0.0.39" ) )
 				{
-					// ITEMP-9023: Removed "The 5-to-3 Rule" so this upgrade should happen in all older jobs.
+					// Removed "The 5-to-3 Rule" so this upgrade should happen in all older jobs.
 					// This value used to have a default value of true and in all cases both values are
 					// transposed to match the underlying default flag color scheme.
 					if ( job.BenchmarkFlagColorLow == Color.Green.ToArgb()
@@ -3822,7 +3822,6 @@ namespace TalvoNix.JobServices
 			OnRecentJobsChanged();
 		}
 
-		// ITEMP-10659.
 		// The 3 cases are:
 		// 1. oldID -1 (job is not in recent jobs list): delete entries in last position. Move
 		// down remaining entries. Insert job at first position.

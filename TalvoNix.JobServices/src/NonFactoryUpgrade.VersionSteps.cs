@@ -1610,14 +1610,14 @@ namespace TalvoNix.JobServices
 						+ "ApplicationSettings WHERE Name='AccountHierarchySeparator' AND Category = 'Account Codes'" )
 					== null )
 				{
-					// this is from Fix 65026: Add ability to customize Account Code separator character
+					// this adds the ability to customize Account Code separator character
 					ExecuteNonQuery( bmCommand, string.Format( "INSERT INTO {0}ApplicationSettings (Name, Category, Setting, SettingBinary, LastChangedBy, LastChanged)"
 						+ " VALUES ('{1}', '{2}', '{3}', null, '{4}', GETDATE() )", bmContext.TablePrefix, "AccountHierarchySeparator", "Account Codes",
 						"", "System" ) );
 				}
 				if( !afterFactoryUpgrade && !job.IsBidMaster && BidBuildVersion.IsVersionOlder(originalVersion, "21.10.0.8"))
 				{
-					//BS-559, all PBS details must have a parent
+					//All PBS details must have a parent
 					ExecuteNonQuery( jobCommand, @"DELETE FROM WbsDetails WHERE WbsUID NOT IN (SELECT UID FROM Wbses)");
                 }
 				// This step runs on both passes. The COL_LENGTH check keeps the column from being

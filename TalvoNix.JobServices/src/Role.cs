@@ -21,7 +21,7 @@ namespace TalvoNix.JobServices
         #region Constants
 
         /// <summary>
-        /// Role description for old roles in pre-JALMEVIA-9665 databases.
+        /// Role description for old roles in older databases.
         /// </summary>
         public static readonly string AutomaticallyCreatedDuringUpgrade = "Automatically created during upgrade";
 
