@@ -216,8 +216,7 @@ namespace TalvoNix.DataAccess
 			// under different roots.
 			if (IsBidMaster || IsLibrary || IsTempJob || OnIsDatabaseInSubfolder(JobCode))
 				DatabaseServer.RemoveDirectory(PhysicalPath);
-			if (includeDb && !IsBidMaster && !IsTemplateJob && !IsUpgradeTemplateJob
-				&& (IsLibrary || (!IsTemplateVersionJob && (IsTempJob || OnIsDatabaseInSubfolder(JobCode)))))
+			if (includeDb && HasSupplementalFiles && (IsLibrary || IsTempJob || OnIsDatabaseInSubfolder(JobCode)))
 				DatabaseServer.RemoveDirectory(Path.GetDirectoryName(DbDataFile.PhysicalPath));
 		}
 
