@@ -78,10 +78,6 @@ namespace TalvoNix.JobServices.CustomMenuItems
                     return;
                 }
 
-                // Set only after the early returns, so none of them can leave the flag stuck; the
-                // finally below clears it.
-                mInRefreshCustomMenuItems = true;
-
                 if (mTable == null)
                 {
                     mTable = LoadDataTable();
@@ -89,6 +85,10 @@ namespace TalvoNix.JobServices.CustomMenuItems
                     // stored values have gaps or duplicates.
                     ReOrder(mTable);
                 }
+
+                // Set only after the early returns and the load, so none of them can leave the
+                // flag stuck; the finally below clears it.
+                mInRefreshCustomMenuItems = true;
 
                 try
                 {

@@ -96,8 +96,6 @@ namespace TalvoNix.JobServices.CustomMenuItems
                     return;
                 }
 
-                mInRefreshCustomMenuItems = true;
-
                 if (table == null)
                 {
                     table = LoadDataTable();
@@ -105,6 +103,8 @@ namespace TalvoNix.JobServices.CustomMenuItems
                     // SortOrder values it has.
                     ReOrder(table);
                 }
+
+                mInRefreshCustomMenuItems = true;
 
                 try
                 {
