@@ -64,6 +64,7 @@ namespace TalvoNix.JobServices.Windows.Tests
 			JobStatusFactory.Initialize();
 			ExcelLinkFactory.Initialize();
 			UserTagFactory.Initialize();
+			AttachmentFactory.Initialize();
 			// The program's actions and its windows' ribbons, as its start registers them.
 			new TalvoNix.MainInterface.ActionInitializer().Initialize();
 			TalvoNix.ServiceProviders.BidBuild.HDServiceProviderLoader.LoadRibbonWithPlugins();

@@ -41,6 +41,35 @@ namespace TalvoNix.JobServices.Windows.Tests
 		}
 
 		/// <summary>
+		/// The attachments register opened for two objects lists the attachments of either.
+		/// </summary>
+		[Fact]
+		public void AttachmentRegisterForTwoObjectsListsTheAttachmentsOfEither()
+		{
+			Job bidMaster = WindowTestEnvironment.BidMasterJob;
+			AttachmentFactory factory = AttachmentFactory.GetFactory();
+			BusinessObject[] statuses = JobStatusFactory.GetFactory().GetBusinessObjects(bidMaster).Cast<BusinessObject>().ToArray();
+			ConstructorInfo constructor = typeof(Attachment).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null,
+				new[] { typeof(Job), typeof(object[]), typeof(AttachmentFactory) }, null);
+			foreach (BusinessObject owner in statuses.Append(JobFactory.GetFactory().GetJob(WindowTestEnvironment.JobCodes[0])))
+			{
+				object[] values = WindowTestEnvironment.NewRow(factory, Guid.NewGuid());
+				values[factory.GetColumnInfo("BusinessObjectUID").mColumnIndex] = owner.UID;
+				constructor.Invoke(new object[] { bidMaster, values, factory });
+			}
+
+			using (AttachmentRegisterDialog dialog = new AttachmentRegisterDialog())
+			{
+				typeof(AttachmentRegisterDialog).GetField("mFilterObjects", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dialog, statuses);
+				dialog.Init(bidMaster, factory);
+				GridViewEx view = Field<GridControlEx>(dialog, typeof(AttachmentRegisterForm), "grid").PrimaryView;
+
+				Assert.Equal(statuses.Select(x => x.UID).OrderBy(x => x),
+					Enumerable.Range(0, view.RowCount).Select(i => ((Attachment)view.GetRow(i)).BusinessObjectUID).OrderBy(x => x));
+			}
+		}
+
+		/// <summary>
 		/// OK commits the typed description into the status; the dialog's commit handler then saves
 		/// the BidMaster, whose save request is the server's (its StoredJobStateManager writes to
 		/// SQL Server), and that is where it stops here.

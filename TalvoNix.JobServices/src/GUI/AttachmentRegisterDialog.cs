@@ -80,7 +80,7 @@ namespace TalvoNix.JobServices.GUI
 		{
 			Filter filter = new Filter();
 			foreach (BusinessObject bo in objects)
-				filter.AddCondition("BusinessObjectUID", Condition.OperatorType.EQUAL, bo.UID).IsLiteral = true;
+				filter.AddCondition("BusinessObjectUID", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, bo.UID).IsLiteral = true;
 			return filter;
 		}
 	}
