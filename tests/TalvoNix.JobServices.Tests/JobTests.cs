@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using TalvoNix.NetworkServices.BidBuild.Common;
+using TalvoNix.NetworkServices.Common;
 using TalvoNix.UtilityServices.Configuration;
 using Xunit;
 
@@ -31,6 +37,22 @@ namespace TalvoNix.JobServices.Tests
 
 			Assert.True(job.IsDirty);
 			Assert.False(job.IsNew);
+		}
+
+		/// <summary>
+		/// The server's monitor of open jobs takes its notifications on several threads at once.
+		/// </summary>
+		[Fact]
+		public void ActiveDatabasesMonitorCountsEveryJobOpenedAtOnce()
+		{
+			JobTestEnvironment.BidMasterJob.ToString();
+			ActiveDatabasesMonitor monitor = new ActiveDatabasesMonitor();
+
+			for (int i = 0; i < 5000; i++)
+				monitor.Enqueue(new Request(Guid.Empty, "FirstUserOpenedJobNotification", false, null, null, new[] { Guid.NewGuid() }, null));
+
+			Assert.True(SpinWait.SpinUntil(() => monitor.RequestCount == 0, 60000));
+			Assert.Equal(5000, ((HashSet<Guid>)typeof(ActiveDatabasesMonitor).GetField("mActiveJobUids", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor)).Count);
 		}
 
 		[Fact]

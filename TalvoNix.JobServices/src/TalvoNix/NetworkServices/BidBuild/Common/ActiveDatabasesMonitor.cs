@@ -7,7 +7,7 @@ using TalvoNix.UtilityServices.Configuration;
 namespace TalvoNix.NetworkServices.BidBuild.Common
 {
 	/// <summary>
-	/// Runs with multiple threads, yet the shared set below is not locked.
+	/// Runs with multiple threads, so the shared set below is locked.
 	/// </summary>
 	public class ActiveDatabasesMonitor : BaseRequestConsumer
 	{
@@ -38,19 +38,22 @@ namespace TalvoNix.NetworkServices.BidBuild.Common
 			if (job != null && job.IsBidMaster)
 				return true;
 			string jobCode = job?.Code ?? "[Deleted]";
-            if (request.Type == "FirstUserOpenedJobNotification")
+			lock (mActiveJobUids)
 			{
-				mActiveJobUids.Add(jobUid);
-                LogManager.LogImportant(Level.Information, string.Format("First user opened job: {0} - {1}", jobUid, jobCode));
+				if (request.Type == "FirstUserOpenedJobNotification")
+				{
+					mActiveJobUids.Add(jobUid);
+					LogManager.LogImportant(Level.Information, string.Format("First user opened job: {0} - {1}", jobUid, jobCode));
+				}
+				else
+				{
+					// Remove returns false for a job never seen as opened, which keeps a repeated or
+					// unmatched close from logging a second time.
+					if(mActiveJobUids.Remove(jobUid))
+						LogManager.LogImportant(Level.Information, string.Format("Last user closed job: {0} - {1}", jobUid, jobCode));
+				}
+				LogManager.LogImportant(Level.Information, string.Format("# of Active Jobs: {0}", mActiveJobUids.Count));
 			}
-			else
-			{
-				// Remove returns false for a job never seen as opened, which keeps a repeated or
-				// unmatched close from logging a second time.
-				if(mActiveJobUids.Remove(jobUid))
-					LogManager.LogImportant(Level.Information, string.Format("Last user closed job: {0} - {1}", jobUid, jobCode));
-			}
-			LogManager.LogImportant(Level.Information, string.Format("# of Active Jobs: {0}", mActiveJobUids.Count));
 			return true;
 		}
 	}
