@@ -341,6 +341,23 @@ namespace TalvoNix.CostItemServices.Tests
 			}
 		}
 
+		/// <summary>Closing the WBS view raises its closing event once.</summary>
+		[Fact]
+		public void ClosingTheWbsViewRaisesItsClosingOnce()
+		{
+			Job job = LoadCostItemJob();
+			_ = DialogManager.Instance; // which gives each window its command manager
+			WbsViewRegisterDialog view = new WbsViewRegisterDialog();
+			view.Init(job, WbsFactory.GetFactory());
+			int closings = 0;
+			view.Closing += (sender, e) => closings++;
+
+			view.Show();
+			view.Close();
+
+			Assert.Equal(1, closings);
+		}
+
 		/// <summary>
 		/// The Shift / Rate Calculator on a cost item's record, closed with OK, gives the cost item
 		/// its calculator's hours per shift, pay hours and days.

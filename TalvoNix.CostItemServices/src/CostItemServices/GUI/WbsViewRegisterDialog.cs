@@ -676,8 +676,6 @@ namespace TalvoNix.CostItemServices.GUI
         {
             try
             {
-                // Validation is suspended only for the first base.OnClosing call. The second
-                // base.OnClosing after the finally block runs with validation on again.
                 mWbsDetailRegisterController.IsRowValidationSuspended = true; // Prevent the re calcs from happening. On close we will not validate the WBS details before they were.
                 base.OnClosing(e);
             }
@@ -685,8 +683,6 @@ namespace TalvoNix.CostItemServices.GUI
             {
                 mWbsDetailRegisterController.IsRowValidationSuspended = false;
             }
-
-            base.OnClosing(e);
         }
 
         protected override void LoadLayout()
