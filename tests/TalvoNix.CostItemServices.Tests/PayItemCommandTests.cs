@@ -105,6 +105,23 @@ namespace TalvoNix.CostItemServices.Tests
 		}
 
 		/// <summary>
+		/// A pay item with a unit price alert, its price inside it, is not flagged for its share of the job.
+		/// </summary>
+		[Fact]
+		public void APriceInsideItsUnitPriceAlertIsNotFlaggedForItsJobShare()
+		{
+			CostItemTestJob stored = new CostItemTestJob();
+			Guid uid = Guid.NewGuid();
+			// Its total is the whole job's price, above its job share of 1..50 %.
+			Add(stored, PayItemFactory.GetFactory().TableName, Row(PayItemFactory.GetFactory(), uid, "PositionCode", "1", "HiddenSort", HiddenSortHelper.GetSortableCode("1"),
+				"OriginalPayQuantity", 1.0, "UnitPrice", 10.0, "TotalPrice", 10.0, "AlertPriceMin", 5.0, "AlertPriceMax", 20.0, "AlertJobMin", 1.0, "AlertJobMax", 50.0));
+			stored.Rows["CostItems"] = new[] { stored.CostItem(Guid.NewGuid(), "WbsCode", "0", "Description", "Job", "PredefinedID", 1) };
+			Job job = stored.Load("PayItemAlert-1", true);
+
+			Assert.False(PayItemFactory.GetFactory().GetPayItem(job, uid).GetDisplayStyle("UnitPrice").HasFlag(DisplayStyle.Warning));
+		}
+
+		/// <summary>
 		/// A pay item cut from an unlocked job into a pay-item-locked one may move once the warning (its cost items stay
 		/// behind) is accepted: only its setup data goes, and the copy options are not asked again.
 		/// </summary>

@@ -102,7 +102,7 @@ namespace TalvoNix.PayItemServices
                 {
                     style |= DisplayStyle.Warning;
                 }
-                else if (AlertJobMax > 0)
+                else if (AlertPriceMax.StoredValue <= 0 && AlertJobMax > 0)
                 {
                     var currPrice = ((PayItemFactory)mFactory).GetCurrentPrice(mJob);
                     
