@@ -73,7 +73,10 @@ namespace TalvoNix.CostItemServices
 		protected override UnitQuantity RecategorizeCost(int scale, int categoryIndex, UnitQuantity cost)
 		{
 			// Walks from this item's category up through its ancestors; a request for any category
-			// on that path returns the full unit cost, and any other category gets zero.
+			// on that path returns the full unit cost, and any other category gets zero. Without a
+			// category (-1) the cost is left where it is.
+			if (CostCategoryIndex < 0)
+				return cost;
 			for (CostCategory category = CostCategoryManager.GetCostCategory(CostCategoryIndex); category != null; category = category.Parent)
 			{
 				if (category.Index == categoryIndex)
@@ -92,7 +95,9 @@ namespace TalvoNix.CostItemServices
 				throw new ArgumentException(string.Format("Expected: {0} Found: {1}", CostCategoryManager.NumberOfCostCategories, costs.Length));
 
 			// All cost is moved from the total slot into this item's category, and the totals are
-			// rebuilt from there. A CostCategoryIndex of -1 would index outside the array.
+			// rebuilt from there. Without a category (-1) the costs are left as they are.
+			if (this.CostCategoryIndex < 0)
+				return costs;
 			double cost = costs[0];
 			Array.Clear(costs, 0, costs.Length);
 			costs[this.CostCategoryIndex] = cost;
