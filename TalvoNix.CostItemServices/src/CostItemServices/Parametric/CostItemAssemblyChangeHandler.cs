@@ -655,12 +655,8 @@ namespace TalvoNix.CostItemServices.Parametric
             finally
             {
                 CostItemAssemblyTable.DisposeEvaluationCaches();
+                mIsProcessingChanges = false;
             }
-
-            // This reset sits outside the finally, so if any refresh step throws,
-            // mIsProcessingChanges stays true and every later ProcessStateChanges call returns at
-            // once without doing any work.
-            mIsProcessingChanges = false;
         }
     }
 }
