@@ -99,9 +99,9 @@ namespace TalvoNix.DataAccess
 
         public override string ToString()
         {
-            // Produces "Code - Name - Symbol", using DisplayName over Name when it is set. For
-            // example, "EUR - Euro - €" parses back into three parts.
-            return String.Format("{0}{1}{2}{1}{3}", Code, Separator[0], DisplayName ?? Name, Symbol);
+            // Produces "Code - Symbol - Name", using DisplayName over Name when it is set. For
+            // example, "EUR - € - Euro" parses back into three parts.
+            return String.Format("{0}{1}{2}{1}{3}", Code, Separator[0], Symbol, DisplayName ?? Name);
         }
 
         public string ToShortString()

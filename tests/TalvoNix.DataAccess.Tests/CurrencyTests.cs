@@ -31,6 +31,15 @@ namespace TalvoNix.DataAccess.Tests
 		}
 
 		[Fact]
+		public void CurrencySymbolInfo_RoundTripsThroughItsText()
+		{
+			var parsed = new CurrencySymbolInfo(new CurrencySymbolInfo("EUR", "€", "Euro").ToString());
+			Assert.Equal("EUR", parsed.Code);
+			Assert.Equal("€", parsed.Symbol);
+			Assert.Equal("Euro", parsed.Name);
+		}
+
+		[Fact]
 		public void FormatProvider_RoundTripsThroughItsText()
 		{
 			var custom = new CurrencyInfo("Test", "ZZZ", 1.0, ",", "'", 4, 1, 2);
