@@ -19,11 +19,12 @@ namespace ElraLia.Core
         private readonly IProgress<ProgressStateDownUp> mProgress;
 
         /// <summary>
-        /// Static, so every instance shares this lock. Each call holds upgradeable-read for its
-        /// whole run and takes write briefly for header and counter changes. Only one thread can be
-        /// in upgradeable mode at a time.
+        /// Static, so every instance shares this lock and ClientGate. Each call holds ClientGate for
+        /// its whole run, so only one runs at a time, and takes write briefly for header and
+        /// counter changes.
         /// </summary>
         static readonly ReaderWriterLockSlim ClientLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+        static readonly SemaphoreSlim ClientGate = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Running total of bytes received across all concurrent downloads. It is only changed
@@ -116,8 +117,8 @@ namespace ElraLia.Core
         }
 
         /// <summary>
-        /// Every download is started before any is awaited, so they run concurrently. WhenAll
-        /// rethrows only after all of them have finished.
+        /// Every download is started before any is awaited; ClientGate lets them run one at a time.
+        /// WhenAll rethrows only after all of them have finished.
         /// </summary>
         public async Task DownloadFiles(ConcurrentBag<DownloadInfo> infos)
         {
@@ -131,7 +132,7 @@ namespace ElraLia.Core
             // A random name under the system temp folder. It is the staging source for the commit
             // and is deleted if anything fails.
             var tmpInfo = new FileInfo(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-            ClientLock.EnterUpgradeableReadLock();
+            await ClientGate.WaitAsync();
             try
             {
                 // DefaultRequestHeaders apply to every request on the shared client, so they are
@@ -198,14 +199,14 @@ namespace ElraLia.Core
                 }
                 throw;
             }
-            finally { ClientLock.ExitUpgradeableReadLock(); }
+            finally { ClientGate.Release(); }
         }
 
         public async Task<String> GetComponentHash(Uri url)
         {
             // Any non-https scheme is rewritten to https before the request.
             if (url.Scheme != "https") { url = new Uri(url.AbsoluteUri.Replace(url.Scheme, "https")); }
-            ClientLock.EnterUpgradeableReadLock();
+            await ClientGate.WaitAsync();
             try
             {
                 if (!String.IsNullOrWhiteSpace(mAuthorization.Token))
@@ -223,7 +224,7 @@ namespace ElraLia.Core
                     }
                 }
             }
-            finally { ClientLock.ExitUpgradeableReadLock(); }
+            finally { ClientGate.Release(); }
         }
 
         /// <summary>

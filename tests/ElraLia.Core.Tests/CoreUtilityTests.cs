@@ -21,8 +21,8 @@ namespace ElraLia.Core.Tests
 		}
 
 		/// <summary>
-		/// Runs the work as a window's thread runs it (ProgressFormDownUp reports to one): downloads
-		/// and uploads hold their locks across awaits, so each await comes back to the thread that began.
+		/// Runs the work as a window's thread runs it (ProgressFormDownUp reports to one): each await
+		/// comes back to the thread that began.
 		/// </summary>
 		private sealed class OneThreadContext : SynchronizationContext
 		{
@@ -143,6 +143,22 @@ namespace ElraLia.Core.Tests
 				OneThreadContext.Run(() => download.DownloadFile(new DownloadInfo { Source = new Uri("http://127.0.0.1:" + server.Port + "/setup.exe"), Destination = destination }));
 
 				Assert.StartsWith("GET /setup.exe ", server.Received.Result.Item1);
+			}
+			Assert.Equal(content, File.ReadAllBytes(destination.FullName));
+		}
+
+		[Fact]
+		public void AFileIsDownloadedWhenItsAwaitsComeBackOnOtherThreads()
+		{
+			byte[] content = Enumerable.Range(0, 300000).Select(i => (byte)(i * 7)).ToArray();
+			FileInfo destination = new FileInfo(TempPath("setup.exe"));
+			using (LoopbackServer server = new LoopbackServer(false, content))
+			using (HTTPSDownload download = new HTTPSDownload(new HTTPSAuthorization(), CancellationToken.None))
+			{
+				// The thread that began waits for the download, so every await comes back on another one.
+				Task run = Task.Run(() => download.DownloadFile(new DownloadInfo { Source = new Uri("http://127.0.0.1:" + server.Port + "/setup.exe"), Destination = destination }).Wait());
+
+				Assert.True(run.Wait(30000), "the download did not end");
 			}
 			Assert.Equal(content, File.ReadAllBytes(destination.FullName));
 		}
