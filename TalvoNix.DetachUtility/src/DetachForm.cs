@@ -59,7 +59,7 @@ namespace TalvoNix.DetachUtility
 			{
 				foreach (ServerInfo server in Config.Servers)
 				{
-					foreach (DatabaseInfo db in DatabaseTools.GetAttachedDatabases(server, false))
+					foreach (DatabaseInfo db in DatabaseTools.GetAttachedDatabases(server, !CommandLineHelp.IsAllDatabases))
 					{
 						ListViewItem item = this.lvwDatabases.Items.Add(server.DatabaseHost);
 						// The Tag carries the server used later to detach this row.

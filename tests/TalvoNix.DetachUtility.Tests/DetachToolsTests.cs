@@ -4,6 +4,8 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using TalvoNix.DetachUtility;
 using Xunit;
 
@@ -165,6 +167,20 @@ namespace TalvoNix.DetachUtility.Tests
 
             Assert.Equal(new[] { "J1001", "BidMaster", "Payroll" }, databases.Select(d => d.DatabaseName));
             Assert.Equal(new[] { true, true, false }, databases.Select(d => d.IsJobDatabase));
+        }
+
+        [Fact]
+        public void DetachForm_ListsOnlyTheJobDatabasesWithoutTheAllSwitch()
+        {
+            StartServer(Jobs + @"\J1001\J1001.mdf", Path.Combine(mDir, "BidMaster.mdf"), Path.Combine(mDir, "Payroll.mdf"));
+            // The test runner's command line holds no -A.
+            typeof(Config).GetField("mServers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<ServerInfo> { Server });
+
+            using (DetachForm form = new DetachForm())
+            {
+                ListView list = (ListView)form.Controls["lvwDatabases"];
+                Assert.Equal(new[] { "J1001", "BidMaster" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+            }
         }
 
         [Fact]
