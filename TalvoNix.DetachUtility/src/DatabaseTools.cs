@@ -54,8 +54,8 @@ namespace TalvoNix.DetachUtility
 			}
 			catch (SqlException ex)
 			{
-				// -2146232060 is this value when the attached database is not available, in which case there are no db's to list.
-				if (-2146232060 != ex.ErrorCode)
+				// 4060 is this value when the attached database is not available, in which case there are no db's to list.
+				if (4060 != ex.Number)
 					DetachForm.HandleException(ex);
 			}
 			catch (Exception ex)

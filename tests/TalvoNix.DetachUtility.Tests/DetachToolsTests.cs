@@ -143,6 +143,19 @@ namespace TalvoNix.DetachUtility.Tests
         }
 
         [Fact]
+        public void SilentWithLog_WritesAFailedLoginToTheLog()
+        {
+            StartServer(Jobs + @"\J1001\J1001.mdf");
+            WriteConfiguration(Jobs + "\\");
+            File.WriteAllText(ConfigFile, File.ReadAllText(ConfigFile).Replace("Secret1", "Wrong1"));
+
+            using (Process process = Start("DetachUtility.exe", "-S -L"))
+                AssertExitsWithin(process, 60);
+
+            Assert.Contains("Login failed for user 'sa'.", File.ReadAllText(Path.Combine(mDir, "DetachUtilityErrors.log")));
+        }
+
+        [Fact]
         public void DetachAllSilent_ReadsAndRewritesConfigurationAndEndsQuietlyWithoutServer()
         {
             string jobs = Path.Combine(mDir, "Jobs");
