@@ -2,10 +2,10 @@ using System.Xml.Serialization;
 namespace TalvoNix.DataProvider
 {
   /// <summary>
-  /// Member of a resource assembly, mapped to ResourceAssemblyMember for the PreliminaryActuals
-  /// set.
+  /// Member of a resource assembly, mapped to ResourceAssemblyMember for the CurrentEstimate set,
+  /// as its assembly is.
   /// </summary>
-  [MappedTable("ResourceAssemblyMember", Entities = EntityFlags.PreliminaryActuals, IsPublic = true)]
+  [MappedTable("ResourceAssemblyMember", Entities = EntityFlags.CurrentEstimate, IsPublic = true)]
   public class ResourceAssemblyMemberData : BusinessObjectData
   {
     /// <summary>

@@ -136,6 +136,17 @@ namespace TalvoNix.MiteTec.Tests
 		}
 
 		[Fact]
+		public void AssemblyMembersAreListedWithTheirAssemblyInTheCurrentEstimate()
+		{
+			XElement list = mService.Ask("GetData", "EntityList");
+
+			var tables = list.Descendants("EntityDescriptor").Single(d => (string)d.Element("Name") == "CurrentEstimate")
+				.Descendants("Table").Select(t => (string)t.Element("Name")).ToList();
+			Assert.Contains("ResourceAssembly", tables);
+			Assert.Contains("ResourceAssemblyMember", tables);
+		}
+
+		[Fact]
 		public void SchemaRequestsAnswerWithTheXsdOfTheAnswer()
 		{
 			XElement entityList = mService.Ask("GetSchema", "EntityList");
