@@ -69,6 +69,12 @@ namespace TalvoNix.MiteTec.Tests
 		{
 			DataProviderServer.Instance.Stop();
 		}
+
+		/// <summary>The element that the service's XmlUtility writes for a string attribute.</summary>
+		public string WriteAttribute(string text)
+		{
+			return new XElement("Item", text.AsXmlAttribute("Name")).ToString();
+		}
 	}
 
 	public sealed class DataProviderFixture : IDisposable
@@ -99,6 +105,11 @@ namespace TalvoNix.MiteTec.Tests
 			string answer = Helper.SendXmlHttp(Url, "<IntegrationWorkOrder RequestType=\"" + requestType + "\" EntityName=\"" + entityName + "\"><Parameters /></IntegrationWorkOrder>");
 			// The answer is UTF-8 with its byte order mark.
 			return XDocument.Parse(answer.TrimStart('\uFEFF')).Root;
+		}
+
+		public string WriteAttribute(string text)
+		{
+			return mHost.WriteAttribute(text);
 		}
 
 		public void Dispose()
@@ -144,6 +155,14 @@ namespace TalvoNix.MiteTec.Tests
 				.Descendants("Table").Select(t => (string)t.Element("Name")).ToList();
 			Assert.Contains("ResourceAssembly", tables);
 			Assert.Contains("ResourceAssemblyMember", tables);
+		}
+
+		[Fact]
+		public void StringAttributesReadBackAsTheirText()
+		{
+			XElement item = XElement.Parse(mService.WriteAttribute("a & b <c>"));
+
+			Assert.Equal("a & b <c>", (string)item.Attribute("Name"));
 		}
 
 		[Fact]

@@ -256,14 +256,7 @@ namespace TalvoNix.MiteTec.Service
             // XAttribute rejects a null value.
             if (!skipIfEmpty || !string.IsNullOrEmpty(value))
             {
-                if (value != null)
-                {
-                    // XAttribute escapes its own text when written, so these replacements end up
-                    // escaped twice in the output; readers that expect this form depend on the
-                    // order, with & replaced first.
-                    value = value.Replace("&", "&amp;amp;").Replace("<", "&lt;").Replace(">", "&gt;");
-                }
-
+                // XAttribute escapes & < > itself when written, so the text is passed as it is.
                 return new XAttribute(name, value ?? string.Empty);
             }
 
