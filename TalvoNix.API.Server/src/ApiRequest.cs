@@ -258,8 +258,9 @@ namespace TalvoNix.API.Server
 
                 using (XmlReader reader = XmlReader.Create(new StringReader(settingsXml)))
                 {
-                    // ReadOuterXml/ReadInnerXml leave the reader on the next node already, so only
-                    // the other nodes move it on (a further Read would skip a sibling).
+                    // ReadOuterXml/ReadInnerXml/ReadElementContentAsString leave the reader on the
+                    // next node already, so only the other nodes move it on (a further Read would
+                    // skip a sibling).
                     reader.Read();
                     while (!reader.EOF)
                     {
@@ -287,10 +288,10 @@ namespace TalvoNix.API.Server
                                 SetReturnUri(returnURI);
                                 break;
                             case "Username":
-                                SetUserName(reader.ReadInnerXml());
+                                SetUserName(reader.ReadElementContentAsString());
                                 break;
                             case "Password":
-                                SetPassword(reader.ReadInnerXml());
+                                SetPassword(reader.ReadElementContentAsString());
                                 break;
                             default:
                                 reader.Read();
@@ -392,7 +393,7 @@ namespace TalvoNix.API.Server
                         if (reader.NodeType == XmlNodeType.Element && reader.Name == "ReturnURI")
                         {
                             // Once we find a valid ReturnURI element we are done.
-                            returnUri = new Uri(reader.ReadInnerXml());
+                            returnUri = new Uri(reader.ReadElementContentAsString());
 
                             HasValidResponseReceiver = true;
                             break;

@@ -51,6 +51,17 @@ namespace TalvoNix.API.Server.Tests
             Assert.Equal("p1", request.ResponseClientInfo.Password);
         }
         [Fact]
+        public void EscapedTextInSettingsIsReadAsItsCharacters()
+        {
+            var request = Parse("<Settings><ReturnURI>http://client.example.org/receive?a=1&amp;b=2</ReturnURI><Username>u&amp;1</Username><Password>p&lt;1</Password></Settings>");
+
+            Assert.True(request.HasValidResponseReceiver);
+            Assert.Equal("http://client.example.org/receive?a=1&b=2", request.ResponseClientInfo.ResponseURI);
+            Assert.Equal("u&1", request.ResponseClientInfo.Username);
+            Assert.Equal("p<1", request.ResponseClientInfo.Password);
+        }
+
+        [Fact]
         public void MalformedSettingsAreReportedAsValidationErrors()
         {
             var request = Parse("<Settings><RequestID>x</Settings>");
