@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using TalvoNix.CommonStrings;
 using TalvoNix.UtilityServices.Configuration;
@@ -52,6 +53,31 @@ namespace TalvoNix.DataAccess
 		}
 
 		private ArrayList mConditions = new ArrayList();
+
+		/// <summary>
+		/// Only lets the types of a filter image through deserialization.
+		/// </summary>
+		internal sealed class ImageBinder : SerializationBinder
+		{
+			/// <summary>
+			/// Deserialization fails unless every type in the image is one of the filter types,
+			/// a collection that holds them, or a Guid or enum condition value; the formatter
+			/// writes the other values (strings, numbers, dates) without asking for a type.
+			/// </summary>
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName, false);
+				if (type == typeof(Filter) || type == typeof(Condition) || type == typeof(FilterComposite) ||
+					type == typeof(ColumnFilterDescriptor) || type == typeof(ArrayList) || type == typeof(Hashtable) ||
+					type == typeof(object[]) || type == typeof(Guid) || (type != null && type.IsEnum))
+				{
+					return type;
+				}
+
+				throw new SerializationException("Unexpected type in filter image: " + typeName);
+			}
+		}
+
 		public static Filter ConstructFromImage(byte[] buffer)
 		{
 			Filter filter = null;
@@ -63,6 +89,7 @@ namespace TalvoNix.DataAccess
 					try 
 					{
 						BinaryFormatter formatter = new BinaryFormatter();
+						formatter.Binder = new ImageBinder();
 						filter = (Filter)formatter.Deserialize(stream);
 					}
 					catch(Exception e)

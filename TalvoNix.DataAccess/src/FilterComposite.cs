@@ -154,6 +154,7 @@ namespace TalvoNix.DataAccess
 					try
 					{
 						BinaryFormatter formatter = new BinaryFormatter();
+						formatter.Binder = new Filter.ImageBinder();
 						filter = (FilterComposite)formatter.Deserialize(stream);
 					}
 					catch (Exception e)

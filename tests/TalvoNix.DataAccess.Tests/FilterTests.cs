@@ -143,6 +143,26 @@ namespace TalvoNix.DataAccess.Tests
 		}
 
 		[Fact]
+		public void FilterImage_KeepsItsConditionValues_AndRefusesOtherTypes()
+		{
+			var filter = new Filter();
+			filter.AddCondition("UID", Condition.OperatorType.EQUAL, new Guid("0E8F5A52-3C7B-4D1E-9B39-6A0D2C7E41F3"));
+			filter.AddCondition("Day", Condition.OperatorType.EQUAL, Condition.BooleanType.OR, DayOfWeek.Monday);
+			var dates = new Filter();
+			dates.AddCondition("Start", Condition.OperatorType.GREATER_THAN, new DateTime(2026, 5, 4));
+			filter.AddFilter(dates);
+
+			Filter copy = Filter.ConstructFromImage(filter.GetImage());
+			Assert.Equal(filter.ToString(), copy.ToString());
+			Assert.Equal(DayOfWeek.Monday, ((Condition)copy.Conditions[1]).FilterValue);
+
+			// A value of a type that no filter holds makes the image unreadable, as a damaged one is.
+			filter.AddCondition("Link", Condition.OperatorType.EQUAL, new Uri("http://localhost/"));
+			Assert.Null(Filter.ConstructFromImage(filter.GetImage()));
+			Assert.Null(FilterComposite.ConstructFromImage(new FilterComposite(filter).GetImage()));
+		}
+
+		[Fact]
 		public void SqlParameterBuilder_AddsNamedParameters()
 		{
 			using (var builder = new SqlParameterBuilder())
