@@ -33,6 +33,7 @@ namespace TalvoNix.JobServices
 			if (new BinaryReader(stream).ReadBoolean())
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				binaryFormatter.Binder = new JobStateBinder();
 				mAdditionalData = (Hashtable)binaryFormatter.Deserialize(stream);
 			}
 		}

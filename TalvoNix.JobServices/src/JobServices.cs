@@ -3,6 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using TalvoNix;
@@ -171,6 +172,34 @@ namespace TalvoNix.JobServices
 
 
 		#region Custom Serialization Helpers
+
+		/// <summary>
+		/// Only lets the types of a job state's formatted parts (deleted UIDs, snapshots, pending
+		/// save states and additional data) through deserialization.
+		/// </summary>
+		protected sealed class JobStateBinder : SerializationBinder
+		{
+			/// <summary>
+			/// Deserialization fails unless every type in the stream is one of these; the formatter
+			/// writes strings, numbers, dates and their arrays without asking for a type. Snapshot
+			/// column values may be quantities, the additional data's tables bring their Version,
+			/// and the bond cost item's snapshot is named because its assembly builds on this one.
+			/// </summary>
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName, false);
+				if (type == typeof(Hashtable) || type == typeof(ArrayList) || type == typeof(object[]) ||
+					type == typeof(Guid) || type == typeof(BusinessObjectState) || type == typeof(Snapshot) ||
+					type == typeof(Snapshot[]) || type == typeof(DataTable) || type == typeof(Version) ||
+					(type != null && typeof(Quantity).IsAssignableFrom(type)) ||
+					(type != null && type.AssemblyQualifiedName.StartsWith("TalvoNix.CostItemServices.BondCostItem+BondSnapshot, TalvoNix.CostItemServices,")))
+				{
+					return type;
+				}
+
+				throw new SerializationException("Unexpected type in job state: " + typeName);
+			}
+		}
 
 		protected static void WriteValue(BinaryWriter writer, SqlDbType dbType, object emptyValue, int repeatCount, object value)
 		{
@@ -973,6 +1002,7 @@ namespace TalvoNix.JobServices
 		{
 			BinaryReader reader = new BinaryReader(stream);
 			BinaryFormatter formatter = new BinaryFormatter();
+			formatter.Binder = new JobStateBinder();
 
 			mJobCode = reader.ReadString();
 			mSaveID = reader.ReadInt32();

@@ -41,6 +41,7 @@ namespace TalvoNix.JobServices
 		{
 			BinaryReader reader = new BinaryReader(stream);
 			BinaryFormatter binaryFormatter = new BinaryFormatter();
+			binaryFormatter.Binder = new JobStateBinder();
 
 			mJobCode = reader.ReadString();
 			mSaveID = reader.ReadInt32();
