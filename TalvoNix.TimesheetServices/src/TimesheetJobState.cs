@@ -25,6 +25,7 @@ namespace TalvoNix.TimesheetServices
 			using (BinaryReader reader = new BinaryReader(stream))
 			{
 				BinaryFormatter bf = new BinaryFormatter();
+				bf.Binder = new JobStateBinder();
 				mJobCode = reader.ReadString();
 				mSaveID = reader.ReadInt32();
 

@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
 using TalvoNix.DataAccess;
+using TalvoNix.NetworkServices.Common;
 using TalvoNix.TimesheetServices;
 using TalvoNix.TimesheetServices.GUI;
 using TalvoNix.UtilityServices.Configuration;
@@ -147,6 +151,22 @@ namespace TalvoNix.TimesheetServices.Tests
 				Assert.True(reader.IsClosed);
 				Assert.False(reader.Read());
 			}
+		}
+
+		[Fact]
+		public void JobStateCarriesItsDeletedUidsAcrossARequest_AndRefusesOtherTypes()
+		{
+			Guid uid = Guid.NewGuid();
+			TimesheetJobState state = new TimesheetJobState();
+			state.SetDeletedObjectUids("Timesheets", new ArrayList { uid });
+			Request request = new Request(Guid.Empty, "Test", false, null, null, null, null) { Data = state };
+
+			TimesheetJobState copy = (TimesheetJobState)RequestSerializer.Deserialize(new MemoryStream(RequestSerializer.Serialize(request))).Data;
+			Assert.Equal(uid, copy.GetDeletedBusinessObjectUids("Timesheets")[0]);
+
+			state.SetDeletedObjectUids("Links", new ArrayList { new Uri("http://localhost/") });
+			Assert.IsType<SerializationException>(Assert.Throws<TargetInvocationException>(
+				() => RequestSerializer.Deserialize(new MemoryStream(RequestSerializer.Serialize(request)))).InnerException);
 		}
 	}
 
