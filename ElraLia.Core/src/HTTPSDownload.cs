@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -140,7 +141,11 @@ namespace ElraLia.Core
                 if (!String.IsNullOrWhiteSpace(mAuthorization.Token))
                 {
                     ClientLock.EnterWriteLock();
-                    try { mClient.DefaultRequestHeaders.ExpectContinue = true; }
+                    try
+                    {
+                        mClient.DefaultRequestHeaders.ExpectContinue = true;
+                        mClient.DefaultRequestHeaders.Authorization = AuthenticationHeaderValue.Parse(mAuthorization.Token);
+                    }
                     finally { ClientLock.ExitWriteLock(); }
                 }
                 using (new EnforceSecurityProtocol())
@@ -212,7 +217,7 @@ namespace ElraLia.Core
                 if (!String.IsNullOrWhiteSpace(mAuthorization.Token))
                 {
                     ClientLock.EnterWriteLock();
-                    try { }
+                    try { mClient.DefaultRequestHeaders.Authorization = AuthenticationHeaderValue.Parse(mAuthorization.Token); }
                     finally { ClientLock.ExitWriteLock(); }
                 }
                 using (new EnforceSecurityProtocol())

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -71,7 +72,11 @@ namespace ElraLia.Core
                 if (!String.IsNullOrWhiteSpace(mAuthorization.Token))
                 {
                     ClientLock.EnterWriteLock();
-                    try { mClient.DefaultRequestHeaders.ExpectContinue = true; }
+                    try
+                    {
+                        mClient.DefaultRequestHeaders.ExpectContinue = true;
+                        mClient.DefaultRequestHeaders.Authorization = AuthenticationHeaderValue.Parse(mAuthorization.Token);
+                    }
                     finally { ClientLock.ExitWriteLock(); }
                 }
 

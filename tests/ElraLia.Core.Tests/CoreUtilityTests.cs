@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Security.Authentication;
 using System.Text;
 using System.Threading;
@@ -48,6 +49,14 @@ namespace ElraLia.Core.Tests
 					SetSynchronizationContext(previous);
 				}
 			}
+		}
+
+		/// <summary>An authorization holding the token that AcquireAuthorization keeps, as a full header value.</summary>
+		private static HTTPSAuthorization Authorized()
+		{
+			HTTPSAuthorization auth = new HTTPSAuthorization();
+			typeof(HTTPSAuthorization).GetField("mToken", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(auth, "Bearer estimate-token");
+			return auth;
 		}
 
 		[Fact]
@@ -138,11 +147,12 @@ namespace ElraLia.Core.Tests
 			byte[] content = Enumerable.Range(0, 300000).Select(i => (byte)(i * 13)).ToArray();
 			FileInfo destination = new FileInfo(TempPath("setup.exe"));
 			using (LoopbackServer server = new LoopbackServer(false, content))
-			using (HTTPSDownload download = new HTTPSDownload(new HTTPSAuthorization(), CancellationToken.None))
+			using (HTTPSDownload download = new HTTPSDownload(Authorized(), CancellationToken.None))
 			{
 				OneThreadContext.Run(() => download.DownloadFile(new DownloadInfo { Source = new Uri("http://127.0.0.1:" + server.Port + "/setup.exe"), Destination = destination }));
 
 				Assert.StartsWith("GET /setup.exe ", server.Received.Result.Item1);
+				Assert.Contains("\r\nAuthorization: Bearer estimate-token\r\n", server.Received.Result.Item1);
 			}
 			Assert.Equal(content, File.ReadAllBytes(destination.FullName));
 		}
@@ -184,6 +194,40 @@ namespace ElraLia.Core.Tests
 				Assert.IsType<AuthenticationException>(refused.InnerException);
 				Assert.Equal("https://127.0.0.1:" + server.Port + "/uploads", info.Destination.AbsoluteUri);
 			}
+		}
+
+		/// <summary>
+		/// With a token, the upload and the hash look-up send it to a server trusted here as their
+		/// Authorization header.
+		/// </summary>
+		[Fact]
+		public void ATokenGoesWithTheUploadAndTheHashLookUp()
+		{
+			FileInfo source = new FileInfo(TempPath("estimate.zip"));
+			source.Directory.Create();
+			File.WriteAllBytes(source.FullName, new byte[1000]);
+			using (LoopbackServer server = new LoopbackServer(true, new byte[0]))
+			using (HTTPSUpload upload = new HTTPSUpload(Authorized(), null, new Progress<ProgressState>()))
+			{
+				TrustTheTestCertificate(upload);
+				OneThreadContext.Run(() => upload.UploadFile(new UploadInfo { Source = source, Destination = new Uri("https://127.0.0.1:" + server.Port + "/uploads") }));
+				Assert.Contains("\r\nAuthorization: Bearer estimate-token\r\n", server.Received.Result.Item1);
+			}
+			using (LoopbackServer server = new LoopbackServer(true, Encoding.ASCII.GetBytes("ab12")))
+			using (HTTPSDownload download = new HTTPSDownload(Authorized(), CancellationToken.None))
+			{
+				TrustTheTestCertificate(download);
+				Assert.Equal("ab12", download.GetComponentHash(new Uri("https://127.0.0.1:" + server.Port + "/setup.sha1")).Result);
+				Assert.Contains("\r\nAuthorization: Bearer estimate-token\r\n", server.Received.Result.Item1);
+			}
+		}
+
+		/// <summary>Lets the client of an upload or download trust localhost.pfx alone.</summary>
+		private static void TrustTheTestCertificate(object owner)
+		{
+			HttpClient client = (HttpClient)owner.GetType().GetField("mClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+			HttpClientHandler handler = (HttpClientHandler)typeof(HttpMessageInvoker).GetField("_handler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+			handler.ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => certificate.Equals(LoopbackServer.Certificate);
 		}
 	}
 }
