@@ -288,9 +288,17 @@ public static class RegistryServices
             object? refetch = key.GetValue( keyValueName );
             return refetch != null  &&  Convert.ToInt32(refetch) == intVal;
          }
-         // Doubles and longs are written as QWORD; the check compares as doubles, so long values
-         // above 2^53 can compare equal after losing precision.
-         case double or long:
+         // Doubles are written as text, as a new value is stored, in round-trip form so the
+         // fraction is kept, and must read back as the same double.
+         case double dblVal:
+         {
+            key.SetValue( keyValueName, dblVal.ToString("R"), RegistryValueKind.String );
+            object? refetch = key.GetValue( keyValueName );
+            return refetch != null  &&  Convert.ToDouble(refetch) == dblVal;
+         }
+         // Longs are written as QWORD; the check compares as doubles, so long values above 2^53
+         // can compare equal after losing precision.
+         case long:
          {
             key.SetValue( keyValueName, value, RegistryValueKind.QWord );
             object? refetch = key.GetValue( keyValueName );

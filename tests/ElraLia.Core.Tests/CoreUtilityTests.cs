@@ -131,9 +131,14 @@ namespace ElraLia.Core.Tests
 			{
 				Assert.True(RegistryServices.AddUpdateKeyValueName(RegistryView.Default, RegistryHive.CurrentUser, subKey, "Version", "12.1"));
 				Assert.True(RegistryServices.AddUpdateKeyValueName(RegistryView.Default, RegistryHive.CurrentUser, subKey, "Version", "12.2"));
+				Assert.True(RegistryServices.AddUpdateKeyValueName(RegistryView.Default, RegistryHive.CurrentUser, subKey, "Rate", 2.5));
+				Assert.True(RegistryServices.AddUpdateKeyValueName(RegistryView.Default, RegistryHive.CurrentUser, subKey, "Rate", 3.75));
 
 				using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey))
+				{
 					Assert.Equal("12.2", key.GetValue("Version"));
+					Assert.Equal(3.75, Convert.ToDouble(key.GetValue("Rate")));
+				}
 			}
 			finally
 			{
