@@ -42,7 +42,7 @@ namespace ElraLia.Core
             mClient        = new HttpClient(new HttpClientHandler() { ClientCertificateOptions = ClientCertificateOption.Automatic });
             mAuthorization = auth;
             mCancel        = cancel;
-            mProgress      = progress;
+            mProgress      = progress ?? new Progress<ProgressState>();
         }
 
         /// <summary>

@@ -202,8 +202,8 @@ namespace ElraLia.Core.Tests
 		}
 
 		/// <summary>
-		/// With a token, the upload and the hash look-up send it to a server trusted here as their
-		/// Authorization header.
+		/// With a token, the upload (given no progress sink) and the hash look-up send it to a server
+		/// trusted here as their Authorization header.
 		/// </summary>
 		[Fact]
 		public void ATokenGoesWithTheUploadAndTheHashLookUp()
@@ -212,7 +212,7 @@ namespace ElraLia.Core.Tests
 			source.Directory.Create();
 			File.WriteAllBytes(source.FullName, new byte[1000]);
 			using (LoopbackServer server = new LoopbackServer(true, new byte[0]))
-			using (HTTPSUpload upload = new HTTPSUpload(Authorized(), null, new Progress<ProgressState>()))
+			using (HTTPSUpload upload = new HTTPSUpload(Authorized(), null))
 			{
 				TrustTheTestCertificate(upload);
 				OneThreadContext.Run(() => upload.UploadFile(new UploadInfo { Source = source, Destination = new Uri("https://127.0.0.1:" + server.Port + "/uploads") }));
