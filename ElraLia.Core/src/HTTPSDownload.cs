@@ -210,7 +210,7 @@ namespace ElraLia.Core
         public async Task<String> GetComponentHash(Uri url)
         {
             // Any non-https scheme is rewritten to https before the request.
-            if (url.Scheme != "https") { url = new Uri(url.AbsoluteUri.Replace(url.Scheme, "https")); }
+            if (url.Scheme != "https") { url = new Uri("https" + url.AbsoluteUri.Substring(url.Scheme.Length)); }
             await ClientGate.WaitAsync();
             try
             {

@@ -65,7 +65,7 @@ namespace ElraLia.Core
         public async Task UploadFile(UploadInfo info)
         {
             // The rewritten https address is stored back into the caller's UploadInfo.
-            if (info.Destination.Scheme != "https") { info.Destination = new Uri(info.Destination.AbsoluteUri.Replace(info.Destination.Scheme, "https")); }
+            if (info.Destination.Scheme != "https") { info.Destination = new Uri("https" + info.Destination.AbsoluteUri.Substring(info.Destination.Scheme.Length)); }
             await ClientGate.WaitAsync();
             try
             {

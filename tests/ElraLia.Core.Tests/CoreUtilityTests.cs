@@ -192,12 +192,12 @@ namespace ElraLia.Core.Tests
 			using (LoopbackServer server = new LoopbackServer(true, new byte[0]))
 			using (HTTPSUpload upload = new HTTPSUpload(new HTTPSAuthorization(), null, new Progress<ProgressState>()))
 			{
-				UploadInfo info = new UploadInfo { Source = source, Destination = new Uri("http://127.0.0.1:" + server.Port + "/uploads") };
+				UploadInfo info = new UploadInfo { Source = source, Destination = new Uri("http://127.0.0.1:" + server.Port + "/httpdocs/uploads") };
 
 				HttpRequestException refused = Assert.Throws<HttpRequestException>(() => OneThreadContext.Run(() => upload.UploadFile(info)));
 
 				Assert.IsType<AuthenticationException>(refused.InnerException);
-				Assert.Equal("https://127.0.0.1:" + server.Port + "/uploads", info.Destination.AbsoluteUri);
+				Assert.Equal("https://127.0.0.1:" + server.Port + "/httpdocs/uploads", info.Destination.AbsoluteUri);
 			}
 		}
 
@@ -222,7 +222,8 @@ namespace ElraLia.Core.Tests
 			using (HTTPSDownload download = new HTTPSDownload(Authorized(), CancellationToken.None))
 			{
 				TrustTheTestCertificate(download);
-				Assert.Equal("ab12", download.GetComponentHash(new Uri("https://127.0.0.1:" + server.Port + "/setup.sha1")).Result);
+				Assert.Equal("ab12", download.GetComponentHash(new Uri("http://127.0.0.1:" + server.Port + "/httpdocs/setup.sha1")).Result);
+				Assert.StartsWith("GET /httpdocs/setup.sha1 ", server.Received.Result.Item1);
 				Assert.Contains("\r\nAuthorization: Bearer estimate-token\r\n", server.Received.Result.Item1);
 			}
 		}
