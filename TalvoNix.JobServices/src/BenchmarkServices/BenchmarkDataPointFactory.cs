@@ -994,7 +994,7 @@ namespace TalvoNix.JobServices.BenchmarkServices
             Benchmark benchmark = GetBenchmarkFactory().GetBenchmark(job, benchmarkedObject);
             if (benchmark == null)
             {
-                GetBenchmarkFactory().CreateBenchmark(job, benchmarkInfo);
+                benchmark = GetBenchmarkFactory().CreateBenchmark(job, benchmarkInfo);
             }
             else if (!benchmark.IsEqual(benchmarkInfo))
             {
@@ -1014,10 +1014,10 @@ namespace TalvoNix.JobServices.BenchmarkServices
                 // Only the standard deviation is wanted here; low, high and average go into a
                 // discard variable.
                 double unused;
-                CalcBenchmark(set, x => x.SecondaryQuantity / x.ManHours, out unused, out unused, out unused,
+                CalcBenchmark(set, x => x.ManHours / x.SecondaryQuantity, out unused, out unused, out unused,
                               out benchmark.mManHoursPerSecondaryUnitStdDev);
 
-                CalcBenchmark(set, x => x.ManHours / x.SecondaryQuantity, out unused, out unused, out unused,
+                CalcBenchmark(set, x => x.SecondaryQuantity / x.ManHours, out unused, out unused, out unused,
                               out benchmark.mSecondaryUnitsPerManHourStdDev);
 
                 CalcBenchmark(set, x => x.TotalCost / x.SecondaryQuantity, out unused, out unused, out unused,
