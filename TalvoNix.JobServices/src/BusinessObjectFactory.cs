@@ -606,40 +606,45 @@ namespace TalvoNix.JobServices
 			// All deletions run inside one batch operation, so per-object events can be collected
 			// and raised together when EndBatchOperation runs.
 			BeginBatchOperation(job, true);
-
-			// The state returned by PreDeleteBusinessObjects is handed unchanged to
-			// PostDeleteBusinessObjects, which lets a derived factory carry data across the
-			// deletion.
-			object preDeleteState = PreDeleteBusinessObjects(job, businessObjects);
-
-			foreach (BusinessObject bo in businessObjects)
+			try
 			{
-				if (showProgress)
-					ProgressBarDialog.Instance.Step(string.Format(UIContent.BusinessObjectFactoryProgressDeletingStep, bo.ToString()));
+				// The state returned by PreDeleteBusinessObjects is handed unchanged to
+				// PostDeleteBusinessObjects, which lets a derived factory carry data across the
+				// deletion.
+				object preDeleteState = PreDeleteBusinessObjects(job, businessObjects);
 
-				if (safely)
+				foreach (BusinessObject bo in businessObjects)
 				{
-					try
+					if (showProgress)
+						ProgressBarDialog.Instance.Step(string.Format(UIContent.BusinessObjectFactoryProgressDeletingStep, bo.ToString()));
+
+					if (safely)
 					{
-						// In safe mode an object that fails its delete check is skipped quietly,
-						// and the remaining objects are still deleted.
-						bo.VerifyCanBeDeleted();
+						try
+						{
+							// In safe mode an object that fails its delete check is skipped quietly,
+							// and the remaining objects are still deleted.
+							bo.VerifyCanBeDeleted();
+						}
+						catch (BusinessObjectDeleteException)
+						{
+							continue;
+						}
 					}
-					catch (BusinessObjectDeleteException)
-					{
-						continue;
-					}
+
+					bo.Delete(null, force);
 				}
 
-				bo.Delete(null, force);
+				// The post-delete hook runs before the batch ends, so it still runs inside the batch.
+				PostDeleteBusinessObjects(job, preDeleteState);
 			}
+			finally
+			{
+				EndBatchOperation(job);
 
-			// The post-delete hook runs before the batch ends, so it still runs inside the batch.
-			PostDeleteBusinessObjects(job, preDeleteState);
-			EndBatchOperation(job);
-
-			if (showProgress)
-				ProgressBarDialog.Instance.WorkCompleted();
+				if (showProgress)
+					ProgressBarDialog.Instance.WorkCompleted();
+			}
 		}
 
 		/// <summary>

@@ -9,8 +9,7 @@ namespace TalvoNix.JobServices.Tests
 {
 	public class JobSaveTests
 	{
-		[Fact]
-		public void ObjectCreatedThroughItsFactoryJoinsTheJobAsAddedAndItsSaveStopsAtTheUnopenedConnection()
+		private static Job StartJobStatuses()
 		{
 			JobTestEnvironment.StartRequests();
 			Job bidMaster = JobTestEnvironment.BidMasterJob;
@@ -20,6 +19,13 @@ namespace TalvoNix.JobServices.Tests
 			if (ExcelLinkFactory.GetFactory().TableName == null)
 				ExcelLinkFactory.Initialize();
 			BusinessObjectManager.Instance.HandleJobLoaded(bidMaster, null);
+			return bidMaster;
+		}
+
+		[Fact]
+		public void ObjectCreatedThroughItsFactoryJoinsTheJobAsAddedAndItsSaveStopsAtTheUnopenedConnection()
+		{
+			Job bidMaster = StartJobStatuses();
 			JobStatusFactory factory = JobStatusFactory.GetFactory();
 
 			List<BusinessObject> created = factory.InsertNewObjects(bidMaster, null, "Description", "Bidding");
@@ -39,6 +45,39 @@ namespace TalvoNix.JobServices.Tests
 			// opens; with none open it stops at ExecuteNonQuery.
 			using (SqlConnection connection = new SqlConnection("Data Source=127.0.0.1;Integrated Security=true"))
 				Assert.Throws<InvalidOperationException>(() => factory.SaveData(bidMaster.Code, tableName, new ArrayList { state }, null, connection, null));
+		}
+
+		/// <summary>Deletes on the business object thread, as the delete request does; the failure stays there.</summary>
+		public static bool DeleteAndTellIfTheBatchIsOpen(Job job, ArrayList statuses)
+		{
+			try
+			{
+				JobStatusFactory.GetFactory().DeleteBusinessObjects(job, statuses);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+			return JobStatusFactory.GetFactory().IsBatchOperationInProgress(job);
+		}
+
+		[Fact]
+		public void DeleteThatThrowsStillEndsTheFactorysBatch()
+		{
+			Job bidMaster = StartJobStatuses();
+			JobStatusFactory factory = JobStatusFactory.GetFactory();
+			ArrayList statuses = new ArrayList(factory.InsertNewObjects(bidMaster, null, "Description", "Lost"));
+			statuses.AddRange(factory.InsertNewObjects(bidMaster, null, "Description", "Won"));
+			EventHandler<BusinessObjectCanBeDeletedEventArgs> fail = (sender, e) => { if (e.Candidate == statuses[1]) throw new InvalidOperationException(); };
+			factory.BusinessObjectCanBeDeleted += fail;
+			try
+			{
+				Assert.False((bool)BusinessObjectRequestManager.RequestLocalWork(null, typeof(JobSaveTests), false, nameof(DeleteAndTellIfTheBatchIsOpen), null, bidMaster, statuses));
+			}
+			finally
+			{
+				factory.BusinessObjectCanBeDeleted -= fail;
+			}
+			Assert.True(((BusinessObject)statuses[0]).IsDeleted);
 		}
 	}
 }
