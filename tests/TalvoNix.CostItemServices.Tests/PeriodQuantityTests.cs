@@ -1,9 +1,11 @@
 using System;
 using System.Data;
 using System.Reflection;
+using System.Windows.Forms;
 using TalvoNix.CostItemServices.GUI;
 using TalvoNix.CostItemServices;
 using TalvoNix.JobServices;
+using TalvoNix.UserInterface;
 using Xunit;
 
 namespace TalvoNix.CostItemServices.Tests
@@ -69,6 +71,25 @@ namespace TalvoNix.CostItemServices.Tests
 				typeof(PeriodQuantityDialog).GetField("mPointsTable", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dialog, points);
 
 				Assert.Equal(new[] { 2.0, 0.0 }, dialog.GetQuantities());
+			}
+		}
+
+		/// <summary>A take-off quantity split evenly over five periods leaves none remaining, and OK takes it.</summary>
+		[Fact]
+		public void AnEvenSplitOfALargeQuantityLeavesNoneRemaining()
+		{
+			CostItemWindowTests.LoadCostItemJob();
+			using (PeriodQuantityDialog dialog = new PeriodQuantityDialog())
+			{
+				BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+				typeof(PeriodQuantityDialog).GetField("mCostItemQuantity", flags).SetValue(dialog, 12345.6);
+				typeof(PeriodQuantityDialog).GetField("mDefaultNumberOfPoints", flags).SetValue(dialog, 5);
+				typeof(PeriodQuantityDialog).GetMethod("btnAdjustQuantities_Click", flags).Invoke(dialog, new object[] { null, EventArgs.Empty });
+
+				Assert.Equal("0", ((Label)typeof(PeriodQuantityForm).GetField("lblQuantityRemainingValue", flags).GetValue(dialog)).Text);
+				dialog.DialogResult = DialogResult.OK;
+				typeof(PeriodQuantityDialog).GetMethod("btnOk_Click", flags).Invoke(dialog, new object[] { null, EventArgs.Empty });
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
 			}
 		}
 

@@ -333,7 +333,9 @@ namespace TalvoNix.CostItemServices.GUI
 
         double GetRoundedQuantity(double quantity)
         {
-            return Math.Round(quantity, 12);
+            // 12 decimals, one fewer for each further integer digit of the take-off quantity, so
+            // the summing error of a large quantity split over periods rounds away.
+            return Math.Round(quantity, Math.Max(0, 12 - (int)Math.Log10(Math.Max(1, Math.Abs(mCostItemQuantity)))));
         }
 
         double[] GetValues()
@@ -357,7 +359,7 @@ namespace TalvoNix.CostItemServices.GUI
 
             // Check for 100% coverage
             double total = quantities.Sum();
-            // Uses the same 12-decimal rounding as the remaining label, so the dialog closes
+            // Uses the same rounding as the remaining label, so the dialog closes
             // exactly when that label reads 0. Any other total keeps the dialog open.
             if (GetRoundedQuantity(mCostItemQuantity - total) != 0)
             {
